@@ -1,0 +1,36 @@
+using System.IO;
+using Eltador.AssetEditing.AssetConversion;
+using A;
+
+namespace Eltador.AssetEditing.Common.IO
+{
+    public class AssetMaterialEncryptor
+    {
+        private readonly IEltadorAssetConverter _assetConverter;
+        private readonly IFileSystemProvider _fileSystemProvider;
+
+        public AssetMaterialEncryptor(IEltadorAssetConverter assetConverter, IFileSystemProvider fileSystemProvider)
+        {
+            _assetConverter = assetConverter;
+            _fileSystemProvider = fileSystemProvider;
+        }
+
+        public (string, byte[]) EncryptTexture(string textureFileName, byte[] textureData)
+        {
+            // The texture is written under its own file name in the temp folder, so files with the
+            // same name overwrite each other.
+            var diskPath = Path.Combine(Path.GetTempPath(), textureFileName);
+            _fileSystemProvider.CreateFileWithContents(diskPath, textureData);
+
+            var encryptedPath = _assetConverter.EncryptMaterial(diskPath);
+
+            var outName = Path.GetFileName(encryptedPath);
+            var encryptedData = _fileSystemProvider.ReadFileContents(encryptedPath);
+            // Only the plain input file is deleted. The encrypted file stays at the path the
+            // converter returned.
+            _fileSystemProvider.DeleteFile(diskPath);
+
+            return (outName, encryptedData);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Eltador.BasicTypes;
+using Eltador.Localization;
+using Mode = Eltador.BasicTypes.ProjectionModes;
+
+namespace Eltador.Gui.Extensions {
+    public static class ProjectionModesExtension {
+        /// <summary>
+        /// Maps each projection mode to its localized name. Any other value, such as an undefined
+        /// cast, throws ArgumentOutOfRangeException.
+        /// </summary>
+        public static string GetModeName(this Mode projectionMode) {
+            switch (projectionMode) {
+                case Mode.Perspective:
+                    return ViewManagement.ProjectionModeNames_Perspective;
+                case Mode.TwoPoint:
+                    return ViewManagement.ProjectionModeNames_TwoPoint;
+                case Mode.Orthographic:
+                    return ViewManagement.ProjectionModeNames_Orthographic;
+                default:
+                    throw new System.ArgumentOutOfRangeException(nameof(projectionMode), projectionMode, null);
+            }
+        }
+    }
+}

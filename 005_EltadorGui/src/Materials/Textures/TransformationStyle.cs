@@ -1,0 +1,23 @@
+using System;
+
+using Eltador.Globalization;
+
+namespace Eltador.Gui.Materials.Textures
+{
+    /// <summary>
+    /// Provides transformation style options.
+    /// </summary>
+    [Serializable]
+    public enum TransformationStyle
+    {
+        /// <summary>
+        /// The transformation values are interpreted as metric units.
+        /// </summary>
+        Metric,
+
+        /// <summary>
+        /// The transformation values are interpreted as factor values.
+        /// </summary>
+        Factor,
+    }
+}

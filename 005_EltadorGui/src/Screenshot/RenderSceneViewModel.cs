@@ -1,0 +1,29 @@
+using Eltador.Gui.SceneManagement;
+
+namespace Eltador.Gui.Screenshot
+{
+    /// <summary>
+    /// Immutable snapshot of a scene and its favourite and linked flags at the time the dialog was
+    /// built.
+    /// </summary>
+    public class RenderSceneViewModel
+    {
+        public RenderSceneViewModel(ISceneReference scene, bool isFavorite, bool isLinked)
+        {
+            Scene = scene;
+            IsFavorite = isFavorite;
+            IsLinked = isLinked;
+        }
+
+        /// <summary>
+        /// Throws if Scene is null.
+        /// </summary>
+        public string Name => Scene.Name;
+
+        public ISceneReference Scene { get; }
+
+        public bool IsFavorite { get; }
+
+        public bool IsLinked { get; }
+    }
+}

@@ -1,0 +1,18 @@
+using Eltador.Base.AppMgmt;
+using Eltador.Common;
+using Eltador.Common.Infrastructure;
+using Eltador.Core.Settings;
+
+namespace Eltador.CustomAssetEditor
+{
+	public partial class CustomAssetEditorHostVersionReader : IHostVersionReader
+	{
+		#region Properties
+		/// <summary>
+		/// Identifies this host to the version reader; other code may match on this exact text, so
+		/// keep it unchanged.
+		/// </summary>
+		public string HostName => "CustomAssetEditor";
+		#endregion
+	}
+}

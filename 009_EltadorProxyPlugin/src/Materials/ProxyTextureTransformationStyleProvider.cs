@@ -1,0 +1,32 @@
+using System;
+using Eltador.Cad.Materials;
+using Eltador.Gui.Materials.Textures;
+
+namespace Eltador.Proxy.Plugin.Materials
+{
+    /// <summary>
+    /// Provides the texture transformation style from the CAD material unit, read once at
+    /// construction.
+    /// </summary>
+    public class ProxyTextureTransformationStyleProvider : ITextureTransformationStyleProvider
+    {
+        public ProxyTextureTransformationStyleProvider(ICadMaterials materials)
+        {
+            TransformationStyle = Convert(materials.TextureTransformationUnit);
+        }
+
+        public Gui.Materials.Textures.TransformationStyle TransformationStyle { get; }
+
+        /// <summary>
+        /// Only meters and centimeters are mapped; any other unit throws, so construction fails
+        /// instead of showing sizes in the wrong unit.
+        /// </summary>
+        private static Gui.Materials.Textures.TransformationStyle Convert(TextureTransformationUnit textureTransformationUnit) =>
+            textureTransformationUnit switch
+            {
+                TextureTransformationUnit.Meters => Gui.Materials.Textures.TransformationStyle.Meters,
+                TextureTransformationUnit.Centimeters => Gui.Materials.Textures.TransformationStyle.Centimeters,
+                _ => throw new ArgumentOutOfRangeException(nameof(textureTransformationUnit), textureTransformationUnit, null)
+            };
+    }
+}

@@ -1,0 +1,20 @@
+using Eltador.Cad.RenderingSync;
+using Eltador.UI.Wpf.Mvvm;
+
+namespace Eltador.Proxy.Plugin
+{
+    /// <summary>
+    /// Holds the current viewport context; changes raise property notifications through
+    /// SetProperty.
+    /// </summary>
+    public class ViewportContextProvider : ObservableObject
+    {
+        private ViewportContext _context;
+
+        public ViewportContext Context
+        {
+            get => _context;
+            set => SetProperty(ref _context, value);
+        }
+    }
+}

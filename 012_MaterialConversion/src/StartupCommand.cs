@@ -1,0 +1,28 @@
+using System;
+using System.Threading.Tasks;
+using Autodesk.Revit.Attributes;
+using Unity;
+
+
+namespace MaterialConversion
+{
+	[Regeneration(RegenerationOption.Manual)]
+	[Transaction(TransactionMode.Manual)]
+	[Journaling(JournalingMode.UsingCommandData)]
+	public class StartupCommand : ExternalCommandBase
+	{
+
+		#region Abstract Methods
+
+		/// <inheritdoc />
+		protected override async Task RunAsync(IUnityContainer container)
+		{
+			// The command finishes only after the EventRaiser from the container has completed
+			// RaiseAsync.
+			await container
+				.Resolve<EventRaiser>()
+				.RaiseAsync();
+		}
+		#endregion
+	}
+}

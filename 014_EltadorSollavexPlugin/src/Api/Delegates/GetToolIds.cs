@@ -1,0 +1,11 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Eltador.Sollavex.Plugin.Api.Delegates
+{
+    /// <summary>
+    /// envPtr is opaque host context and must be passed unchanged to the callback.
+    /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    public delegate void GetToolIds( IntPtr envPtr, GetToolIdsCallback callback );
+}

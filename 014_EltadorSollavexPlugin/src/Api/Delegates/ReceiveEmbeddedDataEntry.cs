@@ -1,0 +1,12 @@
+using Eltador.Sollavex.Plugin.Api.Marshaling;
+using Eltador.Base;
+using System.Runtime.InteropServices;
+
+namespace Eltador.Sollavex.Plugin.Api.Delegates
+{
+    /// <summary>
+    /// Invoked once per entry during ReadAllEmbeddedDataEntries.
+    /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    public delegate void ReceiveEmbeddedDataEntry( DataObjectEntry dataObjectEntry );
+}

@@ -1,0 +1,9 @@
+using Eltador.Sollavex.Plugin.Api.Marshaling;
+
+namespace Eltador.Sollavex.Plugin.Api.Delegates
+{
+    /// <summary>
+    /// Invoked once per view during GetAllViews.
+    /// </summary>
+    public delegate void ReceiveView(ViewEntry viewEntry);
+}

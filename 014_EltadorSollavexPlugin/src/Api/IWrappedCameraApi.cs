@@ -1,0 +1,7 @@
+namespace Eltador.Sollavex.Plugin.Api
+{
+    public interface IWrappedCameraApi
+    {
+        void SetupInitialCamera();
+    }
+}

@@ -1,0 +1,12 @@
+using Eltador.Sollavex.Plugin.Api.Marshaling;
+
+namespace Eltador.Sollavex.Plugin.Models
+{
+    public interface IColorShader
+    {
+        /// <summary>
+        /// Produces the marshaling form of the shader for the native side.
+        /// </summary>
+        ColorShader Marshal();
+    }
+}

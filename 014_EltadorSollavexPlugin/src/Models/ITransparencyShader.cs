@@ -1,0 +1,12 @@
+using Eltador.Sollavex.Plugin.Api.Marshaling;
+
+namespace Eltador.Sollavex.Plugin.Models
+{
+    public interface ITransparencyShader
+    {
+        /// <summary>
+        /// Produces the marshaling form of the shader for the native side.
+        /// </summary>
+        TransparencyShader Marshal();
+    }
+}

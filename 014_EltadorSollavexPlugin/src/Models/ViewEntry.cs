@@ -1,0 +1,8 @@
+namespace Eltador.Sollavex.Plugin.Models;
+
+/// <summary>
+/// Represents the id and name of a view. 
+/// </summary>
+/// <param name="Id">The id of the viewport.</param>
+/// <param name="Name">The name of the viewport.</param>
+public record ViewEntry(int Id, string Name);

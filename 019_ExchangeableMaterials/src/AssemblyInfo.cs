@@ -1,0 +1,6 @@
+[assembly: System.Reflection.AssemblyFileVersion("0.0.21148.1551")]
+[assembly: System.Reflection.AssemblyTitle("Eltador.ExchangeableMaterials - 0.0.21148.1551")]
+[assembly: System.Reflection.AssemblyCompany("MiviLia")]
+[assembly: System.Reflection.AssemblyConfiguration("")]
+[assembly: System.Reflection.AssemblyDescription("ExchangeableMaterials")]
+[assembly: System.Reflection.AssemblyProduct("Eltador.ExchangeableMaterials")]

@@ -1,0 +1,16 @@
+using System;
+
+namespace Eltador.ExchangeableMaterials
+{
+  [Serializable]
+  public class ExchangeableGrassParameters
+  {
+    public ExchangeableGrassParameters() { }
+
+    public ExchangeableGrassTextureType GrassTextureType { get; set; }
+
+    public float GrassHeight { get; set; }
+
+    public float GrassHeightVariation { get; set; }
+  }
+}

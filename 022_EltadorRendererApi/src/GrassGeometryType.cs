@@ -1,0 +1,10 @@
+namespace Eltador.RendererApi
+{
+    public enum GrassGeometryType
+    {
+        /// <summary>
+        /// The only value, 0.
+        /// </summary>
+        BLADES
+    }
+}

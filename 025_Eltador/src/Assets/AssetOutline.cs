@@ -1,0 +1,41 @@
+using System;
+using Eltador.Json.Converter;
+using GlmSharp;
+using Newtonsoft.Json;
+
+namespace Eltador.Assets
+{
+    /// <summary>
+    ///     Definition of an outline of a 3d thumbnail.
+    /// </summary>
+    [Serializable]
+    public class AssetOutline
+    {
+        #region Construction
+
+        /// <summary>
+        ///     Initializes a new instance of the <see cref="AssetOutline" /> class.
+        /// </summary>
+        public AssetOutline()
+        {
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        ///     Gets or sets the positions.
+        /// </summary>
+        [JsonConverter(typeof(vec3Converter))]
+        public vec3[] Points { get; set; }
+
+        /// <summary>
+        ///     Gets or sets the triangle vertices.
+        /// </summary>
+        [JsonConverter(typeof(vec3Converter))]
+        public int[] TriangleIndices { get; set; }
+
+        #endregion
+    }
+}

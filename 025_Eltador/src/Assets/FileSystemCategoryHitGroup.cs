@@ -1,0 +1,12 @@
+using Eltador.Core.Extensions;
+using Newtonsoft.Json.Linq;
+
+namespace Eltador.Assets
+{
+    public class FileSystemCategoryHitGroup : QueryHitGroup
+    {
+        public string EnglishName { get; init; }
+
+        public string IconPath { get; init; }
+    }
+}

@@ -1,0 +1,38 @@
+namespace Eltador.BasicTypes
+{
+	/// <summary>
+	///		Denotes the resolution applied on screenshots
+	/// </summary>
+	public enum ScreenshotResolution : uint
+	{
+		/// <summary>
+		///		Window capture, no render resolution change applied (native window resolution).
+		/// </summary>
+		WINDOW = 0,
+
+		/// <summary>
+		///		1024 resolution.
+		/// </summary>
+		_1024 = 1,
+
+		/// <summary>
+		///		720p resolution.
+		/// </summary>
+		_720P = 2,
+
+		/// <summary>
+		///		1080p resolution.
+		/// </summary>
+		_1080P = 3,
+
+		/// <summary>
+		///		4k resolution.
+		/// </summary>
+		_4K = 4,
+
+		/// <summary>
+		///		Custom resolution.
+		/// </summary>
+		CUSTOM = 5
+	}
+}

@@ -1,0 +1,19 @@
+namespace Eltador.ComputerStats
+{
+    using Eltador.RendererApi;
+
+    /// <summary>
+    /// Decodes the two feature flags into booleans; the default argument gives all false.
+    /// </summary>
+    public class GpuFeaturesDesc
+    {
+        public bool IsHardwareRaytracingSupported { get; private set; }
+        public bool IsDlssSpported { get; private set; }
+
+        public GpuFeaturesDesc(GpuFeatureFlags gpuFeatureFlags = GpuFeatureFlags.None)
+        {
+            IsHardwareRaytracingSupported = (gpuFeatureFlags & GpuFeatureFlags.RaytracingFeatureFlag) != 0;
+            IsDlssSpported = (gpuFeatureFlags & GpuFeatureFlags.DLSSFeatureFlag) != 0;
+        }
+    }
+}

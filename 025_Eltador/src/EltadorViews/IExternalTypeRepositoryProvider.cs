@@ -1,0 +1,7 @@
+namespace Eltador.EltadorViews
+{
+    public interface IExternalTypeRepositoryProvider
+    {
+        TypeRepository GetRepository();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Eltador.Feedback
+{
+    public interface ILogFileCollector
+    {
+        IEnumerable<LogFileData> GetAvailableLogFiles();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Eltador.Feedback
+{
+    public enum LogFileCategory
+    {
+        Log,
+        CrashDump
+    }
+}

@@ -1,0 +1,7 @@
+namespace Eltador.IO
+{
+    public interface IFileFinder
+    {
+        IFileFinderSession CreateSession(string projectPath);
+    }
+}

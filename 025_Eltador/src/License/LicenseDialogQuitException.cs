@@ -1,0 +1,11 @@
+using System;
+
+namespace Eltador.License
+{
+    /// <summary>
+    /// Signals that the user dismissed a license dialog without confirming.
+    /// </summary>
+    public class LicenseDialogQuitException : Exception
+    {
+    }
+}

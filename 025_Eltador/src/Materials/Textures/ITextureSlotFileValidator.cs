@@ -1,0 +1,7 @@
+namespace Eltador.Materials.Textures
+{
+    public interface ITextureSlotFileValidator
+    {
+        IFilenameValidationResult Validate(string filePath);
+    }
+}

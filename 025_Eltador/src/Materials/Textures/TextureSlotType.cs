@@ -1,0 +1,10 @@
+namespace Eltador.Materials.Textures
+{
+    public enum TextureSlotType
+    {
+        Albedo,
+        Mask,
+        Bump,
+        Roughness
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Eltador.Renderer
+{
+    public interface IRendererCameraObserver
+    {
+        event EventHandler<CameraParamsChangedEventArgs> CameraParamsChanged;
+    }
+}

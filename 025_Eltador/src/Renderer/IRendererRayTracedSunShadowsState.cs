@@ -1,0 +1,10 @@
+using System.ComponentModel;
+
+namespace Eltador.Renderer
+{
+    public interface IRendererRayTracedSunShadowsState
+        : INotifyPropertyChanged
+    {
+        bool IsAvailable { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Eltador.Renderer
+{
+    public interface IRendererSunAndLocationObserver
+    {
+        event EventHandler<DateParamsChangedEventArgs> DateParamsChanged;
+    }
+}

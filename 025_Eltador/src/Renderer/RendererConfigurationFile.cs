@@ -1,0 +1,8 @@
+namespace Eltador.Renderer
+{
+    public enum RendererConfigurationFile
+    {
+        SystemPre,
+        UserPre
+    }
+}

@@ -1,0 +1,11 @@
+namespace Eltador.Renderer
+{
+    public enum SetCameraResult
+    {
+        Queued,
+        Complete,
+        Interrupted,
+        Aggregated,
+        Failed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Eltador.Renderer
+{
+    public enum VideoPathState
+    {
+        Loading,
+        Clean,
+        Modified,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Eltador.RendererAssetLibrary
+{
+    public enum AssetDistributionState
+    {
+        Idle,
+
+        Generating,
+
+        EmptyDistribution,
+
+        PendingDistribution
+    }
+}

@@ -1,0 +1,17 @@
+namespace Eltador.RendererAssetLibrary
+{
+    public enum AssetInteractionTool
+    {
+        Selection,
+
+        SingleAssetPlacement,
+
+        MultiAssetPlacement,
+
+        Scale,
+
+        Translation,
+
+        Rotation
+    }
+}

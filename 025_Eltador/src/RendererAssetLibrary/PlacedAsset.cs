@@ -1,0 +1,17 @@
+using Eltador.Assets.Modification;
+using Eltador.Renderer;
+using Eltador.RendererApi;
+using Eltador.Cad.Base;
+
+namespace Eltador.RendererAssetLibrary
+{
+    /// <summary>
+    /// A create operation that is also spatial, carrying the renderer instance and its placeholder
+    /// transformation.
+    /// </summary>
+    public record PlacedAsset : CreateOperation, ISpatialOperation
+    {
+        public RendererInstanceId RendererInstanceId { get; init; }
+        public PlaceholderTransformation PlaceholderTransformation { get; init; }
+    }
+}

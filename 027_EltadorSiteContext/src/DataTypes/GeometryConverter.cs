@@ -1,0 +1,26 @@
+using GeoAPI.Geometries;
+using NetTopologySuite.IO;
+using Newtonsoft.Json;
+
+namespace Eltador.SiteContext.DataTypes;
+
+/// <summary>
+/// Json converter for reading/writing NetTopologySuite geometry from/to string.
+/// </summary>
+public class GeometryConverter : JsonConverter<IGeometry>
+{
+    /// <inheritdoc/>
+    public override IGeometry ReadJson(JsonReader reader, Type objectType, IGeometry existingValue, bool hasExistingValue, JsonSerializer serializer)
+    {
+        // Expects the value as a WKT string token.
+        return new WKTReader().Read((string)reader.Value);
+    }
+
+    /// <inheritdoc/>
+    public override void WriteJson(JsonWriter writer, IGeometry value, JsonSerializer serializer)
+    {
+        // Writes three ordinates, so Z values survive the round trip.
+        var writer2D = new WKTWriter(3);
+        writer.WriteValue(writer2D.Write(value));
+    }
+}

@@ -1,0 +1,30 @@
+using Eltador.Archicad.ArchicadApi;
+using Eltador.Materials;
+
+namespace Eltador.Archicad.Plugin.Materials.Colors;
+
+public static class ArchicadMaterialParameterColorExtensions
+{
+    /// <summary>
+    /// Colours that do not qualify for emission fall back to the shared default colour.
+    /// </summary>
+    public static ArchicadExplicitColor GetValidEmissiveColor(this ArchicadMaterialParameter material)
+    {
+            return
+                material.EmissionRgb.ColorQualifiesForEmission()
+                    ? material.EmissionRgb.ToDvec3()
+                    : MaterialConstants.EmissiveColorFallback;
+    }
+
+    /// <summary>
+    /// The surface colour is used as tint only when 1 - TranspPc is below 0.95; for example
+    /// TranspPc 0.1 gives 0.9 and uses the surface colour.
+    /// </summary>
+    public static ArchicadExplicitColor GetTintColor(this ArchicadMaterialParameter material)
+    {
+        return
+            1.0 - material.TranspPc < 0.95f
+                ? material.SurfaceRgb.ToDvec3()
+                : MaterialConstants.TintColorFallback;
+    }
+}

@@ -1,0 +1,55 @@
+using Eltador.Archicad.ArchicadApi;
+using Eltador.Archicad.Plugin.RenderingSync.Geometry;
+using Eltador.Cad.Assets;
+using Eltador.Cad.Base;
+using Eltador.Cad.ExportedWorld;
+using System;
+
+namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
+{
+    /// <summary>
+    /// A placed library asset. It is exported as an asset reference instead of parsed geometry.
+    /// </summary>
+    public class AssetElement
+    {
+        public string AssetId { get; init; }
+        public AssetSourceType SourceType { get; init; }
+        public ArchicadTransform Transform { get; init; }
+        public string ParametricOptionsData { get; init; }
+
+        private ExportedAsset CreateAsset()
+        {
+            var exportedAsset = new ExportedAsset();
+            // Guid.Parse throws on a null or malformed AssetId.
+            exportedAsset.Id = Guid.Parse(AssetId);
+            exportedAsset.Source = SourceType;
+            return exportedAsset;
+        }
+
+        /// <summary>
+        /// The definition uses the element id as well, so each placed asset gets its own
+        /// definition.
+        /// </summary>
+        private ExportedModelDefinition CreateDefinition(Guid id)
+        {
+            var definition = new ExportedModelDefinition();
+            definition.Id = new ExportId(id);
+            definition.Content = CreateAsset();
+            return definition;
+        }
+
+        public ExportedModelInstance CreateModelInstance(Guid id)
+        {
+            var instance = new ExportedModelInstance();
+            instance.Id = new ExportId(id);
+            // The persistent id is the element GUID string, the same one used as the cache key.
+            instance.PersistentId = [id.ToString()];
+            instance.Definition = CreateDefinition(id);
+            instance.IsLayerVisible = true;
+            instance.IsVisible = true;
+            instance.Transformation = ArchicadTransformations.ArchicadToWorldGraph(Transform);
+            instance.AssetParametricOptionsData = ParametricOptionsData;
+            return instance;
+        }
+    }
+}

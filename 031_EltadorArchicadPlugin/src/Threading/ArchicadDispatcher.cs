@@ -1,0 +1,46 @@
+namespace Eltador.Archicad.Plugin.Threading;
+
+using Eltador.Archicad.ArchicadApi;
+using Eltador.Archicad.ArchicadApi.Exceptions;
+using Eltador.Threading;
+
+// Dispatches tasks to allowed Archicad API calling context.
+public class ArchicadDispatcher : CadDispatcher, IArchicadDispatcher
+{
+	private readonly IHostApi _hostApi;
+	/// <summary>
+	/// Held in a field so the delegate passed to the host stays reachable for as long as this
+	/// dispatcher lives.
+	/// </summary>
+	private readonly HostApi.OnDispatcher _execute;
+	private readonly System.Threading.Thread _dispatcherThread;
+
+	public ArchicadDispatcher(IHostApi hostApi, IOperatingSystemDispatcher internalDispatcher, ILogger logger)
+		: base(internalDispatcher, DispatchMode.Dispatched, new DispatchQueue(logger), logger)
+	{
+		_ = (_hostApi = hostApi);
+		_ = (_execute = Dispatch);
+		// The constructing thread is taken as the API thread, so the dispatcher must be created on
+		// that thread.
+		_dispatcherThread = System.Threading.Thread.CurrentThread;
+
+		var operation = RegisterDispatchCallback();
+		// Any result other than NoError aborts construction.
+		if (operation != HostApiErrCode.NoError) {
+			throw new ArchicadInternalException(operation, $"Failed to register API dispatch callback.");
+		}
+	}
+
+	private HostApiErrCode RegisterDispatchCallback()
+	{
+		return _hostApi.ELTADOR_RegisterDispatcherCallback(_execute);
+	}
+
+	public void VerifyAccess()
+	{
+		// Compares thread identity; any other thread, including pool threads, fails.
+		if (!ReferenceEquals(System.Threading.Thread.CurrentThread, _dispatcherThread)) {
+			throw new System.InvalidOperationException("No API access in this thread.");
+		}
+	}
+}

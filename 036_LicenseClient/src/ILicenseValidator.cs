@@ -1,0 +1,27 @@
+using Eltador.License;
+
+namespace LicenseClient
+{
+	/// <summary>
+	/// Checks a license key against a public key and returns a LicenseError describing the result.
+	/// </summary>
+	public interface ILicenseValidator
+	{
+		LicenseError ValidateLicenseAs(string    licenseKey,
+		                                               byte[]    publicKey,
+		                                               out ILicenseKeyData licenseData);
+
+		/// <summary>
+		/// The generic form hands back the key data as the requested type.
+		/// </summary>
+		LicenseError ValidateLicenseAs<TLicenseKeyData>(string     licenseKey,
+		                                                                                  byte[]     publicKey,
+		                                                                                  out TLicenseKeyData licenseData)
+		    where TLicenseKeyData : class, ILicenseKeyData;
+
+		/// <summary>
+		/// Checks the key only, without returning its data.
+		/// </summary>
+		LicenseError ValidateLicenseKey(string licenseKey, byte[] publicKey);
+	}
+}

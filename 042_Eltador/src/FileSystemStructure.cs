@@ -1,0 +1,12 @@
+namespace Eltador
+{
+    /// <summary>
+    /// DevBuild is value zero, so it is the default when unset.
+    /// </summary>
+    public enum FileSystemStructure
+    {
+        DevBuild,
+
+        InstalledEltador
+    }
+}

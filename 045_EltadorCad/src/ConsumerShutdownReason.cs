@@ -1,0 +1,11 @@
+namespace Eltador.Cad;
+
+/// <summary>
+/// Tells a consumer why its host is going away. A value outside these two members can still arrive,
+/// because enums are not range-checked.
+/// </summary>
+public enum ConsumerShutdownReason
+{
+    CadClosed,
+    CadCrashed,
+}

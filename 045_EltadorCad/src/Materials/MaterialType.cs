@@ -1,0 +1,16 @@
+namespace Eltador.Cad.Materials;
+
+/// <summary>
+/// Shading category of a material; Default is the first member and so the zero value.
+/// </summary>
+public enum MaterialType
+{
+    Default,
+    Grass,
+    Water,
+    Foliage,
+    Clearcoat,
+    Carpet,
+    SelfIlluminated,
+    Glass
+}

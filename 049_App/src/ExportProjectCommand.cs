@@ -1,0 +1,12 @@
+using Autodesk.Revit.Attributes;
+
+namespace App
+{
+    /// <summary>
+    /// A thin command that resolves the bootstrapper's handler.
+    /// </summary>
+    [Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual), Journaling(JournalingMode.UsingCommandData)]
+    internal class ExportProjectCommand : ResolvingCommand<BootstrapperBase.Handler>
+    {
+    }
+}

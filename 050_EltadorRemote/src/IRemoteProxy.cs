@@ -1,0 +1,6 @@
+namespace Eltador.Remote;
+
+public interface IRemoteProxy
+{
+    ObjectId ObjectId { get; }
+}

@@ -1,0 +1,12 @@
+namespace Eltador.Remote
+{
+    using System;
+
+    public class MessageReceivedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Segment of the raw message buffer as received.
+        /// </summary>
+        public ArraySegment<byte> Message { get; init; }
+    }
+}

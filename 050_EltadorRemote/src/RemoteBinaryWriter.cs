@@ -1,0 +1,25 @@
+namespace Eltador.Remote
+{
+    using System;
+    using System.IO;
+    using System.Text;
+
+    public class RemoteBinaryWriter : BinaryWriter
+    {
+        public IRemoteContext Context { get; }
+        
+        /// <summary>
+        /// Called for each non-null reference written, so the object stays referenced until the
+        /// message is done.
+        /// </summary>
+        public Action<object> KeepAlive { get; }
+
+        public RemoteBinaryWriter(
+            IRemoteContext context, Action<object> keepAlive, Stream output, bool leaveOpen)
+            : base(output, Encoding.UTF8, leaveOpen)
+        {
+            Context = context;
+            KeepAlive = keepAlive;
+        }
+    }
+}

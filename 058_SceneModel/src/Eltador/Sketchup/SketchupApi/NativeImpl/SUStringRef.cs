@@ -1,0 +1,39 @@
+using System;
+using System.Text;
+
+namespace Eltador.Sketchup.SketchupApi.NativeImpl
+{
+    /// <summary>
+    /// Value wrapper over a native string; must be created before use and released by its creator.
+    /// </summary>
+    public struct SUStringRef
+    {
+        public IntPtr Handle { get; set; }
+
+        public static SUStringRef Create()
+        {
+            NativeApi.Do.SUStringCreate(out var stringRef);
+            return stringRef;
+        }
+
+        public void Release()
+        {
+            NativeApi.Do.SUStringRelease(ref this);
+        }
+
+        public override string ToString()
+        {
+            // A zero handle yields a placeholder text instead of calling into native code.
+            if (Handle == IntPtr.Zero)
+            {
+                return "<null>";
+            }
+            
+            NativeApi.Do.SUStringGetUTF8Length(this, out var length);
+            // The buffer uses exactly the reported length, so every copied byte is decoded.
+            var array = new byte[length];
+            NativeApi.Do.SUStringGetUTF8(this, length, array, out length);
+            return Encoding.UTF8.GetString(array);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Eltador.Marshaling;
+
+namespace Eltador.Archicad.ArchicadApi;
+
+/// <summary>
+/// isPersp selects whether the persp or the axono block applies.
+/// </summary>
+[Serializable]
+public struct ProjectionInfoParams
+{
+    public Bool isPersp; // va_3DProjectionType
+    public Guid camGuid;
+    public Guid actCamSet;
+
+    public PerspectiveParams persp;
+    public AxonometricParams axono;
+}

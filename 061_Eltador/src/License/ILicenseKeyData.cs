@@ -1,0 +1,9 @@
+namespace Eltador.License {
+    public interface ILicenseKeyData {
+        /// <summary>
+        /// Get-only, so each implementation fixes its own key type.
+        /// </summary>
+        LicenseKeyType Type { get; }
+        string LicenseId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Eltador.License {
+    public enum LicenseFeatureSet {
+        /// <summary>
+        /// Undefined is 0 and stands apart from Empty, which is an explicit empty set.
+        /// </summary>
+        Undefined,
+        Empty,
+        Trial,
+        Full
+    }
+}

@@ -1,0 +1,13 @@
+namespace Eltador.License {
+    public enum LicenseType {
+        /// <summary>
+        /// Undefined is 0, the default value.
+        /// </summary>
+        Undefined,
+        Fixed,
+        Floating,
+        Trial,
+        Offline,
+        GracePeriod
+    }
+}
