@@ -55,5 +55,20 @@ public enum LogLevel
 	/// <summary>
 	/// Critical error that should always trigger message box alerts and be written to log file
 	/// </summary>
-	Critical
+	Critical,
+
+	/// <summary>
+	/// Same as <see cref="Information"/>, under the name the log4net mapping and the renderer logger use.
+	/// </summary>
+	Info = Information,
+
+	/// <summary>
+	/// Same as <see cref="Warning"/>, under the name the log4net mapping and the renderer logger use.
+	/// </summary>
+	Warn = Warning,
+
+	/// <summary>
+	/// Same as <see cref="Critical"/>, under the name the plug-in start-up error paths use.
+	/// </summary>
+	Fatal = Critical
 }
