@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Eltador.Core;
 
 namespace Eltador.FileFormats;
 

@@ -1,5 +1,4 @@
 using System.IO;
-using Eltador.Core;
 using Newtonsoft.Json;
 
 namespace Eltador.FileFormats;

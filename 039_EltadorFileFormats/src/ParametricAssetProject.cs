@@ -80,6 +80,7 @@ namespace Eltador.FileFormats
                 AssetPackageSerializer.Serialize(assetPackage, n => archive.CreateEntry(n).Open());
             }
 
+            ms.Seek(0, SeekOrigin.Begin);
             CompressedData newCompressedData = new CompressedData();
             newCompressedData.SetData(ms);
 

@@ -167,7 +167,7 @@ namespace Eltador.FileFormats.ExchangeableMaterials
         private static void BumpMapType_Sanitize(JObject jObject)
         {
             // assume data/parametrization expectations when the bump type is not explicitly defined
-            jObject[nameof(ExchangeableMaterial.BumpMapType)] = (int)ExchangeableBumpMapKind.NORMAL;
+            jObject[nameof(ExchangeableMaterial.BumpMapType)] = (int)ExchangeableBumpMapKind.NORMAL_MAP;
         }
         #endregion
 

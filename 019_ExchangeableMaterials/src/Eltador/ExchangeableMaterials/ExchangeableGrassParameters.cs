@@ -1,6 +1,6 @@
 using System;
 
-namespace Eltador.ExchangeableMaterials
+namespace Eltador.FileFormats.ExchangeableMaterials
 {
   [Serializable]
   public class ExchangeableGrassParameters

@@ -1,6 +1,6 @@
 using System;
 
-namespace Eltador.ExchangeableMaterials
+namespace Eltador.FileFormats.ExchangeableMaterials
 {
   [Serializable]
   public class ExchangeableMaterial
@@ -8,6 +8,8 @@ namespace Eltador.ExchangeableMaterials
     public ExchangeableMaterial() { }
 
     public String Name { get; set; }
+
+    public Int32 Version { get; set; }
 
     public ExchangeableMaterialType Type { get; set; }
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 
-namespace Eltador.ExchangeableMaterials
+namespace Eltador.FileFormats.ExchangeableMaterials
 {
   public static class ExchangeableMaterialPacker
   {
@@ -106,7 +106,7 @@ namespace Eltador.ExchangeableMaterials
       return textures;
     }
 
-    public static ( ExchangeableMaterial, Dictionary<String, Byte[]> ) UnpackMaterialPackage(Stream packageStream)
+    public static ExchangeableMaterialPackage UnpackMaterialPackage(Stream packageStream)
     {
       using (ZipArchive archive = new ZipArchive(packageStream))
       {
@@ -138,7 +138,7 @@ namespace Eltador.ExchangeableMaterials
           }
         }
 
-        return (material, files);
+        return new ExchangeableMaterialPackage(material, files);
       }
     }
 
