@@ -5,6 +5,7 @@ namespace Eltador.Core.Gui {
 	public enum ButtonRole {
 		Primary,
 		Secondary,
-		Tertiary
+		Tertiary,
+		Cancel
 	}
 }

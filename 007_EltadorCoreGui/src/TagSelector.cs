@@ -80,6 +80,8 @@ public class TagSelector : ItemsControl
         set => SetValue(AllTagsSourceProperty, value);
     }
 
+    public IEnumerable AllTags => (IEnumerable)GetValue(AllTagsProperty);
+
     /// <summary>
     /// AllTags is a copied list taken when the source is assigned. Later changes to the source
     /// collection are not reflected in it.

@@ -17,7 +17,7 @@ public static class TextBlockToolTip
     /// </summary>
     public static readonly DependencyProperty ShowWithTrimmedTextProperty =
         DependencyProperty.RegisterAttached(
-            nameof(ShowWithTrimmedText),
+            "ShowWithTrimmedText",
             typeof(bool),
             typeof(TextBlockToolTip),
             new PropertyMetadata(false, OnShowWithTrimmedTextChanged));
@@ -28,7 +28,7 @@ public static class TextBlockToolTip
     /// </summary>
     public static readonly DependencyProperty TrimmedTextDetectionThresholdProperty =
         DependencyProperty.RegisterAttached(
-            nameof(TrimmedTextDetectionThreshold),
+            "TrimmedTextDetectionThreshold",
             typeof(int),
             typeof(TextBlockToolTip),
             new PropertyMetadata(1));

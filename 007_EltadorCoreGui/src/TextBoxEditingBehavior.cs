@@ -20,12 +20,12 @@ public static class TextBoxEditingBehavior
         typeof(TextBoxEditingBehavior),
         new FrameworkPropertyMetadata(OnIsTransactionalChanged));
 
-    public static string GetIsTransactional(TextBoxBase obj)
+    public static bool GetIsTransactional(TextBoxBase obj)
     {
-        return (string)obj.GetValue(IsTransactionalProperty);
+        return (bool)obj.GetValue(IsTransactionalProperty);
     }
 
-    public static void SetIsTransactional(TextBoxBase obj, string value)
+    public static void SetIsTransactional(TextBoxBase obj, bool value)
     {
         obj.SetValue(IsTransactionalProperty, value);
     }

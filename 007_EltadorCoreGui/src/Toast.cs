@@ -42,7 +42,7 @@ public class Toast : IDisposable, INotifyPropertyChanged
     {
         _icon = new NotifyIcon
         {
-            Icon            = iconPath is null ? null : new Icon(iconPath, new Size(16,16)),
+            Icon            = iconPath is null ? null : new System.Drawing.Icon(iconPath, new Size(16,16)),
             BalloonTipTitle = title,
             BalloonTipText  = message
         };
