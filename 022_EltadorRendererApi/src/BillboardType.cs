@@ -27,6 +27,8 @@ namespace Eltador.RendererApi
         /// <summary>
         /// Billboard, visible from all angles but back
         /// </summary>
-        NO_UV_ATLAS = 0 // default mode, but is a placeholder value for lightobject structs if nothing is set in those
+        NO_UV_ATLAS = 0, // default mode, but is a placeholder value for lightobject structs if nothing is set in those
+
+        None = NO_BILLBOARD
     }
 }

@@ -118,6 +118,15 @@ namespace Eltador.RendererApi
             return new StringBuilder(managedStr);
         }
 
+        /// <summary>
+        /// Forgets the builder of this buffer and frees the buffer once the call is over.
+        /// </summary>
+        public void CleanUpNativeData(IntPtr pNativeData)
+        {
+            stringBuilders.TryRemove(pNativeData, out _);
+            Marshal.FreeHGlobal(pNativeData);
+        }
+
         public void CleanUpManagedData(object managedObj)
         {
         }

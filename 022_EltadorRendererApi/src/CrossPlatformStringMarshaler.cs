@@ -78,6 +78,14 @@ namespace Eltador.RendererApi
         }
 
         /// <summary>
+        /// Frees the buffer made by MarshalManagedToNative once the call is over.
+        /// </summary>
+        public void CleanUpNativeData(IntPtr pNativeData)
+        {
+            Marshal.FreeHGlobal(pNativeData);
+        }
+
+        /// <summary>
         /// Nothing to free on the managed side; native buffers are handled by the marshaling
         /// runtime through the other cleanup hook.
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using A;
+using static Eltador.RendererApi.EltadorAPI;
 using GlmSharp;
 
 namespace Eltador.RendererApi
@@ -39,14 +39,14 @@ namespace Eltador.RendererApi
 
 		public ulong FamilyClass;
 
-		public ModelGeometryParamsBillboardFlags BillboardFlags;
+		public BillboardType BillboardFlags;
 
 		/// <summary>
 		/// Every array handed to the engine is pinned and its handle recorded; the pointers in the
 		/// result stay valid only until the caller invokes marshalingDeallocations, which must
 		/// happen exactly once, since freeing a GCHandle twice throws.
 		/// </summary>
-		public static ModelGeometryParamsExtended Create(ModelGeometryExtended modelGeometry, out Action marshalingDeallocations)
+		public static ModelGeometryParamsExtended Allocate(ExtendedModelData modelGeometry, out Action marshalingDeallocations)
 		{
 			var deallocationList = new List<GCHandle>();
 			// The callback frees the handles present in the list when it runs, so it must not be
@@ -281,7 +281,7 @@ namespace Eltador.RendererApi
 		/// <param name="placeholderGeometry">geometry together with indices collectors</param>
 		/// <param name="marshalingDeallocations">release to free the marshaled memory (which is most probably unmanaged then)</param>
 		/// <returns></returns>
-		public static PlaceholderGeometryParams Create(PlaceholderGeometry placeholderGeometry, out Action marshalingDeallocations)
+		public static PlaceholderGeometryParams Allocate(DataModel.PlaceholderData placeholderGeometry, out Action marshalingDeallocations)
 		{
 			var deallocationList = new List<GCHandle>();
 			marshalingDeallocations = () =>

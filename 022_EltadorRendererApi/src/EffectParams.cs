@@ -3,9 +3,9 @@ using GlmSharp;
 
 namespace Eltador.RendererApi
 {
-    [TypeId(EffectType.COLOR)]
+    [VisualEffect(EntityVisualEffects.COLOR)]
     [Serializable]
-    public struct ColorEffect : IResultoEffect, ILinkedOutlineEffect
+    public struct ColorEffect : IVisualEffect, IOutlineVisualEffect
     {
         public vec4 Color
         { get; set; }
@@ -14,9 +14,9 @@ namespace Eltador.RendererApi
         { get; set; }
     }
 
-    [TypeId(EffectType.OUTLINE)]
+    [VisualEffect(EntityVisualEffects.OUTLINE)]
     [Serializable]
-    public struct OutlineEffect : IResultoEffect, ILinkedOutlineEffect
+    public struct OutlineEffect : IVisualEffect, IOutlineVisualEffect
     {
         public vec4 Color
         { get; set; }
@@ -25,9 +25,9 @@ namespace Eltador.RendererApi
         { get; set; }
     }
 
-    [TypeId(EffectType.DESATURATED)]
+    [VisualEffect(EntityVisualEffects.DESATURATED)]
     [Serializable]
-    public struct DesaturatedEffect : IResultoEffect
+    public struct DesaturatedEffect : IVisualEffect
     {
         public vec4 Color
         { get; set; }

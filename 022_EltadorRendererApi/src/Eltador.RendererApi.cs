@@ -498,7 +498,7 @@ public interface IEltadorWorldApi
     /// AddModelInstance uses int ids, but batch calls pair ModelEntityId with the instance params.
     /// </summary>
     EltadorResult AddModelInstance(int modelDataId, int modelInstanceId, in ModelInstanceParams modelInstanceParams);
-    EltadorResult AddModelInstances(IEnumerable<(ModelEntityId, ModelInstanceParams)> instances, out EltadorResult[] resultsPerInstance);
+    EltadorResult AddModelInstances(IEnumerable<(ModelEntityId ID, ModelInstanceParams Params)> instances, out EltadorResult[] resultsPerInstance);
     EltadorResult RemoveModelInstance(int modelDataId, int modelInstanceId);
     EltadorResult RemoveModelInstances(IEnumerable<ModelEntityId> instances, out EltadorResult[] resultsPerInstance);
 

@@ -5,7 +5,7 @@ using GlmSharp;
 
 namespace Eltador.RendererApi;
 
-public static class EltadorAPI
+public static partial class EltadorAPI
 {
     public const int NO_GROUP = -1;
 
@@ -184,7 +184,8 @@ public static class EltadorAPI
     {
         UNDEFINED = -1,
         DATE = 0, //!< Calculated from data parameters: day of the month, month of the year, day of the year, hour of the day, latitude, longitude.
-        VECTOR = 1 //!< Sun direction is directly set via sun vector.
+        VECTOR = 1, //!< Sun direction is directly set via sun vector.
+        Undefined = UNDEFINED, LOCATION = DATE, PlaceAndTime = DATE, EXPLICIT = VECTOR, Explicit = VECTOR
     }
     
     /// <summary>

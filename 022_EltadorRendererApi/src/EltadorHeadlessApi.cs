@@ -36,7 +36,7 @@ namespace Eltador.RendererApi
             // renders exactly the size the host buffer expects.
             EltadorResult resultSetResolution = _eltadorHandle.Api.Eltador_ExecuteConsoleCommand(_eltadorHandle.Instance,
                 $"r_captureResolution {outputLayeredHostMemory.imageSize.x} {outputLayeredHostMemory.imageSize.y}",
-                isDevCommand: false);
+                waitForExecution: false);
             _eltadorHandle.HandleResult(resultSetResolution, nameof(StartHostMemoryScreenshotCapturing));
             if (resultSetResolution != EltadorResult.SUCCESS)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Threading;
-using Eltador.Apie.Wrapper;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -101,7 +100,7 @@ namespace Eltador.RendererApi
                         // empty.
                         using (EltadorApiHandle apiHandle = new EltadorApiHandle(this, instance, _api))
                         {
-                            apiHandle.HandleResult(result, nameof(EltadorAPI.Eltador_Initialize_From_Plugin));
+                            apiHandle.HandleResult(result, nameof(IEltadorApiNative.Eltador_Initialize_From_Plugin));
                         }
 
                         return (result, instance);

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using GlmSharp;
 
 namespace Eltador.RendererApi
@@ -272,7 +272,7 @@ namespace Eltador.RendererApi
                     if (numInstances == 0)
                     {
                         assetDistributionTask.SetResult(
-                            new AssetDistributionResult(result, modelInstanceIds: null, transformation: null));
+                            new AssetDistributionResult(result, placeholderModelIds: null, placeholderTransformations: null));
                         return;
                     }
 
@@ -310,7 +310,7 @@ namespace Eltador.RendererApi
             if (result != EltadorResult.OK)
             {
                 subscriptionContext.Dispose();
-                return Task.FromResult(new AssetDistributionResult(result, modelInstanceIds: null, transformation: null));
+                return Task.FromResult(new AssetDistributionResult(result, placeholderModelIds: null, placeholderTransformations: null));
             }
 
             // The continuation releases the pinned delegate only after the result has been set,

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.RendererApi
 {

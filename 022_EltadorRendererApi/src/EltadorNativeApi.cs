@@ -10,7 +10,7 @@ namespace Eltador.RendererApi;
 /// which takes the API handle. Functions named with apiInstance take the first kind, and functions
 /// named with eltador or eltadorInstance take the second.
 /// </summary>
-public static class EltadorNativeApi
+public static partial class EltadorNativeApi
 {
     /// <summary>
     /// The runtime resolves this bare name through the platform loader, which adds the platform's
@@ -637,7 +637,7 @@ public static class EltadorNativeApi
     [DllImport(Lib)]
     public static extern EltadorResult Eltador_QueryGPUInformation(nint apiInstance,
                                                                    int numGpuInformation,
-                                                                   [Out] [In] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] GpuInformation[] gpuInfo,
+                                                                   [Out] [In] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] GpuInformation[] gpuInfo,
                                                                    out uint numGpusWritten,
                                                                    out uint selectedGpuIndex);
 
@@ -1151,7 +1151,7 @@ public static class EltadorNativeApi
     /// conversions. The only difference is that some in, ref and by-value parameters are adapted to
     /// the interface's signatures.
     /// </summary>
-    private class NativeApiInterface : IEltadorApiNative     
+    private partial class NativeApiInterface : IEltadorApiNative     
     {
         public EltadorResult Eltador_ActivateHoverEffect(nint eltadorInstance, uint modelId, uint instanceId)     
         {

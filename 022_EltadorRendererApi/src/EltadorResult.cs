@@ -35,6 +35,7 @@ public enum EltadorResult
     INTERNAL_TIMEOUT,       ///< An internal timeout occurred
     GROUP_EMPTY,            ///< A group ID was supplied which refers to an empty group
     GROUP_INVALID,          ///< A group ID was supplied which refers to an invalid object
+    SUCCESS = OK,           ///< Same as OK
 }
 
 }

@@ -1,7 +1,7 @@
 namespace Eltador.RendererApi
 {
     using System;
-    using EltadorAPI;
+    using static EltadorAPI;
 
     /// <summary>
     /// Wraps the native selection mode, hover and selection highlighting, and the selection and

@@ -3,7 +3,7 @@ namespace Eltador.RendererApi
     using System;
     using System.Globalization;
     using System.Linq;
-    using EltadorAPI;
+    using static EltadorAPI;
 
     internal class EltadorSunAndLocationApi : IEltadorSunAndLocationApi
     {

@@ -1,8 +1,4 @@
 using System;
-using Eltador.RendererApi.Adapter;
-using Eltador.RendererApi.EltadorInstances;
-using Eltador.RendererApi.Interface;
-using Eltador.RendererApi.Utilities;
 using static Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.RendererApi
@@ -93,9 +89,9 @@ namespace Eltador.RendererApi
 
         public EltadorResult GetKeyframeAt(int index, out Keyframe keyframe)
         {
-            // The out value starts as Keyframe.Default so it is assigned on every path before the
+            // The out value starts as Keyframe.INVALID so it is assigned on every path before the
             // native call overwrites it.
-            keyframe = Keyframe.Default;
+            keyframe = Keyframe.INVALID;
             var result = _eltadorHandle.Api.Eltador_GetKeyframeParameters(_eltadorHandle.Instance, index, out keyframe);
             _eltadorHandle.HandleResult(result, nameof(GetKeyframeAt));
             return result;

@@ -1,8 +1,5 @@
 using System;
 using System.Text;
-using Eltador.RendererApi.Adapter;
-using Eltador.RendererApi.EltadorInstances;
-using Eltador.RendererApi.Interface;
 
 namespace Eltador.RendererApi
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eltador.RendererApi.Adapter;
 using Eltador.RendererApi.DataModel;
-using Eltador.RendererApi.EltadorInstances;
-using Eltador.RendererApi.Interface;
-using Eltador.RendererApi.Utilities;
 using static Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.RendererApi

@@ -8,6 +8,7 @@ namespace Eltador.RendererApi
         NONE,
         COLOR,
         DESATURATED,
-        OUTLINE
+        OUTLINE,
+        ICON_COLOR
     }
 }

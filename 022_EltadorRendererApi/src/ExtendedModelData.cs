@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Eltador.RendererApi.DataModel;
 using GlmSharp;
-using static Eltador.RendererApi.Native.NativeHelpers;
 
 namespace Eltador.RendererApi
 {

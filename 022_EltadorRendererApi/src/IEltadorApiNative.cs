@@ -5,7 +5,7 @@ using GlmSharp;
 
 namespace Eltador.RendererApi
 {
-    public interface IEltadorApiNative
+    public partial interface IEltadorApiNative
     {
         /// <summary>
         /// Copies the last error text for this instance into message. Size message to hold at least
@@ -70,7 +70,7 @@ namespace Eltador.RendererApi
             [MarshalAs(UnmanagedType.LPWStr)] string workingDirectory,
             out IntPtr eltadorInstance, [Optional, DefaultParameterValue(null)] EltadorAPI.EltadorCallbackProc onClose,
             [Optional, DefaultParameterValue(null)] EltadorAPI.EltadorCallbackProcRendererError onRendererError,
-            bool standalone = false, bool enableRpc = false, WindowMode windowMode = WindowMode.WRAPPED, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr), Optional, DefaultParameterValue(null)] string[] preInitCommands, int numOfPreInitCommands = 0
+            bool standalone = false, bool enableRpc = false, WindowMode windowMode = WindowMode.WRAPPED, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr)] string[] preInitCommands = null, int numOfPreInitCommands = 0
         );
 
         /// <summary>

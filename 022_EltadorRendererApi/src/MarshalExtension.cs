@@ -181,6 +181,22 @@ namespace Eltador.RendererApi
             return pinningDelegate;
         }
 
+        public static EltadorAPI.EltadorCallbackMouseWheelDelta? MakePinnedDelegate(
+          this EltadorAPI.EltadorCallbackMouseWheelDelta? @delegate, out GCHandle handle)
+        {
+            if (@delegate == null)
+            {
+                throw new ArgumentException();
+            }
+
+            handle = new GCHandle();
+            EltadorAPI.EltadorCallbackMouseWheelDelta pinningDelegate =
+                (wheelDelta, userData) => { @delegate.Invoke(wheelDelta, userData); };
+
+            handle = GCHandle.Alloc(pinningDelegate);
+            return pinningDelegate;
+        }
+
         public static EltadorAPI.EltadorCallbackContextMenuOpen? MakePinnedDelegate(
           this EltadorAPI.EltadorCallbackContextMenuOpen? @delegate, out GCHandle handle)
         {

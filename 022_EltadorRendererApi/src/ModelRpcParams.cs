@@ -25,7 +25,7 @@ namespace Eltador.RendererApi
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
         public float[]   BbSize;
         public float     HeightInFeet;
-        public PlacementFlags PlacementFlags;
+        public RpcPlacementFlags PlacementFlags;
         public UInt64    FamilyClass;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = c_pcc_limitReplacedContentFilenameBufferSize)]
         public byte[]    ReplacedContentFilename;
@@ -36,16 +36,16 @@ namespace Eltador.RendererApi
         /// Converts managed arguments into the fixed-size layout that native code expects. The
         /// strings are serialized into buffers of the constant sizes above.
         /// </summary>
-        public static ModelRpcParams CopyToBlittable(ModelRpcArgs args_managed)
+        public static ModelRpcParams FromRpcData(DataModel.RpcData args_managed)
         {
            var res = new ModelRpcParams();
            res.BbSize                   = args_managed.BbSize.ToArray();
            res.HeightInFeet             = args_managed.HeightInFeet;
-           res.PlacementFlags           = args_managed.AllowBillboards ? PlacementFlags.ALLOW_BILLBOARDS : PlacementFlags.NO_FLAGS;
+           res.PlacementFlags           = args_managed.FitAabb ? RpcPlacementFlags.FIT_AABB : 0;
            // The filename is UTF-16 (Encoding.Unicode), but the guid below is ASCII, so the native
            // reader must use a matching encoding for each.
-           res.ReplacedContentFilename  = E_javio.SerializeString(args_managed.ReplacedContentFilename, Encoding.Unicode, c_pcc_limitReplacedContentFilenameBufferSize);
-           res.RpcGuid                  = E_javio.SerializeString(args_managed.RpcGuid, Encoding.ASCII, c_pcc_limitRpcGuidSize);
+           res.ReplacedContentFilename  = MarshalExtensions.Marshal(args_managed.ReplacedContentFilename, Encoding.Unicode, c_pcc_limitReplacedContentFilenameBufferSize);
+           res.RpcGuid                  = MarshalExtensions.Marshal(args_managed.Guid, Encoding.ASCII, c_pcc_limitRpcGuidSize);
            res.FamilyClass              = (UInt64) args_managed.FamilyClass;
            return res;
         }
@@ -69,7 +69,7 @@ namespace Eltador.RendererApi
         public IntPtr   DecalParamsBuffer;
         public UInt64   DecalParamsBufferSize;
         public UInt64   FamilyClass; // FamilyClass.Type
-        public BillboardSides BillboardFlags;
+        public BillboardType BillboardFlags;
 
         /// <summary>
         /// Pins a copy of each buffer so native code can read it through a raw pointer. The caller
@@ -77,7 +77,7 @@ namespace Eltador.RendererApi
         /// pinned and the GC cannot move or collect them. Buffer sizes are element counts, not byte
         /// counts.
         /// </summary>
-        public static ModelGeometryParams CopyToBlittable(ModelGeometryArgs args_managed, out Action free_resources_f)
+        public static ModelGeometryParams Allocate(DataModel.ModelData args_managed, out Action free_resources_f)
         {
             var res = new ModelGeometryParams();
             var pinned_obj_by_buffer = new List<GCHandle>();
@@ -155,7 +155,7 @@ namespace Eltador.RendererApi
             if (args_managed.Decals != null)
             {   res.DecalParamsBufferSize           = (UInt64) args_managed.Decals.Count;
                 // Each decal is converted to its blittable form before pinning.
-                var dh                              = GCHandle.Alloc(args_managed.Decals.Select(_p => DecalDataParams.CopyToBlittable(_p)).ToArray(), GCHandleType.Pinned);
+                var dh                              = GCHandle.Alloc(args_managed.Decals.Select(_p => DecalDataParams.FromDecal(_p)).ToArray(), GCHandleType.Pinned);
                 res.DecalParamsBuffer               = dh.AddrOfPinnedObject();
                 pinned_obj_by_buffer.Add(dh);
             }

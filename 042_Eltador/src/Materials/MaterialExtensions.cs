@@ -4,7 +4,7 @@ using GlmSharp;
 
 namespace Eltador.Materials;
 
-public static class MaterialExtensions
+public static partial class MaterialExtensions
 {
     /// <summary>
     /// Each material kind is rebuilt by its own overload so every property is copied; an unlisted

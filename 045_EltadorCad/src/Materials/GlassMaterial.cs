@@ -1,4 +1,3 @@
-using Eltador.Cad.Materials.PropertyTypes;
 
 namespace Eltador.Cad.Materials;
 

@@ -1,4 +1,4 @@
-using ILiveViewport = Eltador.Cad.Live.ILiveViewport;
+using ILiveViewport = Eltador.Cad.RenderingSync.ILiveViewport;
 
 namespace Eltador.Cad.RenderingSync
 {

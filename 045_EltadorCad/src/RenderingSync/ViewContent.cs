@@ -1,9 +1,7 @@
 using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Sounds;
 using Eltador.Cad.Views;
-using ILiveDocument = Eltador.Cad.Live.ILiveDocument;
-using ILiveViewport = Eltador.Cad.Live.ILiveViewport;
-using IMaterialManager = Eltador.Cad.Materials.IMaterialManager;
+using ILiveViewport = Eltador.Cad.RenderingSync.ILiveViewport;
 
 namespace Eltador.Cad.RenderingSync
 {

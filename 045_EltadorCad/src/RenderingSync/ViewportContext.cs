@@ -1,7 +1,7 @@
 #nullable disable
 using Eltador.Cad.Documents;
 using Eltador.Cad.Views;
-using ILiveViewport = Eltador.Cad.Live.ILiveViewport;
+using ILiveViewport = Eltador.Cad.RenderingSync.ILiveViewport;
 
 namespace Eltador.Cad.RenderingSync
 {

@@ -1,6 +1,6 @@
 using Eltador.Cad.Documents;
 using Eltador.Cad.Views;
-using ILiveViewport = Eltador.Cad.Live.ILiveViewport;
+using ILiveViewport = Eltador.Cad.RenderingSync.ILiveViewport;
 
 namespace Eltador.Cad.RenderingSync
 {

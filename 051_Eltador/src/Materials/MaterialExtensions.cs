@@ -2,6 +2,7 @@ using System;
 using GlmSharp;
 using Eltador.RendererApi;
 using Eltador.Cad.Materials;
+using MaterialType = Eltador.Cad.Materials.MaterialType;
 
 namespace Eltador.Materials
 {
@@ -9,7 +10,7 @@ namespace Eltador.Materials
     /// Conversions between renderer material parameters and colour vectors, and between the
     /// plugin's and the design tool's material kinds.
     /// </summary>
-    public static class MaterialExtensions
+    public static partial class MaterialExtensions
     {
         /// <summary>
         /// Components are copied in R, G, B order into x, y, z unchanged; no clamping or scaling is
@@ -44,19 +45,19 @@ namespace Eltador.Materials
             switch (type)
             {
                 case EltadorMaterialType.DEFAULT:
-                    return MaterialType.DEFAULT;
+                    return MaterialType.Default;
                 case EltadorMaterialType.GRASS:
-                    return MaterialType.GRASS;
+                    return MaterialType.Grass;
                 case EltadorMaterialType.WATER:
-                    return MaterialType.WATER;
+                    return MaterialType.Water;
                 case EltadorMaterialType.FOLIAGE:
-                    return MaterialType.FOLIAGE;
+                    return MaterialType.Foliage;
                 case EltadorMaterialType.CLEARCOAT:
-                    return MaterialType.CLEARCOAT;
+                    return MaterialType.Clearcoat;
                 case EltadorMaterialType.CARPET:
-                    return MaterialType.CARPET;
+                    return MaterialType.Carpet;
                 case EltadorMaterialType.SELF_ILLUMINATED:
-                    return MaterialType.SELF_ILLUMINATED;
+                    return MaterialType.SelfIlluminated;
                 default:
                     // Any value outside the seven named kinds, such as an integer cast to the
                     // enum, throws instead of falling back to DEFAULT, so unknown kinds never pass
@@ -72,19 +73,19 @@ namespace Eltador.Materials
         {
             switch (type)
             {
-                case MaterialType.DEFAULT:
+                case MaterialType.Default:
                     return EltadorMaterialType.DEFAULT;
-                case MaterialType.GRASS:
+                case MaterialType.Grass:
                     return EltadorMaterialType.GRASS;
-                case MaterialType.WATER:
+                case MaterialType.Water:
                     return EltadorMaterialType.WATER;
-                case MaterialType.FOLIAGE:
+                case MaterialType.Foliage:
                     return EltadorMaterialType.FOLIAGE;
-                case MaterialType.CLEARCOAT:
+                case MaterialType.Clearcoat:
                     return EltadorMaterialType.CLEARCOAT;
-                case MaterialType.CARPET:
+                case MaterialType.Carpet:
                     return EltadorMaterialType.CARPET;
-                case MaterialType.SELF_ILLUMINATED:
+                case MaterialType.SelfIlluminated:
                     return EltadorMaterialType.SELF_ILLUMINATED;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);

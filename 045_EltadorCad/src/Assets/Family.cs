@@ -1,0 +1,13 @@
+using Eltador.Cad.Documents;
+
+namespace Eltador.Cad.Assets
+{
+    /// <summary>
+    /// A family of a document, identified by its name.
+    /// </summary>
+    public sealed record Family
+    {
+        public required ICadDocument Document { get; init; }
+        public required string Name { get; init; }
+    }
+}

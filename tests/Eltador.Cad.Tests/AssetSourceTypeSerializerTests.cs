@@ -1,0 +1,20 @@
+using Eltador.Assets;
+using Eltador.Cad.Assets;
+using Xunit;
+
+namespace Eltador.Cad.Tests;
+
+public class AssetSourceTypeSerializerTests
+{
+    [Fact]
+    public void FormatAndTryParse_RoundTrip_AndParsingIsCaseSensitive()
+    {
+        foreach (var type in Enum.GetValues<AssetSourceType>())
+        {
+            Assert.True(AssetSourceTypeSerializer.TryParse(AssetSourceTypeSerializer.Format(type), out var parsed));
+            Assert.Equal(type, parsed);
+        }
+
+        Assert.False(AssetSourceTypeSerializer.TryParse("remote", out _));
+    }
+}
