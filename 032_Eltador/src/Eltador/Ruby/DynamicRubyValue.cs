@@ -37,7 +37,7 @@ namespace Eltador.Ruby
             var methodName = FormatName(binder.Name);
             // Checked first so that an unknown method falls back to the base binder, which reports
             // a normal runtime binder error instead of a script exception.
-            var responds = (bool)api.rb_funcallv(_value.Value, "respond_to?", methodName);
+            var responds = (bool)api.rb_funcallv(_value.Value, "respond_to?", (RubyValue)methodName);
             if (responds)
             {
                 var newArgs = Array.ConvertAll(args, ConvertToRubyValue);
@@ -73,11 +73,11 @@ namespace Eltador.Ruby
             if (obj is RubyValue value) return value;
             if (obj is DynamicRubyValue dynvalue) return dynvalue._value.Value;
             if (obj is IRubyInstance instance) return instance.Value;
-            if (obj is bool b) return b;
-            if (obj is int i) return i;
-            if (obj is string s) return s;
-            if (obj is double d) return d;
-            if (obj is float f) return f;
+            if (obj is bool b) return (RubyValue)b;
+            if (obj is int i) return (RubyValue)i;
+            if (obj is string s) return (RubyValue)s;
+            if (obj is double d) return (RubyValue)d;
+            if (obj is float f) return (RubyValue)f;
             if (obj is Array arr)
             {
                 var length = arr.Length;
@@ -107,7 +107,7 @@ namespace Eltador.Ruby
             // method.
             if (char.IsUpper(methodName, 0))
             {
-                if ((bool) api.rb_funcallv(_value.Value, (RubyId) "const_defined?", methodName))
+                if ((bool) api.rb_funcallv(_value.Value, (RubyId) "const_defined?", (RubyValue)methodName))
                 {
                     result = new DynamicRubyValue(api.rb_const_get(_value.Value, methodName));
                     return true;
@@ -116,7 +116,7 @@ namespace Eltador.Ruby
             else
             {
                 // Otherwise try a 0-ary global or instance method
-                var responds = (bool)api.rb_funcallv(_value.Value, (RubyId)"respond_to?", methodName);
+                var responds = (bool)api.rb_funcallv(_value.Value, (RubyId)"respond_to?", (RubyValue)methodName);
                 if (responds)
                 {
                     result = new DynamicRubyValue(api.rb_funcallv(_value.Value, methodName));
@@ -133,7 +133,7 @@ namespace Eltador.Ruby
 
             var methodName = FormatName(binder.Name);
             // Property assignment maps to the script setter, so X = v calls "X=".
-            var responds = (bool)api.rb_funcallv(_value.Value, (RubyId)"respond_to?", methodName + "=");
+            var responds = (bool)api.rb_funcallv(_value.Value, (RubyId)"respond_to?", (RubyValue)(methodName + "="));
             if (responds)
             {
                 api.rb_funcallv(_value.Value, (RubyId)(methodName + "="), ConvertToRubyValue(value));

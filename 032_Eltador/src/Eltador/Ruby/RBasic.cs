@@ -16,6 +16,6 @@ namespace Eltador.Ruby
         /// </summary>
         public RubyValue.Flags Flags => (RubyValue.Flags)Marshal.ReadInt64(Value);
         public RubyValue Klass => new RubyValue(Marshal.ReadInt64(Value, 8));
-        public RubyValue.ValueType BuiltinType => (RubyValue.ValueType)((int)Flags & RubyValue.RUBY_T_MASK);
+        public RubyValue.ValueType BuiltinType => (RubyValue.ValueType)((int)Flags & (int)RubyValue.Flags.TYPE_MASK);
     }
 }

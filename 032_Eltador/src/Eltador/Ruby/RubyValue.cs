@@ -513,9 +513,8 @@ namespace Eltador.Ruby
             if (value == Nil) { return null; }
             if (value == False) { return false; }
 
-            // The header is copied out of native memory here, whereas ToString wraps the pointer
-            // with an RBasic.
-            var p = Marshal.PtrToStructure<RBasic>(value.IntPtr);
+            // The header is read through an RBasic over the pointer, as in ToString.
+            var p = new RBasic(value.IntPtr);
             switch (p.BuiltinType)
             {
                 case ValueType.STRING:
