@@ -1,5 +1,3 @@
-using Eltador.FileFormats.GlTF;
-using Eltador.FileFormats.GlTF.JsonConverter;
 using glTFLoader.Schema;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -20,7 +20,7 @@ namespace Eltador.SiteContext
         public dvec2 Center => new dvec2((Left + Right) / 2.0, (Top + Bottom) / 2.0);
         public BoundingBox(GeocodingPoint areaCenter, dvec2 areaSize, double degreesRotation)
         {
-            var coordinate = new dvec2(areaCenter.Longitude, areaCenter.Latitude);
+            var coordinate = (dvec2)areaCenter;
 
             // Half of each size in metres is projected from the centre. For example, a 200 x 100 m
             // area reaches 100 m east and west and 50 m north and south.

@@ -186,6 +186,24 @@ namespace Eltador.Remote
         /// </summary>
         private enum SimpleDataTypes : byte { Null, Other, String }
 
+        /// <summary>
+        /// Handed to the object-reference surrogate as StreamingContext.Context while an exception
+        /// is written: the context that gives ids, and what keeps a referenced object alive.
+        /// </summary>
+        public class SerializationContext
+        {
+            public IRemoteContext Context { get; init; }
+            public Action<object> KeepAlive { get; init; }
+        }
+
+        /// <summary>
+        /// Handed to the object-reference surrogate while an exception is read back.
+        /// </summary>
+        public class DeserializationContext
+        {
+            public IRemoteContext Context { get; init; }
+        }
+
         public delegate Task<TException> Deserializer<TException>(
             RemoteBinaryReader reader, string? exceptionMessage, Exception? innerException)
             where TException : Exception;

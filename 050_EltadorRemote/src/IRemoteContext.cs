@@ -21,7 +21,7 @@ public interface IRemoteContext
     Task<T[]> GetArrayAsync<T>(ObjectId objectId)
         where T : struct;
 
-    (T[], Task) GetArrayInBackground<T>(ObjectId objectId, int length)
+    (T[] Array, Task CompletionTask) GetArrayInBackground<T>(ObjectId objectId, int length)
         where T : struct;
 
     AllocationHandle AddRefLocalObject<T>(ObjectId objectId, out T? obj)

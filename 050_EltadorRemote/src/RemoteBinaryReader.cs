@@ -15,8 +15,8 @@ namespace Eltador.Remote
 
         public IRemoteContext Context { get; }
 
-        public RemoteBinaryReader(IRemoteContext context, Stream input, bool leaveOpen)
-            : base(input, Encoding.UTF8, leaveOpen)
+        public RemoteBinaryReader(IRemoteContext context, Stream input, bool suppressDisposal)
+            : base(input, Encoding.UTF8, suppressDisposal)
         {
             Context = context;
         }

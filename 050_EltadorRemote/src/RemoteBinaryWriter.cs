@@ -15,8 +15,8 @@ namespace Eltador.Remote
         public Action<object> KeepAlive { get; }
 
         public RemoteBinaryWriter(
-            IRemoteContext context, Action<object> keepAlive, Stream output, bool leaveOpen)
-            : base(output, Encoding.UTF8, leaveOpen)
+            IRemoteContext context, Action<object> keepAlive, Stream output, bool suppressDisposal)
+            : base(output, Encoding.UTF8, suppressDisposal)
         {
             Context = context;
             KeepAlive = keepAlive;

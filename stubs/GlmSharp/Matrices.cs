@@ -78,6 +78,10 @@ namespace GlmSharp
         {
             m00 = c0.x; m01 = c0.y; m02 = c0.z; m10 = c1.x; m11 = c1.y; m12 = c1.z; m20 = c2.x; m21 = c2.y; m22 = c2.z;
         }
+        public mat3(vec2 c0, vec2 c1)
+        {
+            m00 = c0.x; m01 = c0.y; m02 = 0; m10 = c1.x; m11 = c1.y; m12 = 0; m20 = 0; m21 = 0; m22 = 1;
+        }
         public mat3(mat2 m)
         {
             m00 = m.m00; m01 = m.m01; m02 = 0; m10 = m.m10; m11 = m.m11; m12 = 0; m20 = 0; m21 = 0; m22 = 1;
@@ -121,6 +125,7 @@ namespace GlmSharp
         public static vec3 operator *(mat3 m, vec3 v) => new vec3(m.m00 * v.x + m.m10 * v.y + m.m20 * v.z, m.m01 * v.x + m.m11 * v.y + m.m21 * v.z, m.m02 * v.x + m.m12 * v.y + m.m22 * v.z);
         public static mat3 operator *(mat3 a, mat3 b) => new mat3(a.m00 * b.m00 + a.m10 * b.m01 + a.m20 * b.m02, a.m01 * b.m00 + a.m11 * b.m01 + a.m21 * b.m02, a.m02 * b.m00 + a.m12 * b.m01 + a.m22 * b.m02, a.m00 * b.m10 + a.m10 * b.m11 + a.m20 * b.m12, a.m01 * b.m10 + a.m11 * b.m11 + a.m21 * b.m12, a.m02 * b.m10 + a.m12 * b.m11 + a.m22 * b.m12, a.m00 * b.m20 + a.m10 * b.m21 + a.m20 * b.m22, a.m01 * b.m20 + a.m11 * b.m21 + a.m21 * b.m22, a.m02 * b.m20 + a.m12 * b.m21 + a.m22 * b.m22);
         public static mat3 operator *(mat3 m, float s) => new mat3(m.m00 * s, m.m01 * s, m.m02 * s, m.m10 * s, m.m11 * s, m.m12 * s, m.m20 * s, m.m21 * s, m.m22 * s);
+        public static mat3 operator *(float s, mat3 m) => m * s;
         public static mat3 operator +(mat3 a, mat3 b) => new mat3(a.m00 + b.m00, a.m01 + b.m01, a.m02 + b.m02, a.m10 + b.m10, a.m11 + b.m11, a.m12 + b.m12, a.m20 + b.m20, a.m21 + b.m21, a.m22 + b.m22);
         public static mat3 operator -(mat3 a, mat3 b) => new mat3(a.m00 - b.m00, a.m01 - b.m01, a.m02 - b.m02, a.m10 - b.m10, a.m11 - b.m11, a.m12 - b.m12, a.m20 - b.m20, a.m21 - b.m21, a.m22 - b.m22);
         public static bool operator ==(mat3 l, mat3 r) => l.Equals(r);
@@ -376,6 +381,10 @@ namespace GlmSharp
         public dmat4(dvec4 c0, dvec4 c1, dvec4 c2, dvec4 c3)
         {
             m00 = c0.x; m01 = c0.y; m02 = c0.z; m03 = c0.w; m10 = c1.x; m11 = c1.y; m12 = c1.z; m13 = c1.w; m20 = c2.x; m21 = c2.y; m22 = c2.z; m23 = c2.w; m30 = c3.x; m31 = c3.y; m32 = c3.z; m33 = c3.w;
+        }
+        public dmat4(dvec3 c0, dvec3 c1, dvec3 c2, dvec3 c3)
+        {
+            m00 = c0.x; m01 = c0.y; m02 = c0.z; m03 = 0; m10 = c1.x; m11 = c1.y; m12 = c1.z; m13 = 0; m20 = c2.x; m21 = c2.y; m22 = c2.z; m23 = 0; m30 = c3.x; m31 = c3.y; m32 = c3.z; m33 = 1;
         }
         public dmat4(dmat3 m)
         {

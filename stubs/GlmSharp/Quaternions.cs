@@ -143,6 +143,7 @@ namespace GlmSharp
             }
         }
         public dquat(dmat4 m) : this(new dmat3(m)) { }
+        public static dquat FromMat3(dmat3 m) => new dquat(m);
         public static dquat Identity => new dquat(0, 0, 0, 1);
         public static dquat Zero => default;
         public static dquat FromAxisAngle(double angle, dvec3 v)

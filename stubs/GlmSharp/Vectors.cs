@@ -294,6 +294,7 @@ namespace GlmSharp
         public static dvec2 operator /(dvec2 l, dvec2 r) => new dvec2(l.x / r.x, l.y / r.y);
         public static dvec2 operator /(dvec2 l, double r) => new dvec2(l.x / r, l.y / r);
         public static dvec2 operator /(double l, dvec2 r) => new dvec2(l / r.x, l / r.y);
+        public static dvec2 operator %(dvec2 l, double r) => new dvec2(l.x % r, l.y % r);
         public static dvec2 operator -(dvec2 v) => new dvec2(-v.x, -v.y);
         public static bool operator ==(dvec2 l, dvec2 r) => l.Equals(r);
         public static bool operator !=(dvec2 l, dvec2 r) => !l.Equals(r);

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 
 namespace Eltador.SiteContext.DataTypes;
@@ -17,7 +17,7 @@ public class BuildingPart
     /// </summary>
     [JsonProperty("silhouette")]
     [JsonConverter(typeof(GeometryConverter))]
-    public IGeometry Silhouette { get; init; }
+    public Geometry Silhouette { get; init; }
 
     /// <summary>
     /// Gets wall minimum height value.

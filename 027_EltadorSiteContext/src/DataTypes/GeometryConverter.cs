@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using Newtonsoft.Json;
 
@@ -7,17 +7,17 @@ namespace Eltador.SiteContext.DataTypes;
 /// <summary>
 /// Json converter for reading/writing NetTopologySuite geometry from/to string.
 /// </summary>
-public class GeometryConverter : JsonConverter<IGeometry>
+public class GeometryConverter : JsonConverter<Geometry>
 {
     /// <inheritdoc/>
-    public override IGeometry ReadJson(JsonReader reader, Type objectType, IGeometry existingValue, bool hasExistingValue, JsonSerializer serializer)
+    public override Geometry ReadJson(JsonReader reader, Type objectType, Geometry existingValue, bool hasExistingValue, JsonSerializer serializer)
     {
         // Expects the value as a WKT string token.
         return new WKTReader().Read((string)reader.Value);
     }
 
     /// <inheritdoc/>
-    public override void WriteJson(JsonWriter writer, IGeometry value, JsonSerializer serializer)
+    public override void WriteJson(JsonWriter writer, Geometry value, JsonSerializer serializer)
     {
         // Writes three ordinates, so Z values survive the round trip.
         var writer2D = new WKTWriter(3);

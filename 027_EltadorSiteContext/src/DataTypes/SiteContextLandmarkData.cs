@@ -1,4 +1,3 @@
-using Eltador.Core.Content.Data;
 
 namespace Eltador.SiteContext.DataTypes;
 

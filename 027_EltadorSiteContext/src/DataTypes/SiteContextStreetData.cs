@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using System;

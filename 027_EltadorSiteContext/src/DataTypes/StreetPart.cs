@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using Newtonsoft.Json;
 using System;
 
@@ -20,7 +20,7 @@ namespace Eltador.SiteContext.DataTypes
         /// </summary>
         [JsonProperty("geometry")]
         [JsonConverter(typeof(GeometryConverter))]
-        public required IGeometry Geometry { get; init; }
+        public required Geometry Geometry { get; init; }
 
         [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
         public SurfaceType SurfaceType { get; init; }

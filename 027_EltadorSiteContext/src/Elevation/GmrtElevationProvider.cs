@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Eltador.Core.Logging;
 using Eltador.Network;
 using GlmSharp;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,4 @@
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 namespace Eltador.SiteContext.OpenStreetMap
 {
@@ -9,7 +9,7 @@ namespace Eltador.SiteContext.OpenStreetMap
         /// Firstly itersection is computer and then area percentage of other compared to math of intersection is computed.
         /// This function also tests for if geometry contains other in a traditional way.
         /// </summary>
-        public static bool NearlyContains(this IGeometry geometry, IGeometry other, double minimumAreaOverlapFactor = 0.99)
+        public static bool NearlyContains(this Geometry geometry, Geometry other, double minimumAreaOverlapFactor = 0.99)
         {
             // The cheap disjoint test and the exact containment test run first, so the
             // intersection is computed only for partial overlaps.

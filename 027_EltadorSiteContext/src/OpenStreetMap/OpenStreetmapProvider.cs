@@ -3,15 +3,10 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Net.Http.Json;
-using Eltador.Core.Job;
-using Eltador.SiteContext.Authoring.DataTypes.AgolModels;
 using Eltador.SiteContext.DataTypes;
 using Eltador.SiteContext.Elevation;
 using Eltador.SiteContext.Extensions;
-using Eltador.SiteContext.Geometry;
 using Eltador.SiteContext.OpenStreetMap;
-using Eltador.SiteContext.Pseudo3dGenerator.Geometry;
-using GeoAPI.Geometries;
 using GlmSharp;
 using NetTopologySuite;
 using NetTopologySuite.Geometries;
@@ -19,11 +14,6 @@ using Newtonsoft.Json.Linq;
 using OsmSharp;
 using OsmSharp.Streams;
 using SkiaSharp;
-using Established.Logging.Abstractions;
-using Eltador.SiteContext.Authoring.Publishing.Services;
-using Eltador.SiteContext.Authoring.Utilities.Exceptions;
-using Eltador.SiteContext.Exceptions;
-using Eltador.SiteContext.Pseudo3dGenerator;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
 using System.Collections;
@@ -35,7 +25,7 @@ public class OpenStreetmapProvider
 {
     // Properties
     private bool ShouldImport(GeometrySelections geometrySelection) => _mapImportConfiguration.GeometrySelection.HasFlag(geometrySelection);
-    private readonly ConcurrentDictionary<Way, IGeometry> _streetGeometry = new();
+    private readonly ConcurrentDictionary<Way, Geometry> _streetGeometry = new();
 
     private const double LandmarkHeight = 2.5;
     private const double BuildingPartMinimumArea = 0.8;
@@ -49,7 +39,7 @@ public class OpenStreetmapProvider
     private bool _started;
 
     private OsmGeo[] _source;
-    private IGeometry _importBounds;
+    private Geometry _importBounds;
     private IReadOnlyCollection<Way> _ways;
     private IReadOnlyCollection<Relation> _relations;
     private IReadOnlyDictionary<long, dvec3> _nodePositionMap;
@@ -228,7 +218,7 @@ public class OpenStreetmapProvider
         buildings = buildings.Where(b => !buildingPartsOfBuildingsThatAreBuildings.Contains(b)).ToArray();
 
         SiteContextPseudo3dData[] buildingData = buildings.AsParallel()
-                                                          .Select(building =>
+                                                          .Select<OsmGeo, SiteContextPseudo3dData>(building =>
                                                           {
                                                               List<BuildingPart> resultingBuildingParts = [];
 
@@ -238,7 +228,7 @@ public class OpenStreetmapProvider
                                                                       AddGeometry(geo);
 
                                                                   // Fix for lost outer geometry
-                                                                  IGeometry outerPoly = building.GetPolygon(_nodePositionMap, _wayMap);
+                                                                  Geometry outerPoly = building.GetPolygon(_nodePositionMap, _wayMap);
                                                                   // This check applies only when no inner geometry is
                                                                   // itself a building. If the parts cover less than
                                                                   // BuildingPartMinimumArea (80%) of the outline, they
@@ -309,7 +299,7 @@ public class OpenStreetmapProvider
                                                                   return data;
                                                               }
 
-                                                              void AddGeometry(OsmGeo geo, IGeometry polygon = null)
+                                                              void AddGeometry(OsmGeo geo, Geometry polygon = null)
                                                               {
                                                                   polygon ??= geo.GetPolygon(_nodePositionMap, _wayMap);
 
@@ -463,7 +453,7 @@ public class OpenStreetmapProvider
         return streetData;
     }
 
-    private IGeometry GetStreetPolygon(Way street)
+    private Geometry GetStreetPolygon(Way street)
     {
         return _streetGeometry.GetOrAdd(street, s => s.GetPolygon(_nodePositionMap));
     }
@@ -512,7 +502,7 @@ public class OpenStreetmapProvider
     private IDictionary<OsmGeo, OsmGeo[]> GetBuildingPartMap(IReadOnlyCollection<OsmGeo> buildings, IReadOnlyCollection<OsmGeo> buildingParts)
     {
         ConcurrentDictionary<OsmGeo, OsmGeo[]> partBuildingsMap = [];
-        (OsmGeo Building, IGeometry Polygon)[] visibleBuildings = buildings
+        (OsmGeo Building, Geometry Polygon)[] visibleBuildings = buildings
                                                                   .AsParallel()
                                                                   .Select(building => (Building: building, Polygon: building.GetPolygon(_nodePositionMap, _wayMap)))
                                                                   .Where(bp => IsVisibleGeometry(bp.Polygon, bp.Building.Id))
@@ -521,7 +511,7 @@ public class OpenStreetmapProvider
         Parallel.ForEach(buildingParts,
                          part =>
                          {
-                             IGeometry partPoly = part.GetPolygon(_nodePositionMap, _wayMap);
+                             Geometry partPoly = part.GetPolygon(_nodePositionMap, _wayMap);
                              if (!IsVisibleGeometry(partPoly, part.Id))
                                  return;
 
@@ -529,8 +519,8 @@ public class OpenStreetmapProvider
                              // Ordinary buildings need about 99% coverage, so parts of a
                              // neighbouring building aren't taken over by mistake.
                              OsmGeo[] result = visibleBuildings.Where(b => b.Building.IsLandmarkAsBuilding() 
-                                                                               ? b.Polygon.NearlyContains(partPoly, shapeCoverage: 0.5)
-                                                                               : b.Polygon.NearlyContains(partPoly, shapeCoverage: 0.99))
+                                                                               ? b.Polygon.NearlyContains(partPoly, minimumAreaOverlapFactor: 0.5)
+                                                                               : b.Polygon.NearlyContains(partPoly, minimumAreaOverlapFactor: 0.99))
                                                                .Select(b => b.Building)
                                                                .ToArray();
                              if (result.Any())
@@ -733,7 +723,7 @@ public class OpenStreetmapProvider
                     return null;
 
                 // Get the boundaries of the building parts to measure the street distances from
-                List<IGeometry> boundaries = building.BuildingParts.Select(p => p.Silhouette.Boundary)
+                List<Geometry> boundaries = building.BuildingParts.Select(p => p.Silhouette.Boundary)
                                                      .ToList();
 
                 double SelectSortPrecedent(Way s)
@@ -918,7 +908,7 @@ public class OpenStreetmapProvider
                                                     });
     }
 
-    private bool IsVisibleGeometry(IGeometry geometry, long? id)
+    private bool IsVisibleGeometry(Geometry geometry, long? id)
     {
         if (geometry is null)
         {

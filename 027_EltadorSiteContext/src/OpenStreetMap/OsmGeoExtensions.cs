@@ -7,7 +7,6 @@ using Eltador.SiteContext.DataTypes;
 using Eltador.SiteContext.Extensions;
 using Eltador.SiteContext.Geocoding;
 using Eltador.UnitConversion;
-using GeoAPI.Geometries;
 using GlmSharp;
 using NetTopologySuite.Geometries;
 using OsmSharp;
@@ -368,7 +367,7 @@ namespace Eltador.SiteContext.OpenStreetMap
       return parsedValue;
     }
 
-    public static IGeometry GetPolygon(this OsmGeo building, IReadOnlyDictionary<long, dvec3> nodeMap, IReadOnlyDictionary<long, Way> wayMap)
+    public static Geometry GetPolygon(this OsmGeo building, IReadOnlyDictionary<long, dvec3> nodeMap, IReadOnlyDictionary<long, Way> wayMap)
     {
       switch(building)
       {
@@ -381,7 +380,7 @@ namespace Eltador.SiteContext.OpenStreetMap
       }
     }
 
-    public static IGeometry GetPolygon(this Way way, IReadOnlyDictionary<long, dvec3> nodeMap)
+    public static Geometry GetPolygon(this Way way, IReadOnlyDictionary<long, dvec3> nodeMap)
     {
       Coordinate[] coordinates = way.Nodes.Select(id =>
                                     {
@@ -402,14 +401,14 @@ namespace Eltador.SiteContext.OpenStreetMap
 
           // A zero buffer rebuilds an invalid polygon, such as a self-intersecting one, into valid
           // geometry.
-          return polygon.IsValid ? (IGeometry)polygon : polygon.Buffer(0.0);
+          return polygon.IsValid ? (Geometry)polygon : polygon.Buffer(0.0);
         }
       }
 
       return new LineString(coordinates);
     }
 
-    public static IGeometry GetPolygon(this BoundingBox boundingBox)
+    public static Geometry GetPolygon(this BoundingBox boundingBox)
     {
       dvec2 origin = boundingBox.Center;
 
@@ -428,7 +427,7 @@ namespace Eltador.SiteContext.OpenStreetMap
       IEnumerable<RelationMember> members,
       IReadOnlyDictionary<long, dvec3> nodeMap,
       IReadOnlyDictionary<long, Way> wayMap,
-      out List<ILinearRing> rings)
+      out List<LinearRing> rings)
     {
       var ways = members.Select(m =>
                           {
@@ -446,7 +445,7 @@ namespace Eltador.SiteContext.OpenStreetMap
       }
 
       var availableWays = new HashSet<Way>(ways);
-      var collectedRings = new List<ILinearRing>();
+      var collectedRings = new List<LinearRing>();
 
       // Depth-first search that extends the current chain with any remaining way sharing its end
       // node, in either direction, until it closes.
@@ -565,7 +564,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             TryParseDouble(imperialMatch.Groups[2].Value, out double inch))
         {
           // Matches feet-and-inches values such as 12'6" and sums both parts in metres.
-          length = foot.FootToMeter() + inch.InchToMeter();
+          length = LengthUnitConverter.FootToMeter(foot) + LengthUnitConverter.InchToMeter(inch);
           return true;
         }
       }

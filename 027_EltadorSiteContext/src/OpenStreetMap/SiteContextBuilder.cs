@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Eltador.SiteContext.DataTypes;
 using Eltador.SiteContext.Elevation;
 using Eltador.SiteContext.Extensions;
-using GeoAPI.Geometries;
 using GlmSharp;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Buffer;
@@ -12,7 +11,7 @@ namespace Eltador.SiteContext.OpenStreetMap
 {
     public class SiteContextBuilder
     {
-        private readonly ConditionalWeakTable<IGeometry, List<dvec3>> _silhoutteCache = [];
+        private readonly ConditionalWeakTable<Geometry, List<dvec3>> _silhoutteCache = [];
         private readonly Lock _silhoutteCacheLock = new();
         private readonly ConcurrentDictionary<ElevationTriangle, StreetTerrainIntersection[]> _terrainStreetIntersectionPerTriangle = [];
         private readonly ConcurrentDictionary<SiteContextMetaDataKey, ElevationTriangle[]> _trianglesPerStreet = [];
@@ -21,7 +20,7 @@ namespace Eltador.SiteContext.OpenStreetMap
         private readonly Lock _ensureHasStreetIntersectionDataLock = new();
         private bool _hasStreetIntersectionData;
         private readonly ElevationData _elevationData;
-        private readonly IGeometry _bounds;
+        private readonly Geometry _bounds;
         private bool _started;
 
         private static readonly dvec3 StreetUnderlayOffset = new(0, 0, -0.001);
@@ -213,7 +212,7 @@ namespace Eltador.SiteContext.OpenStreetMap
                 .Select(t => t.TriangleIndex));
         }
         
-        private SiteContextMesh GeometryToMesh(IGeometry geometry, SiteContextMaterial material, dvec3 offset = default)
+        private SiteContextMesh GeometryToMesh(Geometry geometry, SiteContextMaterial material, dvec3 offset = default)
         {
             var polygons = SplitMultiPolygon(geometry);
             var faces = PolygonsToFaces(polygons);
@@ -225,7 +224,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             };
         }
 
-        private SiteContextMesh GeometryToReversedMesh(IGeometry geometry, SiteContextMaterial material, dvec3 offset = default)
+        private SiteContextMesh GeometryToReversedMesh(Geometry geometry, SiteContextMaterial material, dvec3 offset = default)
         {
             var mesh = GeometryToMesh(geometry, material, offset);
             // Reversing the index order flips the winding and therefore the direction the face
@@ -257,7 +256,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             _ => throw new NotSupportedException()
         };
         
-        private IEnumerable<(IGeometry, SiteContextStreetMaterial)> GetStreetGeometry(SiteContextStreetData streetData)
+        private IEnumerable<(Geometry, SiteContextStreetMaterial)> GetStreetGeometry(SiteContextStreetData streetData)
         {
             return streetData.Parts.SelectMany(part => {
                 var silhouette = this.GetStreetPolygon(part);
@@ -275,7 +274,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             return GetStreetGeometry(streetData).Select(t => GeometryToMesh(t.Item1, t.Item2));
         }
         
-        private IEnumerable<IGeometry> FindIntersections(SiteContextStreetMetaData streetData, IGeometry streetGeometry)
+        private IEnumerable<Geometry> FindIntersections(SiteContextStreetMetaData streetData, Geometry streetGeometry)
         {
             // Without elevation data there are no triangles, so the street is returned whole and
             // nothing is recorded.
@@ -325,14 +324,14 @@ namespace Eltador.SiteContext.OpenStreetMap
             return elevationTriangle.Intersection(_bounds) as Polygon ?? new Polygon(null);
         }
 
-        private Polygon[] SplitMultiPolygon(IGeometry geometry) => geometry switch
+        private Polygon[] SplitMultiPolygon(Geometry geometry) => geometry switch
         {
             GeometryCollection v => v.Geometries.SelectMany(SplitMultiPolygon).ToArray(),
             Polygon v => [v],
             _ => []
         };
 
-        private IGeometry GetStreetPolygon(StreetPart part)
+        private Geometry GetStreetPolygon(StreetPart part)
         {
             if (part.IsArea)
             {
@@ -341,8 +340,8 @@ namespace Eltador.SiteContext.OpenStreetMap
 
             var parameters = new BufferParameters()
             {
-                JoinStyle = GeoAPI.Operation.Buffer.JoinStyle.Mitre,
-                EndCapStyle = GeoAPI.Operation.Buffer.EndCapStyle.Flat
+                JoinStyle = JoinStyle.Mitre,
+                EndCapStyle = EndCapStyle.Flat
             };
             // Buffering by half the width gives the full street width around the centerline. Flat
             // caps keep the street from extending past its end points.
@@ -399,7 +398,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             return result;
         }
         
-        private SiteContextMesh GetPlaneMesh(IGeometry geometry, SiteContextMaterial material, double baseElevation, double height = 0)
+        private SiteContextMesh GetPlaneMesh(Geometry geometry, SiteContextMaterial material, double baseElevation, double height = 0)
         {
             var points = GetPoints(geometry, baseElevation, height);
             var indices = GetSilhouetteTessellation(geometry);
@@ -411,7 +410,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             };
         }
         
-        private dvec3[] GetPoints(IGeometry silhouette, double baseElevation, double height = 0)
+        private dvec3[] GetPoints(Geometry silhouette, double baseElevation, double height = 0)
         {
             var points = GetSilhouettePoints(silhouette);
             if (!points.Any())
@@ -430,7 +429,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             return points.Select(v => new dvec3(v.xy, maximumHeight)).ToArray();
         }
         
-        private SiteContextMesh GetWallMesh(IGeometry silhouette, SiteContextMaterial material, double baseElevation, double wallHeight, double wallMinimumHeight = 0)
+        private SiteContextMesh GetWallMesh(Geometry silhouette, SiteContextMaterial material, double baseElevation, double wallHeight, double wallMinimumHeight = 0)
         {
             var groundPoints = GetPoints(silhouette, baseElevation, wallMinimumHeight);
             var roofPoints = GetPoints(silhouette, baseElevation, wallHeight);
@@ -449,7 +448,7 @@ namespace Eltador.SiteContext.OpenStreetMap
         /// with the geometry. Interpolation runs outside the lock, so only the lookup and the
         /// insert are serialized.
         /// </summary>
-        private List<dvec3> GetSilhouettePoints(IGeometry silhouette)
+        private List<dvec3> GetSilhouettePoints(Geometry silhouette)
         {
             using (_silhoutteCacheLock.EnterScope())
             {
@@ -473,7 +472,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             return list;
         }
 
-        private static List<int> GetSilhouetteTessellation(IGeometry geometry)
+        private static List<int> GetSilhouetteTessellation(Geometry geometry)
         {
             var subGeometries = GetSubGeometries(geometry)
                 .Select(GetExteriorCoordinates)
@@ -492,13 +491,13 @@ namespace Eltador.SiteContext.OpenStreetMap
             return EarcutNet.Earcut.Tessellate(subGeometries.SelectMany(c => c).ToArray().SelectMany(c => new[] { c.X, c.Y }).ToArray(), holeIndices);
         }
 
-        private static IGeometry[] GetSubGeometries(IGeometry geometries) => geometries switch
+        private static Geometry[] GetSubGeometries(Geometry geometries) => geometries switch
         {
             Polygon v => [v.Shell, ..v.Holes],
             _ => [geometries]
         };
 
-        private static Coordinate[] GetExteriorCoordinates(IGeometry silhouette)
+        private static Coordinate[] GetExteriorCoordinates(Geometry silhouette)
         {
             if (silhouette is Polygon polygon)
             {
@@ -506,7 +505,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             }
             
             var result = silhouette.Coordinates;
-            if (silhouette is ILinearRing ring)
+            if (silhouette is LinearRing ring)
             {
                 try
                 {
@@ -522,7 +521,7 @@ namespace Eltador.SiteContext.OpenStreetMap
                 }
             }
 
-            if (silhouette is ICurve curve && curve.IsClosed)
+            if (silhouette is LineString curve && curve.IsClosed)
             {
                 // A closed ring repeats its first point at the end, and that duplicate is dropped.
                 // A ring of 5 coordinates yields 4 points.
@@ -532,7 +531,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             return result;
         }
         
-        private static List<int> GetWallTessellation(IGeometry silhouette)
+        private static List<int> GetWallTessellation(Geometry silhouette)
         {
             var wallCoordinates = GetSubGeometries(silhouette).Select(GetExteriorCoordinates).ToArray();
             var counts = wallCoordinates.Select(c => c.Length).ToArray();
@@ -609,7 +608,7 @@ namespace Eltador.SiteContext.OpenStreetMap
         private struct StreetTerrainIntersection
         {
             public required SiteContextMetaDataKey MetadataKey { get; init; }
-            public required IGeometry FullStreetGeometry { get; init; }
+            public required Geometry FullStreetGeometry { get; init; }
         }
     }
 }

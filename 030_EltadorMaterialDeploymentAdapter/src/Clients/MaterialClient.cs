@@ -1,6 +1,5 @@
 using Eltador.MaterialDeployment.Adapter.DTOs;
 using Eltador.Network;
-using Eltador.Tools.Contracts;
 using Eltador.WebServices;
 using System.Globalization;
 using System.Net;

@@ -1,5 +1,4 @@
 using Eltador.MaterialDeployment.Adapter.DTOs;
-using Eltador.Tools.Contracts;
 using Eltador.WebServices.Batch;
 using Eltador.WebServices.Extensions;
 using System.Globalization;

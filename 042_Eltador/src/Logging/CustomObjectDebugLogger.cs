@@ -1,5 +1,4 @@
 using Eltador.Cad.CustomObjects;
-using Eltador.Cad.Extensions.Collection;
 using Newtonsoft.Json;
 
 namespace Eltador.Logging;

@@ -1,6 +1,5 @@
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
-using Eltador.Cad.Extensions.Collection;
 
 namespace Eltador.Logging;
 

@@ -9,6 +9,8 @@ using log4net.Repository.Hierarchy;
 using System;
 using System.Reflection;
 using System.Text;
+using ILogger = Eltador.ILogger;
+using ILoggerFactory = Eltador.ILoggerFactory;
 
 /// <summary>
 /// Builds log4net loggers that all hang under one named root logger carrying the appenders and

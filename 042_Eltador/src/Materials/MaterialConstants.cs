@@ -22,6 +22,13 @@ public static class MaterialConstants
     public const double NormalMapIntensityFallback = 1.0;
     public const double TextureBrightnessFallback = 1.0;
 
+    public const SlotSource TextureSlotFallback = SlotSource.Default;
+
+    /// <summary>
+    /// The identity mapping, used when a stored texture has no transformation.
+    /// </summary>
+    public static Transformation TextureTransformationFallback => new ExplicitTransformation { Transformation = dmat3.Identity };
+
     /// <summary>
     /// Scales between the stored bump amount and the value used downstream; the fallback of 3.0 is
     /// stored before scaling.

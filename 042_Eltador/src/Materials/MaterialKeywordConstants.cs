@@ -16,6 +16,14 @@ namespace Eltador.Materials
         public const double EmissiveStrength = 5000;
 
         /// <summary>
+        /// Plain roughness of a material without a keyword family.
+        /// </summary>
+        public static PlainRoughnessSettings PlainRoughnessSettings => new PlainRoughnessSettings
+        {
+            Roughness = MaterialConstants.RoughnessFallback,
+        };
+
+        /// <summary>
         /// Frosted keeps a high roughness of 0.7 so transmission looks blurred, while clear glass
         /// below uses 0.0.
         /// </summary>

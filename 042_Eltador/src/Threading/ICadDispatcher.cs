@@ -1,4 +1,3 @@
-using Eltador.CommandRunner;
 
 using System;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Eltador.Cad.Core.CadApi;
 
 namespace Eltador.Threading;
 

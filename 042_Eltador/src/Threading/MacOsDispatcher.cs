@@ -33,6 +33,18 @@ public class MacOsDispatcher : IOperatingSystemDispatcher
     }
 
     /// <summary>
+    /// Queues the action on the main dispatch queue; Callback runs it there and frees its handle.
+    /// </summary>
+    public unsafe void Invoke(Action action)
+    {
+        var handle = GCHandle.Alloc(action);
+        dispatch_async_f(MainDispatchQueue, GCHandle.ToIntPtr(handle), &Callback);
+    }
+
+    [DllImport("/usr/lib/system/libdispatch.dylib")]
+    private static extern unsafe void dispatch_async_f(IntPtr queue, IntPtr context, delegate* unmanaged<IntPtr, void> work);
+
+    /// <summary>
     /// Native callback target: context is a GCHandle to an Action, allocated by whoever enqueued
     /// it.
     /// </summary>

@@ -185,7 +185,7 @@ public class TreeDifferences
 	private static bool NeedsToFollowSubInstances(ExportedModelDefinition definition)
 	{
 		var geometry = definition.Content as ExportedGeometry;
-		return geometry == null || geometry.BillboardConfiguration == BillboardConfiguration.None;
+		return geometry == null || geometry.BillboardConfiguration == BillboardConfiguration.NoBillboard;
 	}
 
 	private static bool DefinitionHasContent(ExportedModelDefinition definition)
@@ -381,7 +381,7 @@ public class TreeDifferences
 		ExportId backMat = instance.BackMaterial == ExportId.UseParentMaterial ? path.BackMaterial : instance.BackMaterial;
 		string layerName = string.IsNullOrEmpty(instance.LayerName) ? path.LayerName : instance.LayerName;
 
-		FamilyClass fCls = instance.FamilyClass == FamilyClass.None ? path.FamilyClass : instance.FamilyClass;
+		FamilyClass fCls = instance.FamilyClass == FamilyClass.UNDEFINED ? path.FamilyClass : instance.FamilyClass;
 
 		// Read-only is sticky: once set on an ancestor, every descendant stays read-only.
 		bool readonlyVal = path.IsReadonly || instance.IsReadonly;

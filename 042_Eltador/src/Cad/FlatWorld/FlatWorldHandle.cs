@@ -1,5 +1,4 @@
 using Eltador.Cad.ExportedWorld;
-using Eltador.Cad.FlatWorldApi.Document;
 
 namespace Eltador.Cad.FlatWorld;
 

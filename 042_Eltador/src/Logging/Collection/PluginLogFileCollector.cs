@@ -1,4 +1,4 @@
-using Eltador.Constants;
+using static Eltador.Constants;
 using Eltador.FileSystem;
 using Eltador.IO;
 

@@ -28,13 +28,13 @@ namespace Eltador.Materials.Textures
                 case BitmapTextureSource bitmap:
                     switch (bitmap.PixelFormat)
                     {
-                        case PixelFormat.Invalid:
-                        case PixelFormat.RGB:
-                        case PixelFormat.Gray:
+                        case PixelFormat.Gray8:
+                        case PixelFormat.RGB24:
+                        case PixelFormat.BGR24:
                             return false;
 
-                        case PixelFormat.RGBA:
-                        case PixelFormat.GrayAlpha:
+                        case PixelFormat.RGBA32:
+                        case PixelFormat.BGRA32:
                             return true;
 
                         default:

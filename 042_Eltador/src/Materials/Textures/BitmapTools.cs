@@ -62,7 +62,7 @@ namespace Eltador.Materials.Textures
                     source = source.Copy(SKColorType.Bgra8888); // This is the color type with least amount of modifications.
                 }
 
-                return (source.GetPixelSpan().ToArray(), PixelFormat.RGBA);
+                return (source.GetPixelSpan().ToArray(), PixelFormat.RGBA32);
             }
             else
             {
@@ -84,7 +84,7 @@ namespace Eltador.Materials.Textures
                     colors[(i * 3) + 2] = sourceBytes[(i * 4) + 2];
                 }
 
-                return (colors, PixelFormat.RGB);
+                return (colors, PixelFormat.RGB24);
             }
         }
     }

@@ -1,4 +1,4 @@
-using Eltador.Constants;
+using static Eltador.Constants;
 using Eltador.FileSystem;
 using Eltador.IO;
 using System.Text.RegularExpressions;
@@ -17,7 +17,7 @@ public sealed class ArchicadWinPluginLogFileCollector : WindowsPluginLogFileColl
   /// </summary>
   private static readonly Regex VersionRegex = new("BugReporting-(\\d\\d)");
 
-  public ArchicadWinPluginLogFileCollector(IFileSystemProvider filesystem) : base(filesystem, CadConstants.Archicad) { }
+  public ArchicadWinPluginLogFileCollector(IFileSystemProvider filesystem) : base(filesystem, Constants.Archicad) { }
 
   protected override IEnumerable<LogFileData> GetHostAppLogFiles()
   {

@@ -1,0 +1,10 @@
+using Eltador.Network;
+
+namespace Eltador.Authentication;
+
+/// <summary>
+/// An HTTP provider that sends the signed-in user's token with each request.
+/// </summary>
+public interface IAuthenticateHttpProvider : IHttpProvider
+{
+}
