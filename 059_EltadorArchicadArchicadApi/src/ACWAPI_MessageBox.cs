@@ -30,6 +30,7 @@ namespace Eltador.Archicad.ArchicadApi
     /// keeps the native size.
     /// </summary>
     [Serializable]
+    [System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<API_3DWindowInfo, Marshaling.NativeLayout.API_3DWindowInfo>))]
     public struct API_3DWindowInfo
     {
         public Eltador.Marshaling.Bool SetWindowSize;
@@ -200,7 +201,10 @@ namespace Eltador.Archicad.ArchicadApi
     public enum API_MenuItemFlags
     {
         API_MenuItemDisabled = 0x1,
-        API_MenuItemChecked = 0x2
+        API_MenuItemChecked = 0x2,
+        Normal = 0,
+        Disabled = API_MenuItemDisabled,
+        Checked = API_MenuItemChecked
     }
 
     /// <summary>
@@ -232,7 +236,10 @@ namespace Eltador.Archicad.ArchicadApi
         API_InteriorElevationNavItem,
         API_WorksheetDrawingNavItem,
         API_DocumentFrom3DNavItem,
-        API_FolderNavItem
+        API_FolderNavItem,
+        APINavigate_Perspective = API_PerspectiveNavItem,
+        APINavigate_Axonometry = API_AxonometryNavItem,
+        APINavigate_DummyFolder = API_FolderNavItem
     }
 
     public enum API_NavigatorMapID
@@ -242,7 +249,9 @@ namespace Eltador.Archicad.ArchicadApi
         API_PublicViewMap,
         API_MyViewMap,
         API_LayoutMap,
-        API_PublisherSets
+        API_PublisherSets,
+        NONE = API_UndefinedMap,
+        APINavimap_3DModelViewID = API_PublicViewMap
     }
 
     /// <summary>
@@ -250,6 +259,7 @@ namespace Eltador.Archicad.ArchicadApi
     /// later field.
     /// </summary>
     [Serializable]
+    [System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<API_NavigatorSet, Marshaling.NativeLayout.API_NavigatorSet>))]
     public struct API_NavigatorSet
     {
         /*! Must be constructed with 128 elements size */
@@ -282,6 +292,7 @@ namespace Eltador.Archicad.ArchicadApi
     /// </summary>
     [Serializable]
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    [System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<API_NavigatorView, Marshaling.NativeLayout.API_NavigatorView>))]
     public struct API_NavigatorView
     {
         public API_Box zoom;
@@ -331,9 +342,12 @@ namespace Eltador.Archicad.ArchicadApi
         APINotify_New = 1,
         APINotify_NewAndReset = 2,
         APINotify_Open = 4,
+        APINotifyEvent_Open = APINotify_Open,
         APINotify_PreSave = 8,
         APINotify_Save = 16,
+        APINotifyEvent_Save = APINotify_Save,
         APINotify_Close = 32,
+        APINotifyEvent_Close = APINotify_Close,
         APINotify_Quit = 64,
         APINotify_TempSave = 128,
 
@@ -347,6 +361,7 @@ namespace Eltador.Archicad.ArchicadApi
 
         APINotify_ChangeProjectDB = 262144,
         APINotify_ChangeWindow = 524288,
+        ChangeWindow = APINotify_ChangeWindow,
         APINotify_ChangeFloor = 1048576,
         APINotify_ChangeLibrary = 2097152,
 		APINotify_AllInputFinished = 4194304,
@@ -385,7 +400,10 @@ namespace Eltador.Archicad.ArchicadApi
         APINotifyView_Deleted = 4,
         APINotifyView_Opened = 8,
         APINotifyView_Begin = 0x10,
-        APINotifyView_End = 0x20
+        APINotifyView_End = 0x20,
+        API_ProjectionModifiedID = 0x40,
+        NewWindow = 0x80,
+        WindowChanged = 0x100
     }
 
     public struct API_NotifyViewEventType
@@ -417,6 +435,12 @@ namespace Eltador.Archicad.ArchicadApi
         API_PropertyAreaMeasureType = 3,
         API_PropertyVolumeMeasureType = 4,
         API_PropertyAngleMeasureType = 5,
+        UndefinedMeasure = API_PropertyUndefinedMeasureType,
+        None = API_PropertyDefaultMeasureType,
+        Length = API_PropertyLengthMeasureType,
+        Area = API_PropertyAreaMeasureType,
+        Volume = API_PropertyVolumeMeasureType,
+        Angle = API_PropertyAngleMeasureType,
     };
 
     public enum API_RangeType
@@ -441,6 +465,8 @@ namespace Eltador.Archicad.ArchicadApi
     {
         GIVEN_BY_ANGLES = 0,
         GIVEN_BY_DATE = 1,
+        API_SunExplicitPositionOption = GIVEN_BY_ANGLES,
+        API_SunTimeAndPlacePositionOption = GIVEN_BY_DATE,
     };
 
 
@@ -516,6 +542,7 @@ namespace Eltador.Archicad.ArchicadApi
     }
 
     [Serializable]
+    [System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<CameraInfo, Marshaling.NativeLayout.CameraInfo>))]
     public struct CameraInfo
     {
         public Eltador.Marshaling.Bool IsPerspective;

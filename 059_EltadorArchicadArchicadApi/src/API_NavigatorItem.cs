@@ -6,6 +6,7 @@ namespace Eltador.Archicad.ArchicadApi
 {
 	[Serializable]
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+	[System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<API_NavigatorItem, Marshaling.NativeLayout.API_NavigatorItem>))]
 	public struct API_NavigatorItem
 	{
 		/// <summary>

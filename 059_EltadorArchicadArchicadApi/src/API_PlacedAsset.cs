@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 namespace Eltador.Archicad.ArchicadApi
 {
 	[Serializable]
+	[System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<ArchicadTransform, Marshaling.NativeLayout.ArchicadTransform>))]
 	public readonly struct ArchicadTransform
 	{
 		public readonly dvec3 Position;

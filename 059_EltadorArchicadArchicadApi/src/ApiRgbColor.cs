@@ -2,7 +2,7 @@
 
 using System;
 
-namespace Eltador.Archicad.ArchicadApi
+namespace Eltador.Archicad.ArchicadApi.Materials.Colors
 {
     /// <summary>
     /// RGB color definition.

@@ -7,6 +7,7 @@ namespace Eltador.Archicad.ArchicadApi;
 /// exactly IdLengthBytes and NameLengthBytes bytes when marshalled.
 /// </summary>
 [Serializable]
+[System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<EltadorAssetData, Marshaling.NativeLayout.EltadorAssetData>))]
 public struct EltadorAssetData
 {
     public const int IdLengthBytes = 38;

@@ -8,4 +8,7 @@ public enum ExportAction
     Cancel = -1,
     ContinueExport = 0,
     Skip = 1,
+    StopParsing = Cancel,
+    ExportThisElement = ContinueExport,
+    SkipThisElement = Skip,
 }

@@ -298,7 +298,7 @@ namespace Eltador.Archicad.ArchicadApi
         [LibraryImport(LibName)]
         private static partial HostApiErrCode ACWAPI_Environment_Change3DProjectionSets(
             in ProjectionInfoParams projection3DInfo,
-            Eltador.Marshaling.Bool switchOnlyAxonoOrPersp);
+            [MarshalUsing(typeof(BoolMarshaller))] Eltador.Marshaling.Bool switchOnlyAxonoOrPersp);
 
         [LibraryImport(LibName)]
         private static partial HostApiErrCode ACWAPI_Environment_Get3DProjectionSets(
@@ -330,12 +330,12 @@ namespace Eltador.Archicad.ArchicadApi
 
         [LibraryImport(LibName)]
         private static partial HostApiErrCode ACWAPI_IO_SetToolBarItemIsEnabled(
-            short toolBarResId, short itemIndex, Eltador.Marshaling.Bool isEnabled
+            short toolBarResId, short itemIndex, [MarshalUsing(typeof(BoolMarshaller))] Eltador.Marshaling.Bool isEnabled
         );
 
         [LibraryImport(LibName)]
         private static partial HostApiErrCode ACWAPI_IO_SetToolBarItemIsChecked(
-            short toolBarResId, short itemIndex, Eltador.Marshaling.Bool isChecked
+            short toolBarResId, short itemIndex, [MarshalUsing(typeof(BoolMarshaller))] Eltador.Marshaling.Bool isChecked
         );
 
 
@@ -435,7 +435,7 @@ namespace Eltador.Archicad.ArchicadApi
         private static partial void ACWAPI_UnpinSight();
 
         [LibraryImport(LibName)]
-        private static partial HostApiErrCode ACWAPI_IsCurrentDatabase3D(out Eltador.Marshaling.Bool is3D);
+        private static partial HostApiErrCode ACWAPI_IsCurrentDatabase3D([MarshalUsing(typeof(BoolMarshaller))] out Eltador.Marshaling.Bool is3D);
 
         /// <summary>
         /// Every delegate here is converted to a function pointer for the duration of the call. All
@@ -624,6 +624,43 @@ namespace Eltador.Archicad.ArchicadApi
 
         [LibraryImport(LibName)]
         private static partial HostApiErrCode ACWAPI_Automate_GoToView(in Guid guid);
+
+        [LibraryImport(LibName, StringMarshalling = StringMarshalling.Utf16)]
+        private static partial HostApiErrCode ACWAPI_ExecuteViewChange(string viewName);
+
+        [LibraryImport(LibName, StringMarshalling = StringMarshalling.Utf16)]
+        private static partial HostApiErrCode ACWAPI_ReadImageFromGSMFile(string gsmFileName, uint imageIdentifier, OnFileRead onFileRead);
+
+        [LibraryImport(LibName, StringMarshalling = StringMarshalling.Utf16)]
+        private static partial HostApiErrCode ELTADOR_ValidateTextureNameUniqueness(
+            string textureName, [MarshalUsing(typeof(BoolMarshaller))] out Eltador.Marshaling.Bool isUnique);
+
+        /// <summary>
+        /// Same buffer contract as ACWAPI_GetElementName: the host writes at most capacity chars, terminator included.
+        /// </summary>
+        [LibraryImport(LibName, StringMarshalling = StringMarshalling.Utf16)]
+        private static partial HostApiErrCode ELTADOR_CreateEmbeddedImage(string imageFilePath, Span<char> libraryPath, int capacity);
+
+        HostApiErrCode IHostApi.ACWAPI_ExecuteViewChange(string viewName) =>
+            ACWAPI_ExecuteViewChange(viewName);
+
+        HostApiErrCode IHostApi.ACWAPI_ReadImageFromGSMFile(string gsmFileName, uint imageIdentifier, OnFileRead onFileRead) =>
+            ACWAPI_ReadImageFromGSMFile(gsmFileName, imageIdentifier, onFileRead);
+
+        HostApiErrCode IHostApi.ELTADOR_ValidateTextureNameUniqueness(string textureName, out bool isUnique)
+        {
+            var result = ELTADOR_ValidateTextureNameUniqueness(textureName, out Eltador.Marshaling.Bool unique);
+            isUnique = unique;
+            return result;
+        }
+
+        HostApiErrCode IHostApi.ELTADOR_CreateEmbeddedImage(string imageFilePath, System.Text.StringBuilder libraryPath, int capacity)
+        {
+            var buffer = new char[capacity];
+            var result = ELTADOR_CreateEmbeddedImage(imageFilePath, buffer, capacity);
+            libraryPath.Clear().Append(StringUtils.StringFromNullTerminatedSpan(buffer));
+            return result;
+        }
 
         /// <summary>
         /// The handler is invoked on later project events, so it must be kept referenced by the

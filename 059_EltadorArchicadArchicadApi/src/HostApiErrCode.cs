@@ -10,6 +10,8 @@ public enum HostApiErrCode
 #pragma warning disable SA1310
 #pragma warning disable SA1303
     NO_ERROR = 0,
+    NoError = NO_ERROR,
+    NONE = NO_ERROR,
 
     // OSErr codes are taken from Apple Human Interface Guidelines.
 
@@ -54,6 +56,9 @@ public enum HostApiErrCode
     APIERR_GENERAL = -2130313215,
     APIERR_MEMFULL = -2130313214,
     APIERR_CANCEL = -2130313213,
+    GeneralError = APIERR_GENERAL,
+    CancelledByUser = APIERR_CANCEL,
+    UndoCommandCancelled = APIERR_CANCEL,
 
     // Wrong parameters
     APIERR_BADID = -2130313115,
@@ -63,6 +68,7 @@ public enum HostApiErrCode
     APIERR_BADPOLY = -2130313111,
     APIERR_BADDATABASE = -2130313110,
     APIERR_BADWINDOW = -2130313109,
+    API_ERR_CAMERA = APIERR_BADWINDOW,
     APIERR_BADKEYCODE = -2130313108,
     APIERR_BADPLATFORMSIGN = -2130313107,
     APIERR_BADPLANE = -2130313106,

@@ -5,7 +5,6 @@ using Eltador.Archicad.ArchicadApi.Materials;
 using Eltador.Archicad.ArchicadApi.Materials.Colors;
 using Eltador.Archicad.ArchicadApi.Materials.Textures;
 using Eltador.Archicad.ArchicadApi.Project;
-using Eltador.Core;
 using Eltador.Marshaling;
 
 using Guid = System.Guid;
@@ -44,6 +43,11 @@ public interface IHostApi
     /// Returns NO_ERROR on success; any other code means the view was not opened.
     /// </summary>
     HostApiErrCode ACWAPI_Automate_GoToView(in Guid guid);
+
+    /// <summary>
+    /// Switches the host's 3D window to the navigator view with this name.
+    /// </summary>
+    HostApiErrCode ACWAPI_ExecuteViewChange(string viewName);
 
     #endregion
 
@@ -263,6 +267,15 @@ public interface IHostApi
         HostApi.OnCameraChangedMethod onCameraChanged
     );
 
+    /// <summary>
+    /// Reads the image with this identifier out of a GSM library part; the bytes arrive through onFileRead.
+    /// </summary>
+    HostApiErrCode ACWAPI_ReadImageFromGSMFile(
+        string gsmFileName,
+        uint imageIdentifier,
+        HostApi.OnFileRead onFileRead
+    );
+
     #endregion
 
     #region Model
@@ -297,6 +310,21 @@ public interface IHostApi
         string parametricOptionsData
     );
 
+    /// <summary>
+    /// Whether no texture of the project's libraries has this name yet.
+    /// </summary>
+    HostApiErrCode ELTADOR_ValidateTextureNameUniqueness(string textureName, out bool isUnique);
+
+    /// <summary>
+    /// Stores the image file in the project's embedded library and writes its library path into libraryPath,
+    /// at most capacity characters.
+    /// </summary>
+    HostApiErrCode ELTADOR_CreateEmbeddedImage(
+        string imageFilePath,
+        System.Text.StringBuilder libraryPath,
+        int capacity
+    );
+
     #endregion
 
     /// <summary>
@@ -304,7 +332,7 @@ public interface IHostApi
     /// </summary>
     HostApiErrCode ACWAPI_ExecuteInUndoScope(
         string undoName,
-        HostApi.UndoableCallback callback
+        HostApi.UndoableCallback svcCallback
     );
 
     #region Stored Data In Project

@@ -14,4 +14,5 @@ public enum ModelChangedReason
     /// Covers compressing, uncompressing, bundling and unbundling.
     /// </summary>
     ModelCompressed = 5, // compressing, uncompressing, (un)bundling
+    MaterialChanged = 6,
 }

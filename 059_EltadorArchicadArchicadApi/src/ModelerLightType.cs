@@ -20,4 +20,12 @@ public enum ModelerLightType
     Ambient = 9700,
 
     Camera = 9800,
+
+    PointLight = Point,
+    SpotLight = Spot,
+    LineLight = 9900,
+    AreaLight = 10000,
+    CircleLight = 10100,
+    IesLight = 10200,
+    IesLinearLight = 10300,
 }

@@ -6,6 +6,7 @@ namespace Eltador.Archicad.ArchicadApi;
 /// isPersp selects whether the persp or the axono block applies.
 /// </summary>
 [Serializable]
+[System.Runtime.InteropServices.Marshalling.NativeMarshalling(typeof(Marshaling.LayoutMarshaller<ProjectionInfoParams, Marshaling.NativeLayout.ProjectionInfoParams>))]
 public struct ProjectionInfoParams
 {
     public Bool isPersp; // va_3DProjectionType

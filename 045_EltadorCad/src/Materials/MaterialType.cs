@@ -6,6 +6,7 @@ namespace Eltador.Cad.Materials;
 public enum MaterialType
 {
     Default,
+    Standard = Default,
     Grass,
     Water,
     Foliage,

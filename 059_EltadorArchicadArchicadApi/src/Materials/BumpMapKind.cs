@@ -6,6 +6,7 @@ public enum BumpMapKind
     /// Undefined is the default value 0.
     /// </summary>
     Undefined,
+    Unspecified = Undefined,
     Bump,
     Normal,
     Displacement,
