@@ -2,9 +2,9 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Eltador.AssetEditing.Core;
+using Eltador.ContentTooling.Common.IO;
 using Eltador.AssetEditing.Gltf;
-using Eltador.Configuration;
+using Eltador.IO;
 using Eltador.Execution;
 using Eltador.ExtensionMethods;
 using Eltador.FileFormats;
@@ -274,8 +274,8 @@ namespace Eltador.AssetEditing.AssetConversion
                     },
                     Materials = materialPackages.Select(m => m.Filename).ToArray()
                 },
-                Buffers = new[] { convertedBufferBuilder }.ToLazy().ToArray(),
-                MaterialPackages = materialPackages.ToLazy().ToArray()
+                Buffers = [new(() => convertedBufferBuilder)],
+                MaterialPackages = materialPackages.Select(m => new Lazy<AssetMaterialPackage>(() => m)).ToArray()
             };
 
             return asset;
@@ -286,7 +286,7 @@ namespace Eltador.AssetEditing.AssetConversion
             Stream gltfBufferStream, IEnumerable<AssetBufferView> bufferViews,
             ICollection<AssetBufferView>? uvBufferViews = null)
         {
-            const BufferEncryption encryption = BufferEncryption.Obfuscation;
+            const BufferEncryption encryption = BufferEncryption.Aes128;
             var builder = new BufferBuilder(encryption);
 
             foreach (var bufferView in bufferViews) {
@@ -297,13 +297,14 @@ namespace Eltador.AssetEditing.AssetConversion
                 gltfBufferStream.Seek(bufferView.Offset, SeekOrigin.Begin);
                 // Throws OverflowException for a view longer than int.MaxValue bytes instead of
                 // silently truncating the length.
-                var buffer = gltfBufferStream.ReadBytesExact(checked((int)bufferView.Length));
+                var buffer = new byte[checked((int)bufferView.Length)];
+                gltfBufferStream.ReadExactly(buffer);
 
-                if (bufferView.Type == BufferContentType.Indices) {
+                if (bufferView.Type == BufferContentType.Int) {
                     var array = new int[bufferView.Length / sizeof(int)];
                     Buffer.BlockCopy(buffer, 0, array, 0, buffer.Length);
                     builder.Append(array);
-                } else if (bufferView.Type == BufferContentType.ShortIndices) {
+                } else if (bufferView.Type == BufferContentType.Short) {
                     var array = new short[bufferView.Length / sizeof(short)];
                     Buffer.BlockCopy(buffer, 0, array, 0, buffer.Length);
                     builder.Append(array);
@@ -311,18 +312,18 @@ namespace Eltador.AssetEditing.AssetConversion
                     var floatArray = new float[bufferView.Length / sizeof(float)];
                     Buffer.BlockCopy(buffer, 0, floatArray, 0, buffer.Length);
                     switch (bufferView.Type) {
-                        case BufferContentType.Scalar:
+                        case BufferContentType.Float:
                             builder.Append(floatArray);
                             break;
-                        case BufferContentType.Vec2:
+                        case BufferContentType.Vec2_Float:
                             builder.Append(VectorArrayConverter.CreateVectors<vec2>(floatArray,
                                 isUvBuffer ? v => v * new vec2(1, -1) : null));
                             break;
-                        case BufferContentType.Vec3:
+                        case BufferContentType.Vec3_Float:
                             builder.Append(VectorArrayConverter.CreateVectors<vec3>(floatArray,
                                 isUvBuffer ? v => v* new vec3(1, -1, 1) : null));
                             break;
-                        case BufferContentType.Vec4:
+                        case BufferContentType.Vec4_Float:
                             builder.Append(VectorArrayConverter.CreateVectors<vec4>(floatArray));
                             break;
                         default:
@@ -357,23 +358,23 @@ namespace Eltador.AssetEditing.AssetConversion
                 Offset = bufferView.ByteOffset,
                 Length = bufferView.ByteLength,
                 ElementCount = accessor.Count,
-            };
 
             // This runs for every accessor in the file, not only for those the meshes use. A
             // SCALAR with any other component type, or a matrix accessor, therefore fails the
             // whole conversion.
-            bufferData.Type = accessor.Type switch {
-                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.FLOAT => BufferContentType.Scalar,
-                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.UNSIGNED_INT => BufferContentType.Indices,
-                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.UNSIGNED_SHORT => BufferContentType.ShortIndices,
-                glTFLoader.Schema.Accessor.TypeEnum.VEC2 => BufferContentType.Vec2,
-                glTFLoader.Schema.Accessor.TypeEnum.VEC3 => BufferContentType.Vec3,
-                glTFLoader.Schema.Accessor.TypeEnum.VEC4 => BufferContentType.Vec4,
+                Type = accessor.Type switch {
+                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.FLOAT => BufferContentType.Float,
+                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.UNSIGNED_INT => BufferContentType.Int,
+                glTFLoader.Schema.Accessor.TypeEnum.SCALAR when accessor.ComponentType == glTFLoader.Schema.Accessor.ComponentTypeEnum.UNSIGNED_SHORT => BufferContentType.Short,
+                glTFLoader.Schema.Accessor.TypeEnum.VEC2 => BufferContentType.Vec2_Float,
+                glTFLoader.Schema.Accessor.TypeEnum.VEC3 => BufferContentType.Vec3_Float,
+                glTFLoader.Schema.Accessor.TypeEnum.VEC4 => BufferContentType.Vec4_Float,
                 _ => throw new NotSupportedException()
-            };
+            },
 
-            bufferData.Min = accessor.Min?.Select(c => (double)c).ToArray();
-            bufferData.Max = accessor.Max?.Select(c => (double)c).ToArray();
+                Min = accessor.Min?.Select(c => (double)c).ToArray(),
+                Max = accessor.Max?.Select(c => (double)c).ToArray()
+            };
 
             return bufferData;
         }

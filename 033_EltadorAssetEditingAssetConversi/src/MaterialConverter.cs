@@ -194,11 +194,11 @@ public static class MaterialConverter
     {
         return type switch
         {
-            ExchangeableMaterialType.Generic => EltadorMaterialType.Generic,
-            ExchangeableMaterialType.ProxyFoliage => EltadorMaterialType.ProxyFoliage,
-            ExchangeableMaterialType.Grass => EltadorMaterialType.Grass,
-            ExchangeableMaterialType.Water => EltadorMaterialType.Water,
-            ExchangeableMaterialType.Billboard => EltadorMaterialType.FoliageInstanced,
+            ExchangeableMaterialType.DEFAULT => EltadorMaterialType.DEFAULT,
+            ExchangeableMaterialType.FOLIAGE => EltadorMaterialType.FOLIAGE,
+            ExchangeableMaterialType.GRASS => EltadorMaterialType.GRASS,
+            ExchangeableMaterialType.WATER => EltadorMaterialType.WATER,
+            ExchangeableMaterialType.CLEARCOAT => EltadorMaterialType.CLEARCOAT,
             _ => default
         };
     }
@@ -212,11 +212,11 @@ public static class MaterialConverter
     {
         return type switch
         {
-            EltadorMaterialType.Generic or EltadorMaterialType.Foliage => ExchangeableMaterialType.Generic,
-            EltadorMaterialType.ProxyFoliage => ExchangeableMaterialType.ProxyFoliage,
-            EltadorMaterialType.Grass => ExchangeableMaterialType.Grass,
-            EltadorMaterialType.Water => ExchangeableMaterialType.Water,
-            EltadorMaterialType.FoliageInstanced => ExchangeableMaterialType.Billboard,
+            EltadorMaterialType.DEFAULT or EltadorMaterialType.SELF_ILLUMINATED => ExchangeableMaterialType.DEFAULT,
+            EltadorMaterialType.FOLIAGE => ExchangeableMaterialType.FOLIAGE,
+            EltadorMaterialType.GRASS => ExchangeableMaterialType.GRASS,
+            EltadorMaterialType.WATER => ExchangeableMaterialType.WATER,
+            EltadorMaterialType.CLEARCOAT => ExchangeableMaterialType.CLEARCOAT,
             _ => default
         };
     }
@@ -230,8 +230,8 @@ public static class MaterialConverter
     {
         return type switch
         {
-            ExchangeableGrassTextureType.Flag => 1,
-            _ => 0, // ExchangeableGrassTextureType.Image is the default
+            ExchangeableGrassTextureType.CARPET => 1,
+            _ => 0, // ExchangeableGrassTextureType.GRASS is the default
         };
     }
 
@@ -239,8 +239,8 @@ public static class MaterialConverter
     {
         return type switch
         {
-            1 => ExchangeableGrassTextureType.Flag,
-            _ => ExchangeableGrassTextureType.Image, // GrassTextureType.Image is the default
+            1 => ExchangeableGrassTextureType.CARPET,
+            _ => ExchangeableGrassTextureType.GRASS, // GrassTextureType.GRASS is the default
         };
     }
 
@@ -248,10 +248,10 @@ public static class MaterialConverter
     {
         return type switch
         {
-            BumpMapKind.Normal => ExchangeableBumpMapKind.Normal,
-            BumpMapKind.Height => ExchangeableBumpMapKind.Height,
-            BumpMapKind.DirectX => ExchangeableBumpMapKind.DirectX,
-            _ => ExchangeableBumpMapKind.None,
+            BumpMapKind.BUMP => ExchangeableBumpMapKind.HEIGHT_MAP,
+            BumpMapKind.NORMAL => ExchangeableBumpMapKind.NORMAL_MAP,
+            BumpMapKind.DISPLACEMENT => ExchangeableBumpMapKind.DISPLACEMENT_MAP,
+            _ => ExchangeableBumpMapKind.UNDEFINED,
         };
     }
 
@@ -259,10 +259,10 @@ public static class MaterialConverter
     {
         return type switch
         {
-            ExchangeableBumpMapKind.Normal => BumpMapKind.Normal,
-            ExchangeableBumpMapKind.Height => BumpMapKind.Height,
-            ExchangeableBumpMapKind.DirectX => BumpMapKind.DirectX,
-            _ => BumpMapKind.None,
+            ExchangeableBumpMapKind.HEIGHT_MAP => BumpMapKind.BUMP,
+            ExchangeableBumpMapKind.NORMAL_MAP => BumpMapKind.NORMAL,
+            ExchangeableBumpMapKind.DISPLACEMENT_MAP => BumpMapKind.DISPLACEMENT,
+            _ => BumpMapKind.UNDEFINED,
         };
     }
 
@@ -275,10 +275,10 @@ public static class MaterialConverter
     {
         return type switch
         {
-            1 => ExchangeableBumpMapKind.Normal,
-            2 => ExchangeableBumpMapKind.Height,
-            3 => ExchangeableBumpMapKind.DirectX,
-            _ => ExchangeableBumpMapKind.None,
+            1 => ExchangeableBumpMapKind.HEIGHT_MAP,
+            2 => ExchangeableBumpMapKind.NORMAL_MAP,
+            3 => ExchangeableBumpMapKind.DISPLACEMENT_MAP,
+            _ => ExchangeableBumpMapKind.UNDEFINED,
         };
     }
 }

@@ -1,4 +1,5 @@
 using Eltador.AssetEditing.Gltf;
+using Eltador.ContentTooling.Common.IO;
 using Eltador.FileFormats;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.FileSystem;

@@ -38,7 +38,7 @@ namespace Eltador.ContentTooling.Common.IO
             // original name.
             if (FilenameMap.Keys.Any(filename.Contains) || filename.Contains(SpaceMap.Encoded))
             {
-                FilenameMap.ForEach(kvP => filename = filename.Replace(kvP.Key, kvP.Value));
+                foreach (var kvP in FilenameMap) filename = filename.Replace(kvP.Key, kvP.Value);
                 decodedFilename = filename.Replace(SpaceMap.Encoded, SpaceMap.Decoded);
                 return true;
             }
