@@ -94,7 +94,7 @@ public class EltadorProcessStartInfoProvider : IProcessStartInfoProvider {
                         _logger.LogInformation("Selected dotnet exe: " + dotnetPath);
 
                         arguments.Append("exec");
-                        arguments.AppendArgument(applicationPath);
+                        PasteArguments.AppendArgument(arguments, applicationPath);
 
                         applicationPath = dotnetPath;
                     }

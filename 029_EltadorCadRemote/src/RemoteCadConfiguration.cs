@@ -1,4 +1,3 @@
-using Eltador.Cad.Abstractions;
 using Eltador.Remote;
 
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System;
 using System.Threading.Tasks;
 using Eltador.Logging;
-using Eltador.Cad.Abstractions;
 using static Eltador.Cad.Remote.MethodIds;
 
 namespace Eltador.Cad.Remote;

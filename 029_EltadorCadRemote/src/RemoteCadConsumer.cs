@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Eltador.Cad.Abstractions.Internal;
 using Eltador.Execution;
 using Eltador.Logging;
 using Eltador.Remote;
@@ -93,7 +92,7 @@ public class RemoteCadConsumer : ICadConsumer
 			var connectionTask = _server.EstablishConnectionAsync(
 				port =>
 				{
-					var applicationArgsString = new ApplicationArgs(port, isAsync: false, builderAttempt: restartAttempt).ToString();
+					var applicationArgsString = new ApplicationArgs(port, WaitDebugger: false, RestartAttempt: restartAttempt).ToString();
 					var startInfo = _processStartInfoProvider.GetProcessStartInfo(applicationArgsString);
 					_logger.LogInformation($"Start process: {startInfo.FileName} {startInfo.Arguments}");
 					var process = StartProcess(startInfo);

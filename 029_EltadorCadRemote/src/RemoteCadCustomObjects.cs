@@ -140,11 +140,11 @@ public class RemoteCadCustomObjects : RemoteProxy<ICadCustomObjects>, ICadCustom
              .Method(MethodIds.Cad_CustomObjects_WriteSelectedObject, OnWriteSelectedObjectAsync)
              .Method(MethodIds.Cad_CustomObjects_EnterEditTool, OnEnterEditToolAsync)
              .Method(MethodIds.Cad_CustomObjects_SaveNativeObjectAsExternalDocument, OnSaveNativeObjectAsExternalDocumentAsync)
-             .Event(id: MethodIds.Cad_CustomObjects_OpenCustomObjectsDialogRequested,
+             .Event(eventInvocationMethodId: MethodIds.Cad_CustomObjects_OpenCustomObjectsDialogRequested,
                     (target, handler) => target.OpenCustomObjectsDialogRequested += handler,
                     (target, handler) => target.OpenCustomObjectsDialogRequested -= handler,
                     sender => sender.OpenCustomObjectsDialogRequested)
-             .Event(id: MethodIds.Cad_CustomObjects_SelectedObjectChanged,
+             .Event(eventInvocationMethodId: MethodIds.Cad_CustomObjects_SelectedObjectChanged,
                     (target, handler) => target.SelectedObjectChanged += handler,
                     (target, handler) => target.SelectedObjectChanged -= handler,
                     sender => sender.SelectedObjectChanged,
@@ -165,7 +165,7 @@ public class RemoteCadCustomObjects : RemoteProxy<ICadCustomObjects>, ICadCustom
                              CanActivateEditTool = canActivate
                          });
                      })
-             .Event(id: MethodIds.Cad_CustomObjects_SaveNativeObjectAsExternalDocumentRequested,
+             .Event(eventInvocationMethodId: MethodIds.Cad_CustomObjects_SaveNativeObjectAsExternalDocumentRequested,
                     (target, handler) => target.SaveNativeObjectAsExternalDocumentRequested += handler,
                     (target, handler) => target.SaveNativeObjectAsExternalDocumentRequested -= handler,
                     sender => sender.SaveNativeObjectAsExternalDocumentRequested,

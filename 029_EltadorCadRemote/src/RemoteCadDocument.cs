@@ -23,7 +23,7 @@ public class RemoteCadDocument : RemoteProxy<ICadDocument>, ICadDocument
     public static void Configure(IRemoteLogicConfigurator logic)
     {
         logic.DefineType<ICadDocument, RemoteCadDocument>()
-             .Factory(initializeId: MethodIds.Cad_Document_Initialize,
+             .Factory(initializationMethodId: MethodIds.Cad_Document_Initialize,
                       serializer: (response, target) =>
                       {
                           // Null name or path is sent as an empty string, so the receiving side

@@ -1,5 +1,4 @@
 using Eltador.Cad.Documents;
-using Eltador.Misc;
 using Eltador.Remote;
 using System;
 using System.Collections.Generic;

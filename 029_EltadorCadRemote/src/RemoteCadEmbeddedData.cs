@@ -1,6 +1,5 @@
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
-using Eltador.Misc;
 using Eltador.Remote;
 using System;
 using System.Collections.Generic;

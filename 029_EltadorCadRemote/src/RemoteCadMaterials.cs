@@ -40,7 +40,7 @@ public class RemoteCadMaterials : RemoteProxy<ICadMaterials>, ICadMaterials
     }
 
     /// <inheritdoc />
-    public async Task<(ICadMaterial Material, MaterialImportResult ImportResult)> ImportMaterialAsync(ICadDocument document, String name, Material material)
+    public async Task<(ICadMaterial Material, MaterialImportResult Result)> ImportMaterialAsync(ICadDocument document, String name, Material material)
     {
         using var call = InitializeMethodCall(MethodIds.Cad_Materials_ImportMaterial);
         // Arguments are written as document, name, material. OnImportMaterialAsync reads them in
@@ -67,7 +67,7 @@ public class RemoteCadMaterials : RemoteProxy<ICadMaterials>, ICadMaterials
         response.WriteReference(result.Material);
         // The Int32 cast must match the ReadInt32 cast in ImportMaterialAsync. Changing the enum's
         // underlying type here alone would break the wire format.
-        response.Write((Int32)result.ImportResult);
+        response.Write((Int32)result.Result);
     }
 
     /// <inheritdoc />

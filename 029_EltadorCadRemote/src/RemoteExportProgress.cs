@@ -1,4 +1,3 @@
-using Eltador.Cad.Export;
 
 namespace Eltador.Cad.Remote;
 

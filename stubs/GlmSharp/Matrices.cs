@@ -386,6 +386,10 @@ namespace GlmSharp
         {
             m00 = c0.x; m01 = c0.y; m02 = c0.z; m03 = 0; m10 = c1.x; m11 = c1.y; m12 = c1.z; m13 = 0; m20 = c2.x; m21 = c2.y; m22 = c2.z; m23 = 0; m30 = c3.x; m31 = c3.y; m32 = c3.z; m33 = 1;
         }
+        public dmat4(dvec3 c0, dvec3 c1, dvec3 c2)
+        {
+            m00 = c0.x; m01 = c0.y; m02 = c0.z; m03 = 0; m10 = c1.x; m11 = c1.y; m12 = c1.z; m13 = 0; m20 = c2.x; m21 = c2.y; m22 = c2.z; m23 = 0; m30 = 0; m31 = 0; m32 = 0; m33 = 1;
+        }
         public dmat4(dmat3 m)
         {
             m00 = m.m00; m01 = m.m01; m02 = m.m02; m03 = 0; m10 = m.m10; m11 = m.m11; m12 = m.m12; m13 = 0; m20 = m.m20; m21 = m.m21; m22 = m.m22; m23 = 0; m30 = 0; m31 = 0; m32 = 0; m33 = 1;
@@ -427,6 +431,7 @@ namespace GlmSharp
         public static dvec4 operator *(dmat4 m, dvec4 v) => new dvec4(m.m00 * v.x + m.m10 * v.y + m.m20 * v.z + m.m30 * v.w, m.m01 * v.x + m.m11 * v.y + m.m21 * v.z + m.m31 * v.w, m.m02 * v.x + m.m12 * v.y + m.m22 * v.z + m.m32 * v.w, m.m03 * v.x + m.m13 * v.y + m.m23 * v.z + m.m33 * v.w);
         public static dmat4 operator *(dmat4 a, dmat4 b) => new dmat4(a.m00 * b.m00 + a.m10 * b.m01 + a.m20 * b.m02 + a.m30 * b.m03, a.m01 * b.m00 + a.m11 * b.m01 + a.m21 * b.m02 + a.m31 * b.m03, a.m02 * b.m00 + a.m12 * b.m01 + a.m22 * b.m02 + a.m32 * b.m03, a.m03 * b.m00 + a.m13 * b.m01 + a.m23 * b.m02 + a.m33 * b.m03, a.m00 * b.m10 + a.m10 * b.m11 + a.m20 * b.m12 + a.m30 * b.m13, a.m01 * b.m10 + a.m11 * b.m11 + a.m21 * b.m12 + a.m31 * b.m13, a.m02 * b.m10 + a.m12 * b.m11 + a.m22 * b.m12 + a.m32 * b.m13, a.m03 * b.m10 + a.m13 * b.m11 + a.m23 * b.m12 + a.m33 * b.m13, a.m00 * b.m20 + a.m10 * b.m21 + a.m20 * b.m22 + a.m30 * b.m23, a.m01 * b.m20 + a.m11 * b.m21 + a.m21 * b.m22 + a.m31 * b.m23, a.m02 * b.m20 + a.m12 * b.m21 + a.m22 * b.m22 + a.m32 * b.m23, a.m03 * b.m20 + a.m13 * b.m21 + a.m23 * b.m22 + a.m33 * b.m23, a.m00 * b.m30 + a.m10 * b.m31 + a.m20 * b.m32 + a.m30 * b.m33, a.m01 * b.m30 + a.m11 * b.m31 + a.m21 * b.m32 + a.m31 * b.m33, a.m02 * b.m30 + a.m12 * b.m31 + a.m22 * b.m32 + a.m32 * b.m33, a.m03 * b.m30 + a.m13 * b.m31 + a.m23 * b.m32 + a.m33 * b.m33);
         public static dmat4 operator *(dmat4 m, double s) => new dmat4(m.m00 * s, m.m01 * s, m.m02 * s, m.m03 * s, m.m10 * s, m.m11 * s, m.m12 * s, m.m13 * s, m.m20 * s, m.m21 * s, m.m22 * s, m.m23 * s, m.m30 * s, m.m31 * s, m.m32 * s, m.m33 * s);
+        public static dmat4 operator /(dmat4 m, double s) => new dmat4(m.m00 / s, m.m01 / s, m.m02 / s, m.m03 / s, m.m10 / s, m.m11 / s, m.m12 / s, m.m13 / s, m.m20 / s, m.m21 / s, m.m22 / s, m.m23 / s, m.m30 / s, m.m31 / s, m.m32 / s, m.m33 / s);
         public static dmat4 operator +(dmat4 a, dmat4 b) => new dmat4(a.m00 + b.m00, a.m01 + b.m01, a.m02 + b.m02, a.m03 + b.m03, a.m10 + b.m10, a.m11 + b.m11, a.m12 + b.m12, a.m13 + b.m13, a.m20 + b.m20, a.m21 + b.m21, a.m22 + b.m22, a.m23 + b.m23, a.m30 + b.m30, a.m31 + b.m31, a.m32 + b.m32, a.m33 + b.m33);
         public static dmat4 operator -(dmat4 a, dmat4 b) => new dmat4(a.m00 - b.m00, a.m01 - b.m01, a.m02 - b.m02, a.m03 - b.m03, a.m10 - b.m10, a.m11 - b.m11, a.m12 - b.m12, a.m13 - b.m13, a.m20 - b.m20, a.m21 - b.m21, a.m22 - b.m22, a.m23 - b.m23, a.m30 - b.m30, a.m31 - b.m31, a.m32 - b.m32, a.m33 - b.m33);
         public static bool operator ==(dmat4 l, dmat4 r) => l.Equals(r);

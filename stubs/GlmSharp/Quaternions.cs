@@ -106,7 +106,7 @@ namespace GlmSharp
         public override bool Equals(object obj) => obj is quat o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => string.Join(", ", Values);
-        public static explicit operator dquat(quat q) => new dquat((double)q.x, (double)q.y, (double)q.z, (double)q.w);
+        public static implicit operator dquat(quat q) => new dquat((double)q.x, (double)q.y, (double)q.z, (double)q.w);
     }
 
     [Serializable]

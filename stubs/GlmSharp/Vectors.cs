@@ -69,7 +69,7 @@ namespace GlmSharp
         public override bool Equals(object obj) => obj is vec2 o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => string.Join(", ", Values);
-        public static explicit operator dvec2(vec2 v) => new dvec2((double)v.x, (double)v.y);
+        public static implicit operator dvec2(vec2 v) => new dvec2((double)v.x, (double)v.y);
         public static explicit operator ivec2(vec2 v) => new ivec2((int)v.x, (int)v.y);
         public static explicit operator uvec2(vec2 v) => new uvec2((uint)v.x, (uint)v.y);
     }
@@ -84,6 +84,7 @@ namespace GlmSharp
         public vec3(vec2 v) { x = v.x; y = v.y; z = 0; }
         public vec3(vec4 v) { x = v.x; y = v.y; z = v.z; }
         public vec3(float[] v) { x = v.Length > 0 ? v[0] : 0; y = v.Length > 1 ? v[1] : 0; z = v.Length > 2 ? v[2] : 0; }
+        public vec3(float[] v, int startIndex) { x = v[startIndex]; y = v[startIndex + 1]; z = v[startIndex + 2]; }
         public vec3(IEnumerable<float> v) : this(v.ToArray()) { }
         public static readonly vec3 Zero = new vec3(0);
         public static readonly vec3 Ones = new vec3(1);
@@ -148,7 +149,7 @@ namespace GlmSharp
         public override bool Equals(object obj) => obj is vec3 o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => string.Join(", ", Values);
-        public static explicit operator dvec3(vec3 v) => new dvec3((double)v.x, (double)v.y, (double)v.z);
+        public static implicit operator dvec3(vec3 v) => new dvec3((double)v.x, (double)v.y, (double)v.z);
         public static explicit operator ivec3(vec3 v) => new ivec3((int)v.x, (int)v.y, (int)v.z);
     }
 
@@ -230,7 +231,7 @@ namespace GlmSharp
         public override bool Equals(object obj) => obj is vec4 o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => string.Join(", ", Values);
-        public static explicit operator dvec4(vec4 v) => new dvec4((double)v.x, (double)v.y, (double)v.z, (double)v.w);
+        public static implicit operator dvec4(vec4 v) => new dvec4((double)v.x, (double)v.y, (double)v.z, (double)v.w);
     }
 
     [Serializable]
