@@ -462,7 +462,8 @@ public static partial class EltadorAPI
     public enum ProjectionType : byte
     {
         PERSPECTIVE,
-        ORTHO
+        ORTHO,
+        PANORAMA_ON_SPHERE
     }
 
     [StructLayout(LayoutKind.Sequential)]

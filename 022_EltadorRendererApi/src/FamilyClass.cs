@@ -37,6 +37,7 @@ namespace Eltador.RendererApi
         CAMERA,
         MODEL_GROUPS,
         REVIT_LINK,
-        SKATTER
+        SKATTER,
+        MASSING
     }
 }

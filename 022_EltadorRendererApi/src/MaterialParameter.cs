@@ -74,6 +74,15 @@ namespace Eltador.RendererApi
         public bool isSolidGlass;
 
         /// <summary>
+        /// How the bump texture is read; grass and water parameters apply to those material types.
+        /// </summary>
+        public BumpMapKind bumpMapKind;
+
+        public GrassParams grassParams;
+
+        public WaterParams waterParams;
+
+        /// <summary>
         /// The flag and type lines appear only when set. The numeric lines always appear.
         /// string.Format uses the current culture, so output can differ between machines.
         /// </summary>

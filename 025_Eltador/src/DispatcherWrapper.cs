@@ -66,6 +66,36 @@ namespace Eltador
             return new DisposableTimer(new DispatcherTimer(interval, DispatcherPriority.Background, (sender, args) => action(), Dispatcher));
         }
 
+        public void Invoke(Action action, System.Threading.CancellationToken cancellationToken)
+        {
+            Dispatcher.Invoke(action, DispatcherPriority.Send, cancellationToken);
+        }
+
+        public void Invoke(Func<Task> function, System.Threading.CancellationToken cancellationToken = default)
+        {
+            Dispatcher.Invoke(function, DispatcherPriority.Send, cancellationToken).GetAwaiter().GetResult();
+        }
+
+        public T Invoke<T>(Func<T> func, System.Threading.CancellationToken cancellationToken)
+        {
+            return Dispatcher.Invoke(func, DispatcherPriority.Send, cancellationToken);
+        }
+
+        public Task InvokeAsync(Action action, System.Threading.CancellationToken cancellationToken)
+        {
+            return Dispatcher.InvokeAsync(action, DispatcherPriority.Normal, cancellationToken).Task;
+        }
+
+        public Task InvokeAsync(Func<Task> function, System.Threading.CancellationToken cancellationToken = default)
+        {
+            return Dispatcher.InvokeAsync(function, DispatcherPriority.Normal, cancellationToken).Task.Unwrap();
+        }
+
+        public void Post(Action action)
+        {
+            Dispatcher.BeginInvoke(action);
+        }
+
         public bool CheckAccess()
         {
             return Dispatcher.CheckAccess();

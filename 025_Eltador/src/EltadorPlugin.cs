@@ -23,7 +23,7 @@ namespace Eltador
 
         public static Log4NetLoggerFactory CreateLoggerFactory(string name)
         {
-            return new Log4NetLoggerFactory(GetLoggingPath(), name);
+            return new Log4NetLoggerFactory(name, null, new FileLoggingOptions(LoggingPatterns.LongDate, System.IO.Path.Combine(GetLoggingPath(), FileLoggingOptions.GetDefaultFileName(name))));
         }
 
         private enum ExceptionImportance

@@ -25,16 +25,16 @@ namespace Eltador
             {
                 foreach (var added in args.Added)
                 {
-                    logger.LogDebug($"Data added: {added.Id.Document.Name}/{added.Id.Id}/{added.Id.Scope}:{System.Environment.NewLine}{added.Data}");
+                    logger.LogDebug($"Data added: {args.Document.Name}/{added.Identifier.Id}/{added.Identifier.Scope}:{System.Environment.NewLine}{added.Data}");
                 }
                 foreach (var modified in args.Modified)
                 {
-                    logger.LogDebug($"Data modified: {modified.Id.Document.Name}/{modified.Id.Id}/{modified.Id.Scope}:{System.Environment.NewLine}{modified.Data}");
+                    logger.LogDebug($"Data modified: {args.Document.Name}/{modified.Identifier.Id}/{modified.Identifier.Scope}:{System.Environment.NewLine}{modified.Data}");
                 }
                 foreach (var removed in args.Removed)
                 {
                     // Removed entries carry only their id, so no data is logged.
-                    logger.LogDebug($"Data removed: {removed.Document.Name}/{removed.Id}/{removed.Scope}");
+                    logger.LogDebug($"Data removed: {args.Document.Name}/{removed.Id}/{removed.Scope}");
                 }
             };
 
@@ -50,7 +50,7 @@ namespace Eltador
                         // 500.
                         data = data.Substring(0, MaxDataLengthWhenOpeningDocument - 3) + "...";
                     }
-                    logger.LogDebug($"Data exists: {entry.Id.Document.Name}/{entry.Id.Id}/{entry.Id.Scope}:{System.Environment.NewLine}{data}");
+                    logger.LogDebug($"Data exists: {document.Name}/{entry.Identifier.Id}/{entry.Identifier.Scope}:{System.Environment.NewLine}{data}");
                 }
             }
         }

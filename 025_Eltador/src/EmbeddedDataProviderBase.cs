@@ -62,12 +62,12 @@ namespace Eltador
         protected async Task SetAsync(Guid id, EmbeddedData<TPayload> payload, string scope)
         {
             var data  = _serializer.Serialize(payload);
-            await Strategy.StoreDataAsync(new Cad.EmbeddedData.DataObject(new Cad.EmbeddedData.DataObjectIdentifier(Document, id, scope), data));
+            await Strategy.ExecuteOperationsAsync(Document, [new Cad.EmbeddedData.SetEmbeddedDataOperation { DataObject = new Cad.EmbeddedData.DataObject(new Cad.EmbeddedData.DataObjectIdentifier(id, scope), data) }]);
         }
 
         public virtual async Task DeleteAsync(Guid id)
         {
-            await Strategy.DeleteDataAsync(new Cad.EmbeddedData.DataObjectIdentifier(Document, id, string.Empty));
+            await Strategy.ExecuteOperationsAsync(Document, [new Cad.EmbeddedData.DeleteEmbeddedDataOperation { Identifier = new Cad.EmbeddedData.DataObjectIdentifier(id, string.Empty) }]);
         }
 
         public bool TryGetPayload(Guid id, out EmbeddedData<TPayload> payload)
@@ -85,7 +85,7 @@ namespace Eltador
 
             try
             {
-                var data = Strategy.GetStoredData(new Cad.EmbeddedData.DataObjectIdentifier(Document, id, scope));
+                var data = Strategy.GetStoredData(Document, new Cad.EmbeddedData.DataObjectIdentifier(id, scope));
                 if (data != null)
                 {
                     payload = _serializer.Deserialize(data.Data);
@@ -117,7 +117,7 @@ namespace Eltador
                 throw new Exception("Name already used");
             }
 
-            var storedData = Strategy.GetStoredData(new Cad.EmbeddedData.DataObjectIdentifier(Document, id, string.Empty));
+            var storedData = Strategy.GetStoredData(Document, new Cad.EmbeddedData.DataObjectIdentifier(id, string.Empty));
 
             if (storedData == null)
             {
@@ -170,7 +170,7 @@ namespace Eltador
         public IList<KeyValuePair<Guid, string>> GetAllStoredData()
         {
             return Strategy.GetAllStoredData(Document)
-                           .Select(x => new KeyValuePair<Guid, string>(x.Id.Id, x.Data))
+                           .Select(x => new KeyValuePair<Guid, string>(x.Identifier.Id, x.Data))
                            .ToList();
         }
 
@@ -222,7 +222,7 @@ namespace Eltador
             {
                 foreach (var dataEntry in _resetPointData)
                 {
-                    await Strategy.StoreDataAsync(new Cad.EmbeddedData.DataObject(new Cad.EmbeddedData.DataObjectIdentifier(Document, dataEntry.Key, string.Empty), dataEntry.Value));
+                    await Strategy.ExecuteOperationsAsync(Document, [new Cad.EmbeddedData.SetEmbeddedDataOperation { DataObject = new Cad.EmbeddedData.DataObject(new Cad.EmbeddedData.DataObjectIdentifier(dataEntry.Key, string.Empty), dataEntry.Value) }]);
                     storedIds.Add(dataEntry.Key);
                 }
 

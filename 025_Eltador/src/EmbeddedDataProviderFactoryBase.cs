@@ -45,7 +45,7 @@ namespace Eltador
         {
             // Only entries with an empty scope count. ToDictionary throws if two of them share an
             // id.
-            return EmbeddedDataObjects.GetAllStoredData(document).Where(x => x.Id.Scope == string.Empty).ToDictionary(x => x.Id.Id, x => x.Data);
+            return EmbeddedDataObjects.GetAllStoredData(document).Where(x => x.Identifier.Scope == string.Empty).ToDictionary(x => x.Identifier.Id, x => x.Data);
         }
 
         protected EmbeddedDataProviderBase<TPayload> GetOrCreateProvider(Eltador.Cad.Documents.ICadDocument document)

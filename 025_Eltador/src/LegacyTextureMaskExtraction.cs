@@ -35,7 +35,7 @@ public class LegacyTextureMaskExtraction
         BitmapSource bitmapSource;
         using (Stream stream = _fileSystemProvider.OpenRead(textureSlot.File))
         {
-            bitmapSource = BitmapTools.Load(stream);
+            bitmapSource = IO.BitmapTools.Load(stream);
         }
 
         BitmapSource mask = _alphaMaskExtractor.ExtractAlphaChannelImage(bitmapSource);
@@ -44,7 +44,7 @@ public class LegacyTextureMaskExtraction
         string maskFile = Path.ChangeExtension(Path.Combine(TempPath.GetTempPath(), Path.GetRandomFileName()), ".png");
         using (Stream maskFileStream = _fileSystemProvider.OpenWrite(maskFile))
         {
-            BitmapTools.SaveAccordingToExtension(mask, "png", ImageMetadataRequirement.None, maskFileStream);
+            IO.BitmapTools.SaveAccordingToExtension(mask, "png", ImageMetadataRequirement.None, maskFileStream);
         }
 
         var newMaskTextureParams = TextureSlotParams.Default;

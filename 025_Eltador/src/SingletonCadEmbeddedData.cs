@@ -31,7 +31,7 @@ public class SingletonCadEmbeddedData<T>
     public bool UnsafeTryGetStoredData(ICadDocument document, out T data)
     {
         data = default(T);
-        DataObject storedData = _inner.GetStoredData(new DataObjectIdentifier(document, _id, string.Empty));
+        DataObject storedData = _inner.GetStoredData(document, new DataObjectIdentifier(_id, string.Empty));
         if (storedData != null)
         {
             data = Deserialize(storedData.Data);
@@ -66,12 +66,12 @@ public class SingletonCadEmbeddedData<T>
 
     public Task StoreDataAsync(ICadDocument document, T data)
     {
-        return _inner.StoreDataAsync(new DataObject(new DataObjectIdentifier(document, _id, string.Empty), Serialize(data)));
+        return _inner.ExecuteOperationsAsync(document, [new SetEmbeddedDataOperation { DataObject = new DataObject(new DataObjectIdentifier(_id, string.Empty), Serialize(data)) }]);
     }
 
     public Task DeleteDataAsync(ICadDocument document)
     {
-        return _inner.DeleteDataAsync(new DataObjectIdentifier(document, _id, string.Empty));
+        return _inner.ExecuteOperationsAsync(document, [new DeleteEmbeddedDataOperation { Identifier = new DataObjectIdentifier(_id, string.Empty) }]);
     }
 
     protected virtual string Serialize(T data)

@@ -1,4 +1,4 @@
-namespace LicenseClient
+namespace Eltador.License.Utils
 {
     /// <summary>
     /// Supplies the X509 certificate used for signing.

@@ -3,34 +3,34 @@ using System.Threading;
 using System.Threading.Tasks;
 using Eltador.License;
 
-namespace LicenseClient
+namespace Eltador.License.Client
 {
 	/// <summary>
 	/// Client for license data, usage sessions and fixed-license activation.
 	/// </summary>
-	public interface ILicenseService
+	public interface ILicenseClient
 	{
-		Task<GetLicenseDataResponse> GetLicenseData(GetLicenseDataRequest request);
+		Task<GetLicenseDataResponse> GetLicenseDataAsync(GetLicenseDataRequest request);
 
 		/// <summary>
 		/// A session runs StartSession, then any number of ContinueSession calls, then EndSession.
 		/// </summary>
-		Task<StartSessionResponse> StartSession(StartSessionRequest     request);
+		Task<StartSessionResponse> StartSessionAsync(StartSessionRequest     request);
 
-		Task<ContinueSessionResponse> ContinueSession(ContinueSessionRequest request);
+		Task<ContinueSessionResponse> ContinueSessionAsync(ContinueSessionRequest request);
 
-		Task<EndSessionResponse> EndSession(EndSessionRequest       request);
+		Task<EndSessionResponse> EndSessionAsync(EndSessionRequest       request);
 
-		Task<ActivateFixedLicenseResponse> ActivateFixedLicense(ActivateFixedLicenseRequest request);
+		Task<ActivateFixedLicenseResponse> ActivateFixedLicenseAsync(ActivateFixedLicenseRequest request);
 
-		Task<DeactivateFixedLicenseResponse> DeactivateFixedLicense(DeactivateFixedLicenseRequest request);
+		Task<DeactivateFixedLicenseResponse> DeactivateFixedLicenseAsync(DeactivateFixedLicenseRequest request);
 
-		Task<ConvertCryptoLicenseKeyResponse> ConvertCryptoLicenseKey(ConvertCryptoLicenseKeyRequest request);
+		Task<ConvertCryptoLicenseKeyResponse> ConvertCryptoLicenseKeyAsync(ConvertCryptoLicenseKeyRequest request);
 
 		/// <summary>
 		/// A null timeout leaves the wait time to the implementation.
 		/// </summary>
-		Task<string> GetSessionToken(TimeSpan? timeout = default,
+		Task<string> PingAsync(TimeSpan? timeout = default,
 		                                               CancellationToken cancellationToken = default);
 	}
 }

@@ -1,20 +1,20 @@
-using Eltador.License;
+using Eltador.License.Dto;
 
-namespace LicenseClient
+namespace Eltador.License.Utils
 {
 	/// <summary>
 	/// Checks a license key against a public key and returns a LicenseError describing the result.
 	/// </summary>
-	public interface ILicenseValidator
+	public interface IClientLicenseCrypto
 	{
-		LicenseError ValidateLicenseAs(string    licenseKey,
+		LicenseError ParseAndValidateLicenseKey(string    licenseKey,
 		                                               byte[]    publicKey,
 		                                               out ILicenseKeyData licenseData);
 
 		/// <summary>
 		/// The generic form hands back the key data as the requested type.
 		/// </summary>
-		LicenseError ValidateLicenseAs<TLicenseKeyData>(string     licenseKey,
+		LicenseError ParseAndValidateLicenseKey<TLicenseKeyData>(string     licenseKey,
 		                                                                                  byte[]     publicKey,
 		                                                                                  out TLicenseKeyData licenseData)
 		    where TLicenseKeyData : class, ILicenseKeyData;

@@ -1,9 +1,9 @@
-namespace LicenseClient
+namespace Eltador.License.Utils
 {
 	/// <summary>
 	/// Checks a signature string against the given bytes.
 	/// </summary>
-	public interface ISignatureVerifier
+	public interface IClientHttpCrypto
 	{
         bool VerifySignature(byte[] data, string signature);
 	}

@@ -1,6 +1,8 @@
-namespace LicenseClient
+namespace Eltador.License.Utils
 {
     using System;
+    using Eltador.License.Dto;
+    using Eltador.Network;
     using System.IO;
     using System.Linq;
     using System.Net.Http;
@@ -11,14 +13,14 @@ namespace LicenseClient
     /// Wraps another transport and accepts a successful reply only when its body carries a
     /// signature that the verifier accepts.
     /// </summary>
-    public class ResponseVerificationHandler : HttpTransport
+    public class SignatureValidatingHttpProvider : IHttpProvider
     {
-        private readonly ISignatureVerifier verifier;
-        private readonly HttpTransport transport;
+        private readonly IClientHttpCrypto verifier;
+        private readonly IHttpProvider transport;
 
-        public ResponseVerificationHandler (
-            ISignatureVerifier signatureVerifier,
-            HttpTransport innerTransport)
+        public SignatureValidatingHttpProvider (
+            IClientHttpCrypto signatureVerifier,
+            IHttpProvider innerTransport)
         {
             verifier = signatureVerifier;
             transport = innerTransport;
@@ -29,7 +31,7 @@ namespace LicenseClient
             CancellationToken cancellationToken = default (CancellationToken),
             TimeSpan? timeout = null)
         {
-            request.Headers.Add(StringTable.GetString(6736), StringTable.GetString(6783));
+            request.Headers.Add(LicenseRequestConstants.EnableResponseSigningHeaderName, LicenseRequestConstants.EnableResponseSigningEnabledValue);
             var responseMessage = await transport.SendAsync(request, cancellationToken).ConfigureAwait(false);
 
             // Error replies pass through unverified, so callers still see the status code.
@@ -37,7 +39,7 @@ namespace LicenseClient
                 return responseMessage;
 
             var isLicenseValid = false;
-            if (responseMessage.Headers.TryGetValues(StringTable.GetString(6792), out var signatures))
+            if (responseMessage.Headers.TryGetValues(LicenseRequestConstants.SignatureHeaderName, out var signatures))
             {
                 // Throws if the header holds more than one value, so a reply with several
                 // signatures is refused with an exception.
@@ -54,7 +56,7 @@ namespace LicenseClient
             // A missing header and a failed check both end here, so an unsigned success never
             // reaches the caller.
             if (!isLicenseValid)
-                throw new InvalidDataException(StringTable.GetString(6815));
+                throw new InvalidDataException();
 
             return responseMessage;
         }

@@ -6,12 +6,12 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using Microsoft.IdentityModel.Tokens;
-using Eltador.License;
+using Eltador.License.Dto;
 using System.IdentityModel.Tokens.Jwt;
 
-namespace LicenseClient
+namespace Eltador.License.Utils
 {
-    public class CertificateSource : ICertificateProvider
+    public class CertificateProvider : ICertificateProvider
     {
         private const string certificatePrivateKey =
 @"MIICrDCCAZQCCQCuAUKPub0F1jANBgkqhkiG9w0BAQsFADAXMRUwEwYDVQQKDAxFbnNjYXBlIEdtYkgwIBcNMjAwNjE5MTM0NzA0WhgPMjEyMDA1MjYxMzQ3MDRaMBcxFTATBgNVBAoMDEVuc2NhcGUgR21iSDCCASIwDQYJKoZIhvcNAQEBBQADggEPADCCAQoCggEBAJUqZmK50eCpsRyiwaYklhOEm/2jsmsOZ+ctn7eWl2fPDethg4M3QByJCXqXwkKItzO4a6Kawz4KhYAxc7NURiNHABl9D0S4lG09WlzmYQrvgYtffuEFGPiXdbyokNlxLCPswZ0tULSEKMOJ6EkKhElkPJVZM9P9DS3tgB2+6VQfZrdw4D5EJwTAY7wBBXXmhDvFsX/W8/Ylc5F950eSnVLvISCpPFrW368beIsL5BEKkEMFcDMWlhYCbgd2Sfpc2syG+l7rPjmHMdpMdX+j5MmyvPLqPwmgsuNpr0xyxEq8seFW8I44NirpTJzaaqg/8YuhF21ZiQvTNGZoUfoQLk0CAwEAATANBgkqhkiG9w0BAQsFAAOCAQEAg1nvpYf846/kwHrERWlej8q3oPgpzKBuHS77LiDCkCUMgpG4TsWRYhyjgjkWc2flLjrqHRww/Qok+er7lkqswevCoKACruAN7dokU1Wg8jZVRcbnKdvhf2ZyaWDnByLHvFXdiI3VuVLQKdUbBQssfYFSw7GcdTOmgrdHs0/Dn8XWtcJUAmKxxjRyXknqpszgCzMKHIOltLs8WAvid0Qa0HXAeJZC0kZoQwe/L9t/4l2BRLpgarxO306tjuCcI5e47kvYPpbCQvUNuOECX8ZPuJbbTcWNTXVvSIk/gu7b0HK6sT74cRPIYFd5MUtkOaKo+7mmb9Coi/m7uIbXaSotaw==";
@@ -32,7 +32,7 @@ namespace LicenseClient
         /// </summary>
         private readonly X509Certificate2 privateCertificate;
 
-        public CertificateSource()
+        public CertificateProvider()
         {
             // The certificate is parsed once per instance from the base64 DER text, so every
             // caller of GetSigningCertificate gets the same object.
@@ -45,14 +45,14 @@ namespace LicenseClient
         }
     }
 
-    public class SignatureVerifier : ISignatureVerifier
+    public class ClientHttpCrypto : IClientHttpCrypto
     {
         /// <summary>
         /// This public key is used to verify the signature
         /// </summary>
         private readonly ICertificateProvider privateKey;
 
-        public SignatureVerifier(ICertificateProvider privateKey)
+        public ClientHttpCrypto(ICertificateProvider privateKey)
         {
             this.privateKey = privateKey;
         }
@@ -76,11 +76,11 @@ namespace LicenseClient
         }
     }
 
-    public class LicenseValidator : ILicenseValidator
+    public class ClientLicenseCrypto : IClientLicenseCrypto
     {
         private readonly ICertificateProvider privateKey;
 
-        public LicenseValidator(ICertificateProvider privateKey )
+        public ClientLicenseCrypto(ICertificateProvider privateKey )
         {
             this.privateKey = privateKey;
         }
@@ -93,25 +93,25 @@ namespace LicenseClient
         public LicenseError ValidateLicenseKey(string signedToken, byte[] content)
         {
             // Discards the extracted data; only the error code reaches the caller.
-            return ValidateLicenseAs(signedToken, content, out ILicenseKeyData _);
+            return ParseAndValidateLicenseKey(signedToken, content, out ILicenseKeyData _);
         }
 
-        public LicenseError ValidateLicenseAs<T>(string signedToken, byte[] content, out T data) where T : class, ILicenseKeyData
+        public LicenseError ParseAndValidateLicenseKey<T>(string signedToken, byte[] content, out T data) where T : class, ILicenseKeyData
         {
             // A result of the wrong type comes back as null through the cast, but the error code
             // is still returned unchanged, so callers must check both.
-            var error = ValidateLicenseAs(signedToken, content, out ILicenseKeyData d);
+            var error = ParseAndValidateLicenseKey(signedToken, content, out ILicenseKeyData d);
             data = d as T;
 
             return error;
         }
 
-        public LicenseError ValidateLicenseAs(string signedToken, byte[] content, out ILicenseKeyData data)
+        public LicenseError ParseAndValidateLicenseKey(string signedToken, byte[] content, out ILicenseKeyData data)
         {
             var kvError = TryValidateToken(signedToken, content, out var token);
             // Content and time failures also null the token, so they exit here too; a non-null
             // token means every check passed.
-            if (kvError == LicenseError.UnknownError || token == null)
+            if (kvError == LicenseError.InvalidKey || token == null)
             {
                 data = null;
                 return kvError;
@@ -123,17 +123,17 @@ namespace LicenseClient
 
             switch (licenseKeyType)
             {
-                case LicenseKeyType.Normal:
+                case LicenseKeyType.LicenseKey:
                     data = ExtractNormalKeyData(token);
                     break;
-                case LicenseKeyType.Trial:
+                case LicenseKeyType.SessionKey:
                     // These exceptions are not caught here and reach the caller, unlike the
                     // validation failures, which become error codes.
                     throw new NotSupportedException();
-                case LicenseKeyType.Offline:
+                case LicenseKeyType.OfflineKey:
                     data = ExtractOfflineKeyData(token);
                     break;
-                case LicenseKeyType.GracePeriod:
+                case LicenseKeyType.GracePeriodToken:
                     data = ExtractGracePeriodKeyData(token);
                     break;
                 default:
@@ -198,25 +198,25 @@ namespace LicenseClient
                 securityToken = (JwtSecurityToken) validatedToken;
 
                 var contentError = ValidateContent(content, securityToken);
-                // LicenseError.Unknown means "no error" throughout this class.
-                if (contentError != LicenseError.Unknown)
+                // LicenseError.NoError means "no error" throughout this class.
+                if (contentError != LicenseError.NoError)
                 {
                     securityToken = null;
                     return contentError;
                 }
 
                 var timeError = ValidateTime(securityToken);
-                if (timeError != LicenseError.Unknown)
+                if (timeError != LicenseError.NoError)
                 {
                     securityToken = null;
                     return timeError;
                 }
 
-                return LicenseError.Unknown;
+                return LicenseError.NoError;
             }
             catch
             {
-                return LicenseError.UnknownError;
+                return LicenseError.InvalidKey;
             }
         }
 
@@ -225,14 +225,14 @@ namespace LicenseClient
             var contentHash = GetClaimValue<string>(token.Claims, Types.Hash);
             // Without a hash claim no content check is made, and null content is accepted.
             if (contentHash == null)
-                return LicenseError.Unknown;
+                return LicenseError.NoError;
 
             // The claim must equal the base64 of the raw content exactly. For example, bytes {1,
             // 2, 3} must match the claim "AQID". No hashing is applied here.
             if (content == null || contentHash != Convert.ToBase64String(content))
-                return LicenseError.ContentMisMatch;
+                return LicenseError.FingerprintError;
 
-            return LicenseError.Unknown;
+            return LicenseError.NoError;
         }
 
         private static LicenseError ValidateTime(JwtSecurityToken token)
@@ -243,17 +243,17 @@ namespace LicenseClient
             // DateTime.MinValue is what the token reports when the claim is absent, so a missing
             // bound is not enforced. A start time equal to now passes.
             if (validFrom != DateTime.MinValue && validFrom > now)
-                return LicenseError.TimeNotValidError;
+                return LicenseError.Expired;
 
             var validUntil = token.ValidTo;
             if (validUntil != DateTime.MinValue)
             {
                 // The check is strict, so a token whose expiry equals now is still valid.
                 if (validUntil < now)
-                    return LicenseError.TimeNotValidError;
+                    return LicenseError.Expired;
             }
 
-            return LicenseError.Unknown;
+            return LicenseError.NoError;
         }
 
         private static T GetClaimValue<T>(IEnumerable<Claim> claims, string claimType, T def = default(T))

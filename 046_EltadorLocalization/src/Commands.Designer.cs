@@ -589,9 +589,27 @@ namespace Eltador.Localization {
             }
         }
         
+        public static string Shared_Error_UnavailableInAssetPlacementMode_Body {
+            get {
+                return ResourceManager.GetString("Shared.Error.UnavailableInAssetPlacementMode.Body", resourceCulture);
+            }
+        }
+        
+        public static string Shared_FeatureNotIncluded_Title {
+            get {
+                return ResourceManager.GetString("Shared.FeatureNotIncluded.Title", resourceCulture);
+            }
+        }
+        
         public static string Shared_Unlicensed_Title {
             get {
                 return ResourceManager.GetString("Shared.Unlicensed.Title", resourceCulture);
+            }
+        }
+        
+        public static string StandaloneExport_Error_DotNet_Body {
+            get {
+                return ResourceManager.GetString("StandaloneExport.Error.DotNet.Body", resourceCulture);
             }
         }
         
@@ -652,6 +670,12 @@ namespace Eltador.Localization {
         public static string StandaloneExport_Standalones_Name {
             get {
                 return ResourceManager.GetString("StandaloneExport.Standalones.Name", resourceCulture);
+            }
+        }
+        
+        public static string StandaloneExport_TooBig_Body {
+            get {
+                return ResourceManager.GetString("StandaloneExport.TooBig.Body", resourceCulture);
             }
         }
         

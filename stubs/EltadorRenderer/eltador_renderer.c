@@ -5,7 +5,7 @@
  * instances, materials, lights, scenes) so that it can be read back through the StandIn_
  * getters, hands out handles, and reports failures through its result codes and
  * Eltador_GetLastError. Only the entry points used by the wrapper's start and world/scene
- * transfer are exported.
+ * transfer, camera, date, console commands and captures are exported.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -22,7 +22,7 @@ enum {
     INSTANCE_DOES_NOT_EXIST = 10, INSTANCE_ALREADY_EXISTS = 11,
     MATERIAL_DOES_NOT_EXIST = 12, MATERIAL_ALREADY_EXISTS = 13,
     LIGHT_DOES_NOT_EXIST = 14, LIGHT_ALREADY_EXISTS = 15,
-    VIEW_DOES_NOT_EXIST = 16, VIEW_ALREADY_EXISTS = 17
+    VIEW_DOES_NOT_EXIST = 16, VIEW_ALREADY_EXISTS = 17, IO_ERROR = 21
 };
 
 #define MAX_ITEMS 256
@@ -34,6 +34,29 @@ typedef void (*ResultProc)(int returnCode);
 typedef void (*StatusProc)(int status);
 
 typedef struct { uint32_t id; uint64_t vertices; uint64_t indices; } Model;
+
+/* Managed EltadorAPI.CameraParams (sequential layout); the flags say which fields are set. */
+enum { CAMERA_POSITION = 1, CAMERA_ORIENTATION = 2, CAMERA_FOV = 4, CAMERA_RESOLUTION = 8, CAMERA_PROJECTION_TYPE = 1 << 10 };
+typedef struct {
+    uint16_t activeFields;
+    float position[3];
+    float orientation[4];
+    float fov;
+    uint8_t fovType;
+    uint32_t resolution[2];
+    float dofAmount, dofDistance;
+    uint8_t dofAutoFocus;
+    float exposure;
+    uint8_t autoExposure, twoPoint, projectionType;
+    float orthoWindow[4];
+    uint8_t globalBBoxView;
+} CameraParams;
+
+/* Managed EltadorAPI.TimeData; sun mode 0 reads the date fields, 1 the sun vector. */
+typedef struct { int sunMode; int day, month, year; float hour, diffHoursToGMT, longitude, latitude, sunX, sunY, sunZ; } TimeData;
+
+typedef void (*ProgressProc)(float progress);
+typedef void (*TransitionEndedProc)(uint8_t terminationCause);
 typedef struct { uint32_t model; uint32_t instance; float translation[3]; } Instance;
 typedef struct { uint32_t id; char diffuseFile[NAME_LEN]; } Material;
 typedef struct { int id; char name[NAME_LEN]; float cameraPosition[3]; } Scene;
@@ -54,6 +77,10 @@ typedef struct {
     Scene scenes[MAX_ITEMS];
     uint32_t lights[MAX_ITEMS];
     int numLights;
+    CameraParams camera;
+    TimeData date;
+    int numConsoleCommands;
+    char lastConsoleCommand[NAME_LEN];
 } Renderer;
 
 typedef struct { char logPath[NAME_LEN]; } Api;
@@ -151,6 +178,12 @@ static int startRenderer(const char *basePath, Renderer **eltadorInstance, int p
     Renderer *r = calloc(1, sizeof(Renderer));
     copyText(r->basePath, NAME_LEN, basePath);
     r->preInitCommands = preInitCommands;
+    r->camera.activeFields = CAMERA_POSITION | CAMERA_ORIENTATION | CAMERA_FOV | CAMERA_RESOLUTION | CAMERA_PROJECTION_TYPE;
+    r->camera.orientation[3] = 1.0f;
+    r->camera.fov = 60.0f;
+    r->camera.resolution[0] = 1920;
+    r->camera.resolution[1] = 1080;
+    r->date = (TimeData){ 0, 1, 8, 2017, 12.0f, 0.0f, 50.0f, 12.0f, 0.0f, -1.0f, 0.0f };
     *eltadorInstance = r;
     return OK;
 }
@@ -484,3 +517,110 @@ EXPORT int StandIn_GetMaterialDiffuseFile(Renderer *r, uint32_t id, char *file, 
     copyText(file, (size_t)fileSize, r->materials[i].diffuseFile);
     return OK;
 }
+
+/* ---- camera, date and console ---- */
+
+EXPORT int Eltador_GetCamera(Renderer *r, CameraParams *cameraParams)
+{
+    if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+    if (!cameraParams) return fail(INVALID_PARAMETER, "No camera target", NULL);
+    *cameraParams = r->camera;
+    return OK;
+}
+
+/* Takes over the fields the given camera marks as set; the move is instant, so a transition ends
+   completed at once. */
+EXPORT int Eltador_SetCamera(Renderer *r, const CameraParams *cameraParams, uint32_t transitionFlags, TransitionEndedProc onTransitionEnded)
+{
+    (void)transitionFlags;
+    if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+    if (!cameraParams) return fail(INVALID_PARAMETER, "No camera parameters", NULL);
+    uint16_t fields = cameraParams->activeFields;
+    CameraParams *c = &r->camera;
+    if (fields & CAMERA_POSITION) memcpy(c->position, cameraParams->position, sizeof c->position);
+    if (fields & CAMERA_ORIENTATION) memcpy(c->orientation, cameraParams->orientation, sizeof c->orientation);
+    if (fields & CAMERA_FOV) { c->fov = cameraParams->fov; c->fovType = cameraParams->fovType; }
+    if (fields & CAMERA_RESOLUTION) memcpy(c->resolution, cameraParams->resolution, sizeof c->resolution);
+    if (fields & CAMERA_PROJECTION_TYPE) c->projectionType = cameraParams->projectionType;
+    c->activeFields |= fields;
+    if (onTransitionEnded) onTransitionEnded(0);
+    return OK;
+}
+
+EXPORT int Eltador_GetDate(Renderer *r, TimeData *timeData)
+{
+    if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+    if (!timeData) return fail(INVALID_PARAMETER, "No date target", NULL);
+    *timeData = r->date;
+    return OK;
+}
+
+EXPORT int Eltador_ExecuteConsoleCommand(Renderer *r, const uint16_t *command, int waitForExecution)
+{
+    (void)waitForExecution;
+    if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+    if (!command) return fail(INVALID_PARAMETER, "No console command", NULL);
+    copyUtf16(r->lastConsoleCommand, NAME_LEN, command);
+    r->numConsoleCommands++;
+    return OK;
+}
+
+/* ---- capturing ---- */
+
+/* The stand-in renders nothing: a capture writes a 1x1 PNG where the image would go, reports full
+   progress and finishes at once. */
+static const unsigned char placeholderPng[] = {
+    0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0x00, 0x00, 0x0D, 0x49, 0x48, 0x44, 0x52,
+    0x00, 0x00, 0x00, 0x01, 0x00, 0x00, 0x00, 0x01, 0x08, 0x06, 0x00, 0x00, 0x00, 0x1F, 0x15, 0xC4,
+    0x89, 0x00, 0x00, 0x00, 0x0B, 0x49, 0x44, 0x41, 0x54, 0x78, 0xDA, 0x63, 0x60, 0x00, 0x02, 0x00,
+    0x00, 0x05, 0x00, 0x01, 0xE9, 0xFA, 0xDC, 0xD8, 0x00, 0x00, 0x00, 0x00, 0x49, 0x45, 0x4E, 0x44,
+    0xAE, 0x42, 0x60, 0x82
+};
+
+static int capture(Renderer *r, const uint16_t *fileName, ResultProc onFinished, ProgressProc onUpdate)
+{
+    char path[NAME_LEN * 4];
+    if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+    if (!fileName || !*fileName) return fail(INVALID_PARAMETER, "No capture file name", NULL);
+    copyUtf16(path, sizeof path, fileName);
+    FILE *file = fopen(path, "wb");
+    if (!file) return fail(IO_ERROR, "Cannot write capture file", path);
+    size_t written = fwrite(placeholderPng, 1, sizeof placeholderPng, file);
+    fclose(file);
+    if (written != sizeof placeholderPng) return fail(IO_ERROR, "Cannot write capture file", path);
+    if (onUpdate) onUpdate(1.0f);
+    if (onFinished) onFinished(OK);
+    return OK;
+}
+
+EXPORT int Eltador_StartScreenshotCapturing(Renderer *r, const uint16_t *fileName, ResultProc onFinished, ProgressProc onUpdate, int waitForCmdExecution)
+{
+    (void)waitForCmdExecution;
+    return capture(r, fileName, onFinished, onUpdate);
+}
+
+EXPORT int Eltador_StartBatchScreenshotCapturing(Renderer *r, const uint16_t *filePattern, ResultProc onFinished, ProgressProc onUpdate, int waitForCmdExecution)
+{
+    (void)waitForCmdExecution;
+    return capture(r, filePattern, onFinished, onUpdate);
+}
+
+EXPORT int Eltador_StartPanoramaCapturing(Renderer *r, const uint16_t *fileName, ResultProc onFinished, ProgressProc onUpdate, int waitForCmdExecution)
+{
+    (void)waitForCmdExecution;
+    return capture(r, fileName, onFinished, onUpdate);
+}
+
+EXPORT int Eltador_StartVideoCapturing(Renderer *r, const uint16_t *fileName, ResultProc onFinished, ProgressProc onUpdate, int waitForCmdExecution)
+{
+    (void)waitForCmdExecution;
+    return capture(r, fileName, onFinished, onUpdate);
+}
+
+/* Captures finish within their start call, so there is never one left to cancel. */
+EXPORT int Eltador_CancelCapturing(Renderer *r)
+{
+    return r ? OK : fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+}
+
+EXPORT int StandIn_GetConsoleCommandCount(Renderer *r) { return r ? r->numConsoleCommands : -1; }

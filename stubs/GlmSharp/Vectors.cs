@@ -1,4 +1,4 @@
-// Stands in for the GlmSharp NuGet package (not served here): the vector structs vec2..dvec4, ivec2/3, uvec2, written from the callers in this repo.
+// Stands in for the GlmSharp NuGet package (not served here): the vector structs vec2..dvec4, ivec2/3, uvec2, gvec4, written from the callers in this repo.
 namespace GlmSharp
 {
     [Serializable]
@@ -262,6 +262,7 @@ namespace GlmSharp
         public double[] ToArray() => Values;
         public IEnumerator<double> GetEnumerator() { yield return x; yield return y; }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public dvec2 xy { get => new dvec2(x, y); set { x = value.x; y = value.y; } }
         public dvec2 yx { get => new dvec2(y, x); set { y = value.x; x = value.y; } }
         public double r { get => x; set => x = value; }
         public double g { get => y; set => y = value; }
@@ -646,5 +647,23 @@ namespace GlmSharp
         public static explicit operator vec2(uvec2 v) => new vec2((float)v.x, (float)v.y);
         public static explicit operator dvec2(uvec2 v) => new dvec2((double)v.x, (double)v.y);
         public static explicit operator ivec2(uvec2 v) => new ivec2((int)v.x, (int)v.y);
+    }
+
+    [Serializable]
+    public struct gvec4<T> : IEquatable<gvec4<T>>
+    {
+        public T x, y, z, w;
+        public gvec4(T x, T y, T z, T w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public T r { get => x; set => x = value; }
+        public T g { get => y; set => y = value; }
+        public T b { get => z; set => z = value; }
+        public T a { get => w; set => w = value; }
+        public T[] Values => new[] { x, y, z, w };
+        public static bool operator ==(gvec4<T> l, gvec4<T> r) => l.Equals(r);
+        public static bool operator !=(gvec4<T> l, gvec4<T> r) => !l.Equals(r);
+        public bool Equals(gvec4<T> o) => EqualityComparer<T>.Default.Equals(x, o.x) && EqualityComparer<T>.Default.Equals(y, o.y) && EqualityComparer<T>.Default.Equals(z, o.z) && EqualityComparer<T>.Default.Equals(w, o.w);
+        public override bool Equals(object obj) => obj is gvec4<T> o && Equals(o);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override string ToString() => string.Join(", ", Values);
     }
 }

@@ -2,21 +2,19 @@ using System;
 
 namespace Eltador.Assets
 {
-    using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
-
     /// <summary>
     /// Args holding info about a changed asset.
     /// </summary>
     public class AssetChangedEventArgs : EventArgs
     {
         /// <summary>The source of the changed asset.</summary>
-        public AssetSourceType Source { get; }
+        public Cad.Assets.AssetSourceType Source { get; }
 
         /// <summary>The id of the changed asset.</summary>
         public Guid AssetId { get; }
 
         /// <summary>Constructor</summary>
-        public AssetChangedEventArgs(AssetSourceType source, Guid assetId)
+        public AssetChangedEventArgs(Cad.Assets.AssetSourceType source, Guid assetId)
         {
             // Both values are fixed at construction so handlers see a consistent pair.
             Source = source;

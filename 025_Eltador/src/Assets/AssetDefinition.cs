@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Media.Imaging;
 using Eltador.Assets.Gui;
-using Eltador.HelperStructures;
 using Eltador.Json.Converter;
 using GlmSharp;
 using log4net;

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Eltador.AssetDeployment2.Dto.Assets;
-using Eltador.AssetDeployment2.Dto.Variants;
+using Eltador.AssetDeployment.Dtos.Assets;
+using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.AssetsModernApi;
 using AssetQueryResult = Eltador.AssetsModernApi.AssetQueryResult;
 using AssetReference = Eltador.Cad.Assets.AssetReference;
 
 namespace Eltador.Assets
 {
-    using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
-
     /// <summary>
     /// Provider class to fetch Names of assets
     /// </summary>
@@ -52,10 +50,10 @@ namespace Eltador.Assets
                 {
                     // Online assets take the query path only while legacy offline assets are off;
                     // otherwise they fall through to the definition loader like any other source.
-                    if (groupedAsset.Key == AssetSourceType.OnlineAssets && !_assetLibrarySourceState.UseLegacyOfflineAssets)
+                    if (groupedAsset.Key == Cad.Assets.AssetSourceType.Remote && !_assetLibrarySourceState.UseLegacyOfflineAssets)
                     {
                         var queryResult = await _assetQueryExecutor.QueryAsync(
-                            guids: groupedAsset.Select(i => i.Id),
+                            searchTerms: null, category: null, tags: null, variantIds: groupedAsset.Select(i => i.Id),
                             cancellationToken: cancellationToken).ConfigureAwait(false);
 
                         var assetResponses = await queryResult.GetAllDataAsync(cancellationToken).ConfigureAwait(false);
@@ -82,7 +80,7 @@ namespace Eltador.Assets
                         continue;
                     }
 
-                    var assetDefinitionLoader = _assetComponentResolver.ResolveAssetDefinitionLoader(groupedAsset.Key);
+                    var assetDefinitionLoader = _assetComponentResolver.ResolveAssetDefinitionLoader((AssetSourceType)groupedAsset.Key);
 
                     foreach (var asset in groupedAsset)
                     {

@@ -5,8 +5,6 @@ using System.Linq;
 
 namespace Eltador.Assets
 {
-    using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
-
     /// <summary>
     /// Keeps favourite variant ids in memory and persists them only when StoreFavorites is called.
     /// </summary>
@@ -75,7 +73,7 @@ namespace Eltador.Assets
             if (added)
             {
                 // Favourites are always reported as online assets.
-                VariantFavoriteStateChanged?.Invoke(this, new VariantChangedEventArgs(AssetSourceType.OnlineAssets, variantId));
+                VariantFavoriteStateChanged?.Invoke(this, new VariantChangedEventArgs(Cad.Assets.AssetSourceType.Remote, variantId));
             }
 
             return added;
@@ -88,7 +86,7 @@ namespace Eltador.Assets
 
             if (removed)
             {
-                VariantFavoriteStateChanged?.Invoke(this, new VariantChangedEventArgs(AssetSourceType.OnlineAssets, variantId));
+                VariantFavoriteStateChanged?.Invoke(this, new VariantChangedEventArgs(Cad.Assets.AssetSourceType.Remote, variantId));
             }
 
             return removed;

@@ -43,9 +43,9 @@ namespace Eltador.Assets
 
             string definitionLocation = await _assetIndex.GetAssetDefinitionPathAsync(assetId).ConfigureAwait(false);
 
-            // Wrap ties the read to the cancellation token, since ReadAllTextAsync takes none
+            // WaitAsync ties the read to the cancellation token, since ReadAllTextAsync takes none
             // itself.
-            string rawJson = await _fileSystemProvider.ReadAllTextAsync(definitionLocation).Wrap(cancellationToken)
+            string rawJson = await _fileSystemProvider.ReadAllTextAsync(definitionLocation).WaitAsync(cancellationToken)
                 .ConfigureAwait(false);
 
             assetDefinition = _parser.ParseDefinition(rawJson);

@@ -1,4 +1,3 @@
-using Eltador.Core.Extensions;
 using Newtonsoft.Json.Linq;
 
 namespace Eltador.Assets

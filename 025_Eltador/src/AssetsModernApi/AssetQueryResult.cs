@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Eltador.AssetDeployment2.Dto.Assets;
+using Eltador.AssetDeployment.Dtos.Assets;
 using Eltador.WebServices;
 
 namespace Eltador.AssetsModernApi
@@ -13,7 +13,7 @@ namespace Eltador.AssetsModernApi
 	/// One-page result over assets already in memory; the base receives a fetcher that only ever
 	/// yields an empty page, so paging past the first page returns nothing.
 	/// </summary>
-	public class AssetQueryResult : PagedQueryResult<FilterAssetRequest, QueryAssetResponse, AssetResponse>
+	public class AssetQueryResult : PagedQueryResult<FilterMetadataRequest, QueryAssetResponse, AssetResponse>
 	{
 		public int VariantCount { get; }
 		public IReadOnlyDictionary<Guid, int> CategoryHits { get; }
@@ -43,7 +43,7 @@ namespace Eltador.AssetsModernApi
 			};
 			return firstPageResponse;
 		}
-		private static Task<QueryAssetResponse> GetEmptyResponseAsync(FilterAssetRequest request,
+		private static Task<QueryAssetResponse> GetEmptyResponseAsync(FilterMetadataRequest request,
 			PageOptions options,
 			CancellationToken cancellationToken)
 		{

@@ -62,7 +62,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
     public Guid? FindAssetId(AssetModelKey modelKey)
     {
         // For local assets the variant id is equal the asset id.
-        if (modelKey.Source == AssetSourceType.LOCAL)
+        if (modelKey.Source == AssetSourceType.Local)
         {
             return modelKey.VariantId;
         }
@@ -95,7 +95,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
 
                 // This also fills the definition cache, and a missing definition is cached as null
                 // until the cache is cleared.
-                Asset asset = GetAssetRendererDefinition(downloadedAssetId, AssetSourceType.CLOUD);
+                Asset asset = GetAssetRendererDefinition(downloadedAssetId, AssetSourceType.Remote);
                 if (asset != null)
                 {
                     foreach (AssetVariant variant in asset.Variants)
@@ -140,7 +140,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
         // Duplicates are removed so each variant is queried and reported once.
         Guid[] distinctVariantIds = variantIds.Distinct().ToArray();
 
-        ICollection<AssetDeployment2.Dto.Assets.RenderAssetResponse> responses;
+        ICollection<AssetDeployment.Dtos.Assets.AssetRenderDataResponse> responses;
         try
         {
             responses = await _assetQueryExecutor.QueryRendererDataAsync(distinctVariantIds, cancellationToken)
@@ -164,7 +164,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
                 // A missing, unreadable or non-numeric revision file falls through to a fresh
                 // download.
                 if (_fileSystemProvider.Exists(revisionFile) &&
-                    int.Parse(_fileSystemProvider.ReadAllText(revisionFile)) == response.EditingRevision)
+                    int.Parse(_fileSystemProvider.ReadAllText(revisionFile)) == response.Revision)
                 {
                     return; // no need to update if local revision is up to date
                 }
@@ -176,7 +176,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
 
             try
             {
-                var uri = new Uri(response.PackageUrl);
+                var uri = new Uri(response.RenderDataUrl);
 
                 Stream stream;
                 if (uri.IsFile)
@@ -208,9 +208,9 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
         })).ConfigureAwait(false);
 
         Dictionary<Guid, Guid> assetLookup = new();
-        foreach (AssetDeployment2.Dto.Assets.RenderAssetResponse response in responses)
+        foreach (AssetDeployment.Dtos.Assets.AssetRenderDataResponse response in responses)
         {
-            foreach (AssetDeployment2.Dto.Variants.RenderVariantResponse variant in response.Variants.Where(
+            foreach (AssetDeployment.Dtos.Variants.RenderVariantResponse variant in response.Variants.Where(
                     v => distinctVariantIds.Contains(v.Guid) && !failed.Contains(v.Guid)))
             {
                 _assetLookupCache[variant.Guid] = response.Guid;
@@ -255,10 +255,10 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
     {
         switch (source)
         {
-            case AssetSourceType.CLOUD:
+            case AssetSourceType.Remote:
                 return Path.Combine(CacheDirectory, assetId.ToString(),
                         AssetPackageSerializer.GetAssetDefinitionFilename(assetId));
-            case AssetSourceType.LOCAL:
+            case AssetSourceType.Local:
                 // A local file counts only if its name matches the definition file name, compared
                 // case-insensitively.
                 if (_localAssetFileProvider.Value.TryGetFilePath(assetId, out string path) &&

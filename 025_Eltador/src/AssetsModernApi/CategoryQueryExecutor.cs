@@ -1,5 +1,5 @@
-using Eltador.AssetDeployment2.Client;
-using Eltador.AssetDeployment2.Dto.Categories;
+using Eltador.AssetDeployment.Clients;
+using Eltador.AssetDeployment.Dtos.Categories;
 using Eltador.Network;
 using System;
 using System.Collections.Generic;

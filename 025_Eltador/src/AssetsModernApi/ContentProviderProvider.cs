@@ -1,7 +1,7 @@
-using Eltador.AssetDeployment2.Client;
-using Eltador.AssetDeployment2.Dto.ContentProviders;
+using Eltador.AssetDeployment.Clients;
+using Eltador.AssetDeployment.Dtos.ContentProviders;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using System;
 using System.Collections.Generic;
 using System.IO;

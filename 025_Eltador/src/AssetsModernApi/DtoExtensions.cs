@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using Eltador.AssetDeployment2.Dto.Assets;
-using Eltador.AssetDeployment2.Dto.Variants;
+using Eltador.AssetDeployment.Dtos.Assets;
+using Eltador.AssetDeployment.Dtos.Variants;
 
 namespace Eltador.AssetsModernApi;
 

@@ -1,4 +1,4 @@
-using Eltador.AssetDeployment2.Dto.Assets;
+using Eltador.AssetDeployment.Dtos.Assets;
 using Eltador.Localization.Dto;
 using System;
 using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace Eltador.AssetsModernApi
 		/// <summary>
 		/// Queries the renderer data for the given set of variant ids.
 		/// </summary>
-		Task<ICollection<RenderAssetResponse>> QueryRendererDataAsync(IEnumerable<Guid> variantIds, CancellationToken cancellationToken = default);
+		Task<ICollection<AssetRenderDataResponse>> QueryRendererDataAsync(IEnumerable<Guid> variantIds, CancellationToken cancellationToken = default);
 
 		/// <summary>
 		/// Queries all context specific asset tags

@@ -2,6 +2,7 @@ using Eltador.Assets;
 using Eltador.Cad.Assets;
 using Eltador.FileFormats.AssetFormat;
 using System;
+using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
 
 namespace Eltador.AssetsModernApi
 {

@@ -1,4 +1,4 @@
-using Eltador.AssetDeployment2.Dto.Assets;
+using Eltador.AssetDeployment.Dtos.Assets;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,4 +1,4 @@
-using Eltador.AssetDeployment2.Dto.Assets;
+using Eltador.AssetDeployment.Dtos.Assets;
 using System.Threading;
 using System.Threading.Tasks;
 

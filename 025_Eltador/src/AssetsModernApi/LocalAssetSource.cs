@@ -1,7 +1,6 @@
-using Eltador.AssetDeployment.Adapter.Dto;
-using Eltador.AssetDeployment2.Dto;
-using Eltador.AssetDeployment2.Dto.Assets;
-using Eltador.AssetDeployment2.Dto.Variants;
+using Eltador.Localization.Dto;
+using Eltador.AssetDeployment.Dtos.Assets;
+using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.Comparers;
 using Eltador.EltadorSettings.Localization;
 using System;
@@ -197,7 +196,7 @@ namespace Eltador.AssetsModernApi
             return Task.FromResult<AssetQueryResult>(Query(null, null, null, null, true));
         }
 
-        public Task<ICollection<RenderAssetResponse>> QueryRendererDataAsync(IEnumerable<Guid> variantIds, CancellationToken cancellationToken = default)
+        public Task<ICollection<AssetRenderDataResponse>> QueryRendererDataAsync(IEnumerable<Guid> variantIds, CancellationToken cancellationToken = default)
         {
             // Only the constructor that takes a source directory sets this.
             if (_rendererDataDirectory == null)
@@ -205,7 +204,7 @@ namespace Eltador.AssetsModernApi
                 throw new InvalidOperationException("This local asset source does not provide renderer data.");
             }
 
-            ICollection<RenderAssetResponse> results = new List<RenderAssetResponse>();
+            ICollection<AssetRenderDataResponse> results = new List<AssetRenderDataResponse>();
             // Duplicate and unknown variant ids are dropped. Variants are grouped per asset,
             // giving one entry and one package per asset.
             foreach (var variantGrouping in variantIds.Distinct()
@@ -218,11 +217,11 @@ namespace Eltador.AssetsModernApi
                     throw new InvalidOperationException($"Missing asset metadata for '{variantGrouping.Key}'.");
                 }
 
-                results.Add(new RenderAssetResponse
+                results.Add(new AssetRenderDataResponse
                 {
                     Guid = variantGrouping.Key,
-                    EditingRevision = asset.EditingRevision,
-                    PackageUrl = Path.Combine(_rendererDataDirectory, $"{variantGrouping.Key}.zip"),
+                    Revision = asset.Revision,
+                    RenderDataUrl = Path.Combine(_rendererDataDirectory, $"{variantGrouping.Key}.zip"),
                     Variants = variantGrouping
                         .Select(m => new RenderVariantResponse
                         {

@@ -18,6 +18,11 @@ namespace Eltador.BasicTypes
 		/// <summary>
 		///		4096 square panorama
 		/// </summary>
-		_4096
+		_4096,
+
+		/// <summary>
+		///		8192 square panorama
+		/// </summary>
+		_8192
 	}
 }

@@ -18,17 +18,17 @@ namespace Eltador.BasicTypes
 		/// <summary>
 		///		720p resolution.
 		/// </summary>
-		_720P = 2,
+		HD = 2,
 
 		/// <summary>
 		///		1080p resolution.
 		/// </summary>
-		_1080P = 3,
+		FULL_HD = 3,
 
 		/// <summary>
 		///		4k resolution.
 		/// </summary>
-		_4K = 4,
+		ULTRA_HD = 4,
 
 		/// <summary>
 		///		Custom resolution.

@@ -17,6 +17,9 @@ using Eltador.UserAccount.Client;
 using Eltador.UploadsMigration;
 using Eltador.VideoRecording;
 using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
+using Unity.Resolution;
 using Eltador.ComputerStats;
 using Eltador.Registry;
 using Eltador.Time;
@@ -34,7 +37,7 @@ using Eltador.WebServices.Core.Types;
 using Eltador.WebStandalone.Client;
 using Eltador.AssetDeployment.Clients;
 using Eltador.AssetDeployment.Clients.Legacy;
-using Eltador.AssetDeployment2.Client;
+using Eltador.AssetDeployment.Clients;
 using Eltador.Assets;
 using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
@@ -407,7 +410,7 @@ namespace Eltador.Bootstrapping
 
       container.RegisterInterfaceAndTypeSingleton<IMaterialDeploymentClient, MaterialDeploymentClient>();
       container.RegisterFactory<IMaterialClient>(c => c.Resolve<MaterialClient>(new DependencyOverride<IWebServiceEndpoint>(MaterialDeploymentWebServiceOptions.UseMaterialDeploymentEndpoint(c.Resolve<IWebServiceEndpoints>()))));
-      container.RegisterFactory<IAccessCodeClient>(c => c.Resolve<AccessCodeClient>(new DependencyOverride<IWebServiceEndpoint>(MaterialDeploymentWebServiceOptions.UseMaterialDeploymentEndpoint(c.Resolve<IWebServiceEndpoints>()))));
+      container.RegisterFactory<MaterialDeployment.Adapter.Clients.IAccessCodeClient>(c => c.Resolve<MaterialDeployment.Adapter.Clients.AccessCodeClient>(new DependencyOverride<IWebServiceEndpoint>(MaterialDeploymentWebServiceOptions.UseMaterialDeploymentEndpoint(c.Resolve<IWebServiceEndpoints>()))));
       container.RegisterFactory<IFeedbackClient>(c => c.Resolve<FeedbackClient>(new DependencyOverride<IWebServiceEndpoint>(FeedbackWebServiceOptions.UseFeedbackEndpoint(c.Resolve<IWebServiceEndpoints>()))));
       container.RegisterFactory<IPanoramaClient>(c => c.Resolve<PanoramaClient>(new DependencyOverride<IWebServiceEndpoint>(PanoramaWebServiceOptions.UsePanoramaEndpoint(c.Resolve<IWebServiceEndpoints>()))));
       container.RegisterFactory<ILegacyPanoramaClient>(c => c.Resolve<LegacyPanoramaClient>(new DependencyOverride<IWebServiceEndpoint>(PanoramaWebServiceOptions.UseLegacyPanoramaEndpoint(c.Resolve<IWebServiceEndpoints>()))));
@@ -427,7 +430,7 @@ namespace Eltador.Bootstrapping
       container.RegisterFactory<IAssetApiClient>(CreateAssetClient<AssetApiClient>);
       container.RegisterFactory<ICategoryApiClient>(CreateAssetClient<CategoryApiClient>);
       container.RegisterFactory<IContentProviderApiClient>(CreateAssetClient<ContentProviderApiClient>, new ContainerControlledLifetimeManager());
-      container.RegisterFactory<ILanguageApiClient>(CreateAssetClient<LanguageApiClient>);
+      container.RegisterFactory<AssetDeployment.Clients.ILanguageApiClient>(CreateAssetClient<LanguageApiClient>);
       container.RegisterFactory<IRenderAssetApiClient>(CreateAssetClient<RenderAssetApiClient>);
       container.RegisterFactory<ITagApiClient>(CreateAssetClient<TagApiClient>);
 

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Eltador.Collaboration.Bcf;
 using Eltador.Collaboration.Bcf.Dto;
 using GlmSharp;
+using Point = Eltador.Collaboration.Bcf.Dto.Point;
 
 namespace Eltador.Collaboration {
     /// <summary>

@@ -82,7 +82,7 @@ namespace Eltador.Collaboration
                     return false;
                 }
 
-                if(selectionApi.SetSelectionModeEnabled(enabled) == EltadorResult.Failed)
+                if(selectionApi.SetSelectionModeEnabled(enabled) == EltadorResult.GENERIC_ERROR)
                 {
                     return false;
                 }

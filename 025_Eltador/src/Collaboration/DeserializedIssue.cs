@@ -14,7 +14,7 @@ namespace Eltador.Collaboration
 
         [JsonConstructor]
         public DeserializedIssue(int id, Guid externalGuid, string author, DateTimeOffset creationDate, DateTimeOffset lastModified,
-            IEnumerable<CollaborationIssueComment> comments) : base(id, externalGuid, author, creationDate, new CollaborationIssueCommentCollection(comments))
+            IEnumerable<CollaborationIssueComment> comments = null) : base(id, externalGuid, author, creationDate, new CollaborationIssueCommentCollection(comments))
         {
             LastModified = lastModified;
         }

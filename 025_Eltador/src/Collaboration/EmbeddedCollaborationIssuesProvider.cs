@@ -132,7 +132,7 @@ namespace Eltador.Collaboration
                     {
                         // A missing old resource raises ArgumentException. It is ignored, so a
                         // stale guid does not stop the save.
-                        await Strategy.DeleteDataAsync(new DataObjectIdentifier(Document, oldValue));
+                        await Strategy.ExecuteOperationsAsync(Document, [new DeleteEmbeddedDataOperation { Identifier = new DataObjectIdentifier(oldValue, string.Empty) }]);
                     }
                     catch (ArgumentException)
                     {
@@ -195,7 +195,7 @@ namespace Eltador.Collaboration
                 {
                     try
                     {
-                        await Strategy.DeleteDataAsync(new DataObjectIdentifier(Document, guid));
+                        await Strategy.ExecuteOperationsAsync(Document, [new DeleteEmbeddedDataOperation { Identifier = new DataObjectIdentifier(guid, string.Empty) }]);
                     }
                     catch (ArgumentException)
                     {
@@ -232,9 +232,9 @@ namespace Eltador.Collaboration
                 // stored data is tried.
                 if (_resourceTracker.TryGetValue(guid, out var tracked))
                     return tracked;
-                var resource = Strategy.GetStoredData(new DataObjectIdentifier(Document, guid));
+                var resource = Strategy.GetStoredData(Document, new DataObjectIdentifier(guid, string.Empty));
                 return resource is null
-                    ? null
+                    ? default
                     : _resourceSerializer.Deserialize(resource.Data).Payload;
             });
         }
@@ -249,7 +249,7 @@ namespace Eltador.Collaboration
             return Task.Run(async () =>
             {
                 var content = _resourceSerializer.Serialize(new EmbeddedData<CollaborationResourceData>(data.Name, data));
-                await Strategy.StoreDataAsync(new DataObject(new DataObjectIdentifier(Document, localGuid), content));
+                await Strategy.ExecuteOperationsAsync(Document, [new SetEmbeddedDataOperation { DataObject = new DataObject(new DataObjectIdentifier(localGuid, string.Empty), content) }]);
             });
         }
 

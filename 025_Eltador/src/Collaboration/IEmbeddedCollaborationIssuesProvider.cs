@@ -1,4 +1,3 @@
-using Eltador.Cad.Collaboration;
 using System;
 using System.Threading.Tasks;
 

@@ -45,7 +45,7 @@ namespace Eltador.Collaboration
                     var annotation = ToAnnotation(viewport);
                     // Returns true only when the renderer reports Ok. No API in the scope also
                     // gives false.
-                    return api.AddAnnotation(ref annotation) == EltadorResult.Ok;
+                    return api.AddAnnotation(ref annotation) == EltadorResult.OK;
                 }
             }
 

@@ -242,7 +242,7 @@ namespace Eltador.Commands
         {
           if (!api.TryGetCameraApi(out var cameraApi))
           {
-            throw new Renderer.EltadorRendererException(EltadorResult.Failure, "Could not acquire camera API");
+            throw new Renderer.EltadorRendererException(EltadorResult.GENERIC_ERROR, "Could not acquire camera API");
           }
           cameraApi.GetCamera(out camera);
         }
@@ -281,7 +281,7 @@ namespace Eltador.Commands
           // Capturing has priority over custom graphics updates.
           if (!apiScope.TryGetCaptureApi(out var captureApi))
           {
-            throw new Renderer.EltadorRendererException(EltadorResult.Failure, "Could not acquire capture API");
+            throw new Renderer.EltadorRendererException(EltadorResult.GENERIC_ERROR, "Could not acquire capture API");
           }
           // Paired with RemoveBlockingReason in the finally block below.
           _liveUpdatesState.AddBlockingReason(WorldTransfer.LiveUpdateBlockingReason.Capturing);
@@ -325,11 +325,11 @@ namespace Eltador.Commands
             {
               switch (result)
               {
-                case EltadorResult.Success:
+                case EltadorResult.SUCCESS:
                   tcs.SetResult(fileName);
                   break;
                 // User cancellation ends the same way as a stopped renderer, with no error dialog.
-                case EltadorResult.CaptureCanceled:
+                case EltadorResult.CANCELLED:
                   tcs.SetCanceled();
                   break;
                 default:
@@ -348,7 +348,7 @@ namespace Eltador.Commands
             // so the cleanup in finally still runs.
             switch (result)
             {
-              case EltadorResult.Success:
+              case EltadorResult.SUCCESS:
                 // StopCapturing is triggered by cancellation only while waiting; disposing the
                 // registration afterwards keeps a late cancel from reaching the capture API.
                 using (cts.Token.Register(() => captureApi.StopCapturing()))
@@ -356,7 +356,7 @@ namespace Eltador.Commands
                   await tcs.Task;
                 }
                 break;
-              case EltadorResult.ParameterInvalid:
+              case EltadorResult.INVALID_PARAMETER:
                 throw new CommandExecutionException(CommandName, string.Format(Localization.Commands.Shared_Error_InvalidOperation_Body, CommandName), null);
               default:
                 throw new CommandExecutionException(CommandName, Localization.Commands.CapturePanorama_Error_Generic_Body, null);

@@ -13,7 +13,7 @@ namespace Eltador.Commands
 {
     /// <summary>
     /// Mono variant of the panorama capture command. It differs from the stereo command only in
-    /// passing stereo: false to the base, so shared capture behaviour belongs in
+    /// passing isStereo: false to the base, so shared capture behaviour belongs in
     /// CapturePanoramaCommand.
     /// </summary>
     public class CapturePanoramaMonoCommand : CapturePanoramaCommand<CapturePanoramaMonoCommand.Executor>
@@ -29,14 +29,14 @@ namespace Eltador.Commands
             UploadsMigrationState uploadsMigrationState,
             Eltador.SiteContext.SiteContextState siteContextState) : base(
                 licenseLogic, eltadorInstance, hmdState, rendererActiveDocumentObserver, panoramaCaptureState, cameraProjectionState, 
-                applicationState, uploadsMigrationState, stereo: false, siteContextState)
+                applicationState, uploadsMigrationState, isStereo: false, siteContextState)
         {
 
         }
 
         /// <summary>
         /// The executor hides the base executor type with new so that the generic argument names
-        /// this nested class. The command and its executor must agree on stereo: false.
+        /// this nested class. The command and its executor must agree on isStereo: false.
         /// </summary>
         public new class Executor : CapturePanoramaCommand<Executor>.Executor
         {
@@ -61,7 +61,7 @@ namespace Eltador.Commands
                 Func<IProgressInfo> progressInfoFactory,
                 IRendererActiveDocumentObserver rendererActiveDocumentObserver,
                 EltadorSettings.SettingsDataProvider settingsDataProvider) : base(
-                    creator, instance, licenseLogic, errorHandler, panoramaCaptureState, cameraProjectionState, stereo: false,
+                    creator, instance, licenseLogic, errorHandler, panoramaCaptureState, cameraProjectionState, isStereo: false,
                     logger, fileSystemProvider, hmdState, applicationState, uploadsMigrationState, liveUpdatesState, rendererWindowInteractionProvider,
                     progressInfoFactory, rendererActiveDocumentObserver, settingsDataProvider)
             {

@@ -13,7 +13,7 @@ namespace Eltador.Commands
 {
     /// <summary>
     /// Stereo variant of the panorama capture command. It mirrors the mono command line for line,
-    /// apart from stereo: true.
+    /// apart from isStereo: true.
     /// </summary>
     public class CapturePanoramaStereoCommand : CapturePanoramaCommand<CapturePanoramaStereoCommand.Executor>
     {
@@ -28,7 +28,7 @@ namespace Eltador.Commands
             UploadsMigrationState uploadsMigrationState,
             Eltador.SiteContext.SiteContextState siteContextState) : base(
                 licenseLogic, eltadorInstance, hmdState, rendererActiveDocumentObserver, panoramaCaptureState, cameraProjectionState, 
-                applicationState, uploadsMigrationState, stereo: true, siteContextState)
+                applicationState, uploadsMigrationState, isStereo: true, siteContextState)
         {
 
         }
@@ -60,7 +60,7 @@ namespace Eltador.Commands
                 Func<IProgressInfo> progressInfoFactory,
                 IRendererActiveDocumentObserver rendererActiveDocumentObserver,
                 EltadorSettings.SettingsDataProvider settingsDataProvider) : base(
-                    creator, instance, licenseLogic, errorHandler, panoramaCaptureState, cameraProjectionState, stereo: true,
+                    creator, instance, licenseLogic, errorHandler, panoramaCaptureState, cameraProjectionState, isStereo: true,
                     logger, fileSystemProvider, hmdState, applicationState, uploadsMigrationState, liveUpdatesState, rendererWindowInteractionProvider,
                     progressInfoFactory, rendererActiveDocumentObserver, settingsDataProvider)
             {

@@ -7,6 +7,8 @@ using Eltador.Renderer;
 
 namespace Eltador.Commands
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Toggle command for syncing the host camera with the renderer. Availability starts from the
     /// capture-state rules of the base class and is narrowed further here.

@@ -8,6 +8,8 @@ using Eltador.Localization;
 
 namespace Eltador.Commands
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Toggle for headset mode. It is allowed only in the default GUI mode, with capture available
     /// and a document open.

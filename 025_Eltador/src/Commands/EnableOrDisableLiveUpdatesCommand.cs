@@ -6,6 +6,8 @@ using Eltador.WorldTransfer;
 
 namespace Eltador.Commands
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Toggle for live updates. It needs a running instance, live-update changes being possible,
     /// and a host that is not blocked.

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Eltador.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.FileSystem;
 using Eltador.Gui;
 using Eltador.License;
@@ -18,6 +18,8 @@ using Eltador.WorldTransfer;
 
 namespace Eltador.Commands
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Exports the current scene as a standalone executable. Enabled only when licensed, running,
     /// not capturing, not updating, with a renderer document, outside asset-library mode and
@@ -273,7 +275,7 @@ namespace Eltador.Commands
                     progressInfo.SetProgress(progressInfo.Value, progressInfo.Title, Commands.StandaloneExport_Progress_Exporting_Name);
                     // Both export and compile run off the calling thread. They are awaited in
                     // sequence, because compiling uses the exported scene.
-                    await Task.Run(() => _standaloneExporter.ExportScene(standaloneName, StandaloneMode.ExeFile));
+                    await Task.Run(() => _standaloneExporter.ExportScene(standaloneName, StandaloneMode.PLAIN));
                     progressInfo.SetProgress(45, progressInfo.Title, Commands.StandaloneExport_Progress_Compiling_Name);
                     await Task.Run(() => _standaloneExporter.CompileScene(_standaloneLoaderCompiler, fileName, customCaptionIcon));
                     progressInfo.SetProgress(90, progressInfo.Title, Commands.StandaloneExport_Progress_Compiling_Name);

@@ -131,7 +131,7 @@ namespace Eltador.ComputerStats
                     if (apiScope.TryGetHardwareApi(out var hardwareApi))
                     {
                         result = hardwareApi.GetSupportedGPUFeatureFlags(out var gpuFeatureFlags);
-                        if (result == EltadorResult.Ok)
+                        if (result == EltadorResult.OK)
                         {
                             // Assigns the cache and returns it in one step.
                             return _gpuFeatureDesc = new GpuFeaturesDesc(gpuFeatureFlags);
@@ -149,7 +149,7 @@ namespace Eltador.ComputerStats
             }
 
             // Any failure reports no features rather than throwing.
-            return new GpuFeaturesDesc(GpuFeatureFlags.None);
+            return new GpuFeaturesDesc(GpuFeatureFlags.NONE);
         }
     }
 }

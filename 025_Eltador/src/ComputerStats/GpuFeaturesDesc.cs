@@ -10,10 +10,10 @@ namespace Eltador.ComputerStats
         public bool IsHardwareRaytracingSupported { get; private set; }
         public bool IsDlssSpported { get; private set; }
 
-        public GpuFeaturesDesc(GpuFeatureFlags gpuFeatureFlags = GpuFeatureFlags.None)
+        public GpuFeaturesDesc(GpuFeatureFlags gpuFeatureFlags = GpuFeatureFlags.NONE)
         {
-            IsHardwareRaytracingSupported = (gpuFeatureFlags & GpuFeatureFlags.RaytracingFeatureFlag) != 0;
-            IsDlssSpported = (gpuFeatureFlags & GpuFeatureFlags.DLSSFeatureFlag) != 0;
+            IsHardwareRaytracingSupported = (gpuFeatureFlags & GpuFeatureFlags.HARDWARE_RAYTRACING) != 0;
+            IsDlssSpported = (gpuFeatureFlags & GpuFeatureFlags.DLSS) != 0;
         }
     }
 }

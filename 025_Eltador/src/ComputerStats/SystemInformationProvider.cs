@@ -118,5 +118,21 @@ namespace Eltador.ComputerStats
                 return "null";
             }
         }
+
+        /// <summary>
+        /// Missing or unreadable properties, or values of another type, come back as default(T).
+        /// </summary>
+        private T SafeQuery<T>(ManagementBaseObject queryObj, string property)
+        {
+            try
+            {
+                return queryObj[property] is T value ? value : default;
+            }
+            catch (Exception exc)
+            {
+                _logger.LogException(exc, $"Exception querying '{property}'", LogLevel.Warning);
+                return default;
+            }
+        }
     }
 }

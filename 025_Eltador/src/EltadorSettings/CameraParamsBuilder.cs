@@ -76,7 +76,7 @@ namespace Eltador.EltadorSettings
                     camera.TwoPoint = true;
                     break;
                 case ProjectionModes.ORTHOGRAPHIC:
-                    camera.ProjectionType = EltadorAPI.ProjectionType.ORTHOGRAPHIC;
+                    camera.ProjectionType = EltadorAPI.ProjectionType.ORTHO;
                     camera.TwoPoint = false;
                     break;
             }
@@ -89,12 +89,12 @@ namespace Eltador.EltadorSettings
         {
             // Orthographic views always reset depth of field and field of view to their defaults,
             // ignoring the user's settings.
-            if (camera.ProjectionType == EltadorAPI.ProjectionType.ORTHOGRAPHIC)
+            if (camera.ProjectionType == EltadorAPI.ProjectionType.ORTHO)
             {
                 camera.DofAmount = _defaultDofStrength;
                 camera.DofDistance = _defaultDofFocalPoint;
                 camera.DofAutoFocus = _defaultDofAutoFocus;
-                var fieldOfView = new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL_FOV);
+                var fieldOfView = new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL);
                 camera.SetFov((float)fieldOfView.Radians, fieldOfView.Type);
                 // Only a camera-sync override changes the ortho window; otherwise the incoming
                 // value is kept.
@@ -157,7 +157,7 @@ namespace Eltador.EltadorSettings
             // setting.
             if (_hmdState.IsEnabled)
             {
-                return new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL_FOV);
+                return new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL);
             }
 
             if (_cameraSyncParams.OverwrittenFieldOfView != null)
@@ -167,10 +167,10 @@ namespace Eltador.EltadorSettings
 
             if (_settingsData.TryGetValue(out Setting.FieldOfView fov))
             {
-                return new FieldOfView(fov.Value, EltadorAPI.FovType.VERTICAL_FOV);
+                return new FieldOfView(fov.Value, EltadorAPI.FovType.VERTICAL);
             }
 
-            return new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL_FOV);
+            return new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Eltador.Cad.Documents;
-using Eltador.FileFormats.Json;
 using Eltador.FileSystem;
 using Newtonsoft.Json.Linq;
 

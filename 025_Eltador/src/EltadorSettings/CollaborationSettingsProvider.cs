@@ -43,6 +43,7 @@ namespace Eltador.EltadorSettings
                 VerifyDocumentSource();
                 return _documentIssuesSource;
             }
+            set => SetProperty(ref _documentIssuesSource, value);
         }
 
         public string Username

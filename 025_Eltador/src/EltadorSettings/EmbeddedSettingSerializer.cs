@@ -1,4 +1,3 @@
-using Eltador.FileFormats.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Eltador.EltadorSettings

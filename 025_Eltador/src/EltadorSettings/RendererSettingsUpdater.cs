@@ -639,14 +639,14 @@ namespace Eltador.EltadorSettings
             // override from camera sync is ignored.
             if (_hmdState.IsEnabled)
             {
-                return new FieldOfView(_defaultFieldOfView, FovType.VERTICAL);
+                return new FieldOfView(_defaultFieldOfView, EltadorAPI.FovType.VERTICAL);
             }
 
             // Without a headset, a field of view overridden by camera sync wins over the user's
             // setting.
             return _cameraSyncParams.OverwrittenFieldOfView ?? new FieldOfView(
                 _observableSettingsData.GetValue<Setting.FieldOfView, float>(),
-                FovType.VERTICAL);
+                EltadorAPI.FovType.VERTICAL);
         }
 
         private void UpdateViewSyncState()

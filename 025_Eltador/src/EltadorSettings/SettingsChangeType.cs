@@ -23,6 +23,11 @@ namespace Eltador.EltadorSettings
 		/// <summary>
 		/// The settings where changed by opening a document.
 		/// </summary>
-		DocumentLoad
+		DocumentLoad,
+
+		/// <summary>
+		/// No change type applies.
+		/// </summary>
+		NA
 	}
 }

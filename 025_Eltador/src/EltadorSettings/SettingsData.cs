@@ -6,7 +6,7 @@ namespace Eltador.EltadorSettings
 	/// <summary>
 	/// Data transfer object for Eltadors settings
 	/// </summary>
-	public class SettingsData
+	public partial class SettingsData
 	{
 		#region Rendering settings
 

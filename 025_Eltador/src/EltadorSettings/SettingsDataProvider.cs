@@ -6,7 +6,6 @@ namespace Eltador.EltadorSettings
     using System.Linq;
     using global::Eltador.FileSystem;
     using global::Eltador.Logging;
-    using Logging.Abstractions;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Eltador.Base;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Eltador.Helper;
 using Eltador.Renderer;
-using Eltador.SettingsManager;
 
 namespace Eltador.EltadorSettings;
 

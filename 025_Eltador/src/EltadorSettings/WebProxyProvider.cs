@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Eltador.Network;
-using Eltador.SettingsManager;
 
 namespace Eltador.EltadorSettings;
 

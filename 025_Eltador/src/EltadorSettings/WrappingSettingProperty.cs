@@ -32,7 +32,7 @@ public class WrappingSettingProperty<T> : ObservableObject, ICurrentSingleSettin
         {
             // Change notification always follows the setter, even if the value is equal.
             _setter.Invoke(value);
-            RaisePropertyChanged();
+            RaisePropertyChanged(nameof(ActiveValue));
         }
     }
 

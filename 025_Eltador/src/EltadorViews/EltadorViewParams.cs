@@ -1,5 +1,4 @@
 using Eltador.Cad.Documents;
-using Eltador.ResultTypes;
 using Eltador.UserAccounts;
 
 namespace Eltador.EltadorViews

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Eltador.Logging.Collection;
 
 namespace Eltador.Feedback
 {

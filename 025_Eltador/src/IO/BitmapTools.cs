@@ -93,7 +93,7 @@ namespace Eltador.IO
 
                 // Only JPEG output gets the equirectangular panorama tag; other formats are
                 // written without metadata.
-                if (metadataRequirement == ImageMetadataRequirement.ReflectionMapForCoronaSky)
+                if (metadataRequirement == ImageMetadataRequirement.Panorama360Degree)
                 {
                     var format = FileFormat.FromExtension(extension);
 

@@ -60,7 +60,7 @@ namespace Eltador.License
                 // re-ranked list.
                 preferredLicense = lic ?? licenses.First();
             }
-            else if (needsActivation && preferredLicense.LicenseStatus.Error == LicenseError.Ok && preferredLicense.LicenseData.Type == LicenseType.Fixed && !preferredLicense.LicenseStatus.OccupiesSeat)
+            else if (needsActivation && preferredLicense.LicenseStatus.Error == LicenseError.NoError && preferredLicense.LicenseData.Type == LicenseType.Fixed && !preferredLicense.LicenseStatus.OccupiesSeat)
             {
                 preferredLicense.LicenseStatus = await _licenseClientWrapper.ActivateFixedLicenseAsync(preferredLicense.LicenseKey);
             }
@@ -78,7 +78,7 @@ namespace Eltador.License
                 }
 
                 license.LicenseStatus = await _licenseClientWrapper.ActivateFixedLicenseAsync(license.LicenseKey);
-                if (license.LicenseStatus.Error == LicenseError.Ok)
+                if (license.LicenseStatus.Error == LicenseError.NoError)
                 {
                     return license;
                 }
@@ -98,7 +98,7 @@ namespace Eltador.License
 
             var (error, convertedLicenseKey) = await _cryptoLicenseKeyConverter.CheckAndUpdateAsync(licenseKey);
 
-            if (error != LicenseError.Ok)
+            if (error != LicenseError.NoError)
             {
                 _logger.LogInformation($"Tried to upgrade a new license key, got error: {error}");
                 return error;
@@ -106,7 +106,7 @@ namespace Eltador.License
 
             var license = await _licenseInformationProvider.GetLicenseAsync(convertedLicenseKey);
 
-            if (license.LicenseStatus.Error != LicenseError.Ok)
+            if (license.LicenseStatus.Error != LicenseError.NoError)
             {
                 _logger.LogInformation($"Tried to get information for a new license key, got error: {license.LicenseStatus.Error}");
                 return license.LicenseStatus.Error;
@@ -142,8 +142,8 @@ namespace Eltador.License
                     }
                     catch when (!silent)
                     {
-                        _licenseDialogManager.ShowLicenseDialog(LicenseType.None, LicenseError.GracePeriod,
-                            disableAppHosting: false);
+                        _licenseDialogManager.ShowLicenseDialog(LicenseType.Undefined, LicenseError.GracePeriod,
+                            isPromo: false);
                     }
 
                     _sessionManager = _licenseSessionManagerFactory.Create();
@@ -183,7 +183,7 @@ namespace Eltador.License
 
             if (license.LicenseData.Type != LicenseType.Fixed || license.LicenseStatus.OccupiesSeat)
             {
-                return LicenseError.Ok;
+                return LicenseError.NoError;
             }
 
             var licenseStatus = await _licenseClientWrapper.ActivateFixedLicenseAsync(license.LicenseKey);
@@ -210,7 +210,7 @@ namespace Eltador.License
                 !license.LicenseStatus.OccupiesSeat ||
                 license.LicenseKeyStorageLocation != LicenseKeyStorageLocation.LocalCurrentUser)
             {
-                return LicenseError.Ok;
+                return LicenseError.NoError;
             }
 
             var licenseStatus = await _licenseClientWrapper.DeactivateFixedLicenseAsync(license.LicenseKey);
@@ -246,7 +246,7 @@ namespace Eltador.License
         public async Task UpdateAuthenticationAsync(Eltador.Account.Authentication.AuthenticationStatus authenticationStatus)
         {
             var selectedLicenseLocation = SelectedLicense.LicenseKeyStorageLocation;
-            if (authenticationStatus == Eltador.Account.Authentication.AuthenticationStatus.None &&
+            if (authenticationStatus == Eltador.Account.Authentication.AuthenticationStatus.UNAUTHENTICATED &&
                 selectedLicenseLocation == LicenseKeyStorageLocation.Account)
             {
                 // If we have an unauthenticated user and we selected Account-Licenses we need to deactivate
@@ -273,7 +273,7 @@ namespace Eltador.License
                 return await ReplaceLicenseKeyAsync(license, null, LicenseInfo.Default());
             }
 
-            return LicenseError.Ok;
+            return LicenseError.NoError;
         }
 
         public void Dispose()
@@ -308,7 +308,7 @@ namespace Eltador.License
 
                 // In silent mode an error ends the attempt without a dialog. When app hosting is
                 // disabled, the dialog is shown even in silent mode.
-                if (silent && error != LicenseError.Ok && !disableAppHosting)
+                if (silent && error != LicenseError.NoError && !disableAppHosting)
                 {
                     throw new LicenseDialogQuitException();
                 }
@@ -349,10 +349,10 @@ namespace Eltador.License
                     lastSessionLicense.LicenseStatus = await _sessionManager.EndSessionAsync();
                 }
 
-                bestLicense.LicenseStatus = await _sessionManager.StartSessionAsync(bestLicense.LicenseKey, bestLicense.LicenseData.Type == LicenseType.Subscription);
+                bestLicense.LicenseStatus = await _sessionManager.StartSessionAsync(bestLicense.LicenseKey, bestLicense.LicenseData.Type == LicenseType.Offline);
                 lastSessionLicense = bestLicense;
 
-                if (bestLicense.LicenseStatus.Error == LicenseError.Ok)
+                if (bestLicense.LicenseStatus.Error == LicenseError.NoError)
                 {
                     break;
                 }
@@ -394,7 +394,7 @@ namespace Eltador.License
             // present.
             var oldLicense = licenses.First(l => l.LicenseKey == SelectedLicense.LicenseKey);
             oldLicense.LicenseStatus = await _sessionManager.EndSessionAsync();
-            potentialBetterLicense.LicenseStatus = await _sessionManager.StartSessionAsync(potentialBetterLicense.LicenseKey, isSubscription: false);
+            potentialBetterLicense.LicenseStatus = await _sessionManager.StartSessionAsync(potentialBetterLicense.LicenseKey, isOfflineLicenseKey: false);
 
             await UpdateGraceAndSetLicenseStateAsync(potentialBetterLicense, licenses);
         }
@@ -426,7 +426,7 @@ namespace Eltador.License
                 // session at a time.
                 oldLicense.LicenseStatus = await _sessionManager.EndSessionAsync();
 
-                if (oldLicense.LicenseStatus.Error != LicenseError.Ok)
+                if (oldLicense.LicenseStatus.Error != LicenseError.NoError)
                 {
                     _logger.LogWarning($"License session was not ended correctly with an error: {oldLicense.LicenseStatus.Error}");
                 }
@@ -436,7 +436,7 @@ namespace Eltador.License
             {
                 oldLicense.LicenseStatus = await _licenseClientWrapper.DeactivateFixedLicenseAsync(oldLicense.LicenseKey);
 
-                if (oldLicense.LicenseStatus.Error != LicenseError.Ok)
+                if (oldLicense.LicenseStatus.Error != LicenseError.NoError)
                 {
                     _logger.LogWarning($"License was not deactivated correctly with an error: {oldLicense.LicenseStatus.Error}");
                 }
@@ -464,7 +464,7 @@ namespace Eltador.License
 
             if (HasSession)
             {
-                license.LicenseStatus = await _sessionManager.StartSessionAsync(licenseKey, license.LicenseData.Type == LicenseType.Subscription);
+                license.LicenseStatus = await _sessionManager.StartSessionAsync(licenseKey, license.LicenseData.Type == LicenseType.Offline);
             }
 
             // The result is cloned before storing, so the caller's instance is not the one
@@ -491,10 +491,10 @@ namespace Eltador.License
             {
                 // While grace data is available, a grace-period error is reported as Ok, together
                 // with license data built from that grace data.
-                license.LicenseStatus = LicenseInformationHelper.GetLicenseStatus(LicenseError.Ok);
+                license.LicenseStatus = LicenseInformationHelper.GetLicenseStatus(LicenseError.NoError);
                 license.LicenseData = LicenseInformationHelper.GetGracePeriodLicenseData(gracePeriodKeyData);
             }
-            else if (license.LicenseStatus.Error != LicenseError.GracePeriod && license.LicenseData.Type == LicenseType.GivenByLicense)
+            else if (license.LicenseStatus.Error != LicenseError.GracePeriod && license.LicenseData.Type == LicenseType.GracePeriod)
             {
                 var actualLicenseInformation = await _licenseInformationProvider.GetLicenseAsync(license.LicenseKey);
                 license.LicenseData = actualLicenseInformation.LicenseData;

@@ -36,7 +36,7 @@ namespace Eltador.License
         /// </summary>
         public static bool IsValid(this IEltadorLicense license)
         {
-            return license.Error() == Eltador.License.Dto.LicenseError.None || license.Error() == Eltador.License.Dto.LicenseError.GracePeriodValid;
+            return license.Error() == Eltador.License.Dto.LicenseError.NoError || license.Error() == Eltador.License.Dto.LicenseError.GracePeriod;
         }
 
         /// <summary>
@@ -44,12 +44,12 @@ namespace Eltador.License
         /// </summary>
         public static bool IsFull(this IEltadorLicense license)
         {
-            return license.Type() == Eltador.License.Dto.LicenseType.Named || license.Type() == Eltador.License.Dto.LicenseType.Site || license.Type() == Eltador.License.Dto.LicenseType.GracePeriod;
+            return license.Type() == Eltador.License.Dto.LicenseType.Fixed || license.Type() == Eltador.License.Dto.LicenseType.Floating || license.Type() == Eltador.License.Dto.LicenseType.GracePeriod;
         }
 
         public static bool IsFullFeatureSet(this IEltadorLicense license)
         {
-            return license.FeatureSet() == Eltador.License.Dto.LicenseFeatureSet.FullyFeatured;
+            return license.FeatureSet() == Eltador.License.Dto.LicenseFeatureSet.Full;
         }
 
         public static bool IsTrial(this IEltadorLicense license)
@@ -64,7 +64,7 @@ namespace Eltador.License
 
         public static bool IsExpired(this IEltadorLicense license)
         {
-            return license.Error() == Eltador.License.Dto.LicenseError.LicenseExpired;
+            return license.Error() == Eltador.License.Dto.LicenseError.Expired;
         }
 
         public static bool IsFullValid(this IEltadorLicense license)
@@ -96,7 +96,7 @@ namespace Eltador.License
         /// </summary>
         public static bool CanBeUpgraded(this IEltadorLicense license)
         {
-            return license.FeatureSet() != Eltador.License.Dto.LicenseFeatureSet.FullyFeatured || license.Error() != Eltador.License.Dto.LicenseError.None;
+            return license.FeatureSet() != Eltador.License.Dto.LicenseFeatureSet.Full || license.Error() != Eltador.License.Dto.LicenseError.NoError;
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Eltador.License
         /// </summary>
         public static bool CanBeActivated(this IEltadorLicense license)
         {
-            return license.Type() == Eltador.License.Dto.LicenseType.Named && !license.OccupiesSeat() && !license.IsPromo();
+            return license.Type() == Eltador.License.Dto.LicenseType.Fixed && !license.OccupiesSeat() && !license.IsPromo();
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Eltador.License
         /// </summary>
         public static bool CanBeDeactivated(this IEltadorLicense license)
         {
-            return license.Type() == Eltador.License.Dto.LicenseType.Named && license.OccupiesSeat() && license.SelectedLicense.LicenseKeyStorageLocation == LicenseKeyStorageLocation.LocalCurrentUser && !license.IsPromo();
+            return license.Type() == Eltador.License.Dto.LicenseType.Fixed && license.OccupiesSeat() && license.SelectedLicense.LicenseKeyStorageLocation == LicenseKeyStorageLocation.LocalCurrentUser && !license.IsPromo();
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Eltador.License
         /// </summary>
         public static bool FixedSeatLicenseIsUsed(this IEltadorLicense license)
         {
-            return license.AllLicenses.Any((LicenseInfo l) => l.LicenseData.Type == Eltador.License.Dto.LicenseType.Named);
+            return license.AllLicenses.Any((LicenseInfo l) => l.LicenseData.Type == Eltador.License.Dto.LicenseType.Fixed);
         }
 
         public static string GetEmailAddress(this IEltadorLicense license)

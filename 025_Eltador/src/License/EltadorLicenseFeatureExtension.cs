@@ -35,7 +35,7 @@ namespace Eltador.License
         /// </summary>
         public static bool IsStartEltadorAvailable(this IEltadorLicense license)
         {
-            return license.IsValid() && (license.Type() != Eltador.License.Dto.LicenseType.Named || license.OccupiesSeat());
+            return license.IsValid() && (license.Type() != Eltador.License.Dto.LicenseType.Fixed || license.OccupiesSeat());
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Eltador.License
         /// </summary>
         public void ShowLicenseDialog(LicenseType licenseType, LicenseError licenseError, bool isPromo)
         {
-            if (licenseError != LicenseError.None && !isPromo)
+            if (licenseError != LicenseError.NoError && !isPromo)
             {
                 ShowLicenseErrorDialog(licenseError);
             }

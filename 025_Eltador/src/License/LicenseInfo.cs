@@ -27,8 +27,8 @@ namespace Eltador.License
                 LicenseKeyStorageLocation = LicenseKeyStorageLocation.None,
                 LicenseStatus = new LicenseStatus
                 {
-                    Error = LicenseError.None,
-                    FeatureSet = LicenseFeatureSet.Disabled
+                    Error = LicenseError.NoError,
+                    FeatureSet = LicenseFeatureSet.Empty
                 },
                 LicenseData = new LicenseData
                 {

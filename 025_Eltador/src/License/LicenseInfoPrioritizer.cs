@@ -14,8 +14,8 @@ namespace Eltador.License
             return licenses
                 .OrderBy(x => x.LicenseKeyStorageLocation)
                 .ThenByDescending(x => x.LicenseStatus.OccupiesSeat)
-                .ThenByDescending(x => x.LicenseStatus.Error == LicenseError.None)
-                .ThenByDescending(x => x.LicenseData.Type == LicenseType.Named)
+                .ThenByDescending(x => x.LicenseStatus.Error == LicenseError.NoError)
+                .ThenByDescending(x => x.LicenseData.Type == LicenseType.Fixed)
                 .ThenByDescending(x => x.LicenseData.TotalSeatsCount - x.LicenseStatus.UsedSeatsCount)
                 .ToArray();
         }
@@ -32,8 +32,8 @@ namespace Eltador.License
             // should pass an array that is already prioritized. If none qualifies, the result is
             // null.
             return licenses
-                .Where(x => x.LicenseStatus.Error == LicenseError.None)
-                .Where(x => x.LicenseData.Type != LicenseType.Named)
+                .Where(x => x.LicenseStatus.Error == LicenseError.NoError)
+                .Where(x => x.LicenseData.Type != LicenseType.Fixed)
                 .Where(x => (x.LicenseData.TotalSeatsCount - x.LicenseStatus.UsedSeatsCount) > 0)
                 .FirstOrDefault();
         }

@@ -44,21 +44,21 @@ namespace Eltador.License
         /// </summary>
         public static LicenseStatus GetLicenseStatus(LicenseError licenseError)
         {
-            if (licenseError == LicenseError.None)
+            if (licenseError == LicenseError.NoError)
             {
                 return new LicenseStatus
                 {
                     OccupiesSeat = true,
                     UsedSeatsCount = 1,
-                    FeatureSet = LicenseFeatureSet.FullyFeatured,
-                    Error = LicenseError.None
+                    FeatureSet = LicenseFeatureSet.Full,
+                    Error = LicenseError.NoError
                 };
             }
             return new LicenseStatus
             {
                 OccupiesSeat = false,
                 UsedSeatsCount = 0,
-                FeatureSet = LicenseFeatureSet.Enterprise,
+                FeatureSet = LicenseFeatureSet.Empty,
                 Error = licenseError
             };
         }

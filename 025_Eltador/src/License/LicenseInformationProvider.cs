@@ -56,7 +56,7 @@ namespace Eltador.License
 
             // Offline keys are answered from the locally validated key alone; the service is never
             // contacted for them.
-            if (licenseKeyData.Type == LicenseKeyType.Offline)
+            if (licenseKeyData.Type == LicenseKeyType.OfflineKey)
             {
                 result.LicenseStatus = LicenseInformationHelper.GetLicenseStatus(status);
                 result.LicenseData = LicenseInformationHelper.GetOfflineLicenseData(licenseKeyData as OfflineKeyData);
@@ -92,7 +92,7 @@ namespace Eltador.License
             var status = _clientLicenseCrypto.ParseAndValidateLicenseKey(storedToken, fingerprint, 
                                                                          out GracePeriodKeyData tempGracePeriodKeyData);
 
-            if (status != LicenseError.None || tempGracePeriodKeyData == null)
+            if (status != LicenseError.NoError || tempGracePeriodKeyData == null)
                 return false;
 
             gracePeriodKeyData = tempGracePeriodKeyData;

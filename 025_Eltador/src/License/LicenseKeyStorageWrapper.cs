@@ -181,7 +181,7 @@ namespace Eltador.License
         {
             var (status, convertedKey) = await _cryptoLicenseKeyConverter.CheckAndUpdateAsync(key);
 
-            if (status != LicenseError.None)
+            if (status != LicenseError.NoError)
                 throw new InvalidOperationException("Crypto License conversion failed");
 
             return convertedKey;
@@ -260,12 +260,12 @@ namespace Eltador.License
 
             // If the server is unreachable the stored key is left untouched and empty is returned,
             // so a temporary outage does not overwrite the key.
-            if (licenseStatus == LicenseError.NoServerConnection)
+            if (licenseStatus == LicenseError.ServiceIsUnavailable)
                 return DefaultLicenseKey;
 
             // Any other error replaces the key with the empty default, and because that differs
             // from the input, the stored user key gets cleared.
-            if (licenseStatus != LicenseError.None)
+            if (licenseStatus != LicenseError.NoError)
                 cryptoLicenseKey = DefaultLicenseKey;
 
             if (licenseKey != cryptoLicenseKey)

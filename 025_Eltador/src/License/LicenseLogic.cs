@@ -109,7 +109,7 @@ namespace Eltador.License
         {
             // An unknown feature set or type makes the result an error before the error code is
             // even looked at.
-            if (license.FeatureSet() == LicenseFeatureSet.Unknown || license.Type() == LicenseType.Unknown)
+            if (license.FeatureSet() == LicenseFeatureSet.Undefined || license.Type() == LicenseType.Undefined)
                 return RendererLicenseStatus.GENERIC_ERROR;
 
             // A promo license counts as normal whatever its error code, including an expired one.
@@ -118,15 +118,15 @@ namespace Eltador.License
 
             switch (license.Error())
             {
-                case LicenseError.None:
+                case LicenseError.NoError:
                     return GetStatusForNoError(license.Type());
-                case LicenseError.NoFloatingSeatLeft:
+                case LicenseError.NoSeatLeft:
                     return GetStatusForNoSeatLeftError(license.Type());
                 case LicenseError.Expired:
                     return GetStatusForExpiredError(license.Type());
-                case LicenseError.Deactivated:
+                case LicenseError.Revoked:
                     return RendererLicenseStatus.DEACTIVATED;
-                case LicenseError.NoServerConnection:
+                case LicenseError.ServiceIsUnavailable:
                     return RendererLicenseStatus.SERVER_UNREACHABLE;
                 default:
                     return RendererLicenseStatus.GENERIC_ERROR;
@@ -137,10 +137,10 @@ namespace Eltador.License
         {
             switch (type)
             {
-                case LicenseType.Node:
+                case LicenseType.Fixed:
                 case LicenseType.Floating:
-                case LicenseType.StandaloneAndCryptalNode:
-                case LicenseType.Linux:
+                case LicenseType.Offline:
+                case LicenseType.GracePeriod:
                     return RendererLicenseStatus.NORMAL;
                 case LicenseType.Trial:
                     return RendererLicenseStatus.TRIAL;
@@ -155,7 +155,7 @@ namespace Eltador.License
             {
                 // For a node license, having no seat left is reported to the renderer as
                 // deactivated.
-                case LicenseType.Node:
+                case LicenseType.Fixed:
                     return RendererLicenseStatus.DEACTIVATED;
                 case LicenseType.Floating:
                     return RendererLicenseStatus.NO_FLOATING_SLOT;
@@ -168,9 +168,9 @@ namespace Eltador.License
         {
             switch (type)
             {
-                case LicenseType.Node:
+                case LicenseType.Fixed:
                 case LicenseType.Floating:
-                case LicenseType.StandaloneAndCryptalNode:
+                case LicenseType.Offline:
                     return RendererLicenseStatus.LICENSE_EXPIRED;
                 case LicenseType.Trial:
                     return RendererLicenseStatus.TRIAL_EXPIRED;

@@ -39,7 +39,7 @@ namespace Eltador.License
                 _logger.LogInformation($"Proxy check returned '{ping}'");
                 // Only the exact reply "OK" counts as success; any other text is returned as a
                 // failure with that text.
-                return new ConnectionTestResult(ping == "OK" ? ConnectionTestState.Success : ConnectionTestState.Fail, ping);
+                return new ConnectionTestResult(ping == "OK" ? ConnectionTestState.Ok : ConnectionTestState.Error, ping);
             }
             catch (Exception ex)
             {

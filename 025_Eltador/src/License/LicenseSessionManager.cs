@@ -95,7 +95,7 @@ namespace Eltador.License
             {
                 var endSessionStatus = await EndSessionAsync();
 
-                if (endSessionStatus.Error != LicenseError.EltadorLicenseOk)
+                if (endSessionStatus.Error != LicenseError.NoError)
                 {
                     _logger.LogWarning($"License session was not ended correctly with an error: {endSessionStatus.Error}");
                 }
@@ -170,7 +170,7 @@ namespace Eltador.License
             }
 
             // With no online session there is nothing to end, so an OK status is returned.
-            return LicenseInformationHelper.GetLicenseStatus(LicenseError.EltadorLicenseOk);
+            return LicenseInformationHelper.GetLicenseStatus(LicenseError.NoError);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Eltador.License
 
             // The feature being unavailable still keeps polling at the default five minutes,
             // without jitter.
-            if (sessionInformation.LicenseStatus.Error == LicenseError.EltadorLicenseFeatureUnavailable)
+            if (sessionInformation.LicenseStatus.Error == LicenseError.ServiceIsUnavailable)
             {
                 ChangeTimerInterval(DefaultPingInterval, randomizeTimerInterval: false);
                 return;
@@ -235,7 +235,7 @@ namespace Eltador.License
         {
             var fingerprint = _fingerprintProvider.GetFingerprint();
             var result = _clientLicenseCrypto.ParseAndValidateLicenseKey<OfflineKeyData>(LicenseKey, fingerprint, out var parsed);
-            var sessionTimeout = result is LicenseError.EltadorLicenseOk ? parsed.Expires : DateTime.MaxValue;
+            var sessionTimeout = result is LicenseError.NoError ? parsed.Expires : DateTime.MaxValue;
 
             return (LicenseInformationHelper.GetLicenseStatus(result), sessionTimeout);
         }

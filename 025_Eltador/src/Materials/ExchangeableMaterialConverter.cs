@@ -67,7 +67,7 @@ namespace Eltador.Materials
 
                 GrassParameters = new ExchangeableGrassParameters
                 {
-                    GrassTextureType = MapGrassTextureTypeType(exportedMaterialParameter.grassParams.textureType),
+                    GrassTextureType = MapGrassTextureTypeType((GrassTextureType)exportedMaterialParameter.grassParams.textureType),
                     GrassHeight = exportedMaterialParameter.grassParams.Height,
                     GrassHeightVariation = exportedMaterialParameter.grassParams.HeightVariation
                 },
@@ -105,12 +105,12 @@ namespace Eltador.Materials
             // range are truncated before matching and can only reach the Standard fallback.
             return (MaterialType)(int)materialType switch
             {
-                MaterialType.Water => ExchangeableMaterialType.Water,
-                MaterialType.Grass => ExchangeableMaterialType.Grass,
-                MaterialType.Wind => ExchangeableMaterialType.Wind,
-                MaterialType.Video => ExchangeableMaterialType.Video,
+                MaterialType.WATER => ExchangeableMaterialType.WATER,
+                MaterialType.GRASS => ExchangeableMaterialType.GRASS,
+                MaterialType.FOLIAGE => ExchangeableMaterialType.FOLIAGE,
+                MaterialType.CLEARCOAT => ExchangeableMaterialType.CLEARCOAT,
 
-                _ => ExchangeableMaterialType.Standard,
+                _ => ExchangeableMaterialType.DEFAULT,
             };
         }
 
@@ -121,10 +121,10 @@ namespace Eltador.Materials
         {
             return bumpMapKind switch
             {
-                BumpMapKind.NormalDirectX => ExchangeableBumpMapKind.NormalDirectX,
-                BumpMapKind.NormalOpenGL => ExchangeableBumpMapKind.NormalOpenGL,
-                BumpMapKind.Displacement => ExchangeableBumpMapKind.Displacement,
-                _ => ExchangeableBumpMapKind.Bump,
+                BumpMapKind.NORMAL => ExchangeableBumpMapKind.NORMAL_MAP,
+                BumpMapKind.BUMP => ExchangeableBumpMapKind.HEIGHT_MAP,
+                BumpMapKind.DISPLACEMENT => ExchangeableBumpMapKind.DISPLACEMENT_MAP,
+                _ => ExchangeableBumpMapKind.HEIGHT_MAP,
             };
         }
 
@@ -135,8 +135,8 @@ namespace Eltador.Materials
         {
             return grassTextureType switch
             {
-                GrassTextureType.Carpet => ExchangeableGrassTextureType.Carpet,
-                _ => ExchangeableGrassTextureType.Grass,
+                GrassTextureType.CARPET => ExchangeableGrassTextureType.CARPET,
+                _ => ExchangeableGrassTextureType.GRASS,
             };
         }
 

@@ -52,14 +52,14 @@ namespace Eltador.Materials
             exportedMaterialParameter.specular = exchangeableMaterial.Specular;
             exportedMaterialParameter.refraction = exchangeableMaterial.Refraction;
 
-            // Grass settings start from GrassParams.Default so that fields not carried by the
+            // Grass settings start from GrassParams.INVALID so that fields not carried by the
             // exchange format keep their defaults; a null block leaves grassParams as the
             // MaterialParameter default instead.
             if (exchangeableMaterial.GrassParameters != null)
             {
-                exportedMaterialParameter.grassParams = GrassParams.Default;
+                exportedMaterialParameter.grassParams = GrassParams.INVALID;
 
-                exportedMaterialParameter.grassParams.textureType = MapExchangeableGrassTextureType(
+                exportedMaterialParameter.grassParams.textureType = (TEXTURE_TYPE)MapExchangeableGrassTextureType(
                     exchangeableMaterial.GrassParameters.GrassTextureType);
                 exportedMaterialParameter.grassParams.Height = exchangeableMaterial.GrassParameters.GrassHeight;
                 exportedMaterialParameter.grassParams.HeightVariation =
@@ -67,15 +67,15 @@ namespace Eltador.Materials
 
                 // Carpet is applied after height and variation are copied, so
                 // ConvertToCarpetMaterial sees the imported values and may override them.
-                if (exportedMaterialParameter.grassParams.textureType == GrassTextureType.Carpet)
+                if (exportedMaterialParameter.grassParams.textureType == (TEXTURE_TYPE)GrassTextureType.CARPET)
                     exportedMaterialParameter.grassParams = exportedMaterialParameter.grassParams.ConvertToCarpetMaterial();
             }
 
-            // Water settings also start from WaterParams.Default so unmapped fields keep defaults;
+            // Water settings also start from WaterParams.INVALID so unmapped fields keep defaults;
             // missing colour or wind arrays keep the default colour and direction.
             if (exchangeableMaterial.WaterParameters != null)
             {
-                exportedMaterialParameter.waterParams = WaterParams.Default;
+                exportedMaterialParameter.waterParams = WaterParams.INVALID;
 
                 if (exchangeableMaterial.WaterParameters.WaterColor?.Length == 3)
                 {
@@ -183,21 +183,21 @@ namespace Eltador.Materials
         /// </summary>
         static ulong MapExchangeableMaterialType(ExchangeableMaterialType materialType)
         {
-            var type = MaterialType.Standard;
+            var type = MaterialType.DEFAULT;
 
             switch (materialType)
             {
-                case ExchangeableMaterialType.Water:
-                    type = MaterialType.Water;
+                case ExchangeableMaterialType.WATER:
+                    type = MaterialType.WATER;
                     break;
-                case ExchangeableMaterialType.Grass:
-                    type = MaterialType.Grass;
+                case ExchangeableMaterialType.GRASS:
+                    type = MaterialType.GRASS;
                     break;
-                case ExchangeableMaterialType.Wind:
-                    type = MaterialType.Wind;
+                case ExchangeableMaterialType.FOLIAGE:
+                    type = MaterialType.FOLIAGE;
                     break;
-                case ExchangeableMaterialType.Video:
-                    type = MaterialType.Video;
+                case ExchangeableMaterialType.CLEARCOAT:
+                    type = MaterialType.CLEARCOAT;
                     break;
             }
 
@@ -208,10 +208,10 @@ namespace Eltador.Materials
         {
             return bumpMapKind switch
             {
-                ExchangeableBumpMapKind.NormalDirectX => BumpMapKind.NormalDirectX,
-                ExchangeableBumpMapKind.NormalOpenGL => BumpMapKind.NormalOpenGL,
-                ExchangeableBumpMapKind.Displacement => BumpMapKind.Displacement,
-                _ => BumpMapKind.Bump,
+                ExchangeableBumpMapKind.NORMAL_MAP => BumpMapKind.NORMAL,
+                ExchangeableBumpMapKind.HEIGHT_MAP => BumpMapKind.BUMP,
+                ExchangeableBumpMapKind.DISPLACEMENT_MAP => BumpMapKind.DISPLACEMENT,
+                _ => BumpMapKind.BUMP,
             };
         }
 
@@ -219,8 +219,8 @@ namespace Eltador.Materials
         {
             return exchangeableGrassTextureType switch
             {
-                ExchangeableGrassTextureType.Carpet => GrassTextureType.Carpet,
-                _ => GrassTextureType.Grass,
+                ExchangeableGrassTextureType.CARPET => GrassTextureType.CARPET,
+                _ => GrassTextureType.GRASS,
             };
         }
 

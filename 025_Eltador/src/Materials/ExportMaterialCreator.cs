@@ -3,7 +3,6 @@ using Eltador.ExtensionMethods;
 using Eltador.Materials.Textures;
 using Eltador.RendererApi;
 using Eltador.UnitConversion;
-using Eltador.Units;
 using GlmSharp;
 using System;
 using MaterialTexture = Eltador.Cad.Materials.Texture;
@@ -75,7 +74,7 @@ namespace Eltador.Materials
 			if (heightSettings is BumpHeightSettings bumpHeightSettings)
 			{
 				_materialParameter.bumpAmount = (float)bumpHeightSettings.Amount;
-				_materialParameter.bumpMapKind = BumpMapKind.Bump;
+				_materialParameter.bumpMapKind = BumpMapKind.BUMP;
 				// Each height kind sets amount, kind and texture together, so the last matching
 				// branch decides all three.
 				_textureParams.BumpTexture = _textureConverter.Convert(bumpHeightSettings.BumpTexture, _textureParams.DiffuseTexture.Transformation);
@@ -84,21 +83,21 @@ namespace Eltador.Materials
 			if (heightSettings is NormalHeightSettings normalHeightSettings)
 			{
 				_materialParameter.bumpAmount = (float)normalHeightSettings.Intensity;
-				_materialParameter.bumpMapKind = BumpMapKind.Normal;
+				_materialParameter.bumpMapKind = BumpMapKind.NORMAL;
 				_textureParams.BumpTexture = _textureConverter.Convert(normalHeightSettings.NormalTexture, _textureParams.DiffuseTexture.Transformation);
 			}
 
 			if (heightSettings is DisplacementHeightSettings displacementHeightSettings)
 			{
 				_materialParameter.bumpAmount = (float)displacementHeightSettings.Amount;
-				_materialParameter.bumpMapKind = BumpMapKind.Displacement;
+				_materialParameter.bumpMapKind = BumpMapKind.DISPLACEMENT;
 				_textureParams.BumpTexture = _textureConverter.Convert(displacementHeightSettings.DisplacementTexture, _textureParams.DiffuseTexture.Transformation);
 			}
 
 			if (heightSettings is UnspecifiedHeightSettings unspecifiedHeightSettings)
 			{
 				_materialParameter.bumpAmount = (float)unspecifiedHeightSettings.Height;
-				_materialParameter.bumpMapKind = BumpMapKind.Auto;
+				_materialParameter.bumpMapKind = BumpMapKind.UNDEFINED;
 				_textureParams.BumpTexture = _textureConverter.Convert(unspecifiedHeightSettings.Texture, _textureParams.DiffuseTexture.Transformation);
 				// Only the unspecified kind carries this height; the other kinds leave any earlier
 				// value in place.
@@ -189,7 +188,7 @@ namespace Eltador.Materials
 		{
 			// Water parameters are reset first, so wind or colour from an earlier call never
 			// survives.
-			_materialParameter.waterParams = WaterParams.Default;
+			_materialParameter.waterParams = WaterParams.INVALID;
 			_materialParameter.waterParams.CausticsIntensity = (float)waterMaterial.CausticsIntensity;
 			_materialParameter.waterParams.WaveHeight = (float)waterMaterial.WaveHeight;
 			_materialParameter.waterParams.WaveScale = (float)waterMaterial.WaveScale;
@@ -224,30 +223,30 @@ namespace Eltador.Materials
 
 		public void SetTypeToGrass()
 		{
-			_materialParameter.grassParams = GrassParams.Default;
-			_materialParameter.materialType = (uint)MaterialType.Grass;
+			_materialParameter.grassParams = GrassParams.INVALID;
+			_materialParameter.materialType = (uint)RendererApi.MaterialType.GRASS;
 		}
 
 		public void SetTypeToCarpet()
 		{
 			// Carpet reuses the grass material type and differs only in its grass parameters.
-			_materialParameter.grassParams = GrassParams.Default.ConvertToCarpetMaterial();
-			_materialParameter.materialType = (uint)MaterialType.Grass;
+			_materialParameter.grassParams = GrassParams.INVALID.ConvertToCarpetMaterial();
+			_materialParameter.materialType = (uint)RendererApi.MaterialType.GRASS;
 		}
 
 		public void SetTypeToWater()
 		{
-			_materialParameter.materialType = (uint)MaterialType.Water;
+			_materialParameter.materialType = (uint)RendererApi.MaterialType.WATER;
 		}
 
 		public void SetTypeToFoliage()
 		{
-			_materialParameter.materialType = (uint)MaterialType.Foliage;
+			_materialParameter.materialType = (uint)RendererApi.MaterialType.FOLIAGE;
 		}
 
 		public void SetTypeToClearcoat()
 		{
-			_materialParameter.materialType = (uint)MaterialType.Clearcoat;
+			_materialParameter.materialType = (uint)RendererApi.MaterialType.CLEARCOAT;
 		}
 
 		public void SetName(string name)

@@ -47,7 +47,7 @@ namespace Eltador.Materials
 			_logger = logger;
 
 			var tempFolder = companyDirectoryProvider.GetCompanyDirectory(TempPath.GetTempPath());
-			_cacheFolderRoot = Path.Combine(tempFolder, cadEnvironment.HostName + "Textures");
+			_cacheFolderRoot = Path.Combine(tempFolder, cadEnvironment.HostBrandName + "Textures");
 			// The folder is named after the process id so CleanPreviouslyLeftoverFiles can tell
 			// live folders from stale ones.
 			_cacheFolder = Path.Combine(_cacheFolderRoot, _processProvider.GetCurrentProcess().Id.ToString());
@@ -115,7 +115,7 @@ namespace Eltador.Materials
 			// The random part keeps the sanitized suggestion from clashing, e.g. "wood" becomes
 			// "wood_<random>.png".
 			string fileName = nameSuggestion + "_" + Path.ChangeExtension(Path.GetRandomFileName(), extension);
-			fileName = _filenameSanitizer.GetTruncatedFilename(_cacheFolder, fileName);
+			fileName = FilenameSanitizer.GetTruncatedFilename(_cacheFolder, fileName);
 			string filePath = Path.Combine(_cacheFolder, fileName);
 
 			if (!_fileSystemProvider.Exists(filePath))

@@ -37,7 +37,7 @@ namespace Eltador.Materials
 
 			textureParams.Brightness = (float)texture.Brightness;
 			textureParams.IsInverted = texture.IsInverted;
-			textureParams.Source = Convert(texture.Slot);
+			textureParams.Source = Convert(texture.Slot ?? SlotSource.Default);
 
 			if (texture is ImageTexture imageTexture)
 			{
@@ -88,22 +88,22 @@ namespace Eltador.Materials
 			System.Windows.Media.PixelFormat format;
 			switch (texture.PixelFormat)
 			{
-				case Cad.Materials.PixelFormat.Luminance8:
+				case Cad.Materials.PixelFormat.Gray8:
 					format = PixelFormats.Gray8;
 					break;
-				case Cad.Materials.PixelFormat.Rgb24:
+				case Cad.Materials.PixelFormat.RGB24:
 					format = PixelFormats.Rgb24;
 					break;
-				case Cad.Materials.PixelFormat.Bgr24:
+				case Cad.Materials.PixelFormat.BGR24:
 					format = PixelFormats.Bgr24;
 					break;
-				case Cad.Materials.PixelFormat.Rgba32:
+				case Cad.Materials.PixelFormat.RGBA32:
 					// This swaps the channels in place in the caller's buffer, so converting the
 					// same texture twice swaps the channels back.
 					ConvertRgbaToBgra(texture.Bitmap);
 					format = PixelFormats.Bgra32;
 					break;
-				case Cad.Materials.PixelFormat.Bgra32:
+				case Cad.Materials.PixelFormat.BGRA32:
 					format = PixelFormats.Bgra32;
 					break;
 				default:
@@ -136,14 +136,14 @@ namespace Eltador.Materials
 		private static TextureSlotParams.SlotSource Convert(Cad.Materials.SlotSource textureSlot)
 		{
 			TextureSlotParams.SlotSource valueToConvert;
-			switch (textureSlot)
+			switch (textureSlot.ToString())
 			{
-				case SlotSource.Mask: valueToConvert = TextureSlotParams.SlotSource.Mask; break;
-				case SlotSource.Normal: valueToConvert = TextureSlotParams.SlotSource.Normal; break;
-				case SlotSource.Diffuse: valueToConvert = TextureSlotParams.SlotSource.Diffuse; break;
-				case SlotSource.Reflective: valueToConvert = TextureSlotParams.SlotSource.Reflective; break;
-				case SlotSource.Displacement: valueToConvert = TextureSlotParams.SlotSource.Displacement; break;
-				case SlotSource.Brightness: valueToConvert = TextureSlotParams.SlotSource.Brightness; break;
+				case nameof(TextureSlotParams.SlotSource.Mask): valueToConvert = TextureSlotParams.SlotSource.Mask; break;
+				case nameof(TextureSlotParams.SlotSource.Normal): valueToConvert = TextureSlotParams.SlotSource.Normal; break;
+				case nameof(TextureSlotParams.SlotSource.Diffuse): valueToConvert = TextureSlotParams.SlotSource.Diffuse; break;
+				case nameof(TextureSlotParams.SlotSource.Reflective): valueToConvert = TextureSlotParams.SlotSource.Reflective; break;
+				case nameof(TextureSlotParams.SlotSource.Displacement): valueToConvert = TextureSlotParams.SlotSource.Displacement; break;
+				case nameof(TextureSlotParams.SlotSource.Brightness): valueToConvert = TextureSlotParams.SlotSource.Brightness; break;
 				// Slots not listed above become Solid.
 				default: valueToConvert = TextureSlotParams.SlotSource.Solid; break;
 			}

@@ -1,4 +1,3 @@
-using Eltador.Cad.Base;
 using Eltador.Cad.Materials;
 using Eltador.Materials.Textures;
 using Eltador.RendererApi;

@@ -1,4 +1,4 @@
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using GlmSharp;
 
 namespace Eltador.Panorama

@@ -69,7 +69,7 @@ namespace Eltador.Panorama
         /// <summary>
         ///     The camera parameters.
         /// </summary>
-        public CameraParams Camera;
+        public PanoramaCameraParams Camera;
         
         /// <summary>
         ///     The thumbnail content.
@@ -80,6 +80,21 @@ namespace Eltador.Panorama
         ///     The image content.
         /// </summary>
         public byte[] ImageContent;
+
+        /// <summary>
+        ///     The id of the panorama in the user's account; empty when it is not uploaded there.
+        /// </summary>
+        public Guid AccountPanoramaGuid;
+
+        /// <summary>
+        ///     The view link of the panorama in the user's account.
+        /// </summary>
+        public string AccountViewLink;
+
+        /// <summary>
+        ///     Did we upload to the account with a trial version?
+        /// </summary>
+        public bool AccountPanoramaUploadedWithTrial;
 
         #endregion
     }

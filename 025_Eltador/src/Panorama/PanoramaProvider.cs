@@ -259,7 +259,7 @@ public class PanoramaProvider : IPanoramaProvider
             //Extension is different -> Use a different codec to save the file
             var bitmap = BitmapTools.Load(buffer);
             using var stream = _fileSystemProvider.OpenWrite(saveFile);
-            var requirement = ImageMetadataRequirement.Required;
+            var requirement = ImageMetadataRequirement.Panorama360Degree;
             BitmapTools.SaveAccordingToExtension(bitmap, extension, requirement, stream);
          }
       }
@@ -316,7 +316,7 @@ public class PanoramaProvider : IPanoramaProvider
 
    private bool IsLoggedIn()
    {
-      return _authenticationManager.AuthenticationStatus == AuthenticationStatus.LoggedIn;
+      return _authenticationManager.AuthenticationStatus == AuthenticationStatus.AUTHENTICATED;
    }
 
    #endregion

@@ -182,7 +182,7 @@ public class AssetLoader
 		// transform, not a mesh transform.
 		if (assetVariant.PlaceholderMesh != null)
 		{
-			assetModelData.PhysModelType = PhysModelType.Mesh;
+			assetModelData.PhysModelType = PhysModelType.PHYS_MODEL;
 			assetModelData.PhysModelIndices = new List<int>();
 			assetModelData.PhysModelVertices = new List<GlmSharp.vec3>();
 			CopyBuffer(assetPackage, assetModelData.PhysModelIndices, assetVariant.PlaceholderMesh.IndicesBufferViewIndex);
@@ -303,7 +303,7 @@ public class AssetLoader
 				throw new NotImplementedException();
 		}
 		IndexCollector indexCollector = new IndexCollector(id);
-		if (assetPackage.AssetDefinition.BufferViews[assetSubMesh.IndicesBufferViewIndex].Type == BufferContentType.Index16Bit)
+		if (assetPackage.AssetDefinition.BufferViews[assetSubMesh.IndicesBufferViewIndex].Type == BufferContentType.Short)
 		{
 			List<short> shortIndices = new List<short>();
 			CopyBuffer(assetPackage, shortIndices, assetSubMesh.IndicesBufferViewIndex);

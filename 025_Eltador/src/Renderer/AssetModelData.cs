@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Eltador.Assets.Customization;
+using Eltador.FileFormats.AssetFormat;
 using Eltador.RendererApi;
 
 namespace Eltador.Renderer;
@@ -20,7 +21,7 @@ public class AssetModelData : ExtendedModelData
 
 	public AssetModelData(AssetModelKey assetModelKey)
 	{
-		FamilyClass = FamilyClass.RealEnsemble;
+		FamilyClass = FamilyClass.ENTOURAGE;
 		AssetModelKey = assetModelKey;
 	}
 }

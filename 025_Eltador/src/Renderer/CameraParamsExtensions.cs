@@ -12,20 +12,20 @@ public static class CameraParamsExtensions
 	public static bool TryGetProjectionMode(this EltadorApi.CameraParams cameraParams, out ProjectionModes projectionMode)
 	{
 		projectionMode = ProjectionModes.PERSPECTIVE;
-		if (cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.PUBLIC_API_CAMERA_ACTIVE_FIELD_PROJECTION_TYPE))
+		if (cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.PROJECTION_TYPE))
 		{
 			switch (cameraParams.ProjectionType)
 			{
-				case EltadorApi.ProjectionType.PROJECTION_TYPE_PERSPECTIVE:
-					projectionMode = ((cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.PUBLIC_API_CAMERA_ACTIVE_FIELD_TWO_POINT) && cameraParams.TwoPoint) ? ProjectionModes.TWO_POINT : ProjectionModes.PERSPECTIVE);
+				case EltadorApi.ProjectionType.PERSPECTIVE:
+					projectionMode = ((cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.TWO_POINT) && cameraParams.TwoPoint) ? ProjectionModes.TWO_POINT : ProjectionModes.PERSPECTIVE);
 					return true;
-				case EltadorApi.ProjectionType.PROJECTION_TYPE_ORTHO:
+				case EltadorApi.ProjectionType.ORTHO:
 					projectionMode = ProjectionModes.ORTHOGRAPHIC;
 					return true;
 			}
 		}
 		// Also reached when the projection type is active but not a known value.
-		if (cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.PUBLIC_API_CAMERA_ACTIVE_FIELD_TWO_POINT))
+		if (cameraParams.ActiveFields.HasFlag(EltadorApi.CameraFlags.TWO_POINT))
 		{
 			projectionMode = ((!cameraParams.TwoPoint) ? ProjectionModes.PERSPECTIVE : ProjectionModes.TWO_POINT);
 			return true;

@@ -37,7 +37,7 @@ namespace Eltador.Renderer
         /// <summary>
         /// One id and source pair can map to several sent models.
         /// </summary>
-        bool TryGetModels(Guid id, AssetSourceType source, out ICollection<SentAssetModel> models);
+        bool TryGetModels(Guid id, Cad.Assets.AssetSourceType source, out ICollection<SentAssetModel> models);
 
         bool RemoveModel(AssetModelKey key);
 

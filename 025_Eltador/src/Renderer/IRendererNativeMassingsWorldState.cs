@@ -5,7 +5,7 @@ using System.ComponentModel;
 using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
 using Eltador.WorldTransfer;
-using Eltador.WorldTransfer.EltadorView;
+using static Eltador.WorldTransfer.EltadorView;
 
 namespace Eltador.Renderer
 {

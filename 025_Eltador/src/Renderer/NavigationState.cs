@@ -29,7 +29,7 @@ namespace Eltador.Renderer
                     using var apiScope = _eltadorInstance.BeginApiScope();
 
                     if(apiScope.TryGetSettingsApi(out var settingsApi))
-                        settingsApi.SetSettingsValue("sp_fly", (value == MovementMode.FLY ? 1 : 0).ToString());
+                        settingsApi.SetSettingsValue("sp_fly", (value == MovementMode.FLY_MODE ? 1 : 0).ToString());
                 }
             }
         }
@@ -51,7 +51,7 @@ namespace Eltador.Renderer
             // has started, since the API scope is not usable before then.
             _eltadorInstance.EltadorStarted += (_, __) => 
             {
-                OnMovementModeChanged(MovementMode.FLY); 
+                OnMovementModeChanged(MovementMode.FLY_MODE); 
                 SubscribeToMovementModeChanges();
             };
             rendererCameraObserver.CameraParamsChanged += OnCameraParamsChanged;
@@ -80,8 +80,8 @@ namespace Eltador.Renderer
         {
             // Camera updates that do not carry the projection field leave the lock state
             // unchanged.
-            if (e.CameraParams.ActiveFields.HasFlag(GhostCameraIntParamFlags.iproj))
-                IsModeLocked = e.CameraParams.ProjectionType == ProjectionType.PROJ_PANORAMA_ON_SPHERE;
+            if (e.CameraParams.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE))
+                IsModeLocked = e.CameraParams.ProjectionType == ProjectionType.PANORAMA_ON_SPHERE;
         }
         #endregion
     }

@@ -1,7 +1,7 @@
 using Eltador.ComputerStats;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.RendererApi;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Eltador.Assets;
 using Eltador.ExtensionMethods;
-using Eltador.ExtensionMethods.Collections;
 using Eltador.RendererApi;
 using Eltador.WorldTransfer;
 using GlmSharp;
@@ -105,7 +104,7 @@ namespace Eltador.Renderer
         {
             // Copied to an array, so later adds and removes do not show in the result.
             return _sentAssets
-                .Where(kvp => kvp.Value.Source == sourceType)
+                .Where(kvp => kvp.Value.Source == (Cad.Assets.AssetSourceType)sourceType)
                 .Select(kvp => kvp.Key)
                 .ToArray();
         }
@@ -114,14 +113,14 @@ namespace Eltador.Renderer
         {
             switch (type)
             {
-                case SceneEntityType.sceneEntityType_SentModel:
+                case SceneEntityType.GEOMETRY:
                     // The query is lazy and reads the live dictionary whenever it is enumerated,
                     // unlike GetSentAssetsIdsForSourceType, which returns a copy.
                     return _localAssetInstanceTransforms
                         .Where(inst => inst.Key.ModelId == modelId)
                         .Select(inst => inst.Key.InstanceId);
 
-                case SceneEntityType.sceneEntityType_Placeholder:
+                case SceneEntityType.PLACEHOLDER:
                     return _placeholderInstanceIdToModelId
                         .Where(entry => entry.Value == modelId)
                         .Select(entry => entry.Key);
@@ -134,7 +133,7 @@ namespace Eltador.Renderer
         public void AddModel(SentAssetModel model)
         {
             // The model is used as its own key, so re-adding it replaces the previous entry.
-            _sentAssets[model] = model;
+            _sentAssets[(AssetModelKey)model] = model;
         }
 
         public void AddRpcReplacementModel(SentModel model)
@@ -148,7 +147,7 @@ namespace Eltador.Renderer
             return _sentAssets.TryGetValue(key, out model);
         }
 
-        public bool TryGetModels(Guid id, AssetSourceType source, out ICollection<SentAssetModel> models)
+        public bool TryGetModels(Guid id, Cad.Assets.AssetSourceType source, out ICollection<SentAssetModel> models)
         {
             // Matches every key with this variant id and source, so several models can come back.
             // The out value is an empty array, never null, when there is no match.
@@ -241,14 +240,14 @@ namespace Eltador.Renderer
 
             // Re-adding an instance overwrites the stored transform. The read-only flag below uses
             // TryAdd, so the flag from the first add is kept.
-            _localAssetInstanceTransforms[instance] = (instance, transformation);
+            _localAssetInstanceTransforms[(RendererInstanceId)instance] = (instance, transformation);
             var modelId = (uint)instance.Model.ModelId;
             var instanceId = (uint)instance.InstanceId;
             WithEntityGroupApi(api => api.AddModelInstanceToEntityGroup(EntityGroupId, modelId, instanceId));
-            _readonlyStates.TryAdd(new RendererInstanceId(modelId, instanceId, SceneEntityType.sceneEntityType_SentModel), isReadonly);
+            _readonlyStates.TryAdd(new RendererInstanceId(modelId, instanceId, SceneEntityType.GEOMETRY), isReadonly);
         }
 
-        public bool TryGetAssetInstance(RendererInstanceId instance, out (SentModelInstance Instance, dmat4) data)
+        public bool TryGetAssetInstance(RendererInstanceId instance, out (SentModelInstance, dmat4 transformation) data)
         {
             return _localAssetInstanceTransforms.TryGetValue(instance, out data);
         }
@@ -258,13 +257,13 @@ namespace Eltador.Renderer
             // On failure the caller gets the identity matrix, not an all-zero one.
             transformation = dmat4.Identity;
 
-            if (instanceId.Type == SceneEntityType.sceneEntityType_Placeholder)
+            if (instanceId.Type == SceneEntityType.PLACEHOLDER)
             {
                 // try to get the transformation via the API
                 using (var scope = _instance.BeginApiScope())
                 {
                     if (scope.TryGetPlaceholderApi(out var placeholderApi)
-                        && placeholderApi.GetPlaceholderTransformation(instanceId.ModelId, instanceId.InstanceId, out var mat) == EltadorResult.EltadorResult_Success)
+                        && placeholderApi.GetPlaceholderTransformation(instanceId.ModelId, instanceId.InstanceId, out var mat) == EltadorResult.SUCCESS)
                     {
                         transformation = mat.ToDoubleMat4();
                         return true;
@@ -290,9 +289,9 @@ namespace Eltador.Renderer
                 WithEntityGroupApi(api => api.RemoveModelInstanceFromEntityGroup(EntityGroupId, instance.ModelId, instance.InstanceId));
                 // The read-only entry is keyed with the sent-model type whatever type the caller
                 // passed, matching how AddInstance stored it.
-                _readonlyStates.TryRemove(new RendererInstanceId(instance.ModelId, instance.InstanceId, SceneEntityType.sceneEntityType_SentModel), out _);
+                _readonlyStates.TryRemove(new RendererInstanceId(instance.ModelId, instance.InstanceId, SceneEntityType.GEOMETRY), out _);
                 InvokeOrQueueModelInstancesRemovedEvent(new[]
-                    {new RendererInstanceId(instance.ModelId, instance.InstanceId, SceneEntityType.sceneEntityType_SentModel)});
+                    {new RendererInstanceId(instance.ModelId, instance.InstanceId, SceneEntityType.GEOMETRY)});
                 return true;
             }
 
@@ -308,7 +307,7 @@ namespace Eltador.Renderer
         {
             // Removed ids come from _readonlyStates and are copied before that map is cleared
             // below. Every id is typed as a sent model.
-            var removedInstances = _readonlyStates.Select(x => new RendererInstanceId(x.Key.ModelId, x.Key.InstanceId, SceneEntityType.sceneEntityType_SentModel));
+            var removedInstances = _readonlyStates.Select(x => new RendererInstanceId(x.Key.ModelId, x.Key.InstanceId, SceneEntityType.GEOMETRY));
             InvokeOrQueueModelInstancesRemovedEvent(removedInstances);
             _sentAssets.Clear();
             _sentRpcReplacements.Clear();
@@ -351,7 +350,7 @@ namespace Eltador.Renderer
                 throw new ArgumentException(@"Unable to add placeholder instance for unknown model.");
             }
 
-            var result = EltadorResult.EltadorResult_GenericFailure;
+            var result = EltadorResult.GENERIC_ERROR;
 
             using (var scope = _instance.BeginApiScope())
             {
@@ -360,7 +359,7 @@ namespace Eltador.Renderer
                     result = placeholderApi.AddPlaceholderInstance(placeholderModel.Id, instanceId, placeholderTransformation);
                 }
 
-                if (result != EltadorResult.EltadorResult_Success)
+                if (result != EltadorResult.SUCCESS)
                 {
                     throw new EltadorRendererException(result, @"Failed to add placeholder instance to the renderer");
                 }
@@ -395,7 +394,7 @@ namespace Eltador.Renderer
                     instanceId));
             }
 
-            var result = EltadorResult.EltadorResult_GenericFailure;
+            var result = EltadorResult.GENERIC_ERROR;
 
             using (var scope = _instance.BeginApiScope())
             {
@@ -404,7 +403,7 @@ namespace Eltador.Renderer
                     result = placeholderApi.RemovePlaceholderInstance(placeholderModel.Id, instanceId);
                 }
 
-                if (result != EltadorResult.EltadorResult_Success)
+                if (result != EltadorResult.SUCCESS)
                 {
                     throw new EltadorRendererException(result, @"Failed to remove placeholder instance from the renderer");
                 }
@@ -415,7 +414,7 @@ namespace Eltador.Renderer
                 if (_placeholderInstanceIdToModelId.TryRemove(instanceId, out _))
                 {
                     InvokeOrQueueModelInstancesRemovedEvent(new[]
-                        { new RendererInstanceId(placeholderModel.Id, instanceId, SceneEntityType.sceneEntityType_Placeholder) });
+                        { new RendererInstanceId(placeholderModel.Id, instanceId, SceneEntityType.PLACEHOLDER) });
                     return true;
                 }
 
@@ -425,10 +424,10 @@ namespace Eltador.Renderer
 
         public void SetPlaceholderModelType(RendererInstanceId placeholderInstanceId, PlaceholderModelType type)
         {
-            if (placeholderInstanceId.Type != SceneEntityType.sceneEntityType_Placeholder)
+            if (placeholderInstanceId.Type != SceneEntityType.PLACEHOLDER)
             {
                 throw new ArgumentException(
-                    $"Expected type {SceneEntityType.sceneEntityType_Placeholder} for model instance {placeholderInstanceId.InstanceId} but found {placeholderInstanceId.Type}.");
+                    $"Expected type {SceneEntityType.PLACEHOLDER} for model instance {placeholderInstanceId.InstanceId} but found {placeholderInstanceId.Type}.");
             }
 
             // An unknown instance throws here, whereas RemovePlaceholderInstance treats it as
@@ -503,7 +502,7 @@ namespace Eltador.Renderer
 
         public void ClearAllPlaceholderModels()
         {
-            var removedInstances = _placeholderInstanceIdToModelId.Select(x => new RendererInstanceId(x.Value, x.Key, SceneEntityType.sceneEntityType_Placeholder));
+            var removedInstances = _placeholderInstanceIdToModelId.Select(x => new RendererInstanceId(x.Value, x.Key, SceneEntityType.PLACEHOLDER));
             void RemovePlaceholderInstancesFromEntityGroup()
             {
                 // Every member is tried even after one fails; failures are combined and reported
@@ -517,13 +516,13 @@ namespace Eltador.Renderer
                         foreach (var placeholder in _placeholderInstanceIdToModelId)
                         {
                             var result = entityGroupApi.RemovePlaceholderInstanceFromEntityGroup(EntityGroupId, placeholder.Value, placeholder.Key);
-                            erroredOut = erroredOut || result != EltadorResult.EltadorResult_Success;
+                            erroredOut = erroredOut || result != EltadorResult.SUCCESS;
                         }    
                     }
 
                     if (erroredOut)
                     {
-                        throw new EltadorRendererException(EltadorResult.EltadorResult_OperationFailed, @"Could not apply all changes to the asset entity group.");
+                        throw new EltadorRendererException(EltadorResult.INVALID_OPERATION, @"Could not apply all changes to the asset entity group.");
                     }   
                 }
             }
@@ -547,7 +546,7 @@ namespace Eltador.Renderer
         /// </summary>
         private void WithEntityGroupApi(Func<IEltadorEntityGroupApi, EltadorResult> method)
         {
-            var result = EltadorResult.EltadorResult_GenericFailure;
+            var result = EltadorResult.GENERIC_ERROR;
             using (var scope = _instance.BeginApiScope())
             {
                 if (scope.TryGetEntityGroupApi(out var placeholderApi))
@@ -555,7 +554,7 @@ namespace Eltador.Renderer
                     result = method.Invoke(placeholderApi);
                 }
 
-                if (result != EltadorResult.EltadorResult_Success)
+                if (result != EltadorResult.SUCCESS)
                 {
                     throw new EltadorRendererException(result, @"Could not apply changes to the asset entity group.");
                 }

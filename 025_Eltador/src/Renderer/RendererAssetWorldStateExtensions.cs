@@ -13,7 +13,7 @@ namespace Eltador.Renderer
         {
             switch (instanceId.Type)
             {
-                case SceneEntityType.STATIC_MODEL_INSTANCE:
+                case SceneEntityType.GEOMETRY:
                     return rendererAssetWorldState.GetAssetVariantIdForModel(instanceId.ModelId);
 
                 case SceneEntityType.PLACEHOLDER:

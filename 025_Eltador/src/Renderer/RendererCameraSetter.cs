@@ -78,18 +78,18 @@ namespace Eltador.Renderer
                 // request becomes perspective with an empty ortho window.
                 if (!CanSetOrthographic)
                 {
-                    camera.ProjectionType = ProjectionType.ECP_PERSPECTIVE;
+                    camera.ProjectionType = ProjectionType.PERSPECTIVE;
                     camera.OrthoWindow = new vec4();
                 }
                 else if (!IsCurrentlyRenderingOrthographic())
                 {
                     // Caller flags are replaced, not combined. An explicit ortho window switches
                     // without transition; otherwise the ortho parameters are interpolated.
-                    transitionFlags = camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_ORTHO_WINDOW)
+                    transitionFlags = camera.ActiveFields.HasFlag(CameraFlags.ORTHO_WINDOW)
                         ? CameraTransitionFlags.NONE
-                        : CameraTransitionFlags.LINEAR_ORTHO_PARAMS_TRANSITION;
+                        : CameraTransitionFlags.FLY_TO_TARGET;
 
-                    camera.ProjectionType = ProjectionType.ECP_ORTHOGRAPHIC;
+                    camera.ProjectionType = ProjectionType.ORTHO;
                 }
             }
 
@@ -101,7 +101,7 @@ namespace Eltador.Renderer
                 {
                     // Both conditions are needed: a FREE or LERP flag, and a caller that asked to
                     // await.
-                    if ((transitionFlags.HasFlag(CameraTransitionFlags.FREE_TRANSITION) || transitionFlags.HasFlag(CameraTransitionFlags.LERP_TRANSITION)) && awaitTransition)
+                    if ((transitionFlags.HasFlag(CameraTransitionFlags.FLY_TO_TARGET) || transitionFlags.HasFlag(CameraTransitionFlags.OPTIONAL_FLY_TO_TARGET)) && awaitTransition)
                     {
                         var transitionResult = await api.SetCameraWithTransitionResult(camera, transitionFlags);
                         result = GetResult(transitionResult);
@@ -115,11 +115,11 @@ namespace Eltador.Renderer
 
             // Runs after the camera call, and only leaves look-at mode. Other movement modes are
             // left unchanged.
-            if (transitionFlags.HasFlag(CameraTransitionFlags.TRANSITION_TO_FLIGHT_MODE))
+            if (transitionFlags.HasFlag(CameraTransitionFlags.SET_FLY_MODE))
             {
-                if (_navigationState.ActiveMode == MovementMode.ECM_LOOK_AT)
+                if (_navigationState.ActiveMode == MovementMode.WALK_MODE)
                 {
-                    _navigationState.ActiveMode = MovementMode.ECM_FLIGHT;
+                    _navigationState.ActiveMode = MovementMode.FLY_MODE;
                 }
             }
             return result;
@@ -128,11 +128,11 @@ namespace Eltador.Renderer
         private SetCameraResult GetResult(CameraTransitionResult transitionResult)
         {
             // An engine error takes precedence over an interruption.
-            if (transitionResult.EltadorResult != EltadorResult.ER_SUCCESS)
+            if (transitionResult.EltadorResult != EltadorResult.SUCCESS)
             {
                 return SetCameraResult.Failed;
             }
-            if (transitionResult.TransitionResult == CameraTransitionEnded.CTE_TRANSITION_INTERRUPTED)
+            if (transitionResult.TransitionResult == CameraTransitionEnded.INTERRUPTED)
             {
                 return SetCameraResult.Interrupted;
             }
@@ -143,12 +143,12 @@ namespace Eltador.Renderer
         {
             // True when the camera is already orthographic and the change leaves projection type
             // unset, so it would stay orthographic.
-            return IsCurrentlyRenderingOrthographic() && !camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_PROJECTION_TYPE);
+            return IsCurrentlyRenderingOrthographic() && !camera.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE);
         }
 
         private static bool IsSwitchingToOrthographic(CameraParams camera)
         {
-            return camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_PROJECTION_TYPE) && camera.ProjectionType == ProjectionType.ECP_ORTHOGRAPHIC;
+            return camera.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE) && camera.ProjectionType == ProjectionType.ORTHO;
         }
 
         /// <summary>
@@ -160,10 +160,10 @@ namespace Eltador.Renderer
             using var apiScope = _eltadorInstance.BeginApiScope();
             if (apiScope.TryGetCameraApi(out var apiInstance))
             {
-                if (apiInstance.GetCamera(out var currentCamera) == EltadorResult.ER_SUCCESS)
+                if (apiInstance.GetCamera(out var currentCamera) == EltadorResult.SUCCESS)
                 {
-                    return currentCamera.ActiveFields.HasFlag(ActiveCameraParams.ECP_PROJECTION_TYPE) &&
-                           currentCamera.ProjectionType == ProjectionType.ECP_ORTHOGRAPHIC;
+                    return currentCamera.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE) &&
+                           currentCamera.ProjectionType == ProjectionType.ORTHO;
                 }
                 return false;
             }
@@ -195,16 +195,16 @@ namespace Eltador.Renderer
             {
                 if (!CanSetOrthographic)
                 {
-                    camera.ProjectionType = ProjectionType.ECP_PERSPECTIVE;
+                    camera.ProjectionType = ProjectionType.PERSPECTIVE;
                     camera.OrthoWindow = new vec4();
                 }
                 else
                 {
-                    transitionFlags = camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_ORTHO_WINDOW)
+                    transitionFlags = camera.ActiveFields.HasFlag(CameraFlags.ORTHO_WINDOW)
                         ? CameraTransitionFlags.NONE
-                        : CameraTransitionFlags.LINEAR_ORTHO_PARAMS_TRANSITION;
+                        : CameraTransitionFlags.FLY_TO_TARGET;
 
-                    camera.ProjectionType = ProjectionType.ECP_ORTHOGRAPHIC;
+                    camera.ProjectionType = ProjectionType.ORTHO;
                 }
             }
             // Goes through SetAsync, so transitions are awaited and their outcome ends up in
@@ -217,8 +217,8 @@ namespace Eltador.Renderer
         /// </summary>
         public bool CanSetFullPositionAndOrientation(CameraParams camera)
         {
-            return !camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_PROJECTION_TYPE) ||
-                   camera.ProjectionType != ProjectionType.ECP_ORTHOGRAPHIC ||
+            return !camera.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE) ||
+                   camera.ProjectionType != ProjectionType.ORTHO ||
                    CanSetOrthographic;
         }
 
@@ -292,68 +292,68 @@ namespace Eltador.Renderer
                 // OR-combined, e.g. LERP_TRANSITION from one call and TRANSITION_TO_FLIGHT_MODE
                 // from another both apply.
                 _aggregatedTransitionFlags |= transitionFlags;
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_POSITION))
+                if (camera.ActiveFields.HasFlag(CameraFlags.POSITION))
                 {
                     _aggregatedCameraChanges.Position = camera.Position;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_ORIENTATION))
+                if (camera.ActiveFields.HasFlag(CameraFlags.ORIENTATION))
                 {
                     _aggregatedCameraChanges.Orientation = camera.Orientation;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_PROJECTION_TYPE))
+                if (camera.ActiveFields.HasFlag(CameraFlags.PROJECTION_TYPE))
                 {
                     _aggregatedCameraChanges.ProjectionType = camera.ProjectionType;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_AUTO_EXPOSURE))
+                if (camera.ActiveFields.HasFlag(CameraFlags.AUTOEXPOSURE))
                 {
                     _aggregatedCameraChanges.AutoExposure = camera.AutoExposure;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_DOF_AMOUNT))
+                if (camera.ActiveFields.HasFlag(CameraFlags.DOF_AMOUNT))
                 {
                     _aggregatedCameraChanges.DofAmount = camera.DofAmount;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_DOF_AUTOFOCUS))
+                if (camera.ActiveFields.HasFlag(CameraFlags.DOF_AUTOFOCUS))
                 {
                     _aggregatedCameraChanges.DofAutoFocus = camera.DofAutoFocus;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_DOF_DISTANCE))
+                if (camera.ActiveFields.HasFlag(CameraFlags.DOF_DISTANCE))
                 {
                     _aggregatedCameraChanges.DofDistance = camera.DofDistance;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_EXPOSURE))
+                if (camera.ActiveFields.HasFlag(CameraFlags.EXPOSURE))
                 {
                     _aggregatedCameraChanges.Exposure = camera.Exposure;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_FOV))
+                if (camera.ActiveFields.HasFlag(CameraFlags.FOV))
                 {
                     // SetFov carries the FOV type along with the value.
                     _aggregatedCameraChanges.SetFov(camera.Fov, camera.FovType);
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_GLOBAL_BBOX_VIEW))
+                if (camera.ActiveFields.HasFlag(CameraFlags.GLOBAL_BBOX_VIEW))
                 {
                     _aggregatedCameraChanges.GlobalBBoxView = camera.GlobalBBoxView;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_ORTHO_WINDOW))
+                if (camera.ActiveFields.HasFlag(CameraFlags.ORTHO_WINDOW))
                 {
                     _aggregatedCameraChanges.OrthoWindow = camera.OrthoWindow;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_RESOLUTION))
+                if (camera.ActiveFields.HasFlag(CameraFlags.RESOLUTION))
                 {
                     _aggregatedCameraChanges.Resolution = camera.Resolution;
                 }
 
-                if (camera.ActiveFields.HasFlag(ActiveCameraParams.ECP_TWO_POINT))
+                if (camera.ActiveFields.HasFlag(CameraFlags.TWO_POINT))
                 {
                     _aggregatedCameraChanges.TwoPoint = camera.TwoPoint;
                 }

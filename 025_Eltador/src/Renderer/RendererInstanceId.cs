@@ -15,7 +15,7 @@ namespace Eltador.Renderer
         /// <param name="type">Which type of parent this modelId refers to</param>
         /// <param name="modelId">the model id of the instance we want to access</param>
         /// <param name="instanceId">the instance id of the instance we want to access</param>
-        public RendererInstanceId(uint modelId, uint instanceId, SceneEntityType type = SceneEntityType.STATIC_MODEL_INSTANCE)
+        public RendererInstanceId(uint modelId, uint instanceId, SceneEntityType type = SceneEntityType.GEOMETRY)
         {
             Type = type;
             ModelId = modelId;
@@ -25,7 +25,7 @@ namespace Eltador.Renderer
         /// <param name="type">Which type of parent this modelId refers to</param>
         /// <param name="modelId">the model id of the instance we want to access</param>
         /// <param name="instanceId">the instance id of the instance we want to access</param>
-        public RendererInstanceId(int modelId, int instanceId, SceneEntityType type = SceneEntityType.STATIC_MODEL_INSTANCE)
+        public RendererInstanceId(int modelId, int instanceId, SceneEntityType type = SceneEntityType.GEOMETRY)
         {
             Type = type;
             ModelId = (uint)modelId;

@@ -45,13 +45,13 @@ namespace Eltador.Renderer
         {
             switch (logLevel)
             {
-                case RendererApiLogLevel.Info:
+                case RendererApiLogLevel.INFORMATION:
                     return LogLevel.Info;
 
-                case RendererApiLogLevel.Warn:
+                case RendererApiLogLevel.WARNING:
                     return LogLevel.Warn;
 
-                case RendererApiLogLevel.Error:
+                case RendererApiLogLevel.ERROR:
                     return LogLevel.Error;
 
                 default:

@@ -5,7 +5,7 @@ using System.Linq;
 using Eltador.ExtensionMethods;
 using Eltador.RendererApi;
 using Eltador.WorldTransfer;
-using Eltador.WorldTransfer.EltadorView;
+using static Eltador.WorldTransfer.EltadorView;
 
 namespace Eltador.Renderer
 {
@@ -145,7 +145,7 @@ namespace Eltador.Renderer
                 {
                     // Mouse callback covers mass entities in this group only, with uint.MaxValue
                     // passed as the last filter value.
-                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.Mass, EntityGroupId, uint.MaxValue, OnNativeMassingMouseInteraction, out _geometryInteractionContext);
+                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, EntityGroupId, uint.MaxValue, OnNativeMassingMouseInteraction, out _geometryInteractionContext);
                 }
             }
         }
@@ -154,7 +154,7 @@ namespace Eltador.Renderer
         {
             // Only clicks carry their params on; every other action is passed on with default
             // params.
-            EltadorAPI.EntityMouseInteractionParams interactionParamsCopy = (action == EntityInteractionEventKind.CLICK ? interactionParams : default);
+            EltadorAPI.EntityMouseInteractionParams interactionParamsCopy = (action == EntityInteractionEventKind.CLICKED ? interactionParams : default);
             RendererMouseEvent?.Invoke(this, new EntityMouseInteractionEventArgs(new RendererInstanceId(modelId, instanceId, entityType), action, in interactionParamsCopy));
         }
 
@@ -223,7 +223,7 @@ namespace Eltador.Renderer
         /// </summary>
         private void WithEntityGroupApi(Func<IEltadorEntityGroupApi, EltadorResult> method)
         {
-            var apiResult = EltadorResult.API_NOT_LOADED;
+            var apiResult = EltadorResult.ENGINE_NOT_INITIALIZED;
             using (var api = _instance.BeginApiScope())
             {
                 if (api.TryGetEntityGroupApi(out var entityGroupApi))

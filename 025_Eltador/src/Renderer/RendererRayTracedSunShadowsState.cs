@@ -30,7 +30,7 @@ namespace Eltador.Renderer
         private void OnRayTracedSunShadowsStatusChanged(object sender, RayTracedSunShadowsStatusChangeEventArgs e)
         {
             // Any status other than AVAILABLE counts as unavailable.
-            IsAvailable = e.StatusChange == RayTracedSunShadowStatusChange.AVAILABLE;
+            IsAvailable = e.StatusChange == RayTracedSunShadowStatusChange.ON;
 
             // This is a bit late because the default would be toggled on the default value of second startup.
             // We do it anyway to show the correct value in the options.

@@ -51,8 +51,8 @@ namespace Eltador.Renderer
         }
 
         // ReSharper disable once MemberCanBePrivate.Global
-        public RendererInstanceId? SelectedInstance => GetEntityInState(LastSelectionEvent, SelectionStatusChange.ON);
-        public RendererInstanceId? HoveredInstance => GetEntityInState(LastHoverEvent, SelectionStatusChange.OVER);
+        public RendererInstanceId? SelectedInstance => GetEntityInState(LastSelectionEvent, SelectionStatusChange.SELECTED);
+        public RendererInstanceId? HoveredInstance => GetEntityInState(LastHoverEvent, SelectionStatusChange.HOVERED);
 
         private static RendererInstanceId? GetEntityInState(SelectionEventArgs e, SelectionStatusChange status)
         {
@@ -68,9 +68,9 @@ namespace Eltador.Renderer
             return null;
         }
 
-        public int? SelectedAnnotation => GetAnnotationInState(LastSelectionEvent, SelectionStatusChange.ON);
+        public int? SelectedAnnotation => GetAnnotationInState(LastSelectionEvent, SelectionStatusChange.SELECTED);
 
-        public int? HoveredAnnotation => GetAnnotationInState(LastHoverEvent, SelectionStatusChange.OVER);
+        public int? HoveredAnnotation => GetAnnotationInState(LastHoverEvent, SelectionStatusChange.HOVERED);
 
         private static int? GetAnnotationInState(SelectionEventArgs e, SelectionStatusChange status)
         {
@@ -134,7 +134,7 @@ namespace Eltador.Renderer
                 // Stored before the handlers run, so handlers read the new state.
                 StoreEvent(e);
                 SelectionChanged?.Invoke(this, e);
-                if (selectionTargetType == EntitySelectionTargetType.PRIMARY)
+                if (selectionTargetType == EntitySelectionTargetType.GEOMETRY)
                 {
                     GeometrySelectionChanged?.Invoke(this, e);
                 }
@@ -174,13 +174,13 @@ namespace Eltador.Renderer
         {
             switch (e.StatusChange)
             {
-                case SelectionStatusChange.OVER:
+                case SelectionStatusChange.HOVERED:
                     LastHoverEvent = e;
                     break;
-                case SelectionStatusChange.ON:
+                case SelectionStatusChange.SELECTED:
                     LastSelectionEvent = e;
                     break;
-                case SelectionStatusChange.OFF:
+                case SelectionStatusChange.DESELECTED:
                     LastSelectionEvent = e;
                     break;
                 default:

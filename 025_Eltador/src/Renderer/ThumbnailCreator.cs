@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.FileSystem;
 using Eltador.RendererApi;
 
@@ -166,7 +166,7 @@ namespace Eltador.Renderer
                         var fileData = _fileSystemProvider.ReadAllBytes(tempScreenshotFilename);
                         tcs.SetResult(fileData);
                         break;
-                    case EltadorResult.CANCELED:
+                    case EltadorResult.CANCELLED:
                         tcs.SetCanceled();
                         break;
                     default:
@@ -175,7 +175,7 @@ namespace Eltador.Renderer
                 }
                 // Deletion runs after the task is completed, so the file bytes are already read on
                 // success; a failed delete only leaves a temp file behind.
-                if (File.Exists(tempScreenshotFilename))
+                if (System.IO.File.Exists(tempScreenshotFilename))
                 {
                     try
                     {

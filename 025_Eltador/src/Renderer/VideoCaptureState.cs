@@ -10,6 +10,8 @@ using Eltador.VideoRecording;
 
 namespace Eltador.Renderer
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Tracks one video path per open document and maps preview and export onto the shared capture
     /// state.
@@ -93,10 +95,10 @@ namespace Eltador.Renderer
         private void VideoEditor_OnPathChanged(object sender, VideoPathChangedEventArgs e)
         {
             // A Reset change marks the path as Modified; any other collection change marks it
-            // Valid.
+            // Clean.
             var state = e.Action == NotifyCollectionChangedAction.Reset
                 ? VideoPathState.Modified
-                : VideoPathState.Valid;
+                : VideoPathState.Clean;
 
             UpdateActiveVideoPath(state);
         }

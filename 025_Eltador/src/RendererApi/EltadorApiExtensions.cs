@@ -21,7 +21,7 @@ namespace Eltador.RendererApi
         /// </summary>
         public static EltadorResult SetVisualEffects(this IEltadorInteractionApi interactionApi, IEnumerable<RendererInstanceId> entities, IVisualEffect highlight)
         {
-            var result = EltadorResult.Success;
+            var result = EltadorResult.SUCCESS;
 
             var grouping = entities.GroupBy(e => e.Type);
             foreach (var group in grouping)
@@ -30,14 +30,14 @@ namespace Eltador.RendererApi
 
                 switch (group.Key)
                 {
-                    case SceneEntityType.Model:
+                    case SceneEntityType.GEOMETRY:
                         CombineResult(interactionApi.RemoveModelHighlights(ids, out _));
                         if (highlight != null)
                         {
                             CombineResult(interactionApi.SetModelHighlights(ids, highlight, out _));
                         }
                         break;
-                    case SceneEntityType.Placeholder:
+                    case SceneEntityType.PLACEHOLDER:
                         CombineResult(interactionApi.RemovePlaceholderHighlights(ids, out _));
                         if (highlight != null)
                         {
@@ -54,7 +54,7 @@ namespace Eltador.RendererApi
             // ignored.
             void CombineResult(EltadorResult newResult)
             {
-                if (result != EltadorResult.Success)
+                if (result != EltadorResult.SUCCESS)
                 {
                     return;
                 }

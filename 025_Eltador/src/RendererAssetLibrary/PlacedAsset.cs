@@ -1,7 +1,6 @@
 using Eltador.Assets.Modification;
 using Eltador.Renderer;
 using Eltador.RendererApi;
-using Eltador.Cad.Base;
 
 namespace Eltador.RendererAssetLibrary
 {

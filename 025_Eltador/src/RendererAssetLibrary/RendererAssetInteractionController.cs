@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Eltador.Assets;
-using Eltador.Assets.Communication;
 using Eltador.Assets.Customization;
 using Eltador.Assets.Modification;
 using Eltador.Cad.Abstractions.Workers;

@@ -19,7 +19,7 @@ using Eltador.IO;
 using Eltador.Panorama;
 using Eltador.Renderer;
 using Eltador.RendererApi;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using Eltador.ViewManagement;
 using Eltador.WorldExport;
 using Eltador.WorldTransfer;
@@ -125,7 +125,7 @@ namespace Eltador.Screenshot
 
             try
             {
-                if (batchRenderingType == BatchRenderingType.SingleViews)
+                if (batchRenderingType == BatchRenderingType.Images)
                 {
                     _batchRenderingCaptureState.Start();
                     // Only a single view asks the user for a path; with several views each view's
@@ -162,7 +162,7 @@ namespace Eltador.Screenshot
 
                     ExportObserver.OnExportComplete(new BatchRenderingExportUserAction(imageData));
                 }
-                else if (batchRenderingType == BatchRenderingType.Panoramas || batchRenderingType == BatchRenderingType.StereoPanoramas)
+                else if (batchRenderingType == BatchRenderingType.MonoPanoramas || batchRenderingType == BatchRenderingType.StereoPanoramas)
                 {
                     _panoramaCaptureState.Start();
                     SetAnimationAvailability(false);
@@ -180,11 +180,11 @@ namespace Eltador.Screenshot
             }
             finally
             {
-                if (batchRenderingType == BatchRenderingType.SingleViews)
+                if (batchRenderingType == BatchRenderingType.Images)
                 {
                     _batchRenderingCaptureState.Stop();
                 }
-                else if (batchRenderingType == BatchRenderingType.Panoramas || batchRenderingType == BatchRenderingType.StereoPanoramas)
+                else if (batchRenderingType == BatchRenderingType.MonoPanoramas || batchRenderingType == BatchRenderingType.StereoPanoramas)
                 {
                     _panoramaCaptureState.Stop();
                     foreach (var renderView in viewCollection)
@@ -247,7 +247,7 @@ namespace Eltador.Screenshot
             if (exportRequired)
             {
                 worldInfo = await _worldInfoProvider.GetWorldInfoAsync(view.View);
-                sectionPlane = await view.View.GetSectionPlaneAsync();
+                sectionPlane = ToSectionPlane(await view.View.GetViewSectionPlanesAsync());
             }
 
             var viewData = await view.ExtractViewDataAsync();
@@ -263,7 +263,7 @@ namespace Eltador.Screenshot
             var renderState = GenerateRendererState(originalState, document, viewData, worldInfo);
             // Panoramas are always taken with a perspective camera; orthographic views are
             // converted before capture.
-            if (batchRenderingType != BatchRenderingType.SingleViews && renderState.Camera.ProjectionType != ProjectionType.Perspective)
+            if (batchRenderingType != BatchRenderingType.Images && renderState.Camera.ProjectionType != ProjectionType.PERSPECTIVE)
             {
                 renderState.Camera = _cameraParamsBuilder.BuildCameraParamsForProjectionMode(ProjectionModes.PERSPECTIVE, renderState.Settings, renderState.Camera);
             }
@@ -271,11 +271,11 @@ namespace Eltador.Screenshot
 
             switch (batchRenderingType)
             {
-                case BatchRenderingType.SingleViews:
+                case BatchRenderingType.Images:
                     await TakeScreenshotAsync(view.TargetFilename, cancellationToken);
                     break;
 
-                case BatchRenderingType.Panoramas:
+                case BatchRenderingType.MonoPanoramas:
                 case BatchRenderingType.StereoPanoramas:
                     // The camera is read from the view again, not from the renderer state, and is
                     // used to build the panorama's camera parameters.
@@ -323,6 +323,22 @@ namespace Eltador.Screenshot
             }
 
             return _screenshotInteractionService.RequestScreenshotFileWritePath(directory, filename, extension);
+        }
+
+        /// <summary>
+        /// The view's section planes as one section plane: null when the view follows the global
+        /// section planes (the base state's plane is kept), none when it has no plane, else its first.
+        /// </summary>
+        private static SectionPlane ToSectionPlane(ViewSectionPlanes viewSectionPlanes)
+        {
+            if (viewSectionPlanes.UseGlobalSectionPlanes)
+            {
+                return null;
+            }
+
+            return viewSectionPlanes.SectionPlanes.Length == 0
+                ? new NoSectionPlane()
+                : new ExplicitSectionPlane { SectionPlane = viewSectionPlanes.SectionPlanes[0] };
         }
 
         private RendererState GenerateRendererState(RendererState baseState, ICadDocument document, ViewData viewData, WorldInfo worldInfo)
@@ -396,16 +412,16 @@ namespace Eltador.Screenshot
                 if (scope.TryGetCameraApi(out var cameraApi))
                 {
                     var cameraParams = data.Camera;
-                    var transitionFlags = CameraTransitionFlags.MoveInstant;
+                    var transitionFlags = CameraTransitionFlags.NONE;
                     // Orthographic cameras with a FOV field get special transitions: animated
                     // rotation when a focal height is also set, otherwise an instant rotate. All
                     // others move instantly.
-                    if (((CameraParamsFields)cameraParams.ActiveFields).HasFlag(CameraParamsFields.FOV) &&
-                        cameraParams.ProjectionType == ProjectionType.Orthographic)
+                    if (((CameraFlags)cameraParams.ActiveFields).HasFlag(CameraFlags.FOV) &&
+                        cameraParams.ProjectionType == ProjectionType.ORTHO)
                     {
-                        transitionFlags = ((CameraParamsFields)cameraParams.ActiveFields).HasFlag(CameraParamsFields.FOCALHEIGHT)
-                            ? CameraTransitionFlags.MoveAnimationRotation
-                            : CameraTransitionFlags.RotateInstant;
+                        transitionFlags = ((CameraFlags)cameraParams.ActiveFields).HasFlag(CameraFlags.ORTHO_WINDOW)
+                            ? CameraTransitionFlags.FLY_TO_TARGET
+                            : CameraTransitionFlags.NONE;
                     }
                     cameraApi.SetCamera(ref cameraParams, transitionFlags);
                 }
@@ -438,7 +454,7 @@ namespace Eltador.Screenshot
                     // If the API was lost because of cancellation, this reports cancellation
                     // rather than an internal error.
                     cancellationToken.ThrowIfCancellationRequested();
-                    throw new EltadorRendererException(EltadorResult.InternalError, "Could not acquire capture API");
+                    throw new EltadorRendererException(EltadorResult.GENERIC_ERROR, "Could not acquire capture API");
                 }
 
                 // Captured here so the completion callback, which may run on a renderer thread,
@@ -454,10 +470,10 @@ namespace Eltador.Screenshot
                     {
                         switch (result)
                         {
-                            case EltadorResult.RESULT_NONE:
+                            case EltadorResult.OK:
                                 tcs.SetResult(result);
                                 break;
-                            case EltadorResult.RESULT_CANCELLED:
+                            case EltadorResult.CANCELLED:
                                 tcs.SetCanceled();
                                 break;
                             default:
@@ -467,7 +483,7 @@ namespace Eltador.Screenshot
                         }
                     }).Start(scheduler);
                 });
-                if (startResult != EltadorResult.RESULT_NONE)
+                if (startResult != EltadorResult.OK)
                 {
                     throw new EltadorRendererException(startResult, "Could not start batch screenshot rendering");
                 }
@@ -489,7 +505,7 @@ namespace Eltador.Screenshot
                 if (!apiScope.TryGetCaptureApi(out var api))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    throw new EltadorRendererException(EltadorResult.InternalError, "Could not acquire capture API");
+                    throw new EltadorRendererException(EltadorResult.GENERIC_ERROR, "Could not acquire capture API");
                 }
 
                 // Must be set before StartPanoramaCapturing so the capture uses the right mono or
@@ -505,7 +521,7 @@ namespace Eltador.Screenshot
                     {
                         switch (result)
                         {
-                            case EltadorResult.RESULT_NONE:
+                            case EltadorResult.OK:
                                 try
                                 {
                                     // After a successful capture, waits for the renderer before
@@ -525,7 +541,7 @@ namespace Eltador.Screenshot
 
                                 tcs.SetResult(result);
                                 break;
-                            case EltadorResult.RESULT_CANCELLED:
+                            case EltadorResult.CANCELLED:
                                 tcs.SetCanceled();
                                 break;
                             default:
@@ -535,7 +551,7 @@ namespace Eltador.Screenshot
                         }
                     }).Start(scheduler);
                 });
-                if (startResult != EltadorResult.RESULT_NONE)
+                if (startResult != EltadorResult.OK)
                 {
                     throw new EltadorRendererException(startResult, "Could not start batch panorama rendering");
                 }
@@ -560,7 +576,7 @@ namespace Eltador.Screenshot
             {
                 if (scope.TryGetCameraApi(out var cameraApi))
                 {
-                    if (cameraApi.GetCamera(out var camera) == EltadorResult.RESULT_NONE)
+                    if (cameraApi.GetCamera(out var camera) == EltadorResult.OK)
                     {
                         // Applies any overriding projection mode so the restored camera matches
                         // what the user was seeing.
@@ -570,7 +586,7 @@ namespace Eltador.Screenshot
 
                 if (scope.TryGetSunAndLocationApi(out var sunAndLocationApi))
                 {
-                    if (sunAndLocationApi.GetDate(out var timeData) == EltadorResult.RESULT_NONE)
+                    if (sunAndLocationApi.GetDate(out var timeData) == EltadorResult.OK)
                     {
                         rendererState.SunAndLocation = new SunAndLocationSettings()
                         {

@@ -65,7 +65,7 @@ namespace Eltador.Screenshot
                 }
 
                 // Any result other than Success is logged and leaves the stored state unchanged.
-                if (captureApi.ShowCaptureSafeFrame(isSafeFrameActive) != EltadorResult.Success)
+                if (captureApi.ShowCaptureSafeFrame(isSafeFrameActive) != EltadorResult.SUCCESS)
                 {
                     _logger.LogError(isSafeFrameActive ? "Showing safe frame failed" : "Hiding safe frame failed");
                     return;

@@ -1,5 +1,5 @@
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Screenshot
 {

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Eltador.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.FileSystem;
 using Eltador.IO;
 using Eltador.License;
@@ -19,6 +19,8 @@ using Eltador.RendererApi;
 
 namespace Eltador.Screenshot
 {
+    using Commands = Eltador.Localization.Commands;
+
 	/// <summary>
 	/// Runs a screenshot capture after checking that the renderer is running and the licence allows
 	/// it, then reports export details once the image is written.
@@ -92,7 +94,7 @@ namespace Eltador.Screenshot
 
 			// ensure API before possibly long running operation
 			if (!apiScope.TryGetCaptureApi(out IEltadorCaptureApi captureApi))
-				throw new EltadorRendererException(EltadorResult.ApiUnavailable, "Could not acquire capture API");
+				throw new EltadorRendererException(EltadorResult.ENGINE_NOT_INITIALIZED, "Could not acquire capture API");
 
 			// Captured so the completion callback, which may arrive on a renderer thread, resolves
 			// the task on the caller's scheduler.
@@ -115,7 +117,7 @@ namespace Eltador.Screenshot
 								case EltadorResult.OK:
 									tcs.SetResult(fileName);
 									break;
-								case EltadorResult.Canceled:
+								case EltadorResult.CANCELLED:
 									tcs.SetCanceled();
 									break;
 								default:

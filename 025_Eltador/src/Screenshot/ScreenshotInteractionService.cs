@@ -6,6 +6,8 @@ using Eltador.Renderer;
 
 namespace Eltador.Screenshot
 {
+    using Commands = Eltador.Localization.Commands;
+
 	public class ScreenshotInteractionService
 	{
 		private readonly IRendererWindowInteractionProvider _interactionProvider;

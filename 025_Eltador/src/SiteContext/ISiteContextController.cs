@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using Eltador.Cad.Abstractions;
 using Eltador.Gui;
 using Eltador.RendererApi;
 using Eltador.SiteContext.DataTypes;

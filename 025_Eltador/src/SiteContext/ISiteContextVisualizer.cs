@@ -61,7 +61,7 @@ namespace Eltador.SiteContext
 
         void UpdateSiteContextPlaceholderTransformation(mat4 updatedPlaceholderSiteContextTransformation);
 
-        Task<BoundingBox> GetBoundingBoxAsync();
+        Task<RendererApi.BoundingBox> GetBoundingBoxAsync();
 
         /// <summary>
         /// Call LeaveInteractiveMode to end each interactive session.

@@ -32,7 +32,7 @@ namespace Eltador.SiteContext
         /// Prefers CAD site data; without a geolocation there, uses the IP location, then resolves
         /// an address in the active language.
         /// </summary>
-        public async Task<ModelLocationData> GetModelLocationDataAsync()
+        public async Task<ModelLocationData> GetModelLocationDataAsync(bool fallbackToIp = true)
         {
             GeocodingPoint? geocodingPoint = null;
             double northAngle = 0.0;
@@ -56,6 +56,10 @@ namespace Eltador.SiteContext
             }
             if (!geocodingPoint.HasValue)
             {
+                if (!fallbackToIp)
+                {
+                    return null;
+                }
                 // The IP location only supplies coordinates; north angle and elevation keep their
                 // CAD or zero values.
                 IPGeolocationResult iPGeolocationResult = await _ipGeolocationClient.GetGeolocationFromIpAsync();

@@ -14,7 +14,6 @@ using Eltador.SiteContext.DataTypes;
 using Eltador.SiteContext.Elevation;
 using Eltador.WorldTransfer;
 using GlmSharp;
-using GeoAPI.Geometries;
 using NetTopologySuite.Geometries;
 
 namespace Eltador.SiteContext;
@@ -130,7 +129,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			api.CreateEntityGroup(2);
 			api.CreateEntityGroup(3);
-			api2.SetOnEntityInteractionCallback(SceneEntityType.EltadorInstance, 2, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
+			api2.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, 2, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
 		}
 	}
 
@@ -161,7 +160,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			EltadorAPI.EntityMouseInteractionParams entityMouseInteractionParams;
 			// Only clicks carry their interaction parameters; hover and other events receive
 			// default values.
-			if (action != EntityInteractionEventKind.MOUSE_CLICK)
+			if (action != EntityInteractionEventKind.CLICKED)
 			{
 				EltadorAPI.EntityMouseInteractionParams entityMouseInteractionParams2 = default(EltadorAPI.EntityMouseInteractionParams);
 				entityMouseInteractionParams = entityMouseInteractionParams2;
@@ -229,7 +228,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			matParams.roughness = 1f;
 			int id = _materialCollection.GetId(material.Value);
 			_materialColors[id] = new vec4(matParams.diffuseColorR, matParams.diffuseColorG, matParams.diffuseColorB, matParams.opacity);
-			worldApi.AddMaterial(id, ref matParams, ref TextureParams.Default);
+			TextureParams textureParams = TextureParams.Default;
+			worldApi.AddMaterial(id, ref matParams, ref textureParams);
 			if (material.Key is SiteContextGroundMaterial)
 			{
 				_groundMaterialId = id;
@@ -272,7 +272,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		SiteContextRendererItem siteContextRendererItem = new SiteContextRendererItem(data.Meshes.Aggregate(new ModelData(), delegate(ModelData model, SiteContextMesh mesh)
 		{
 			model.Add(CreateModelData(mesh, data));
-			model.FamilyClass = FamilyClass.SiteContext;
+			model.FamilyClass = RendererApi.FamilyClass.SITE;
 			return model;
 		}));
 		if (data is SiteContextTerrainSegment siteContextTerrainSegment)
@@ -286,7 +286,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	{
 		ModelData modelData = new ModelData
 		{
-			FamilyClass = FamilyClass.SiteContext
+			FamilyClass = RendererApi.FamilyClass.SITE
 		};
 		SiteContextMaterial material = mesh.Material;
 		// Single throws unless the model part has exactly one distinct wall colour.
@@ -405,7 +405,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 
 	private static Coordinate ToCoordinate(dvec3 vec)
 	{
-		return new Coordinate(vec.x, vec.y, vec.z);
+		return new CoordinateZ(vec.x, vec.y, vec.z);
 	}
 
 	private static dvec3 NormalisedAverage(IEnumerable<dvec3> normals)
@@ -433,7 +433,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 					existing.Add(current);
 					return existing;
 				});
-				modelData.FamilyClass = FamilyClass.SiteContext;
+				modelData.FamilyClass = RendererApi.FamilyClass.SITE;
 				// The hidden ground collector is left out, so the merged model does not draw it;
 				// the remaining collectors are merged into the first one.
 				IndexCollector indexCollector = modelData.IndexCollectors.Where((IndexCollector c) => c.MaterialId != _hiddenGroundMaterialId).Aggregate(delegate(IndexCollector existing, IndexCollector current)
@@ -497,14 +497,14 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				}
 				foreach (ModelEntityId modelInstanceId in intersectionQueryResult.IntersectingModelInstanceIds)
 				{
-					if (_instanceIDs.TryGetValue(new RendererInstanceId(modelInstanceId.ModelId, modelInstanceId.InstanceId, SceneEntityType.EltadorInstance), out var value))
+					if (_instanceIDs.TryGetValue(new RendererInstanceId(modelInstanceId.ModelId, modelInstanceId.InstanceId, SceneEntityType.GEOMETRY), out var value))
 					{
 						items.Add(value);
 					}
 				}
 				foreach (ModelEntityId placeholderInstanceId in intersectionQueryResult.IntersectingPlaceholderInstanceIds)
 				{
-					if (_instanceIDs.TryGetValue(new RendererInstanceId(placeholderInstanceId.ModelId, placeholderInstanceId.InstanceId, SceneEntityType.Placeholder), out var value2))
+					if (_instanceIDs.TryGetValue(new RendererInstanceId(placeholderInstanceId.ModelId, placeholderInstanceId.InstanceId, SceneEntityType.PLACEHOLDER), out var value2))
 					{
 						items.Add(value2);
 					}
@@ -815,7 +815,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			value.AmbientB = vec2.b;
 			value.AmbientG = vec2.r;
 			value.AmbientA = 1f;
-			_placeholderInstanceParams.Add(new RendererInstanceId(modelId, num, SceneEntityType.Placeholder), value);
+			_placeholderInstanceParams.Add(new RendererInstanceId(modelId, num, SceneEntityType.PLACEHOLDER), value);
 			list.AddRange(enumerable.Select((SiteContextRendererItem i) => new ModelEntityId((uint)i.Model.ModelId, (uint)i.InstanceId)));
 		}
 		// Sends the whole collected set in one batch after all placeholders are built.
@@ -887,7 +887,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			return mat4.Identity;
 		}
-		BoundingBox boundingBox = boundingBoxResult.BoundingBox;
+		RendererApi.BoundingBox boundingBox = boundingBoxResult.BoundingBox;
 		vec3 vec = vec3.Mix(boundingBox.Min, boundingBox.Max, 0.5f);
 		// Moves the target point to the origin, rotates about Z by the given degrees, then moves
 		// it to the centre of the box at floor level. Box Z and Y are swapped because the box is
@@ -996,18 +996,18 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		}
 	}
 
-	public async Task<BoundingBox> GetBoundingBoxAsync()
+	public async Task<RendererApi.BoundingBox> GetBoundingBoxAsync()
 	{
 		using IEltadorApiScope apiScope = _instance.BeginApiScope();
 		if (apiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api))
 		{
 			BoundingBoxResult boundingBoxResult = await api.GetEntityGroupBoundingBox(-1);
-			if (boundingBoxResult.Result == EltadorResult.ELTADOR_SUCCESS)
+			if (boundingBoxResult.Result == EltadorResult.SUCCESS)
 			{
 				return boundingBoxResult.BoundingBox;
 			}
 		}
-		return default(BoundingBox);
+		return default(RendererApi.BoundingBox);
 	}
 
 	public void EnterInteractiveMode()

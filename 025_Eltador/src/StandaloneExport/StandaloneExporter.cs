@@ -10,6 +10,8 @@ using System.Threading;
 
 namespace Eltador.StandaloneExport
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Stages a standalone viewer in a private temp directory: the renderer writes the scene there,
     /// the loader compiler adds runtime files and settings, then packs and compiles it into one
@@ -59,10 +61,10 @@ namespace Eltador.StandaloneExport
         {
             // Written by the renderer callback, possibly on another thread, and read only after
             // the wait handle is signalled.
-            EltadorResult eltadorResult = EltadorResult.Error;
+            EltadorResult eltadorResult = EltadorResult.GENERIC_ERROR;
             // Busy stays the result if no capture API is available, so that case throws instead of
             // waiting forever.
-            EltadorResult eltadorResult2 = EltadorResult.Busy;
+            EltadorResult eltadorResult2 = EltadorResult.INVALID_STATE;
             string resultMessage = "";
             AutoResetEvent waitHandle = new AutoResetEvent(false);
             using (IEltadorApiScope eltadorApiScope = _instance.BeginApiScope())

@@ -1,10 +1,8 @@
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
-using Eltador.EltadorSettings.Localization.Loading;
 using Eltador.FileSystem;
 using Eltador.IO;
 using Eltador.Localization;
-using Eltador.StandaloneExport.Extensions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Emit;
@@ -19,6 +17,8 @@ using System.Text;
 
 namespace Eltador.StandaloneExport
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Builds the loader executable from embedded C# sources with Roslyn and embeds the staged
     /// files as a gzip archive plus a text index.
@@ -184,11 +184,11 @@ namespace Eltador.StandaloneExport
             {
                 // A custom icon that cannot be read as an icon falls back to the default
                 // application icon.
-                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(addManifest: false, addIconToManifest: true, null, memoryStream);
+                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(versionResource: false, noManifest: true, null, memoryStream);
             }
             catch
             {
-                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(addManifest: false, addIconToManifest: true, null, _fileSystemProvider.OpenRead(text2));
+                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(versionResource: false, noManifest: true, null, _fileSystemProvider.OpenRead(text2));
             }
             EmitResult emitResult;
             try

@@ -35,7 +35,7 @@ namespace Eltador.UserAccounts
         /// the login state.
         /// </summary>
         private ChaosOAuthProvider AuthProvider =>
-            _projectSettings.WebservicesEndpoint == WebservicesEndpoint.Production
+            _projectSettings.WebservicesEndpoint == EltadorSettings.PluginEndpointType.Production
                 ? _authProviders.Production
                 : _authProviders.Sandbox;
 
@@ -75,8 +75,8 @@ namespace Eltador.UserAccounts
                 // switch has only these two statuses.
                 AccountAction?.Invoke(this, currentStatus switch
                 {
-                    AuthenticationStatus.NotAuthenticated => new AccountUserAction(AccountActionType.Logout, lastAccountId),
-                    AuthenticationStatus.Authenticated => new AccountUserAction(AccountActionType.Login, AccountId),
+                    AuthenticationStatus.UNAUTHENTICATED => new AccountUserAction(AccountActionType.Logout, lastAccountId),
+                    AuthenticationStatus.AUTHENTICATED => new AccountUserAction(AccountActionType.Login, AccountId),
                     _ => throw new ArgumentOutOfRangeException(nameof(currentStatus)),
                 });
             }
@@ -96,8 +96,8 @@ namespace Eltador.UserAccounts
 
         public AuthenticationStatus AuthenticationStatus =>
             AuthProvider.AccessTokenInfo?.AccessToken == null
-                ? AuthenticationStatus.NotAuthenticated
-                : AuthenticationStatus.Authenticated;
+                ? AuthenticationStatus.UNAUTHENTICATED
+                : AuthenticationStatus.AUTHENTICATED;
 
         public event Action<AuthenticationStatus> AuthenticationStatusChanged;
 

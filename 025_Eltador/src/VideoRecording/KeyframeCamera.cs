@@ -28,10 +28,10 @@ namespace Eltador.VideoRecording
             using (IEltadorApiScope apiScope = eltadorInstance.BeginApiScope())
             {
                 if (!apiScope.TryGetCameraApi(out var cameraApi))
-                    throw new EltadorRendererException(EltadorResult.EltadorErrorInitFailed, "Could not acquire camera API");
+                    throw new EltadorRendererException(EltadorResult.ENGINE_NOT_INITIALIZED, "Could not acquire camera API");
 
                 var result = cameraApi.GetCamera(out var cameraSettings);
-                if (result != EltadorResult.EltadorSuccess)
+                if (result != EltadorResult.SUCCESS)
                     throw new EltadorRendererException(result, "Could not get camera transform");
 
                 // The look direction is the camera's local -Z axis rotated into world space, so

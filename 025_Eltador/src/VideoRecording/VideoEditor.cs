@@ -1,4 +1,3 @@
-using Eltador.Extensions;
 using Eltador.Execution;
 using Eltador.Renderer;
 using Eltador.RendererApi;
@@ -108,7 +107,7 @@ namespace Eltador.VideoRecording
                 var result = videoEditorApi.SetVideopath(pathBytes);
                 WaitTillEvaluation(apiScope);
 
-                if (result != EltadorResult.EltadorSuccess)
+                if (result != EltadorResult.SUCCESS)
                     throw new EltadorRendererException(result, "Unable to set video path");
             }
             // Reset tells listeners to reload every keyframe rather than apply a single index
@@ -398,7 +397,7 @@ namespace Eltador.VideoRecording
         private IEltadorVideoEditorApi GetVideoEditorApiOrThrow(IEltadorApiScope apiScope)
         {
             if (!apiScope.TryGetVideoEditorApi(out var videoEditorApi))
-                throw new EltadorRendererException(EltadorResult.EltadorErrorInitFailed, "Unable to access video editor api");
+                throw new EltadorRendererException(EltadorResult.ENGINE_NOT_INITIALIZED, "Unable to access video editor api");
 
             return videoEditorApi;
         }
@@ -406,7 +405,7 @@ namespace Eltador.VideoRecording
         private IEltadorCaptureApi GetCaptureApiOrThrow(IEltadorApiScope apiScope)
         {
             if (!apiScope.TryGetCaptureApi(out var captureApi))
-                throw new EltadorRendererException(EltadorResult.EltadorErrorInitFailed, "Unable to access capture api");
+                throw new EltadorRendererException(EltadorResult.ENGINE_NOT_INITIALIZED, "Unable to access capture api");
 
             return captureApi;
         }

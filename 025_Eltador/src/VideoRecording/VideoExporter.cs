@@ -14,6 +14,8 @@ using System.Threading.Tasks;
 
 namespace Eltador.VideoRecording
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Renders the active video path to MP4 or a PNG sequence through the capture API, blocking
     /// live updates while exporting.
@@ -95,7 +97,7 @@ namespace Eltador.VideoRecording
             using (var apiScope = _instance.BeginApiScope())
             {
                 if (!apiScope.TryGetCaptureApi(out var captureApi))
-                    throw new EltadorRendererException(EltadorResult.EltadorErrorInitFailed, "Could not acquire capture API");
+                    throw new EltadorRendererException(EltadorResult.ENGINE_NOT_INITIALIZED, "Could not acquire capture API");
 
                 // Live updates stay blocked until the finally block removes the reason, even if
                 // the capture fails to start.
@@ -124,12 +126,12 @@ namespace Eltador.VideoRecording
                         {
                             switch (result)
                             {
-                                case EltadorResult.EltadorSuccess:
+                                case EltadorResult.SUCCESS:
                                     taskCompletionSource.SetResult(fileName);
                                     break;
                                 // The renderer reports a stopped capture this way, which surfaces
                                 // as a canceled task.
-                                case EltadorResult.EltadorCallbackCallIgnored:
+                                case EltadorResult.CANCELLED:
                                     taskCompletionSource.SetCanceled();
                                     break;
                                 default:
@@ -139,7 +141,7 @@ namespace Eltador.VideoRecording
                         });
                     }, progress => progressInfo.SetProgress((int)(progress * 100), progressInfo.Title), out progressScope);
 
-                    if (captureResult != EltadorResult.EltadorSuccess)
+                    if (captureResult != EltadorResult.SUCCESS)
                         throw new EltadorRendererException(captureResult, Commands.VideoExport_Error);
 
                     // Cancelling the token stops capturing, and the renderer's callback then

@@ -7,6 +7,8 @@ using Eltador.Renderer;
 
 namespace Eltador.VideoRecording
 {
+    using Commands = Eltador.Localization.Commands;
+
     /// <summary>
     /// Saves and loads the video path of a CAD document as an XML file, remembering the last used
     /// file location between dialogs.
@@ -63,10 +65,10 @@ namespace Eltador.VideoRecording
             var fileName = _projectSettings.GetLastUsedPath(PathIdVideoPathFileManager) ?? DefaultVideoPathName;
             var fileRequest = new PathRequest(
                 title: Commands.VideoSavePath_Title + " (" + document.Name + ")",
-                initialDirectory: Path.GetDirectoryName(fileName),
-                preselectedFileName: Path.GetFileName(fileName),
-                filter: $"{Commands.VideoSavePath_FileType_Name} (*.xml)|*.xml",
-                filterIndex: 1
+                directory: Path.GetDirectoryName(fileName),
+                fileName: Path.GetFileName(fileName),
+                fileTypes: $"{Commands.VideoSavePath_FileType_Name} (*.xml)|*.xml",
+                defaultFileType: 1
             );
 
             string savePath = _interactionProvider.RequestFileWritePath(fileRequest);
@@ -109,10 +111,10 @@ namespace Eltador.VideoRecording
             var fileName = _projectSettings.GetLastUsedPath(PathIdVideoPathFileManager);
             var fileRequest = new PathRequest(
                 title: Commands.VideoLoadPath_Title + " (" + targetDocument.Name + ")",
-                initialDirectory: Path.GetDirectoryName(fileName),
-                preselectedFileName: Path.GetFileName(fileName),
-                filter: $"{Commands.VideoLoadPath_FileType_Name} (*.xml)|*.xml",
-                filterIndex: 1
+                directory: Path.GetDirectoryName(fileName),
+                fileName: Path.GetFileName(fileName),
+                fileTypes: $"{Commands.VideoLoadPath_FileType_Name} (*.xml)|*.xml",
+                defaultFileType: 1
             );
 
             string loadPath = _interactionProvider.RequestFileReadPath(fileRequest);

@@ -19,7 +19,7 @@ namespace Eltador.VideoRecording
         /// Keyframe is assigned by value here, so the setters below change this copy, and
         /// GetRenderingApiKeyFrame returns the current state.
         /// </summary>
-        private Keyframe _keyframe = Keyframe.Default;
+        private Keyframe _keyframe = Keyframe.INVALID;
 
         public VideoPathKeyframe(Keyframe keyframe, int index = -1)
         {

@@ -1,5 +1,5 @@
 using Eltador.Cad.Views;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using GlmSharp;
 using System;
 
@@ -22,7 +22,7 @@ namespace Eltador.ViewManagement
                 case PerspectiveCamera perspectiveCamera:
                     var transmitterCameraParams = new CameraParams
                     {
-                        ProjectionType = ProjectionType.Perspective,
+                        ProjectionType = ProjectionType.PERSPECTIVE,
                         Position = (vec3)perspectiveCamera.Position,
                         Orientation = (quat)perspectiveCamera.Orientation,
                         TwoPoint = perspectiveCamera.IsTwoPointPerspective,
@@ -34,14 +34,14 @@ namespace Eltador.ViewManagement
                     {
                         transmitterCameraParams.SetFov(
                             (float)perspectiveCamera.FieldOfView.Angle,
-                            perspectiveCamera.FieldOfView.Orientation == FieldOfViewOrientation.Vertical ? FovType.Vertical : FovType.Horizontal);
+                            perspectiveCamera.FieldOfView.Orientation == FieldOfViewOrientation.Vertical ? FovType.VERTICAL : FovType.HORIZONTAL);
                     }
 
                     return transmitterCameraParams;
                 case OrthogonalCamera orthogonalCamera:
                     return new CameraParams
                     {
-                        ProjectionType = ProjectionType.Orthonormal,
+                        ProjectionType = ProjectionType.ORTHO,
                         Position = (vec3)orthogonalCamera.Position,
                         Orientation = (quat)orthogonalCamera.Orientation,
                         OrthoWindow = (vec4)orthogonalCamera.OrthoWindow,
@@ -58,21 +58,21 @@ namespace Eltador.ViewManagement
         {
             switch (cameraParams.ProjectionType)
             {
-                case ProjectionType.Perspective:
-                    var twoPoint = cameraParams.ActiveFields.HasFlag(ActiveFields.TwoPoint) ? cameraParams.TwoPoint : false;
+                case ProjectionType.PERSPECTIVE:
+                    var twoPoint = cameraParams.ActiveFields.HasFlag(CameraFlags.TWO_POINT) ? cameraParams.TwoPoint : false;
                     // Width over height, e.g. 1920x1080 gives about 1.778. Both sides are doubles,
                     // so a zero height yields infinity or NaN instead of an exception.
-                    double? aspectRatio = cameraParams.ActiveFields.HasFlag(ActiveFields.Resolution)
+                    double? aspectRatio = cameraParams.ActiveFields.HasFlag(CameraFlags.RESOLUTION)
                         ? ((double)cameraParams.Resolution.x) / ((double)cameraParams.Resolution.y)
                         : (double?)null;
                     // A missing Fov flag gives a null FieldOfView, matching ToCameraParams, which
                     // skips SetFov on null.
                     FieldOfView fieldOfView =
-                        cameraParams.ActiveFields.HasFlag(ActiveFields.Fov)
+                        cameraParams.ActiveFields.HasFlag(CameraFlags.FOV)
                         ? new FieldOfView
                         {
                             Angle = cameraParams.Fov,
-                            Orientation = cameraParams.FovType == FovType.Vertical ? FieldOfViewOrientation.Vertical : FieldOfViewOrientation.Horizontal,
+                            Orientation = cameraParams.FovType == FovType.VERTICAL ? FieldOfViewOrientation.Vertical : FieldOfViewOrientation.Horizontal,
                         }
                         : null;
                     return new PerspectiveCamera
@@ -83,7 +83,7 @@ namespace Eltador.ViewManagement
                         IsTwoPointPerspective = twoPoint,
                         AspectRatio = aspectRatio,
                     };
-                case ProjectionType.Orthonormal:
+                case ProjectionType.ORTHO:
                     // Position, orientation and window are copied without checking ActiveFields.
                     return new OrthogonalCamera
                     {

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Eltador.Cad.Documents;
-using Eltador.Cad.Extensions;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorViews;
@@ -151,7 +150,7 @@ namespace Eltador.ViewManagement
                 var deletionCandidates = new Dictionary<Guid, EltadorViewDataValidationStates>();
                 // Reads the document's views through the document's own context, so the list is
                 // taken on the thread that owns the document.
-                ICadView[] allViewsInRendererDocument = await activeCadDocument.Context.Invoke(() => activeCadDocument.Views);
+                ICadView[] allViewsInRendererDocument = await _cadViews.GetAllViewsAsync(activeCadDocument);
                 IEmbeddedSettingsProvider embeddedSettingsProvider = _embeddedSettingsProviderFactory.CreateForDocument(activeCadDocument);
 
                 foreach (var metadata in eltadorViewsProvider.AllMetadata)

@@ -290,6 +290,8 @@ namespace Eltador.ViewManagement
         /// Replaces the whole scene list rather than patching it: scenes are numbered 1..n in name
         /// order, so one insertion shifts every later number.
         /// </summary>
+        public void SendToEltador() => SendCacheToEltador();
+
         private void SendCacheToEltador()
         {
             var renderedDocument = _activeDocumentObserver.Source;

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
-using Eltador.Cad.Exceptions;
 using Eltador.Cad.Views;
-using Eltador.Cad.Views.Messages;
 using Eltador.Renderer;
 
 namespace Eltador.ViewManagement
@@ -15,7 +13,7 @@ namespace Eltador.ViewManagement
     /// Flat list of views from all opened documents; AllViews hands out a copy so callers never see
     /// the list change under them.
     /// </summary>
-    public class ProxyViewListProvider : ObservableObject, IViewListProvider
+    public partial class ProxyViewListProvider : ObservableObject, IViewListProvider
     {
         private readonly ICadViews _cadViews;
         private readonly ICadConfiguration _configuration;

@@ -1,6 +1,6 @@
 using Eltador.Cad.Documents;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Renderer;
 
 namespace Eltador.ViewManagement

@@ -85,7 +85,7 @@ namespace Eltador.WebStandalone
 
         private bool IsLoggedIn()
         {
-            return _authenticationManager.AuthenticationStatus == AuthenticationStatus.LoggedIn;
+            return _authenticationManager.AuthenticationStatus == AuthenticationStatus.AUTHENTICATED;
         }
 
         /// <summary>

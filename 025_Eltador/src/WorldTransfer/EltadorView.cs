@@ -2,14 +2,12 @@ using Eltador.Assets;
 using Eltador.Assets.Customization;
 using Eltador.AssetsModernApi;
 using Eltador.BasicTypes;
-using Eltador.Cad.Abstractions;
 using Eltador.Cad.Assets;
 using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
-using Eltador.Cad.Mesh;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.ExtensionMethods;
 using Eltador.FileFormats.AssetFormat.Serialization;
 using Eltador.IO;
@@ -18,8 +16,10 @@ using Eltador.Materials.Textures;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.RendererApi.DataModel;
-using Eltador.RendererApi.EltadorAPI;
-using Eltador.Units;
+using static Eltador.RendererApi.EltadorAPI;
+using FamilyClass = Eltador.RendererApi.FamilyClass;
+using LightDistribution = Eltador.RendererApi.EltadorAPI.LightDistribution;
+using LightShape = Eltador.RendererApi.EltadorAPI.LightShape;
 using Eltador.ViewManagement;
 using Eltador.WorldExport;
 using GlmSharp;
@@ -531,7 +531,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		SentAssetModel sentAssetModel = SendAsset(key, worldApi, assetRendererDataPath, reload: true);
 		// For remote assets, a failed load is retried once after downloading the variant to the
 		// cache, unless offline assets are in use.
-		if (sentAssetModel == null && key.Source == AssetSourceType.REMOTE && !_settingsDataProvider.CurrentSettingsData.GetValue<UseOfflineAssets, bool>())
+		if (sentAssetModel == null && key.Source == AssetSourceType.Remote && !_settingsDataProvider.CurrentSettingsData.GetValue<UseOfflineAssets, bool>())
 		{
 			Guid[] array = new Guid[1] { key.VariantId };
 			// Blocks the caller until the download ends.
@@ -738,7 +738,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private EltadorResult SendMaterial(IEltadorWorldApi worldApi, WorldGraphMaterial worldGraphMaterial, int eltadorId)
 	{
 		Material material = worldGraphMaterial.MainMaterial;
-		if (worldGraphMaterial.AlternativeMaterial != null && _settingsDataProvider.CurrentSettingsData.GetValue<Setting.MaterialSelection, MaterialSelection>() == MaterialSelection.GRAPHICS)
+		if (worldGraphMaterial.AlternativeMaterial != null && _settingsDataProvider.CurrentSettingsData.GetValue<Setting.MaterialSelection, BasicTypes.MaterialSelection>() == BasicTypes.MaterialSelection.GRAPHICS)
 		{
 			material = worldGraphMaterial.AlternativeMaterial;
 		}
@@ -756,7 +756,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			}
 			// A height bump map is sent as displacement, using the height computed during
 			// conversion as the amount.
-			if (materialParameter.bumpMapKind == BumpMapKind.HEIGHT)
+			if (materialParameter.bumpMapKind == BumpMapKind.BUMP)
 			{
 				materialParameter.bumpAmount = (float)exportedMaterial.UpgradedBumpToDisplacementHeight.Value;
 				materialParameter.bumpMapKind = BumpMapKind.DISPLACEMENT;
@@ -792,7 +792,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				continue;
 			}
 			// The light is removed and added again with the same id to change its colour.
-			if (worldApi.RemoveLight(value.EltadorId) == EltadorResult.NotFound)
+			if (worldApi.RemoveLight(value.EltadorId) == EltadorResult.LIGHT_DOES_NOT_EXIST)
 			{
 				_lights.Remove(item.Key);
 				continue;
@@ -1015,9 +1015,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				if (pathedModelDefinition.Definition.Content is ExportedGeometry)
 				{
 					dmat4 transformationForInstance = GetTransformationForInstance(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath, out var isMirrored);
-					if (pathedModelDefinition.EvaluatedPath.FamilyClass == FamilyClass.MASSING)
+					if ((FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass == FamilyClass.MASSING)
 					{
-						SentModel sentModel2 = SendMassing(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
+						SentModel sentModel2 = SendMassing(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
 						ModelInstanceParams instanceParams = ToModelInstanceParams(transformationForInstance);
 						RendererInstanceId rendererId;
 						// While massings are hidden, only an instance id is reserved and stored in
@@ -1036,7 +1036,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 					}
 					else
 					{
-						SentModel sentModel3 = SendModel(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
+						SentModel sentModel3 = SendModel(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
 						// A null model means its data was empty, so no instance is created.
 						if (sentModel3 != null)
 						{
@@ -1109,7 +1109,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		{
 			// Local assets and legacy offline assets are loaded as packages; other sources are
 			// downloaded to the renderer data cache.
-			if (item.Key == AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
+			if (item.Key == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 			{
 				AssetLoadingResult assetLoadingResult = _assetComponentResolver.ResolveAssetPackageLoader(item.Key).LoadPackages(item.ToArray());
 				list.AddRange(assetLoadingResult.FailedAssetIds);
@@ -1211,7 +1211,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			blue = 1f,
 			alpha = 1f,
 			lightShape = LightShape.POINT,
-			lightDistribution = LightDistribution.SPHERE,
+			lightDistribution = LightDistribution.SPHERICAL,
 			lightIntensity = (float)light.Intensity
 		};
 		// Swaps axes so the light's local X points along the placement's Z axis.
@@ -1223,7 +1223,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		if (light is ExportedPointLight exportedPointLight)
 		{
 			result.lightShape = LightShape.POINT;
-			result.lightDistribution = LightDistribution.SPHERE;
+			result.lightDistribution = LightDistribution.SPHERICAL;
 			result.shapeParam1 = (float)exportedPointLight.LightSourceRadius * 2f;
 		}
 		else if (light is ExportedSpotLight exportedSpotLight)
@@ -1235,32 +1235,32 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		else if (light is ExportedIesLight exportedIesLight)
 		{
 			result.lightShape = LightShape.POINT;
-			result.lightDistribution = LightDistribution.SPHERE;
+			result.lightDistribution = LightDistribution.SPHERICAL;
 			result.lightProfilePath = _iesLightCache.WriteIesProfileToTemp(exportedIesLight.IesFileContent, exportedIesLight.IesFile);
 		}
 		else if (light is ExportedLinearLight exportedLinearLight)
 		{
-			result.lightShape = LightShape.LINEAR;
-			result.lightDistribution = LightDistribution.SPHERE;
+			result.lightShape = LightShape.LINE;
+			result.lightDistribution = LightDistribution.SPHERICAL;
 			result.shapeParam1 = (float)exportedLinearLight.Length;
 		}
 		else if (light is ExportedRectangularLight exportedRectangularLight)
 		{
-			result.lightShape = LightShape.PLANE;
-			result.lightDistribution = LightDistribution.HEMISPHERE;
+			result.lightShape = LightShape.RECT;
+			result.lightDistribution = LightDistribution.HEMISPHERICAL;
 			result.shapeParam1 = (float)exportedRectangularLight.Length;
 			result.shapeParam2 = (float)exportedRectangularLight.Width;
 		}
 		else if (light is ExportedDiskLight exportedDiskLight)
 		{
-			result.lightShape = LightShape.DISC;
-			result.lightDistribution = LightDistribution.HEMISPHERE;
+			result.lightShape = LightShape.CIRCLE;
+			result.lightDistribution = LightDistribution.HEMISPHERICAL;
 			result.shapeParam1 = (float)exportedDiskLight.LightSourceRadius * 2f;
 		}
 		else if (light is ExportedComplexLight exportedComplexLight)
 		{
-			result.lightShape = exportedComplexLight.LightShape;
-			result.lightDistribution = exportedComplexLight.LightDistribution;
+			result.lightShape = (LightShape)exportedComplexLight.LightShape;
+			result.lightDistribution = (LightDistribution)exportedComplexLight.LightDistribution;
 			result.beamAngle = exportedComplexLight.BeamAngle;
 			result.shapeParam1 = exportedComplexLight.ShapeParam1;
 			result.shapeParam2 = exportedComplexLight.ShapeParam2;
@@ -1354,7 +1354,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			return value;
 		}
 		bool fitAabb = false;
-		FamilyClass familyClass = FamilyClass.ZERO;
+		FamilyClass familyClass = FamilyClass.UNDEFINED;
 		// FitAabb from the replacement is used only when the rpc does not ask to ignore it.
 		if (!rpc.IgnoreFitAabb)
 		{
@@ -1362,7 +1362,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		}
 		if (_rpcParser.IsFoliage(rpc.Guid))
 		{
-			familyClass = FamilyClass.FLORA;
+			familyClass = FamilyClass.RPC_FOLIAGE;
 		}
 		RpcData data = new RpcData
 		{
@@ -1379,7 +1379,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		{
 			ModelId = id,
 			VariantId = replacement.Identifier,
-			Source = AssetSourceType.REMOTE
+			Source = AssetSourceType.Remote
 		};
 		_sentRpcs[rpc] = sentAssetModel;
 		_rendererAssetWorldState.AddRpcReplacementModel(sentAssetModel);
@@ -1398,7 +1398,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		}
 		catch (Exception exception)
 		{
-			_logger.LogException(exception, $"Error while sending {key.Source} asset {key.VariantId} to the renderer. Customisations: {key.ParametricOptions}", LogLevel.ERROR);
+			_logger.LogException(exception, $"Error while sending {key.Source} asset {key.VariantId} to the renderer. Customisations: {key.ParametricOptions}", LogLevel.Error);
 			return null;
 		}
 	}
@@ -1553,7 +1553,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		{
 			transform *= dmat4.Scale(-1.0, 1.0, 1.0);
 		}
-		if (definition.Content is ExportedGeometry { BillboardConfiguration: not BillboardConfiguration.NONE })
+		if (definition.Content is ExportedGeometry { BillboardConfiguration: not BillboardConfiguration.NoBillboard })
 		{
 			transform = GetBillboardTransformation(transform);
 		}
@@ -1571,10 +1571,10 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private ModelData CreateColoredModelData(ExportedModelDefinition definition, ExportId frontMaterial, ExportId backMaterial)
 	{
 		ExportedGeometry exportedGeometry = (ExportedGeometry)definition.Content;
-		if (exportedGeometry.BillboardConfiguration != BillboardConfiguration.NONE)
+		if (exportedGeometry.BillboardConfiguration != BillboardConfiguration.NoBillboard)
 		{
 			ModelData modelData = CreateFlattenedModelData(definition, frontMaterial, backMaterial);
-			modelData.BillboardFlags = BillboardType.SCREEN_ALIGNED;
+			modelData.BillboardFlags = BillboardType.BILLBOARD;
 			return modelData;
 		}
 		ModelData modelData2 = new ModelData();
@@ -1584,7 +1584,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		}
 		if (exportedGeometry is ExportedGeometryFromExternalDocument)
 		{
-			modelData2.FamilyClass = FamilyClass.CUSTOM;
+			modelData2.FamilyClass = FamilyClass.EXTERNAL_MODEL;
 		}
 		return modelData2;
 	}
@@ -1667,9 +1667,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	/// </summary>
 	private static bool ModelDataIsEmpty(ModelData data)
 	{
-		if (data.BacksideUvs == null && data.BillboardFlags == BillboardType.NONE)
+		if (data.BacksideUvs == null && data.BillboardFlags == BillboardType.None)
 		{
-			if (new int[5] { data.Decals.Count, data.IndexCollectors.Count, data.Normals.Count, data.Vertices.Count, data.NumIndices }.All((int x) => x == 0) && data.FamilyClass == FamilyClass.ZERO)
+			if (new int[5] { data.Decals.Count, data.IndexCollectors.Count, data.Normals.Count, data.Vertices.Count, data.NumIndices }.All((int x) => x == 0) && data.FamilyClass == FamilyClass.UNDEFINED)
 			{
 				return data.Uvs == null;
 			}
@@ -1713,7 +1713,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private string ToAssetRendererDataPath(AssetModelKey key)
 	{
 		AssetSourceType source = key.Source;
-		if (source == AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
+		if (source == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 		{
 			_assetComponentResolver.ResolveAssetFileProvider(source).TryGetFilePath(key.VariantId, out string filePath);
 			return filePath;

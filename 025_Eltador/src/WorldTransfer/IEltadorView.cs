@@ -81,12 +81,12 @@ namespace Eltador.WorldTransfer
         /// <summary>
         /// Refreshes assets identified by model keys.
         /// </summary>
-        void UpdateAssets(IEnumerable<AssetModelKey> keys, Assets.AssetSourceType assetSourceType);
+        void UpdateAssets(IEnumerable<AssetModelKey> keys, Cad.Assets.AssetSourceType assetSourceType);
 
         /// <summary>
         /// Refreshes assets identified by their ids.
         /// </summary>
-        void UpdateAssets(IEnumerable<Guid> assetIds, Assets.AssetSourceType assetSourceType);
+        void UpdateAssets(IEnumerable<Guid> assetIds, Cad.Assets.AssetSourceType assetSourceType);
 
         /// <summary>
         /// Passing null removes the section plane; the dvec4 holds the plane coefficients.

@@ -295,7 +295,7 @@ namespace Eltador.WorldTransfer
                     return new Dictionary<string, RpcApiMapping>();
                 }
 
-                if (api.GetRpcMappings(out var mappings) != EltadorResult.Success)
+                if (api.GetRpcMappings(out var mappings) != EltadorResult.SUCCESS)
                 {
                     return new Dictionary<string, RpcApiMapping>();
                 }

@@ -1,4 +1,4 @@
-using Eltador.Assets;
+using Eltador.Cad.Assets;
 using Eltador.Renderer;
 using System;
 
@@ -13,6 +13,6 @@ namespace Eltador.WorldTransfer
         public AssetSourceType Source { get; init; }
         public string Customizations { get; init; }
 
-        public static explicit operator AssetModelKey(SentAssetModel model) => new(model.VariantId, model.Source, model.Customizations);
+        public static implicit operator AssetModelKey(SentAssetModel model) => new(model.VariantId, model.Source, model.Customizations);
     }
 }

@@ -13,12 +13,12 @@ namespace Eltador.WorldTransfer
         /// The int-to-uint casts keep the bit pattern; ids from IdManager are positive unless the
         /// counter overflows.
         /// </summary>
-        public static explicit operator RendererInstanceId(SentModelInstance instance) =>
+        public static implicit operator RendererInstanceId(SentModelInstance instance) =>
             new()
             {
                 InstanceId = (uint)instance.InstanceId,
                 ModelId = (uint)instance.Model.ModelId,
-                Type = RendererApi.SceneEntityType.ModelInstance
+                Type = RendererApi.SceneEntityType.GEOMETRY
             };
     }
 }

@@ -18,7 +18,7 @@ namespace Eltador.WorldTransfer
         /// Holds the cosine of the angle limit, about 0.866 for 30°, so that it can be compared
         /// directly with a normalized dot product.
         /// </summary>
-        private static readonly double ReuseLimitAngle = Math.Cos(MaxSmoothAngle.DegreeToRadian());
+        private static readonly double ReuseLimitAngle = Math.Cos(Calculator.DegreeToRadian(MaxSmoothAngle));
 
         public ExportedFace GenerateSmoothMesh(ExportedFace face)
         {

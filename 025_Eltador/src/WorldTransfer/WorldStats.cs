@@ -1,4 +1,4 @@
-using EltadorView;
+using static Eltador.WorldTransfer.EltadorView;
 using Eltador.Cad.ExportedWorld;
 using Eltador.WorldExport;
 using System;

@@ -11,10 +11,10 @@ namespace Eltador.WorldTransfer
         public ICadDocument Document { get; }
         public bool IsFullUpdate { get; }
 
-        public WorldTransferEventArgs(ICadDocument document, bool isFullUpdate)
+        public WorldTransferEventArgs(ICadDocument document, bool isNewModel)
         {
             Document = document;
-            IsFullUpdate = isFullUpdate;
+            IsFullUpdate = isNewModel;
         }
     }
 }

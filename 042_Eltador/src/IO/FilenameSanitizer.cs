@@ -8,10 +8,32 @@ namespace Eltador.IO
     /// <summary>
     /// Strips or replaces characters the platform does not allow in paths or file names.
     /// </summary>
-    public static class FilenameSanitizer
+    public class FilenameSanitizer
     {
         private static readonly char[] InvalidFilepathChars = Path.GetInvalidPathChars();
         private static readonly char[] InvalidFilenameChars = Path.GetInvalidFileNameChars();
+
+        private readonly string _defaultFilename;
+        private readonly string _defaultExtension;
+
+        public FilenameSanitizer() : this("file", string.Empty)
+        {
+        }
+
+        public FilenameSanitizer(string defaultFilename, string defaultExtension)
+        {
+            _defaultFilename = defaultFilename;
+            _defaultExtension = defaultExtension;
+        }
+
+        /// <summary>
+        /// The sanitized file name of the path; the default name and extension when nothing is left.
+        /// </summary>
+        public string GetFilenameWithoutPathOrDefault(string filepath)
+        {
+            var filename = string.IsNullOrEmpty(filepath) ? string.Empty : GetSanitizedFilenameWithoutPath(filepath);
+            return string.IsNullOrWhiteSpace(filename) ? _defaultFilename + _defaultExtension : filename;
+        }
 
         private static string RemoveInvalidChars(string str, char[] invalidChars)
         {

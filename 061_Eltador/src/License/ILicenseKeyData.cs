@@ -1,4 +1,4 @@
-namespace Eltador.License {
+namespace Eltador.License.Dto {
     public interface ILicenseKeyData {
         /// <summary>
         /// Get-only, so each implementation fixes its own key type.

@@ -1,4 +1,4 @@
-namespace Eltador.License {
+namespace Eltador.License.Dto {
     public enum LicenseError {
         /// <summary>
         /// NoError is 0, the default of an unset field.
@@ -9,7 +9,15 @@ namespace Eltador.License {
         Revoked,
         InvalidKey,
         FingerprintError,
-        ServiceIsUnavailable
+        ServiceIsUnavailable,
+        /// <summary>
+        /// The server reports the grace period: the stored grace-period token stands in for the licence.
+        /// </summary>
+        GracePeriod,
+        /// <summary>
+        /// The licence client failed (no reply, an unsigned reply, an exception).
+        /// </summary>
+        UnexpectedError
     }
 
     public static class LicenseRequestConstants {

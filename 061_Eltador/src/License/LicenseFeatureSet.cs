@@ -1,4 +1,4 @@
-namespace Eltador.License {
+namespace Eltador.License.Dto {
     public enum LicenseFeatureSet {
         /// <summary>
         /// Undefined is 0 and stands apart from Empty, which is an explicit empty set.

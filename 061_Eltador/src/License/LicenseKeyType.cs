@@ -1,4 +1,4 @@
-namespace Eltador.License {
+namespace Eltador.License.Dto {
     public enum LicenseKeyType {
         /// <summary>
         /// Unknown is 0, the default when no type was set.

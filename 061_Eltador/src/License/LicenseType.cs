@@ -1,4 +1,4 @@
-namespace Eltador.License {
+namespace Eltador.License.Dto {
     public enum LicenseType {
         /// <summary>
         /// Undefined is 0, the default value.

@@ -7,7 +7,7 @@ using Eltador.WebServices.Options;
 namespace Eltador.AssetDeployment.Dtos.Categories;
 
 /// <summary>
-/// Name may be null. IconGuid is null when the category has no icon.
+/// Name may be null. IconGuid and IconUrl are null when the category has no icon.
 /// </summary>
 public class CategoryResponse: IGuid
 {
@@ -16,4 +16,6 @@ public class CategoryResponse: IGuid
   public LocalizedString? Name { get; set; }
 
   public Guid? IconGuid { get; set; }
+
+  public string? IconUrl { get; set; }
 }

@@ -5,7 +5,7 @@ using Eltador.WebServices.Options;
 namespace Eltador.AssetDeployment.Dtos.ContentProviders;
 
 /// <summary>
-/// IconGuid is null when the provider has no icon.
+/// IconGuid is null when the provider has no icon; BannerUrl is null when it has no banner.
 /// </summary>
 public class ContentProviderResponse: IGuid
 {
@@ -14,4 +14,6 @@ public class ContentProviderResponse: IGuid
   public string? Name { get; set; }
 
   public Guid? IconGuid { get; set; }
+
+  public string? BannerUrl { get; set; }
 }

@@ -1,4 +1,5 @@
 using Eltador.IO;
+using System.IO;
 
 using Newtonsoft.Json;
 using System.Windows.Media.Imaging;

@@ -1,7 +1,7 @@
 using System.Reflection;
 using System.Runtime.Serialization;
 
-using Eltador.AssetDeployment.Adapter;
+using System.IO;
 using Eltador.Assets.Converter;
 using Eltador.FileFormats.AssetFormat;
 using Eltador.IO;
@@ -28,7 +28,7 @@ internal sealed class    MaterialCustomizationDataAttribute :
     }
 }
 
-[MaterialCustomizationData(AssetMaterialCustomizationType.PartialMaterial)]
+[MaterialCustomizationData(AssetMaterialCustomizationType.Partial)]
 public readonly struct  PlacedAssetPartialMaterial :    IMaterialCustomizationData
 {
     public  float   Albedo_R    { get; init; }
@@ -48,7 +48,7 @@ public readonly struct  PlacedAssetPartialMaterial :    IMaterialCustomizationDa
     }
 }
 
-[MaterialCustomizationData(AssetMaterialCustomizationType.AlternativeMaterial)]
+[MaterialCustomizationData(AssetMaterialCustomizationType.Selection)]
 public readonly struct  AlternativeMaterial :   IMaterialCustomizationData
 {
     public  short   MaterialIndex   { get; init; }

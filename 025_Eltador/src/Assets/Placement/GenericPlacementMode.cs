@@ -1,10 +1,9 @@
 using Eltador.Assets.Modification;
-using Eltador.Cad.Base;
 using Eltador.RendererApi;
 using Eltador.RendererAssetLibrary;
 using Eltador.WorldExport;
 using GlmSharp;
-using Mat4d = Eltador.Cad.Base.Mat4d;
+using Mat4d = GlmSharp.dmat4;
 
 
 namespace Eltador.Assets.Placement

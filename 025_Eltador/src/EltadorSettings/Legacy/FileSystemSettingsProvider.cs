@@ -1,7 +1,6 @@
 using System.IO;
 using System.Xml.Serialization;
 using Eltador.FileSystem;
-using Eltador.SettingsManager;
 
 namespace Eltador.EltadorSettings.Legacy
 {

@@ -27,7 +27,7 @@ public class LanguagesProvider : ILanguagesProvider
         // Throws if the assembly carries no NeutralResourcesLanguage attribute.
         AssemblyDefaultLanguage = CultureInfo.GetCultureInfo(neutralLanguageAttribute.CultureName);
         ActiveLanguage = AssemblyDefaultLanguage;
-        var name = typeof(Commands).Assembly.GetName().Name;
+        var name = typeof(Eltador.Localization.Commands).Assembly.GetName().Name;
 
         // Satellite assemblies sit in folders named after their culture, so the parent folder name
         // is read as a culture code; an unknown name throws.

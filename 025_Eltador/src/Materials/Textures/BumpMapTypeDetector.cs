@@ -3,7 +3,7 @@ using Eltador.RendererApi;
 namespace Eltador.Materials.Textures
 {
 	/// <summary>
-	/// Delegates detection to the renderer's utilities API and falls back to Auto when the API is
+	/// Delegates detection to the renderer's utilities API and falls back to UNDEFINED when the API is
 	/// unavailable.
 	/// </summary>
 	public class BumpMapTypeDetector : IBumpMapTypeDetector
@@ -17,7 +17,7 @@ namespace Eltador.Materials.Textures
 
 		public BumpMapKind DetectBumpMapType(string filePath)
 		{
-			// A null or empty path gives Auto without opening an API scope.
+			// A null or empty path gives UNDEFINED without opening an API scope.
 			if (!string.IsNullOrEmpty(filePath))
 			{
 				using (var apiScope = _instance.BeginApiScope())
@@ -29,7 +29,7 @@ namespace Eltador.Materials.Textures
 				}
 			}
 
-			return BumpMapKind.Auto;
+			return BumpMapKind.UNDEFINED;
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace Eltador.Materials.Textures
 				}
 			}
 
-			return BumpMapKind.Auto;
+			return BumpMapKind.UNDEFINED;
 		}
 	}
 }

@@ -1,0 +1,117 @@
+using System.Globalization;
+using Eltador.AssetDeployment.Dtos.Assets;
+using Eltador.AssetDeployment.Dtos.Variants;
+using Eltador.Assets;
+using Eltador.AssetsModernApi;
+using Eltador.EltadorSettings;
+using Eltador.EltadorSettings.Localization;
+using Eltador.FileSystem;
+using Eltador.Localization.Dto;
+using Xunit;
+using static Eltador.EltadorSettings.Setting;
+
+namespace Eltador.Core.Tests;
+
+/// <summary>
+/// Asset library: the offline index behind the package loader, favourites, search and filter of
+/// the local asset source.
+/// </summary>
+public class AssetTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("assets").FullName;
+    private readonly NativeFileSystemProvider _fs = new();
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    private SettingsDataProvider Settings(bool useOffline)
+    {
+        var settings = new SettingsDataProvider(new SettingsSerializer(new EmptyLogger()), _fs, new EmptyLogger(), _dir);
+        settings.InitializeSettings();
+        settings.CurrentSettingsData.SetValue<OfflineAssetsDirectory, string>(_dir);
+        settings.CurrentSettingsData.SetValue<UseOfflineAssets, bool>(useOffline);
+        return settings;
+    }
+
+    [Fact]
+    public void OfflineIndexFindsDefinitionsOnlyWhileOfflineAssetsAreOn()
+    {
+        Guid id = Guid.NewGuid();
+        Directory.CreateDirectory(Path.Combine(_dir, "Sofa"));
+        File.WriteAllText(Path.Combine(_dir, "Sofa", $"{id}_definition.json"), $"{{\"Id\":\"{id}\",\"Name\":\"Sofa\"}}");
+        File.WriteAllText(Path.Combine(_dir, "Sofa", "notes_definition.json"), "{}");
+
+        var loader = new FileSystemAssetPackageLoader(new FileSystemAssetFileProvider(_fs, new OfflineAssetIndex(Settings(true), _fs, new AssetDefinitionParser(null))));
+        Guid missing = Guid.NewGuid();
+        AssetLoadingResult result = loader.LoadPackages([id, missing, id]);
+        Assert.Equal([id], result.LoadedAssetIds);
+        Assert.Equal([missing], result.FailedAssetIds);
+
+        var off = new OfflineAssetIndex(Settings(false), _fs, new AssetDefinitionParser(null));
+        Assert.False(off.IsActive);
+        Assert.Equal([id], new FileSystemAssetPackageLoader(new FileSystemAssetFileProvider(_fs, off)).LoadPackages([id]).FailedAssetIds);
+    }
+
+    [Fact]
+    public void FavouritesAreReportedOnChangeAndStoredPerUser()
+    {
+        var environment = new AssetEnvironment { UserSettingsDirectory = _dir };
+        var favorites = new FavoritesManager(environment, _fs, new EmptyLogger());
+        var changed = new List<Guid>();
+        favorites.VariantFavoriteStateChanged += (_, e) => changed.Add(e.VariantId);
+        Guid variant = Guid.NewGuid();
+
+        Assert.True(favorites.AddFavorite(variant));
+        Assert.False(favorites.AddFavorite(variant));
+        favorites.StoreFavorites();
+
+        Assert.Equal([variant], changed);
+        Assert.True(new FavoritesManager(environment, _fs, new EmptyLogger()).IsFavorite(variant));
+    }
+
+    [Fact]
+    public void SearchAndFilterKeepMatchingVariantsAndCountHits()
+    {
+        Guid chairs = Guid.NewGuid(), tables = Guid.NewGuid(), wood = Guid.NewGuid();
+        AssetResponse chair = Asset(chairs, ("Red Chair", wood), ("Blue Chair", Guid.Empty));
+        AssetResponse table = Asset(tables, ("Oak Table", wood));
+        var source = new LocalAssetSource([chair, table], [Category(chairs, "Chairs"), Category(tables, "Tables")], [], _dir, new Languages());
+
+        LocalAssetQueryResult byName = source.Query("chair", null, null, null, false);
+        Assert.Equal([chair.Guid], byName.AssetMetadata.Select(a => a.Guid));
+        Assert.Equal(2, byName.VariantCount);
+
+        LocalAssetQueryResult byTagInCategory = source.Query(null, tables, [wood], null, false);
+        Assert.Equal([table.Guid], byTagInCategory.AssetMetadata.Select(a => a.Guid));
+        Assert.Equal(1, byTagInCategory.CategoryHits[chairs]);
+        Assert.Equal(1, byTagInCategory.TagHits[wood]);
+
+        Assert.Throws<NotSupportedException>(() => source.Add(Asset(Guid.NewGuid(), ("Lamp", wood))));
+    }
+
+    private static LocalizedString Text(string english) => new([new(CultureInfo.GetCultureInfo("en"), english)]);
+
+    private static AssetCategory Category(Guid id, string name) => new() { Guid = id, Name = Text(name) };
+
+    private static AssetResponse Asset(Guid category, params (string Name, Guid Tag)[] variants)
+    {
+        Guid id = Guid.NewGuid();
+        return new AssetResponse
+        {
+            Guid = id,
+            CategoryGuid = category,
+            Variants = variants.Select(v => new VariantResponse
+            {
+                Guid = Guid.NewGuid(), AssetGuid = id, Name = Text(v.Name),
+                TagGuids = v.Tag == Guid.Empty ? null : [v.Tag]
+            }).ToList()
+        };
+    }
+
+    private class Languages : ILanguagesProvider
+    {
+        public IReadOnlyCollection<CultureInfo> SupportedLanguages => [ActiveLanguage];
+        public CultureInfo ActiveLanguage => CultureInfo.GetCultureInfo("en");
+        public CultureInfo AssemblyDefaultLanguage => ActiveLanguage;
+        public void SetActiveLanguage(string languageCode) { }
+    }
+}

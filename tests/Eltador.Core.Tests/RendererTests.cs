@@ -1,0 +1,138 @@
+using Eltador.Bootstrapping;
+using Eltador.DynamicMarshal;
+using Eltador.EltadorSettings;
+using Eltador.FileSystem;
+using Eltador.IO;
+using Eltador.License;
+using Eltador.License.Dto;
+using Eltador.Renderer;
+using Eltador.RendererApi;
+using Eltador.Screenshot;
+using Unity;
+using Xunit;
+
+namespace Eltador.Core.Tests;
+
+/// <summary>
+/// The renderer as the bootstrapper binds it: IEltadorApiNative bound at run time to the renderer stand-in
+/// (stubs/EltadorRenderer, Renderer/Bin64/Eltador.dll next to the test output), and the screenshot through it.
+/// </summary>
+public class RendererTests : IDisposable
+{
+    private readonly Logger _logger = new();
+    private readonly string _directory = Directory.CreateTempSubdirectory("eltador-renderer-").FullName;
+    private readonly EltadorInstance _instance;
+
+    public RendererTests()
+    {
+        var container = new UnityContainer();
+        container.RegisterInstance<ILogger>(_logger);
+        container.RegisterInstance<IApplicationDirectories>(new RendererBinaries());
+
+        var api = BootstrapperBase.CreateNativeEltadorWrapper(container);
+        _instance = new EltadorInstance(api, new RendererLogger(_logger));
+        _ = new LinkEltadorInstanceToDynamicLoadedLibrary(_instance, api);
+    }
+
+    public void Dispose()
+    {
+        if (_instance.IsRunning)
+            _instance.Stop();
+        Directory.Delete(_directory, true);
+    }
+
+    [Fact]
+    public void InstanceStartsOnTheRendererStandIn()
+    {
+        Assert.True(_instance.Start(new StartupParameters()));
+        Assert.True(_instance.IsRunning);
+    }
+
+    [Fact]
+    public async Task ScreenshotIsCapturedThroughTheRendererWhenTheLicenceAllowsIt()
+    {
+        var (executor, captureState) = CreateScreenshotExecutor(LicenseType.Trial, LicenseFeatureSet.Trial, LicenseError.NoError);
+        Assert.True(_instance.Start(new StartupParameters()));
+
+        var file = await executor.TakeScreenshotToTempFileAsync();
+
+        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(file).Take(4));
+        Assert.True(captureState.IsAvailable);
+        File.Delete(file);
+    }
+
+    [Fact]
+    public async Task ScreenshotIsRefusedWithoutARunningRendererOrALicenceThatAllowsIt()
+    {
+        var (executor, _) = CreateScreenshotExecutor(LicenseType.Floating, LicenseFeatureSet.Empty, LicenseError.ServiceIsUnavailable);
+        await Assert.ThrowsAsync<EltadorNotStartedException>(() => executor.TakeScreenshotToTempFileAsync());
+
+        Assert.True(_instance.Start(new StartupParameters()));
+        await Assert.ThrowsAsync<EltadorLicenseInvalidException>(() => executor.TakeScreenshotToTempFileAsync());
+    }
+
+    [Fact]
+    public void OneCaptureHoldsTheRendererAtATime()
+    {
+        var captureState = new ApiCaptureState();
+        captureState.Occupy(CaptureStates.CaptureVideo);
+
+        Assert.Throws<CaptureStateCouldNotOccupyException>(() => captureState.Occupy(CaptureStates.CaptureScreenshot));
+        Assert.Throws<CaptureStateCouldNotReleaseException>(() => captureState.Release(CaptureStates.CaptureScreenshot));
+
+        captureState.Release(CaptureStates.CaptureVideo);
+        Assert.True(captureState.IsAvailable);
+    }
+
+    private (ScreenshotExecutor Executor, ApiCaptureState CaptureState) CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
+    {
+        var license = new StateLicense(new LicenseInfo
+        {
+            LicenseData = new LicenseData { Type = type },
+            LicenseStatus = new LicenseStatus { Error = error, FeatureSet = featureSet }
+        });
+        var licenseLogic = new LicenseLogic(_instance, license);
+
+        var fileSystem = new NativeFileSystemProvider();
+        var settings = new SettingsDataProvider(new SettingsSerializer(_logger), fileSystem, _logger, _directory);
+        settings.InitializeSettings();
+
+        var captureState = new ApiCaptureState();
+        var executor = new ScreenshotExecutor(settings, null, null, _instance, new ScreenshotCaptureState(captureState), fileSystem, licenseLogic);
+        return (executor, captureState);
+    }
+
+    private sealed class RendererBinaries : IApplicationDirectories
+    {
+        public string RootPath => AppContext.BaseDirectory;
+        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
+        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
+        public string LocalizationBaseDir => AppContext.BaseDirectory;
+        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
+        public string AssetConverterGltfExe => null;
+    }
+
+    /// <summary>
+    /// A licence already in the given state, as the licence code reports it.
+    /// </summary>
+    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
+    {
+        public LicenseInfo SelectedLicense => selected;
+        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
+        public event EventHandler SelectedLicenseChanged;
+        public event EventHandler AllLicensesChanged;
+        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
+        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
+        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task UpdateAsync() => throw new NotSupportedException();
+    }
+
+    private sealed class Logger : ILogger
+    {
+        public void Log(LogLevel level, string text) { }
+        public IDisposable BeginScope(string textBegin, string textEnd) => null;
+        public bool IsEnabled(LogLevel level) => false;
+    }
+}
