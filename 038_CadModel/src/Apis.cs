@@ -2,17 +2,17 @@ using System;
 using System.IO;
 using System.Runtime;
 using System.IO.Compression;
-using System.Windows.Forms;
+using Eltador.Sketchup.SketchupApi.UI;
 using GlmSharp;
 using System.Runtime.Versioning;
 using System.Collections.Generic;
 
-namespace CadModel {
+namespace Eltador.Sketchup.SketchupApi.Sketchup {
     /// <summary>
     /// Represents the id of an entity. An id will be valid only for the time that the entity itself
     /// is valid and should not be persisted or relied upon in storing data.
     /// </summary>
-    public struct EntityKey : System.IEquatable<EntityKey> {
+    public struct EntityId : System.IEquatable<EntityId> {
         
         /// <summary>
         /// The number stays fixed for the struct's lifetime because it is readonly and is set only
@@ -20,27 +20,27 @@ namespace CadModel {
         /// </summary>
         private readonly int value;
         
-        public EntityKey(int value) {
+        public EntityId(int value) {
             this.value = value;
         }
         
-        public bool Equals(EntityKey other) {
+        public bool Equals(EntityId other) {
             // Identity is the wrapped integer alone, so two keys built from the same number are
             // equal even if the entities behind them differ at different times.
             return (this.Value == other.Value);
         }
         
         /// <summary>
-        /// Only a boxed EntityKey can be equal; null and any other type, including a boxed int with
+        /// Only a boxed EntityId can be equal; null and any other type, including a boxed int with
         /// the same number, return false.
         /// </summary>
         public override bool Equals(object obj) {
             if ((obj == null)) {
                 return false;
             }
-            EntityKey casted;
-            if ((obj is EntityKey)) {
-                casted = ((EntityKey)(obj));
+            EntityId casted;
+            if ((obj is EntityId)) {
+                casted = ((EntityId)(obj));
                 return Equals(casted);
             }
             return false;
@@ -48,7 +48,7 @@ namespace CadModel {
         
         /// <summary>
         /// Equal keys always return the same hash because the hash is the wrapped integer itself,
-        /// so keys work as dictionary and set keys. default(EntityKey) hashes to 0 and equals any
+        /// so keys work as dictionary and set keys. default(EntityId) hashes to 0 and equals any
         /// key built from 0.
         /// </summary>
         public override int GetHashCode() {
@@ -57,13 +57,13 @@ namespace CadModel {
         
         /// <summary>
         /// These are ordinary static methods, not operator overloads, so == and != do not compile
-        /// on EntityKey. Compare keys with Equals or with these methods.
+        /// on EntityId. Compare keys with Equals or with these methods.
         /// </summary>
-        public static bool OpEquality(EntityKey left, EntityKey right) {
+        public static bool OpEquality(EntityId left, EntityId right) {
             return left.Equals(right);
         }
         
-        public static bool OpInequality(EntityKey left, EntityKey right) {
+        public static bool OpInequality(EntityId left, EntityId right) {
             return !(left.Equals(right));
         }
         
@@ -83,10 +83,13 @@ namespace CadModel {
         }
     }
 
+}
+
+namespace Eltador.Sketchup.SketchupApi.UI {
     /// <summary>
     /// EventArgs for events using a boolean value.
     /// </summary>
-    public class CheckStateEventArgs : EventArgs {
+    public class CommandAvailabilityEventArgs : EventArgs {
         
         /// <summary>
         /// This field and isEnabled are independent, so a consumer can be asked to check a tool
@@ -99,7 +102,7 @@ namespace CadModel {
         /// <summary>
         /// Both flags start as false until a handler or the raiser sets them.
         /// </summary>
-        public CheckStateEventArgs() : base() {
+        public CommandAvailabilityEventArgs() : base() {
         }
 
         /// <summary>
@@ -127,26 +130,37 @@ namespace CadModel {
         }
     }
 
+}
+
+namespace Eltador.Sketchup.SketchupApi.Sketchup {
     /// <summary>
-    /// Unknown is 0, so a default or unset value reads as Unknown.
+    /// Solid is 0, so a default or unset value reads as Solid.
     /// </summary>
-    public enum ItemKind {
+    public enum LineStipplePattern {
 
-        Unknown = 0,
+        Solid = 0,
 
-        Standard = 1,
+        Dot = 1,
 
-        Extended = 2,
+        Tiny = 2,
 
-        Reserved = 3,
+        Dash = 3,
 
-        Custom = 4,
+        DashDotDash = 4,
+
+        Dotted = 5,
+
+        Short = 6,
+
+        ShortRampingDashes = 7,
+
+        SketchUpDotsPattern = 8,
     }
 
     /// <summary>
     /// API for accessing a SketchUp face.
     /// </summary>
-    public interface IPlacedEntity : IEntity {
+    public interface IDrawingElement : IEntity {
         /// <summary>
         /// Returns whether the face is visible.
         /// </summary>
@@ -164,7 +178,7 @@ namespace CadModel {
         /// <summary>
         /// Returns the layer.
         /// </summary>
-        CadModel.ILayer Layer {
+        ILayer Layer {
             // This is the layer the entity is placed on. Visibility may also depend on that
             // layer's IsVisible, so a renderer checks both.
             get;
@@ -173,7 +187,7 @@ namespace CadModel {
         /// <summary>
         /// Returns the material in use for this face.
         /// </summary>
-        CadModel.IMaterial Material {
+        IMaterial Material {
             get;
         }
         
@@ -188,7 +202,7 @@ namespace CadModel {
         /// <summary>
         /// Host class of face
         /// </summary>
-        CadModel.IFaceMesh Host {
+        IEntities Host {
             get;
         }
     }
@@ -196,7 +210,7 @@ namespace CadModel {
     /// <summary>
     /// API to a definition.
     /// </summary>
-    public interface IBillboardEntity : IEntity {
+    public interface IBehavior : IEntity {
         /// <summary>
         /// Returns and sets whether the contents should always face the camera.
         /// </summary>
@@ -220,46 +234,46 @@ namespace CadModel {
         /// Returns and sets the current scale mask for the component. If the mask is set to 1 then the
         /// component will retain its size along the corresponding global axis. 
         /// </summary>
-        CadModel.SelectionFlags NoScaleMask {
+        ScaleMask NoScaleMask {
             get;
             set;
         }
     }
     
-    public interface IMessageObserver {
+    public interface IToolsObserver {
 
 		/// <summary>
-		/// The code and message come from the host; observers receive them through the
-		/// IMessageObserver pair on IDocument.
+		/// The tool id and name come from the host; observers receive them through the
+		/// IToolsObserver pair on IModel.
 		/// </summary>
-		void NotifyStatus(int code, string message);
+		void OnActiveToolChanged(int toolId, string toolName);
     }
 
     /// <summary>
-    /// Values start at 1, so default(ViewMode) is 0 and matches no named member. A field left at
+    /// Values start at 1, so default(PointStyle) is 0 and matches no named member. A field left at
     /// its default needs a check before it is used.
     /// </summary>
-    public enum ViewMode {
+    public enum PointStyle {
 
-        Plan = 1,
+        OpenSquare = 1,
         
-        Elevation = 2,
+        FilledSquare = 2,
         
-        Section = 3,
+        Cross = 3,
         
-        Detail = 4,
+        XCross = 4,
         
-        Perspective = 5,
+        Star = 5,
         
-        Wireframe = 6,
+        OpenTriangle = 6,
         
-        Shaded = 7,
+        FilledTriangle = 7,
     }
 
     /// <summary>
     /// API for having access to a SketchUp object instance.
     /// </summary>
-    public interface IDocument {
+    public interface IModel : IEntitiesHost {
         
         /// <summary>
         /// Access a dictionary of attributes on the model.
@@ -269,7 +283,14 @@ namespace CadModel {
         /// <returns>
         /// The dictionary; or null if a new dictionary would have been required but |create| was false.
         /// </returns>
-        CadModel.IAttributeMap AttributeDictionary(string name, bool create = false);
+        IAttributeDictionary AttributeDictionary(string name, bool create = false);
+
+        /// <summary>
+        /// Access the attribute dictionaries of the model, or null if it has none.
+        /// </summary>
+        IAttributeDictionaries AttributeDictionaries {
+            get;
+        }
         
         /// <summary>
         /// Returns model bounds in meters.
@@ -281,35 +302,35 @@ namespace CadModel {
         /// <summary>
         /// Returns the model's entities
         /// </summary>
-        CadModel.IFaceMesh Root {
+        IEntities Entities {
             get;
         }
         
         /// <summary>
         /// Returns the model's layers.
         /// </summary>
-        CadModel.ILayerContainer Layers {
+        ILayers Layers {
             get;
         }
         
         /// <summary>
         /// Returns the model's pages.
         /// </summary>
-        CadModel.IPageCollection Pages {
+        IPages Pages {
             get;
         }
         
         /// <summary>
         /// Returns the current edit transformation.
         /// </summary>
-        GlmSharp.mat4 EditTransform {
+        GlmSharp.dmat4 EditTransform {
             get;
         }
 
         /// <summary>
         /// Gets the model's current selection.
         /// </summary>
-        CadModel.IEntitySet Selection {
+        ISelection Selection {
             get;
         }
 
@@ -324,7 +345,7 @@ namespace CadModel {
         /// <summary>
         /// Gets the API of the active view.
         /// </summary>
-        CadModel.IGeometry ActiveView {
+        IView ActiveView {
             get;
         }
 
@@ -347,21 +368,42 @@ namespace CadModel {
         /// <summary>
         /// Returns the model's materials
         /// </summary>
-        CadModel.IMaterialCollection Materials {
+        IMaterials Materials {
             get;
         }
         
         /// <summary>
         /// Returns the shadow info.
         /// </summary>
-        CadModel.IShadowInfo ShadowInfo {
+        IShadowInfo ShadowInfo {
             get;
         }
         
         /// <summary>
         /// Returns the rendering options.
         /// </summary>
-        CadModel.ISelectable RenderingOptions {
+        IRenderingOptions RenderingOptions {
+            get;
+        }
+
+        /// <summary>
+        /// Returns the options manager.
+        /// </summary>
+        IOptionsManager Options {
+            get;
+        }
+
+        /// <summary>
+        /// Returns whether the model is georeferenced.
+        /// </summary>
+        bool IsGeoreferenced {
+            get;
+        }
+
+        /// <summary>
+        /// Returns whether the model is still valid.
+        /// </summary>
+        bool IsValid {
             get;
         }
         
@@ -369,100 +411,105 @@ namespace CadModel {
         /// Adds an observer.
         /// </summary>
         /// <param name="observer">The observer instance.</param>
-        void AddObserver(CadModel.IModelHandler observer);
+        void AddObserver(IModelObserver observer);
         
         /// <summary>
         /// Removes an observer.
         /// </summary>
         /// <param name="observer">The observer instance to be removed.</param>
-        void RemoveObserver(CadModel.IModelHandler observer);
+        void RemoveObserver(IModelObserver observer);
 
         /// <summary>
         /// Adds an observer.
         /// </summary>
         /// <param name="observer">Observer instance</param>
-        void AddObserver(CadModel.IDefinitionObserver observer);
+        void AddObserver(IDefinitionsObserver observer);
 
         /// <summary>
         /// Removes an observer.
         /// </summary>
         /// <param name="observer">Observer instance to be removed.</param>
-        void RemoveObserver(CadModel.IDefinitionObserver observer);
+        void RemoveObserver(IDefinitionsObserver observer);
 
         /// <summary>
         /// Adds an observer.
         /// </summary>
         /// <param name="observer">Observer instance</param>
-        void AddObserver(CadModel.IMessageObserver observer);
+        void AddObserver(IToolsObserver observer);
 
         /// <summary>
         /// Removes an observer.
         /// </summary>
         /// <param name="observer">Observer instance to be removed.</param>
-        void RemoveObserver(CadModel.IMessageObserver observer);
+        void RemoveObserver(IToolsObserver observer);
         
         /// <summary>
         /// Selects a new tool.
         /// </summary>
         /// <param name="tool">The new tool instance.</param>
-        void SelectTool(CadModel.ITool tool);
+        void SelectTool(ITool tool);
         
         /// <summary>
         /// Pushes a tool.
         /// </summary>
         /// <param name="tool">The tool to be pushed.</param>
         /// <returns>False when an operation was already issued and the tool could not be pushed. Otherwise true.</returns>
-        bool PushTool(CadModel.ITool tool);
+        bool PushTool(ITool tool);
         
         /// <summary>
         /// Pops the current tool.
         /// </summary>
         void PopTool();
+
+        /// <summary>
+        /// Returns the id of the active tool, or -1 if there is none.
+        /// </summary>
+        int GetActiveToolId();
         
         /// <summary>
         /// Returns the definitions in the model.
         /// </summary>
-        IPartDefinition[] Definitions();
+        IComponentDefinition[] Definitions();
         
         /// <summary>
         /// Gets the definition of a given instance.
         /// </summary>
         /// <returns>The definition.</returns>
         /// <param name="entity">The entity or null if it is not an instance.</param>
-		IPartDefinition GetDefinitionOfEntity(CadModel.IEntity entity);
+		IComponentDefinition GetDefinitionOfEntity(IEntity entity);
 
 		/// <summary>
 		/// Gets the active path of the definition in edit or null if none of the component in the model's root
 		/// are in edit.
 		/// </summary>
 		/// <returns>The active path.</returns>
-		CadModel.IEntity[] ActivePath();
+		IEntity[] ActivePath { get; }
         
         /// <summary>
         /// Returns the current active section plane. The plane equation is given by: x * a + y * b + z * c + d = 0.
         /// </summary>
         /// <returns>The vector storing the parameters a, b, c, d of the active section plane. Returns null if the method fails.</returns>
-		System.Nullable<GlmSharp.vec4> ActiveSectionPlane();
+		System.Nullable<GlmSharp.dvec4> ActiveSectionPlane();
 
 		/// <summary>
 		/// Returns the instance information for all loaded definitions in glm::mat4 array format
 		/// </summary>
 		/// <returns>A dictionary of the instance and the instance used for rendering with the definition as the key</returns>
-		System.Collections.Generic.Dictionary<IPartDefinition, GlmSharp.mat4[]> GetSkatteredInstances();
+		System.Collections.Generic.Dictionary<IComponentDefinition, GlmSharp.dmat4[]> GetSkatteredInstances();
 		/// <summary>
 		/// Gets the instance information of the definition in glm::mat array format, or null if there are not any
 		/// for the provided definition.
 		/// </summary>
 		/// <returns>The instance information for the corresponding definition</returns>
 		/// <param name="definition">Definition.</param>
-        GlmSharp.mat4[] GetSkatteredInstances(IPartDefinition definition);
+        GlmSharp.dmat4[] GetSkatteredInstances(IComponentDefinition definition);
         
         /// <summary>
         /// Creates a definition.
         /// </summary>
         /// <returns>The definition.</returns>
         /// <param name="name">Definition name.</param>
-        IPartDefinition CreateDefinition(string name);
+        IComponentDefinition CreateDefinition(string name);
         
         /// <summary>
         /// Creates an instance of a definition.
@@ -470,14 +517,14 @@ namespace CadModel {
         /// <returns>The instance.</returns>
         /// <param name="definition">The definition instance to be used.</param>
         /// <param name="transformation">The transformation of the new instance.</param>
-		IPartInstance CreateInstance(IPartDefinition definition, GlmSharp.mat4 transformation);
+		IComponentInstance CreateInstance(IComponentDefinition definition, GlmSharp.dmat4 transformation);
 
         /// <summary>
         /// Implements the click-place component create behaviour.
         /// </summary>
         /// <param name="definition">The definition to use.</param>
         /// <param name="repeat">True to repeat place behaviour.</param>
-        void PlaceComponent(IPartDefinition definition, bool repeat);
+        void PlaceComponent(IComponentDefinition definition, bool repeat);
         
         /// <summary>
         /// Starts an operation.
@@ -502,28 +549,33 @@ namespace CadModel {
         /// <summary>
         ///  Closes the content of a given component instance. 
         /// </summary>
-        void CloseActive();
+        bool CloseActive();
+
+        /// <summary>
+        /// Finds the entities with the given ids, in the same order.
+        /// </summary>
+        IEntity[] FindEntityById(params EntityId[] entityIds);
     }
     
     /// <summary>
     /// Defines the behaviour of what should be rendered.
     /// </summary>
     [Flags]
-    public enum VisibilityFlags {
+    public enum PolygonMeshFlags {
         
         /// <summary>
-        /// None is 0, so a HasFlag(None) test is always true. Test individual bits instead.
+        /// TriangleIndices is 0, so a HasFlag(TriangleIndices) test is always true. Test individual bits instead.
         /// </summary>
-        None = 0,
+        TriangleIndices = 0,
         
-        Visible = 1,
+        FrontUvs = 1,
         
-        Locked = 2,
+        BackUvs = 2,
 
-        Frozen = 4,
+        PointsAndNormals = 4,
         
         /// <summary>
-        /// All is the union of every other flag: Visible (1) | Locked (2) | Frozen (4) = 7. A new
+        /// All is the union of every other flag: FrontUvs (1) | BackUvs (2) | PointsAndNormals (4) = 7. A new
         /// flag must be a fresh power of two, and All must be raised to match.
         /// </summary>
         All = 7,
@@ -553,28 +605,35 @@ namespace CadModel {
         string Name {
             get;
         }
+
+        /// <summary>
+        /// Returns the folder the layer is in, or null.
+        /// </summary>
+        ILayerFolder Folder {
+            get;
+        }
     }
 
     /// <summary>
     /// Observer interface for model observations.
     /// </summary>
-    public interface IEntityEditor {
+    public interface IEntitiesObserver {
         /// <param name="model">The model.</param>
         /// <param name="entity">The entity.</param>
-        void Attach(CadModel.IFaceMesh model, CadModel.IEntity entity);
+        void OnElementAdded(IEntities model, IEntity entity);
         
         /// <param name="model">The model.</param>
         /// <param name="entity">The entity.</param>
-        void Detach(CadModel.IFaceMesh model, CadModel.IEntity entity);
+        void OnElementModified(IEntities model, IEntity entity);
         
         /// <summary>
         /// This supplies the model and the entity's key without the entity itself. Because keys are
         /// valid only while their entity exists, the key should not be kept beyond that.
         /// </summary>
-        void AssignKey(CadModel.IFaceMesh model, CadModel.EntityKey key);
+        void OnElementRemoved(IEntities model, EntityId key);
         
         /// <param name="model">The model.</param>
-        void Remove(CadModel.IFaceMesh model);
+        void OnEraseEntities(IEntities model);
     }
 
     /// <summary>
@@ -614,25 +673,25 @@ namespace CadModel {
     /// <summary>
     /// Represents the API to a component instance.
     /// </summary>
-    public interface IInstance : IPlacedEntity, IEntity {
+    public interface IGroup : IDrawingElement, IEntity {
         /// <summary>
         /// Return the definition of this instance.
         /// </summary>
-        IPartDefinition Definition {
+        IComponentDefinition Definition {
             get;
         }
         
         /// <summary>
         /// Returns the contained entities of this instance.
         /// </summary>
-        IFaceMesh Entities {
+        IEntities Entities {
             get;
         }
         
         /// <summary>
         /// Returns the transformation of this instance.
         /// </summary>
-        GlmSharp.mat4 Transformation {
+        GlmSharp.dmat4 Transformation {
             get;
         }
     }
@@ -640,85 +699,96 @@ namespace CadModel {
     /// <summary>
     /// API for the materials of a SketchUp model.
     /// </summary>
-    public interface IMaterialCollection {
+    public interface IMaterials {
 
         /// <summary>
         /// Returns all of the materials of the model.
         /// </summary>
         /// <returns>The materials</returns>
-        CadModel.IMaterial[] GetAllMaterials();
+        IMaterial[] GetAllMaterials();
+
+        /// <summary>
+        /// Adds a material.
+        /// </summary>
+        /// <param name="name">The material name.</param>
+        IMaterial Add(string name);
 
         /// <summary>
         /// Adds an observer.
         /// </summary>
         /// <param name="observer">The observer instance.</param>
-        void AddObserver(CadModel.IMaterialObserver observer);
+        void AddObserver(IMaterialsObserver observer);
         
         /// <summary>
         /// Removes an observer.
         /// </summary>
         /// <param name="observer">The observer instance to be removed.</param>
-        void RemoveObserver(CadModel.IMaterialObserver observer);
+        void RemoveObserver(IMaterialsObserver observer);
         
         /// <summary>
         /// Returns the material currently in use.
         /// </summary>
-        CadModel.IMaterial Current {
+        IMaterial Current {
             get;
+            set;
         }
     }
 
     /// <summary>
-    /// Start is 0, so an unset anchor reads as Start.
+    /// Escape is 0, so an unset reason reads as Escape.
     /// </summary>
-    public enum ViewAnchor {
+    public enum CancelReason {
 
-        Start = 0,
+        Escape = 0,
         
-        Center = 1,
+        Reactivate = 1,
         
-        End = 2,
+        Undo = 2,
     }
 
     /// <summary>
     /// API for a SketchUp tool.
     /// </summary>
     public interface ITool {
-        void Deactivate();
+        void Activate();
 		
-        void Enter(CadModel.IGeometry view);
+        void Resume(IView view);
 		
         /// <summary>
-        /// The tool reports its drawing extents as a pair of single-precision vectors, unlike the
-        /// double-precision model bounds.
+        /// The tool reports its drawing extents as a pair of double-precision vectors, like the
+        /// model bounds; null leaves them empty.
         /// </summary>
-        System.Tuple<GlmSharp.vec3, GlmSharp.vec3> GetExtents();
+        System.Tuple<GlmSharp.dvec3, GlmSharp.dvec3> GetExtents();
 		
-        void Leave(CadModel.IGeometry view);
+        void Suspend(IView view);
 		
-        void Snap(CadModel.ViewAnchor anchor, CadModel.IGeometry view);
+        void OnCancel(CancelReason reason, IView view);
 		
         /// <summary>
         /// The repeat argument is the key repeat count, and flags carries the host's key state
         /// bits.
         /// </summary>
-        void KeyDown(System.Windows.Forms.Keys key, int repeat, int flags, CadModel.IGeometry view);
+        void OnKeyDown(Keys key, int repeat, int flags, IView view);
 		
-        void KeyUp(System.Windows.Forms.Keys key, int repeat, int flags, CadModel.IGeometry view);
+        void OnKeyUp(Keys key, int repeat, int flags, IView view);
 		
         /// <summary>
         /// The x and y values are view pixel coordinates, and flags carries the mouse button and
         /// modifier state supplied by the host.
         /// </summary>
-        void MouseDown(int flags, int x, int y, CadModel.IGeometry view);
-        void MouseUp(int flags, int x, int y, CadModel.IGeometry view);
-        void MouseMove(int flags, int x, int y, CadModel.IGeometry view);
+        void OnLeftButtonDown(int flags, int x, int y, IView view);
+        void OnLeftButtonUp(int flags, int x, int y, IView view);
+        void OnMouseMove(int flags, int x, int y, IView view);
+
+        void Deactivate(IView view);
+
+        void Draw(IView view);
     }
     
     /// <summary>
     /// API to handle a SketchUp texture
     /// </summary>
-    public interface IImageEntity : IEntity {
+    public interface ITexture : IEntity {
 
         /// <summary>
         /// Returns the height of the texture.
@@ -739,12 +809,26 @@ namespace CadModel {
         /// </summary>
         /// <param name="width">The width of the texture.</param>
         /// <param name="height">The height of the texture.</param>
-        void Resize(double width, double height);
+        void SetSize(double width, double height);
+
+        /// <summary>
+        /// Returns the height of the image in pixels.
+        /// </summary>
+        int ImageHeight {
+            get;
+        }
+
+        /// <summary>
+        /// Returns the width of the image in pixels.
+        /// </summary>
+        int ImageWidth {
+            get;
+        }
         
         /// <summary>
         /// Returns the full path to the source file. 
         /// </summary>
-        string Label {
+        string FileName {
             get;
         }
         
@@ -752,7 +836,7 @@ namespace CadModel {
         /// Computes the average color of the image.
         /// </summary>
         /// <returns>The average color.</returns>
-        CadModel.IColor AverageColor {
+        GlmSharp.gvec4<byte> AverageColor {
             get;
         }
         
@@ -761,7 +845,12 @@ namespace CadModel {
         /// </summary>
         /// <param name="file">The new or old texture file path.</param>
         /// <param name="synchronous">If set to <c>true</c> the texture will be reloaded synchronously.</param>
-        void ApplyStyle(string file, bool synchronous = false);
+        void Write(string filename, bool colorize = false);
+
+        /// <summary>
+        /// Returns the image of the texture, or null.
+        /// </summary>
+        IImageRep ImageRep(bool colorize = false);
     }
 
     /// <summary>
@@ -789,9 +878,14 @@ namespace CadModel {
         /// Returns the North correction.
         /// </summary>
         /// <returns>The north correction, specified in degrees and fractional degrees.</returns>
-        double Altitude {
-            // Although this property is named Altitude, its documented value is the north
-            // correction in degrees.
+        double NorthAngle {
+            get;
+        }
+
+        /// <summary>
+        /// Returns the direction of the sun.
+        /// </summary>
+        GlmSharp.dvec3 SunDirection {
             get;
         }
         
@@ -799,8 +893,7 @@ namespace CadModel {
         /// Returns the current display time for the shadows.
         /// </summary>
         /// <returns>The date and time of the current display.</returns>
-        System.DateTimeOffset Timestamp {
-            // This is a DateTimeOffset, so the stored time includes its offset from UTC.
+        System.DateTime ShadowTime {
             get;
             set;
         }
@@ -813,19 +906,17 @@ namespace CadModel {
         /// <value>
         /// The light, in values 0.0-1.0.
         /// </value>
-        double Brightness {
-            // The value ranges from 0.0 to 1.0 and scales the overall brightness.
+        double TimeZoneOffset {
             get;
-            set;
         }
         
         /// <summary>
-        /// Gets or sets a value indicating whether this <see cref="IShadowInfo"/> is using the sky (HDR) layer.
+        /// Gets or sets a value indicating whether this <see cref="IShadowInfo"/> displays shadows.
         /// </summary>
         /// <value>
-        /// <c>true</c> if using sky; otherwise, <c>false</c>.
+        /// <c>true</c> if shadows are displayed; otherwise, <c>false</c>.
         /// </value>
-        bool IsEnabled {
+        bool DisplayShadows {
             get;
             set;
         }
@@ -834,36 +925,38 @@ namespace CadModel {
         /// Adds an observer.
         /// </summary>
         /// <param name="observer">The observer instance.</param>
-        void AddCaster(CadModel.IStyleApplier observer);
+        void AddObserver(IShadowInfoObserver observer);
         
         /// <summary>
         /// Removes an observer.
         /// </summary>
         /// <param name="observer">The observer instance.</param>
-        void RemoveCaster(CadModel.IStyleApplier observer);
+        void RemoveObserver(IShadowInfoObserver observer);
     }
     
     /// <summary>
     /// Observer interface for overall model observations.
     /// </summary>
-    public interface IDefinitionObserver {
+    public interface IDefinitionsObserver {
 
         /// <summary>
         /// Invoked when the active component edit content is changed.
         /// </summary>
         /// <param name="definition">The definition.</param>
-        void DefinitionChanged(CadModel.IPartDefinition definition);
+        void OnComponentAdded(IComponentDefinition definition);
 
         /// <summary>
         /// Invoked when the active component edit content is changed.
         /// </summary>
-        void Invalidate();
+        void OnComponentRemoved();
     }
 
     /// <summary>
     /// API to get hold of the materials.
     /// </summary>
-    public interface IRootProvider {
-        CadModel.ISceneNode GetRoot();
+    public interface ISketchupFactory {
+        IInputPoint CreateInputPoint();
+
+        ICamera CreateCamera();
     }
 }

@@ -1,52 +1,57 @@
 using System;
 using System.ComponentModel;
-using System.Windows.Forms;
+using Eltador.Sketchup.SketchupApi.UI;
 using GlmSharp;
 
-namespace CadModel
+namespace Eltador.Sketchup.SketchupApi.Sketchup
 {
     /// <summary>
-    /// Holds three vertices and exposes an axis-aligned box through MinCorner and MaxCorner.
-    /// Vertices are set in single precision and the corners are read back in double precision.
+    /// A camera: eye, view direction and up vector in double precision; Fov and AspectRatio are read
+    /// for perspective cameras, OrthographicHeight for orthographic ones.
     /// </summary>
-    public interface ITriangle
+    public interface ICamera
     {
-        double Area { get; }
-        double Weight { get; set; }
-        bool IsValid { get; }
-        dvec3 MinCorner { get; }
-        dvec3 MaxCorner { get; }
-        void SetVertices(vec3 first, vec3 second, vec3 third);
+        double AspectRatio { get; }
+        double Fov { get; set; }
+        bool FovIsHeight { get; }
+        bool IsPerspective { get; set; }
+        bool IsTwoPoint { get; }
+        double OrthographicHeight { get; set; }
+        dvec3 Eye { get; }
+        dvec3 Direction { get; }
+        dvec3 Up { get; }
+        void Set(dvec3 eye, dvec3 direction, dvec3 up);
     }
 
-    public enum MaterialKind
+    public enum MaterialType
     {
-        Opaque = 0,
-        Transparent = 1,
-        Emissive = 2,
+        ColorOnly = 0,
+        Textured = 1,
+        TexturedAndColorized = 2,
+        MaterialTexture = 3,
     }
 
     /// <summary>
-    /// Values 5 and 6 are not defined, so Sphere through Custom start at 7. Code that casts stored
+    /// Values 5 and 6 are not defined, so the later kinds start at 7. Code that casts stored
     /// integers should not assume the numbering is contiguous.
     /// </summary>
-    public enum ShapeKind
+    public enum ShadowInfoChangeType
     {
-        Point = 0,
-        Line = 1,
-        Triangle = 2,
-        Quad = 3,
-        Polygon = 4,
-        Sphere = 7,
-        Cylinder = 8,
-        Capsule = 9,
-        Custom = 10,
+        Time = 0,
+        Date = 1,
+        Latitude = 2,
+        Longitude = 3,
+        NorthAngle = 4,
+        DisplayShadows = 7,
+        Light = 8,
+        Dark = 9,
+        Other = 10,
     }
 
-    public enum ColorizeMode
+    public enum ColorizeType
     {
-        None = 0,
-        Gradient = 1,
+        Shift = 0,
+        Tint = 1,
     }
 
     /// <summary>
@@ -54,38 +59,39 @@ namespace CadModel
     /// or a mask.
     /// </summary>
     [Flags]
-    public enum SelectionFlags
+    public enum ScaleMask
     {
-        Faces = 1,
-        Edges = 2,
-        Points = 4,
-        Layers = 8,
-        Pages = 16,
-        Groups = 32,
-        Hidden = 64,
+        DisableAll = 0,
+        X = 1,
+        Y = 2,
+        Z = 4,
+        XZ = 8,
+        XY = 16,
+        YZ = 32,
+        Uniform = 64,
         /// <summary>
-        /// Composite of Faces | Edges | Points (1 + 2 + 4 = 7), so testing against it matches any
-        /// geometry kind.
+        /// Composite of X | Y | Z (1 + 2 + 4 = 7), so testing against it matches any
+        /// single axis.
         /// </summary>
-        Geometry = 7,
+        Axes = 7,
         /// <summary>
-        /// Composite of Layers | Pages | Groups (8 + 16 + 32 = 56); it shares no bits with
-        /// Geometry, so the two can be combined or masked apart.
+        /// Composite of XZ | XY | YZ (8 + 16 + 32 = 56); it shares no bits with
+        /// Axes, so the two can be combined or masked apart.
         /// </summary>
-        Containers = 56,
+        Planes = 56,
         /// <summary>
-        /// Every defined bit from Faces through Hidden (1 + 2 + 4 + 8 + 16 + 32 + 64 = 127).
+        /// Every defined bit from X through Uniform (1 + 2 + 4 + 8 + 16 + 32 + 64 = 127).
         /// </summary>
-        All = 127,
+        AllAxes = 127,
         /// <summary>
-        /// All without Hidden (127 - 64 = 63), that is Geometry | Containers.
+        /// AllAxes without Uniform (127 - 64 = 63), that is Axes | Planes.
         /// </summary>
-        Visible = 63,
+        NonUniform = 63,
     }
 
-    public interface IGeometryVisitor
+    public interface IViewObserver
     {
-        void Visit(IGeometry geometry);
+        void OnViewChanged(IView view);
     }
 
     /// <summary>
@@ -106,99 +112,106 @@ namespace CadModel
         Enabled = 1,
     }
 
-    public interface ILayerObserver
+    public interface ILayersObserver
     {
-        void OnLayerAdded(ILayerContainer container, ILayer layer);
-        void OnLayerRemoved(ILayerContainer container, ILayer layer);
-        void OnLayerMoved(ILayerContainer container, ILayer layer);
-        void OnLayerChanged(ILayerContainer container, ILayer layer);
-        void OnLayersCleared(ILayerContainer container);
+        void OnCurrentLayerChanged(ILayers layers, ILayer layer);
+        void OnLayerAdded(ILayers layers, ILayer layer);
+        void OnLayerRemoved(ILayers layers);
+        void OnLayerChanged(ILayers layers, ILayer layer);
+        void OnRemoveAllLayers(ILayers layers);
+        void OnLayerFolderChanged(ILayers layers, ILayerFolder folder);
+        void OnLayerFolderRemoved(ILayers layers);
+        void OnParentFolderChanged(ILayers layers, ILayer layer);
     }
 
-    public interface ISelectable : IEntity
+    public interface IRenderingOptions : IEntity
     {
-        bool IsSelected { get; }
-        void Accept(ISelectionVisitor visitor);
-        void Reject(ISelectionVisitor visitor);
-    }
-
-    /// <summary>
-    /// Transform is a single-precision matrix, while positions elsewhere use dvec3, so callers
-    /// convert between the two precisions.
-    /// </summary>
-    public interface ITransformable : IPlacedEntity, IEntity
-    {
-        mat4 Transform { get; }
+        bool DisplaySectionCuts { get; }
+        void AddObserver(IRenderingOptionsObserver observer);
+        void RemoveObserver(IRenderingOptionsObserver observer);
     }
 
     /// <summary>
-    /// OpenSession returns an IEditSession for grouping edits. The Schedule methods take work to
-    /// run later rather than immediately.
+    /// Transformation is a double-precision matrix, like the positions elsewhere.
     /// </summary>
-    public interface IDocumentStore
+    public interface IImage : IDrawingElement, IEntity
     {
-        IEditSession OpenSession(string name);
-        IPageInfo GetPageInfo(string key);
-        IPageBuilder CreateBuilder(string name);
-        void ScheduleAction(Action action);
-        void ScheduleWithBuilder(Action<IPageBuilder> action);
+        dmat4 Transformation { get; }
     }
 
-    public interface IMaterialObserver
+    /// <summary>
+    /// CreateToolbar returns an IToolbar for grouping commands. AddContextMenuHandler takes work to
+    /// run later, each time the context menu opens, rather than immediately.
+    /// </summary>
+    public interface IUiFactory
     {
-        void OnMaterialAdded(IMaterial material);
-        void OnMaterialRemoved(IMaterial material);
-        void OnMaterialChanged(IMaterial material);
-        void OnMaterialTextured(IMaterial material);
-        void OnMaterialReset(IMaterial material);
+        IToolbar CreateToolbar(string name);
+        ICommand CreateCommand(string menuText);
+        IMenu GetMenu(string name);
+        void AddContextMenuHandler(Action<IMenu> contextFunction);
+    }
+
+    public interface IMaterialsObserver
+    {
+        void OnMaterialAdd(IMaterial material);
+        void OnMaterialRemove(IMaterial material);
+        void OnMaterialChange(IMaterial material);
+        void OnMaterialUndoRedo(IMaterial material);
+        void OnMaterialSetCurrent(IMaterial material);
     }
 
     /// <summary>
     /// Normal is in double precision, while the mesh returned by Mesh holds single-precision points
     /// and normals.
     /// </summary>
-    public interface IFace : IPlacedEntity, IEntity
+    public interface IFace : IDrawingElement, IEntity
     {
         IMaterial BackMaterial { get; }
-        IMeshData Mesh(VisibilityFlags flags);
+        IPolygonMesh Mesh(PolygonMeshFlags flags);
         IFace[] AdjacentFaces();
         dvec3 Normal { get; }
     }
 
-    public interface IPageScaler
+    public interface IFrameChangeObserver
     {
-        void SetScale(IPage page, double scale);
+        void OnFrameChange(IPage page, double percentDone);
     }
 
-    public interface ILayerContainer : IEntity
+    public interface ILayers : IEntity
     {
-        void AddObserver(ILayerObserver observer);
-        void RemoveObserver(ILayerObserver observer);
+        void AddObserver(ILayersObserver observer);
+        void RemoveObserver(ILayersObserver observer);
         ILayer[] GetAllLayers();
     }
 
-    public interface IStyleApplier
+    public interface IShadowInfoObserver
     {
-        void ApplyStyle(IShadowInfo info, ShapeKind kind);
+        void OnShadowInfoChanged(IShadowInfo info, ShadowInfoChangeType type);
     }
 
-    public interface IEntitySet
+    public interface ISelection
     {
         IEntity[] ToArray();
         void Set(IEntity entity);
-        void AddObserver(IEntitySetObserver observer);
+        void AddObserver(ISelectionObserver observer);
     }
 
-    public interface ISelectionVisitor
+    public interface IRenderingOptionsObserver
     {
-        void Visit(ISelectable selectable);
+        void OnRenderingOptionsChanged(IRenderingOptions renderingOptions);
     }
 
     /// <summary>
     /// GetPolygons returns indices into the array from GetPoints. GetUvs picks the front or back
     /// side coordinates with its flag.
     /// </summary>
-    public interface IMeshData
+}
+
+namespace Eltador.Sketchup.SketchupApi
+{
+    using GlmSharp;
+
+    public interface IPolygonMesh
     {
         vec3[] GetPoints();
         int[] GetPolygons();
@@ -208,241 +221,263 @@ namespace CadModel
         /// </summary>
         vec2[] GetUvs(bool front);
     }
+}
 
-    public interface IModelSink
+namespace Eltador.Sketchup.SketchupApi.Sketchup
+{
+    public interface IAppObserver
     {
-        void Attach(IDocument document);
-        void Update(IDocument document);
-        void Detach(IDocument document);
-        void Flush();
+        void OnActivateModel(IModel model);
+        void OnNewModel(IModel model);
+        void OnOpenModel(IModel model);
+        void OnQuit();
     }
 
-    public interface IPartLoader
+    public interface ICommonObserver
     {
-        void Load();
-        void Register(EntityKey key, string name, IPartDefinition definition);
+        void OnObserverAttached();
+        void OnRenderInstancesUpdated(EntityId modelId, string pluginName, IComponentDefinition definition);
     }
 
     /// <summary>
     /// The indexer gets and sets string values by key; DeleteKey removes a key.
     /// </summary>
-    public interface IAttributeMap : IEntity
+    public interface IAttributeDictionary : IEntity
     {
+        string Name { get; }
         string this[string key] { get; set; }
         string[] GetKeys();
-        void DeleteKey(string key);
+        string DeleteKey(string key);
     }
 
-    public interface IPageCollectionObserver
+    public interface IPagesObserver
     {
-        void OnCollectionChanged(IPageCollection collection);
-        void OnPageAdded(IPageCollection collection, IPage page);
-        void OnPageRemoved(IPageCollection collection, IPage page);
+        void OnContentsModified(IPages pages);
+        void OnElementAdded(IPages pages, IPage page);
+        void OnElementRemoved(IPages pages, IPage page);
     }
 
-    public interface IPageCollection
+    public interface IPages
     {
+        IModel Parent { get; }
         IPage[] ToArray();
-        void AddObserver(IPageCollectionObserver observer);
-        void RemoveObserver(IPageCollectionObserver observer);
+        void AddObserver(IPagesObserver observer);
+        void RemoveObserver(IPagesObserver observer);
         IPage AddPage(string name);
+        bool ErasePage(IPage page);
+        IPage SelectedPage { get; set; }
     }
 
-    public interface ISceneNode
+    public interface IInputPoint
     {
-        bool IsVisible { get; }
-        IFaceGroup FaceGroup { get; }
-        IFace PrimaryFace { get; }
+        bool NeedsDisplay { get; }
+        IEdge Edge { get; }
+        IFace Face { get; }
         dvec3 Position { get; }
-        string Label { get; }
-        mat4 Transform { get; }
-        bool IsLocked { get; }
-        IEntity Owner { get; }
-        void Invalidate();
-        void AddChild(ISceneNode child);
-        int GetDepth();
-        int GetChildCount();
-        void Draw(IGeometry geometry);
+        string ToolTip { get; }
+        dmat4 Transformation { get; }
+        bool IsValid { get; }
+        IEntity Vertex { get; }
+        void Clear();
+        void CopyFrom(IInputPoint source);
+        int Depth();
+        int DegreesOfFreedom();
+        void Draw(IView view);
         /// <summary>
-        /// x and y are integer coordinates, the same pair taken by GetEdgeEndpoints and
-        /// FindInstance.
+        /// x and y are integer coordinates, the same pair taken by PickRay and
+        /// PickInstance.
         /// </summary>
-        bool Intersect(IGeometry geometry, int x, int y, ISceneNode node);
-        void Translate(dvec3 offset);
-    }
-
-    public interface IPageInfo
-    {
-        string Title { get; set; }
-        string Subtitle { get; set; }
-        string Caption { get; set; }
-        string Author { get; set; }
-        string Notes { get; set; }
-        event EventHandler Changed;
-        event EventHandler<CheckStateEventArgs> ContentChanged;
+        bool Pick(IView view, int x, int y, IInputPoint other);
+        void Initialize(dvec3 point);
     }
 
     public interface IMaterial : IEntity
     {
         double Alpha { get; set; }
-        IColor Color { get; set; }
-        MaterialKind MaterialType { get; }
-        ColorizeMode ColorizeType { get; set; }
+        gvec4<byte> Color { get; set; }
+        MaterialType MaterialType { get; }
+        ColorizeType ColorizeType { get; set; }
         double[] ColorizeDeltas { get; }
         string Name { get; }
         string DisplayName { get; }
-        IImageEntity Texture { get; }
+        ITexture Texture { get; }
         bool UsesAlpha { get; }
         void SetTexture(string filename);
     }
 
-    public interface IGeometry
+    public interface IView
     {
-        ITriangle Bounds { get; }
-        int VertexCount { get; }
-        int FaceCount { get; }
-        void Accept(IGeometryVisitor visitor);
-        void Normalize();
-        void LoadFrom(string path);
-        void SetColor(IColor color);
-        void ApplyDecoration(ItemKind kind);
-        void SetLayer(int layer);
-        void AddPoint(dvec3 position, int size, ViewMode mode, IColor color);
-        void AddEdge(dvec3 start, dvec3 end);
-        void AddPolygon(params dvec3[] points);
-        void AddPolyline(params dvec3[] points);
-        void AddTriangles(params dvec3[] points);
-        void SetUvs(params dvec2[] points);
-        dvec2 ProjectToUv(dvec3 position);
-        Tuple<dvec3, dvec3> GetEdgeEndpoints(int x, int y);
-        IPartInstance FindInstance(int x, int y);
+        ICamera Camera { get; set; }
+        int ViewportWidth { get; }
+        int ViewportHeight { get; }
+        void AddObserver(IViewObserver observer);
+        void RemoveObserver(IViewObserver observer);
+        void Invalidate();
+        void SetToolTip(string toolTip);
+        void SetDrawingColor(gvec4<byte> color);
+        void SetLineStipple(LineStipplePattern pattern);
+        void SetLineWidth(int width);
+        void DrawPoints(dvec3 point, int sizeInPixel, PointStyle style, gvec4<byte> color);
+        void DrawLine(dvec3 point1, dvec3 point2);
+        void DrawTriangleFan(params dvec3[] points);
+        void DrawPolyline(params dvec3[] points);
+        void DrawTriangles(params dvec3[] points);
+        void DrawTriangles2D(params dvec2[] points);
+        dvec2 ScreenCoords(dvec3 point);
+        Tuple<dvec3, dvec3> PickRay(int x, int y);
+        IComponentInstance PickInstance(int x, int y);
         /// <summary>
-        /// Both nodes are optional and default to null.
+        /// Both input points are optional and default to null.
         /// </summary>
-        void Connect(ISceneNode first = null, ISceneNode second = null);
-        void AddSegment(dvec3 start, dvec3 end);
+        void LockInference(IInputPoint inputPoint = null, IInputPoint inputPoint2 = null);
+        void SetColorFromLine(dvec3 point1, dvec3 point2);
     }
 
-    public interface IEntitySetObserver
+    public interface ISelectionObserver
     {
-        void OnEntityAdded(IEntitySet set, IEntity entity);
-        void OnSetCleared(IEntitySet set);
-        void OnSetReset(IEntitySet set);
-        void OnEntityRemoved(IEntitySet set, IEntity entity);
+        void OnSelectionAdded(ISelection selection, IEntity entity);
+        void OnSelectionCleared(ISelection selection);
+        void OnSelectionBulkChange(ISelection selection);
+        void OnSelectionRemoved(ISelection selection, IEntity entity);
     }
 
-    public interface IKeyedCounter
+    public interface IModelObserver
     {
-        int IndexOf(string key);
-        void SetCapacity(int capacity);
-    }
-
-    public interface IPageBuilder
-    {
-        void ApplyPageInfo(IPageInfo info);
-        void Finish();
-        IPageBuilder WithName(string name);
-    }
-
-    public interface IModelHandler
-    {
-        void Create(IDocument document);
-        void Rename(IDocument document);
-        void Duplicate(IDocument document);
-        void Move(IDocument document);
-        void Rotate(IDocument document);
-        void Scale(IDocument document);
-        void Hide(IDocument document);
-        void Show(IDocument document);
-        void Delete(IDocument document);
+        void OnActivePathChanged(IModel model);
+        void OnPreSaveModel(IModel model);
+        void OnPostSaveModel(IModel model);
+        void OnTransactionAbort(IModel model);
+        void OnTransactionCommit(IModel model);
+        void OnTransactionEmpty(IModel model);
+        void OnTransactionRedo(IModel model);
+        void OnTransactionStart(IModel model);
+        void OnTransactionUndo(IModel model);
     }
 
     public interface IEntity
     {
-        EntityKey Id { get; }
-        IDocument Model { get; }
+        EntityId Id { get; }
+        IModel Model { get; }
         bool IsDeleted { get; }
+        IAttributeDictionaries AttributeDictionaries { get; }
         /// <summary>
         /// With create left false, a dictionary that does not yet exist is not made by this call.
         /// </summary>
-        IAttributeMap AttributeDictionary(string name, bool create = false);
+        IAttributeDictionary AttributeDictionary(string name, bool create = false);
         IEntity Parent { get; }
+        void AddObserver(IEntityObserver observer);
+        void RemoveObserver(IEntityObserver observer);
     }
 
-    public interface IFaceMesh
+    public interface IEntities
     {
-        IPartDefinition ParentDefinition { get; }
+        IEntitiesHost Parent { get; }
         IEntity[] ToArray();
-        void AddObserver(IEntityEditor observer);
-        void RemoveObserver(IEntityEditor observer);
+        void AddObserver(IEntitiesObserver observer);
+        void RemoveObserver(IEntitiesObserver observer);
         /// <summary>
         /// As the name says, this clears the existing entities first. triangleIndices refers into
         /// points.
         /// </summary>
-        void ClearAndAddFaces(vec3[] points, int[] triangleIndices);
+        void ClearAndAddFaces(dvec3[] points, int[] triangleIndices);
         void AddBoundingBoxEdges(dvec3 min, dvec3 max);
+        IComponentInstance AddInstance(IComponentDefinition definition, dmat4 transformation);
+        void EraseEntities(params IEntity[] entities);
     }
 
-    public interface IModelRoot
+    public interface ISketchup
     {
-        IDocument Root { get; }
-        string Slug { get; }
-        void Accept(IModelSink visitor);
-        void Accept(IPartLoader visitor);
-        void Accept(IPageScaler visitor);
-        void Refresh();
-        void Rename(string name);
-        void Replace(string oldValue, string newValue);
-        string FormatValue(double value);
+        IModel ActiveModel { get; }
+        string Version { get; }
+        long VersionNumber { get; }
+        void AddObserver(IAppObserver observer);
+        void AddObserver(ICommonObserver observer);
+        int AddObserver(IFrameChangeObserver observer);
+        void RemoveObserver(int frameChangeObserverId);
+        void SetStatusText(string statusText);
+        void SetVcbText(string label, string value);
+        string FormatLength(double length);
         /// <summary>
-        /// Runs action once delay has passed, not right away.
+        /// Runs action every interval, not right away.
         /// </summary>
-        void ScheduleAfter(Action action, TimeSpan delay);
+        void RegisterTimer(Action action, TimeSpan interval);
     }
 
-    public interface IPartInstance : IPlacedEntity, IEntity
+    public interface IComponentInstance : IDrawingElement, IEntity
     {
-        IPartDefinition Definition { get; }
-        mat4 Transformation { get; set; }
+        IComponentDefinition Definition { get; }
+        dmat4 Transformation { get; set; }
     }
 
-    public interface IFaceGroup : IPlacedEntity, IEntity
+    public interface IEdge : IDrawingElement, IEntity
     {
-        IFace[] GetFaces();
+        IFace[] AdjacentFaces();
     }
 
-    public interface IPartDefinition : IPlacedEntity, IEntity
+    public interface IComponentDefinition : IDrawingElement, IEntity, IEntitiesHost
     {
         string Name { get; set; }
         string Path { get; }
-        IFaceMesh Mesh { get; }
-        IBillboardEntity Behavior { get; }
-        IPartInstance[] GetInstances();
+        IEntities Entities { get; }
+        IBehavior Behavior { get; }
+        IComponentInstance[] GetInstances();
         void SaveAs(string filePath);
-    }
-
-    /// <summary>
-    /// Changes are gathered until Commit or Discard; IsDirty reports whether any are pending.
-    /// </summary>
-    public interface IEditSession
-    {
-        bool IsDirty { get; }
-        void ApplyPageInfo(IPageInfo info);
-        void Commit();
-        void Undo();
-        void Redo();
-        void Discard();
     }
 
     public interface IPage : IEntity
     {
-        string Title { get; }
-        ITriangle Outline { get; }
-        bool IsHidden { get; }
-        IEntity[] Children { get; }
-        bool IsCollapsed { get; }
-        ILayer[] Layers { get; }
-        bool IsPrinted { get; }
-        IShadowInfo Style { get; }
+        string Name { get; set; }
+        bool UseCamera { get; }
+        ICamera Camera { get; }
+        bool UseHiddenGeometry { get; }
+        bool UseHiddenObjects { get; }
+        IEntity[] HiddenEntities { get; }
+        bool UseHiddenLayers { get; }
+        ILayer[] HiddenLayers { get; }
+        ILayerFolder[] HiddenLayerFolders { get; }
+        bool UseShadowInfo { get; }
+        IShadowInfo ShadowInfo { get; }
+        bool UseSectionPlanes { get; }
+        double TransitionTime { get; set; }
+    }
+}
+
+namespace Eltador.Sketchup.SketchupApi.UI
+{
+    /// <summary>
+    /// Commands are gathered on the toolbar; IsVisible reports whether it is shown.
+    /// </summary>
+    public interface IToolbar
+    {
+        bool IsVisible { get; }
+        void AddItem(ICommand command);
+        void AddSeparator();
+        void Show();
+        void Hide();
+        void Restore();
+    }
+
+    public interface ICommand
+    {
+        string MenuText { get; set; }
+        string StatusBarText { get; set; }
+        string ToolTip { get; set; }
+        string SmallIconPath { get; set; }
+        string LargeIconPath { get; set; }
+        event EventHandler Executed;
+        event EventHandler<CommandAvailabilityEventArgs> CheckAvailability;
+    }
+
+    public interface ICursorUtility
+    {
+        int CreateCursor(string cursorPath);
+        void SetCursor(int cursorId);
+    }
+
+    public interface IMenu
+    {
+        void AddItem(ICommand command);
+        void AddSeparator();
+        IMenu AddSubmenu(string title);
     }
 }

@@ -376,6 +376,6 @@ namespace Eltador.Ruby
         /// <param name="length">Length of the array</param>
         /// <param name="elements">The object instances</param>
         /// <returns></returns>
-        RubyValue rb_ary_new_from_values(int length, RubyValue[] elements);
+        RubyValue rb_ary_new_from_values(int length, params RubyValue[] elements);
     }
 }

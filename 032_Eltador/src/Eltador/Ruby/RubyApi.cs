@@ -151,6 +151,22 @@ namespace Eltador.Ruby
         }
 
         /// <summary>
+        /// Calls the method on the receiver through Do, with any number of arguments.
+        /// </summary>
+        public static RubyValue rb_funcall(this RubyValue receiver, RubyId id, params RubyValue[] args)
+        {
+            return Do.rb_funcall2(receiver, id, args.Length, args);
+        }
+
+        /// <summary>
+        /// rb_block_call without user data: the block gets nil as its data.
+        /// </summary>
+        public static RubyValue rb_block_call(this IRubyApi api, RubyValue receiver, RubyId id, int numberOfParameters, RubyValue[] parameters, RubyBlockFunc func)
+        {
+            return api.rb_block_call(receiver, id, numberOfParameters, parameters, func, RubyValue.Nil);
+        }
+
+        /// <summary>
         /// Order matters: the class lookups below call rb_funcall and rb_intern through Do, so Do
         /// has to be assigned first.
         /// </summary>

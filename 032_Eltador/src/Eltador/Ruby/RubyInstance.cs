@@ -48,6 +48,11 @@ namespace Eltador.Ruby
 
         public RubyValue Value { get; protected set; }
 
+        /// <summary>
+        /// The wrapped value, under the name the SketchUp API wrappers read it by.
+        /// </summary>
+        protected RubyValue value => Value;
+
         public static void RegisterAllocatedInstance(object nativeObj, RubyValue value)
         {
             AllocatedInstances.Add(new Tuple<WeakReference<object>, RubyValue>(new WeakReference<object>(nativeObj), value));

@@ -184,11 +184,11 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a Standard C# <c>bool</c> into a <c>RubyValue</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="v">The <c>bool</c> to conver</param>
         /// <returns>The Ruby equivalent of a <c>RubyValue</c></returns>
-        public static explicit operator RubyValue(bool v)
+        public static implicit operator RubyValue(bool v)
         {
             return v ? True : False;
         }
@@ -244,11 +244,11 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>int</c> into a <c>RubyValue</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="value">The <c>int</c> to convert</param>
         /// <returns>The Ruby <c>Fixnum</c></returns>
-        public static explicit operator RubyValue(int value)
+        public static implicit operator RubyValue(int value)
         {
             // Every int fits in the fixnum range after widening to long, so no bignum path is
             // needed here. For example, 3 becomes 7.
@@ -257,11 +257,11 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>long</c> into a <c>RubyValue</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="value">The <c>long</c> to convert</param>
         /// <returns>The Ruby <c>Fixnum</c> or <c>Bignum</c></returns>
-        public static explicit operator RubyValue(long value)
+        public static implicit operator RubyValue(long value)
         {
             const long half = Int64.MaxValue >> 1;
             // A fixnum keeps one bit for the tag, so only values between ~half and half survive
@@ -277,11 +277,11 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>double</c> into a <c>RubyValue</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="value">The <c>double</c> to convert</param>
         /// <returns>The Ruby <c>Double</c></returns>
-        public static explicit operator RubyValue(double value)
+        public static implicit operator RubyValue(double value)
         {
             return RubyApi.Do.rb_float_new_in_heap(value);
         }
@@ -310,12 +310,12 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>RubyValue</c> into a C# <c>bool</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="value">Value to convert</param>
         /// <exception cref="InvalidCastException">The supplied <c>value</c> cannot be converted</exception>
         /// <returns>The C# native <c>bool</c></returns>
-        public static explicit operator bool(RubyValue value)
+        public static implicit operator bool(RubyValue value)
         {
             if (value == True) { return true; }
             if (value == False) { return false; }
@@ -324,11 +324,11 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>string</c> into a <c>RubyValue</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="v">Value to convert</param>
         /// <returns>The Ruby <c>String</c> representing the supplied value</returns>
-        public static explicit operator RubyValue(string v)
+        public static implicit operator RubyValue(string v)
         {
             // A null string maps to nil, and casting nil back to string returns null, so the null
             // survives a round trip.
@@ -343,12 +343,12 @@ namespace Eltador.Ruby
 
         /// <summary>
         /// Converts a <c>RubyValue</c> into a <c>string</c>.
-        /// This is an <c>explicit</c> conversion
+        /// This is an <c>implicit</c> conversion
         /// </summary>
         /// <param name="value">Value to convert</param>
         /// <exception cref="InvalidCastException">The supplied <c>value</c> cannot be converted into a string</exception>
         /// <returns>The C# native <c>string</c></returns>
-        public static explicit operator string(RubyValue value)
+        public static implicit operator string(RubyValue value)
         {
             if (value == Nil) { return null; }
             // Anything other than nil or a String throws, including symbols.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Eltador.Sketchup.SketchupApi.NativeApi;
+using static Eltador.Sketchup.SketchupApi.NativeImpl.NativeApi;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using GlmSharp;
 
@@ -95,7 +95,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
 
         public ISelection Selection => throw new NotSupportedException();
 
-        public dvec3? RayTest(in dvec3 point, in dvec3 direction)
+        public dvec3? RayTest(dvec3 point, dvec3 direction)
         {
             throw new NotSupportedException();
         }
@@ -169,7 +169,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotSupportedException();
         }
 
-        public bool PushTool(in ITool tool)
+        public bool PushTool(ITool tool)
         {
             throw new NotSupportedException();
         }
@@ -218,7 +218,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotSupportedException();
         }
 
-        public IComponentInstance CreateInstance(IComponentDefinition definition, in dmat4 transformation)
+        public IComponentInstance CreateInstance(IComponentDefinition definition, dmat4 transformation)
         {
             throw new NotSupportedException();
         }

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Eltador.Cad.Base;
 using Eltador.Sketchup.SketchupApi;
 using Eltador.Sketchup.SketchupApi.Geom;
 using Eltador.Sketchup.SketchupApi.Sketchup;
-using Eltador.Core;
 using Eltador.ExtensionMethods;
 using System.Runtime.InteropServices;
 using GlmSharp;
@@ -27,9 +25,9 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
 
     public static class NativeApi {
         /// <summary>
-        /// Method provider. Either the dll or the api provider.
+        /// Method provider. Either the dll (the default) or the api provider.
         /// </summary>
-        public static INativeApi Do { get; set; }
+        public static INativeApi Do { get; set; } = new NativeApiDll();
     }
 
     public class NativeAttributeDictionariesOfEntity : NativeEntity, IAttributeDictionaries
@@ -646,7 +644,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             set { throw new NotSupportedException(); }
         }
 
-        public MaterialType MaterialType => _handle.MaterialType;
+        public MaterialType MaterialType => (MaterialType)_handle.MaterialType;
 
         public ColorizeType ColorizeType { get; set; }
 

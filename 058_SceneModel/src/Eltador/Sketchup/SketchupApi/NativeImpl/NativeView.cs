@@ -1,5 +1,5 @@
 using System;
-using Eltador.Sketchup.SketchupApi.NativeApi;
+using static Eltador.Sketchup.SketchupApi.NativeImpl.NativeApi;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using GlmSharp;
 
@@ -54,7 +54,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotImplementedException();
         }
 
-        public void SetDrawingColor(in gvec4<byte> color)
+        public void SetDrawingColor(gvec4<byte> color)
         {
             throw new NotImplementedException();
         }
@@ -69,12 +69,12 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotImplementedException();
         }
 
-        public void DrawPoints(in dvec3 point, int sizeInPixel, PointStyle style, in gvec4<byte> color)
+        public void DrawPoints(dvec3 point, int sizeInPixel, PointStyle style, gvec4<byte> color)
         {
             throw new NotImplementedException();
         }
 
-        public void DrawLine(in dvec3 point1, in dvec3 point2)
+        public void DrawLine(dvec3 point1, dvec3 point2)
         {
             throw new NotImplementedException();
         }
@@ -99,7 +99,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotImplementedException();
         }
 
-        public dvec2 ScreenCoords(in dvec3 point)
+        public dvec2 ScreenCoords(dvec3 point)
         {
             throw new NotImplementedException();
         }
@@ -119,7 +119,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             throw new NotImplementedException();
         }
 
-        public void SetColorFromLine(in dvec3 point1, in dvec3 point2)
+        public void SetColorFromLine(dvec3 point1, dvec3 point2)
         {
             throw new NotImplementedException();
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using GlmSharp;
-using Eltador.Sketchup.SketchupApi.NativeApi;
+using static Eltador.Sketchup.SketchupApi.NativeImpl.NativeApi;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 
 namespace Eltador.Sketchup.SketchupApi.NativeImpl

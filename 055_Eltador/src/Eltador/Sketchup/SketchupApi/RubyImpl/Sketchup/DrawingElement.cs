@@ -44,7 +44,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		private static readonly RubyId IdMaterial = "material";
 		public IMaterial Material
 		{
-			get { return Sketchup.Material.CreateMaterial(RubyApi.rb_funcallv(RubyApi.Do, this.Value, IdMaterial)); }
+			get { return RubyImpl.Sketchup.Material.CreateMaterial(RubyApi.rb_funcallv(RubyApi.Do, this.Value, IdMaterial)); }
 		}
 
 		private static readonly RubyId IdParent = "parent";

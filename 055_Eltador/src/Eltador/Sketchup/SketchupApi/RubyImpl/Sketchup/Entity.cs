@@ -203,7 +203,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         /// Stands in for an erased entity. Only IsDeleted, equality and ToString work; every other
         /// member throws ObjectDisposedException.
         /// </summary>
-        protected class DeletedEntity : IEntity
+        protected class DeletedEntity : IEntity, IRubyInstance
         {
             readonly RubyValue _value;
 

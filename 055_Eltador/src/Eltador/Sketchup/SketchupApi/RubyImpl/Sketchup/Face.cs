@@ -15,7 +15,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         /// </summary>
         public Face(RubyValue value) : base(value)
         {
-            BackMaterial = Material.CreateMaterial(value.rb_funcall(IdBackMaterial));
+            BackMaterial = RubyImpl.Sketchup.Material.CreateMaterial(value.rb_funcall(IdBackMaterial));
         }
 
         public IPolygonMesh Mesh(PolygonMeshFlags flags) =>

@@ -35,7 +35,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         public void CopyFrom(IInputPoint source)
         {
             // Copies the state into this point in place, through the Ruby copy! method.
-            value.rb_funcall("copy!", source.Value);
+            value.rb_funcall("copy!", ((IRubyInstance)source).Value);
         }
 
         public int DegreesOfFreedom()
@@ -50,7 +50,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
         public void Draw(IView view)
         {
-            value.rb_funcall("draw", view.Value);
+            value.rb_funcall("draw", ((IRubyInstance)view).Value);
         }
 
         /// <summary>
@@ -60,8 +60,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         public bool Pick(IView view, int x, int y, IInputPoint other)
         {
             return other is null
-                ? value.rb_funcall("pick", view.Value, x, y)
-                : value.rb_funcall("pick", view.Value, x, y, other.Value);
+                ? value.rb_funcall("pick", ((IRubyInstance)view).Value, x, y)
+                : value.rb_funcall("pick", ((IRubyInstance)view).Value, x, y, ((IRubyInstance)other).Value);
         }
 
         /// <summary>

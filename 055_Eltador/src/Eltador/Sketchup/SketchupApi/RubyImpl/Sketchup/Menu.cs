@@ -5,7 +5,6 @@ using Eltador.Sketchup.SketchupApi.RubyImpl;
 using Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup;
 using Eltador.Sketchup.SketchupApi.RubyImpl.Geom;
 using Eltador.Sketchup.SketchupApi.RubyImpl.UI;
-using Eltador.Sketchup.SketchupApi.RubyImpl.Timers;
 using GlmSharp;
 
 namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup

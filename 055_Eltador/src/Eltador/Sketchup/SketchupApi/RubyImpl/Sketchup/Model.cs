@@ -427,7 +427,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
             {
                 // Each scattered instance is a hash that must carry a transformation entry; its
                 // value is converted to a matrix.
-                RubyValue transform = RubyApi.Do.rb_hash_aref(hash, (RubyId)"transformation");
+                RubyValue transform = RubyApi.Do.rb_hash_aref(hash, (RubyValue)(RubyId)"transformation");
                 return Transformation.ToMat(transform);
             });
         }

@@ -1,0 +1,40 @@
+# Stands in for SketchUp's Ruby API (host program, not rebuilt): the Geom module, only the members that
+# Eltador.Sketchup.SketchupApi.RubyImpl calls; plain Ruby objects keeping their values.
+module Geom
+  class Point3d
+    attr_reader :x, :y, :z
+
+    def initialize(x = 0.0, y = 0.0, z = 0.0)
+      @x, @y, @z = x.to_f, y.to_f, z.to_f
+    end
+
+    def to_a = [@x, @y, @z]
+  end
+
+  class Vector3d < Point3d
+  end
+
+  # Sixteen values, column by column; the identity when made without any.
+  class Transformation
+    def initialize(values = nil)
+      @values = values ? values.map(&:to_f) : [1.0, 0.0, 0.0, 0.0, 0.0, 1.0, 0.0, 0.0, 0.0, 0.0, 1.0, 0.0, 0.0, 0.0, 0.0, 1.0]
+    end
+
+    def to_a = @values.dup
+  end
+
+  class BoundingBox
+    def add(point)
+      p = point.to_a
+      @min = @min ? @min.zip(p).map(&:min) : p
+      @max = @max ? @max.zip(p).map(&:max) : p
+      self
+    end
+
+    def min = Point3d.new(*(@min || [0, 0, 0]))
+    def max = Point3d.new(*(@max || [0, 0, 0]))
+  end
+
+  class PolygonMesh
+  end
+end

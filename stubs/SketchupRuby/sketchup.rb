@@ -1,0 +1,392 @@
+# Stands in for SketchUp's Ruby API (host program, not rebuilt): the Sketchup module with Model, Entities,
+# entities (Face, Edge, ComponentDefinition/Instance, Material, Page, Layer, AttributeDictionary...),
+# Materials, Pages, View, Camera, Color and the observer base classes; only the members that
+# Eltador.Sketchup.SketchupApi.RubyImpl calls, plus add_face to build a model. Plain Ruby objects keeping
+# their state; observers are told of what changes.
+require_relative "geom"
+require_relative "ui"
+
+module Sketchup
+  %w[AppObserver EntitiesObserver EntityObserver MaterialsObserver ModelObserver PagesObserver DefinitionsObserver
+     LayersObserver SelectionObserver ShadowInfoObserver ToolsObserver ViewObserver RenderingOptionsObserver].each do |name|
+    const_set(name, Class.new)
+  end
+
+  # Observers registered on a collection or entity; notify calls those that answer the event.
+  module Observable
+    def observers = @observers ||= []
+    def add_observer(observer) = (observers << observer unless observers.include?(observer); true)
+    def remove_observer(observer) = !observers.delete(observer).nil?
+    def notify(event, *args) = observers.each { |o| o.public_send(event, self, *args) if o.respond_to?(event) }
+  end
+
+  class Color
+    attr_reader :red, :green, :blue, :alpha
+
+    def initialize(red, green, blue, alpha = 255)
+      @red, @green, @blue, @alpha = red, green, blue, alpha
+    end
+  end
+
+  class Camera
+    attr_reader :eye, :up
+    attr_accessor :fov, :height
+    attr_writer :perspective
+
+    def initialize(eye = [0, 0, 1], target = [0, 0, 0], up = [0, 1, 0])
+      set(eye, target.zip(eye.to_a).map { |t, e| t - e }, up)
+      @perspective = true
+      @fov = 30.0
+      @height = 1.0
+    end
+
+    def set(eye, direction, up)
+      @eye, @direction, @up = Geom::Point3d.new(*eye.to_a), Geom::Vector3d.new(*direction.to_a), Geom::Vector3d.new(*up.to_a)
+    end
+
+    def direction = @direction
+    def perspective? = @perspective
+    def aspect_ratio = 0.0
+    def fov_is_height? = true
+    def is_2d? = false
+  end
+
+  class Entity
+    include Observable
+    @@next_id = 0
+
+    attr_reader :model, :parent
+
+    def initialize(model, parent)
+      @model, @parent = model, parent
+      @entity_id = (@@next_id += 1)
+      @deleted = false
+    end
+
+    def entityID = @entity_id
+    def deleted? = @deleted
+    def valid? = !@deleted
+    def attribute_dictionaries = @dictionaries
+
+    def attribute_dictionary(name, create = false)
+      return @dictionaries && @dictionaries[name] unless create
+      @dictionaries ||= AttributeDictionaries.new(model, self)
+      @dictionaries[name] || @dictionaries.add(name)
+    end
+
+    def erase!
+      @deleted = true
+      notify(:onEraseEntity)
+    end
+
+    # Tells the entity's observers that it changed.
+    def changed = notify(:onChangeEntity)
+  end
+
+  class AttributeDictionary < Entity
+    attr_reader :name
+
+    def initialize(model, parent, name)
+      super(model, parent)
+      @name = name
+      @values = {}
+    end
+
+    def [](key) = @values[key]
+    def []=(key, value)
+      @values[key] = value
+    end
+    def keys = @values.keys
+    def delete_key(key) = @values.delete(key)
+    def to_a = @values.to_a
+  end
+
+  class AttributeDictionaries < Entity
+    include Enumerable
+
+    def initialize(model, parent)
+      super
+      @dictionaries = {}
+    end
+
+    def add(name) = @dictionaries[name] = AttributeDictionary.new(model, parent, name)
+    def [](name) = @dictionaries[name]
+    def each(&block) = @dictionaries.values.each(&block)
+  end
+
+  class Layer < Entity
+    attr_reader :name
+
+    def initialize(model, name)
+      super(model, model)
+      @name = name
+    end
+
+    def visible? = true
+
+    # Layer zero, the model's first layer, sorts as equal to nil.
+    def <=>(other) = equal?(model.layers.first) ? 0 : -1
+  end
+
+  class Texture < Entity
+    attr_reader :filename
+
+    def initialize(model, parent, filename)
+      super(model, parent)
+      @filename = filename
+    end
+  end
+
+  class Material < Entity
+    attr_reader :name, :color
+    attr_accessor :alpha, :texture
+
+    def initialize(model, name)
+      super(model, model)
+      @name = name
+      @alpha = 1.0
+      @color = Color.new(255, 255, 255)
+    end
+
+    def display_name = @name
+    def materialType = @texture ? 1 : 0
+    def use_alpha? = @alpha < 1.0
+
+    def color=(color)
+      @color = color.is_a?(Color) ? color : Color.new(*color)
+      model.materials.notify(:onMaterialChange, self)
+    end
+  end
+
+  class Drawingelement < Entity
+    attr_accessor :material, :layer
+
+    def initialize(model, parent)
+      super
+      @layer = model.layers.first
+    end
+
+    def visible? = true
+  end
+
+  class Face < Drawingelement
+    attr_reader :vertices
+    attr_accessor :back_material
+
+    def initialize(model, parent, points)
+      super(model, parent)
+      @vertices = points.map { |p| Geom::Point3d.new(*p.to_a) }
+    end
+
+    def normal
+      a, b, c = @vertices.first(3).map(&:to_a)
+      u = b.zip(a).map { |x, y| x - y }
+      v = c.zip(a).map { |x, y| x - y }
+      n = [u[1] * v[2] - u[2] * v[1], u[2] * v[0] - u[0] * v[2], u[0] * v[1] - u[1] * v[0]]
+      length = Math.sqrt(n.sum { |x| x * x })
+      Geom::Vector3d.new(*n.map { |x| x / length })
+    end
+  end
+
+  class Edge < Drawingelement
+  end
+
+  class Group < Drawingelement
+  end
+
+  class Image < Drawingelement
+  end
+
+  class Behavior < Entity
+  end
+
+  class ComponentDefinition < Drawingelement
+    attr_accessor :name
+    attr_reader :entities, :behavior
+
+    def initialize(model, name)
+      super(model, model)
+      @name = name
+      @entities = Entities.new(model, self)
+      @behavior = Behavior.new(model, self)
+    end
+
+    def path = false
+    def instances = model.all_instances.select { |i| i.definition.equal?(self) }
+  end
+
+  class ComponentInstance < Drawingelement
+    attr_reader :definition
+    attr_accessor :transformation
+
+    def initialize(model, parent, definition, transformation)
+      super(model, parent)
+      @definition, @transformation = definition, transformation
+    end
+  end
+
+  class Entities
+    include Observable
+    attr_reader :model, :parent
+
+    def initialize(model, parent)
+      @model, @parent = model, parent
+      @entities = []
+    end
+
+    def to_a = @entities.dup
+    def length = @entities.size
+
+    def add_face(*points) = add(Face.new(model, parent, points))
+    def add_instance(definition, transformation) = add(ComponentInstance.new(model, parent, definition, transformation))
+
+    def erase_entities(*entities)
+      entities.flatten.each { |e| @entities.delete(e); e.erase!; notify(:onElementRemoved, e.entityID) }
+    end
+
+    private
+
+    def add(entity)
+      @entities << entity
+      notify(:onElementAdded, entity)
+      entity
+    end
+  end
+
+  class Materials < Entity
+    include Enumerable
+    attr_accessor :current
+
+    def initialize(model)
+      super(model, model)
+      @materials = []
+    end
+
+    def add(name)
+      material = Material.new(model, name)
+      @materials << material
+      notify(:onMaterialAdd, material)
+      material
+    end
+
+    def length = @materials.size
+    def at(index) = @materials[index]
+    def each(&block) = @materials.each(&block)
+  end
+
+  class DefinitionList < Entity
+    include Enumerable
+
+    def initialize(model)
+      super(model, model)
+      @definitions = []
+    end
+
+    def add(name)
+      definition = ComponentDefinition.new(model, name)
+      @definitions << definition
+      notify(:onComponentAdded, definition)
+      definition
+    end
+
+    def to_a = @definitions.dup
+    def each(&block) = @definitions.each(&block)
+  end
+
+  class Page < Entity
+    attr_accessor :name, :transition_time
+    attr_reader :camera
+
+    def initialize(model, name, camera)
+      super(model, model)
+      @name = name
+      @camera = camera
+      @transition_time = 0.0
+    end
+
+    def use_camera? = true
+  end
+
+  class Pages < Entity
+    attr_reader :selected_page
+
+    def initialize(model)
+      super(model, model)
+      @pages = []
+    end
+
+    # A new page takes a copy of the active view's camera and becomes the selected page.
+    def add(name = "Scene #{@pages.size + 1}")
+      view = model.active_view.camera
+      page = Page.new(model, name, Camera.new(view.eye.to_a, view.eye.to_a.zip(view.direction.to_a).map(&:sum), view.up.to_a))
+      @pages << page
+      @selected_page = page
+      notify(:onElementAdded, page)
+      page
+    end
+
+    def selected_page=(page)
+      @selected_page = page
+      notify(:onContentsModified)
+    end
+
+    def erase(page)
+      return false unless @pages.delete(page)
+      notify(:onElementRemoved, page)
+      true
+    end
+    def to_a = @pages.dup
+  end
+
+  class View
+    include Observable
+    attr_reader :camera
+
+    def initialize
+      @camera = Camera.new
+    end
+
+    def camera=(camera)
+      @camera = camera
+      notify(:onViewChanged)
+    end
+
+    def invalidate = notify(:onViewChanged)
+  end
+
+  class Model
+    include Observable
+    attr_reader :entities, :materials, :pages, :definitions, :layers, :active_view, :path
+
+    def initialize(path = "")
+      @path = path
+      @layers = [Layer.new(self, "Layer0")]
+      @entities = Entities.new(self, self)
+      @materials = Materials.new(self)
+      @pages = Pages.new(self)
+      @definitions = DefinitionList.new(self)
+      @active_view = View.new
+      @model_entity = Entity.new(self, nil)
+    end
+
+    def title = File.basename(@path, ".skp")
+    def active_entities = @entities
+    def valid? = true
+    def attribute_dictionary(name, create = false) = @model_entity.attribute_dictionary(name, create)
+    def attribute_dictionaries = @model_entity.attribute_dictionaries
+
+    # Instances in the model's and the definitions' entities.
+    def all_instances = ([@entities] + @definitions.map(&:entities)).flat_map(&:to_a).grep(ComponentInstance)
+  end
+
+  @active_model = Model.new
+  @observers = []
+  @status = {}
+
+  def self.active_model = @active_model
+  def self.version_number = 2300000000
+  def self.version = "23.0.0"
+  def self.app_name = "SketchUp stand-in"
+  def self.add_observer(observer) = (@observers << observer; true)
+  def self.set_status_text(text, position = 0) = @status[position] = text
+end
