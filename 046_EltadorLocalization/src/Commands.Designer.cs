@@ -1062,5 +1062,7 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("VraySceneExport.Title", resourceCulture);
             }
         }
+        
+        public static string Shared_Error_UnavailableInVideoMode_Body => ResourceManager.GetString("Shared.Error.UnavailableInVideoMode.Body", resourceCulture);
     }
 }

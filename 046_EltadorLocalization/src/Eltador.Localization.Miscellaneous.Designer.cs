@@ -879,5 +879,15 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("WebServices.ServerError.Body", resourceCulture);
             }
         }
+        
+        public static string Generic_ConfirmLeave_Discard => ResourceManager.GetString("Generic.ConfirmLeave.Discard", resourceCulture);
+        
+        
+        
+        public static string Generic_ConfirmLeave_Title => ResourceManager.GetString("Generic.ConfirmLeave.Title", resourceCulture);
+        
+        
+        
+        public static string Generic_ConfirmLeave_Body => ResourceManager.GetString("Generic.ConfirmLeave.Body", resourceCulture);
     }
 }

@@ -363,5 +363,9 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("TrialSurvey.Title", resourceCulture);
             }
         }
+        
+        public static string Feedback_Complete_HelpText => ResourceManager.GetString("Feedback.Complete.HelpText", resourceCulture);
+        
+        public static string Feedback_Survey_Welcome_HelpText => ResourceManager.GetString("Feedback.Survey.Welcome.HelpText", resourceCulture);
     }
 }

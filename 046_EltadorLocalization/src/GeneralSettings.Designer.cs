@@ -441,5 +441,9 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("WebProxy.Password.Name", resourceCulture);
             }
         }
+        
+        public static string Input_Title => ResourceManager.GetString("Input.Title", resourceCulture);
+        
+        public static string Validation_DoubleError_Body => ResourceManager.GetString("Validation.DoubleError.Body", resourceCulture);
     }
 }

@@ -424,5 +424,29 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("WindowLicense.StatusPending.Body", resourceCulture);
             }
         }
+        
+        public static string ActivateLicenseError_NoSeatLeft_Body => ResourceManager.GetString("ActivateLicenseError.NoSeatLeft.Body", resourceCulture);
+        
+        public static string LicenseStatus_FixedType_Name => ResourceManager.GetString("LicenseStatus.FixedType.Name", resourceCulture);
+        
+        public static string LicenseStatus_FloatingType_Name => ResourceManager.GetString("LicenseStatus.FloatingType.Name", resourceCulture);
+        
+        public static string LicenseStatus_OfflineType_Name => ResourceManager.GetString("LicenseStatus.OfflineType.Name", resourceCulture);
+        
+        public static string LicenseStatus_TrialType_Name => ResourceManager.GetString("LicenseStatus.TrialType.Name", resourceCulture);
+        
+        public static string Licensing_Activate_Button => ResourceManager.GetString("Licensing.Activate.Button", resourceCulture);
+        
+        public static string Licensing_Activate_Error_Body => ResourceManager.GetString("Licensing.Activate.Error.Body", resourceCulture);
+        
+        public static string Licensing_Deactivate_Button => ResourceManager.GetString("Licensing.Deactivate.Button", resourceCulture);
+        
+        public static string Licensing_Deactivate_Error_Body => ResourceManager.GetString("Licensing.Deactivate.Error.Body", resourceCulture);
+        
+        public static string Licensing_Remove_Body => ResourceManager.GetString("Licensing.Remove.Body", resourceCulture);
+        
+        public static string Licensing_Remove_Error_Body => ResourceManager.GetString("Licensing.Remove.Error.Body", resourceCulture);
+        
+        public static string Licensing_Remove_Title => ResourceManager.GetString("Licensing.Remove.Title", resourceCulture);
     }
 }

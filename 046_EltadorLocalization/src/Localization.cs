@@ -230,6 +230,8 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("Title.Text", resourceCulture);
             }
         }
+        
+        public static string UserAccount_Title_Text => ResourceManager.GetString("UserAccount.Title.Text", resourceCulture);
     }
     
     /// <summary>

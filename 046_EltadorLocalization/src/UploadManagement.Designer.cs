@@ -373,5 +373,11 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("UploadType.StereoPanorama", resourceCulture);
             }
         }
+        
+        public static string LicenseState_Educational => ResourceManager.GetString("LicenseState.Educational", resourceCulture);
+        
+        public static string LicenseState_Reseller => ResourceManager.GetString("LicenseState.Reseller", resourceCulture);
+        
+        public static string LicenseState_Trial => ResourceManager.GetString("LicenseState.Trial", resourceCulture);
     }
 }

@@ -583,5 +583,19 @@ namespace Eltador.Localization {
         public static string VisualSettings_Sky_Name => ResourceManager.GetString("VisualSettings.Sky.Name", resourceCulture);
         
         public static string VisualSettings_Title => ResourceManager.GetString("VisualSettings.Title", resourceCulture);
+        
+        public static string ImportPreset_VisualSettingsPresets_Name => ResourceManager.GetString("ImportPreset.VisualSettingsPresets.Name", resourceCulture);
+        
+        public static string PresetLoad_ErrorOccurred_Conflicts => ResourceManager.GetString("PresetLoad.ErrorOccurred.Conflicts", resourceCulture);
+        
+        public static string PresetSave_NameExists_Overwrite_Body => ResourceManager.GetString("PresetSave.NameExists.Overwrite.Body", resourceCulture);
+        
+        public static string PresetSave_NameExists_Reject_Body => ResourceManager.GetString("PresetSave.NameExists.Reject.Body", resourceCulture);
+        
+        public static string PresetSave_OverwriteDefaultError_Body => ResourceManager.GetString("PresetSave.OverwriteDefaultError.Body", resourceCulture);
+        
+        public static string PresetSave_OverwriteDefaultError_Title => ResourceManager.GetString("PresetSave.OverwriteDefaultError.Title", resourceCulture);
+        
+        public static string Preset_Defaults_Name => ResourceManager.GetString("Preset.Defaults.Name", resourceCulture);
     }
 }

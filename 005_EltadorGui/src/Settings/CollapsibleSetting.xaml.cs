@@ -12,7 +12,8 @@ namespace Eltador.Gui.Settings
     {
         No,
         WhenChecked,
-        Always
+        Always,
+        WhenUnchecked
     }
 
     /// <summary>

@@ -114,8 +114,8 @@ namespace Eltador.Gui.Settings.Presets
         private async Task DeleteAsync()
         {
             // Deletion happens only on a "yes" answer; a "no" leaves the document untouched.
-            if (InteractionProvider.YesNo(Localization.VisualSettings.PresetDelete_Title,
-                                          string.Format(Localization.VisualSettings.PresetDelete_Body, Name)))
+            if (InteractionProvider.YesNo(Localization.VisualSettings.DeletePreset_Title,
+                                          string.Format(Localization.VisualSettings.DeletePreset_Body, Name)))
             {
                 await EmbeddedSettingsProviderFactory
                      .CreateForDocument(Identifier.Document)

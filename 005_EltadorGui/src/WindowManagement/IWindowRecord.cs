@@ -1,0 +1,13 @@
+using System;
+
+namespace Eltador.Gui.WindowManagement
+{
+    /// <summary>
+    /// A window that other windows can be owned by or aligned to, known by its native handle.
+    /// IntPtr.Zero means there is no such window.
+    /// </summary>
+    public interface IWindowRecord
+    {
+        IntPtr Handle { get; }
+    }
+}
