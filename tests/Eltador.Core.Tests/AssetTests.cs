@@ -2,11 +2,15 @@ using System.Globalization;
 using Eltador.AssetDeployment.Dtos.Assets;
 using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.Assets;
+using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
 using Eltador.FileSystem;
+using Eltador.License;
+using Eltador.License.Dto;
 using Eltador.Localization.Dto;
+using Newtonsoft.Json;
 using Xunit;
 using static Eltador.EltadorSettings.Setting;
 
@@ -19,7 +23,7 @@ namespace Eltador.Core.Tests;
 public class AssetTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("assets").FullName;
-    private readonly NativeFileSystemProvider _fs = new();
+    private readonly NativeFileSystemProvider _fs = new(new EmptyLogger());
 
     public void Dispose() => Directory.Delete(_dir, true);
 
@@ -86,6 +90,64 @@ public class AssetTests : IDisposable
         Assert.Equal(1, byTagInCategory.TagHits[wood]);
 
         Assert.Throws<NotSupportedException>(() => source.Add(Asset(Guid.NewGuid(), ("Lamp", wood))));
+    }
+
+    [Fact]
+    public void OfflineCatalogueIsReadUnlessTheDirectoryHoldsLegacyDefinitions()
+    {
+        SettingsDataProvider settings = Settings(true);
+        var factory = new LocalAssetSourceFactory(settings, _fs, new Languages());
+        var state = new AssetLibrarySourceState(settings, factory);
+        AssetResponse lamp = Asset(Guid.NewGuid(), ("Lamp", Guid.Empty));
+        File.WriteAllText(Path.Combine(_dir, LocalAssetSourceFactory.MetadataFileName), JsonConvert.SerializeObject(new[] { lamp }));
+
+        Assert.False(state.UseLegacyOfflineAssets);
+        Assert.Equal([lamp.Variants.Single().Guid], factory.FromOfflineAssets().Query("lamp", null, null, null, false).AssetMetadata.SelectMany(a => a.Variants).Select(v => v.Guid));
+
+        File.Delete(Path.Combine(_dir, LocalAssetSourceFactory.MetadataFileName));
+        File.WriteAllText(Path.Combine(_dir, $"{Guid.NewGuid()}_definition.json"), "{}");
+        Assert.True(state.UseLegacyOfflineAssets);
+        Assert.Empty(factory.FromOfflineAssets().Query(null, null, null, null, true).AssetMetadata);
+    }
+
+    [Fact]
+    public void PlacementRequestNeedsAnActiveLicenceAndIsReportedWithItsMode()
+    {
+        var refused = new AssetPlacementController(License(LicenseType.Floating, LicenseError.ServiceIsUnavailable));
+        var started = 0;
+        refused.AssetPlacementStarted += (_, _) => started++;
+        var request = new AssetPlacementEventArgs(new AssetDefinition { Id = Guid.NewGuid() }, AssetSourceType.LOCAL, null, null);
+        Assert.Throws<InactiveLicenseException>(() => refused.BeginAssetPlacement(request));
+        Assert.Equal(0, started);
+
+        var controller = new AssetPlacementController(License(LicenseType.Trial, LicenseError.NoError));
+        string mode = null;
+        controller.AssetPlacementStarted += (_, _) => started++;
+        controller.AssetPlaced += (_, e) => mode = e.PlacementMode;
+        controller.BeginAssetPlacement(request);
+        controller.OnAssetPlaced(request);
+        Assert.Equal(1, started);
+        Assert.Equal("Generic", mode);
+    }
+
+    private static IEltadorLicense License(LicenseType type, LicenseError error) => new StateLicense(new LicenseInfo
+    {
+        LicenseData = new LicenseData { Type = type },
+        LicenseStatus = new LicenseStatus { Error = error }
+    });
+
+    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
+    {
+        public LicenseInfo SelectedLicense => selected;
+        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
+        public event EventHandler SelectedLicenseChanged;
+        public event EventHandler AllLicensesChanged;
+        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
+        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
+        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
+        public Task UpdateAsync() => throw new NotSupportedException();
     }
 
     private static LocalizedString Text(string english) => new([new(CultureInfo.GetCultureInfo("en"), english)]);

@@ -37,5 +37,13 @@ namespace Eltador.Assets
         public int[] TriangleIndices { get; set; }
 
         #endregion
+
+        /// <summary>
+        ///     The same outline as the file format writes it (placement definitions carry that form).
+        /// </summary>
+        public static implicit operator AssetOutline(Eltador.FileFormats.AssetOutline outline)
+        {
+            return outline == null ? null : new AssetOutline { Points = outline.Points, TriangleIndices = outline.TriangleIndices };
+        }
     }
 }

@@ -33,7 +33,6 @@ using Eltador.EltadorViews;
 using Eltador.Collaboration;
 using Eltador.StandaloneExport;
 using Eltador.WebStandalone;
-using Eltador.WebServices.Core.Types;
 using Eltador.WebStandalone.Client;
 using Eltador.AssetDeployment.Clients;
 using Eltador.AssetDeployment.Clients.Legacy;
@@ -42,7 +41,6 @@ using Eltador.Assets;
 using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
 using Eltador.Cad.EmbeddedData;
-using Eltador.WebServices.Core;
 using Eltador.Auralization;
 using Eltador.Endpoints;
 using Eltador.License.Client;
@@ -79,7 +77,6 @@ using Eltador.Localization.Client;
 using Eltador.Localization;
 using Eltador.Materials.Textures;
 using Eltador.Panorama.Models;
-using Eltador.Renderer.Imaging;
 using Eltador.SiteContext.Elevation;
 using Eltador.WorldExport;
 using Eltador.Screenshot;
@@ -117,11 +114,7 @@ namespace Eltador.Bootstrapping
       // Provide the company directory provider so every Eltador adapter can use it
       container.RegisterInstance<ICompanyDirectoryProvider>(CompanyDirectoryProvider.Instance);
 
-      // Register Eltador UI dispatcher for Eltador Common
-      container.RegisterInstance<IEltadorUiDispatcher>(new EltadorUiDispatcher(Dispatcher.CurrentDispatcher));
-
-      // Register CAD dispatcher for Eltador Common
-      container.RegisterInstance<ICadDispatcher>(new CadDispatcher(Dispatcher.CurrentDispatcher));
+      RegisterDispatchers(container);
 
       // Global interaction provider in case we need it
       container.RegisterType<IInteractionProvider, InteractionProvider>(new PerResolveLifetimeManager());
@@ -382,6 +375,18 @@ namespace Eltador.Bootstrapping
 
       // Host application depending services
       RegisterHostApplicationTypes (container);
+    }
+
+    /// <summary>
+    /// Registers the dispatchers of the thread that bootstraps (the host's UI thread).
+    /// </summary>
+    protected virtual void RegisterDispatchers (IUnityContainer container)
+    {
+      // Register Eltador UI dispatcher for Eltador Common
+      container.RegisterInstance<IEltadorUiDispatcher>(new EltadorUiDispatcher(Dispatcher.CurrentDispatcher));
+
+      // Register CAD dispatcher for Eltador Common
+      container.RegisterInstance<ICadDispatcher>(new CadDispatcher(Dispatcher.CurrentDispatcher));
     }
 
     protected virtual void RegisterHostApplicationTypes (IUnityContainer container)

@@ -59,13 +59,13 @@ namespace Eltador.RendererAssetLibrary
                     apiScope.TryGetPlaceholderApi(out placeholderApi))
                 {
                     IDisposable modelHighlightContext;
-                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.Model,
+                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY,
                         1,
                         uint.MaxValue,
                         OnEntityMouseOver,
                         out modelHighlightContext);
                     IDisposable placeholderHighlightContext;
-                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.Placeholder,
+                    interactionApi.SetOnEntityInteractionCallback(SceneEntityType.PLACEHOLDER,
                         1,
                         uint.MaxValue,
                         OnEntityMouseOver,
@@ -116,7 +116,7 @@ namespace Eltador.RendererAssetLibrary
 
             // Interaction params are passed by ref and only kept for Held events; the copy lets
             // them outlive the callback when handled later on the UI thread.
-            var paramsCopy = action == EntityInteractionEventKind.Held ? interactionParams : default;
+            var paramsCopy = action == EntityInteractionEventKind.CLICKED ? interactionParams : default;
             // Renderer callbacks arrive off the UI thread; each event is queued onto the
             // dispatcher instead of raised inline.
             _uiDispatcher.InvokeAsync((Action)(() =>
@@ -129,7 +129,7 @@ namespace Eltador.RendererAssetLibrary
         {
             _uiDispatcher.InvokeAsync((Action)(() =>
             {
-                PlaceholderTransformed?.Invoke(this, new PlaceholderTransformedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.Placeholder), transformation));
+                PlaceholderTransformed?.Invoke(this, new PlaceholderTransformedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.PLACEHOLDER), transformation));
             }));
         }
 
@@ -137,7 +137,7 @@ namespace Eltador.RendererAssetLibrary
         {
             _uiDispatcher.InvokeAsync((Action)(() =>
             {
-                PlaceholderTransformationStatusChanged?.Invoke(this, new PlaceholderTransformationStatusChangedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.Placeholder), newStatus));
+                PlaceholderTransformationStatusChanged?.Invoke(this, new PlaceholderTransformationStatusChangedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.PLACEHOLDER), newStatus));
             }));
         }
 

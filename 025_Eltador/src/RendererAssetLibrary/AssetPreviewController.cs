@@ -94,7 +94,7 @@ public class AssetPreviewController
 				continue;
 			}
 			dmat4 instanceTransformation;
-			if (instanceId.Type == SceneEntityType.Placeholder)
+			if (instanceId.Type == SceneEntityType.PLACEHOLDER)
 			{
 				// The placeholder model is pinned once per preview. Deactivation unpins it only
 				// when no other tracked preview still uses the same model.
@@ -150,7 +150,7 @@ public class AssetPreviewController
 			{
 				placeholderInstanceData.Model.Unpin();
 			}
-			result = new RendererInstanceId(placeholderInstanceData.Model.Id, placeholderInstanceData.InstanceId, SceneEntityType.Placeholder);
+			result = new RendererInstanceId(placeholderInstanceData.Model.Id, placeholderInstanceData.InstanceId, SceneEntityType.PLACEHOLDER);
 		}
 		else if (oldInstance is OriginalAssetModelInstance originalAssetModelInstance)
 		{
@@ -188,7 +188,7 @@ public class AssetPreviewController
 		{
 			switch (t.Item1.Type)
 			{
-				case SceneEntityType.Asset:
+				case SceneEntityType.GEOMETRY:
 				{
 					if (!_rendererAssetWorldState.TryGetAssetInstance(t.Item1, out (SentModelInstance, dmat4) assetInstance))
 					{
@@ -206,7 +206,7 @@ public class AssetPreviewController
 					// parametric options.
 					return (t.Item1, new AssetModelKey(currentKey.VariantId, currentKey.Source, t.Item2), assetInstance.Item2);
 				}
-				case SceneEntityType.Placeholder:
+				case SceneEntityType.PLACEHOLDER:
 				{
 					_rendererAssetWorldState.TryGetPlaceholderModel(t.Item1, out var placeholderModel);
 					AssetModelKey placeholderKey = _rendererAssetWorldState.GetAssetKeyForPlaceholder(placeholderModel.Id);
@@ -236,7 +236,7 @@ public class AssetPreviewController
 				// Local sources and legacy offline mode load packages through the legacy loader. A
 				// file missing from that provider leaves no path, so the later lookup for that key
 				// throws KeyNotFoundException.
-				if (assetSourceGroup.Key == Eltador.Cad.Assets.AssetSourceType.LOCAL || _assetLibrarySourceState.UseLegacyOfflineAssets)
+				if (assetSourceGroup.Key == Eltador.Cad.Assets.AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 				{
 					_legacyAssetLoader.LoadPackages(variantIds, cancellationToken);
 					foreach (var entry in assetSourceGroup)
@@ -290,7 +290,7 @@ public class AssetPreviewController
 						model = SendAsset(assetModelKey, modelId, worldApi, assetFilePath, parentAssetId);
 					}
 					object previewData;
-					if (instanceId.Type == SceneEntityType.Placeholder)
+					if (instanceId.Type == SceneEntityType.PLACEHOLDER)
 					{
 						// The placeholder is looked up by the preview model's key. If none is
 						// found, placeholderModel is stored as it is, without pinning.

@@ -1,5 +1,5 @@
 using Eltador.Renderer;
-using Eltador.RendererApi.EltadorAPI;
+using static Eltador.RendererApi.EltadorAPI;
 using System;
 
 namespace Eltador.RendererAssetLibrary

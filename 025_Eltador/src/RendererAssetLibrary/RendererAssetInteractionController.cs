@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Eltador.Assets;
 using Eltador.Assets.Customization;
 using Eltador.Assets.Modification;
-using Eltador.Cad.Abstractions.Workers;
 using Eltador.Cad.Assets;
 using Eltador.Cad.ExportedWorld;
 using Eltador.ClickTracking;
@@ -352,7 +351,7 @@ namespace Eltador.RendererAssetLibrary
 					if (_updateDragAreaSelectionCallbackGeometrySubscriptionContext == null)
 					{
 						interactionApi.SetOnDragSelectionUpdateCallback(
-							SceneEntityType.Geometry,
+							SceneEntityType.GEOMETRY,
 							1,
 							unchecked((uint)-1),
 							OnUpdateDragAreaSelectionGeometry,
@@ -362,7 +361,7 @@ namespace Eltador.RendererAssetLibrary
 					if (_updateDragAreaSelectionCallbackPlaceholderSubscriptionContext == null)
 					{
 						interactionApi.SetOnDragSelectionUpdateCallback(
-							SceneEntityType.PlaceholderModelInstance,
+							SceneEntityType.PLACEHOLDER,
 							1,
 							unchecked((uint)-1),
 							OnUpdateDragAreaSelectionPlaceholder,
@@ -378,7 +377,7 @@ namespace Eltador.RendererAssetLibrary
 
 		public bool IsInstancedAssetModifiedElsewhere(RendererInstanceId entityId)
 		{
-			if (entityId.Type == SceneEntityType.PlaceholderModelInstance)
+			if (entityId.Type == SceneEntityType.PLACEHOLDER)
 			{
 				// If a placeholder exists for the given instance, the placeholder is currently previewing the pending changes for the given instance.
 				return false;
@@ -427,7 +426,7 @@ namespace Eltador.RendererAssetLibrary
 			{
 				var instanceId =
 					_assetPreviewController.DeactivateAssetCustomisationPreview(spatialOperation.RendererInstanceId);
-				if (instanceId.HasValue && instanceId.Value.Type == SceneEntityType.PlaceholderModelInstance)
+				if (instanceId.HasValue && instanceId.Value.Type == SceneEntityType.PLACEHOLDER)
 				{
 					// Remove the preview, since we are going to apply the changes properly.
 					RemovePlaceholderFromRenderer(instanceId.Value);
@@ -469,7 +468,7 @@ namespace Eltador.RendererAssetLibrary
 			// reset, so deleted and transformed instances reappear.
 			if (_originalWorldState != null)
 			{
-				_eltadorView.SendDiffUpdate(_originalWorldState, _materials.CreateSnapshot(), reloadPersistentModels: false);
+				_eltadorView.SendDiffUpdate(_originalWorldState, _materials.CreateSnapshot(), forceUpdate: false);
 				_world.Set(_originalWorldState);
 				_originalWorldState = null;
 				_preTransformationWorldState = null;
@@ -528,14 +527,48 @@ namespace Eltador.RendererAssetLibrary
 			}
 		}
 
+		/// <summary>
+		/// Removes the given placeholders with their pending operations. A placeholder that stands
+		/// for a transformed world asset gives back that asset's path, to be deleted from the world.
+		/// </summary>
+		private IEnumerable<EntityPath> DeletePlaceholders(IEnumerable<RendererInstanceId> placeholders)
+		{
+			var placeholderIds = placeholders.ToHashSet();
+			var deletedPaths = new List<EntityPath>();
+			using (_rendererAssetWorldState.BeginEditingScope())
+			{
+				foreach (var operation in _pendingChanges.ToArray())
+				{
+					switch (operation)
+					{
+						case PlacedAsset placedAsset when placeholderIds.Contains(placedAsset.RendererInstanceId):
+							RemovePlaceholderFromRenderer(placedAsset.RendererInstanceId);
+							break;
+						case RendererTransformOperation transform when placeholderIds.Contains(transform.RendererInstanceId):
+							RemovePlaceholderFromRenderer(transform.RendererInstanceId);
+							deletedPaths.Add(transform.EntityPath);
+							break;
+						default:
+							continue;
+					}
+
+					_pendingChanges.Remove(operation);
+				}
+
+				RendererAssetInteractionHelper.UpdateWorld(_instance);
+			}
+
+			return deletedPaths;
+		}
+
 		private void RemovePlaceholderFromRenderer(RendererInstanceId instanceId, PlaceholderModelType type = PlaceholderModelType.Selectable)
 		{
 			// A model instance has a placeholder only while a customisation preview is shown.
 			// Without such a preview there is nothing to remove.
-			if (instanceId.Type != SceneEntityType.PlaceholderModelInstance)
+			if (instanceId.Type != SceneEntityType.PLACEHOLDER)
 			{
 				var previewInstanceId = _assetPreviewController.DeactivateAssetCustomisationPreview(instanceId);
-				if (previewInstanceId.HasValue && previewInstanceId.Value.Type == SceneEntityType.PlaceholderModelInstance)
+				if (previewInstanceId.HasValue && previewInstanceId.Value.Type == SceneEntityType.PLACEHOLDER)
 				{
 					instanceId = previewInstanceId.Value;
 				}
@@ -749,7 +782,7 @@ namespace Eltador.RendererAssetLibrary
 					Outline = placementDefinition.Outline
 				},
 				Source = placementDefinition.Source,
-				RendererInstanceId = new RendererInstanceId(placeholder.Id, placeholderId, SceneEntityType.PlaceholderModelInstance),
+				RendererInstanceId = new RendererInstanceId(placeholder.Id, placeholderId, SceneEntityType.PLACEHOLDER),
 				PlaceholderTransformation = placeholderTransformation,
 				Transformation = placeholderTransformation.ToMatrix()
 			};
@@ -767,7 +800,7 @@ namespace Eltador.RendererAssetLibrary
 			int numberOfSelectedEntities, IntPtr selectedEntityIdsPtr)
 		{
 			OnUpdateDragAreaSelection(
-				selectionEvent, numberOfSelectedEntities, selectedEntityIdsPtr, SceneEntityType.Geometry);
+				selectionEvent, numberOfSelectedEntities, selectedEntityIdsPtr, SceneEntityType.GEOMETRY);
 		}
 
 		private void OnUpdateDragAreaSelectionPlaceholder(
@@ -775,7 +808,7 @@ namespace Eltador.RendererAssetLibrary
 			int numberOfSelectedEntities, IntPtr selectedEntityIdsPtr)
 		{
 			OnUpdateDragAreaSelection(
-				selectionEvent, numberOfSelectedEntities, selectedEntityIdsPtr, SceneEntityType.PlaceholderModelInstance);
+				selectionEvent, numberOfSelectedEntities, selectedEntityIdsPtr, SceneEntityType.PLACEHOLDER);
 		}
 
 		private void OnUpdateDragAreaSelection(
@@ -784,7 +817,7 @@ namespace Eltador.RendererAssetLibrary
 		{
 			if (!IsInDragAreaSelectionMode || ActiveTool != AssetInteractionTool.Selection) return;
 
-			if (selectionEvent == ScreenAreaSelectionEvent.SelectionCompleted)
+			if (selectionEvent == ScreenAreaSelectionEvent.END_SELECTION)
 			{
 				// Ids are only marshalled when the drag is complete; intermediate updates are
 				// ignored.
@@ -797,7 +830,7 @@ namespace Eltador.RendererAssetLibrary
 		#endregion
 		private PlaceholderModel GetOrCreatePlaceholderModel(AssetPlacementDefinition definition, IEltadorPlaceholderApi placeholderApi)
 		{
-			var assetKey = new AssetModelKey(definition.VariantId, definition.Source);
+			var assetKey = new AssetModelKey(definition.VariantId, definition.Source, null);
 			if (_rendererAssetWorldState.TryGetPlaceholderModel(assetKey, out var placeholderModel))
 			{
 				return placeholderModel;
@@ -861,7 +894,7 @@ namespace Eltador.RendererAssetLibrary
 							{
 								var instanceId = _assetPreviewController.DeactivateAssetCustomisationPreview(id);
 								var instanceMatrix = default(dmat4);
-								if (instanceId != null && instanceId.Value.Type == SceneEntityType.ModelInstance)
+								if (instanceId != null && instanceId.Value.Type == SceneEntityType.GEOMETRY)
 								{
 									if (!_rendererAssetWorldState.TryGetAssetInstance(instanceId.Value, out var instanceData))
 									{
@@ -969,7 +1002,7 @@ namespace Eltador.RendererAssetLibrary
 				entities = entities.ToArray();
 				// Placeholders are never part of the world tree, so they are removed directly;
 				// model instances need a world diff.
-				var placedAssets = entities.Where(e => e.Type == SceneEntityType.PlaceholderModelInstance);
+				var placedAssets = entities.Where(e => e.Type == SceneEntityType.PLACEHOLDER);
 				// ReSharper disable once PossibleMultipleEnumeration
 				if (_transformationBaseOperation != null && placedAssets.Contains(_transformationBaseOperation.RendererInstanceId))
 				{
@@ -987,7 +1020,7 @@ namespace Eltador.RendererAssetLibrary
 
 					var references = new List<EntityPath>();
 					foreach (var instance in entities
-						.Where(e => e.Type == SceneEntityType.ModelInstance).ToArray())
+						.Where(e => e.Type == SceneEntityType.GEOMETRY).ToArray())
 					{
 						try
 						{
@@ -1023,7 +1056,7 @@ namespace Eltador.RendererAssetLibrary
 					placedAssetDeletionPath = placedAssetDeletionPath.Concat(references);
 					foreach (var path in placedAssetDeletionPath)
 					{
-						_pendingChanges.Add(new DeleteOperation{EntityPath = path});
+						_pendingChanges.Add(new Eltador.Assets.Modification.DeleteOperation{EntityPath = path});
 					}
 				}
 			}
@@ -1053,13 +1086,13 @@ namespace Eltador.RendererAssetLibrary
 				{
 					switch (entity.Type)
 					{
-						case SceneEntityType.ModelInstance:
+						case SceneEntityType.GEOMETRY:
 							if (_rendererAssetWorldState.TryGetAssetInstance(entity, out var modelInstance))
 							{
 								SwitchVariant(entity, modelInstance.Item2.ToPlaceholderTransformation());
 							}
 							break;
-						case SceneEntityType.PlaceholderModelInstance:
+						case SceneEntityType.PLACEHOLDER:
 							if (_rendererAssetWorldState.TryGetPlaceholderTransform(entity, out var placeholderMatrix))
 							{
 								SwitchVariant(entity, placeholderMatrix.ToPlaceholderTransformation());
@@ -1137,7 +1170,7 @@ namespace Eltador.RendererAssetLibrary
 			}
 
 			var newWorldState = RemoveModelFromParent(_world.RootInstance);
-			_eltadorView.SendDiffUpdate(newWorldState, _materials.CreateSnapshot(), reloadPersistentModels: false);
+			_eltadorView.SendDiffUpdate(newWorldState, _materials.CreateSnapshot(), forceUpdate: false);
 			_world.Set(newWorldState);
 			return pathsToDelete.Values;
 		}
@@ -1257,7 +1290,7 @@ namespace Eltador.RendererAssetLibrary
 					_pendingAssetDistribution = placedAssets;
 					AssetDistributionState = placedAssets.Any()
 						? AssetDistributionState.PendingDistribution
-						: AssetDistributionState.Empty;
+						: AssetDistributionState.EmptyDistribution;
 				}
 
 				MultiAssetPlacementData CreateAssetPlaceholders()
@@ -1286,7 +1319,7 @@ namespace Eltador.RendererAssetLibrary
 							var awaiter = TaskCancellationShim.Wrap(distributionTask, cancellationToken).GetAwaiter();
 							return new MultiAssetPlacementData(awaiter.GetResult(), placementAssets);
 						}
-						return new MultiAssetPlacementData(new AssetDistributionResult(EltadorResult.InternalError, default, default), default);
+						return new MultiAssetPlacementData(new AssetDistributionResult(EltadorResult.GENERIC_ERROR, default, default), default);
 					}
 				}
 
@@ -1297,7 +1330,7 @@ namespace Eltador.RendererAssetLibrary
 					cancel.ThrowIfCancellationRequested();
 					var placedAssets = new Collection<PlacedAsset>();
 					var result = generatedAssetDistribution.DistributionResult;
-					if (result.EltadorResult != EltadorResult.Success)
+					if (result.EltadorResult != EltadorResult.SUCCESS)
 					{
 						throw new EltadorRendererException(result.EltadorResult, "Failed to generate an asset distribution.");
 					}
@@ -1329,7 +1362,7 @@ namespace Eltador.RendererAssetLibrary
 								// Single requires each distributed item's model id to match
 								// exactly one placeholder in the asset set; the same variant
 								// passed twice would throw here.
-								var (placementDefinition, placeholder) = generatedAssetDistribution.AssetPlacementData.Single(d => d.Placeholder.Id == item.ModelId);
+								var (placementDefinition, placeholder) = generatedAssetDistribution.AssetPlacementData.Single(d => d.Model.Id == item.ModelId);
 
 								var operation = PlaceImmutablePlaceholder(placeholder, placementDefinition, item.Transformation);
 								placedAssets.Add(operation);
@@ -1367,7 +1400,7 @@ namespace Eltador.RendererAssetLibrary
 							Outline = placementDefinition.Outline
 						},
 						Source = placementDefinition.Source,
-						RendererInstanceId = new RendererInstanceId(placeholder.Id, placeholderId, SceneEntityType.PlaceholderModelInstance),
+						RendererInstanceId = new RendererInstanceId(placeholder.Id, placeholderId, SceneEntityType.PLACEHOLDER),
 						PlaceholderTransformation = placeholderTransformation,
 						Transformation = placeholderTransformation.ToMatrix()
 					};
@@ -1593,7 +1626,7 @@ namespace Eltador.RendererAssetLibrary
 				}
 
 				return new RendererInstanceId(placeholderModel.Id, placeholderInstanceId,
-					SceneEntityType.PlaceholderModelInstance);
+					SceneEntityType.PLACEHOLDER);
 			}
 
 			using (var scope = _instance.BeginApiScope())
@@ -1618,7 +1651,7 @@ namespace Eltador.RendererAssetLibrary
 					var placeholder = previewed.Value;
 					RendererInstanceId? previewedPlaceholderInstance = null;
 					EntityPath originalRemovedPath = null;
-					if (placeholder.Type == SceneEntityType.ModelInstance)
+					if (placeholder.Type == SceneEntityType.GEOMETRY)
 					{
 						try
 						{
@@ -1716,7 +1749,7 @@ namespace Eltador.RendererAssetLibrary
 
 		private void UpdateTransformationPlaceholder(AssetPlacementDefinition definition)
 		{
-			if (!_rendererAssetWorldState.TryGetPlaceholderModel(new AssetModelKey(definition.VariantId, definition.Source),
+			if (!_rendererAssetWorldState.TryGetPlaceholderModel(new AssetModelKey(definition.VariantId, definition.Source, null),
 				out var placeholder))
 			{
 				return;
@@ -1789,7 +1822,7 @@ namespace Eltador.RendererAssetLibrary
 			void SendUpdate()
 			{
 				_eltadorView.SendDiffUpdate(_preTransformationWorldState, _materials.CreateSnapshot(),
-					reloadPersistentModels: false);
+					forceUpdate: false);
 				_world.Set(_preTransformationWorldState);
 				_preTransformationWorldState = null;
 			}
@@ -1912,7 +1945,7 @@ namespace Eltador.RendererAssetLibrary
 					ClearTransformationPlaceholder();
 				}
 
-				if (selectedAsset.Value.Type == SceneEntityType.ModelInstance)
+				if (selectedAsset.Value.Type == SceneEntityType.GEOMETRY)
 				{
 					CreateTransformationPlaceholder(selectedAsset.Value, placementDefinition);
 				}
@@ -1970,14 +2003,14 @@ namespace Eltador.RendererAssetLibrary
 
 			switch (e.Operation)
 			{
-				case PlaceholderTransformationOperationChange.PickOperationStarted:
+				case PlaceholderTransformationOperationChange.BEGIN_TRANSFORMATION:
 					OnTransformationStarted();
 					break;
-				case PlaceholderTransformationOperationChange.PickOperationCanceled:
+				case PlaceholderTransformationOperationChange.CANCEL_TRANSFORMATION:
 					UpdateInputFields(_transformationBaseOperation.Transformation);
 					OnTransformationEnded();
 					break;
-				case PlaceholderTransformationOperationChange.PickOperationEnded:
+				case PlaceholderTransformationOperationChange.END_TRANSFORMATION:
 					using (var scope = _instance.BeginApiScope())
 					{
 						if (scope.TryGetPlaceholderApi(out var placeholder))
@@ -2144,9 +2177,9 @@ namespace Eltador.RendererAssetLibrary
 		{
 			return tool switch
 			{
-				AssetInteractionTool.Rotation => PlaceholderEditKind.Rotate,
-				AssetInteractionTool.Scale => PlaceholderEditKind.Scale,
-				AssetInteractionTool.Translation => PlaceholderEditKind.Translate,
+				AssetInteractionTool.Rotation => PlaceholderEditKind.ROTATION,
+				AssetInteractionTool.Scale => PlaceholderEditKind.SCALE,
+				AssetInteractionTool.Translation => PlaceholderEditKind.TRANSLATION,
 				_ => throw new ArgumentException(nameof(tool))
 			};
 		}

@@ -8,7 +8,7 @@ namespace Eltador.RendererAssetLibrary
     /// Record equality includes WasPlaceholder, so setting it after construction changes how
     /// instances compare.
     /// </summary>
-    public record RendererTransformOperation : TransformOperation
+    public record RendererTransformOperation : TransformOperation, ISpatialOperation
     {
         public RendererInstanceId RendererInstanceId { get; init; }
 

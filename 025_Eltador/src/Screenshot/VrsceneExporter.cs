@@ -1,16 +1,11 @@
 using Eltador.Assets;
-using Eltador.Base;
-using Eltador.Base.BasicFileSystem;
-using Eltador.Base.Hotspots;
 using Eltador.BasicTypes;
 using Eltador.Cad;
-using Eltador.Cad.Abstractions.Materials;
 using Eltador.Cad.Assets;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
-using Eltador.Cad.Visualization;
 using Eltador.Cad.Views;
-using Eltador.ExtensionMethods.GlmExtensionMethods;
+using Eltador.ExtensionMethods;
 using Eltador.FileFormats.AssetFormat;
 using Eltador.FileFormats.AssetFormat.Serialization;
 using Eltador.FileSystem;
@@ -18,15 +13,10 @@ using Eltador.Materials;
 using Eltador.RendererApi;
 using Eltador.RendererApi.DataModel;
 using Eltador.Renderer;
-using Eltador.Renderer.Packager.Handler;
-using Eltador.Screenshots;
 using Eltador.Settings;
-using Eltador.Version;
 using Eltador.WebServices.Extensions;
 using Eltador.WorldExport;
-using GeoAPI.CoordinateSystems.Transformations;
 using GlmSharp;
-using NetTopologySuite.CoordinateSystems;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -35,8 +25,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using Eltador.Cad.Abstractions.Assets;
-using Eltador.Renderer.CoreCading.Assets;
 using Unity;
 using Material = EltadorVRayConv.Material;
 using Mesh = EltadorVRayConv.Mesh;
@@ -184,7 +172,7 @@ namespace Eltador.Screenshot
 
             //Empty Material Fallback
             //  Definition of the 0/empty ExportId for missing materials
-            materials[ExportId.Empty] = new DefaultMaterial();
+            materials[ExportId.Empty] = new WorldGraphMaterial { MainMaterial = MaterialConstants.CreateFallbackMaterial(null) };
 
             //export specific functions
             var vrImporter = new EltadorVRayConv.Importer(FetchExportInfo());
@@ -263,8 +251,8 @@ namespace Eltador.Screenshot
             {
                 EngineType = EltadorExporterEngineType,
                 ExporterVersion = exporterVersion,
-                HostAppName = _cadEnvironment.HostName,
-                HostAppVersion = _cadEnvironment.HostVersion,
+                HostAppName = _cadEnvironment.HostBrandName,
+                HostAppVersion = _cadEnvironment.CadVersionInformation?.ToSemanticString(),
             };
         }
 
@@ -332,7 +320,7 @@ namespace Eltador.Screenshot
             // only feeds the material descriptions and the node's scene name.
             if (!assetNames.TryGetValue(assetReference, out var assetName))
             {
-                assetName = asset.Source == Cad.Assets.AssetSourceType.Eltador ? $"Eltador Asset {asset.Id}" : $"Custom Eltador Asset {asset.Id}";
+                assetName = asset.Source == Cad.Assets.AssetSourceType.Remote ? $"Eltador Asset {asset.Id}" : $"Custom Eltador Asset {asset.Id}";
             }
 
             foreach (var newMaterial in materials)
@@ -489,12 +477,12 @@ namespace Eltador.Screenshot
             // Non-local assets come from the renderer-data cache unless legacy offline assets are
             // enabled. Local assets, and all assets in legacy mode, go through the source's file
             // provider.
-            if (key.Source != Eltador.Assets.AssetSourceType.LOCAL && !_assetLibrarySourceState.UseLegacyOfflineAssets)
+            if (key.Source != Cad.Assets.AssetSourceType.Local && !_assetLibrarySourceState.UseLegacyOfflineAssets)
             {
                 return _assetRendererDataProvider.GetPathToCachedAssetRendererData(key);
             }
 
-            var provider = _assetComponentResolver.ResolveAssetFileProvider(key.Source);
+            var provider = _assetComponentResolver.ResolveAssetFileProvider((Eltador.Assets.AssetSourceType)key.Source);
             // When the provider has no file, assetDataPath stays at its default and the caller
             // treats that as missing.
             provider.TryGetFilePath(key.VariantId, out string assetDataPath);
@@ -633,7 +621,7 @@ namespace Eltador.Screenshot
             settings.TryGetValue<EltadorSettings.Setting.ScreenshotResolutionX>(out var resolutionX);
             settings.TryGetValue<EltadorSettings.Setting.ScreenshotResolutionY>(out var resolutionY);
 
-            (uint outputWidth, uint outputHeight) = Eltador.EltadorSettings.Converter.SettingsResolutionConverter.ConvertResolution(resolution.Value, resolutionX.Value, resolutionY.Value);
+            (uint outputWidth, uint outputHeight) = Eltador.EltadorSettings.Converter.SettingsResolutionConverter.ConvertResolution(resolution.Value, resolutionX.Value, resolutionY.Value, null);
 
             // The converter returns unsigned values. A value above int.MaxValue would wrap to a
             // negative number here.
@@ -808,7 +796,7 @@ namespace Eltador.Screenshot
             });
             // Distinct keeps first-occurrence order. All front materials come before any back-only
             // material, in face order.
-            return materialIDs.Distinct().AsList();
+            return materialIDs.Distinct().ToList();
         }
 
         private static void ResolveFaceMaterials(ref Dictionary<ExportId, int> geomMaterials,
@@ -1083,13 +1071,13 @@ namespace Eltador.Screenshot
                 // These defaults stay in place when no utilities API is available; a single-face
                 // cubemap is then assumed. On that path the call does not run and result is null,
                 // which also gets logged.
-                EltadorAPI.SkyboxParams skyboxParams = new EltadorAPI.SkyboxParams { cubemapType = EltadorAPI.CubemapType.kSingleFace };
+                EltadorAPI.SkyboxParams skyboxParams = new EltadorAPI.SkyboxParams { cubemapType = EltadorAPI.CubemapType.CROSS_HORIZONTAL };
 
                 using (var scope = _eltador.BeginApiScope())
                 {
                     scope.TryGetUtilitiesApi(out var utilitiesApi);
                     var result = utilitiesApi?.ExtractSkyboxParameters(skyboxPath, out skyboxParams);
-                    if (result != EltadorResult.kOk)
+                    if (result != EltadorResult.OK)
                     {
                         _logger.LogError("Invalid skybox: " + result);
                     }
@@ -1101,16 +1089,16 @@ namespace Eltador.Screenshot
                 // kNone and unknown types fall back to a cubemap.
                 switch (skyboxParams.cubemapType)
                 {
-                    case EltadorAPI.CubemapType.kSingleFace: // single face (cube image/background type)
+                    case EltadorAPI.CubemapType.CROSS_HORIZONTAL: // single face (cube image/background type)
                         sceneSettings.SkyboxType = EltadorVRayConv.SkyboxType.SkyBox_Cubemap;
                         break;
-                    case EltadorAPI.CubemapType.kVerticalCross: // vertical cross image format ((white image mask))
+                    case EltadorAPI.CubemapType.CROSS_VERTICAL: // vertical cross image format ((white image mask))
                         sceneSettings.SkyboxType = EltadorVRayConv.SkyboxType.SkyBox_Dome; // VRmap
                         break;
-                    case EltadorAPI.CubemapType.kEquirectangular: // HDRI format
+                    case EltadorAPI.CubemapType.LONGLAT: // HDRI format
                         sceneSettings.SkyboxType = EltadorVRayConv.SkyboxType.SkyBox_Spherical;
                         break;
-                    case EltadorAPI.CubemapType.kNone:
+                    case EltadorAPI.CubemapType.UNKNOWN:
                         sceneSettings.SkyboxType = EltadorVRayConv.SkyboxType.SkyBox_Cubemap;
                         break;
                     default:
@@ -1125,7 +1113,7 @@ namespace Eltador.Screenshot
                 {
                     // The skybox's own sun direction replaces the sun placement from ParseSun.
                     var optionalMoonLocationSettings = Eltador.EltadorViews.SunSettingsConverter
-                        .ConvertToAzimuthAndAltitude((dvec3)new vec3(skyboxParams.sunDirX, skyboxParams.sunDirY, skyboxParams.sunDirZ));
+                        .ConvertToAzimuthAndAltitude((dvec3)new vec3(skyboxParams.sunDirX, skyboxParams.sunDirY, skyboxParams.sunDirZ), 0);
                     var rotation = _sunPositionCalculator.SunRotationFromAzimuthAltitude(optionalMoonLocationSettings.Azimuth, optionalMoonLocationSettings.Altitude);
                     sceneSettings.SunTransform = ToApiTransform(rotation, dvec3.Zero);
                 }
@@ -1178,7 +1166,7 @@ namespace Eltador.Screenshot
         {
             switch (sunPosition)
             {
-                case ExplicitSunPosition explicitSunPosition:
+                case Cad.Views.ExplicitSunPosition explicitSunPosition:
                     {
                         var rotation = _sunPositionCalculator.SunRotationFromAzimuthAltitude(explicitSunPosition.Azimuth, explicitSunPosition.Altitude);
                         sceneSettings.SunTransform = ToApiTransform(rotation, dvec3.Zero);
@@ -1207,10 +1195,10 @@ namespace Eltador.Screenshot
 
                             // If the API or the date query fails, SunTransform keeps the identity
                             // set in ParseSceneSettings.
-                            if (scope.TryGetSunAndLocationApi(out var sunAndLocationApi) && sunAndLocationApi.GetDate(out EltadorAPI.TimeData date) == EltadorResult.kOk)
+                            if (scope.TryGetSunAndLocationApi(out var sunAndLocationApi) && sunAndLocationApi.GetDate(out EltadorAPI.TimeData date) == EltadorResult.OK)
                             {
                                 var azimuthAltitude = Eltador.EltadorViews.SunSettingsConverter
-                                .ConvertToAzimuthAndAltitude(new dvec3(date.sunX, date.sunY, date.sunZ));
+                                .ConvertToAzimuthAndAltitude(new dvec3(date.sunX, date.sunY, date.sunZ), 0);
                                 var rotation = _sunPositionCalculator.SunRotationFromAzimuthAltitude(azimuthAltitude.Azimuth, azimuthAltitude.Altitude);
                                 sceneSettings.SunTransform = ToApiTransform(rotation, dvec3.Zero);
                             }

@@ -35,7 +35,7 @@ namespace Eltador.SiteContext
         /// <summary>
         /// Cancellable, since loading outlines from the CAD model can take a while.
         /// </summary>
-        Task<ICadModelOutlines> LoadModelOutlinesAsync(CancellationToken cancellationToken);
+        Task<ICadModelOutlines> LoadModelOutlinesAsync(CancellationToken cancellationToken = default);
 
         void RebuildTerrain(IEnumerable<SiteContextStreetMetaData> visibleStreets);
 

@@ -126,7 +126,7 @@ namespace Eltador.SiteContext
         /// </summary>
         public async Task ImportSiteContextAsync(SiteContextImportParameters importParameters, IProgressInfo progressInfo, CancellationToken cancellationToken)
         {
-            ICadDocument document = Document ?? throw new DocumentClosedException();
+            ICadDocument document = Document ?? throw new InvalidOperationException(Localization.SiteContext.Import_DocumentClosed_Body);
             progressInfo?.SetIndeterminate(Localization.SiteContext.Import_Progress_Title, Localization.SiteContext.PreparingData_Progressbar_Title);
 
             BoundingBox bounds = GetBounds(importParameters);
@@ -201,7 +201,7 @@ namespace Eltador.SiteContext
             _visualizer.ShowItems(LoadedMetaData.Where(m => !hidden.Contains(m)));
         }
 
-        public async Task<ICadModelOutlines> LoadModelOutlinesAsync(CancellationToken cancellationToken)
+        public async Task<ICadModelOutlines> LoadModelOutlinesAsync(CancellationToken cancellationToken = default)
         {
             using IEltadorApiScope scope = _instance.BeginApiScope();
             if (!scope.TryGetFootprintImageApi(out IEltadorFootprintPathApi footprintApi))

@@ -1,0 +1,12 @@
+namespace Eltador.Assets
+{
+    /// <summary>
+    /// Loads packages of the local asset index (<see cref="LocalAssetFileProvider"/>).
+    /// </summary>
+    public class LocalAssetPackageLoader : FileSystemAssetPackageLoader
+    {
+        public LocalAssetPackageLoader(LocalAssetFileProvider assetFileProvider) : base((IAssetFileProvider)assetFileProvider)
+        {
+        }
+    }
+}

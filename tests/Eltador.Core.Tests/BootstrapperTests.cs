@@ -1,0 +1,77 @@
+using Eltador.Bootstrapping;
+using Eltador.DynamicMarshal;
+using Eltador.IO;
+using Eltador.RendererApi;
+using Unity;
+using Xunit;
+
+namespace Eltador.Core.Tests;
+
+/// <summary>
+/// The core's container as a host builds it: a subclass of <see cref="BootstrapperBase"/> that adds what the host
+/// provides. The WPF dispatchers of the bootstrapping thread are the one thing a Linux run cannot have, so the host
+/// registers calling-thread dispatchers in their place.
+/// </summary>
+public class BootstrapperTests
+{
+    [Fact]
+    public void TheContainerRegistersTheCoreAndTheRendererInstanceStartsOnTheStandIn()
+    {
+        using var container = new UnityContainer();
+        new TestHostBootstrapper().RegisterTypes(container);
+
+        container.Resolve<LinkEltadorInstanceToDynamicLoadedLibrary>();
+        var instance = container.Resolve<IEltadorInstance>();
+
+        Assert.Same(instance, container.Resolve<IEltadorInstance>());
+        Assert.True(instance.Start(new StartupParameters()));
+        Assert.True(instance.IsRunning);
+        instance.Stop();
+    }
+
+    private sealed class TestHostBootstrapper : BootstrapperBase
+    {
+        public override void RegisterTypes(IUnityContainer container)
+        {
+            base.RegisterTypes(container);
+            container.RegisterInstance<ILoggerFactory>(new EmptyLoggerFactory());
+            container.RegisterInstance<IApplicationDirectories>(new RendererBinaries());
+        }
+
+        protected override void RegisterDispatchers(IUnityContainer container)
+        {
+            container.RegisterInstance<IEltadorUiDispatcher>(new CallingThreadDispatcher());
+            container.RegisterInstance<ICadDispatcher>(new CallingThreadDispatcher());
+        }
+    }
+
+    private sealed class EmptyLoggerFactory : ILoggerFactory
+    {
+        public LogLevel GlobalLogLevel { get; set; }
+        public ILogger CreateLogger(string name) => new EmptyLogger();
+    }
+
+    private sealed class RendererBinaries : IApplicationDirectories
+    {
+        public string RootPath => AppContext.BaseDirectory;
+        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
+        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
+        public string LocalizationBaseDir => AppContext.BaseDirectory;
+        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
+        public string AssetConverterGltfExe => null;
+    }
+
+    /// <summary>
+    /// Runs every request at once on the calling thread.
+    /// </summary>
+    private sealed class CallingThreadDispatcher : IEltadorUiDispatcher, ICadDispatcher
+    {
+        public void Post(Action action) => action();
+        public void Invoke(Action action, CancellationToken cancellationToken = default) => action();
+        public void Invoke(Func<Task> function, CancellationToken cancellationToken = default) => function().GetAwaiter().GetResult();
+        public T Invoke<T>(Func<T> func, CancellationToken cancellationToken = default) => func();
+        public Task InvokeAsync(Action action, CancellationToken cancellationToken = default) { action(); return Task.CompletedTask; }
+        public Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default) => function();
+        public bool CheckAccess() => true;
+    }
+}
