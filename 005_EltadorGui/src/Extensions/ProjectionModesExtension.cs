@@ -11,11 +11,11 @@ namespace Eltador.Gui.Extensions {
         public static string GetModeName(this Mode projectionMode) {
             switch (projectionMode) {
                 case Mode.Perspective:
-                    return ViewManagement.ProjectionModeNames_Perspective;
+                    return Localization.ViewManagement.ProjectionModeNames_Perspective;
                 case Mode.TwoPoint:
-                    return ViewManagement.ProjectionModeNames_TwoPoint;
+                    return Localization.ViewManagement.ProjectionModeNames_TwoPoint;
                 case Mode.Orthographic:
-                    return ViewManagement.ProjectionModeNames_Orthographic;
+                    return Localization.ViewManagement.ProjectionModeNames_Orthographic;
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(projectionMode), projectionMode, null);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Eltador.ComputerStats;
 using Eltador.Gui.Feedback;
-using Eltador.Gui.WindowManagement;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 
@@ -26,20 +25,20 @@ namespace Eltador.Gui.Renderer
         }
 
         private readonly ComputerStatsInquirer _computerStatsInquirer;
-        private readonly IWindowService _windowService;
+        private readonly IModalDialogManager _modalDialogManager;
         private readonly IErrorHandlerConfiguration _configuration;
         private readonly CriticalFeedbackWindowFactory _criticalFeedbackWindowFactory;
         private readonly ILogger _logger;
 
         public EltadorErrorHandler(
             ComputerStatsInquirer computerStatsInquirer,
-            IWindowService windowService,
+            IModalDialogManager modalDialogManager,
             IErrorHandlerConfiguration configuration,
             CriticalFeedbackWindowFactory criticalFeedbackWindowFactory,
             ILogger logger)
         {
             _computerStatsInquirer = computerStatsInquirer;
-            _windowService = windowService;
+            _modalDialogManager = modalDialogManager;
             _configuration = configuration;
             _criticalFeedbackWindowFactory = criticalFeedbackWindowFactory;
             _logger = logger;
@@ -86,7 +85,7 @@ namespace Eltador.Gui.Renderer
             var choice = Choice.Close;
             UiDispatcher.Invoke(() =>
             {
-                using (_windowService.AllowModalDialog())
+                using (_modalDialogManager.AllowModalDialog())
                 {
                     InteractionProvider.ShowTaskWithCustomLinks(
                         "Renderer error",
@@ -128,7 +127,7 @@ namespace Eltador.Gui.Renderer
         {
             void Show()
             {
-                using (_windowService.AllowModalDialog())
+                using (_modalDialogManager.AllowModalDialog())
                 {
                     _criticalFeedbackWindowFactory.ShowCriticalDialog();
                 }

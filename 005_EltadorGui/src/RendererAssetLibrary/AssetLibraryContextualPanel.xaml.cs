@@ -140,8 +140,8 @@ namespace Eltador.Gui.RendererAssetLibrary
             catch (Exception)
             {
                 RendererWindowHostMessageBox.Show(
-                    Assets.Placement_ApplyingChangesFailed_Body,
-                    Assets.Placement_Apply_Button,
+                    Localization.Assets.Placement_ApplyingChangesFailed_Body,
+                    Localization.Assets.Placement_Apply_Button,
                     MessageBoxButton.OK,
                     MessageBoxImage.Hand,
                     MessageBoxResult.OK,

@@ -23,8 +23,8 @@ namespace Eltador.Gui.SceneManagement
                 .OrderBy(x => x.Name).ToList();
             settings.AddRange(settingsViews);
 
-            LinkDialogTitle = string.Format(SceneManagement.CadViews_LinkSetting_Title, VisualSettings.VisualSettings_Title);
-            LinkDialogBody = string.Format(SceneManagement.CadViews_LinkSetting_Body, VisualSettings.VisualSettings_Title, eltadorView.ViewReference.Name);
+            LinkDialogTitle = string.Format(Localization.ViewManagement.CadViews_LinkSetting_Title, VisualSettings.VisualSettings_Title);
+            LinkDialogBody = string.Format(Localization.ViewManagement.CadViews_LinkSetting_Body, VisualSettings.VisualSettings_Title, eltadorView.ViewReference.Name);
             Settings = new ReadOnlyCollection<LinkSettingsSource>(settings);
 
             // Falls back to the first preset when the view has no preset or its identifier is not

@@ -36,8 +36,8 @@ namespace Eltador.Gui.Screenshot
             PropertyChangedEventManager.AddHandler(_batchRenderingCaptureState, ScreenshotCaptureState_OnPropertyChanged,
                 nameof(IScreenshotCaptureState.IsAvailable));
 
-            TextForEmptyList = Commands.BatchRendering_NoViewData;
-            SelectAllButtonText = Commands.BatchRendering_SelectAllButton;
+            TextForEmptyList = Localization.Commands.BatchRendering_NoViewData;
+            SelectAllButtonText = Localization.Commands.BatchRendering_SelectAllButton;
             _scenesByDocument = BuildScenesByDocument(sceneViewModelAggregator.FlattenedAggregate);
 
             // Computed once here; the favourites command stays enabled or disabled for the

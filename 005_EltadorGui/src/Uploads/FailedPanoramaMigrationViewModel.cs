@@ -13,7 +13,7 @@ namespace Eltador.Gui.Uploads
         public FailedPanoramaMigrationViewModel(bool isStereo)
         {
             // Only the display name for mono or stereo is kept, not the flag itself.
-            Type = isStereo ? Panorama.Type_Stereo_Name : Panorama.Type_Mono_Name;
+            Type = isStereo ? Localization.Panorama.Type_Stereo_Name : Localization.Panorama.Type_Mono_Name;
         }
     }
 }

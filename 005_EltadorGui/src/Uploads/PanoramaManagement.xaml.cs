@@ -16,6 +16,7 @@ using RoutedCommand = System.Windows.Input.RoutedCommand;
 
 namespace Eltador.Gui.Uploads
 {
+  using Panorama = Eltador.Localization.Panorama;
   public partial class PanoramaManagement
   {
     public static RoutedCommand DeletePanoramaCommand { get; } = new RoutedCommand("DeletePanorama", typeof(PanoramaTile));

@@ -215,7 +215,7 @@ namespace Eltador.Gui.Uploads
 
             // While the modal operation is set, Close_CanExecute returns false, so the window
             // cannot close mid-replace.
-            ModalOperation.SetModalOperation(this, new ModalOperation(Panorama.Replace_Progress_Title,
+            ModalOperation.SetModalOperation(this, new ModalOperation(Localization.Panorama.Replace_Progress_Title,
                                                       new System.Windows.Controls.ProgressBar { IsIndeterminate = true }));
             try
             {

@@ -15,6 +15,7 @@ using Eltador.VideoRecording;
 
 namespace Eltador.Gui.VideoRecording
 {
+    using Commands = Eltador.Localization.Commands;
     public partial class VideoExportWindow : DialogWindow
     {
         private Func<IProgressInfo> _progressInfoFactory;

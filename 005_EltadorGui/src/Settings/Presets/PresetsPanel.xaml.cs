@@ -450,7 +450,7 @@ namespace Eltador.Gui.Settings.Presets
                 PresetWriteException writeException => string.Format(VisualSettings.Preset_WriteError_Body, writeException.Preset.Name, writeException.Document.Name),
                 PresetReadException readException => string.Format(VisualSettings.Preset_ReadError_Body, readException.Preset.Name, readException.Document.Name),
                 System.IO.IOException ioException => ioException.Message,
-                _ => genericMessageOverride ?? Commands.Shared_GenericError_Title
+                _ => genericMessageOverride ?? Localization.Commands.Shared_GenericError_Title
             };
 
             MessageBox.Show(Window.GetWindow(this), message, operationName, MessageBoxButton.OK, MessageBoxImage.Hand);

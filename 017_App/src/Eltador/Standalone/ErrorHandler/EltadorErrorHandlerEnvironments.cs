@@ -41,6 +41,18 @@ namespace Eltador.Standalone.ErrorHandler
 
         public AuthenticationStatus AuthenticationStatus { get; }
 
+        /// <summary>
+        /// Signs nobody in: the status stays as it is.
+        /// </summary>
+        public Task<AuthenticationStatus> AuthenticateAsync(string login, string password, CancellationToken cancellationToken = default)
+        {
+            return Task.FromResult(AuthenticationStatus);
+        }
+
+        public void ClearAuthenticationToken()
+        {
+        }
+
         #endregion
     }
 
@@ -189,6 +201,13 @@ namespace Eltador.Standalone.ErrorHandler
     public class DummyEltadorInstance : IEltadorInstance
     {
         #region Implementation of IEltadorInstance
+
+        /// <summary>
+        /// Never started (Start always fails), so it is never running and always stopped.
+        /// </summary>
+        public bool IsRunning => false;
+
+        public bool IsStopped => true;
 
         public event EventHandler EltadorStarted;
         public event EventHandler EltadorStopped;

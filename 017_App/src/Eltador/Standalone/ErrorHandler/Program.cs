@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Eltador.Analytics.Adapters;
 using Eltador.Bootstrapping;
 using Eltador.ClickTracking;
 using Eltador.ComputerStats;
@@ -13,7 +12,6 @@ using Eltador.Feedback.Client;
 using Eltador.FileSystem;
 using Eltador.Gui;
 using Eltador.Gui.Feedback;
-using Eltador.Gui.Interaction;
 using Eltador.Gui.Renderer;
 using Eltador.Gui.WindowManagement;
 using Eltador.IO;
@@ -67,7 +65,7 @@ namespace Eltador.Standalone.ErrorHandler
             var hostVersionReader = new HostVersionReader(productVersionReader, rendererVersionReader);
 
             var filesystemProvider = new NativeFileSystemProvider(logger);
-            var configuration = new ErrorHandlerConfiguration(rendererVersionReader, filesystemProvider, logger);
+            var configuration = new ErrorHandlerConfiguration();
 
             var languagesProvider = new LanguagesProvider(filesystemProvider, applicationDirectories);
             var windowService = new WindowService(new NullWindowRecord(), new TopmostWindowManager());
@@ -84,11 +82,11 @@ namespace Eltador.Standalone.ErrorHandler
             var interactionProvider = new InteractionProvider(dialogService);
 
             IRegistryProvider registryProvider = new NativeRegistryProvider();
-            IRegistryInquirer registryInquirer = new RegistryInquirer(registryProvider);
+            RegistryInquirer registryInquirer = new RegistryInquirer(registryProvider);
 
             IEltadorInstance eltadorApi = new DummyEltadorInstance();
 
-            IComputerStatsInquirer computerStatsInquirer = new ComputerStatsInquirer(
+            ComputerStatsInquirer computerStatsInquirer = new ComputerStatsInquirer(
                 registryInquirer,
                 eltadorApi,
                 logger,
