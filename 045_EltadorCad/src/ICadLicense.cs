@@ -14,4 +14,9 @@ public interface ICadLicense
     /// Raised when a CAD command asks Eltador to open the user area of the account.
     /// </summary>
     event EventHandler<AsyncEventArgs>? OpenUserAreaRequested;
+
+    /// <summary>
+    /// Tells the CAD host the current licence state.
+    /// </summary>
+    void ConfigureLicenseState(LicenseState licenseState);
 }
