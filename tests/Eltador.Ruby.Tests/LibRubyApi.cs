@@ -261,7 +261,7 @@ internal sealed unsafe class LibRubyApi : IRubyApi
         // Ruby may keep the block, so the thunk stays alive.
         _keep.Add(thunk);
         var block = V(((delegate* unmanaged<nint, long, long>)F("rb_proc_new"))(Marshal.GetFunctionPointerForDelegate(thunk), data.Value));
-        var result = Call(receiver, rb_id2sym(id), parameters[..numberOfParameters], block);
+        var result = Call(receiver, rb_id2sym(id), (parameters ?? [])[..numberOfParameters], block);
         ThrowPending();
         return result;
     }
