@@ -115,6 +115,12 @@ namespace Eltador.Localization {
             }
         }
         
+        public static string BatchRendering_NoViewData {
+            get {
+                return ResourceManager.GetString("BatchRendering.NoViewData", resourceCulture);
+            }
+        }
+        
         public static string BatchRendering_Progress_Description {
             get {
                 return ResourceManager.GetString("BatchRendering.Progress.Description", resourceCulture);
@@ -130,6 +136,12 @@ namespace Eltador.Localization {
         public static string BatchRendering_RestoringWorld_Body {
             get {
                 return ResourceManager.GetString("BatchRendering.RestoringWorld.Body", resourceCulture);
+            }
+        }
+        
+        public static string BatchRendering_SelectAllButton {
+            get {
+                return ResourceManager.GetString("BatchRendering.SelectAllButton", resourceCulture);
             }
         }
         
@@ -730,6 +742,18 @@ namespace Eltador.Localization {
         public static string Start_Progress_Renderer_Name {
             get {
                 return ResourceManager.GetString("Start.Progress.Renderer.Name", resourceCulture);
+            }
+        }
+        
+        public static string Start_Progress_Driver_Name {
+            get {
+                return ResourceManager.GetString("Start.Progress.Driver.Name", resourceCulture);
+            }
+        }
+        
+        public static string Start_Progress_Resources_Name {
+            get {
+                return ResourceManager.GetString("Start.Progress.Resources.Name", resourceCulture);
             }
         }
         

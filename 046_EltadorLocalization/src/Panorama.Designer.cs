@@ -229,6 +229,18 @@ namespace Eltador.Localization {
             }
         }
         
+        public static string LocalDelete_Confirm_Single_Title {
+            get {
+                return ResourceManager.GetString("LocalDelete.Confirm.Single.Title", resourceCulture);
+            }
+        }
+        
+        public static string LocalDelete_Confirm_Title {
+            get {
+                return ResourceManager.GetString("LocalDelete.Confirm.Title", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to No panoramas found. Capture a new panorama with Panorama &gt; Download panorama to get started..
         /// </summary>

@@ -47,6 +47,18 @@ namespace Eltador.Localization {
             }
         }
         
+        public static string CadViews_LinkSetting_Body {
+            get {
+                return ResourceManager.GetString("CadViews.LinkSetting.Body", resourceCulture);
+            }
+        }
+        
+        public static string CadViews_LinkSetting_Title {
+            get {
+                return ResourceManager.GetString("CadViews.LinkSetting.Title", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Manage Saved Views of this Document.
         /// </summary>

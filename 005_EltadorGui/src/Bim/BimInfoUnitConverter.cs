@@ -22,550 +22,550 @@ namespace Eltador.Gui.Bim
             // members must be given their own case here or they will show no symbol.
             switch (unit)
             {
-                case BimInfoUnit.Millimeters:
+                case BimInfoUnit.LENGTH_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Feet:
-                case BimInfoUnit.Foot:
+                case BimInfoUnit.LENGTH_FEET_AND_FRACTIONAL_INCHES:
+                case BimInfoUnit.LENGTH_DECIMAL_FEET:
                     // Feet are shown with the prime mark U+2032, not an ASCII apostrophe, so the
                     // symbol sits directly against the number, as in 12′. Every foot variant below
                     // returns this same character, so they must stay in step if the mark is ever
                     // changed.
                     return "′";
-                case BimInfoUnit.Meters:
-                case BimInfoUnit.Meter_International:
+                case BimInfoUnit.LENGTH_METERS:
+                case BimInfoUnit.LENGTH_METERS_AND_CENTIMETERS:
                     return "m";
-                case BimInfoUnit.Inches:
-                case BimInfoUnit.Inch:
+                case BimInfoUnit.LENGTH_DECIMAL_INCHES:
+                case BimInfoUnit.LENGTH_FRACTIONAL_INCHES:
                     // Inches use the double prime U+2033, not an ASCII quote. The $ prefix has no
                     // placeholders, so the result is the same as the plain literal used by
                     // Inch_US_Arch. Every inch variant must keep returning this same character.
                     return $"″";
-                case BimInfoUnit.DecimeterCentimeterTenthsMeter:
+                case BimInfoUnit.LENGTH_DECIMETERS:
                     return "dm";
-                case BimInfoUnit.CentimeterMillimeterTenthsMeter:
+                case BimInfoUnit.LENGTH_CENTIMETERS:
                     return "cm";
-                case BimInfoUnit.SquareMeters:
+                case BimInfoUnit.AREA_SQUARE_METERS:
                     return "m²";
-                case BimInfoUnit.SquareFeetOrFoot:
+                case BimInfoUnit.AREA_SQUARE_FEET:
                     // Square feet are shown as "SF" rather than a superscript form, in contrast to
                     // the metric and square-inch areas. SquareFootPerTon and CFMPerSquareFoot
                     // reuse this abbreviation, so a change here affects only this unit unless
                     // those are edited too.
                     return "SF";
-                case BimInfoUnit.SquareInchesOrInch:
+                case BimInfoUnit.AREA_SQUARE_INCHES:
                     return "in²";
-                case BimInfoUnit.SquareCentimeters:
+                case BimInfoUnit.AREA_SQUARE_CENTIMETERS:
                     return "cm²";
-                case BimInfoUnit.SquareMillimeters:
+                case BimInfoUnit.AREA_SQUARE_MILLIMETERS:
                     return "mm²";
-                case BimInfoUnit.Acre:
+                case BimInfoUnit.AREA_ACRES:
                     return "acres";
-                case BimInfoUnit.Hectare:
+                case BimInfoUnit.AREA_HECTARES:
                     return "hectares";
-                case BimInfoUnit.CubicMeters:
+                case BimInfoUnit.VOLUME_CUBIC_METERS:
                     return "m³";
-                case BimInfoUnit.CubicFeet:
+                case BimInfoUnit.VOLUME_CUBIC_FEET:
                     // Cubic feet use "CF" and cubic yards use "CY". CFMPerCubicFoot below builds
                     // on "CF", so the two forms should be kept alike.
                     return "CF";
-                case BimInfoUnit.CubicYard:
+                case BimInfoUnit.VOLUME_CUBIC_YARDS:
                     return "CY";
-                case BimInfoUnit.CubicInches:
+                case BimInfoUnit.VOLUME_CUBIC_INCHES:
                     return "in³";
-                case BimInfoUnit.CubicCentimeters:
+                case BimInfoUnit.VOLUME_CUBIC_CENTIMETERS:
                     return "cm³";
-                case BimInfoUnit.CubicMilimiters:
+                case BimInfoUnit.VOLUME_CUBIC_MILLIMETERS:
                     return "mm³";
-                case BimInfoUnit.Liter:
+                case BimInfoUnit.VOLUME_LITERS:
                     return "L";
-                case BimInfoUnit.US_Gallon:
+                case BimInfoUnit.VOLUME_US_GALLONS:
                     return "gal";
-                case BimInfoUnit.Degrees:
-                case BimInfoUnit.Degree:
-                case BimInfoUnit.Degree_USArch:
+                case BimInfoUnit.ANGLE_DECIMAL_DEGREES:
+                case BimInfoUnit.ANGLE_DEGREES_MINUTES_SECONDS:
+                case BimInfoUnit.SLOPE_DECIMAL_DEGREES:
                     // Three separate enum members share the degree sign. Compound
                     // rotational-stiffness symbols further down append "/°" with this same
                     // character.
                     return "°";
-                case BimInfoUnit.Radian:
+                case BimInfoUnit.ANGLE_RADIANS:
                     return "rad";
-                case BimInfoUnit.Grade:
+                case BimInfoUnit.ANGLE_GRADS:
                     return "grad";
-                case BimInfoUnit.CostDollar:
+                case BimInfoUnit.CURRENCY:
                     // "¤" is the generic currency sign. It is returned whatever the member name
                     // implies, so no specific currency symbol is ever shown for this unit.
                     return "¤";
-                case BimInfoUnit.KilogramPerCubicMeter:
+                case BimInfoUnit.MASS_DENSITY_KILOGRAMS_PER_CUBIC_METER:
                     return "kg/m³";
-                case BimInfoUnit.PoundPerCubicFoot:
+                case BimInfoUnit.MASS_DENSITY_POUNDS_PER_CUBIC_FOOT:
                     return "lb/ft³";
-                case BimInfoUnit.Seconds:
+                case BimInfoUnit.TIME_SECONDS:
                     return "s";
-                case BimInfoUnit.Milliseconds:
+                case BimInfoUnit.TIME_MILLISECONDS:
                     return "ms";
-                case BimInfoUnit.Minute:
+                case BimInfoUnit.TIME_MINUTES:
                     return "min";
-                case BimInfoUnit.Hour:
+                case BimInfoUnit.TIME_HOURS:
                     return "h";
-                case BimInfoUnit.KilometerPerHour:
+                case BimInfoUnit.SPEED_KILOMETERS_PER_HOUR:
                     return "km/h";
-                case BimInfoUnit.MilesPerHour:
+                case BimInfoUnit.SPEED_MILES_PER_HOUR:
                     return "mph";
-                case BimInfoUnit.MeterPerSecond:
+                case BimInfoUnit.SPEED_METERS_PER_SECOND:
                     return "m/s";
-                case BimInfoUnit.Kilonewtons:
+                case BimInfoUnit.FORCE_KILONEWTONS:
                     return "kN";
-                case BimInfoUnit.Kips:
+                case BimInfoUnit.FORCE_KIPS:
                     return "kip";
-                case BimInfoUnit.KilonewtonsPerMeter:
+                case BimInfoUnit.LINEAR_FORCE_KILONEWTONS_PER_METER:
                     return "kN/m";
-                case BimInfoUnit.KipsPerFoot:
+                case BimInfoUnit.LINEAR_FORCE_KIPS_PER_FOOT:
                     return "kip/ft";
-                case BimInfoUnit.KilonewtonsPerSquareMeter:
+                case BimInfoUnit.AREA_FORCE_KILONEWTONS_PER_SQUARE_METER:
                     return "kN/m²";
-                case BimInfoUnit.KipsPerSquareFoot:
+                case BimInfoUnit.AREA_FORCE_KIPS_PER_SQUARE_FOOT:
                     return "ksf";
-                case BimInfoUnit.KilonewtonMeters:
+                case BimInfoUnit.MOMENT_KILONEWTON_METERS:
                     return "kN-m";
-                case BimInfoUnit.KipFeet:
+                case BimInfoUnit.MOMENT_KIP_FEET:
                     return "kip-ft";
-                case BimInfoUnit.KilonewtonMetersPerMeter:
+                case BimInfoUnit.LINEAR_MOMENT_KILONEWTON_METERS_PER_METER:
                     return "kN-m/m";
-                case BimInfoUnit.KipFeetPerFoot:
+                case BimInfoUnit.LINEAR_MOMENT_KIP_FEET_PER_FOOT:
                     return "kip-ft/ft";
-                case BimInfoUnit.Megapascals:
+                case BimInfoUnit.STRESS_MEGAPASCALS:
                     return "MPa";
-                case BimInfoUnit.KipsPerSquareInch:
+                case BimInfoUnit.STRESS_KIPS_PER_SQUARE_INCH:
                     return "ksi";
-                case BimInfoUnit.KilonewtonsPerCubicMeter:
+                case BimInfoUnit.UNIT_WEIGHT_KILONEWTONS_PER_CUBIC_METER:
                     return "kN/m³";
-                case BimInfoUnit.PoundsPerCubicFoot:
+                case BimInfoUnit.UNIT_WEIGHT_POUNDS_PER_CUBIC_FOOT:
                     // Pound-per-cubic-foot text here matches PoundPerCubicFoot and
                     // PoundPerCubicFoot_2. All three members therefore render identically.
                     return "lb/ft³";
-                case BimInfoUnit.Kilonewton:
+                case BimInfoUnit.WEIGHT_KILONEWTONS:
                     // Kilonewton repeats the symbol of Kilonewtons. The enum carries both members,
                     // and each must keep a case so that neither falls to null.
                     return "kN";
-                case BimInfoUnit.PoundsForce:
+                case BimInfoUnit.WEIGHT_POUNDS:
                     return "lbf";
-                case BimInfoUnit.Kilogram:
+                case BimInfoUnit.MASS_KILOGRAMS:
                     return "kg";
-                case BimInfoUnit.PoundsMass:
+                case BimInfoUnit.MASS_POUNDS:
                     return "lbm";
-                case BimInfoUnit.Tonne:
+                case BimInfoUnit.MASS_TONNES:
                     return "t";
-                case BimInfoUnit.Tons:
+                case BimInfoUnit.MASS_US_TONNES:
                     return "Tons";
-                case BimInfoUnit.KilogramPerSquareMeter:
+                case BimInfoUnit.MASS_PER_UNIT_AREA_KILOGRAMS_PER_SQUARE_METER:
                     return "kg/m²";
-                case BimInfoUnit.PoundPerSquareFoot:
+                case BimInfoUnit.MASS_PER_UNIT_AREA_POUNDS_PER_SQUARE_FOOT:
                     return "lb/ft²";
-                case BimInfoUnit.PerCelsius:
+                case BimInfoUnit.THERMAL_EXPANSION_COEFFICIENT_INVERSE_DEGREES_CELSIUS:
                     return "1/°C";
-                case BimInfoUnit.PerFahrenheit:
+                case BimInfoUnit.THERMAL_EXPANSION_COEFFICIENT_INVERSE_DEGREES_FAHRENHEIT:
                     return "1/°F";
-                case BimInfoUnit.KilonewtonsPerMeterPerMeter:
+                case BimInfoUnit.POINT_SPRING_COEFFICIENT_KILONEWTONS_PER_METER:
                     // The per-meter-per-meter unit reduces dimensionally, so its symbol matches
                     // KilonewtonsPerMeter. The two can only be told apart by the enum value, not
                     // by the text.
                     return "kN/m";
-                case BimInfoUnit.KipsPerInchPerInch:
+                case BimInfoUnit.POINT_SPRING_COEFFICIENT_KIPS_PER_INCH:
                     return "kip/in";
-                case BimInfoUnit.KilonewtonsPerMeterPerSquareMeter:
+                case BimInfoUnit.LINE_SPRING_COEFFICIENT_KILONEWTONS_PER_SQUARE_METER:
                     // Same reduction as above, showing the symbol of KilonewtonsPerSquareMeter.
                     return "kN/m²";
-                case BimInfoUnit.KipsPerSquarePerFoot:
+                case BimInfoUnit.LINE_SPRING_COEFFICIENT_KIPS_PER_SQUARE_FOOT:
                     return "kip/ft²";
-                case BimInfoUnit.KilonewtonsPerMeterPerCubicMeter:
+                case BimInfoUnit.AREA_SPRING_COEFFICIENT_KILONEWTONS_PER_CUBIC_METER:
                     // Same reduction as above, showing the symbol of KilonewtonsPerCubicMeter.
                     return "kN/m³";
-                case BimInfoUnit.KipsPerFootPerCubicFoot:
+                case BimInfoUnit.AREA_SPRING_COEFFICIENT_KIPS_PER_CUBIC_FOOT:
                     return "kip/ft³";
-                case BimInfoUnit.KilonewtonMeterPerDegrees:
+                case BimInfoUnit.ROTATIONAL_POINT_SPRING_COEFFICIENT_KILONEWTON_METERS_PER_DEGREE:
                     return "kN-m/°";
-                case BimInfoUnit.KipFeetPerDegrees:
+                case BimInfoUnit.ROTATIONAL_POINT_SPRING_COEFFICIENT_KIP_FEET_PER_DEGREE:
                     return "kip-ft/°";
-                case BimInfoUnit.KilonewtonMeterPerDegreesPerMeter:
+                case BimInfoUnit.ROTATIONAL_LINE_SPRING_COEFFICIENT_KILONEWTON_METERS_PER_DEGREE_PER_METER:
                     return "kN-m/°/m";
-                case BimInfoUnit.KipFeetPerDegreesPerFoot:
+                case BimInfoUnit.ROTATIONAL_LINE_SPRING_COEFFICIENT_KIP_FEET_PER_DEGREE_PER_FOOT:
                     return "kip-ft/°/ft";
-                case BimInfoUnit.CentimeterMeter:
+                case BimInfoUnit.DISPLACEMENT_DEFLECTION_CENTIMETERS:
                     // This member's symbol is "cm", the same as the plain centimeter cases.
                     return "cm";
-                case BimInfoUnit.InchFoot:
+                case BimInfoUnit.DISPLACEMENT_DEFLECTION_INCHES:
                     return $"″";
-                case BimInfoUnit.MeterMeter:
+                case BimInfoUnit.DISPLACEMENT_DEFLECTION_METERS:
                     return "m";
-                case BimInfoUnit.Milliradians:
+                case BimInfoUnit.ROTATION_RADIANS:
                     // Milliradians return "rad", the same text as Radian, so values in the two
                     // units carry the same suffix.
                     return "rad";
-                case BimInfoUnit.Milliseconds_US_Arch:
+                case BimInfoUnit.PERIOD_SECONDS:
                     // This member returns "s", the same text as Seconds, while Milliseconds
                     // returns "ms".
                     return "s";
-                case BimInfoUnit.Hertz:
+                case BimInfoUnit.FREQUENCY_HERTZ:
                     return "Hz";
-                case BimInfoUnit.RadiansPerSecond:
+                case BimInfoUnit.PULSATION_RADIANS_PER_SECOND:
                     return "rad/s";
-                case BimInfoUnit.MetersPerSecond:
+                case BimInfoUnit.VELOCITY_METERS_PER_SECOND:
                     return "m/s";
-                case BimInfoUnit.FeetPerSecond:
+                case BimInfoUnit.VELOCITY_FEET_PER_SECOND:
                     return "ft/s";
-                case BimInfoUnit.MetersPerSquareSecond:
+                case BimInfoUnit.ACCELERATION_METERS_PER_SECOND_SQUARED:
                     return "m/s²";
-                case BimInfoUnit.FeetPerSquareSecond:
+                case BimInfoUnit.ACCELERATION_FEET_PER_SECOND_SQUARED:
                     return "ft/s²";
-                case BimInfoUnit.KilojoulesEnergy:
+                case BimInfoUnit.ENERGY_KILOJOULES:
                     return "kJ";
-                case BimInfoUnit.PoundFeet:
+                case BimInfoUnit.ENERGY_POUND_FEET:
                     return "lb-ft";
-                case BimInfoUnit.CubicCentimeter:
+                case BimInfoUnit.REINFORCEMENT_VOLUME_CUBIC_CENTIMETERS:
                     return "cm³";
-                case BimInfoUnit.CubicInch:
+                case BimInfoUnit.REINFORCEMENT_VOLUME_CUBIC_INCHES:
                     return "in³";
-                case BimInfoUnit.CubicMeter:
+                case BimInfoUnit.REINFORCEMENT_VOLUME_CUBIC_METERS:
                     return "m³";
-                case BimInfoUnit.Millimeter:
+                case BimInfoUnit.REINFORCEMENT_LENGTH_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Foot_US_Arch:
+                case BimInfoUnit.REINFORCEMENT_LENGTH_FEET_AND_FRACTIONAL_INCHES:
                     return "′";
-                case BimInfoUnit.Meter_Metric_Arch:
+                case BimInfoUnit.REINFORCEMENT_LENGTH_METERS:
                     return "m";
-                case BimInfoUnit.SquareCentimeter:
+                case BimInfoUnit.REINFORCEMENT_AREA_SQUARE_CENTIMETERS:
                     return "cm²";
-                case BimInfoUnit.SquareInch:
+                case BimInfoUnit.REINFORCEMENT_AREA_SQUARE_INCHES:
                     return "in²";
-                case BimInfoUnit.SquareMeter:
+                case BimInfoUnit.REINFORCEMENT_AREA_SQUARE_METERS:
                     return "m²";
-                case BimInfoUnit.CentimeterPerMeter:
+                case BimInfoUnit.REINFORCEMENT_AREA_PER_UNIT_LENGTH_SQUARE_CENTIMETERS_PER_METER:
                     // These three per-length members return squared numerators, as in cm²/m for
                     // CentimeterPerMeter, rather than a plain length ratio.
                     return "cm²/m";
-                case BimInfoUnit.InchPerFoot:
+                case BimInfoUnit.REINFORCEMENT_AREA_PER_UNIT_LENGTH_SQUARE_INCHES_PER_FOOT:
                     return "in²/ft";
-                case BimInfoUnit.MeterPerMeter:
+                case BimInfoUnit.REINFORCEMENT_AREA_PER_UNIT_LENGTH_SQUARE_METERS_PER_METER:
                     return "m²/m";
-                case BimInfoUnit.Millimeters_International:
+                case BimInfoUnit.REINFORCEMENT_SPACING_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Foot_International:
+                case BimInfoUnit.REINFORCEMENT_SPACING_FEET_AND_FRACTIONAL_INCHES:
                     return "′";
-                case BimInfoUnit.Meter_International_2:
+                case BimInfoUnit.REINFORCEMENT_SPACING_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_Metric_Arch:
+                case BimInfoUnit.REINFORCEMENT_COVER_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Foot_Metric_Arch:
+                case BimInfoUnit.REINFORCEMENT_COVER_FEET_AND_FRACTIONAL_INCHES:
                     return "′";
-                case BimInfoUnit.Meter_Metric_Arch_2:
+                case BimInfoUnit.REINFORCEMENT_COVER_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_US_Arch:
+                case BimInfoUnit.BAR_DIAMETER_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_US_Arch:
+                case BimInfoUnit.BAR_DIAMETER_DECIMAL_INCHES:
                     return "″";
-                case BimInfoUnit.Meter_US_Arch:
+                case BimInfoUnit.BAR_DIAMETER_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_USArch_FractionalInches:
+                case BimInfoUnit.CRACK_WIDTH_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_USArch_FractionalInches:
+                case BimInfoUnit.CRACK_WIDTH_DECIMAL_INCHES:
                     return "″";
-                case BimInfoUnit.Meter_USArch_FractionalInches:
+                case BimInfoUnit.CRACK_WIDTH_METERS:
                     return "m";
-                case BimInfoUnit.Centimeters:
+                case BimInfoUnit.SECTION_DIMENSION_CENTIMETERS:
                     return "cm";
-                case BimInfoUnit.Foot_International_2:
+                case BimInfoUnit.SECTION_DIMENSION_FEET_AND_FRACTIONAL_INCHES:
                     return "′";
-                case BimInfoUnit.Meter_International_3:
+                case BimInfoUnit.SECTION_DIMENSION_METERS:
                     return "m";
-                case BimInfoUnit.Centimeter:
+                case BimInfoUnit.SECTION_PROPERTY_CENTIMETERS:
                     return "cm";
-                case BimInfoUnit.Inch_US_Arch_2:
+                case BimInfoUnit.SECTION_PROPERTY_DECIMAL_INCHES:
                     return "″";
-                case BimInfoUnit.Meter_US_Arch_2:
+                case BimInfoUnit.SECTION_PROPERTY_METERS:
                     return "m";
-                case BimInfoUnit.SquareCentimeter_US_Arch:
+                case BimInfoUnit.SECTION_AREA_SQUARE_CENTIMETERS:
                     return "cm²";
-                case BimInfoUnit.SquareInch_US_Arch:
+                case BimInfoUnit.SECTION_AREA_SQUARE_INCHES:
                     return "in²";
-                case BimInfoUnit.SquareMeter_US_Arch:
+                case BimInfoUnit.SECTION_AREA_SQUARE_METERS:
                     return "m²";
-                case BimInfoUnit.CubicCentimeter_US_Arch:
+                case BimInfoUnit.SECTION_MODULUS_CUBIC_CENTIMETERS:
                     return "cm³";
-                case BimInfoUnit.CubicInch_US_Arch:
+                case BimInfoUnit.SECTION_MODULUS_CUBIC_INCHES:
                     return "in³";
-                case BimInfoUnit.CubicMeter_US_Arch:
+                case BimInfoUnit.SECTION_MODULUS_CUBIC_METERS:
                     return "m³";
-                case BimInfoUnit.QuarticCentimeter_US_Arch:
+                case BimInfoUnit.MOMENT_OF_INERTIA_CENTIMETERS_TO_THE_FOURTH_POWER:
                     return "cm⁴";
-                case BimInfoUnit.QuarticInch:
+                case BimInfoUnit.MOMENT_OF_INERTIA_INCHES_TO_THE_FOURTH_POWER:
                     return "in⁴";
-                case BimInfoUnit.QuarticMeter:
+                case BimInfoUnit.MOMENT_OF_INERTIA_METERS_TO_THE_FOURTH_POWER:
                     return "m⁴";
-                case BimInfoUnit.SexticCentimeter_US_Arch:
+                case BimInfoUnit.WARPING_CONSTANT_CENTIMETERS_TO_THE_SIXTH_POWER:
                     return "cm⁶";
-                case BimInfoUnit.SexticInch:
+                case BimInfoUnit.WARPING_CONSTANT_INCHES_TO_THE_SIXTH_POWER:
                     return "in⁶";
-                case BimInfoUnit.SexticMeter:
+                case BimInfoUnit.WARPING_CONSTANT_METERS_TO_THE_SIXTH_POWER:
                     return "m⁶";
-                case BimInfoUnit.KilogramPerMeter:
+                case BimInfoUnit.MASS_PER_UNIT_LENGTH_KILOGRAMS_PER_METER:
                     return "kg/m";
-                case BimInfoUnit.PoundPerFoot:
+                case BimInfoUnit.MASS_PER_UNIT_LENGTH_POUNDS_PER_FOOT:
                     return "lb/ft";
-                case BimInfoUnit.KilogramForcePerMeter:
+                case BimInfoUnit.WEIGHT_PER_UNIT_LENGTH_KILOGRAMS_FORCE_PER_METER:
                     return "kgf/m";
-                case BimInfoUnit.PoundForcePerFoot:
+                case BimInfoUnit.WEIGHT_PER_UNIT_LENGTH_POUNDS_PER_FOOT:
                     return "lbf/ft";
-                case BimInfoUnit.SquareMeterPerMeter:
+                case BimInfoUnit.SURFACE_AREA_PER_UNIT_LENGTH_SQUARE_METERS_PER_METER:
                     return "m²/m";
-                case BimInfoUnit.SquareFootPerFoot:
+                case BimInfoUnit.SURFACE_AREA_PER_UNIT_LENGTH_SQUARE_FEET_PER_METER:
                     return "ft²/ft";
-                case BimInfoUnit.KilogramPerCubicMeter_2:
+                case BimInfoUnit.DENSITY_KILOGRAMS_PER_CUBIC_METER:
                     return "kg/m³";
-                case BimInfoUnit.PoundPerCubicFoot_2:
+                case BimInfoUnit.DENSITY_POUNDS_PER_CUBIC_FOOT:
                     return "lb/ft³";
-                case BimInfoUnit.PascalsPerMeter:
+                case BimInfoUnit.FRICITION_PASCALS_PER_METER:
                     return "Pa/m";
-                case BimInfoUnit.UsArchInchesOfWaterPer100Feet:
+                case BimInfoUnit.FRICITION_INCHES_OF_WATER_WITH_60_DEGREES_FAHRENHEIT_PER_100_FEET:
                     return "in-wg/100ft";
-                case BimInfoUnit.Watts:
+                case BimInfoUnit.POWER_WATTS:
                     return "W";
-                case BimInfoUnit.BritishThermalUnitsPerHour:
+                case BimInfoUnit.POWER_BRITISH_THERMAL_UNITS_PER_HOUR:
                     return "Btu/h";
-                case BimInfoUnit.WattsPerSquareMeter:
+                case BimInfoUnit.POWER_DENSITY_WATTS_PER_SQUARE_METER:
                     return "W/m²";
-                case BimInfoUnit.WattsPerSquareFoot:
+                case BimInfoUnit.POWER_DENSITY_WATTS_PER_SQUARE_FOOT:
                     return "W/ft²";
-                case BimInfoUnit.Pascals:
+                case BimInfoUnit.PRESSURE_PASCALS:
                     return "Pa";
-                case BimInfoUnit.InchesOfWater:
+                case BimInfoUnit.PRESSURE_INCHES_OF_WATER_WITH_60_DEGREES_FAHRENHEIT:
                     return "in-wg";
-                case BimInfoUnit.Celsius:
+                case BimInfoUnit.TEMPERATURE_DEGREES_CELSIUS:
                     return "°C";
-                case BimInfoUnit.Fahrenheit:
+                case BimInfoUnit.TEMPERATURE_DEGREES_FAHRENHEIT:
                     return "°F";
-                case BimInfoUnit.FeetPerMinute:
+                case BimInfoUnit.VELOCITY_FEET_PER_MINUTE:
                     // Airflow and velocity use the uppercase trade abbreviations FPM and CFM,
                     // rather than ft/min or ft³/min.
                     return "FPM";
-                case BimInfoUnit.LitersPerSeconds:
+                case BimInfoUnit.AIR_FLOW_LITERS_PER_SECOND:
                     return "L/s";
-                case BimInfoUnit.CubicFeetPerMinute:
+                case BimInfoUnit.AIR_FLOW_CUBIC_FEET_PER_MINUTE:
                     return "CFM";
-                case BimInfoUnit.CubicMetersPerSecond:
+                case BimInfoUnit.AIR_FLOW_CUBIC_METERS_PER_SECOND:
                     return "m³/s";
-                case BimInfoUnit.Millimeters_US_Arch_2:
+                case BimInfoUnit.DUCT_SIZE_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_US_Arch_3:
+                case BimInfoUnit.DUCT_SIZE_FRACTIONAL_INCHES:
                     return "″";
-                case BimInfoUnit.Meter_US_Arch_3:
+                case BimInfoUnit.DUCT_SIZE_METERS:
                     return "m";
-                case BimInfoUnit.SquareMillimeter_US_Arch:
+                case BimInfoUnit.CROSS_SECTION_SQUARE_MILLIMETERS:
                     return "mm²";
-                case BimInfoUnit.SquareInch_US_Arch_2:
+                case BimInfoUnit.CROSS_SECTION_SQUARE_INCHES:
                     return "in²";
-                case BimInfoUnit.SquareMeter_US_Arch_2:
+                case BimInfoUnit.CROSS_SECTION_SQUARE_METERS:
                     return "m²";
-                case BimInfoUnit.Watt_2:
+                case BimInfoUnit.HEAT_GAIN_WATTS:
                     return "W";
-                case BimInfoUnit.BritishThermalUnitPerHour:
+                case BimInfoUnit.HEAT_GAIN_BRITISH_THERMAL_UNITS_PER_HOUR:
                     return "Btu/h";
-                case BimInfoUnit.Millimeters_US_Arch_3:
+                case BimInfoUnit.ROUGHNESS_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Foot_US_Arch_2:
+                case BimInfoUnit.ROUGHNESS_DECIMAL_FEET:
                     return "′";
-                case BimInfoUnit.Meter_US_Arch_4:
+                case BimInfoUnit.ROUGHNESS_METERS:
                     return "m";
-                case BimInfoUnit.PascalsSeconds:
+                case BimInfoUnit.DYNAMIC_VISCOSITY_PASCAL_SECONDS:
                     return "Pa-s";
-                case BimInfoUnit.Centipoises:
+                case BimInfoUnit.DYNAMIC_VISCOSITY_CENTIPOISES:
                     return "cP";
-                case BimInfoUnit.LitersPerSecondPerMeterSquared:
+                case BimInfoUnit.AIR_FLOW_DENSITY_LITERS_PER_SECOND_SQUARE_METER:
                     // The middle dot U+00B7 is used as the multiplication sign inside compound
                     // symbols, as in L/(s·m²). Any new compound symbol should use the same
                     // character so the units read alike.
                     return "L/(s·m²)";
-                case BimInfoUnit.CFMPerSquareFoot:
+                case BimInfoUnit.AIR_FLOW_DENSITY_CUBIC_FEET_PER_MINUTE_SQUARE_FOOT:
                     return "CFM/SF";
-                case BimInfoUnit.Watts_US_Arch:
+                case BimInfoUnit.COOLING_LOAD_WATTS:
                     return "W";
-                case BimInfoUnit.BritishThermalUnitPerHour_US_Arch:
+                case BimInfoUnit.COOLING_LOAD_BRITISH_THERMAL_UNITS_PER_HOUR:
                     return "Btu/h";
-                case BimInfoUnit.Watts_US_Arch_2:
+                case BimInfoUnit.HEATING_LOAD_WATTS:
                     return "W";
-                case BimInfoUnit.BritishThermalUnitPerHour_US_Arch_2:
+                case BimInfoUnit.HEATING_LOAD_BRITISH_THERMAL_UNITS_PER_HOUR:
                     return "Btu/h";
-                case BimInfoUnit.WattsPerSquareMeter_US_Arch:
+                case BimInfoUnit.COOLING_LOAD_DIVIDED_BY_AREA_WATTS_PER_SQUARE_METER:
                     return "W/m²";
-                case BimInfoUnit.BritishThermalUnitPerHourSquareFoot_US_Arch:
+                case BimInfoUnit.COOLING_LOAD_DIVIDED_BY_AREA_BRITISH_THERMAL_UNITS_PER_HOUR_SQUARE_FOOT:
                     return "Btu/(h·ft²)";
-                case BimInfoUnit.WattsPerSquareMeter_US_Arch_2:
+                case BimInfoUnit.HEATING_LOAD_DIVIDED_BY_AREA_WATTS_PER_SQUARE_METER:
                     return "W/m²";
-                case BimInfoUnit.BritishThermalUnitPerHourSquareFoot_US_Arch_2:
+                case BimInfoUnit.HEATING_LOAD_DIVIDED_BY_AREA_BRITISH_THERMAL_UNITS_PER_HOUR_SQUARE_FOOT:
                     return "Btu/(h·ft²)";
-                case BimInfoUnit.WattsPerCubicMeter:
+                case BimInfoUnit.COOLING_LOAD_DIVIDED_BY_VOLUME_WATTS_PER_CUBIC_METER:
                     return "W/m³";
-                case BimInfoUnit.BritishThermalUnitPerHourCubicFoot_US_Arch:
+                case BimInfoUnit.COOLING_LOAD_DIVIDED_BY_VOLUME_BRITISH_THERMAL_UNITS_PER_HOUR_CUBIC_FOOT:
                     // These two symbols have no slash between "Btu" and the bracket, unlike the
                     // "Btu/(h·ft²)" forms above, and both members return the identical text.
                     return "Btu(h·ft³)";
-                case BimInfoUnit.WattsPerCubicMeter_US_Arch:
+                case BimInfoUnit.HEATING_LOAD_DIVIDED_BY_VOLUME_WATTS_PER_CUBIC_METER:
                     return "W/m³";
-                case BimInfoUnit.BritishThermalUnitPerHourCubicFoot_US_Arch_2:
+                case BimInfoUnit.HEATING_LOAD_DIVIDED_BY_VOLUME_BRITISH_THERMAL_UNITS_PER_HOUR_CUBIC_FOOT:
                     return "Btu(h·ft³)";
-                case BimInfoUnit.LitersPerSecondPerCubicMeter:
+                case BimInfoUnit.AIR_FLOW_DIVIDED_BY_VOLUME_LITERS_PER_SECOND_CUBIC_METER:
                     return "L/(s·m³)";
-                case BimInfoUnit.CFMPerCubicFoot:
+                case BimInfoUnit.AIR_FLOW_DIVIDED_BY_VOLUME_CUBIC_FEET_PER_MINUTE_CUBIC_FOOT:
                     return "CFM/CF";
-                case BimInfoUnit.LitersPerSecondPerKilowatt:
+                case BimInfoUnit.AIR_FLOW_DIVIDED_BY_COOLING_LOAD_LITERS_PER_SECOND_KILOWATTS:
                     return "L/(s·kW)";
-                case BimInfoUnit.CFMPerTon:
+                case BimInfoUnit.AIR_FLOW_DIVIDED_BY_COOLING_LOAD_CUBIC_FEET_PER_MINUTE_TONS_OF_REFRIGERATION:
                     return "CFM/ton";
-                case BimInfoUnit.SquareMeterPerKilowatt:
+                case BimInfoUnit.AREA_DIVIDED_BY_COOLING_LOAD_SQUARE_METERS_PER_KILOWATTS:
                     return "m²/kW";
-                case BimInfoUnit.SquareFootPerTon:
+                case BimInfoUnit.AREA_DIVIDED_BY_COOLING_LOAD_SQUARE_FEET_PER_TONS_OF_REFRIGERATION:
                     return "SF/ton";
-                case BimInfoUnit.SquareMeterPerKilowatt_US_Arch:
+                case BimInfoUnit.AREA_DIVIDED_BY_HEATING_LOAD_SQUARE_METERS_PER_KILOWATTS:
                     return "m²/kW";
-                case BimInfoUnit.SquareFootPerThousendBritishThermalUnitsPerHour:
+                case BimInfoUnit.AREA_DIVIDED_BY_HEATING_LOAD_SQUARE_FEET_PER_THOUSAND_BRITISH_THERMAL_UNITS_PER_HOUR:
                     // "MBh" is used here for thousands of Btu per hour, so the symbol reads
                     // SF/MBh.
                     return "SF/MBh";
-                case BimInfoUnit.Percents:
+                case BimInfoUnit.SLOPE_PERCENTAGE:
                     return "%";
-                case BimInfoUnit.InchesPerFoot:
+                case BimInfoUnit.SLOPE_RISE_PER_TWELVE_INCHES:
                     // Slope is shown as a rise over a fixed 12-inch run. For example, a value of 3
                     // reads as 3″ / 12″. Both marks are the double prime used for the other inch
                     // cases.
                     return "″ / 12″";
-                case BimInfoUnit.Percents_USArch:
+                case BimInfoUnit.FACTOR_PERCENTAGE:
                     return "%";
-                case BimInfoUnit.Millimeters_USArch:
+                case BimInfoUnit.DUCT_INSULATION_THICKNESS_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inches_USArch:
+                case BimInfoUnit.DUCT_INSULATION_THICKNESS_FRACTIONAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter:
+                case BimInfoUnit.DUCT_INSULATION_THICKNESS_METERS:
                     return "m";
-                case BimInfoUnit.Millimeter_USArch:
+                case BimInfoUnit.DUCT_LINING_THICKNESS_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_USArch:
+                case BimInfoUnit.DUCT_LINING_THICKNESS_FRACTIONAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter_USArch:
+                case BimInfoUnit.DUCT_LINING_THICKNESS_METERS:
                     return "m";
-                case BimInfoUnit.Amperes:
+                case BimInfoUnit.CURRENT_AMPERES:
                     return "A";
-                case BimInfoUnit.Volts:
+                case BimInfoUnit.ELECTRICAL_POTENTIAL_VOLTS:
                     return "V";
-                case BimInfoUnit.Luxes:
+                case BimInfoUnit.ILLUMINANANCE_LUX:
                     return "lx";
-                case BimInfoUnit.CandelasPerSquareMeter:
+                case BimInfoUnit.LUMINANCE_CANDELAS_PER_SQUARE_METER:
                     return "cd/m²";
-                case BimInfoUnit.Lumens:
+                case BimInfoUnit.LUMINOUS_FLUX_LUMENS:
                     return "lm";
-                case BimInfoUnit.Candelas:
+                case BimInfoUnit.LUMINOUS_INTENSITY_CANDELAS:
                     return "cd";
-                case BimInfoUnit.LightLumensPerWatt:
+                case BimInfoUnit.EFFICACY_LUMENS_PER_WATT:
                     return "lm/W";
-                case BimInfoUnit.ElectricalWatts:
+                case BimInfoUnit.WATTAGE_WATTS:
                     return "W";
-                case BimInfoUnit.Kelvin:
+                case BimInfoUnit.COLOR_TEMPERATURE_KELVIN:
                     return "K";
-                case BimInfoUnit.VoltAmperes:
+                case BimInfoUnit.APPARENT_POWER_VOLT_AMPERES:
                     return "VA";
-                case BimInfoUnit.OhmMeters:
+                case BimInfoUnit.ELECTRICAL_RESISTIVITY_OHM_METERS:
                     return "ohm·m";
-                case BimInfoUnit.Millimeter_2:
+                case BimInfoUnit.WIRE_DIAMETER_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_2:
+                case BimInfoUnit.WIRE_DIAMETER_DECIMAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter_2:
+                case BimInfoUnit.WIRE_DIAMETER_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_3:
+                case BimInfoUnit.CABLE_TRAY_SIZE_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_3:
+                case BimInfoUnit.CABLE_TRAY_SIZE_FRACTIONAL_INCHES:
                     // The numbered length variants from here down repeat the mm, ″ and m symbols.
                     // Each enum member needs its own case because the switch matches on exact
                     // values.
                     return $"″";
-                case BimInfoUnit.Meter_3:
+                case BimInfoUnit.CABLE_TRAY_SIZE_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_4:
+                case BimInfoUnit.CONDUIT_SIZE_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_4:
+                case BimInfoUnit.CONDUIT_SIZE_FRACTIONAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter_4:
+                case BimInfoUnit.CONDUIT_SIZE_METERS:
                     return "m";
-                case BimInfoUnit.Percents_3:
+                case BimInfoUnit.DEMAND_FACTOR_PERCENTAGE:
                     return "%";
-                case BimInfoUnit.LitersPerSecond:
+                case BimInfoUnit.FLOW_LITERS_PER_SECOND:
                     return "L/s";
-                case BimInfoUnit.GallonPerMinute:
+                case BimInfoUnit.FLOW_US_GALLONS_PER_MINUTE:
                     return "GPM";
-                case BimInfoUnit.CubicMeterPerSecond:
+                case BimInfoUnit.FLOW_CUBIC_METERS_PER_SECOND:
                     return "m³/s";
-                case BimInfoUnit.FeetPerFoot:
+                case BimInfoUnit.FRICITION_FEET_OF_WATER_WITH_39_DOT_2_DEGREES_FAHRENHEIT_PER_100_FEET:
                     // Returns "FT/100ft", a run fixed at 100 feet, with FT in uppercase and ft in
                     // lowercase.
                     return "FT/100ft";
-                case BimInfoUnit.PSI:
+                case BimInfoUnit.PRESSURE_POUNDS_PER_SQUARE_INCH:
                     return "psi";
-                case BimInfoUnit.Pascals_Second:
+                case BimInfoUnit.DYNAMIC_VELOCITY_PASCAL_SECONDS:
                     return "Pa-s";
-                case BimInfoUnit.Centipoises_2:
+                case BimInfoUnit.DYNAMIC_VELOCITY_CENTIPOISES:
                     return "cP";
-                case BimInfoUnit.Millimeters_USArchAnd_US_Arch:
+                case BimInfoUnit.PIPE_SIZE_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inches_USArchAnd_US_Arch:
+                case BimInfoUnit.PIPE_SIZE_FRACTIONAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meters_USArchAnd_US_Arch:
+                case BimInfoUnit.PIPE_SIZE_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_US_ArchAnd_US_Arch_As_Fractional:
+                case BimInfoUnit.PIPE_INSULATION_THICKNESS_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_US_ArchAnd_US_Arch_As_Fractional:
+                case BimInfoUnit.PIPE_INSULATION_THICKNESS_FRACTIONAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter_US_ArchAnd_US_Arch_As_Fractional:
+                case BimInfoUnit.PIPE_INSULATION_THICKNESS_METERS:
                     return "m";
-                case BimInfoUnit.Millimeters_US_Arch_4:
+                case BimInfoUnit.PIPE_DIMENSION_MILLIMETERS:
                     return "mm";
-                case BimInfoUnit.Inch_US_Arch_4:
+                case BimInfoUnit.PIPE_DIMENSION_DECIMAL_INCHES:
                     return $"″";
-                case BimInfoUnit.Meter_US_Arch_5:
+                case BimInfoUnit.PIPE_DIMENSION_METERS:
                     return "m";
-                case BimInfoUnit.Joules:
+                case BimInfoUnit.ENERGY_JOULES:
                     return "J";
-                case BimInfoUnit.BritishThermalUnit_US_Arch:
+                case BimInfoUnit.ENERGY_BRITISH_THERMAL_UNITS:
                     return "Btu";
-                case BimInfoUnit.WattPerSquareMeterKelvin:
+                case BimInfoUnit.COEFFICIENT_OF_HEAT_TRANSFER_WATTS_PER_SQUARE_METER_KELVIN:
                     return "W/(m²·K)";
-                case BimInfoUnit.BritishThermalUnitPerHourSquareFootFahrenheit_US_Arch:
+                case BimInfoUnit.COEFFICIENT_OF_HEAT_TRANSFER_BRITISH_THERMAL_UNITS_PER_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT:
                     // The US thermal symbols from here on spell BTU in capitals, while earlier
                     // cases use "Btu". Screens that list both families will therefore show both
                     // spellings.
                     return "BTU/(h·ft²·°F)";
-                case BimInfoUnit.SquareMeterKelvinPerWatt:
+                case BimInfoUnit.THERMAL_RESISTANCE_SQUARE_METER_KELVIN_PER_WATT:
                     return "(m²·K)/W";
-                case BimInfoUnit.HourSquareFootFahrenheitPerBritishThermalUnit_US_Arch:
+                case BimInfoUnit.THERMAL_RESISTANCE_HOUR_SQUARE_FOOT_DEGREE_FAHRENHEIT_PER_BRITISH_THERMAL_UNIT:
                     return "(h·ft²·°F)/BTU";
-                case BimInfoUnit.KilojoulesPerKelvin:
+                case BimInfoUnit.THERMAL_MASS_KILOJOULES_PER_KELVIN:
                     return "kJ/K";
-                case BimInfoUnit.BritishThermalUnitPerFahrenheit_US_Arch:
+                case BimInfoUnit.THERMAL_MASS_BRITISH_THERMAL_UNITS_PER_DEGREE_FAHRENHEIT:
                     return "BTU/°F";
-                case BimInfoUnit.WattPerMeterKelvin:
+                case BimInfoUnit.THERMAL_CONDUCTIVITY_WATTS_PER_METER_KELVIN:
                     return "W/(m·K)";
-                case BimInfoUnit.BritishThermalUnitPerHourFootFahrenheit_US_Arch:
+                case BimInfoUnit.THERMAL_CONDUCTIVITY_BRITISH_THERMAL_UNITS_PER_HOUR_FOOT_DEGREE_FAHRENHEIT:
                     return "BTU/(h·ft·°F)";
-                case BimInfoUnit.JoulePerGramDegreeCelsius:
+                case BimInfoUnit.SPECIFIC_HEAT_JOULES_PER_GRAM_DEGREE_CELSIUS:
                     return "J/(g·°C)";
-                case BimInfoUnit.BritishThermalUnitPerPoundFahrenheit_US_Arch:
+                case BimInfoUnit.SPECIFIC_HEAT_BRITISH_THERMAL_UNITS_PER_POUND_DEGREE_FAHRENHEIT:
                     return "BTU/(lb·°F)";
-                case BimInfoUnit.JoulePerGram:
+                case BimInfoUnit.SPECIFIC_HEAT_OF_VAPORIZATION_JOULES_PER_GRAM:
                     return "J/g";
-                case BimInfoUnit.BritishThermalUnitPerPound_US_Arch:
+                case BimInfoUnit.SPECIFIC_HEAT_OF_VAPORIZATION_BRITISH_THERMAL_UNITS_PER_POUND:
                     return "BTU/lb";
-                case BimInfoUnit.NgpermegapascalsseconcdsquaremeterClassic_Property:
+                case BimInfoUnit.PERMEABILITY_NANOGRAMS_PER_PASCAL_SECOND_SQUARE_METER:
                     // Vapour permeance units keep their full compound form, with the middle dot
                     // between factors: ng/(Pa·s·m²) metric and gr/(h·ft²·inHg) imperial.
                     return "ng/(Pa·s·m²)";
-                case BimInfoUnit.GrainspersquarefootperhourperinchofmercuryClassic_Property:
+                case BimInfoUnit.PERMEABILITY_GRAINS_PER_HOUR_SQUARE_FOOT_INCH_MERCURY:
                     return "gr/(h·ft²·inHg)";
                 // Units with no symbol, and any members added to the enum without a case here,
                 // land in this default and produce null, not an exception.

@@ -2,6 +2,7 @@ using System;
 using Eltador.Gui.TrialWindow;
 using Eltador.Gui.WindowManagement;
 using Eltador.License;
+using Eltador.License.Dto;
 
 namespace Eltador.Gui.Bootstrapping
 {

@@ -195,7 +195,7 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterSingleton<TexturePathWindowFactory>();
             container.RegisterSingleton<MaterialLoadingOperationManager>();
             container.RegisterSingleton<RecentlyImportedMaterialCache>();
-            container.RegisterType<ILicensingWindowFactory, LicensingWindowFactory>();
+            container.RegisterType<ILicensingWindowFactory, LicenseWindowFactory>();
             container.RegisterSingleton<WindowLicense>();
             container.RegisterInterfaceAndTypeSingleton<IGraphicsDriverVersionCheck, GraphicsDriverVersionCheck>();
             container.RegisterSingleton<AccountSettingsWindowFactory>();
@@ -326,7 +326,7 @@ namespace Eltador.Gui.Bootstrapping
 
             // The dispatcher is given as a literal constructor value. Every consumer registered
             // with it runs its UI work on the renderer host thread.
-            container.RegisterInterfaceAndTypeSingleton<IVideoEditor, VideoEditor>(
+            container.RegisterInterfaceAndTypeSingleton<IVideoEditor, Eltador.VideoRecording.VideoEditor>(
                 new InjectionConstructor(RendererWindowHostDispatcher, typeof(IEltadorInstance)));
             // This asks for the concrete RendererWindowInteractionProvider, not the interface. It
             // still gets the same singleton, because the type is registered with

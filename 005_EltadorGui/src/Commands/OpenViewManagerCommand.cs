@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Eltador.Commands;
-using Eltador.Globalization;
 using Eltador.Gui.ViewManagement.Cad;
 using Eltador.Logging;
 using Eltador.Threading;

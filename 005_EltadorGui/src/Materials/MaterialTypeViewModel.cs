@@ -20,6 +20,6 @@ namespace Eltador.Gui.Materials
         /// <summary>
         /// Each access builds a new instance, so two reads never compare equal by reference.
         /// </summary>
-        public static MaterialTypeViewModel GenericTypeViewModel => new MaterialTypeViewModel(MaterialEditor.MaterialType_Default_Name, EltadorMaterialType.Generic);
+        public static MaterialTypeViewModel GenericTypeViewModel => new MaterialTypeViewModel(MaterialEditor.MaterialType_Default_Name, EltadorMaterialType.DEFAULT);
     }
 }

@@ -11,7 +11,6 @@ using Eltador.Core.Gui;
 using Eltador.Gui.Progress;
 using Eltador.Gui.Renderer;
 using Eltador.Gui.WindowManagement;
-using Eltador.Gui.Services;
 using Eltador.Localization;
 using Eltador.SiteContext;
 using Eltador.SiteContext.Geocoding;

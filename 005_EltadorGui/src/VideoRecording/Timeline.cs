@@ -547,7 +547,7 @@ namespace Eltador.Gui.VideoRecording
                 }
                 // Indexes are shown 1-based; this takes the first and last of the list order, not
                 // the extremes of a sorted range.
-                _keyframeOverlapTooltip.Content = string.Format(VideoEditor.Keyframe_Overlap_Tooltip, overlapping.First().Index + 1, overlapping.Last().Index + 1);
+                _keyframeOverlapTooltip.Content = string.Format(Localization.VideoEditor.Keyframe_Overlap_Tooltip, overlapping.First().Index + 1, overlapping.Last().Index + 1);
                 _keyframeOverlapTooltipTimer.Start();
             }
             else

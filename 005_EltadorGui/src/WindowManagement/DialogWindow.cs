@@ -28,6 +28,15 @@ namespace Eltador.Gui
             set => SetValue(FooterProperty, value);
         }
 
+        /// <summary>
+        /// The operation that covers the dialog while it runs; null when none.
+        /// </summary>
+        public ModalOperation ModalOperation
+        {
+            get => ModalOperation.GetModalOperation(this);
+            set => ModalOperation.SetModalOperation(this, value);
+        }
+
         private static ControlTemplate CreateTemplate()
         {
             var footer = new FrameworkElementFactory(typeof(ContentPresenter));

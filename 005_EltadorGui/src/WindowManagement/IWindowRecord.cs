@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 
 namespace Eltador.Gui.WindowManagement
 {
@@ -9,5 +10,10 @@ namespace Eltador.Gui.WindowManagement
     public interface IWindowRecord
     {
         IntPtr Handle { get; }
+
+        /// <summary>
+        /// The WPF window behind the handle when it is one of this process's WPF windows, else null.
+        /// </summary>
+        Window Window { get; }
     }
 }

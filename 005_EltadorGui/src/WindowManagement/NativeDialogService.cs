@@ -5,6 +5,8 @@ namespace Eltador.Gui.WindowManagement
 	using System;
 	using System.Windows.Forms;
 	using Microsoft.WindowsAPICodePack.Shell;
+	using TaskDialog = Microsoft.WindowsAPICodePack.Dialogs.TaskDialog;
+	using TaskDialogStartupLocation = Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStartupLocation;
 	using Unity;
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 
 namespace Eltador.Gui.WindowManagement
 {
@@ -8,5 +9,7 @@ namespace Eltador.Gui.WindowManagement
     public class NullWindowRecord : IWindowRecord
     {
         public IntPtr Handle => IntPtr.Zero;
+
+        public Window Window => null;
     }
 }

@@ -22,5 +22,14 @@ namespace Eltador.Gui.WindowManagement
                 return application.Dispatcher.Invoke(() => application.MainWindow == null ? IntPtr.Zero : new WindowInteropHelper(application.MainWindow).Handle);
             }
         }
+
+        public Window Window
+        {
+            get
+            {
+                Application application = Application.Current;
+                return application?.Dispatcher.Invoke(() => application.MainWindow);
+            }
+        }
     }
 }

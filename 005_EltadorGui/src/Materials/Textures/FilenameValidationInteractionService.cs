@@ -31,7 +31,7 @@ namespace Eltador.Gui.Materials.Textures
                         return true;
                     }
 
-                case FileNameErrorStatus.NotSupportedFileExtension:
+                case FileNameErrorStatus.UnsupportedFormat:
                     {
                         // Only an unsupported extension shows a notice; any other error status
                         // rejects the file silently.

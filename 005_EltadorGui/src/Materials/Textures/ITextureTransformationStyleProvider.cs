@@ -1,4 +1,3 @@
-using Eltador.Globalization;
 
 namespace Eltador.Gui.Materials.Textures
 {

@@ -32,7 +32,7 @@ namespace Eltador.Gui.Materials.Textures
                     && !_videoTextureHandler.ValidateVideoTexture(filePath)))
             {
                 validationResult.IsValid = false;
-                validationResult.FileNameErrorStatus = FileNameErrorStatus.NotSupportedFileExtension;
+                validationResult.FileNameErrorStatus = FileNameErrorStatus.UnsupportedFormat;
             }
 
             return validationResult;

@@ -1,6 +1,5 @@
 using System;
 
-using Eltador.Globalization;
 
 namespace Eltador.Gui.Materials.Textures
 {

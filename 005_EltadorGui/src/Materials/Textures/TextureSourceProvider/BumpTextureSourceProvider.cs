@@ -1,5 +1,6 @@
 using Eltador.IO;
 using Eltador.Materials.Textures;
+using BitmapTools = Eltador.IO.BitmapTools;
 using Eltador.RendererApi;
 
 namespace Eltador.Gui.Materials.Textures.TextureSourceProvider
@@ -31,7 +32,7 @@ namespace Eltador.Gui.Materials.Textures.TextureSourceProvider
 
 			// Only normal maps are converted to grayscale; other bump map kinds keep the loaded
 			// image as is.
-			if (_bumpMapTypeDetector.DetectBumpMapType(sourceFile) == BumpMapKind.Normal)
+			if (_bumpMapTypeDetector.DetectBumpMapType(sourceFile) == BumpMapKind.NORMAL)
 			{
 				bitmapSource = BitmapTools.ConvertToGrayScale(bitmapSource);
 			}

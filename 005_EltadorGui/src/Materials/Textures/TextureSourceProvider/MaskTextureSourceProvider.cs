@@ -1,6 +1,7 @@
 using System.Windows.Media.Imaging;
 using Eltador.IO;
 using Eltador.Materials.Textures;
+using BitmapTools = Eltador.IO.BitmapTools;
 
 namespace Eltador.Gui.Materials.Textures.TextureSourceProvider
 {

@@ -1,5 +1,6 @@
 using Eltador.IO;
 using Eltador.Materials.Textures;
+using BitmapTools = Eltador.IO.BitmapTools;
 
 namespace Eltador.Gui.Materials.Textures.TextureSourceProvider
 {
