@@ -1,4 +1,3 @@
-using System.Globalization;
 using Eltador.Account.Authentication;
 using Eltador.BasicTypes;
 using Eltador.Bootstrapping;
@@ -6,7 +5,9 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
 using Eltador.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Legacy;
+using FileSystemSettingsProvider = Eltador.EltadorSettings.Legacy.FileSystemSettingsProvider;
+using SettingsConverter = Eltador.EltadorSettings.Legacy.SettingsConverter;
+using SettingsSanitizer = Eltador.EltadorSettings.Legacy.SettingsSanitizer;
 using Eltador.EltadorSettings.Localization;
 using Eltador.Endpoints;
 using Eltador.FileSystem;

@@ -72,7 +72,7 @@ using Eltador.PromoCodes;
 using Eltador.RendererAssetLibrary;
 using Eltador.BimTrack.Integration;
 using Eltador.Collaboration.Service;
-using Eltador.Collaboration.CollaborationIssue;
+using static Eltador.Collaboration.CollaborationIssue;
 using Eltador.Localization.Client;
 using Eltador.Localization;
 using Eltador.Materials.Textures;

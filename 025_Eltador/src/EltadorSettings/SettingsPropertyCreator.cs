@@ -10,7 +10,7 @@ namespace Eltador.EltadorSettings
     /// </summary>
     public static class SettingsPropertyCreator
     {
-        public static ICurrentSingleSetting<TValue> CreateProperty<TSetting, TValue>(ObservableSettingsData data)
+        public static ICurrentSingleSetting<TValue> CreateProperty<TSetting, TValue>(this ObservableSettingsData data)
             where TSetting : ISingleValueObject<TValue>
         {
             var setting = data.GetSetting<TSetting>();

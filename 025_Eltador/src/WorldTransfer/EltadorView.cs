@@ -18,6 +18,7 @@ using Eltador.RendererApi;
 using Eltador.RendererApi.DataModel;
 using static Eltador.RendererApi.EltadorAPI;
 using FamilyClass = Eltador.RendererApi.FamilyClass;
+using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
 using LightDistribution = Eltador.RendererApi.EltadorAPI.LightDistribution;
 using LightShape = Eltador.RendererApi.EltadorAPI.LightShape;
 using Eltador.ViewManagement;
@@ -292,11 +293,11 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		IEnumerable<AssetModelKey> assetIdsForSourceType = _rendererAssetWorldState.GetSentAssetsIdsForSourceType(e.AssetSource);
 		if (assetIdsForSourceType.Any())
 		{
-			UpdateAssets(assetIdsForSourceType, e.AssetSource);
+			UpdateAssets(assetIdsForSourceType, (AssetSourceType)e.AssetSource);
 		}
 		// Runs even when no sent asset uses this source, because placements that failed earlier
 		// may now load.
-		ResendFailedAssetExports(e.AssetSource);
+		ResendFailedAssetExports((AssetSourceType)e.AssetSource);
 	}
 
 	private void OnSettingChanged(object sender, SettingChangedEventArgs e)
@@ -1111,7 +1112,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			// downloaded to the renderer data cache.
 			if (item.Key == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 			{
-				AssetLoadingResult assetLoadingResult = _assetComponentResolver.ResolveAssetPackageLoader(item.Key).LoadPackages(item.ToArray());
+				AssetLoadingResult assetLoadingResult = _assetComponentResolver.ResolveAssetPackageLoader((Eltador.Assets.AssetSourceType)item.Key).LoadPackages(item.ToArray());
 				list.AddRange(assetLoadingResult.FailedAssetIds);
 				continue;
 			}
@@ -1715,7 +1716,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		AssetSourceType source = key.Source;
 		if (source == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 		{
-			_assetComponentResolver.ResolveAssetFileProvider(source).TryGetFilePath(key.VariantId, out string filePath);
+			_assetComponentResolver.ResolveAssetFileProvider((Eltador.Assets.AssetSourceType)source).TryGetFilePath(key.VariantId, out string filePath);
 			return filePath;
 		}
 		return _assetRendererDataProvider.GetPathToCachedAssetRendererData(key);

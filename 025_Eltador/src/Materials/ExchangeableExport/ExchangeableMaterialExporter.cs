@@ -65,7 +65,7 @@ namespace Eltador.Materials.ExchangeableExport
         /// The package format names the grass and water parameters "GrassParameters" and
         /// "WaterParameters"; the licensed material keeps its serialized names.
         /// </summary>
-        private static PackageMaterial ToPackageMaterial(ExchangeableMaterial material)
+        public static PackageMaterial ToPackageMaterial(ExchangeableMaterial material)
         {
             JObject json = JObject.FromObject(material);
             json["GrassParameters"] = json["GrassParamters"];
@@ -73,7 +73,7 @@ namespace Eltador.Materials.ExchangeableExport
             return json.ToObject<PackageMaterial>();
         }
 
-        private static ExchangeableMaterial FromPackageMaterial(PackageMaterial material)
+        public static ExchangeableMaterial FromPackageMaterial(PackageMaterial material)
         {
             JObject json = JObject.FromObject(material);
             json["GrassParamters"] = json["GrassParameters"];
