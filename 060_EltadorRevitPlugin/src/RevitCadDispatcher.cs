@@ -18,7 +18,7 @@ namespace Eltador.Revit.Plugin
         /// has to be built on the main thread during startup.
         /// </summary>
         public RevitCadDispatcher(ILogger logger)
-            : base(new RevitInternalDispatcher(), DispatchMode.Invoke, new DispatchQueue(logger), logger) =>
+            : base(new RevitInternalDispatcher(), DispatchMode.Immediately, new DispatchQueue(), logger) =>
             _event = ExternalEvent.Create(this);
 
         /// <summary>

@@ -20,6 +20,6 @@ namespace Eltador.Revit.Plugin
         /// </summary>
         public RevitConfiguration(IRevitVersionInformation revitVersionInformation) =>
             // In Revit 2022 and later, it is recommended to run Eltador asynchronously, which requires an active window that prevents input.
-            AllowCadInputDuringExport = revitVersionInformation.RevitVersion < RevitVersion.Revit2022;
+            AllowCadInputDuringExport = revitVersionInformation.RevitVersion < RevitVersion.REVIT2022;
     }
 }

@@ -38,6 +38,15 @@ namespace Autodesk.Revit.DB
         public ElementId GetTypeId() => TypeId;
         public GeometryObject GetGeometryObjectFromReference(Reference reference) => Geometry?.FirstOrDefault<GeometryObject>();
 
+        /// <summary>Hidden in the view: by its own id or by its category.</summary>
+        public bool IsHidden(View view) => view != null && view.IsElementHidden(this);
+        public bool CanBeHidden(View view) => this is not View && Category?.AllowsVisibilityControl != false;
+
+        /// <summary>The box around the element's geometry (model space), or null without geometry.</summary>
+        public BoundingBoxXYZ get_BoundingBox(View view) => Geometry?.GetBoundingBox() is { } box && this is Instance instance
+            ? BoundingBoxXYZ.Around(new[] { box.Min, box.Max }.Select(instance.Transform.OfPoint))
+            : Geometry?.GetBoundingBox();
+
         public Entity GetEntity(Schema schema) => _entities.TryGetValue(schema.GUID, out var e) ? e : new Entity();
         public void SetEntity(Entity entity)
         {
@@ -63,7 +72,7 @@ namespace Autodesk.Revit.DB
         public ParameterMap(List<Parameter> items) { _items = items; }
         public int Size => _items.Count;
         public bool Contains(string name) => _items.Any(p => p.Definition.Name == name);
-        public Parameter get_Item(string name) => _items.FirstOrDefault(p => p.Definition.Name == name);
+        public Parameter this[string name] => _items.FirstOrDefault(p => p.Definition.Name == name);
         public IEnumerator<Parameter> GetEnumerator() => _items.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -112,6 +121,15 @@ namespace Autodesk.Revit.DB
         public bool FacingFlipped { get; set; }
         public bool HandFlipped { get; set; }
         public bool HasModifiedGeometry() => false;
+        public bool HasPhases() => CreatedPhaseId != ElementId.InvalidElementId;
+        /// <summary>The light source of a light fixture, which the custom export reports as a light node.</summary>
+        public Asset LightAsset { get; set; }
+        /// <summary>The RPC content of an RPC family, which the custom export reports as an RPC node.</summary>
+        public Asset RpcAsset { get; set; }
+    }
+
+    public class AnnotationSymbol : FamilyInstance
+    {
     }
 
     public class RevitLinkInstance : Instance
@@ -176,6 +194,13 @@ namespace Autodesk.Revit.DB
 
     public class FillPatternElement : Element
     {
+        public FillPattern FillPattern { get; set; } = new FillPattern();
+        public FillPattern GetFillPattern() => FillPattern;
+    }
+
+    public class FillPattern
+    {
+        public bool IsSolidFill { get; set; }
     }
 
     public class LinePatternElement : Element

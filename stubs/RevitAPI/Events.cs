@@ -31,6 +31,66 @@ namespace Autodesk.Revit.DB.Events
         public Document Document { get; }
     }
 
+    public enum DocumentType
+    {
+        Project,
+        Family,
+        Template
+    }
+
+    public class DocumentCreatingEventArgs : RevitAPIEventArgs
+    {
+        public DocumentCreatingEventArgs(DocumentType documentType, string template) { DocumentType = documentType; Template = template; }
+        public DocumentType DocumentType { get; }
+        public string Template { get; }
+    }
+
+    public class DocumentCreatedEventArgs : RevitAPIEventArgs
+    {
+        public DocumentCreatedEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentOpeningEventArgs : RevitAPIEventArgs
+    {
+        public DocumentOpeningEventArgs(DocumentType documentType, string pathName) { DocumentType = documentType; PathName = pathName; }
+        public DocumentType DocumentType { get; }
+        public string PathName { get; }
+    }
+
+    public class DocumentSavingAsEventArgs : RevitAPIEventArgs
+    {
+        public DocumentSavingAsEventArgs(Document document, string pathName) { Document = document; PathName = pathName; }
+        public Document Document { get; }
+        public string PathName { get; }
+    }
+
+    public class DocumentSynchronizingWithCentralEventArgs : RevitAPIEventArgs
+    {
+        public DocumentSynchronizingWithCentralEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentClosingEventArgs : RevitAPIEventArgs
+    {
+        public DocumentClosingEventArgs(Document document) { Document = document; DocumentId = document.GetHashCode(); }
+        public Document Document { get; }
+        public int DocumentId { get; }
+    }
+
+    public class DocumentSavedAsEventArgs : RevitAPIEventArgs
+    {
+        public DocumentSavedAsEventArgs(Document document, string originalPath) { Document = document; OriginalPath = originalPath; }
+        public Document Document { get; }
+        public string OriginalPath { get; }
+    }
+
+    public class DocumentSynchronizedWithCentralEventArgs : RevitAPIEventArgs
+    {
+        public DocumentSynchronizedWithCentralEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
     public class DocumentClosedEventArgs : RevitAPIEventArgs
     {
         public DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }
@@ -65,8 +125,14 @@ namespace Autodesk.Revit.DB.Events
         public IList<string> TransactionNames { get; }
         public Document GetDocument() => _document;
         public ICollection<ElementId> GetAddedElementIds() => _added;
+        public ICollection<ElementId> GetAddedElementIds(ElementFilter filter) => Filter(_added, filter);
         public ICollection<ElementId> GetModifiedElementIds() => _modified;
+        public ICollection<ElementId> GetModifiedElementIds(ElementFilter filter) => Filter(_modified, filter);
         public ICollection<ElementId> GetDeletedElementIds() => _deleted;
+
+        /// <summary>The ids whose elements (still in the document) pass the filter.</summary>
+        private ICollection<ElementId> Filter(ICollection<ElementId> ids, ElementFilter filter) =>
+            ids.Where(id => _document.GetElement(id) is { } e && filter.PassesFilter(e)).ToList();
         public IList<string> GetTransactionNames() => TransactionNames;
     }
 }

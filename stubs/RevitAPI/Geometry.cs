@@ -15,11 +15,35 @@ namespace Autodesk.Revit.DB
         public IEnumerator<GeometryObject> GetEnumerator() => _objects.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         public GeometryElement GetTransformed(Transform transform) => this;
+
+        /// <summary>The box around all points of the faces, instance geometry moved by its transform; null without points.</summary>
+        public BoundingBoxXYZ GetBoundingBox()
+        {
+            var points = Points(this, Transform.Identity).ToList();
+            return points.Count == 0 ? null : BoundingBoxXYZ.Around(points);
+        }
+
+        private static IEnumerable<XYZ> Points(IEnumerable<GeometryObject> objects, Transform transform)
+        {
+            foreach (var o in objects)
+            {
+                switch (o)
+                {
+                    case Solid solid: foreach (var p in solid.FaceList.SelectMany(f => f.Triangles)) yield return transform.OfPoint(p); break;
+                    case Face face: foreach (var p in face.Triangles) yield return transform.OfPoint(p); break;
+                    case GeometryInstance gi when gi.SymbolGeometry != null:
+                        foreach (var p in Points(gi.SymbolGeometry, transform * gi.Transform)) yield return p;
+                        break;
+                    case GeometryElement ge: foreach (var p in Points(ge, transform)) yield return p; break;
+                }
+            }
+        }
     }
 
     public class GeometryInstance : GeometryObject
     {
         public Transform Transform { get; set; } = Transform.Identity;
+        public ElementId SymbolId { get; set; } = ElementId.InvalidElementId;
         public GeometryElement SymbolGeometry { get; set; }
         public GeometryElement GetSymbolGeometry() => SymbolGeometry;
         public GeometryElement GetInstanceGeometry() => SymbolGeometry;
@@ -36,6 +60,8 @@ namespace Autodesk.Revit.DB
     {
         /// <summary>The face as triangles (three points each), the host's tessellation.</summary>
         public List<XYZ> Triangles { get; } = new List<XYZ>();
+        /// <summary>Texture coordinates, one per point of Triangles (or none).</summary>
+        public List<UV> Uvs { get; } = new List<UV>();
         public ElementId MaterialElementId { get; set; } = ElementId.InvalidElementId;
         public bool IsTwoSided { get; set; }
         public double Area { get; set; }

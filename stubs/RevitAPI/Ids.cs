@@ -134,6 +134,9 @@ namespace Autodesk.Revit.DB
             }
         }
 
+        public bool AlmostEqual(Transform other) =>
+            Origin.IsAlmostEqualTo(other.Origin) && BasisX.IsAlmostEqualTo(other.BasisX) && BasisY.IsAlmostEqualTo(other.BasisY) && BasisZ.IsAlmostEqualTo(other.BasisZ);
+
         public bool IsIdentity => Origin.IsAlmostEqualTo(XYZ.Zero) && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
     }
 
@@ -143,6 +146,16 @@ namespace Autodesk.Revit.DB
         public XYZ Max { get; set; } = XYZ.Zero;
         public Transform Transform { get; set; } = Transform.Identity;
         public bool Enabled { get; set; } = true;
+
+        internal static BoundingBoxXYZ Around(IEnumerable<XYZ> points)
+        {
+            var list = points.ToList();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(list.Min(p => p.X), list.Min(p => p.Y), list.Min(p => p.Z)),
+                Max = new XYZ(list.Max(p => p.X), list.Max(p => p.Y), list.Max(p => p.Z)),
+            };
+        }
     }
 
     public class Outline
@@ -163,9 +176,12 @@ namespace Autodesk.Revit.DB
     public class Color
     {
         public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+        private Color() { IsValid = false; }
+        /// <summary>The "no color" value, as graphic overrides carry it when they set none.</summary>
+        public static Color InvalidColorValue => new Color();
         public byte Red { get; set; }
         public byte Green { get; set; }
         public byte Blue { get; set; }
-        public bool IsValid => true;
+        public bool IsValid { get; } = true;
     }
 }

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 
-namespace Eltador.Revit.Plugin.Revit
+namespace Eltador.Revit.Plugin
 {
    /// <summary>
    /// Outcome of a point pick. Success and Canceled are never both true; a failed result has

@@ -1,5 +1,6 @@
 using Autodesk.Revit.UI;
 using Eltador.Revit.Plugin.RenderingSync;
+using Eltador.Async;
 using Eltador.Threading;
 using Eltador.Revit.Plugin.RenderingSync.Message;
 
@@ -25,10 +26,10 @@ namespace Eltador.Revit.Plugin.DependencyInjection
       {
         // The document info is sent through the dispatcher at low priority rather than on the
         // thread that raised Changed.
-        dispatcher.Execute(() =>
+        dispatcher.InvokeAsync(() =>
         {
           documentObserver.SendDocumentInformation(DocumentMessageReason.AssetPathsChanged, logger);
-        }, ExecutionPriority.Low, logger);
+        }, DispatchSource.External).FireAndForget(e => logger.LogException(e));
       };
     }
   }

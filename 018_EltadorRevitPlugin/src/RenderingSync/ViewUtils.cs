@@ -19,7 +19,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
             XYZ.BasisZ, -XYZ.BasisZ
         };
 
-        public static View3D[] GetAll3DViews(Document doc)
+        public static View3D[] GetAll3DViews(this Document doc)
         {
             var viewCollection = GetAllViews(doc);
             return viewCollection.Where(view => IsValidEltadorView(view)).Cast<View3D>().ToArray();

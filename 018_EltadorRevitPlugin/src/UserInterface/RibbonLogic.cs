@@ -138,7 +138,7 @@ public partial class RibbonLogic
       var activeViewDisablesApiInteraction = false;
       // Only older Revit versions have views that block external commands, so the tracking and its
       // event handler exist only there.
-      if( _versionInformation.RevitVersion < RevitVersion.Revit2020 )
+      if( _versionInformation.RevitVersion < RevitVersion.REVIT2020 )
       {
          _application.ViewActivated += ( _, args ) =>
                                        {

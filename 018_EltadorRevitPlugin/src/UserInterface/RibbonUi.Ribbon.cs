@@ -210,7 +210,7 @@ namespace Eltador.Revit.Plugin.UserInterface
 
             // These version checks are strict, so the asset library appears from the release after
             // 2015 and the material tools from the release after 2018.
-            if (_versionInformation.RevitVersion > RevitVersion.R_2015)
+            if (_versionInformation.RevitVersion > RevitVersion.REVIT2015)
             {
                 CreateThemedButtonOnPanel<OpenAssetLibraryBrowserExternalCommand>(
                     panel,
@@ -220,7 +220,7 @@ namespace Eltador.Revit.Plugin.UserInterface
                     String.Format(Localization.Commands.AssetLibrary_HelpText, Eltador.Revit.Plugin.Constants.Revit.BrandName));
             }
 
-            if (_versionInformation.RevitVersion > RevitVersion.R_2018)
+            if (_versionInformation.RevitVersion > RevitVersion.REVIT2018)
             {
                 CreateThemedButtonOnPanel<OpenMaterialLibraryExternalCommand>(
                     panel,

@@ -12,6 +12,7 @@ using Eltador.Revit.Plugin.RenderingSync;
 using Eltador.Revit.Plugin.RenderingSync.Parameters;
 using Eltador.Revit.Plugin.RenderingSync.Synchronization;
 using Eltador.Revit.Plugin.ViewChanges;
+using Eltador.Async;
 using Eltador.Threading;
 using GlmSharp;
 
@@ -168,7 +169,7 @@ namespace Eltador.Revit.Plugin.Views
         {
             // Marshalled through the dispatcher because Revit documents can only be changed from
             // the API thread.
-            _dispatcher.BeginInvoke(() => CreateOrDeleteLiveCameraInstance(renderingState.RenderedView.Document));
+            _dispatcher.InvokeAsync(() => CreateOrDeleteLiveCameraInstance(renderingState.RenderedView.Document), DispatchSource.Internal).FireAndForget(e => _logger.LogException(e));
         }
 
         /// <summary>

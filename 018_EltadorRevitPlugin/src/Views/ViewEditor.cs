@@ -126,7 +126,7 @@ namespace Eltador.Revit.Plugin.Views
             try
             {
                 modifyAction();
-                return ViewPropertySetResult.Success;
+                return ViewPropertySetResult.Succeeded;
             }
             catch (Exception exception)
             {

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 
-namespace Eltador.Revit.Plugin.MaterialEditor
+namespace Eltador.Revit.Plugin.Materials.MaterialEditor
 {
    public interface IMaterialStorage
    {

@@ -52,7 +52,7 @@ namespace Eltador.Revit.Plugin.Assets.Placement
             // first.
             doc.ActiveView = doc.ActiveGraphicalView;
 
-            PickPointResult pointResult = _revitUtils.SetWorkPlaneAndPickPoint(doc);
+            PickPointResult pointResult = _revitUtils.SetWorkPlaneAndPickPoint(doc, 0);
             // Cancel is checked before success, so a user cancel is not reported as an unknown
             // plane error.
             if (pointResult.Canceled)
