@@ -95,7 +95,9 @@ namespace Eltador.Proxy.Plugin
             container.RegisterType<IAdditionalSettingsProvider, ProxyAdditionalSettingsProvider>();
             container.RegisterSingleton<ReplaceRpcSettingObserver>();
             container.RegisterInterfaceAndTypeSingleton<IAuralizationLogic, ProxyAuralizationLogic>();
-            container.RegisterType<IExportIdFormatter, ProxyExportIdFormatter>();
+            // The CAD contract hands no debug API over (ICad has no Debug); the host's formatter is used only where one is registered.
+            if (container.IsRegistered<ICadDebug>())
+                container.RegisterType<IExportIdFormatter, ProxyExportIdFormatter>();
 
             container.RegisterInterfaceAndTypeSingleton<IExplicitMainWindowRecord, ProxyMainWindowRecord>();
             // The named "MainWindow" record resolves to the same singleton as

@@ -40,7 +40,7 @@ namespace Eltador.Proxy.Plugin
                 ShowStore = _eltadorLicense.CanBeUpgraded(),
                 IsFeatureScreenshotAvailable = _eltadorLicense.IsScreenshotAvailable(),
                 IsFeatureStartEltadorAvailable = _eltadorLicense.IsStartEltadorAvailable(),
-                IsUserLoggedIn = _authenticationManager.AuthenticationStatus == AuthenticationStatus.LoggedIn
+                IsUserLoggedIn = _authenticationManager.AuthenticationStatus == AuthenticationStatus.AUTHENTICATED
             };
             _cadLicense.ConfigureLicenseState(licenseState);
         }

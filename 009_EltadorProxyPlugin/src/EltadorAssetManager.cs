@@ -68,7 +68,7 @@ namespace Eltador.Proxy.Plugin
 
 		private void OnAssetPlaced(object sender, AssetPlacedEventArgs e)
 		{
-			_placementController.OnAssetPlaced(e.AssetId, e.AssetSource, e.StrategyId);
+			_placementController.OnAssetPlaced(e.AssetId, e.AssetSource, e.Strategy?.PlacementMode);
 		}
 
 		private static PlaceableAsset CreatePlaceableAsset(AssetDefinition definition, AssetSourceType source)

@@ -129,7 +129,6 @@ namespace Eltador.Proxy.Plugin
         private void RegisterCadTypes(ICad cad)
         {
             _container.RegisterInstance(cad.Environment);
-            _container.RegisterInstance(cad.Debug);
             _container.RegisterInstance(cad.Configuration);
             _container.RegisterInstance(cad.License);
             _container.RegisterInstance(cad.Assets);

@@ -1,6 +1,6 @@
 using Eltador.Cad;
 using Eltador.Commands;
-using Eltador.Commands.BuyEltadorCommand;
+using static Eltador.Commands.BuyEltadorCommand;
 
 namespace Eltador.Proxy.Plugin
 {

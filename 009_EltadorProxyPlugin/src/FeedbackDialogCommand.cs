@@ -1,6 +1,6 @@
 using Eltador.Cad;
 using Eltador.Commands;
-using Eltador.Gui.Commands.OpenFeedbackCommand;
+using static Eltador.Gui.Commands.OpenFeedbackCommand;
 
 namespace Eltador.Proxy.Plugin
 {

@@ -1,6 +1,6 @@
 using Eltador.Cad;
 using Eltador.Commands;
-using Eltador.Gui.Commands.OpenGeneralSettingsCommand;
+using static Eltador.Gui.Commands.OpenGeneralSettingsCommand;
 
 namespace Eltador.Proxy.Plugin
 {

@@ -213,10 +213,10 @@ namespace Eltador.Proxy.Plugin
                 Orientation = (GlmSharp.quat)Calculator.RemoveRoll((GlmSharp.dquat)cameraParams.Orientation, 1e-08),
             };
 
-            if (cameraParams.ProjectionType == EltadorAPI.ProjectionType.Orthographic)
+            if (cameraParams.ProjectionType == EltadorAPI.ProjectionType.ORTHO)
             {
                 plainCamera.OrthoWindow = cameraParams.OrthoWindow;
-                plainCamera.ProjectionType = EltadorAPI.ProjectionType.Orthographic;
+                plainCamera.ProjectionType = EltadorAPI.ProjectionType.ORTHO;
             }
 
             return plainCamera;
@@ -233,18 +233,18 @@ namespace Eltador.Proxy.Plugin
                 //     with the in-planner features, as the currently set overrides are still in effect after toggling individual feautures.
                 _cameraSync.ResetCameraSync();
 
-                if (camera.ProjectionType == EltadorAPI.ProjectionType.Orthographic)
+                if (camera.ProjectionType == EltadorAPI.ProjectionType.ORTHO)
                 {
                     _cameraSync.TrySetOverwrittenOrthographicWindow(camera.OrthoWindow);
                 }
                 else
                 {
-                    if (camera.ActiveFields.HasFlag(EltadorAPI.CameraParamsField.CAMERA_PARAMS_TWO_POINT_PERSPECTIVE))
+                    if (camera.ActiveFields.HasFlag(EltadorAPI.CameraFlags.TWO_POINT))
                     {
                         _cameraSync.TrySetOverwrittenTwoPointPerspective(camera.TwoPoint);
                     }
 
-                    if (camera.ActiveFields.HasFlag(EltadorAPI.CameraParamsField.CAMERA_PARAMS_FIELD_OF_VIEW))
+                    if (camera.ActiveFields.HasFlag(EltadorAPI.CameraFlags.FOV))
                     {
                         _cameraSync.TrySetOverwrittenFieldOfView(new FieldOfView(camera));
                     }

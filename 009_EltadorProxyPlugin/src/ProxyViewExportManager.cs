@@ -131,7 +131,7 @@ namespace Eltador.Proxy.Plugin
                 if (_renderingSessionProvider.CurrentSession != null)
                 {
                     // Switch eltador mode to 'walk' to stop the current mode (ex, measuring, head bobbing, etc)
-                    _navigationState.ActiveMode = EltadorAPI.MovementMode.Walk;
+                    _navigationState.ActiveMode = EltadorAPI.MovementMode.WALK_MODE;
 
                     // Camera updates issued inside this context are aggregated, and
                     // CameraResultTask reports the combined result.
@@ -240,7 +240,7 @@ namespace Eltador.Proxy.Plugin
             var cameraParams = ToCameraParams(camera).WithoutFields(
                 // Using floatParams.Reference as position leads to occasional precision problems, e.g. the translation is cut off.
                 // The rotation is not that dependent on the precision, so rotation can (and probably should) still be transferred
-                EltadorAPI.CameraFlags.Position
+                EltadorAPI.CameraFlags.POSITION
                 // Height will likely never be attribute to the camera
                 | EltadorAPI.CameraFlags.Height);
 

@@ -94,6 +94,7 @@ namespace Eltador.Proxy.Plugin
             _mainWindowManager.RefreshWindowRecord();
             
             var progressInfo = CreateProgressBar();
+            await StartupAsync(progressInfo);
             await Task.Run(() =>
             {
                 // The wait blocks until frames are rendered, so it runs on a pool thread to keep

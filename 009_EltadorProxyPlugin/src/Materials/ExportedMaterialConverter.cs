@@ -54,19 +54,19 @@ namespace Eltador.Proxy.Plugin.Materials
             // partial material.
             switch (EltadorMaterialTypeConverter.ConvertFromRenderingApiMaterial(exportedMaterial.Material))
             {
-                case EltadorMaterialType.Default:
+                case EltadorMaterialType.DEFAULT:
                     return CreateDefaultMaterial(name, exportedMaterial);
-                case EltadorMaterialType.Grass:
+                case EltadorMaterialType.GRASS:
                     return CreateGrassMaterial(name, exportedMaterial);
-                case EltadorMaterialType.Water:
+                case EltadorMaterialType.WATER:
                     return CreateWaterMaterial(name, exportedMaterial);
-                case EltadorMaterialType.Foliage:
+                case EltadorMaterialType.FOLIAGE:
                     return CreateFoliageMaterial(name, exportedMaterial);
-                case EltadorMaterialType.Clearcoat:
+                case EltadorMaterialType.CLEARCOAT:
                     return CreateClearcoatMaterial(name, exportedMaterial);
-                case EltadorMaterialType.Carpet:
+                case EltadorMaterialType.CARPET:
                     return CreateCarpetMaterial(name, exportedMaterial);
-                case EltadorMaterialType.SelfIlluminated:
+                case EltadorMaterialType.SELF_ILLUMINATED:
                     return CreateSelfIlluminatedMaterial(name, exportedMaterial);
                 default:
                     // The parameter name passed here names no argument of this method, so callers
@@ -341,19 +341,19 @@ namespace Eltador.Proxy.Plugin.Materials
             // displacement maps; for normal maps the amount becomes the intensity.
             switch (exportedMaterial.Material.bumpMapKind)
             {
-                case BumpMapKind.Bump:
+                case BumpMapKind.BUMP:
                     return new BumpHeightSettings
                     {
                         Amount = exportedMaterial.Material.bumpAmount,
                         BumpTexture = CreateImageTexture(exportedMaterial.Texture.BumpTexture)
                     };
-                case BumpMapKind.Normal:
+                case BumpMapKind.NORMAL:
                     return new NormalHeightSettings
                     {
                         Intensity = exportedMaterial.Material.bumpAmount,
                         NormalTexture = CreateImageTexture(exportedMaterial.Texture.BumpTexture)
                     };
-                case BumpMapKind.Displacement:
+                case BumpMapKind.DISPLACEMENT:
                     return new DisplacementHeightSettings
                     {
                         Amount = exportedMaterial.Material.bumpAmount,

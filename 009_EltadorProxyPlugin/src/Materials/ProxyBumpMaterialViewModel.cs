@@ -44,19 +44,19 @@ namespace Eltador.Proxy.Plugin.Materials
                 switch( heightSettings )
                 {
                     case BumpHeightSettings bumpHeightSettings:
-                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.Bump;
+                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.BUMP;
                         BumpAmount.SerializedValue = bumpHeightSettings.Amount;
                         _textureSlotLoader.LoadIntoSlot( bumpHeightSettings.BumpTexture, BumpTexture );
                         break;
 
                     case DisplacementHeightSettings displacementHeightSettings:
-                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.Displacement;
+                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.DISPLACEMENT;
                         BumpAmount.SerializedValue = displacementHeightSettings.Amount;
                         _textureSlotLoader.LoadIntoSlot( displacementHeightSettings.DisplacementTexture, BumpTexture );
                         break;
 
                     case NormalHeightSettings normalHeightSettings:
-                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.Normal;
+                        BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.NORMAL;
                         NormalMapIntensity.SerializedValue = normalHeightSettings.Intensity;
                         _textureSlotLoader.LoadIntoSlot( normalHeightSettings.NormalTexture, BumpTexture );
                         break;
@@ -66,16 +66,16 @@ namespace Eltador.Proxy.Plugin.Materials
                         {
                             // A detected plain bump that carries an upgraded displacement height
                             // is shown as displacement with that height, not as bump with Height.
-                            if( bumpMapKind == RendererApi.BumpMapKind.Bump && unspecifiedHeightSettings.UpgradedBumpToDisplacementHeight.HasValue )
+                            if( bumpMapKind == RendererApi.BumpMapKind.BUMP && unspecifiedHeightSettings.UpgradedBumpToDisplacementHeight.HasValue )
                             {
-                                BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.Displacement;
+                                BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.DISPLACEMENT;
                                 BumpAmount.SerializedValue = unspecifiedHeightSettings.UpgradedBumpToDisplacementHeight.Value;
                             }
                             else
                             {
                                 // Auto is shown as Bump, because saving throws on any kind other
                                 // than Bump, Normal or Displacement.
-                                BumpTexture.BumpMapType.SerializedValue = bumpMapKind == RendererApi.BumpMapKind.Auto ? RendererApi.BumpMapKind.Bump : bumpMapKind;
+                                BumpTexture.BumpMapType.SerializedValue = bumpMapKind == RendererApi.BumpMapKind.UNDEFINED ? RendererApi.BumpMapKind.BUMP : bumpMapKind;
                                 BumpAmount.SerializedValue = unspecifiedHeightSettings.Height;
                             }
                         }
@@ -83,7 +83,7 @@ namespace Eltador.Proxy.Plugin.Materials
                         {
                             // Sources other than file content or a file path cannot be inspected,
                             // so they fall back to Bump with the stored height.
-                            BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.Bump;
+                            BumpTexture.BumpMapType.SerializedValue = RendererApi.BumpMapKind.BUMP;
                             BumpAmount.SerializedValue = unspecifiedHeightSettings.Height;
                         }
 
@@ -102,7 +102,7 @@ namespace Eltador.Proxy.Plugin.Materials
         /// </summary>
         private bool TryDetectBumpMapKind( UnspecifiedHeightSettings unspecifiedHeightSettings, out RendererApi.BumpMapKind bumpMapKind )
         {
-            bumpMapKind = RendererApi.BumpMapKind.Auto;
+            bumpMapKind = RendererApi.BumpMapKind.UNDEFINED;
             // The out value stays Auto when neither source type matches.
             switch( unspecifiedHeightSettings.Texture.ImageSource )
             {
@@ -137,15 +137,15 @@ namespace Eltador.Proxy.Plugin.Materials
             // value is dropped.
             switch( bumpMapTypeActiveValue )
             {
-                case RendererApi.BumpMapKind.Bump:
+                case RendererApi.BumpMapKind.BUMP:
                     heightSettings = new BumpHeightSettings { Amount = BumpAmount.ActiveValue, BumpTexture = imageTexture };
                     break;
 
-                case RendererApi.BumpMapKind.Normal:
+                case RendererApi.BumpMapKind.NORMAL:
                     heightSettings = new NormalHeightSettings { Intensity = NormalMapIntensity.ActiveValue, NormalTexture = imageTexture };
                     break;
 
-                case RendererApi.BumpMapKind.Displacement:
+                case RendererApi.BumpMapKind.DISPLACEMENT:
                     heightSettings = new DisplacementHeightSettings { Amount = BumpAmount.ActiveValue, DisplacementTexture = imageTexture };
                     break;
 

@@ -192,7 +192,7 @@ namespace Eltador.Proxy.Plugin.Materials
             }
         }
 
-        private bool IsReferencingSelectedMaterial(MaterialEntryId entryId)
+        protected override bool IsReferencingSelectedMaterial(MaterialEntryId entryId)
         {
             // Reference comparison with the host material captured at the most recent selection.
             return ProxyMaterialEntryProvider.ExtractMaterialInstance(entryId) == _selectedCadMaterial;
@@ -213,31 +213,31 @@ namespace Eltador.Proxy.Plugin.Materials
         {
             if (material is DefaultMaterial)
             {
-                return EltadorMaterialType.Default;
+                return EltadorMaterialType.DEFAULT;
             }
             if (material is CarpetMaterial)
             {
-                return EltadorMaterialType.Carpet;
+                return EltadorMaterialType.CARPET;
             }
             if (material is ClearcoatMaterial)
             {
-                return EltadorMaterialType.Reflective;
+                return EltadorMaterialType.CLEARCOAT;
             }
             if (material is FoliageMaterial)
             {
-                return EltadorMaterialType.Foliage;
+                return EltadorMaterialType.FOLIAGE;
             }
             if (material is WaterMaterial)
             {
-                return EltadorMaterialType.Water;
+                return EltadorMaterialType.WATER;
             }
             if (material is Cad.Materials.GrassMaterial)
             {
-                return EltadorMaterialType.Grass;
+                return EltadorMaterialType.GRASS;
             }
             if (material is SelfIlluminatedMaterial)
             {
-                return EltadorMaterialType.Illumination;
+                return EltadorMaterialType.SELF_ILLUMINATED;
             }
 
             throw new ArgumentOutOfRangeException();
@@ -302,25 +302,25 @@ namespace Eltador.Proxy.Plugin.Materials
             Material material;
             switch (eltadorMaterialType)
             {
-                case EltadorMaterialType.Default:
+                case EltadorMaterialType.DEFAULT:
                     material = new DefaultMaterial();
                     break;
-                case EltadorMaterialType.Grass:
+                case EltadorMaterialType.GRASS:
                     material = new Cad.Materials.GrassMaterial();
                     break;
-                case EltadorMaterialType.Water:
+                case EltadorMaterialType.WATER:
                     material = new WaterMaterial();
                     break;
-                case EltadorMaterialType.Foliage:
+                case EltadorMaterialType.FOLIAGE:
                     material = new FoliageMaterial();
                     break;
-                case EltadorMaterialType.Reflective:
+                case EltadorMaterialType.CLEARCOAT:
                     material = new ClearcoatMaterial();
                     break;
-                case EltadorMaterialType.Carpet:
+                case EltadorMaterialType.CARPET:
                     material = new CarpetMaterial();
                     break;
-                case EltadorMaterialType.Illumination:
+                case EltadorMaterialType.SELF_ILLUMINATED:
                     material = new SelfIlluminatedMaterial();
                     break;
                 default:
