@@ -21,6 +21,6 @@ public sealed record RenderingState
     /// </summary>
     public bool                 AreLiveUpdatesEnabled   => AreLiveUpdatesEnforced || (AreLiveUpdatesPossible && AreLiveUpdatesRequested);
     public ICadDocument?        RenderedDocument        { get; init; }
-    public ILiveViewport?       LiveViewport            { get; init; }
+    public ISynchronizedLiveViewport? LiveViewport       { get; init; }
     public RhinoRenderingSession? Session { get; init; }
 }

@@ -155,7 +155,7 @@ namespace Eltador.Rhino.Plugin.Assets
           // Could not delete any more instance definitions, exiting early
           foreach (var mutableInstanceDefinition in definitionsToDelete)
           {
-            var error = new InvalidOperationException(
+            Exception error = new InvalidOperationException(
               $"Could not delete {mutableInstanceDefinition.Definition} because references could not be deleted.");
             this.Errors.AddRange(mutableInstanceDefinition.OperationIndices.Select(i => (i, error)));
           }

@@ -26,6 +26,8 @@ public class BaseplanePlacementStrategy : IAssetPlacementStrategy
 
     public string DisplayName => Rhino.Assets_Placement_Baseplane;
 
+    public string PlacementMode => BaseplanePlacementType;
+
     public async Task<AssetPlacementResult> PlaceAssetAsync(PlaceableAsset asset, string parametricOptionsData)
     {
         // The point pick and the document changes run through the dispatcher.
@@ -49,7 +51,7 @@ public class BaseplanePlacementStrategy : IAssetPlacementStrategy
                         AssetPlaced?.Invoke(
                             this,
                             new AssetPlacedEventArgs
-                            { AssetId = asset.Id, AssetSource = asset.AssetSource, StrategyId = BaseplanePlacementType });
+                            { AssetId = asset.Id, AssetSource = asset.AssetSource, Strategy = this });
                     }
 
                     return result;

@@ -43,6 +43,6 @@ namespace Eltador.Rhino.Plugin.Assets
 
         public event EventHandler<AsyncEventArgs> OpenAssetLibraryRequested;
 
-        public event EventHandler<FamilySelectionEventArgs> FamilySelectionRequested;
+        public event EventHandler<LinkAssetToFamilyEventArgs> LinkAssetToFamilyRequested;
     }
 }

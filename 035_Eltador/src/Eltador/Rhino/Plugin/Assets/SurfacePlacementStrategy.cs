@@ -33,6 +33,8 @@ namespace Eltador.Rhino.Plugin.Assets
 
     public string DisplayName => Rhino.Assets_Placement_Surface;
 
+    public string PlacementMode => SurfacePlacementType;
+
     /// <summary>
     /// The whole interactive pick runs through the dispatcher, because Rhino's object and point
     /// prompts have to be made on the UI thread.
@@ -86,7 +88,7 @@ namespace Eltador.Rhino.Plugin.Assets
               {
                 AssetId = asset.Id,
                 AssetSource = asset.AssetSource,
-                StrategyId = SurfacePlacementType,
+                Strategy = this,
               });
 
               return placementResult;

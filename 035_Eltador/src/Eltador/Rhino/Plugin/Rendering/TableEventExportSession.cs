@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eltador.Cad;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Materials;
 using Eltador.Cad.Rendering;
 using Eltador.Cad.Views;
@@ -163,9 +164,9 @@ namespace Eltador.Rhino.Plugin.Rendering
         /// <inheritdoc />
         public ViewContent ViewContent => new()
         {
-            World = _currentWorld,
+            World = _currentWorld == null ? null : new FlatWorldHandle(_currentWorld, FlatWorldContext),
             Camera = _currentCamera,
-            SectionPlane = _currentSectionPlane,
+            GlobalSectionPlanes = (GlobalSectionPlanes)(_currentSectionPlane as ExplicitSectionPlane)?.SectionPlane,
             SunPosition = _currentSunPosition
         };
 
@@ -237,7 +238,7 @@ namespace Eltador.Rhino.Plugin.Rendering
         }
 
         /// <inheritdoc />
-        public void Initialize(IExportProgress exportProgress)
+        public void Initialize(ISynchronizedExportProgress exportProgress)
         {
             // Initialize binds document and application events, so a second call would subscribe
             // every handler twice and parse the model again; the flag turns that into an immediate
@@ -287,11 +288,7 @@ namespace Eltador.Rhino.Plugin.Rendering
 
             void ReportProgress(int progress)
             {
-                exportProgress.ReportProgress(new ProgressInfo
-                {
-                    Description = Loc.Start_Progress_GeometryMaterials_Name,
-                    Progress = progress
-                });
+                exportProgress.ReportProgress(new ProgressInfo(progress, Loc.Start_Progress_GeometryMaterials_Name));
             }
 
             // A fresh file finder session is created for this single full material parse.
@@ -346,7 +343,7 @@ namespace Eltador.Rhino.Plugin.Rendering
             // Keyed by the render material instance id, so replacing an existing material
             // overwrites its entry instead of adding a duplicate.
             ExportId exportId = new ExportId(new RhinoMaterialId { RenderMaterialId = material.EltadorRenderMaterialInstanceId });
-            _materialsCollection.AddOrUpdate(exportId, data);
+            _materialsCollection.AddOrUpdate(exportId, new WorldGraphMaterial { MainMaterial = data });
 
             // A new snapshot object is built instead of mutating the current world, so consumers
             // that hold the earlier ViewContent keep a consistent view.

@@ -1,0 +1,68 @@
+// Host example standing in for Rhino: loads the Eltador Rhino plug-in, opens a document with a box (brep),
+// a mesh, a material, a light and a named view, runs the command named on the command line, and lets
+// Rhino go idle a few times so the plug-in's queued work and live updates run.
+using System;
+using System.IO;
+using System.Linq;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Rhino.PlugIns;
+using Rhino.Render;
+
+string command = args.Length > 0 ? args[0] : "EltadorEnableOrDisableLiveUpdatesCommand";
+string plugInPath = args.Length > 1 ? args[1] : FindPlugIn();
+
+RhinoApp.Version = new Version(8, 0);
+if (!PlugIn.LoadPlugIn(plugInPath, out _))
+{
+    return 1;
+}
+
+var doc = RhinoDoc.CreateHeadless(Path.Combine(Path.GetTempPath(), "RhinoHostExample", "House.3dm"));
+doc.ModelUnitSystem = UnitSystem.Millimeters;
+
+var renderMaterial = new RenderMaterial { Name = "Brick", DiffuseColor = System.Drawing.Color.FromArgb(180, 80, 60) };
+doc.RenderMaterials.Add(renderMaterial);
+int materialIndex = doc.Materials.Add(new Material { Name = "Brick", RenderMaterial = renderMaterial });
+
+var attributes = new ObjectAttributes { MaterialIndex = materialIndex, MaterialSource = ObjectMaterialSource.MaterialFromObject };
+doc.Objects.AddBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(4000, 3000, 2500))), attributes);
+doc.Objects.AddMesh(Mesh.CreateFromBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(5000, 0, 0), new Point3d(6000, 1000, 800))), MeshingParameters.Default)[0]);
+doc.Lights.Add(new Light { LightStyle = LightStyle.WorldPoint, Location = new Point3d(2000, 1500, 3000), Intensity = 0.5 });
+var viewport = doc.Views.ActiveView.ActiveViewport;
+viewport.SetCameraLocations(new Point3d(2000, 1500, 1000), new Point3d(-6000, -8000, 4000));
+doc.NamedViews.Add("Front", viewport);
+
+Console.WriteLine($"Document {doc.Name}: {doc.Objects.Count()} objects, {doc.Materials.Count} material, {doc.Lights.Count} light, {doc.NamedViews.Count} named view");
+
+// Rhino keeps its material preview pictures in a cache folder of its own; the host makes one to delete.
+if (command == "EltadorDeletePreviewPicturesCommand")
+{
+    string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+    Directory.CreateDirectory(Path.Combine(localAppData, "McNeel", "Rhinoceros", "8.0", "Preview$Cache$", "Brick"));
+}
+
+bool ok = RhinoApp.RunScript(command, echo: true);
+for (int i = 0; i < 3; i++)
+{
+    RhinoApp.RaiseIdle();
+}
+
+Console.WriteLine($"{command}: {(ok ? "Success" : "Failure")}");
+PlugIn.ShutdownAll();
+return ok ? 0 : 2;
+
+// The plug-in's output folder, built with the same configuration as this example.
+static string FindPlugIn()
+{
+    var baseDirectory = new DirectoryInfo(AppContext.BaseDirectory);
+    string configuration = baseDirectory.Parent!.Name;
+    var repo = baseDirectory;
+    while (repo != null && !Directory.Exists(Path.Combine(repo.FullName, "035_Eltador")))
+    {
+        repo = repo.Parent;
+    }
+
+    return Path.Combine(repo!.FullName, "035_Eltador", "bin", configuration, "net10.0-windows", "Eltador.Rhino.Plugin.dll");
+}
