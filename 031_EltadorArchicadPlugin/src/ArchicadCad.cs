@@ -3,18 +3,15 @@ using Eltador.Cad;
 using Eltador.Cad.Assets;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.Materials;
-using Eltador.FeatureToggles;
 using Eltador.Settings;
 using Eltador.Cad.Sounds;
 using Eltador.Cad.Views;
 using Eltador.Threading;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.SiteLocations;
-using Eltador.Cad.Remote.State;
 using Eltador.Cad.CustomObjects;
 using Eltador.Cad.Documents;
 using Eltador.Cad.Remote;
-using Eltador.Cad.Remote.RenderControl;
 
 namespace Eltador.Archicad.Plugin
 {

@@ -18,6 +18,9 @@ namespace Eltador.Archicad.Plugin
 
     public bool AllowCadInputDuringExport => false;
 
+    // Exported materials are identified by name only; no persistent id is written.
+    public bool AreMaterialPersistentIdsSupported => false;
+
     #endregion properties
   }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Eltador.Cad.CustomObjects;
 using Eltador.Cad.Documents;
-using Eltador.Cad.Settings;
 
 namespace Eltador.Archicad.Plugin
 {

@@ -1,3 +1,7 @@
+using Eltador.Cad;
+using Eltador.Cad.Documents;
+using Eltador.Cad.ExportedWorld;
+
 namespace Eltador.Archicad.Plugin
 {
     public class ArchicadDebug : ICadDebug

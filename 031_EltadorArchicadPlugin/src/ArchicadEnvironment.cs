@@ -2,7 +2,6 @@ using System;
 using Eltador.Cad;
 using System.Diagnostics;
 using Eltador.Logging;
-using Eltador.Tools;
 using Eltador.Threading;
 using Eltador.Archicad.ArchicadApi;
 
@@ -26,7 +25,9 @@ namespace Eltador.Archicad.Plugin
 
     public override string HostBrandName => Constants.Archicad.BrandName;
 
-    public override string HostVersion { get; }
+    public string HostVersion { get; }
+
+    public override CadVersion SemanticHostVersion { get; }
 
     #endregion properties
 
@@ -43,6 +44,8 @@ namespace Eltador.Archicad.Plugin
     /// </summary>
     public ArchicadEnvironment(ICadDispatcher dispatcher, ILogger logger, IHostApi hostApi) : base(dispatcher, logger) 
     {
+      hostApi.ACWAPI_GetVersion(out var mainVersion, out var releaseVersion, out var buildNum);
+      SemanticHostVersion = new ArchicadVersion(mainVersion, releaseVersion, buildNum);
       if (OperatingSystem.IsWindows())
       {
         _hostWindowHandle = hostApi.ACWAPI_GetMainWindow();

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
-using Eltador.Extensions;
 
 namespace Eltador.Archicad.Plugin
 {

@@ -36,7 +36,7 @@ namespace Eltador.Archicad.Plugin
         _eventQueue.FlushAsync().GetAwaiter().GetResult();
         return restartConnection();
       }
-      return _dispatcher.InvokeAsync(RestartConsumerDispatched, DispatchSource.Rpc);
+      return _dispatcher.InvokeAsync(RestartConsumerDispatched, DispatchSource.External);
     }
 
     #endregion methods

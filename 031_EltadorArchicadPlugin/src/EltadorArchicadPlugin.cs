@@ -34,7 +34,7 @@ namespace Eltador.Archicad.Plugin
     /// not cross the unmanaged boundary.
     /// </summary>
     [UnmanagedCallersOnly]
-    public static unsafe int InitializePlugin(PluginEntryArgs* args)
+    public static unsafe int InitializePlugin(Eltador.Interop.PluginEntryArgs* args)
     {
       try
       {
@@ -175,7 +175,7 @@ namespace Eltador.Archicad.Plugin
       var consumer = _container.Resolve<ICadConsumer>();
       try
       {
-        consumer.ShutdownAsync(ConsumerShutdownReason.SystemShutdown).GetAwaiter().GetResult();
+        consumer.ShutdownAsync(ConsumerShutdownReason.ApplicationExited).GetAwaiter().GetResult();
       }
       catch (Exception ex)
       {

@@ -318,6 +318,8 @@ namespace GlmSharp
         }
         public static dmat3 Zero => default;
         public static dmat3 Identity => new dmat3(1, 0, 0, 0, 1, 0, 0, 0, 1);
+        /// <summary>The rotation this matrix holds, as a quaternion.</summary>
+        public dquat ToQuaternion => dquat.FromMat3(this);
         public double this[int c, int r]
         {
             get => this[c * 3 + r];

@@ -1,5 +1,6 @@
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.RenderingSync.Geometry;
+using ArchicadTransform = Eltador.Archicad.Plugin.RenderingSync.Geometry.ArchicadTransform;
 using Eltador.Cad.Assets;
 using Eltador.Cad.FlatWorld;
 using Eltador.Localization;
@@ -93,7 +94,7 @@ public class AssetModificator
             // The transformation is converted into the host's coordinate convention before the
             // host call.
             ArchicadTransform transform = ArchicadTransformations.EltadorToArchicad(createOperation.Transformation);
-            ValidateErrorCode(_hostApi.ELTADOR_PlaceAssetAt(ref assetData, ref transform, createOperation.ParametricOptionsData));
+            ValidateErrorCode(_hostApi.ELTADOR_PlaceAssetAt(ref assetData, (Eltador.Archicad.ArchicadApi.ArchicadTransform)transform, createOperation.ParametricOptionsData));
         }
         finally
         {
@@ -118,7 +119,7 @@ public class AssetModificator
         var instanceGuid = ExtractAssetInstanceId(worldContext, modifyOperation.AssetInstanceId);
         ArchicadTransform transform = ArchicadTransformations.EltadorToArchicad(modifyOperation.Transformation);
 
-        ValidateErrorCode(_hostApi.ELTADOR_ModifyAsset(ref instanceGuid, ref transform,
+        ValidateErrorCode(_hostApi.ELTADOR_ModifyAsset(ref instanceGuid, (Eltador.Archicad.ArchicadApi.ArchicadTransform)transform,
             modifyOperation.ParametricOptionsData));
     }
 

@@ -82,7 +82,7 @@ public class AssetPlacementStrategy : IAssetPlacementStrategy
                     }
                 }
             });
-        }, DispatchSource.User);
+        }, DispatchSource.External);
 
         return placementResult;
     }

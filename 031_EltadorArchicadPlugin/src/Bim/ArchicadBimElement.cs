@@ -1,5 +1,5 @@
 using Eltador.Archicad.ArchicadApi;
-using Eltador.Archicad.ArchicadApi.HostApi;
+using static Eltador.Archicad.ArchicadApi.HostApi;
 using Eltador.Archicad.Plugin.Documents;
 using Eltador.Cad.Bim;
 using Eltador.Cad.Documents;
@@ -42,7 +42,7 @@ public class ArchicadBimElement : IBimElement
     {
         // The host API is reached through the dispatcher, so callers may await this from any
         // thread.
-        return await _dispatcher.InvokeAsync(CollectAllInfo, DispatchSource.Transparent);
+        return await _dispatcher.InvokeAsync(CollectAllInfo, DispatchSource.Internal);
     }
 
     /// <summary>
@@ -53,12 +53,12 @@ public class ArchicadBimElement : IBimElement
     {
         return measureType switch
         {
-            API_PropertyMeasureType.None => BimInfoUnit.Scalar_Dimensionless,
-            API_PropertyMeasureType.UndefinedMeasure => BimInfoUnit.Scalar_Dimensionless,
-            API_PropertyMeasureType.Length => BimInfoUnit.Length_Metre,
-            API_PropertyMeasureType.Angle => BimInfoUnit.Angle_Radian,
-            API_PropertyMeasureType.Area => BimInfoUnit.Area_SquareMetre,
-            API_PropertyMeasureType.Volume => BimInfoUnit.Volume_CubicMetre,
+            API_PropertyMeasureType.None => BimInfoUnit.NONE,
+            API_PropertyMeasureType.UndefinedMeasure => BimInfoUnit.NONE,
+            API_PropertyMeasureType.Length => BimInfoUnit.LENGTH_METERS,
+            API_PropertyMeasureType.Angle => BimInfoUnit.ANGLE_RADIANS,
+            API_PropertyMeasureType.Area => BimInfoUnit.AREA_SQUARE_METERS,
+            API_PropertyMeasureType.Volume => BimInfoUnit.VOLUME_CUBIC_METERS,
             _ => throw new ArgumentOutOfRangeException(nameof(measureType), measureType, null)
         };
     }

@@ -12,6 +12,7 @@ using Eltador.Archicad.Plugin.UserInterface;
 using Eltador.Archicad.Plugin.UserInterface.Commands;
 using Eltador.Archicad.Plugin.Views;
 using Eltador.Archicad.Plugin.Views.ViewManagement;
+using Eltador.Archicad.Plugin.Threading;
 using Eltador.Bootstrapping;
 using Eltador.Cad;
 using Eltador.Cad.Assets;
@@ -25,11 +26,9 @@ using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Sounds;
 using Eltador.Cad.SiteLocations;
 using Eltador.Cad.Views;
-using Eltador.Configuration;
 using Eltador.Execution;
 using Eltador.FileSystem;
 using Eltador.IO;
-using Eltador.Learning;
 using Eltador.Localization;
 using Eltador.Materials.Textures;
 using Eltador.Settings;
@@ -110,7 +109,7 @@ public class Bootstrapper
         container.RegisterType<IFileSystemProvider, NativeFileSystemProvider>();
 
         container.RegisterType<IArchicadMaterialCollector, ArchicadMaterialCollector>();
-        container.RegisterType<IAlphaMaskDetector, AlphaMaskDetector>();
+        container.RegisterType<Materials.Textures.IAlphaMaskDetector, Materials.Textures.AlphaMaskDetector>();
 
         container.RegisterType<IBimElementReader, BimElementReader>();
 

@@ -1,5 +1,5 @@
 using Eltador.Archicad.ArchicadApi;
-using Eltador.Archicad.ArchicadApi.HostApi;
+using static Eltador.Archicad.ArchicadApi.HostApi;
 using Eltador.Async;
 using Eltador.Cad.Documents;
 

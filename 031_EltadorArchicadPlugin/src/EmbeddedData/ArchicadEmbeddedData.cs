@@ -31,6 +31,12 @@ public class ArchicadEmbeddedData : ICadEmbeddedData
     /// <inheritdoc/>
     public ICadEmbeddedDataObjects BuildingPerformance { get; }
 
+    /// <inheritdoc/>
+    public ICadEmbeddedDataObjects RoomDetection { get; }
+
+    /// <inheritdoc/>
+    public ICadEmbeddedDataObjects LightPresets { get; }
+
     /// <summary>
     /// Each collection stores its entries under its own key prefix, so the collections never read
     /// or overwrite each other's data. A new configuration object is built on every access.
@@ -59,6 +65,14 @@ public class ArchicadEmbeddedData : ICadEmbeddedData
     {
         Prefix = "Eltador.EmbeddedBuildingPerformance."
     };
+    private static EmbeddedDataObjectConfiguration RoomDetectionConfiguration => new()
+    {
+        Prefix = "Eltador.EmbeddedRoomDetection."
+    };
+    private static EmbeddedDataObjectConfiguration LightPresetsConfiguration => new()
+    {
+        Prefix = "Eltador.EmbeddedLightPresets."
+    };
 
     /// <summary>
     /// Each collection is a separate ArchicadEmbeddedDataObjects instance with its own cache, lock
@@ -72,6 +86,8 @@ public class ArchicadEmbeddedData : ICadEmbeddedData
         SiteContextConfiguration = CreateDataObjects(SiteContextConfigurationConfiguration, ref container);
         SiteContextData = CreateDataObjects(SiteContextDataConfiguration, ref container);
         BuildingPerformance = CreateDataObjects(BuildingPerformanceConfiguration, ref container);
+        RoomDetection = CreateDataObjects(RoomDetectionConfiguration, ref container);
+        LightPresets = CreateDataObjects(LightPresetsConfiguration, ref container);
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ public class ArchicadEmbeddedDataObjects : ICadEmbeddedDataObjects
     public Task ExecuteOperationsAsync(ICadDocument document, CadEmbeddedDataOperation[] operations) =>
         _dispatcher.InvokeAndFlushAsync(
             _eventQueue,
-            () => ExecuteOperations(document, operations));
+            () => ExecuteOperations(document, operations), DispatchSource.Internal);
 
     /// <summary>
     /// The write lock is held for the whole batch, including any rollback, so readers never see a

@@ -32,13 +32,13 @@ public class Filetypes
     /// by extension.
     /// </summary>
     private static readonly IReadOnlyList<FileTypeDescription> SupportedFiletypes = new List<FileTypeDescription> {
-            new ((FileExtension)".bmp",    null,           Cad.Materials.BitmapEncoding.Bmp),
-            new ((FileExtension)".jpg",    null,           Cad.Materials.BitmapEncoding.Jpeg),
-            new ((FileExtension)".jpeg",   null,           Cad.Materials.BitmapEncoding.Jpeg),
-            new ((FileExtension)".jpe",   null,           Cad.Materials.BitmapEncoding.Jpeg),
-            new ((FileExtension)".jfif",   null,           Cad.Materials.BitmapEncoding.Jpeg),
-            new ((FileExtension)".gif",    null,           Cad.Materials.BitmapEncoding.Gif),
-            new ((FileExtension)".png",   (Mimetype)@"image/png",   Cad.Materials.BitmapEncoding.Png),
+            new ((FileExtension)".bmp",    null,           Cad.Materials.BitmapEncoding.BMP),
+            new ((FileExtension)".jpg",    null,           Cad.Materials.BitmapEncoding.JPG),
+            new ((FileExtension)".jpeg",   null,           Cad.Materials.BitmapEncoding.JPG),
+            new ((FileExtension)".jpe",   null,           Cad.Materials.BitmapEncoding.JPG),
+            new ((FileExtension)".jfif",   null,           Cad.Materials.BitmapEncoding.JPG),
+            new ((FileExtension)".gif",    null,           Cad.Materials.BitmapEncoding.GIF),
+            new ((FileExtension)".png",   (Mimetype)@"image/png",   Cad.Materials.BitmapEncoding.PNG),
         };
 
     public static Filetypes Configuration { get; } = new();

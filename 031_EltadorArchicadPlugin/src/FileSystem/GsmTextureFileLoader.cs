@@ -1,8 +1,6 @@
 using System;
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.Materials.Textures;
-using Eltador.Archicad.Plugin.Payloads;
-using Eltador.Core;
 using Newtonsoft.Json.Linq;
 
 namespace Eltador.Archicad.Plugin.FileSystem;

@@ -66,7 +66,7 @@ public class ArchicadMaterial : ICadMaterial
         _materials = materials;
     }
 
-    public async Task<Material?> ReadAsync(TextureSourceOption _ = TextureSourceOption.InfoFromArchicad)
+    public async Task<Material?> ReadAsync(TextureSourceOption _ = TextureSourceOption.Default)
     {
         return await _materials.LoadMaterialDataAsync(this);
     }

@@ -30,14 +30,14 @@ public class ArchicadMaterialCollectionSession : IArchicadMaterialCollectionSess
         _logger = logger;
     }
 
-    public IList<(Material material, ViewMaterialIndex index)> CollectViewMaterials(CancellationToken cancellationToken)
+    public IList<(Material, ViewMaterialIndex)> CollectViewMaterials(CancellationToken cancellationToken)
     {
         using var indices = _hostApi.ACWAPI_GetViewMaterialIndexArray();
         _logger.LogInformation($"Fetching {indices.Count} view materials.");
         return CollectMaterials(indices, cancellationToken);
     }
 
-    public IList<(Material material, LibraryMaterialIndex index)> CollectLibraryMaterials(CancellationToken cancellationToken)
+    public IList<(Material, LibraryMaterialIndex)> CollectLibraryMaterials(CancellationToken cancellationToken)
     {
         using var indices = _hostApi.ACWAPI_GetLibraryMaterialIndexArray();
 

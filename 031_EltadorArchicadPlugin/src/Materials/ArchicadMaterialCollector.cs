@@ -6,6 +6,7 @@ using Eltador.Archicad.Plugin.RenderingSync;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
 using Eltador.Materials.Textures;
+using IAlphaMaskDetector = Eltador.Archicad.Plugin.Materials.Textures.IAlphaMaskDetector;
 
 namespace Eltador.Archicad.Plugin.Materials;
 

@@ -152,7 +152,7 @@ public static class ArchicadMaterialKeywordParser
         
         eltadorData.Type = MaterialType.Carpet;
 
-        if (MaterialKeywords.Matches(materialName, MaterialKeyword.Long))
+        if (MaterialKeywords.Matches(materialName, MaterialKeyword.LongCarpet))
         {
             ApplyCarpetParams(MaterialKeywordConstants.LongCarpetStrawSettings);
         }
@@ -169,13 +169,13 @@ public static class ArchicadMaterialKeywordParser
     private static void ApplyMirrorKeywordDefaults(EltadorMaterialData eltadorData)
     {
         eltadorData.Metallic = MaterialKeywordConstants.MirrorReflection.Metallic;
-        eltadorData.Roughness = MaterialKeywordConstants.MirrorReflection.Roughness.Roughness;
+        eltadorData.Roughness = ((PlainRoughnessSettings)MaterialKeywordConstants.MirrorReflection.Roughness).Roughness;
     }
     
     private static void ApplyMetalKeywordDefaults(EltadorMaterialData eltadorData)
     {
         eltadorData.Metallic = MaterialKeywordConstants.MetalReflection.Metallic;
-        eltadorData.Roughness = MaterialKeywordConstants.MetalReflection.Roughness.Roughness;
+        eltadorData.Roughness = ((PlainRoughnessSettings)MaterialKeywordConstants.MetalReflection.Roughness).Roughness;
     }
     
     /// <summary>
@@ -194,6 +194,6 @@ public static class ArchicadMaterialKeywordParser
 
         eltadorData.Type = MaterialType.Clearcoat;
         eltadorData.Metallic = defaultReflection.Metallic;
-        eltadorData.Roughness = defaultReflection.Roughness.Roughness;
+        eltadorData.Roughness = ((PlainRoughnessSettings)defaultReflection.Roughness).Roughness;
     }
 }

@@ -131,7 +131,7 @@ public class ArchicadMaterialParser
     private static bool IsImplicitSelfIlluminatedMaterial(EltadorMaterialData? material)
     {
         return material is not null
-               && material.EmissiveColor.ColorQualifiesForEmission()
+               && ArchicadColorUtils.ColorQualifiesForEmission(material.EmissiveColor)
                && material.EmissiveStrength > 0;
     }
 
@@ -321,7 +321,7 @@ public class ArchicadMaterialParser
 
         // When the opacity makes the texture act as a mask, only the mask is kept, and opacity,
         // tint and refractive index are dropped.
-        if (opacity.IsTransparancyMask())
+        if (MaterialThresholds.IsTransparancyMask(opacity))
         {
             return new MaskTextureTransparencySettings
             {

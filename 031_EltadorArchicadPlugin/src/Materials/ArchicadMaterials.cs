@@ -5,7 +5,6 @@ using Eltador.Archicad.ArchicadApi.Exceptions;
 using Eltador.Archicad.Plugin.Documents;
 using Eltador.Cad.Documents;
 using Eltador.Cad.Materials;
-using Eltador.Core.Extensions;
 using Eltador.Localization.Extensions;
 using Eltador.Localization;
 using Eltador.Threading;
@@ -31,7 +30,7 @@ public class ArchicadMaterials : ICadMaterials
 	/// </summary>
 	public bool AreMaterialEventsSupported => false;
 
-	public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Unitless;
+	public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Factor;
 
 	public event EventHandler<MaterialAddedEventArgs> MaterialAdded;
 	public event EventHandler<MaterialRemovedEventArgs> MaterialRemoved;
@@ -51,24 +50,24 @@ public class ArchicadMaterials : ICadMaterials
 
 	public Task<ICadMaterial[]> GetAllMaterialsAsync(ICadDocument document)
 	{
-		return _dispatcher.InvokeAsync(() => GetAllMaterials(document));
+		return _dispatcher.InvokeAsync(() => GetAllMaterials(document), DispatchSource.Internal);
 	}
 
 	public Task<(ICadMaterial Material, MaterialImportResult Result)> ImportMaterialAsync(ICadDocument document, string name, Material material)
 	{
 		// Import also flushes the synchronized event queue, so events produced while writing are
 		// delivered before the returned task completes.
-		return _dispatcher.InvokeAndFlushAsync(_eventQueue, () => ImportMaterial(document, name, material));
+		return _dispatcher.InvokeAndFlushAsync(_eventQueue, () => ImportMaterial(document, name, material), DispatchSource.Internal);
 	}
 
 	public Task<Material> LoadMaterialDataAsync(ArchicadMaterial material)
 	{
-		return _dispatcher.InvokeAsync(() => LoadMaterialData(material));
+		return _dispatcher.InvokeAsync(() => LoadMaterialData(material), DispatchSource.Internal);
 	}
 
 	public Task<Material> UpdateMaterialAsync(ArchicadMaterial material, Material newData)
 	{
-		return _dispatcher.InvokeAsync(() => UpdateMaterial(material, newData));
+		return _dispatcher.InvokeAsync(() => UpdateMaterial(material, newData), DispatchSource.Internal);
 	}
 
 	/// <summary>
@@ -146,7 +145,7 @@ public class ArchicadMaterials : ICadMaterials
 
 	public Task<string> SanitizeMaterialNameAsync(string materialName)
 	{
-		return _dispatcher.InvokeAsync(() => MaterialNameSanitizer.Sanitize(materialName));
+		return _dispatcher.InvokeAsync(() => MaterialNameSanitizer.Sanitize(materialName), DispatchSource.Internal);
 	}
 
 	public Task<MaterialNameValidationResult> ValidateMaterialNameAsync(ICadDocument document, string materialName)
@@ -175,7 +174,7 @@ public class ArchicadMaterials : ICadMaterials
 				IsNameValid = true,
 				NumberOfNameDuplicates = duplicateCount
 			};
-		});
+		}, DispatchSource.Internal);
 	}
 	
 	public Task<ICadMaterial[]> GetAppearanceGroupAsync(ICadMaterial material)

@@ -2,7 +2,6 @@ using Eltador.Archicad.ArchicadApi.Materials;
 using Eltador.Archicad.ArchicadApi.Materials.Colors;
 using Eltador.Archicad.Plugin.Materials.Colors;
 using Eltador.Archicad.Plugin.Materials.Textures;
-using Eltador.Archicad.Plugin.Materials.Utilities;
 using Eltador.Cad.Materials;
 using Eltador.Materials.Textures;
 
@@ -107,7 +106,7 @@ public class CadMaterialParser
                     ApplyBasicReflectionSettings(selfIlluminatedMaterial.Reflection);
                     ApplyMaskTransparencySettings(selfIlluminatedMaterial.Transparency);
                     ApplyIlluminationSettings(selfIlluminatedMaterial.Illumination);
-                    _material.EltadorMaterialData.Type = MaterialType.SelfIlluminating;
+                    _material.EltadorMaterialData.Type = MaterialType.SelfIlluminated;
                     break;
                 case GlassMaterial glassMaterial:
                     ApplyAlbedoSettings(glassMaterial.Albedo);
@@ -150,15 +149,15 @@ public class CadMaterialParser
                 case ColoredTextureAlbedoSettings coloredAlbedoSettings:
                 {
                     ApplyTextureProperties(coloredAlbedoSettings.Texture);
-                    ApplyColor(coloredAlbedoSettings.Color);
-                    ApplyTintColor(coloredAlbedoSettings.TintColor);
+                    ApplyColor(coloredAlbedoSettings.Color as ExplicitColor);
+                    ApplyTintColor(coloredAlbedoSettings.TintColor as ExplicitColor);
                     _material.EltadorMaterialData.ImageFade = coloredAlbedoSettings.ImageFade;
                     break;
                 }
                 case TextureAlbedoSettings textureAlbedoSettings:
                 {
                     ApplyTextureProperties(textureAlbedoSettings.Texture);
-                    ApplyTintColor(textureAlbedoSettings.TintColor);
+                    ApplyTintColor(textureAlbedoSettings.TintColor as ExplicitColor);
                     // A texture-only albedo has no surface colour, so the NaN sentinel is written,
                     // and image fade is forced to 1.0 so the texture shows fully.
                     ApplyColor(null);
@@ -167,7 +166,7 @@ public class CadMaterialParser
                 }
                 case ColorAlbedoSettings plainColorAlbedoSettings:
                 {
-                    ApplyColor(plainColorAlbedoSettings.Color);
+                    ApplyColor(plainColorAlbedoSettings.Color as ExplicitColor);
                     break;
                 }
                 case null:
@@ -311,7 +310,7 @@ public class CadMaterialParser
                 _material.EltadorMaterialData.WindDirectionAngle = waterMaterial.WindSettingsOverrides.DirectionAngle;
             }
 
-            _material.EltadorMaterialData.WaterColor = waterMaterial.WaterColor;
+            _material.EltadorMaterialData.WaterColor = waterMaterial.WaterColor as ExplicitColor;
             _material.EltadorMaterialData.WaveHeight = waterMaterial.WaveHeight;
             _material.EltadorMaterialData.WaveScale = waterMaterial.WaveScale;
             _material.EltadorMaterialData.CausticsIntensity = waterMaterial.CausticsIntensity;
@@ -363,13 +362,13 @@ public class CadMaterialParser
                     // Native transparency is the inverse of opacity; for example, an opacity of
                     // 0.3 gives 0.7.
                     _material.TranspPc = 1.0 - frostedGlassTransparencySettings.Opacity;
-                    _material.EltadorMaterialData.TintColor = frostedGlassTransparencySettings.TintColor;
+                    _material.EltadorMaterialData.TintColor = frostedGlassTransparencySettings.TintColor as ExplicitColor;
                     _material.EltadorMaterialData.IndexOfRefraction = frostedGlassTransparencySettings.RefractiveIndex;
                     _material.EltadorMaterialData.IsSolidGlass = true;
                     break;
                 case TransparencyTextureTransparencySettings transparencyTextureTransparencySettings:
                     _material.TranspPc = 1.0 - transparencyTextureTransparencySettings.Opacity;
-                    _material.EltadorMaterialData.TintColor = transparencyTextureTransparencySettings.TintColor;
+                    _material.EltadorMaterialData.TintColor = transparencyTextureTransparencySettings.TintColor as ExplicitColor;
                     _material.EltadorMaterialData.IndexOfRefraction = transparencyTextureTransparencySettings.RefractiveIndex;
                     ApplyTransparencyTexture(transparencyTextureTransparencySettings.TransparencyTexture);
                     break;
@@ -380,7 +379,7 @@ public class CadMaterialParser
                     break;
                 case AlphaTransparencySettings alphaTransparencySettings:
                     _material.TranspPc = 1.0 - alphaTransparencySettings.Opacity;
-                    _material.EltadorMaterialData.TintColor = alphaTransparencySettings.TintColor;
+                    _material.EltadorMaterialData.TintColor = alphaTransparencySettings.TintColor as ExplicitColor;
                     _material.EltadorMaterialData.IndexOfRefraction = alphaTransparencySettings.RefractiveIndex;
                     _material.EltadorMaterialData.IsSolidGlass = false;
                     break;

@@ -238,19 +238,19 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
         // Values not listed here leave the state unchanged.
         switch (liveUpdatesRestriction)
         {
-            case LiveUpdatesRestriction.DisablePossibility:
+            case LiveUpdatesRestriction.Disabled:
                 _renderingStateProvider.CurrentState = _renderingStateProvider.CurrentState with
                 {
                     AreLiveUpdatesPossible = false, AreLiveUpdatesEnforced = false
                 };
                 break;
-            case LiveUpdatesRestriction.Enforce:
+            case LiveUpdatesRestriction.Enforced:
                 _renderingStateProvider.CurrentState = _renderingStateProvider.CurrentState with
                 {
                     AreLiveUpdatesPossible = false, AreLiveUpdatesEnforced = true
                 };
                 break;
-            case LiveUpdatesRestriction.Dissolve:
+            case LiveUpdatesRestriction.None:
                 _renderingStateProvider.CurrentState = _renderingStateProvider.CurrentState with
                 {
                     AreLiveUpdatesPossible = true, AreLiveUpdatesEnforced = false
@@ -544,7 +544,7 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
         // flags.
         Bool isIn3D = default;
 
-        result = _hostApi.ACWAPI_IsCurrentDatabase3D(ref isIn3D);
+        result = _hostApi.ACWAPI_IsCurrentDatabase3D(out isIn3D);
         if (result != HostApiErrCode.NoError)
         {
             _logger.LogError($"Could not read current database: {result}");
@@ -764,7 +764,7 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
     {
         Bool isIn3D = default;
         // On failure, live updates are reported as blocked.
-        var error = _hostApi.ACWAPI_IsCurrentDatabase3D(ref isIn3D);
+        var error = _hostApi.ACWAPI_IsCurrentDatabase3D(out isIn3D);
         if (error == HostApiErrCode.NoError)
         {
             var blocked = !isIn3D;

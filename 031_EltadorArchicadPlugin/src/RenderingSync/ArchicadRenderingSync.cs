@@ -1,6 +1,5 @@
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.DependencyInjection;
-using Eltador.Archicad.Plugin.UI;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -20,14 +19,17 @@ public class ArchicadRenderingSync : IArchicadRenderingSync
     private readonly ArchicadRenderingSessionFactory _renderingSessionFactory;
     private readonly ISynchronizedEventQueue _eventQueue;
     private readonly ILogger _logger;
+    private readonly CurrentRenderingStateProvider _stateProvider;
 
     /// <inheritdoc />
     public event EventHandler<AsyncEventArgs>? StartRendererRequested;
     public event EventHandler<AsyncEventArgs>? OpenDocumentPanelRequested;
 
     public ArchicadRenderingSync(ICadDocuments documents, ICadDispatcher dispatcher,
-        ArchicadRenderingSessionFactory renderingSessionFactory, ISynchronizedEventQueue eventQueue, ILogger logger)
+        ArchicadRenderingSessionFactory renderingSessionFactory, ISynchronizedEventQueue eventQueue, ILogger logger,
+        CurrentRenderingStateProvider stateProvider)
     {
+        _stateProvider = stateProvider;
         _documents = documents;
         _dispatcher = dispatcher;
         _renderingSessionFactory = renderingSessionFactory;
@@ -57,6 +59,16 @@ public class ArchicadRenderingSync : IArchicadRenderingSync
     {
         // Not currently implemented on Archicad.
         return Task.CompletedTask;
+    }
+
+    /// <inheritdoc />
+    public async Task StopAllLiveSyncAsync()
+    {
+        // Archicad runs one session at a time: the current one.
+        if (_stateProvider.CurrentState.Session is { } session)
+        {
+            await session.StopLiveSyncAsync();
+        }
     }
 
     /// <inheritdoc />

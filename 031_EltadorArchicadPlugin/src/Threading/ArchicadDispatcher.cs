@@ -16,7 +16,7 @@ public class ArchicadDispatcher : CadDispatcher, IArchicadDispatcher
 	private readonly System.Threading.Thread _dispatcherThread;
 
 	public ArchicadDispatcher(IHostApi hostApi, IOperatingSystemDispatcher internalDispatcher, ILogger logger)
-		: base(internalDispatcher, DispatchMode.Dispatched, new DispatchQueue(logger), logger)
+		: base(internalDispatcher, DispatchMode.Manual, new DispatchQueue(), logger)
 	{
 		_ = (_hostApi = hostApi);
 		_ = (_execute = Dispatch);
@@ -34,6 +34,15 @@ public class ArchicadDispatcher : CadDispatcher, IArchicadDispatcher
 	private HostApiErrCode RegisterDispatchCallback()
 	{
 		return _hostApi.ELTADOR_RegisterDispatcherCallback(_execute);
+	}
+
+	/// <summary>
+	/// Staged work runs when the host calls back on its API thread; the trigger asks it to.
+	/// </summary>
+	protected override void Stage(IGuardedAction guardedAction)
+	{
+		base.Stage(guardedAction);
+		_hostApi.ELTADOR_TriggerDispatcherCallback();
 	}
 
 	public void VerifyAccess()

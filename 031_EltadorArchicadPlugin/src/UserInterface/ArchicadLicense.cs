@@ -15,6 +15,17 @@ public class ArchicadLicense : ICadLicense
     /// </summary>
     public event EventHandler<AsyncEventArgs>? OpenUserAreaRequested;
 
+    /// <summary>
+    /// The licence state the renderer side last reported.
+    /// </summary>
+    public LicenseState LicenseState { get; private set; } = new LicenseState();
+
+    /// <inheritdoc />
+    public void ConfigureLicenseState(LicenseState licenseState)
+    {
+        LicenseState = licenseState;
+    }
+
     /// <inheritdoc />
     public async Task RequestOpenEltadorStoreAsync()
     {

@@ -4,8 +4,6 @@ using Eltador.Archicad.ArchicadApi.Exceptions;
 using Eltador.Archicad.Plugin.DependencyInjection;
 using Eltador.Archicad.Plugin.UserInterface.Commands;
 using Eltador.Async;
-using Eltador.Branding;
-using Eltador.Exceptions;
 using Eltador.Localization;
 using Eltador.Logging;
 using Eltador.Threading;
@@ -36,7 +34,7 @@ public class ArchicadUiDefinition
     private readonly Dictionary<int, CommandDefinition> _commands = new();
 
     /// <summary>
-    /// Nothing in this class sets the flag; while it is set, every command shows the crash message
+    /// Set by DisableToolbarAfterCrash; while it is set, every command shows the crash message
     /// instead of running.
     /// </summary>
     private bool _hasCrashed;
@@ -72,7 +70,7 @@ public class ArchicadUiDefinition
                         Localization.Archicad.Eltador_Initialization_GenericError_Body,
                         "",
                         Localization.Archicad.Eltador_Initialization_GenericError_Title,
-                        ACWAPI_MessageBox.Type.Icon_Warning);
+                        ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_WARNING);
                 }
             }
         }
@@ -124,7 +122,7 @@ public class ArchicadUiDefinition
                                 exception.Message,
                                 Localization.Commands.Shared_GenericError_Title,
                                 "Eltador",
-                                ACWAPI_MessageBox.Type.Icon_Error);
+                                ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_ERROR);
                             break;
                     }
 
@@ -139,6 +137,15 @@ public class ArchicadUiDefinition
     public void CreateToolbarAndMenu()
     {
         RegisterCommands();
+    }
+
+    /// <summary>
+    /// Called when the renderer process ended abnormally: from then on every command shows the
+    /// crash message instead of running.
+    /// </summary>
+    public void DisableToolbarAfterCrash()
+    {
+        _hasCrashed = true;
     }
 
     private void RegisterCommands()
@@ -232,16 +239,16 @@ public class ArchicadUiDefinition
     {
         var failedToStartBody = string.Format(Localization.Feedback.ErrorReport_Defaults_Body, Constants.Archicad.BrandName);
 
-        _hostApi.ACWAPI_ShowSimpleMessageBox(failedToStartBody, Localization.Feedback.StartupError_Feedback_Title, "Eltador", ACWAPI_MessageBox.Type.Icon_Error);
+        _hostApi.ACWAPI_ShowSimpleMessageBox(failedToStartBody, Localization.Feedback.StartupError_Feedback_Title, "Eltador", ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_ERROR);
     }
 
     internal static ACWAPI_MessageBox.Type MapToMessageBoxType(CommandException exception)
     {
         return exception.Severity switch
         {
-            CommandException.ErrorLevel.Info => ACWAPI_MessageBox.Type.Icon_Information,
-            CommandException.ErrorLevel.Warning => ACWAPI_MessageBox.Type.Icon_Warning,
-            CommandException.ErrorLevel.Error => ACWAPI_MessageBox.Type.Icon_Error,
+            CommandException.ErrorLevel.Info => ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_INFORMATION,
+            CommandException.ErrorLevel.Warning => ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_WARNING,
+            CommandException.ErrorLevel.Error => ACWAPI_MessageBox.Type.MESSAGE_BOX_TYPE_ERROR,
             _ => throw new ArgumentOutOfRangeException(exception.Severity.ToString())
         };
     }

@@ -118,7 +118,7 @@ public class ArchicadCameraParser
     CameraInfo cameraInfo = new CameraInfo();
     unsafe
     {
-      error = _hostApi.ACWAPI_GetCurrentSight(ref cameraInfo);
+      error = _hostApi.ACWAPI_GetCurrentSight(out cameraInfo);
     }
 
     if (error != HostApiErrCode.NONE)

@@ -6,6 +6,7 @@ using Eltador.Archicad.Plugin.RenderingSync;
 using Eltador.Archicad.Plugin.RenderingSync.Geometry;
 using Eltador.Archicad.Plugin.RenderingSync.VRay;
 using Eltador.Archicad.Plugin.Views.ViewManagement;
+using Eltador.Archicad.Plugin.Threading;
 using Eltador.Async;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
@@ -95,7 +96,7 @@ public sealed class ArchicadView : ICadView
         {
             VerifyAccess();
             return ViewSectionPlanes.NoAssociatedSectionPlanes;
-        });
+        }, DispatchSource.Internal);
     }
 
     public async Task<ViewProperty[]> GetLockedPropertiesAsync()
@@ -104,7 +105,7 @@ public sealed class ArchicadView : ICadView
         {
             VerifyAccess();
             return Array.Empty<ViewProperty>();
-        });
+        }, DispatchSource.Internal);
     }
 
     /// <summary>
@@ -131,20 +132,22 @@ public sealed class ArchicadView : ICadView
 
             if (viewProperties.Camera != null)
             {
-                report.Add((ViewProperty.Camera, setResult));
-                report.Add((ViewProperty.FieldOfView, setResult));
+                report.Add((ViewProperty.CameraOrientation, setResult));
+                report.Add((ViewProperty.CameraProjection, setResult));
             }
 
             if (viewProperties.SunPosition != null)
             {
-                report.Add((ViewProperty.SunPosition, ViewPropertySetResult.NotSupported));
+                report.Add((ViewProperty.SunPosition, ViewPropertySetResult.Ignored));
             }
 
             return report.ToArray();
         }
-    });
+    }, DispatchSource.Internal);
 
-    public async Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress, ExportTarget exportTarget = ExportTarget.Render)
+    public Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress) => ExportWorldAsync(exportProgress, ExportTarget.Eltador);
+
+    public async Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress, ExportTarget exportTarget = ExportTarget.Eltador)
     => await _dispatcher.InvokeAndFlushAsync(_eventQueue, () =>
     {
         VerifyAccess();
@@ -157,7 +160,7 @@ public sealed class ArchicadView : ICadView
             GoToViewAndReadCamera();
             return ExportWorld(exportProgress, session, exportTarget);
         }
-    });
+    }, DispatchSource.Internal);
 
     public void MarkDeleted()
     {
@@ -183,7 +186,7 @@ public sealed class ArchicadView : ICadView
 
         // Non-null here because GoToViewAndReadCamera always sets the cache before it returns.
         return _cachedViewData;
-    });
+    }, DispatchSource.Internal);
 
     /// <summary>
     /// Must run on the host thread. It moves the user's viewport, so callers wrap it in a
@@ -227,10 +230,10 @@ public sealed class ArchicadView : ICadView
         _dispatcher.InvokeOnCadApiIdle(() =>
         {
             _cachedViewData = null;
-        });
+        }, DispatchSource.Internal);
     }
 
-    private IFlatWorldHandle ExportWorld(IExportProgress exportProgress, ArchicadRenderingSession? session, ExportTarget exportTarget = ExportTarget.Render)
+    private IFlatWorldHandle ExportWorld(IExportProgress exportProgress, ArchicadRenderingSession? session, ExportTarget exportTarget = ExportTarget.Eltador)
     {
         var progress = new ProgressReporter(new SynchronizedExportProgress(Task.FromResult(exportProgress), _eventQueue));
         // The session is assumed present here; with no active rendering session this throws a null
@@ -253,7 +256,7 @@ public sealed class ArchicadView : ICadView
         {
             Geometry = worldGraph,
             Materials = new WorldGraphMaterials(materials.ToWorldGraphMaterials()),
-            VRaySceneNames = exportTarget == ExportTarget.ProofOfConcept ?
+            VRaySceneNames = exportTarget == ExportTarget.VRayScene ?
                 VRaySceneNameParser.CreateVRaySceneNames(GetAddedModels(), newCachedData) :
                 null
             // Format the models for VRay

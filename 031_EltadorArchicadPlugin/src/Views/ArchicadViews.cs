@@ -74,7 +74,7 @@ public class ArchicadViews : ICadViews
     {
         VerifyAccess(document);
         return _allViews.ToArray();
-    });
+    }, DispatchSource.Internal);
 
     public Task<bool> CanCreateViewAsync(ICadDocument document, ProjectionState projectionState)
     {
@@ -87,7 +87,7 @@ public class ArchicadViews : ICadViews
     {
         VerifyAccess(viewportSnapshot.Document);
         _nativeViewEditor.CreateNativeView(viewName, viewportSnapshot.Camera, viewportSnapshot.SunPosition);
-    });
+    }, DispatchSource.Internal);
 
     public Task<ViewNameValidationResult> ValidateViewNameAsync(string name)
     {

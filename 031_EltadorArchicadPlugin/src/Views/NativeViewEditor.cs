@@ -66,10 +66,10 @@ public class NativeViewEditor
         catch (Exception e)
         {
             _logger.LogException(e);
-            return (newViewId, ViewPropertySetResult.Exception);
+            return (newViewId, ViewPropertySetResult.Failed);
         }
 
-        return (newViewId, ViewPropertySetResult.Done);
+        return (newViewId, ViewPropertySetResult.Succeeded);
     }
 
     /// <summary>

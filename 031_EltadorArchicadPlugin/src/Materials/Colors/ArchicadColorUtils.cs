@@ -11,6 +11,8 @@ public static class ArchicadColorUtils
 	/// </summary>
 	/// <param name="color">The dvec3 color to convert.</param>
 	/// <returns>The converted ApiRgbColor.</returns>
+	public static dvec3 ToDvec3(this ApiRgbColor color) => new(color.Red, color.Green, color.Blue);
+
 	public static ApiRgbColor ToApiRgbColor(this dvec3 color)
 	{
 		return new ApiRgbColor

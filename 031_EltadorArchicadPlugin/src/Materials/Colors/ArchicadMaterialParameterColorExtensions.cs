@@ -1,4 +1,7 @@
 using Eltador.Archicad.ArchicadApi;
+using Eltador.Archicad.ArchicadApi.Materials;
+using Eltador.Archicad.ArchicadApi.Materials.Colors;
+using Eltador.Cad.Materials;
 using Eltador.Materials;
 
 namespace Eltador.Archicad.Plugin.Materials.Colors;
@@ -8,10 +11,10 @@ public static class ArchicadMaterialParameterColorExtensions
     /// <summary>
     /// Colours that do not qualify for emission fall back to the shared default colour.
     /// </summary>
-    public static ArchicadExplicitColor GetValidEmissiveColor(this ArchicadMaterialParameter material)
+    public static ExplicitColor GetValidEmissiveColor(this ArchicadMaterialData material)
     {
             return
-                material.EmissionRgb.ColorQualifiesForEmission()
+                ArchicadApiColorUtils.ColorQualifiesForEmission(material.EmissionRgb.Red, material.EmissionRgb.Green, material.EmissionRgb.Blue)
                     ? material.EmissionRgb.ToDvec3()
                     : MaterialConstants.EmissiveColorFallback;
     }
@@ -20,7 +23,7 @@ public static class ArchicadMaterialParameterColorExtensions
     /// The surface colour is used as tint only when 1 - TranspPc is below 0.95; for example
     /// TranspPc 0.1 gives 0.9 and uses the surface colour.
     /// </summary>
-    public static ArchicadExplicitColor GetTintColor(this ArchicadMaterialParameter material)
+    public static ExplicitColor GetTintColor(this ArchicadMaterialData material)
     {
         return
             1.0 - material.TranspPc < 0.95f

@@ -18,7 +18,7 @@ public static class ArchicadTextureExtensions
 		return new FileContentTextureSource
 		{
 			Content = archicadTexture.Content,
-			ImageType = new TextureFileLoader.TextureContent(archicadTexture.Filepath, archicadTexture.Content).Description?.Encoding ?? BitmapEncoding.Unknown,
+			ImageType = new TextureFileLoader.TextureContent(archicadTexture.Filepath, archicadTexture.Content).Description?.Encoding ?? default(BitmapEncoding),
 			FilenameHint = Path.GetFileName(archicadTexture.Filepath)
 		};
 	}

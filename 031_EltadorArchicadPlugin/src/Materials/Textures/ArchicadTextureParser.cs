@@ -66,7 +66,7 @@ public class ArchicadTextureParser
 			Transformation = transformation,
 			IsInverted = false,
 			Brightness = 1.0,
-			Slot = SlotSource.None,
+			Slot = SlotSource.Default,
 			ImageSource = textureSource
 		};
 	}
@@ -131,7 +131,7 @@ public class ArchicadTextureParser
 			Transformation = texture.UseExplicitTransformation ? transformation : new ImplicitTransformation(),
 			IsInverted = texture.IsInverted,
 			Brightness = texture.Brightness,
-			Slot = SlotSource.None,
+			Slot = SlotSource.Default,
 			ImageSource = textureSource
 		};
 	}
@@ -171,7 +171,7 @@ public class ArchicadTextureParser
 			Transformation = transformation,
 			IsInverted = texture.IsInverted,
 			Brightness = texture.Brightness,
-			Slot = SlotSource.None,
+			Slot = SlotSource.Default,
 			VideoSource = new FilepathTextureSource { Filepath = texture.Filepath },
 			ThumbnailSource = nativeTexture.ImageSource
 		};
@@ -193,11 +193,11 @@ public class ArchicadTextureParser
 			// texture is kept as plain opacity; a native pattern without alpha is discarded.
 			if (_alphaMaskDetector.HasAlphaChannel(transparencyTexture.ImageSource))
 			{
-				transparencyTexture.Slot = SlotSource.CutoutOpacity;
+				transparencyTexture.Slot = SlotSource.Alpha;
 			}
 			else if (material.EltadorMaterialData.MaskTexture != null)
 			{
-				transparencyTexture.Slot = SlotSource.Opacity;
+				transparencyTexture.Slot = SlotSource.Default;
 			}
 			else
 			{

@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using Eltador.Archicad.Plugin.FileSystem;
 using Eltador.Cad.Materials;
 

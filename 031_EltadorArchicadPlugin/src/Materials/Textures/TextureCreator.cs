@@ -1,3 +1,4 @@
+using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.FileSystem;
@@ -21,7 +22,7 @@ public class TextureCreator
         return key switch
         {
             GsmTextureKey => TryLoadTextureSource(new GsmTextureFileLoader(HostApi, Logger), key, libraryPath, out fileContentTextureSource),
-            TextureKey => TryLoadTextureSource(new TextureFileLoader(HostApi, Logger), key, libraryPath, out fileContentTextureSource),
+            TextureKey => TryLoadTextureSource(new LibraryTextureFileLoader(HostApi, Logger), key, libraryPath, out fileContentTextureSource),
             _ => throw new ArgumentOutOfRangeException(nameof(key)),
         };
     }

@@ -5,7 +5,6 @@ using Eltador.Archicad.Plugin.FileSystem;
 using Eltador.Archicad.Plugin.Materials;
 using Eltador.Archicad.Plugin.RenderingSync.Lights;
 using Eltador.Cad.ExportedWorld;
-using Eltador.Core;
 
 namespace Eltador.Archicad.Plugin.RenderingSync.Geometry;
 
@@ -53,7 +52,7 @@ public class ArchicadGeometryParser : IArchicadGeometryParser
   /// <param name="progressReporter">Receiver of progress updates.</param>
   /// <param name="cancellationToken">Token to cancel the parsing.</param>
   /// <returns>Root instance and cache of exported objects to speed up future exports.</returns>
-  public (ExportedModelInstance root, ArchicadExportCache cache) ParseCompleteDocument(ArchicadExportCache exportCache, ViewMaterialCache viewMaterialCache, IProgressReporter progressReporter, CancellationToken cancellationToken)
+  public (ExportedModelInstance, ArchicadExportCache) ParseCompleteDocument(ArchicadExportCache exportCache, ViewMaterialCache viewMaterialCache, IProgressReporter progressReporter, CancellationToken cancellationToken)
   {
     // The cache that comes back replaces the cache that was passed in, for use by the next export.
     var (elements, newCache) = ParseElements(exportCache, viewMaterialCache, progressReporter, cancellationToken);

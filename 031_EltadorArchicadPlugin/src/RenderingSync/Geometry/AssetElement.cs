@@ -1,7 +1,6 @@
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.RenderingSync.Geometry;
 using Eltador.Cad.Assets;
-using Eltador.Cad.Base;
 using Eltador.Cad.ExportedWorld;
 using System;
 

@@ -89,7 +89,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
         public void ApplyLightParameters(API_ParameterListGroup parameterListGroup)
         {
             // Requires SetupLightParsing first, otherwise CurrentInstance is null here.
-            ArchicadApi.Materials.ParameterListMapper.Map(ref parameterListGroup, _lights.CurrentInstance.Params);
+            ArchicadApi.ParameterListMapper.Map(ref parameterListGroup, _lights.CurrentInstance.Params);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
 
         public void OnLocation()
         {
-            _family = FamilyClass.PhysLight;
+            _family = FamilyClass.LIGHTING_FIXTURES;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using Eltador.Archicad.ArchicadApi.Marshaling;
 using Eltador.Archicad.Plugin.Materials;
 using Eltador.Archicad.Plugin.RenderingSync.Geometry;
 using Eltador.Archicad.Plugin.RenderingSync.Lights;
-using Eltador.Cad.Base;
 using Eltador.Cad.ExportedWorld;
 using GlmSharp;
 using System;

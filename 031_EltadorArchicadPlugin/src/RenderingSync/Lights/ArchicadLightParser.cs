@@ -157,7 +157,7 @@ public class ArchicadLightParser : IArchicadLightParser
     var angle = GetAngle(light, parameters);
     // A full cone is needed for the per-steradian conversion, so a lumen value spread over 1 sr
     // stays as it is.
-    var steradiant = angle.SteradiantOfAngle();
+    var steradiant = Calculator.SteradiantOfAngle(angle);
     return new ExportedSpotLight
     {
       Intensity = GetIntensity(parameters, LightUnit.Candela, steradiant),
@@ -303,7 +303,7 @@ public class ArchicadLightParser : IArchicadLightParser
   private static double GetAngle(LightParams light, Dictionary<string, Cinema4DParameter> parameters)
   {
     if (parameters.TryGetValue("C4D_DET_OUTERANGLE", out var c4DOuterangle))
-      return c4DOuterangle.As<double>().DegreeToRadian();
+      return Calculator.DegreeToRadian(c4DOuterangle.As<double>());
 
     return light.FalloffAngle2;
   }

@@ -22,7 +22,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.VRay
             return vraySceneNames;
         }
 
-        private static VRaySceneName CreateVRaySceneName(ExportedWorld.ExportedModelDefinition elementDefinition, ArchicadExportCache exportCache)
+        private static VRaySceneName CreateVRaySceneName(Cad.ExportedWorld.ExportedModelDefinition elementDefinition, ArchicadExportCache exportCache)
         {
             // Non-Guid ids fall back to Guid.Empty; lights replace this below with the element id
             // from their instance id.

@@ -1,4 +1,3 @@
-using Eltador.Branding;
 using Eltador.Localization;
 
 namespace Eltador.Archicad.Plugin.UserInterface.Commands;
