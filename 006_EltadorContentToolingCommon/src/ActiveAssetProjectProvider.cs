@@ -1,5 +1,6 @@
 using Eltador.ContentTooling.Common.FileSystem;
 using Eltador.ContentTooling.Common.IO;
+using Eltador.ContentTooling.Common.IO.ModelImport;
 using Eltador.FileFormats;
 using System;
 using System.Collections.Generic;

@@ -255,7 +255,7 @@ namespace Eltador.ContentTooling.Common
         /// repeated submesh id overwrites its map entry, but both models stay in the renderer.
         /// </summary>
         private Dictionary<VariantSubmeshId, RendererInstanceId> SendGeometry(
-            IEnumerable<(AssetModelData, VariantSubmeshId)> models,
+            IEnumerable<(Eltador.Renderer.AssetModelData, VariantSubmeshId)> models,
             int? entityGroupId, IEltadorWorldApi api, IEltadorEntityGroupApi entityGroupApi)
         {
             var createdInstanceIds = new Dictionary<VariantSubmeshId, RendererInstanceId>();
@@ -291,7 +291,7 @@ namespace Eltador.ContentTooling.Common
             foreach ((var p, int id) in materials)
             {
                 // 1.1 Unpack Materials
-                var converted = UnpackMaterial(assetId, Eltador.Cad.Assets.AssetSourceType.Asset, p, cancellationToken);
+                var converted = UnpackMaterial(assetId, Eltador.Cad.Assets.AssetSourceType.Local, p, cancellationToken);
 
                 var material = converted.Material;
                 var texture = converted.Texture;
@@ -348,7 +348,7 @@ namespace Eltador.ContentTooling.Common
                     _sizeIndicatorModelDataId = _idManager.ModelIds.GetId();
 
                     var modelData = CreateModelData(
-                            new AssetModelKey(Guid.Empty, Eltador.Assets.AssetSourceType.BuildIn, null),
+                            new AssetModelKey(Guid.Empty, Eltador.Assets.AssetSourceType.LOCAL, null),
                             sizeIndicatorAssetPackage, (t, assetSourceType, id, customizationData) => (1, false),
                             cancellationToken)
                         .Item1;

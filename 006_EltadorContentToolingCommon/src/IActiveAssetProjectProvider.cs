@@ -3,7 +3,7 @@ namespace Eltador.ContentTooling.Common
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using Eltador.ContentTooling.Common.IO.ModelImportConflict;
+    using static Eltador.ContentTooling.Common.IO.ModelImport.ModelImportConflict;
     using Eltador.FileFormats;
 
     /// <summary>

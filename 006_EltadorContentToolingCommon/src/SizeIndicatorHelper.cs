@@ -58,7 +58,7 @@ namespace Eltador.ContentTooling.Common
                     Math.Min(biggestSquareComponent, item.x) :
                     Math.Max(biggestSquareComponent, item.x);
             }
-            biggestSquareComponent += sign * AssetModelLoader.SizeIndicatorModelWidth / 2f;
+            biggestSquareComponent += sign * ContentToolingAssetLoader.SizeIndicatorModelWidth / 2f;
 
             return biggestSquareComponent + userDefinedDistance;
         }

@@ -1,8 +1,8 @@
 using System.IO;
 using Eltador.AssetEditing.AssetConversion;
-using A;
+using Eltador.FileSystem;
 
-namespace Eltador.AssetEditing.Common.IO
+namespace Eltador.ContentTooling.Common.IO
 {
     public class AssetMaterialEncryptor
     {
@@ -20,15 +20,15 @@ namespace Eltador.AssetEditing.Common.IO
             // The texture is written under its own file name in the temp folder, so files with the
             // same name overwrite each other.
             var diskPath = Path.Combine(Path.GetTempPath(), textureFileName);
-            _fileSystemProvider.CreateFileWithContents(diskPath, textureData);
+            _fileSystemProvider.WriteAllBytes(diskPath, textureData);
 
-            var encryptedPath = _assetConverter.EncryptMaterial(diskPath);
+            var encryptedPath = _assetConverter.EncryptMaterialTexture(diskPath);
 
             var outName = Path.GetFileName(encryptedPath);
-            var encryptedData = _fileSystemProvider.ReadFileContents(encryptedPath);
+            var encryptedData = _fileSystemProvider.ReadAllBytes(encryptedPath);
             // Only the plain input file is deleted. The encrypted file stays at the path the
             // converter returned.
-            _fileSystemProvider.DeleteFile(diskPath);
+            _fileSystemProvider.Delete(diskPath);
 
             return (outName, encryptedData);
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-namespace Eltador.AssetEditing.Common.IO
+namespace Eltador.ContentTooling.Common.IO.ModelImport
 {
 	/// <summary>
 	/// Describes a model import whose material names clash with existing materials.

@@ -1,15 +1,16 @@
 using Eltador.AssetEditing.AssetConversion;
-using Eltador.AssetEditing.Common;
+using Eltador.FileFormats;
 using Eltador.AssetEditing.Gltf;
-using Eltador.AssetEditing.Localization;
-using Eltador.ExchangeableMaterials;
+using Eltador.ContentTooling.Localization;
+using Eltador.FileFormats.ExchangeableMaterials;
+using Eltador.FileSystem;
 using Eltador.Gui;
 using System;
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 
-namespace Eltador.AssetEditing.Common.IO
+namespace Eltador.ContentTooling.Common.IO.ModelImport
 {
     /// <summary>
     /// Import source- (<see cref="ModelData.SourceGtlf"/>) and collision model (<see cref="ModelData.PhysGtlf"/>) for <see cref="AssetProject"/> instances.
@@ -18,15 +19,15 @@ namespace Eltador.AssetEditing.Common.IO
     {
         private readonly IEltadorAssetConverter _assetConverter;
         private readonly IFileSystemProvider _fileSystemProvider;
-        private readonly IUserMessageLogger _logger;
+        private readonly ILogger _logger;
 
         /// <summary>
         /// Creates a new source model importer instance.
         /// </summary>
         /// <param name="assetConverter">An <see cref="AssetConversion.IEltadorAssetConverter"/> instance for model file conversion.</param>
         /// <param name="fileSystemProvider">An <see cref="IFileSystemProvider"/> for performing file system operations.</param>
-        /// <param name="logger">An <see cref="IUserMessageLogger"/> for logging.</param>
-        public SourceModelImporter(IEltadorAssetConverter assetConverter, IFileSystemProvider fileSystemProvider, IUserMessageLogger logger)
+        /// <param name="logger">An <see cref="ILogger"/> for logging.</param>
+        public SourceModelImporter(IEltadorAssetConverter assetConverter, IFileSystemProvider fileSystemProvider, ILogger logger)
         {
             _assetConverter = assetConverter;
             _fileSystemProvider = fileSystemProvider;
@@ -108,7 +109,7 @@ namespace Eltador.AssetEditing.Common.IO
                             }
                         }
 
-                        assetProject.ModelData.MaterialPackages.Add(materialPackage);
+                        assetProject.ModelData.MaterialPackages.Add(materialPackage.Filename, materialPackage);
                     }
                 }
             }
@@ -163,7 +164,7 @@ namespace Eltador.AssetEditing.Common.IO
                     bufferFileName = Path.Combine(Path.GetDirectoryName(sourceModelFile), bufferFileName);
                 }
 
-                if (!_fileSystemProvider.FileExists(bufferFileName))
+                if (!_fileSystemProvider.Exists(bufferFileName))
                 {
                     throw new ArgumentException("Could not locate buffer file");
                 }
@@ -183,7 +184,7 @@ namespace Eltador.AssetEditing.Common.IO
 
             // The package name is the glTF material name plus a localized suffix, so it depends on
             // the current UI language.
-            AssetMaterialPackage package = new AssetMaterialPackage(gltfMaterial.Name + Localization.Common.Background_SourceModel);
+            AssetMaterialPackage package = new AssetMaterialPackage(gltfMaterial.Name + AssetMaterialPackage.FileExtension);
             using (MemoryStream stream = new MemoryStream(materialPackageData))
             {
                 package.SetData(stream);
@@ -214,9 +215,9 @@ namespace Eltador.AssetEditing.Common.IO
         /// <param name="collisionModelFile">The file to be imported.</param>
         public void ImportCollisionModel(AssetProject assetProject, string collisionModelFile)
         {
-            // RetainFaces is passed so the converted collision model keeps the faces the outline
+            // CurrentFile is passed so the converted collision model keeps the faces the outline
             // is computed from.
-            EltadorAssetConverterOptions options = new EltadorAssetConverterOptions { CollisionModelHandling = CollisionModelHandling.RetainFaces };
+            EltadorAssetConverterOptions options = new EltadorAssetConverterOptions { CollisionModelHandling = CollisionModelHandling.CurrentFile };
             string convertedModelFile = ConvertModel(collisionModelFile, options);
 
             GltfData gltfData = CreateGltfData(convertedModelFile);
@@ -277,14 +278,14 @@ namespace Eltador.AssetEditing.Common.IO
             // file name in that directory, then the decoded name through the same steps.
             bool FileExists(string initialFile, out string resolvedFile)
             {
-                if (_fileSystemProvider.FileExists(initialFile))
+                if (_fileSystemProvider.Exists(initialFile))
                 {
                     resolvedFile = initialFile;
                     return true;
                 }
 
                 string initialCombinedFile = Path.Combine(serachDirectory, initialFile);
-                if (_fileSystemProvider.FileExists(initialCombinedFile))
+                if (_fileSystemProvider.Exists(initialCombinedFile))
                 {
                     resolvedFile = initialCombinedFile;
                     return true;
@@ -292,7 +293,7 @@ namespace Eltador.AssetEditing.Common.IO
 
                 string pureFileName = Path.GetFileName(initialFile);
                 string pureFileNameCombinedFile = Path.Combine(serachDirectory, pureFileName);
-                if (_fileSystemProvider.FileExists(pureFileNameCombinedFile))
+                if (_fileSystemProvider.Exists(pureFileNameCombinedFile))
                 {
                     resolvedFile = pureFileNameCombinedFile;
                     return true;

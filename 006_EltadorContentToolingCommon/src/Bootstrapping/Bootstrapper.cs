@@ -1,15 +1,12 @@
 namespace Eltador.ContentTooling.Common.Bootstrapping
 {
-    using Eltador.Base;
     using Eltador.Bootstrapping;
     using Eltador.ContentTooling.Common.FileSystem;
     using Eltador.Endpoints;
-    using Eltador.FileFormats.ApiCommunication.BackendTypes;
     using Eltador.ContentTooling.Common.Gui;
     using Eltador.ContentTooling.Common.Gui.Materials;
     using Eltador.Execution;
     using Eltador.Materials.Listing;
-    using Eltador.ServicesIocUsage;
     using Eltador.RendererApi;
     using System;
     using Eltador.FileSystem;
@@ -25,12 +22,10 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
     using Unity;
     using Unity.Lifetime;
     using Unity.Resolution;
-    using Eltador.RendererApi.Communication;
     using Eltador.DynamicMarshal;
     using System.IO;
     using Eltador.EltadorSettings.Localization;
     using InteropServices = System.Runtime.InteropServices;
-    using Eltador.RendererApi.Services;
     using Eltador.Account.Authentication;
     using Eltador.ContentTooling.Common.Authentication;
     using System.Threading.Tasks;
@@ -42,8 +37,8 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
     using Eltador.Assets;
     using Eltador.Materials.Textures;
     using Eltador.AssetEditing.AssetConversion;
-    using Microsoft.Extensions.Logging;
     using Eltador.Materials.ExchangeableImport;
+    using Eltador.Standalone.ErrorHandler;
 
     /// <summary>
     /// For bootstrapping non-gui parts of the asset editing application
@@ -61,7 +56,7 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
             container.RegisterInterfaceAndTypeSingleton<IFileRecycler,FileRecycler>();
             container.RegisterType<IEltadorAssetConverter, EltadorAssetConverter>();
 
-            container.RegisterSingleton<AssetModelLoader>();
+            container.RegisterSingleton<ContentToolingAssetLoader>();
             container.RegisterSingleton<DebugViewportController>();
             container.RegisterSingleton<DebugViewportConfiguration>();
 
@@ -156,7 +151,7 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
         {
             // The DependencyOverride hands the string "Eltador" to whichever constructor
             // parameter of DynamicMarshalBuilder takes a string.
-            var dynamicMarshalBuilder = container.Resolve<DynamicMarshalBuilder>(new DependencyOverride(typeof(string), "Eltador"));
+            var dynamicMarshalBuilder = container.Resolve<DynamicMarshalBuilder>(new Unity.Resolution.DependencyOverride(typeof(string), "Eltador"));
             var rendererDirectoryPath = container.Resolve<IApplicationDirectories>().PathToRendererBinaries;
             // The native library is loaded from the renderer binaries folder, so
             // IApplicationDirectories must resolve before this factory runs.

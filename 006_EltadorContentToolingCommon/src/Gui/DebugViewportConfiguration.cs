@@ -69,7 +69,7 @@ namespace Eltador.ContentTooling.Common.Gui
             // Starts from the default struct, so only the vertical field of view of 45 degrees is
             // set explicitly.
             var cam = default(EltadorAPI.CameraParams);
-            cam.SetFov(45f, EltadorAPI.FovType.eFvt_Vertical);
+            cam.SetFov(45f, EltadorAPI.FovType.VERTICAL);
             return cam;
         }
 

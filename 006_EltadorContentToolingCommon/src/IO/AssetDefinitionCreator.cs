@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Imaging;
+using AssetOutline = Eltador.Assets.AssetOutline;
 
 namespace Eltador.ContentTooling.Common.IO
 {
@@ -52,7 +53,7 @@ namespace Eltador.ContentTooling.Common.IO
                 Id = assetProject.ProjectInfo.Id,
                 Name = name,
                 Description = description,
-                Tags = new List<string>(),
+                Tags = Array.Empty<string>(),
                 Language = "en-US",
                 PreviewImage = CreatePreviewImageFromProject(assetProject),
                 Outline = CreateObstructionOutlineFromProject(assetProject)
@@ -61,7 +62,7 @@ namespace Eltador.ContentTooling.Common.IO
             return assetDefinition;
         }
 
-        private static BitmapSource CreatePreviewImageFromProject(AssetProject assetProject)
+        private static BitmapImage CreatePreviewImageFromProject(AssetProject assetProject)
         {
             if (!assetProject.MetaData.HasThumbnail)
             {
@@ -124,11 +125,11 @@ namespace Eltador.ContentTooling.Common.IO
         {
             switch (axis)
             {
-                case Axis.AxisX:
+                case Axis.X:
                     return Calculator.GetXAxisToUpAxisRotation();
-                case Axis.AxisY:
+                case Axis.Y:
                     return mat3.Identity;
-                case Axis.AxisZ:
+                case Axis.Z:
                     return Calculator.GetZAxisToUpAxisRotation();
                 default:
                     return mat3.Identity;

@@ -1,6 +1,7 @@
 using Eltador.AssetEditing.Gltf;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Materials;
+using Eltador.RendererApi;
 using System;
 using System.Linq;
 
@@ -80,7 +81,7 @@ namespace Eltador.ContentTooling.Common.IO
                 EmissiveStrength = gltfMaterial.EmissiveStrength,
 
                 BumpTexture = gltfMaterial.BumpTexture.FromGltf(),
-                BumpMapType = ((BumpMapType)gltfMaterial.BumpMapType).MapBumpMapKind(),
+                BumpMapType = ((BumpMapKind)gltfMaterial.BumpMapType).MapBumpMapKind(),
                 BumpAmount = gltfMaterial.BumpAmount,
 
                 Roughness = gltfMaterial.Roughness,
@@ -101,14 +102,16 @@ namespace Eltador.ContentTooling.Common.IO
             // than throwing.
             switch (type)
             {
-                case ExchangeableMaterialType.Default:
-                    return EltadorMaterialType.Default;
-                case ExchangeableMaterialType.Glass:
-                    return EltadorMaterialType.Glass;
-                case ExchangeableMaterialType.Transparent:
-                    return EltadorMaterialType.Transparent;
-                case ExchangeableMaterialType.Light:
-                    return EltadorMaterialType.Light;
+                case ExchangeableMaterialType.DEFAULT:
+                    return EltadorMaterialType.DEFAULT;
+                case ExchangeableMaterialType.FOLIAGE:
+                    return EltadorMaterialType.FOLIAGE;
+                case ExchangeableMaterialType.GRASS:
+                    return EltadorMaterialType.GRASS;
+                case ExchangeableMaterialType.WATER:
+                    return EltadorMaterialType.WATER;
+                case ExchangeableMaterialType.CLEARCOAT:
+                    return EltadorMaterialType.CLEARCOAT;
                 default:
                     return default(EltadorMaterialType);
             }
@@ -119,39 +122,41 @@ namespace Eltador.ContentTooling.Common.IO
         {
             switch (type)
             {
-                case EltadorMaterialType.Default:
-                // Decal has no exchangeable counterpart, so it is exported as Default and comes
-                // back as Default on re-import.
-                case EltadorMaterialType.Decal:
-                    return ExchangeableMaterialType.Default;
-                case EltadorMaterialType.Glass:
-                    return ExchangeableMaterialType.Glass;
-                case EltadorMaterialType.Transparent:
-                    return ExchangeableMaterialType.Transparent;
-                case EltadorMaterialType.Light:
-                    return ExchangeableMaterialType.Light;
+                case EltadorMaterialType.DEFAULT:
+                // Self-illuminated has no exchangeable counterpart, so it is exported as DEFAULT and
+                // comes back as DEFAULT on re-import.
+                case EltadorMaterialType.SELF_ILLUMINATED:
+                    return ExchangeableMaterialType.DEFAULT;
+                case EltadorMaterialType.FOLIAGE:
+                    return ExchangeableMaterialType.FOLIAGE;
+                case EltadorMaterialType.GRASS:
+                    return ExchangeableMaterialType.GRASS;
+                case EltadorMaterialType.WATER:
+                    return ExchangeableMaterialType.WATER;
+                case EltadorMaterialType.CLEARCOAT:
+                    return ExchangeableMaterialType.CLEARCOAT;
                 default:
                     return default(ExchangeableMaterialType);
             }
         }
 
         /// <summary>
-        /// The default label sits next to Texture, so an unlisted value is written as 0.
+        /// The default label sits next to GRASS, so an unlisted value is written as 0.
         /// </summary>
         private static int MapExchangeableGrassTextureType(this ExchangeableGrassTextureType type)
         {
             switch (type)
             {
                 default:
-                case ExchangeableGrassTextureType.Texture:
+                case ExchangeableGrassTextureType.GRASS:
                     return 0;
-                case ExchangeableGrassTextureType.Pattern:
+                case ExchangeableGrassTextureType.CARPET:
                     return 1;
             }
         }
 
         /// <summary>
-        /// Any int other than 1 reads back as Texture. This keeps out-of-range stored values from
+        /// Any int other than 1 reads back as GRASS. This keeps out-of-range stored values from
         /// failing the import.
         /// </summary>
         private static ExchangeableGrassTextureType MapBackToExchangeableGrassTextureType(this int type)
@@ -160,42 +165,42 @@ namespace Eltador.ContentTooling.Common.IO
             {
                 default:
                 case 0:
-                    return ExchangeableGrassTextureType.Texture;
+                    return ExchangeableGrassTextureType.GRASS;
                 case 1:
-                    return ExchangeableGrassTextureType.Pattern;
+                    return ExchangeableGrassTextureType.CARPET;
             }
         }
 
         /// <summary>
-        /// Unlisted bump types become Unknown instead of raising an error.
+        /// Unlisted bump types become UNDEFINED instead of raising an error.
         /// </summary>
-        public static ExchangeableBumpMapKind MapBumpMapKind(this BumpMapType type)
+        public static ExchangeableBumpMapKind MapBumpMapKind(this BumpMapKind type)
         {
             switch (type)
             {
-                case BumpMapType.Computed:
-                    return ExchangeableBumpMapKind.Computed;
-                case BumpMapType.Normals:
-                    return ExchangeableBumpMapKind.Normals;
-                case BumpMapType.TBN:
-                    return ExchangeableBumpMapKind.TBN;
+                case BumpMapKind.BUMP:
+                    return ExchangeableBumpMapKind.HEIGHT_MAP;
+                case BumpMapKind.NORMAL:
+                    return ExchangeableBumpMapKind.NORMAL_MAP;
+                case BumpMapKind.DISPLACEMENT:
+                    return ExchangeableBumpMapKind.DISPLACEMENT_MAP;
                 default:
-                    return ExchangeableBumpMapKind.Unknown;
+                    return ExchangeableBumpMapKind.UNDEFINED;
             }
         }
 
-        public static BumpMapType MapExchangeableBumpMapType(this ExchangeableBumpMapKind type)
+        public static BumpMapKind MapExchangeableBumpMapType(this ExchangeableBumpMapKind type)
         {
             switch (type)
             {
-                case ExchangeableBumpMapKind.Computed:
-                    return BumpMapType.Computed;
-                case ExchangeableBumpMapKind.Normals:
-                    return BumpMapType.Normals;
-                case ExchangeableBumpMapKind.TBN:
-                    return BumpMapType.TBN;
+                case ExchangeableBumpMapKind.HEIGHT_MAP:
+                    return BumpMapKind.BUMP;
+                case ExchangeableBumpMapKind.NORMAL_MAP:
+                    return BumpMapKind.NORMAL;
+                case ExchangeableBumpMapKind.DISPLACEMENT_MAP:
+                    return BumpMapKind.DISPLACEMENT;
                 default:
-                    return BumpMapType.Unknown;
+                    return BumpMapKind.UNDEFINED;
             }
         }
 

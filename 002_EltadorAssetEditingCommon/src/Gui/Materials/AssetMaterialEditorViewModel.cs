@@ -4,19 +4,20 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Eltador.AssetEditing.Common.IO;
-using Eltador.AssetEditing.Localization;
-using Eltador.ExchangeableMaterials;
+using Eltador.ContentTooling.Common.IO;
+using Eltador.ContentTooling.Localization;
+using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;
-using Eltador.Gui.Materials.DataImport;
-using Eltador.Gui.Materials.ExchangeableExport;
+using Eltador.Materials.Listing;
+using Eltador.FileFormats;
+using IExchangeableMaterialExporter = Eltador.Materials.ExchangeableExport.IExchangeableMaterialExporter;
+using Eltador.Materials.ExchangeableImport;
 using Eltador.Gui.Materials.Textures;
-using Eltador.Gui.System;
+using Eltador.EltadorSettings;
 using Eltador.Materials;
-using Eltador.TransactionKit;
 using GlmSharp;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
     /// <summary>
     /// Editor for a material kept as a zip package in the active asset project: loads the selected
@@ -46,8 +47,9 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
         public AssetMaterialEditorViewModel(IActiveAssetProjectProvider activeAssetProjectProvider,
             IMaterialEntrySelectionHandler materialEntrySelectionHandler,
             ExchangeableMaterialTextureFilesHelper exchangeableMaterialTextureFilesHelper,
-            IInteractionProvider interactionProvider, IEltadorDispatcher eltadorDispatcher,
-            IProjectSettings projectSettings, IExchangeableMaterialExporterAgent exporterAgent,
+            IInteractionProvider interactionProvider, IEltadorUiDispatcher eltadorDispatcher,
+            IProjectSettings projectSettings, IExchangeableMaterialExporter exchangeableMaterialExporter,
+            IMaterialImporter materialImporter,
             AssetAlbedoMaterialViewModel albedoProperties,
             AssetIlluminationMaterialViewModel illuminationProperties,
             AssetTransparencyMaterialViewModel transparencyProperties,
@@ -56,8 +58,8 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             AssetWaterMaterialViewModel waterProperties,
             AssetGrassMaterialViewModel grassProperties,
             AssetGrassMaterialViewModel carpetProperties,
-            ITextureMaskExtraction textureMaskExtraction) : base(interactionProvider, eltadorDispatcher,
-            projectSettings, exporterAgent, albedoProperties,
+            LegacyTextureMaskExtraction textureMaskExtraction) : base(interactionProvider, eltadorDispatcher,
+            projectSettings, exchangeableMaterialExporter, materialImporter, albedoProperties,
             illuminationProperties,
             transparencyProperties, bumpProperties,
             reflectiveProperties, waterProperties,
@@ -71,7 +73,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             _activeAssetProjectProvider.ActiveProjectModified += ActiveAssetProjectProvider_OnProjectModified;
             // Selection is subscribed weakly, so the selection handler does not keep this view
             // model alive; the project events are plain subscriptions and are removed in Dispose.
-            WeakEventManager<IMaterialEntrySelectionHandler, MaterialEntrySelectedEventArgs>.AddHandler(
+            WeakEventManager<IMaterialEntrySelectionHandler, EntrySelectedEventArgs>.AddHandler(
                 _materialEntrySelectionHandler,
                 nameof(IMaterialEntrySelectionHandler.EntrySelected),
                 MaterialEntrySelectionHandler_OnEntrySelected);
@@ -96,12 +98,17 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
                 Interval = TimeSpan.FromSeconds(0.5)
             };
             _materialUpdateTimer.Tick += MaterialUpdateTimer_OnTick;
+            DoubleSided = CreateSetting(nameof(DoubleSided), false);
             DisplayDeveloperOptions = true;
         }
 
+        public ICurrentSingleSetting<bool> DoubleSided { get; }
+
+        public bool DisplayDeveloperOptions { get; }
+
         private void ActiveAssetProjectProvider_OnProjectModified(object sender, AssetProjectModifiedEventArgs e)
         {
-            if (e.ModifiedArea == AssetProjectModifiedEventArgs.ModifiedCategory.MaterialPackages)
+            if (e.ModifiedArea == ModificationArea.SourceModel)
             {
                 OnProjectMaterialsChanged();
             }
@@ -126,7 +133,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             }
         }
 
-        private void MaterialEntrySelectionHandler_OnEntrySelected(object sender, MaterialEntrySelectedEventArgs e)
+        private void MaterialEntrySelectionHandler_OnEntrySelected(object sender, EntrySelectedEventArgs e)
         {
             var materialPackage = GetMaterialPackageById(e.Id);
             LoadMaterialPackage(materialPackage);
@@ -135,7 +142,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
         /// <summary>
         /// Throws if no package in the project has the filename mapped from the entry id.
         /// </summary>
-        public AssetMaterialPackage GetMaterialPackageById(MaterialEntryIdentifier entryId)
+        public AssetMaterialPackage GetMaterialPackageById(MaterialEntryId entryId)
         {
             return _activeAssetProjectProvider.GetMaterialPackages().First(p =>
                 p.Filename == MaterialEntryIdMapper.ConvertEntryIdToFilename(entryId));
@@ -182,12 +189,22 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
                 {
                     var materialFoldername =
                         Path.Combine(_texturesTempDirectory, _activeAssetProjectProvider.ProjectId.ToString());
-                    _exchangeableMaterialTextureFilesHelper.WriteMaterialTexturesToTempFiles(materialFoldername,
-                        material, textureFiles);
+                    _exchangeableMaterialTextureFilesHelper.TryWriteMaterialTexturesToTargetDirectory(materialFoldername,
+                        material, textureFiles, _ => true);
                 }
 
                 LoadMaterial(material);
             }
+        }
+
+        /// <summary>
+        /// Drops the selection and any pending edits, so the editor shows nothing until a package is loaded.
+        /// </summary>
+        private void ResetUiState()
+        {
+            _selectedMaterialPackage = null;
+            HasChanges = false;
+            UpdateMaterialEditingEnabled();
         }
 
         private void LoadMaterial(ExchangeableMaterial exchangeableMaterial)
@@ -213,9 +230,9 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
         /// Editing stays disabled unless the base allows it and a package is selected; each case
         /// sets the text that explains why editing is off.
         /// </summary>
-        protected sealed override void UpdateMaterialEditingEnabled()
+        private void UpdateMaterialEditingEnabled()
         {
-            base.UpdateMaterialEditingEnabled();
+            MaterialEditingEnabled = _activeAssetProjectProvider.HasMaterials;
 
             if (!MaterialEditingEnabled)
             {
@@ -250,7 +267,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             _materialUpdateTimer?.Stop();
         }
 
-        protected override void SaveMaterial()
+        protected void SaveMaterial()
         {
             SetMaterialPackageFromSelectedMaterial();
         }
@@ -288,11 +305,11 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
 
             if (exchangeableMaterial.GrassParameters != null)
             {
-                // The grass texture type follows the material type: Grass gives Flat, and any
-                // other type, such as the carpet variant, gives Spatial.
-                exchangeableMaterial.GrassParameters.GrassTextureType = Type.ActiveValue == EltadorMaterialType.Grass
-                    ? ExchangeableGrassTextureType.Flat
-                    : ExchangeableGrassTextureType.Spatial;
+                // The grass texture type follows the material type: GRASS gives GRASS, and any
+                // other type, such as the carpet variant, gives CARPET.
+                exchangeableMaterial.GrassParameters.GrassTextureType = Type.ActiveValue == EltadorMaterialType.GRASS
+                    ? ExchangeableGrassTextureType.GRASS
+                    : ExchangeableGrassTextureType.CARPET;
             }
 
 
@@ -309,7 +326,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             var packageBinary = ExchangeableMaterialPacker.PackMaterialPackage(material, textureFiles);
             // The package filename comes from the material name, so renaming the material changes
             // the filename used to match it in the project.
-            var replacementPackage = new AssetMaterialPackage(material.Name + ".zip");
+            var replacementPackage = new AssetMaterialPackage(material.Name + AssetMaterialPackage.FileExtension);
             using (var packageStream = new MemoryStream(packageBinary))
             {
                 replacementPackage.SetData(packageStream);
@@ -318,12 +335,17 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             return replacementPackage;
         }
 
-        protected override void ImportMaterialExport(IExchangeableMaterialExport importedMaterial)
+        protected override void RefreshMaterial(MaterialEntryId materialEntryId)
         {
-            throw new NotSupportedException();
+            LoadMaterialPackage(materialEntryId == null ? null : GetMaterialPackageById(materialEntryId));
         }
 
-        protected override IExchangeableMaterialExport CreateExportedMaterial()
+        protected override bool IsReferencingSelectedMaterial(MaterialEntryId entryId)
+        {
+            return _selectedMaterialPackage?.Filename == MaterialEntryIdMapper.ConvertEntryIdToFilename(entryId);
+        }
+
+        protected override ExportedMaterial CreateExportedMaterial()
         {
             throw new NotSupportedException();
         }

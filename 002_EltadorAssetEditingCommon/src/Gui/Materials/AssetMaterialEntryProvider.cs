@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Eltador.AssetEditing.Common.IO;
+using Eltador.ContentTooling.Common.IO;
+using Eltador.FileFormats;
 using Eltador.Gui.Materials;
-using Eltador.Gui.Materials.DataImport;
+using Eltador.Materials.Listing;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
     /// <summary>
     /// Keeps a list of material entries sorted by name, taken from the packages in the active
@@ -36,13 +37,13 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             WeakEventManager<IActiveAssetProjectProvider, AssetProjectModifiedEventArgs>.AddHandler(
                 _activeAssetProjectProvider, nameof(IActiveAssetProjectProvider.ActiveProjectModified),
                 ActiveAssetProjectProvider_OnProjectModified);
-            WeakEventManager<IMaterialEntrySelectionHandler, MaterialEntrySelectedEventArgs>.AddHandler(
+            WeakEventManager<IMaterialEntrySelectionHandler, EntrySelectedEventArgs>.AddHandler(
                 _materialEntrySelectionHandler,
                 nameof(IMaterialEntrySelectionHandler.EntrySelected),
                 MaterialEntrySelectionHandler_OnEntrySelected);
         }
 
-        public event EventHandler<MaterialEntriesChangedEventArgs> MaterialEntriesChanged;
+        public event EventHandler<MaterialEntryChangeEventArgs> MaterialEntriesChanged;
 
         public event EventHandler MaterialEntryCollectionChanged;
 
@@ -53,7 +54,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
 
         private void ActiveAssetProjectProvider_OnProjectModified(object sender, AssetProjectModifiedEventArgs e)
         {
-            if (e.ModifiedArea == AssetProjectModifiedEventArgs.ModifiedCategory.MaterialPackages)
+            if (e.ModifiedArea == ModificationArea.SourceModel)
             {
                 UpdateEntries();
             }
@@ -98,15 +99,15 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
         /// <summary>
         /// Passes each selection on as a selection change so that list views can follow it.
         /// </summary>
-        private void MaterialEntrySelectionHandler_OnEntrySelected(object sender, MaterialEntrySelectedEventArgs e)
+        private void MaterialEntrySelectionHandler_OnEntrySelected(object sender, EntrySelectedEventArgs e)
         {
             MaterialEntriesChanged?.Invoke(this,
-                new MaterialEntriesChangedEventArgs(e.Id, MaterialEntriesChangedEventArgs.ModifiedArea.Selection, null));
+                new MaterialEntryChangeEventArgs(e.Id, MaterialEntryChangeAction.Selected, null));
         }
 
-        public List<MaterialEntry> GetEntries()
+        public Task<List<MaterialEntry>> GetEntriesAsync()
         {
-            return _materialEntries;
+            return Task.FromResult(_materialEntries);
         }
     }
 }

@@ -1,19 +1,19 @@
 using System;
 using Eltador.Gui.Materials;
-using Eltador.Gui.Materials.DataImport;
+using Eltador.Materials.Listing;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
     /// <summary>
     /// Raises EntrySelected synchronously on each call, even if the id is already selected.
     /// </summary>
     public class AssetMaterialEntrySelectionHandler : IMaterialEntrySelectionHandler
     {
-        public event EventHandler<MaterialEntrySelectedEventArgs> EntrySelected;
+        public event EventHandler<EntrySelectedEventArgs> EntrySelected;
 
-        public void UpdateSelection(MaterialEntryIdentifier entryMaterialId)
+        public void UpdateSelection(MaterialEntryId entryMaterialId)
         {
-            EntrySelected?.Invoke(this, new MaterialEntrySelectedEventArgs(entryMaterialId));
+            EntrySelected?.Invoke(this, new EntrySelectedEventArgs(entryMaterialId));
         }
     }
 }

@@ -1,9 +1,10 @@
-using Eltador.ExchangeableMaterials;
+using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;
 using Eltador.Gui.Materials.Textures;
+using Eltador.EltadorSettings;
 using GlmSharp;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
     /// <summary>
     /// Reflective properties read from and written to an exchangeable material, with the roughness
@@ -22,7 +23,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
             _textureSlotLoader = textureSlotLoader;
         }
 
-        IMaterialProperty<bool> IAssetMaterialViewModel.IsEnabled => IsEnabled;
+        ICurrentSingleSetting<bool> IAssetMaterialViewModel.IsEnabled => IsEnabled;
 
         public void LoadFromExchangeableMaterial(ExchangeableMaterial exchangeableMaterial)
         {

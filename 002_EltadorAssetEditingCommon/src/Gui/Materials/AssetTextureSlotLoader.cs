@@ -1,11 +1,12 @@
 using System;
 using System.Linq;
-using Eltador.ExchangeableMaterials;
+using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;
 using Eltador.Gui.Materials.Textures;
+using Eltador.Materials.Textures;
 using GlmSharp;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
     /// <summary>
     /// Converts between texture slots and exchangeable textures: brightness is stored as 0 to 1 and
@@ -43,7 +44,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
                         transformationValues[2], transformationValues[3], transformationValues[4],
                         transformationValues[5], transformationValues[6], transformationValues[7],
                         transformationValues[8]);
-                    var affineComponents = GlmTransformationHelper.GetAffineTransformationComponents(transformation);
+                    var affineComponents = TextureTransformationHelper.DecomposeTransformation((dmat3)transformation);
                     textureSlot.Width = affineComponents.Width;
                     textureSlot.Height = affineComponents.Height;
                     textureSlot.Rotation = affineComponents.RotationAngle;
@@ -63,7 +64,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
         {
             switch (slotType)
             {
-                case TextureSlotType.Color:
+                case TextureSlotType.Albedo:
                     return exchangeableMateria.DiffuseTexture;
                 case TextureSlotType.Mask:
                     return exchangeableMateria.MaskTexture;
@@ -90,7 +91,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
 
             // Width, height and rotation are rebuilt into a matrix, so a saved texture always
             // carries a transform, identity included.
-            var affineTransformation = GlmTransformationHelper.GetAffineTransformation(textureSlot.Width,
+            var affineTransformation = TextureTransformationHelper.GetTransformation(textureSlot.Width,
                 textureSlot.Height, textureSlot.Rotation);
             texture = new ExchangeableMaterialTexture
             {

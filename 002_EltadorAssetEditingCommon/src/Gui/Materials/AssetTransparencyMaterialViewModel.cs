@@ -1,9 +1,9 @@
 using System.Windows.Media;
 using Eltador.Gui.Materials;
 using Eltador.Gui.Materials.Textures;
-using Eltador.ExchangeableMaterials;
+using Eltador.FileFormats.ExchangeableMaterials;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
   public class AssetTransparencyMaterialViewModel : TransparencyMaterialViewModel, IAssetMaterialViewModel
   {

@@ -1,8 +1,9 @@
-using Eltador.ExchangeableMaterials;
+using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;
+using Eltador.Materials;
 using System.Windows.Media;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
   public class AssetWaterMaterialViewModel : WaterMaterialViewModel, IAssetMaterialViewModel
   {
@@ -27,7 +28,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
 
       // Stored wind is a 2D vector; the editor shows it as intensity plus angle.
       var (windIntensity, windAngle) =
-        WindDirectionAngleConversion.ConvertToIntensityAndAngle(waterParameters.WindDirection[0],
+        WaterParamsHelper.ConvertWindDirectionToIntensityAndNormalizedAngle(waterParameters.WindDirection[0],
           waterParameters.WindDirection[1]);
       WindIntensity.SerializedValue = (float)windIntensity;
       WindDirectionAngle.SerializedValue = (float)windAngle;
@@ -39,7 +40,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
     public void UpdateExchangeableMaterial(ExchangeableMaterial exchangeableMaterial)
     {
       // Converted back to a vector so saving mirrors the load conversion.
-      var windDirection = WindDirectionAngleConversion.ConvertToWindDirection(WindIntensity.ActiveValue,
+      var windDirection = WaterParamsHelper.ConvertWindIntensityAndAngleToDirection(WindIntensity.ActiveValue,
         WindDirectionAngle.ActiveValue);
 
       // A new parameter object replaces any existing one, so water settings are always written on

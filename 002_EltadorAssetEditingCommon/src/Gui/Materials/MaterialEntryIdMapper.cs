@@ -1,6 +1,6 @@
-using Eltador.Gui.Materials.MaterialListing;
+using Eltador.Materials.Listing;
 
-namespace Eltador.AssetEditing.Common.Gui.Materials
+namespace Eltador.ContentTooling.Common.Gui.Materials
 {
   /// <summary>
   /// Entry ids wrap the package file name directly, so conversion in both directions is lossless.
@@ -15,7 +15,7 @@ namespace Eltador.AssetEditing.Common.Gui.Materials
     public static string ConvertEntryIdToFilename(MaterialEntryId materialEntryId)
     {
       // Throws InvalidCastException when the id does not hold a string.
-      return (string)materialEntryId.UntypedValue;
+      return (string)materialEntryId.GetNativeId();
     }
   }
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using Eltador.AssetEditing.AssetConversion;
-using Eltador.AssetEditing.Gltf.Materials;
 using Eltador.EltadorSettings;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;

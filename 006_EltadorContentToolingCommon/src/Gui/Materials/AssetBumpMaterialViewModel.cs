@@ -1,5 +1,4 @@
 using Eltador.AssetEditing.AssetConversion;
-using Eltador.AssetEditing.Gltf.Materials;
 using Eltador.EltadorSettings;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Gui.Materials;
@@ -53,7 +52,7 @@ public class AssetBumpMaterialViewModel : BumpMaterialViewModel, IAssetMaterialV
 			BumpMapKind activeValue = _bumpTextureSlot.BumpMapType.ActiveValue;
 			// Only the height kinds use the bump amount; a pure normal map writes the normal
 			// intensity into the shared BumpAmount field.
-			bool hasBumpMap = activeValue == BumpMapKind.Height || activeValue == BumpMapKind.NormalWithHeight;
+			bool hasBumpMap = activeValue == BumpMapKind.BUMP || activeValue == BumpMapKind.DISPLACEMENT;
 			exchangeableMaterial.BumpAmount = (float)(hasBumpMap ? base.BumpAmount.ActiveValue : base.NormalMapIntensity.ActiveValue);
 		}
 		else
@@ -61,7 +60,7 @@ public class AssetBumpMaterialViewModel : BumpMaterialViewModel, IAssetMaterialV
 			exchangeableMaterial.BumpTexture = null;
 			// Without a texture, the type and amount are reset so no bump data is left on the
 			// material.
-			exchangeableMaterial.BumpMapType = ExchangeableBumpMapKind.None;
+			exchangeableMaterial.BumpMapType = ExchangeableBumpMapKind.UNDEFINED;
 			exchangeableMaterial.BumpAmount = 0f;
 		}
 	}

@@ -11,6 +11,14 @@ namespace Eltador.ContentTooling.Common.Gui.Materials
     public class AssetIlluminationMaterialViewModel : IlluminationMaterialViewModel, IAssetMaterialViewModel
     {
         /// <summary>
+        /// A material self-illuminates when it has an emissive strength above zero.
+        /// </summary>
+        public static bool MaterialHasSelfIllumination(ExchangeableMaterial material)
+        {
+            return material.EmissiveStrength > 0;
+        }
+
+        /// <summary>
         /// Load the settings from an exchangeable material.
         /// </summary>
         /// <remarks>
