@@ -4,7 +4,9 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Eltador.Ruby.Tests;
+using Eltador.Ruby;
+
+namespace LibRuby;
 
 /// <summary>A Ruby exception that came back to .NET, as "Class: message".</summary>
 public sealed class RubyException(string message) : Exception(message);
@@ -14,7 +16,7 @@ public sealed class RubyException(string message) : Exception(message);
 /// EltadorHost.call, which rescues and leaves the exception in $eltador_error, and rb_raise inside a
 /// .NET callback is kept in $eltador_raise and raised by a Ruby wrapper once the callback returned.
 /// </summary>
-internal sealed unsafe class LibRubyApi : IRubyApi
+public sealed unsafe class LibRubyApi : IRubyApi
 {
     private const string HostRuby = """
         module EltadorHost

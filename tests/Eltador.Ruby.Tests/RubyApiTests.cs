@@ -1,3 +1,4 @@
+using LibRuby;
 using Xunit;
 
 namespace Eltador.Ruby.Tests;

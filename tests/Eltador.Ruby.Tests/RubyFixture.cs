@@ -1,3 +1,4 @@
+using LibRuby;
 using System.Collections.Concurrent;
 
 namespace Eltador.Ruby.Tests;

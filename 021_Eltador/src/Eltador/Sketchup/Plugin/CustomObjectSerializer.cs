@@ -2,7 +2,6 @@ using System;
 using Eltador.Cad;
 using Eltador.Cad.CustomObjects;
 using Eltador.Sketchup.Plugin.CustomObjects;
-using Eltador.Sketchup.Plugin.Extensions;
 using Eltador.Sketchup.Plugin.Export;
 using Eltador.Sketchup.Plugin.Tools;
 using Eltador.Sketchup.SketchupApi.Sketchup;

@@ -32,7 +32,7 @@ namespace Eltador.Sketchup.Plugin
 
         public event EventHandler<AsyncEventArgs> OpenAssetLibraryRequested;
 
-        public event EventHandler<FamilySelectionEventArgs> FamilySelectionRequested;
+        public event EventHandler<LinkAssetToFamilyEventArgs> LinkAssetToFamilyRequested;
 
         public async Task RequestOpenAssetLibraryAsync()
         {

@@ -15,5 +15,7 @@ namespace Eltador.Sketchup.Plugin
         public string NameForViews => SketchUp.View_Name;
 
         public bool AllowCadInputDuringExport => false;
+
+        public bool AreMaterialPersistentIdsSupported => false;
     }
 }

@@ -1,6 +1,5 @@
 using Eltador.Cad.CustomObjects;
 using Eltador.Cad.ExportedWorld;
-using Eltador.Core;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
 using Eltador.Sketchup.Plugin.Tools;

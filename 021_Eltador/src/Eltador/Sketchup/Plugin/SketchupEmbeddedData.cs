@@ -20,13 +20,23 @@ namespace Eltador.Sketchup.Plugin
         new DependencyOverride<EmbeddedDataObjectConfiguration>(SiteContextConfigurationConfiguration));
       SiteContextData = container.Resolve<SketchupEmbeddedDataObjects>(
         new DependencyOverride<EmbeddedDataObjectConfiguration>(SiteContextDataConfiguration));
+      BuildingPerformance = Resolve(container, "Eltador.BuildingPerformance");
+      RoomDetection = Resolve(container, "Eltador.RoomDetection");
+      LightPresets = Resolve(container, "Eltador.LightPresets");
     }
+
+    private static ICadEmbeddedDataObjects Resolve(IUnityContainer container, string dictionaryName) =>
+      container.Resolve<SketchupEmbeddedDataObjects>(new DependencyOverride<EmbeddedDataObjectConfiguration>(
+        new EmbeddedDataObjectConfiguration { DictionaryName = dictionaryName }));
 
     public ICadEmbeddedDataObjects EltadorViews { get; }
     public ICadEmbeddedDataObjects VisualSettingPresets { get; }
     public ICadEmbeddedDataObjects CollaborationIssues { get; }
     public ICadEmbeddedDataObjects SiteContextConfiguration { get; }
     public ICadEmbeddedDataObjects SiteContextData { get; }
+    public ICadEmbeddedDataObjects BuildingPerformance { get; }
+    public ICadEmbeddedDataObjects RoomDetection { get; }
+    public ICadEmbeddedDataObjects LightPresets { get; }
 
     /// <summary>
     /// These dictionary names are stored in saved models. Renaming one hides data already written

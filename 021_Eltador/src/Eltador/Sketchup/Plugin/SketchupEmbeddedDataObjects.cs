@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
-using Eltador.Core.Logging;
 using Eltador.Localization;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using JetBrains.Annotations;
@@ -94,7 +93,7 @@ namespace Eltador.Sketchup.Plugin
 				VerifyAccess(document);
 				// Empty scope keys map to the unscoped dictionary; scoped keys carry the text
 				// after the separator.
-				return _cachedData.Select(x => new DataObject(new DataObjectIdentifier(document, x.Key.Item1, x.Key.Item2), x.Value))
+				return _cachedData.Select(x => new DataObject(new DataObjectIdentifier(x.Key.Item1, x.Key.Item2), x.Value))
 					.ToArray();
 			}
 			finally
@@ -103,12 +102,12 @@ namespace Eltador.Sketchup.Plugin
 			}
 		}
 
-		public DataObject GetStoredData(DataObjectIdentifier dataObjectId)
+		public DataObject GetStoredData(ICadDocument document, DataObjectIdentifier dataObjectId)
 		{
 			_dataLock.EnterReadLock();
 			try
 			{
-				VerifyAccess(dataObjectId.Document);
+				VerifyAccess(document);
 				if (_cachedData.TryGetValue((dataObjectId.Id, dataObjectId.Scope), out var data))
 				{
 					return new DataObject(dataObjectId, data);
@@ -122,34 +121,34 @@ namespace Eltador.Sketchup.Plugin
 			}
 		}
 
-		public Task StoreDataAsync(DataObject dataObject)
+		public Task StoreDataAsync(ICadDocument document, DataObject dataObject)
 		{
 			// The write runs on the dispatcher because model access is only allowed there; the
 			// cache is updated later by the transaction commit callback, not here.
-			return _cadDispatcher.InvokeAsync(() => StoreData(dataObject));
+			return _cadDispatcher.InvokeAsync(() => StoreData(document, dataObject));
 		}
 
-		private void StoreData(DataObject dataObject)
+		private void StoreData(ICadDocument document, DataObject dataObject)
 		{
-			var newModel = GetVerifiedModel(dataObject.Id.Document);
+			var newModel = GetVerifiedModel(document);
 			// Wrapping the write in an operation makes it one undoable step and triggers
 			// OnTransactionCommit, which refreshes the cache.
-			newModel.RunOperation(SketchUp.EmbeddeData_SaveUndoStep_Name, () =>
+			newModel.RunOperation(SketchUp.EmbeddedData_EditUndoStep_Name, () =>
 			{
-				var dictionaryName = GetDictionaryName(dataObject.Id.Scope);
-				newModel.AttributeDictionary(dictionaryName, true)[dataObject.Id.Id.ToString()] = dataObject.Data;
+				var dictionaryName = GetDictionaryName(dataObject.Identifier.Scope);
+				newModel.AttributeDictionary(dictionaryName, true)[dataObject.Identifier.Id.ToString()] = dataObject.Data;
 			});
 		}
 
-		public Task DeleteDataAsync(DataObjectIdentifier dataObjectId)
+		public Task DeleteDataAsync(ICadDocument document, DataObjectIdentifier dataObjectId)
 		{
-			return _cadDispatcher.InvokeAsync(() => DeleteData(dataObjectId));
+			return _cadDispatcher.InvokeAsync(() => DeleteData(document, dataObjectId));
 		}
 
-		private void DeleteData(DataObjectIdentifier dataObjectId)
+		private void DeleteData(ICadDocument document, DataObjectIdentifier dataObjectId)
 		{
-			var newModel = GetVerifiedModel(dataObjectId.Document);
-			newModel.RunOperation(SketchUp.EmbeddedData_DeleteUndoStep_Name, () =>
+			var newModel = GetVerifiedModel(document);
+			newModel.RunOperation(SketchUp.EmbeddedData_EditUndoStep_Name, () =>
 			{
 				var dictionaryName = GetDictionaryName(dataObjectId.Scope);
 				// A null result, whether from a missing dictionary or a missing key, throws inside

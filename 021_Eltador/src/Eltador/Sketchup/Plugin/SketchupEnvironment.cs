@@ -1,4 +1,3 @@
-using Eltador.Core.Logging;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using System;
 using System.Threading.Tasks;
@@ -21,19 +20,43 @@ namespace Eltador.Sketchup.Plugin
 			// Captured in the constructor, which runs on the thread allowed to call the host API,
 			// so later reads need no dispatch.
 			_hostWindowHandle = windowHandles.ProcessMainWindowHandle;
-			HostVersion = sketchup.Version;
+			CadVersionInformation = new SketchupVersion(sketchup.Version);
 		}
 
-		public string HostName => "SketchUp";
-		public string HostVersion { get; }
+		public Cad.HostCad HostCad => Cad.HostCad.Sketchup;
+		public string HostBrandName => "SketchUp";
+		public Cad.ICadVersionInformation CadVersionInformation { get; }
+		public string EltadorVersion { get; private set; }
+		public string HostAppUserModelId { get; private set; }
+
+		public Task SetEltadorVersionAsync(string version)
+		{
+			EltadorVersion = version;
+			return Task.CompletedTask;
+		}
+
+		public Task<string> GetHostAppUserModelIdAsync() => Task.FromResult(HostAppUserModelId);
+
+		public Task SetHostAppUserModelIdAsync(string appId)
+		{
+			HostAppUserModelId = appId;
+			return Task.CompletedTask;
+		}
+
+		public Task<bool> AllowSetForegroundWindowAsync(int processId) => Task.FromResult(false);
+
+		public Task ActivateHostApplicationAsync() => Task.CompletedTask;
+
+		public event EventHandler<AsyncEventArgs> HostApplicationActivated;
+		public event EventHandler<AsyncEventArgs> HostApplicationDeactivated;
 
 		public nint GetHostWindowHandle()
 		{
 			return _hostWindowHandle;
 		}
 
-		public event EventHandler BlockedApiAccessDetected;
-		public event EventHandler ApiAccessAvailable;
+		public event EventHandler<AsyncEventArgs> BlockedApiAccessDetected;
+		public event EventHandler<AsyncEventArgs> ApiAccessAvailable;
 
 		public Task ExecuteNopInApiContextAsync()
 		{

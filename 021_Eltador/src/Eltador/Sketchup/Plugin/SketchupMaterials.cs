@@ -4,14 +4,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using Eltador.Cad.Base.Log;
 using Eltador.Cad.Documents;
-using Eltador.Cad.Extensions;
 using Eltador.Cad.Materials;
-using Eltador.Cad.Misc;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
-using Eltador.Sketchup.SketchupApi.NativeImpl.SketchupPro;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 
 namespace Eltador.Sketchup.Plugin
@@ -22,7 +18,7 @@ namespace Eltador.Sketchup.Plugin
     public partial class SketchupMaterials : ICadMaterials, IMaterialsObserver, IEntityObserver
     {
         public bool AreMaterialEventsSupported => true;
-        public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Pixels;
+        public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Meter;
         #region Events
 
         public event EventHandler<MaterialAddedEventArgs> MaterialAdded;
@@ -118,7 +114,7 @@ namespace Eltador.Sketchup.Plugin
                     if (nativeMaterial == null) {
                         
                         nativeMaterial = model.Materials.Add(name);
-                        result = MaterialImportResult.MaterialAdded;
+                        result = MaterialImportResult.Added;
                         
                         // Content is applied before AddMaterial, so the wrapper and any sync-data
                         // container it observes see the imported state.
@@ -128,7 +124,7 @@ namespace Eltador.Sketchup.Plugin
                     }
                     else 
                     {
-                        result = MaterialImportResult.MaterialOverwritten;
+                        result = MaterialImportResult.Replaced;
                         _materialUpdater.UpdateMaterial(nativeMaterial, material);
                         // Throws KeyNotFoundException if the host holds a material this cache
                         // never registered.
@@ -143,7 +139,7 @@ namespace Eltador.Sketchup.Plugin
 
             // MaterialAdded is raised only for new materials; selection is reported in both cases
             // because the suppressed select raised nothing.
-            if (result == MaterialImportResult.MaterialAdded)
+            if (result == MaterialImportResult.Added)
             {
                 await RaiseMaterialAddedAsync(importedMaterial);
             }

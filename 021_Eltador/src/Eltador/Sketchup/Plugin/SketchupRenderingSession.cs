@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Eltador.Base;
 using Eltador.Cad.Assets;
 using Eltador.Cad.Bim;
 using Eltador.Cad.Documents;
@@ -13,12 +12,12 @@ using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
-using Eltador.Sketchup.Plugin.Extensibility;
 using Eltador.Sketchup.Plugin.Observers;
 using Eltador.Sketchup.Plugin.SceneManagement;
 using Eltador.Sketchup.SketchupApi;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using Eltador.WorldExport;
+using GlmSharp;
 
 namespace Eltador.Sketchup.Plugin
 {
@@ -30,7 +29,7 @@ namespace Eltador.Sketchup.Plugin
         private readonly CurrentRenderingStateProvider _currentRenderingStateProvider;
         private readonly ISketchupDocuments _documents;
         private readonly ISketchupViews _views;
-        private readonly ILiveViewport _liveViewport;
+        private readonly ISynchronizedLiveViewport _liveViewport;
         private readonly ILogger _logger;
         private readonly IModifiableWorldTree _world;
         private readonly IModifiableMaterialsCollection _materials;
@@ -67,7 +66,7 @@ namespace Eltador.Sketchup.Plugin
             CurrentRenderingStateProvider currentRenderingStateProvider,
             ISketchupDocuments documents,
             ISketchupViews views,
-            ILiveViewport liveViewport,
+            ISynchronizedLiveViewport liveViewport,
             CancellationToken cancellationToken,
             ILogger logger,
             IModifiableWorldTree world,
@@ -113,6 +112,32 @@ namespace Eltador.Sketchup.Plugin
             // UnregisterObservers passes it back.
             _frameChangeObserverId = _sketchup.AddObserver(this);
         }
+
+        /// <summary>
+        /// The session becomes the running one: the toolbar's state shows it, and the document is exported
+        /// and observed.
+        /// </summary>
+        public void Initialize(SketchupDocument document)
+        {
+            _currentRenderingStateProvider.CurrentState = _currentRenderingStateProvider.CurrentState with
+            {
+                IsRunning = true,
+                LiveViewport = _liveViewport,
+                Session = this
+            };
+            SwitchToModel(document);
+        }
+
+        public Task StopLiveSyncAsync() => _cadDispatcher.InvokeAsync(Close);
+
+        public Task ExportViewAsync(ICadView view) => SelectViewAsync(view);
+
+        public Task ExportDocumentAsync(ICadDocument document) =>
+            _cadDispatcher.InvokeAsync(() => ExecuteFullExport((SketchupDocument)document));
+
+        public Task ExportViewportAsync() => ExecuteFullExportOnActiveDocumentAsync();
+
+        public Task SetCaptureStateAsync(CaptureState captureState) => SetCaptureStateAsync(captureState.IsCapturing);
 
         public void Close()
         {
@@ -192,13 +217,13 @@ namespace Eltador.Sketchup.Plugin
                 var oldState = _currentRenderingStateProvider.CurrentState;
                 switch (liveUpdatesRestriction)
                 {
-                    case LiveUpdatesRestriction.NoRestriction:
+                    case LiveUpdatesRestriction.None:
                         _currentRenderingStateProvider.CurrentState = oldState with { AreLiveUpdatesPossible = true, AreLiveUpdatesEnforced = false };
                         break;
-                    case LiveUpdatesRestriction.LimitToExplicitSync:
+                    case LiveUpdatesRestriction.Disabled:
                         _currentRenderingStateProvider.CurrentState = oldState with { AreLiveUpdatesPossible = false, AreLiveUpdatesEnforced = false };
                         break;
-                    case LiveUpdatesRestriction.ForceAutomaticUpdates:
+                    case LiveUpdatesRestriction.Enforced:
                         _currentRenderingStateProvider.CurrentState = oldState with { AreLiveUpdatesPossible = false, AreLiveUpdatesEnforced = true };
                         break;
                 }

@@ -17,10 +17,10 @@ public class SketchupRenderingSessionFactory
     /// Resolves a session through the container, so the given viewport and cancellation token
     /// replace whatever the container would inject for those parameter types.
     /// </summary>
-    public SketchupRenderingSession CreateRenderingSession(ILiveViewport liveViewport, CancellationToken cancellationToken)
+    public SketchupRenderingSession CreateRenderingSession(ISynchronizedLiveViewport liveViewport, CancellationToken cancellationToken)
     {
         return _container.Resolve<SketchupRenderingSession>(
-            new DependencyOverride<ILiveViewport>(liveViewport),
+            new DependencyOverride<ISynchronizedLiveViewport>(liveViewport),
             new DependencyOverride<CancellationToken>(cancellationToken)
         );
     }

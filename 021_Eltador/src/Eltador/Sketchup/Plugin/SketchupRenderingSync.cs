@@ -2,6 +2,7 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -27,6 +28,10 @@ public class SketchupRenderingSync : ICadRenderingSync
 
     public event EventHandler<AsyncEventArgs>? StartRendererRequested;
 
+    public event EventHandler<AsyncEventArgs>? OpenDocumentPanelRequested;
+
+    private readonly List<SketchupRenderingSession> _sessions = new();
+
     public async Task<ICadRenderingSession> ExportAndStartLiveSyncAsync(ILiveViewport? viewport, CancellationToken cancellationToken)
     {
         // All document access runs on the CAD dispatcher, because VerifyAccess is called on the
@@ -37,14 +42,26 @@ public class SketchupRenderingSync : ICadRenderingSync
             // ends up in the returned task.
             SketchupDocument document = (SketchupDocument)_documents.ActiveDocument;
             document.VerifyAccess();
-            SketchupRenderingSession session = _renderingSessionFactory.CreateRenderingSession(viewport, cancellationToken);
+            SketchupRenderingSession session = _renderingSessionFactory.CreateRenderingSession(new SynchronizedLiveViewport(viewport, new SynchronizedEventQueue()), cancellationToken);
             cancellationToken.Register(() => { });
             // The session gets the document only after creation, so the factory's overrides need
             // only the viewport and token.
             session.Initialize(document);
+            _sessions.Add(session);
             return session;
         });
     }
+
+    /// <summary>
+    /// SketchUp draws no graphics of its own over the model while rendering, so there is nothing to switch.
+    /// </summary>
+    public Task SetGraphicsOverrideStateAsync(bool isEnabled) => Task.CompletedTask;
+
+    public Task StopAllLiveSyncAsync() => _cadDispatcher.InvokeAsync(() =>
+    {
+        _sessions.ForEach(session => session.Close());
+        _sessions.Clear();
+    });
 
     /// <summary>
     /// Preselecting a view is a no-op here, and the task completes at once.

@@ -14,6 +14,10 @@ using System.Threading.Tasks;
 
 namespace Eltador.Sketchup.Plugin;
 
+// The core's namespaces Eltador.Commands and Eltador.Feedback would hide the localization classes.
+using Commands = Eltador.Localization.Commands;
+using Feedback = Eltador.Localization.Feedback;
+
 /// <summary>
 /// Builds the toolbar, the Extensions submenu and the context-menu entry. Each command is shared by
 /// the toolbar and the menu.
@@ -147,7 +151,7 @@ public class SketchupUiDefinition
         AddCommand(toolbar, menu, new()
         {
             Title = Commands.CameraSync_Title,
-            HelpText = string.Format(Commands.CameraSync_Enable_HelpText, _environment.HostName),
+            HelpText = string.Format(Commands.CameraSync_Enable_HelpText, _environment.HostBrandName),
             IconName = "synch_camera.png",
             ExecuteAction = () =>
             {
@@ -169,14 +173,14 @@ public class SketchupUiDefinition
         AddCommand(toolbar, menu, new()
         {
             Title = Commands.AssetLibrary_Title,
-            HelpText = string.Format(Commands.AssetLibrary_HelpText, _environment.HostName),
+            HelpText = string.Format(Commands.AssetLibrary_HelpText, _environment.HostBrandName),
             IconName = "asset_library.png",
             ExecuteAction = _assets.RequestOpenAssetLibraryAsync
         });
         AddCommand(toolbar, menu, new()
         {
             Title = Commands.MaterialLibrary_Title,
-            HelpText = string.Format(Commands.MaterialLibrary_HelpText, _environment.HostName),
+            HelpText = string.Format(Commands.MaterialLibrary_HelpText, _environment.HostBrandName),
             IconName = "material_library.png",
             ExecuteAction = () => Task.Run(_materials.RequestOpenMaterialLibraryAsync)
         });
@@ -259,7 +263,7 @@ public class SketchupUiDefinition
         saveAsExternalDocumentCommand.Executed += (_, _) =>
         {
             IComponentDefinition definition = GetSelectedComponentDefinition();
-            _customObjects.SaveAsExternalDocument(definition);
+            _ = _customObjects.RequestSaveNativeObjectAsExternalDocumentAsync(definition);
         };
         saveAsExternalDocumentCommand.CheckAvailability += (sender, args) =>
         {

@@ -21,7 +21,6 @@ using Eltador.Sketchup.SketchupApi.RubyImpl.UI;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using Eltador.Sketchup.SketchupApi.UI;
 using Eltador.WorldExport;
-using Eltador.WorldExport.Materials;
 using Unity;
 using Unity.Injection;
 

@@ -13,7 +13,7 @@ namespace Eltador.Sketchup.Plugin.Export
 		/// Formats treated as carrying alpha. Indexed formats are listed because a palette entry
 		/// can hold transparency, and ExtractBitmap converts any of these to Bgra32.
 		/// </summary>
-		internal static readonly PixelFormat[] PixelFormatsWithAlpha = { PixelFormats.Bgra32, PixelFormats.Pbgra32, PixelFormats.Prgba128Float, PixelFormats.Rgba128Float, PixelFormats.Rgba64, PixelFormats.Indexed8, PixelFormats.Indexed4 };
+		internal static readonly System.Windows.Media.PixelFormat[] PixelFormatsWithAlpha = { PixelFormats.Bgra32, PixelFormats.Pbgra32, PixelFormats.Prgba128Float, PixelFormats.Rgba128Float, PixelFormats.Rgba64, PixelFormats.Indexed8, PixelFormats.Indexed4 };
 		private readonly IFileSystemProvider _fileSystemProvider;
 		private readonly ILogger _logger;
 
@@ -36,12 +36,12 @@ namespace Eltador.Sketchup.Plugin.Export
 				case BitmapTextureSource bitmapTextureSource:
 					return bitmapTextureSource.PixelFormat switch
 					{
-						Eltador.Cad.Materials.PixelFormat.Bgr24 => false,
-						Eltador.Cad.Materials.PixelFormat.Bgra32 => true,
-						Eltador.Cad.Materials.PixelFormat.Rgb24 => false,
-						Eltador.Cad.Materials.PixelFormat.Rgba128Float => false,
-						Eltador.Cad.Materials.PixelFormat.Rgba64 => true,
-						_ => throw new ArgumentOutOfRangeException(nameof(texture), $"Invalid {nameof(PixelFormat)}: {bitmapTextureSource.PixelFormat}"),
+						Eltador.Cad.Materials.PixelFormat.BGR24 => false,
+						Eltador.Cad.Materials.PixelFormat.BGRA32 => true,
+						Eltador.Cad.Materials.PixelFormat.RGB24 => false,
+						Eltador.Cad.Materials.PixelFormat.Gray8 => false,
+						Eltador.Cad.Materials.PixelFormat.RGBA32 => true,
+						_ => throw new ArgumentOutOfRangeException(nameof(texture), $"Invalid {nameof(Eltador.Cad.Materials.PixelFormat)}: {bitmapTextureSource.PixelFormat}"),
 					};
 				case FilepathTextureSource filepathTextureSource:
 					try

@@ -73,7 +73,7 @@ namespace Eltador.Sketchup.Plugin.Export
 
 				source.CopyPixels(bitmapBytes, stride, 0);
 
-				return (bitmapBytes, PixelFormat.Bgra32);
+				return (bitmapBytes, PixelFormat.BGRA32);
 			}
 			else
 			{
@@ -90,7 +90,7 @@ namespace Eltador.Sketchup.Plugin.Export
 
 				source.CopyPixels(bitmapBytes, stride, 0);
 
-				return (bitmapBytes, PixelFormat.Bgr24);
+				return (bitmapBytes, PixelFormat.BGR24);
 			}
 		}
 	}

@@ -14,8 +14,8 @@ namespace Eltador.Sketchup.Plugin.Export
 			var bitsPerPixel = imageRep.BitsPerPixel;
 			var pixelFormat = bitsPerPixel switch
 			{
-				24 => PixelFormat.Bgr24,
-				32 => PixelFormat.Bgra32,
+				24 => PixelFormat.BGR24,
+				32 => PixelFormat.BGRA32,
 				_ => throw new ArgumentOutOfRangeException(nameof(texture), $"Invalid bits per pixel: {bitsPerPixel}")
 			};
 

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Eltador.Base.Mathematics.MathExtension;
 using Eltador.Cad.ExportedWorld;
 
 namespace Eltador.Sketchup.Plugin.Export

@@ -354,7 +354,7 @@ namespace Eltador.Sketchup.Plugin.Export
                     faces, face => GeometryHelperFunctions.CreateTransformed( face, editTransformInverse ) );
             }
 
-            BillboardConfiguration configuration = BillboardConfiguration.None;
+            BillboardConfiguration configuration = BillboardConfiguration.NoBillboard;
             if ( behaviour != null )
             {
                 configuration = GetBillboardConfiguration( behaviour );
@@ -672,15 +672,15 @@ namespace Eltador.Sketchup.Plugin.Export
         {
             if ( !behaviour.AlwaysFaceCamera )
             {
-                return BillboardConfiguration.None;
+                return BillboardConfiguration.NoBillboard;
             }
 
             if ( !behaviour.ShadowsFaceSun )
             {
-                return BillboardConfiguration.AlwaysFaceCamera;
+                return BillboardConfiguration.BillboardShadowsFaceCamera;
             }
 
-            return BillboardConfiguration.AlwaysFaceCameraAndShadowsFaceSun;
+            return BillboardConfiguration.BillboardShadowsFaceSun;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GlmSharp;
 using Eltador.Cad.Materials;
 using Eltador.Sketchup.SketchupApi.Sketchup;
+using MaterialType = Eltador.Sketchup.SketchupApi.Sketchup.MaterialType;
 
 namespace Eltador.Sketchup.Plugin.Export
 {

@@ -109,7 +109,7 @@ namespace Eltador.Sketchup.Plugin.Export
                             // or has no billboard configuration needs no instance refresh.
                             if (componentExportedDefinition == null ||
                                 componentExportedDefinition.BillboardConfiguration ==
-                                BillboardConfiguration.None)
+                                BillboardConfiguration.NoBillboard)
                             {
                                 continue;
                             }
@@ -474,9 +474,9 @@ namespace Eltador.Sketchup.Plugin.Export
             // camera alone gives FaceCamera; otherwise None.
             var designatedConfiguration = behavior.AlwaysFaceCamera
                 ? behavior.ShadowsFaceSun
-                    ? BillboardConfiguration.FaceSun
-                    : BillboardConfiguration.FaceCamera
-                : BillboardConfiguration.None;
+                    ? BillboardConfiguration.BillboardShadowsFaceSun
+                    : BillboardConfiguration.BillboardShadowsFaceCamera
+                : BillboardConfiguration.NoBillboard;
             // The same instance is returned when nothing changes, so reference comparisons further
             // on still see an unchanged geometry.
             if (geometry.BillboardConfiguration == designatedConfiguration)

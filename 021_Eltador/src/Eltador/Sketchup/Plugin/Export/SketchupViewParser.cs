@@ -1,5 +1,4 @@
 using Eltador.Cad.Views;
-using Eltador.Sketchup.Plugin.Export.CameraTransforms;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using Eltador.UnitConversion;
 using GlmSharp;

@@ -8,7 +8,6 @@ using Eltador.FileSystem;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
 using Eltador.Sketchup.SketchupApi;
-using Eltador.Sketchup.SketchupApi.Extensions;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 
 namespace Eltador.Sketchup.Plugin.Observers

@@ -85,10 +85,10 @@ public class NativeViewEditor
         if (camera is not null)
         {
             var modifyResult = ModifySafely(() => ModifyCameraProjection(page, camera));
-            result.Add((ViewProperty.Projection, modifyResult));
+            result.Add((ViewProperty.CameraProjection, modifyResult));
 
             modifyResult = ModifySafely(() => ModifyCameraOrientation(page, camera));
-            result.Add((ViewProperty.Orientation, modifyResult));
+            result.Add((ViewProperty.CameraOrientation, modifyResult));
         }
 
         if (sunPosition is not null)
@@ -112,7 +112,7 @@ public class NativeViewEditor
         catch (Exception ex)
         {
             _logger.LogException(ex);
-            return ViewPropertySetResult.Error;
+            return ViewPropertySetResult.Failed;
         }
     }
 
@@ -126,11 +126,11 @@ public class NativeViewEditor
         if (isAnyOtherHasSameName)
         {
             _logger.LogError("The given new name is already used by another view.");
-            return ViewPropertySetResult.Error;
+            return ViewPropertySetResult.Failed;
         }
 
         page.Name = name;
-        return ViewPropertySetResult.Success;
+        return ViewPropertySetResult.Succeeded;
     }
 
     private ViewPropertySetResult ModifyCameraProjection(IPage page, Camera camera)
@@ -175,7 +175,7 @@ public class NativeViewEditor
                 throw new ArgumentOutOfRangeException(nameof(camera), camera, null);
         }
 
-        return ViewPropertySetResult.Success;
+        return ViewPropertySetResult.Succeeded;
     }
 
     private ViewPropertySetResult ModifyCameraOrientation(IPage page, Camera camera)
@@ -216,7 +216,7 @@ public class NativeViewEditor
                 throw new ArgumentOutOfRangeException(nameof(camera), camera, null);
         }
 
-        return ViewPropertySetResult.Success;
+        return ViewPropertySetResult.Succeeded;
     }
 
     private static ViewPropertySetResult ModifySunPosition(IPage page, SunPosition sunPosition)
@@ -237,14 +237,14 @@ public class NativeViewEditor
                 // zone. Cf. http://help.sketchup.com/en/article/114341
                 page.ShadowInfo.ShadowTime = localTime + timeOffset;
 
-                return ViewPropertySetResult.Success;
+                return ViewPropertySetResult.Succeeded;
             }
             // Returned as a result rather than thrown, so ModifyNativeView can report it per
             // property.
             case ExplicitSunPosition _:
             {
                 // SketchUp does not support this natively.
-                return ViewPropertySetResult.NotSupported;
+                return ViewPropertySetResult.Ignored;
             }
 
             default:

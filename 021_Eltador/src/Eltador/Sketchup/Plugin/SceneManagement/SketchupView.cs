@@ -2,17 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
-using Eltador.Cad.MaterialExport;
 using Eltador.Cad.Views;
-using Eltador.CadBase.Object.Cuboids;
-using Eltador.CadBase.Objects.Cuboids;
-using Eltador.GeometryMath;
-using Eltador.GlmSharp;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
-using Eltador.Sketchup.Plugin.RenderingStates;
-using Eltador.Sketchup.SketchupApi.Extensions;
-using Eltador.Sketchup.SketchupApi.NativeImpl.Sketchup;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using Eltador.WorldExport;
 using ExportedWorld = Eltador.Cad.ExportedWorld.ExportedWorld;
@@ -98,7 +90,7 @@ namespace Eltador.Sketchup.Plugin.SceneManagement
 #pragma warning restore 1998
 
         /// <inheritdoc />
-        public async Task<(ViewProperty property, ViewPropertySetResult result)[]> SetAsync(ViewProperties viewProperties) =>
+        public async Task<(ViewProperty Property, ViewPropertySetResult Result)[]> SetAsync(ViewProperties viewProperties) =>
             await _dispatcher.InvokeAsync(() =>
             {
                 VerifyAccess();
@@ -183,8 +175,19 @@ namespace Eltador.Sketchup.Plugin.SceneManagement
             }
         });
 
+        /// <summary>
+        /// The page's section plane as the renderer takes it: a page that stores none follows the global
+        /// section planes, a page without a cut shows no clipping.
+        /// </summary>
+        public async Task<ViewSectionPlanes> GetViewSectionPlanesAsync() => await GetSectionPlaneAsync() switch
+        {
+            null => ViewSectionPlanes.NoAssociatedSectionPlanes,
+            ExplicitSectionPlane plane => ViewSectionPlanes.CreateFromSectionPlanes(plane.SectionPlane),
+            _ => ViewSectionPlanes.CreateFromSectionPlanes()
+        };
+
         /// <inheritdoc />
-        public async Task<ExportedWorld> ExportWorldAsync(Cad.IExportProgress exportProgress) => await _dispatcher.InvokeAsync(() =>
+        public async Task<Cad.FlatWorld.IFlatWorldHandle> ExportWorldAsync(Cad.IExportProgress exportProgress) => new Cad.FlatWorld.FlatWorldHandle(await _dispatcher.InvokeAsync(() =>
        {
            VerifyAccess();
            // The export works on a fresh tree built from the shared root instance, so visibility
@@ -207,7 +210,7 @@ namespace Eltador.Sketchup.Plugin.SceneManagement
                Geometry = modifiableWorldTree.RootInstance,
                Materials = _modifiableMaterials.CreateSnapshot()
            };
-       });
+       }), new Cad.FlatWorld.FlatWorldContext());
 
         /// <inheritdoc />
         public void VerifyAccess()

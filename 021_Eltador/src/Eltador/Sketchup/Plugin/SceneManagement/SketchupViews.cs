@@ -10,6 +10,9 @@ using Eltador.Sketchup.SketchupApi.Sketchup;
 
 namespace Eltador.Sketchup.Plugin.SceneManagement
 {
+    // The core's namespace Eltador.ViewManagement would hide the localization class.
+    using ViewManagement = Eltador.Localization.ViewManagement;
+
     /// <summary>
     /// Class for managing all <see cref="ISketchupView"/>s of the Sketchup View.
     /// </summary>
@@ -127,7 +130,7 @@ namespace Eltador.Sketchup.Plugin.SceneManagement
         /// <inheritdoc />
         public event EventHandler<ViewChangedEventArgs> ViewChanged;
         /// <inheritdoc />
-        public event EventHandler<AsyncEventArgs> OpenViewPanelRequested;
+        public event EventHandler<OpenViewPanelRequestedEventArgs> OpenViewPanelRequested;
 
         /// <inheritdoc />
         public ISketchupView Get(IPage page) => _allViews[page];

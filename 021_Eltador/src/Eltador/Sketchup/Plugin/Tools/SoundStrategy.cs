@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Eltador.Base;
 using Eltador.Cad.CustomObjects;
 using Eltador.Sketchup.Plugin.CustomObjects;
 using Eltador.Sketchup.Plugin.Tools.ToolActions;

@@ -15,12 +15,12 @@ public class ChangeRadiusAction : ToolAction
     private readonly Func<double> _getRadius;
     private readonly Action<double> _setRadius;
 
-    public ChangeRadiusAction(Func<double> getRadius, Action<double> setRadius, Func<dvec3> getCenter, Func<dvec3> getAxis)
+    public ChangeRadiusAction(Func<double> radius, Action<double> setRadius, Func<dvec3> center, Func<dvec3> axis)
     {
-        _getRadius = getRadius;
+        _getRadius = radius;
         _setRadius = setRadius;
-        _getCenter = getCenter;
-        _getAxis = getAxis;
+        _getCenter = center;
+        _getAxis = axis;
     }
 
     private double Radius

@@ -22,15 +22,15 @@ public class ResizeAction : ToolAction
     /// </summary>
     private int _directionSign;
 
-    public ResizeAction(Func<dmat4> getTransformation, Func<double> getSize, dvec3 direction, double minSize, double maxSize,
-        Action<dmat4, double> setTransformationAndSize)
+    public ResizeAction(Func<dmat4> transformation, Func<double> size, dvec3 axis, double min, double max,
+        Action<dmat4, double> setSize)
     {
-        _getTransformation = getTransformation;
-        _getSize = getSize;
-        _direction = direction;
-        _minSize = minSize;
-        _maxSize = maxSize;
-        _setTransformationAndSize = setTransformationAndSize;
+        _getTransformation = transformation;
+        _getSize = size;
+        _direction = axis;
+        _minSize = min;
+        _maxSize = max;
+        _setTransformationAndSize = setSize;
     }
 
     private dvec3 GetHandleLocation(int directionSign, double? size = null)

@@ -26,11 +26,11 @@ public class RotationAction : ToolAction
     private ivec2 _startCursorPosition;
     private ivec2 _lastCursorPosition;
 
-    public RotationAction(Func<dmat4> getTransformation, Func<dvec3> getHandlePosition, Func<double> getAngle, Action<double> setAngle)
+    public RotationAction(Func<dmat4> currentTransformation, Func<dvec3> getRotationAxis, Func<double> angle, Action<double> setAngle)
     {
-        _getTransformation = getTransformation;
-        _getHandlePosition = getHandlePosition;
-        _getAngle = getAngle;
+        _getTransformation = currentTransformation;
+        _getHandlePosition = getRotationAxis;
+        _getAngle = angle;
         _setAngle = setAngle;
     }
 

@@ -1,0 +1,84 @@
+// Stands in for SketchUp with the plug-in's native Ruby extension (neither is in any part): starts Ruby from
+// Debian's libruby, loads the SketchUp Ruby stand-in, hands the Ruby C API to Eltador.Ruby.RubyApi, starts the
+// plug-in (Bootstrapper, SketchupUiDefinition.CreateToolbar), builds a model and runs a toolbar command.
+using Eltador;
+using Eltador.Ruby;
+using Eltador.Sketchup.Plugin;
+using Eltador.Sketchup.Plugin.Bootstrapping;
+using LibRuby;
+using Unity;
+
+if (args.Length == 0)
+{
+    Console.Error.WriteLine("usage: SketchupHostExample <toolbar command title>   e.g. \"Start.Title\"");
+    return 2;
+}
+
+// SketchUp's Ruby runs on SketchUp's main thread; so does everything the plug-in asks of it.
+RubyApi.Initialize(LibRubyApi.Start(), Console.WriteLine);
+var stub = Path.Combine(AppContext.BaseDirectory, "SketchupRuby", "sketchup.rb");
+RubyApi.Do.rb_eval_string($"require '{stub}'");
+
+// The model SketchUp would have open: a few faces, a material, a component and a scene page.
+RubyApi.Do.rb_eval_string("""
+    Sketchup.instance_variable_set(:@active_model, Sketchup::Model.new('/models/House.skp'))
+    model = Sketchup.active_model
+    red = model.materials.add('Red')
+    red.color = [200, 10, 10]
+    model.entities.add_face([0, 0, 0], [400, 0, 0], [400, 400, 0]).material = red
+    model.entities.add_face([0, 0, 0], [400, 400, 0], [0, 400, 0]).material = red
+    model.entities.add_face([0, 0, 0], [0, 400, 0], [0, 0, 300])
+    chair = model.definitions.add('Chair')
+    chair.entities.add_face([0, 0, 0], [20, 0, 0], [0, 20, 0])
+    model.entities.add_instance(chair, Geom::Transformation.new([1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 50, 60, 0, 1]))
+    model.active_view.camera.set([800, -600, 300], [-0.6, 0.7, -0.3], [0, 0, 1])
+    model.pages.add('Front')
+    """);
+
+// The plug-in's start.
+var container = new UnityContainer();
+container.RegisterInstance<ILogger>(new ConsoleLogger());
+new Bootstrapper().RegisterTypes(container);
+container.Resolve<SketchupUiDefinition>().CreateToolbar();
+
+// The host's part of a click on the toolbar button.
+var command = RubyApi.Do.rb_eval_string($$"""
+    toolbar = ObjectSpace.each_object(UI::Toolbar).find { |t| t.name == 'Eltador' }
+    toolbar && toolbar.items.compact.find { |c| c.menu_text == {{Quote(args[0])}} }
+    """);
+if (command == RubyValue.Nil)
+{
+    Console.Error.WriteLine($"No toolbar command \"{args[0]}\"; the toolbar holds: " +
+        (string)RubyApi.Do.rb_eval_string("ObjectSpace.each_object(UI::Toolbar).find { |t| t.name == 'Eltador' }.items.compact.map(&:menu_text).join(', ')"));
+    return 1;
+}
+RubyApi.Do.rb_funcallv(command, "execute");
+// Work that came back from other threads runs on SketchUp's timers.
+for (var i = 0; i < 20; i++)
+{
+    RubyApi.Do.rb_eval_string("UI.fire_timers");
+    Thread.Sleep(50);
+}
+Console.WriteLine($"Ran \"{args[0]}\"");
+return 0;
+
+static string Quote(string text) => "'" + text.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+
+/// <summary>The host's log: SketchUp's Ruby console.</summary>
+sealed class ConsoleLogger : ILogger
+{
+    public void Log(LogLevel level, string text) => Console.WriteLine($"[{level}] {text}");
+
+    public IDisposable BeginScope(string textBegin, string textEnd)
+    {
+        Log(LogLevel.Debug, textBegin);
+        return new Scope(() => Log(LogLevel.Debug, textEnd));
+    }
+
+    public bool IsEnabled(LogLevel level) => true;
+
+    private sealed class Scope(Action end) : IDisposable
+    {
+        public void Dispose() => end();
+    }
+}
