@@ -13,7 +13,7 @@ namespace Eltador.Gui
         /// Each child's whole subtree is searched before its next sibling, so a deep match under an
         /// earlier child wins over a later direct child.
         /// </summary>
-        public static bool TryFindChild<T>(DependencyObject element, out T resultElement)
+        public static bool TryFindChild<T>(this DependencyObject element, out T resultElement)
             where T : DependencyObject
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
@@ -36,7 +36,7 @@ namespace Eltador.Gui
             return false;
         }
 
-        public static bool TryFindAncestor<T>(DependencyObject element, out T resultElement)
+        public static bool TryFindAncestor<T>(this DependencyObject element, out T resultElement)
             where T : DependencyObject
         {
             // Stops once GetParent returns null past the root.

@@ -398,6 +398,25 @@ public static class UploadRoutes
             return Json(Details(target));
         }));
 
+        // A package uploaded under a licence (its project guid and the licence user) moves into the account.
+        app.MapPost("webstandalone/account/packages/migrate", Handler(async context =>
+        {
+            if (User(context, store) is not { } user)
+            {
+                return Results.Unauthorized();
+            }
+
+            var request = await ReadJsonAsync(context.Request);
+            var id = ToGuid(request["ProjectGuid"]);
+            var package = packages.Get(id);
+            if (package == null || package["Account"] != null || package["UserId"]?.ToString() != request["UserId"]?.ToString())
+            {
+                return Results.NotFound();
+            }
+
+            return Json(Details(packages.Upsert(id, new JsonObject { ["Account"] = user })));
+        }));
+
         app.MapPost("webstandalone/account/packages/{id:guid}", async (Guid id, HttpContext context) =>
         {
             if (User(context, store) is not { } user)

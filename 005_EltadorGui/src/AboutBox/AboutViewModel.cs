@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 
 using Eltador.Async;
-using Eltador.Cad.Abstractions;
 using Eltador.Gui.AboutBox.LicenseAcknowledgement;
 using Eltador.Localization;
 

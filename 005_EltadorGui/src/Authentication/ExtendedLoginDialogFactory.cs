@@ -1,5 +1,4 @@
 using System;
-using Eltador.GuiAdapter;
 using Eltador.Gui.WindowManagement;
 using Eltador.Localization;
 using Eltador.Execution;
@@ -29,7 +28,7 @@ namespace Eltador.Gui.Authentication
                     viewModel.HintText = hintText;
                 }
                 // Always overwrites the failure text with the generic login error.
-                viewModel.LoginFailedText = Eltador.Localization.Authentication.Login_GenericError;
+                viewModel.LoginFailedText = Eltador.Localization.Authentication.Login_Error_Body;
                 window.DataContext = viewModel;
                 if (owner != null)
                 {

@@ -74,7 +74,7 @@ namespace Eltador.Gui.Authentication
       try
       {
         var result = await _authenticationManager.AuthenticateAsync(Username, Password, cancellationToken);
-        var authenticated = (AuthenticationStatus.Authenticated == result);
+        var authenticated = (AuthenticationStatus.AUTHENTICATED == result);
 
         // Only a successful login overwrites the cached user name; the password is never written.
         if (authenticated)

@@ -1,6 +1,5 @@
 using Eltador.Bim;
 using Eltador.Cad.Bim;
-using Eltador.GuiCommon;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.Localization;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Eltador.Bim.Factories;
 using Unity;
 
 namespace Eltador.Gui.Bim
@@ -111,7 +109,7 @@ namespace Eltador.Gui.Bim
         {
             switch (statusChange)
             {
-                case SelectionStatusChange.SelectionRequested:
+                case SelectionStatusChange.SELECTED:
                 {
                     try
                     {
@@ -120,7 +118,7 @@ namespace Eltador.Gui.Bim
                         // call SelectAsync.
                         if (!selectedInstanceId.HasValue)
                         {
-                            await HandleSelectionStatusChangeAsync(SelectionStatusChange.DeselectionRequested, default);
+                            await HandleSelectionStatusChangeAsync(SelectionStatusChange.DESELECTED, default);
                             break;
                         }
 
@@ -169,7 +167,7 @@ namespace Eltador.Gui.Bim
 
                     break;
                 }
-                case SelectionStatusChange.HoverEffectRequested:
+                case SelectionStatusChange.HOVERED:
                 {
                     var bimElement = selectedInstanceId.HasValue
                         ? await _bimDataProvider.GetByRenderInstanceIdAsync(selectedInstanceId.Value)
@@ -189,7 +187,7 @@ namespace Eltador.Gui.Bim
 
                     break;
                 }
-                case SelectionStatusChange.DeselectionRequested:
+                case SelectionStatusChange.DESELECTED:
                 {
                     // The default id closes the detail, unlike the empty element id, which shows
                     // an empty detail.

@@ -78,7 +78,7 @@ namespace Eltador.Gui.Bim
                         var id = new RendererInstanceId(
                             sentModelInstance.Model.ModelId,
                             sentModelInstance.InstanceId,
-                            RendererApi.SceneEntityType.Model);
+                            RendererApi.SceneEntityType.GEOMETRY);
 
                         dict[id] = bimElement;
                     }
@@ -106,7 +106,7 @@ namespace Eltador.Gui.Bim
                         var id = new RendererInstanceId(
                             sentModelInstance.Model.ModelId,
                             sentModelInstance.InstanceId,
-                            RendererApi.SceneEntityType.Model);
+                            RendererApi.SceneEntityType.GEOMETRY);
                         renderInstanceIds.Add(id);
                     }
                 }

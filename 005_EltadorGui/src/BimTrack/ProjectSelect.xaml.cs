@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Eltador.BimTrack.Integration;
 using Eltador.BimTrack.Integration.DTOs;
-using Eltador.GuiAdapter;
 using Eltador.Localization;
 
 namespace Eltador.Gui.BimTrack

@@ -199,11 +199,14 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterSingleton<WindowLicense>();
             container.RegisterInterfaceAndTypeSingleton<IGraphicsDriverVersionCheck, GraphicsDriverVersionCheck>();
             container.RegisterSingleton<AccountSettingsWindowFactory>();
-            container.RegisterType<AboutBox>(new InjectionProperty(nameof(AboutBox.DataContext), new ResolvedParameter<AboutViewModel>()));
+            container.RegisterType<AboutBox.AboutBox>(new InjectionProperty(nameof(AboutBox.AboutBox.DataContext), new ResolvedParameter<AboutViewModel>()));
             container.RegisterType<AboutViewModel>();
             container.RegisterType<IAboutDataProvider, AboutDataProvider>();
             container.RegisterSingleton<IAboutBoxWindowFactory, AboutBoxWindowFactory>();
             container.RegisterSingleton<FeedbackWindowFactory>();
+            container.RegisterInterfaceAndTypeSingleton<Uploads.IUploadsWindowFactory, Uploads.UploadsWindowFactory>();
+            container.RegisterType<ILegacySettingsManager, LegacySettingsManager>();
+            container.RegisterSingleton<AutoUpdater>();
             container.RegisterType<ISourceBoundsProvider, SourceBoundsProvider>();
             container.RegisterType<IAssetPlacementModeViewModelProvider, AssetPlacementModeViewModelProvider>();
             container.RegisterSingleton<CustomAssetEditorController>();

@@ -10,7 +10,7 @@ namespace Eltador.Gui.ClickTracking
     [DataContract]
     public class SettingChangedUserAction : UserAction
     {
-        public override UserActionType ActionType => UserActionType.SettingChanged;
+        public override UserActionType ActionType => UserActionType.Setting;
 
         [DataMember]
         public string Setting { get; private set; }

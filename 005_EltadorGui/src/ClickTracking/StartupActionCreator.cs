@@ -2,7 +2,7 @@ using Eltador.ComputerStats;
 using Eltador.ComputerStats.OpenGL;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Registry;
 using System.Linq;
 using System.Reflection;

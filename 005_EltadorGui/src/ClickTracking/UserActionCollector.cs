@@ -16,7 +16,7 @@ using Eltador.ClickTracking.Client;
 using Eltador.Commands;
 using Eltador.Core.Gui.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.FileSystem;
 using Eltador.Gui.Collaboration;
 using Eltador.Gui.Renderer.Input;
@@ -155,7 +155,7 @@ namespace Eltador.Gui.ClickTracking
                 _uploadPreviousSessionsThread.Start();
             }
 
-            ClickTracking.ClickPathGenerated += ClickTracking_ClickPathGenerated;
+            Core.Gui.ClickTracking.ClickTracking.ClickPathGenerated += ClickTracking_ClickPathGenerated;
             WindowActionReporter.WindowActionGenerated += UserActionGenerated;
             CommandObserver.CommandExecuted += CommandObserver_CommandExecuted;
             LegacyCommandObserver.LegacyCommandExecuted += LegacyCommandObserver_LegacyCommandExecuted;
@@ -192,9 +192,9 @@ namespace Eltador.Gui.ClickTracking
         {
             if (_settingsProvider.CurrentSettingsData.GetValue<SendPersonalizedUsageData, bool>())
             {
-                if (_authenticationManager.AuthenticationStatus == AuthenticationStatus.SignedIn)
+                if (_authenticationManager.AuthenticationStatus == AuthenticationStatus.AUTHENTICATED)
                 {
-                    EnqueueAction(new AccountUserAction(AccountActionType.SignedInFromKeychain, _authenticationManager.AccountId));
+                    EnqueueAction(new AccountUserAction(AccountActionType.Resume, _authenticationManager.AccountId));
                 }
                 _authenticationManager.AccountAction += UserActionGenerated;
             }
@@ -522,7 +522,7 @@ namespace Eltador.Gui.ClickTracking
                 return;
             }
 
-            ClickTracking.ClickPathGenerated -= ClickTracking_ClickPathGenerated;
+            Core.Gui.ClickTracking.ClickTracking.ClickPathGenerated -= ClickTracking_ClickPathGenerated;
             WindowActionReporter.WindowActionGenerated -= UserActionGenerated;
             CommandObserver.CommandExecuted -= CommandObserver_CommandExecuted;
             LegacyCommandObserver.LegacyCommandExecuted -= LegacyCommandObserver_LegacyCommandExecuted;

@@ -12,9 +12,9 @@ namespace Eltador.Gui.Collaboration
         /// Shared by MoveCameraTo and ResetCamera so that both camera changes use the same
         /// transition behaviour.
         /// </summary>
-        private const CameraTransitionFlags MoveCameraTransitionFlags = CameraTransitionFlags.Animate
-                                                                      | CameraTransitionFlags.UseSpeed
-                                                                      | CameraTransitionFlags.TeleportOnDiscontinuity;
+        // The renderer API has no speed flag; its own fly speed is used.
+        private const CameraTransitionFlags MoveCameraTransitionFlags = CameraTransitionFlags.FLY_TO_TARGET
+                                                                      | CameraTransitionFlags.OPTIONAL_FLY_TO_TARGET;
 
         public CollaborationIssueCameraAdapter(IEltadorInstance instance)
         {
@@ -31,7 +31,7 @@ namespace Eltador.Gui.Collaboration
                 // If the camera API is unavailable or reading the camera fails, the viewport keeps
                 // its previous position and orientation.
                 if (scope.TryGetCameraApi(out var cameraApi)
-                 && cameraApi.GetCamera(out var eltadorCamera) == EltadorResult.EltadorSuccess)
+                 && cameraApi.GetCamera(out var eltadorCamera) == EltadorResult.OK)
                 {
                     viewport.CameraPosition = eltadorCamera.Position;
                     viewport.CameraOrientation = eltadorCamera.Orientation;
@@ -63,8 +63,8 @@ namespace Eltador.Gui.Collaboration
                     };
                     // Returns true only if the camera was set and the frame wait also succeeded;
                     // if SetCamera fails, the wait is skipped.
-                    return cameraApi.SetCamera(ref cameraParams, MoveCameraTransitionFlags) == EltadorResult.EltadorSuccess
-                        && worldApi.WaitForNumFramesRendered() == EltadorResult.EltadorSuccess;
+                    return cameraApi.SetCamera(ref cameraParams, MoveCameraTransitionFlags) == EltadorResult.OK
+                        && worldApi.WaitForNumFramesRendered(1) == EltadorResult.OK;
                 }
 
                 return false;
@@ -79,7 +79,7 @@ namespace Eltador.Gui.Collaboration
             using (var scope = _instance.BeginApiScope())
             {
                 if (scope.TryGetCameraApi(out var cameraApi)
-                 && cameraApi.GetCamera(out var eltadorCamera) == EltadorResult.EltadorSuccess)
+                 && cameraApi.GetCamera(out var eltadorCamera) == EltadorResult.OK)
                 {
                     // use the current heading to detect any euler angles > 90° or < -90°
                     var cameraHeading = -new GlmSharp.vec3(eltadorCamera.Orientation * GlmSharp.vec3.UnitZ);
@@ -96,9 +96,9 @@ namespace Eltador.Gui.Collaboration
                     var cameraParams = new EltadorAPI.CameraParams
                     {
                         Position = eltadorCamera.Position,
-                        Orientation = Calculator.FromEulerAngles(heading, pitch, 0),
+                        Orientation = (GlmSharp.quat)Calculator.FromEulerAngles(heading, pitch, 0),
                     };
-                    return cameraApi.SetCamera(ref cameraParams, MoveCameraTransitionFlags) == EltadorResult.EltadorSuccess;
+                    return cameraApi.SetCamera(ref cameraParams, MoveCameraTransitionFlags) == EltadorResult.OK;
                 }
 
                 return false;

@@ -12,6 +12,12 @@ namespace Eltador.Gui.Commands
     {
         private readonly ICadDocuments _documents;
 
+        public OpenMaterialLibraryCommand(ICadDocuments documents)
+        {
+            _documents = documents;
+            _documents.ActiveDocumentChanged += SetAvailability;
+        }
+
         protected override void SetAvailability(object sender, System.EventArgs e)
         {
             base.SetAvailability(sender, e);

@@ -1,7 +1,7 @@
 using Eltador.Async;
 using Eltador.Commands;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Gui.Screenshot;
 using Eltador.Gui.VrayScene;
 using Eltador.License;
@@ -30,7 +30,7 @@ namespace Eltador.Gui.Commands
         private readonly IApplicationState _applicationState;
         private readonly IRendererActiveDocumentObserver _activeDocumentObserver;
         private readonly Hmd.IHmdState _hmdState;
-        private readonly SiteContext.SiteContextState _siteContextState;
+        private readonly Eltador.SiteContext.SiteContextState _siteContextState;
         private readonly Cad.Documents.ICadDocuments _documents;
         private readonly Cad.Views.ICadViews _cadViews;
 
@@ -51,7 +51,7 @@ namespace Eltador.Gui.Commands
             IApplicationState applicationState,
             IRendererActiveDocumentObserver activeDocumentObserver,
             Hmd.IHmdState hmdState,
-            SiteContext.SiteContextState siteContextState,
+            Eltador.SiteContext.SiteContextState siteContextState,
             Cad.Documents.ICadDocuments documents,
             Cad.Views.ICadViews cadViews)
         {
@@ -117,11 +117,11 @@ namespace Eltador.Gui.Commands
             // the command is locked.
             bool isFeatureAvailable = _licenseLogic.IsFeatureScreenshotAvailable && _vraySceneExportState.IsAvailable;
             bool viewsAvailable = await CheckForViews();
-            bool isInVideoMode = _applicationState.GuiMode == GuiMode.EdeditVideoSetting;
+            bool isInVideoMode = _applicationState.GuiMode == GuiMode.VideoEditor;
             // IsSourceAccessible is compared with true, so a null value counts as unavailable.
             bool isDocumentAvailable =
                 _activeDocumentObserver.IsSourceAccessible == true;
-            bool isInAssetPlacement = _applicationState.GuiMode == GuiMode.AssetPlacement;
+            bool isInAssetPlacement = _applicationState.GuiMode == GuiMode.AssetLibrary;
             IsEnabled = IsSupported
                 && isFeatureAvailable
                 && _instance.IsRunning
@@ -309,7 +309,7 @@ namespace Eltador.Gui.Commands
             /// </summary>
             private bool CheckIsBatchExportIsPossible()
             {
-                if (_applicationState.GuiMode == GuiMode.VideoRendering || _applicationState.GuiMode == GuiMode.ImageRendering)
+                if (_applicationState.GuiMode == GuiMode.VideoEditor)
                 {
                     string textMode = GuiModeTextConverter.ConvertToLocalizedText(_applicationState.GuiMode);
                     string title = string.Format(Localization.Commands.Shared_Error_LeaveModeConfirmation_Title, textMode, Localization.Commands.VraySceneExport_Title);

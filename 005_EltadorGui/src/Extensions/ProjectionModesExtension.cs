@@ -10,11 +10,11 @@ namespace Eltador.Gui.Extensions {
         /// </summary>
         public static string GetModeName(this Mode projectionMode) {
             switch (projectionMode) {
-                case Mode.Perspective:
+                case Mode.PERSPECTIVE:
                     return Localization.ViewManagement.ProjectionModeNames_Perspective;
-                case Mode.TwoPoint:
+                case Mode.TWO_POINT:
                     return Localization.ViewManagement.ProjectionModeNames_TwoPoint;
-                case Mode.Orthographic:
+                case Mode.ORTHOGRAPHIC:
                     return Localization.ViewManagement.ProjectionModeNames_Orthographic;
                 default:
                     throw new System.ArgumentOutOfRangeException(nameof(projectionMode), projectionMode, null);

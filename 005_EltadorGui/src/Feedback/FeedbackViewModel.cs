@@ -15,6 +15,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using LogFileData = Eltador.Logging.Collection.LogFileData;
 
 namespace Eltador.Gui.Feedback
 {
@@ -301,15 +302,15 @@ namespace Eltador.Gui.Feedback
                                 // KeyNotFoundException and aborts the send. When log files are
                                 // excluded the dictionary is null, so every file is listed as
                                 // dropped.
-                                LogFileAction logFileAction = logFileActions?[logFileData] ?? LogFileAction.Drop;
+                                LogFileAction logFileAction = logFileActions?[logFileData] ?? LogFileAction.DontSend;
                                 string actionPrefix;
                                 switch (logFileAction)
                                 {
-                                    case LogFileAction.Copy:
+                                    case LogFileAction.SendZipped:
                                         actionPrefix = "Z";
                                         break;
 
-                                    case LogFileAction.Move:
+                                    case LogFileAction.SendPlain:
                                         actionPrefix = "*";
                                         break;
 
@@ -363,11 +364,11 @@ namespace Eltador.Gui.Feedback
                     {
                         LogFileData logFileData = logFileAction.Key;
 
-                        if (logFileAction.Value == LogFileAction.Move)
+                        if (logFileAction.Value == LogFileAction.SendPlain)
                         {
                             await AddFileAtPathAsync(logFileData.FullPath, mainArchive);
                         }
-                        else if (logFileAction.Value == LogFileAction.Copy)
+                        else if (logFileAction.Value == LogFileAction.SendZipped)
                         {
                             using (Stream stream = archive.CreateEntry(ToRelativePath(logFileData.FullPath)).Open())
                             using (Stream openRead = _fileSystemProvider.OpenRead(logFileData.FullPath))

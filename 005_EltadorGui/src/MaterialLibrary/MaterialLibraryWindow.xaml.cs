@@ -11,7 +11,7 @@ using System.Windows.Input;
 using Eltador.Cad.Documents;
 using Eltador.Core.Gui.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Gui.Materials;
 using Eltador.Localization;
 using Eltador.Materials;
@@ -158,7 +158,7 @@ namespace Eltador.Gui.MaterialLibrary
                     OperationSchedule.Queued,
                     _queryCancellationTokenSource.Token);
 
-                var isFavorite = _favoritesManager.IsFavorite(material.Id);
+                var isFavorite = _favoritesManager.IsFavorite(material.Guid);
 
                 materialDefinitionViewModel.LoadMetaData(material, isFavorite);
             }

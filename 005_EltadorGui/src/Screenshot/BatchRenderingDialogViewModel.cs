@@ -5,9 +5,9 @@ using System.Linq;
 using System.Windows.Input;
 using Eltador.Gui.Grouping;
 using Eltador.Gui.SceneManagement;
-using Eltador.Instance;
+using Eltador.RendererApi;
 using Eltador.Localization;
-using Eltador.Services.ScreenshotManagement;
+using IScreenshotCaptureState = Eltador.Renderer.ScreenshotCaptureState;
 
 namespace Eltador.Gui.Screenshot
 {
@@ -30,7 +30,7 @@ namespace Eltador.Gui.Screenshot
             _instance = instance;
             // Weak subscription, so the instance does not keep this dialog's view model alive
             // after the dialog is gone.
-            _instance.AddWeakEventHandler(EltadorInstance_OnStopped);
+            _instance.AddStoppedWeakEventHandler(EltadorInstance_OnStopped);
             // Only IsAvailable changes are forwarded; they are re-raised as RenderingEnabled so
             // the view re-reads it.
             PropertyChangedEventManager.AddHandler(_batchRenderingCaptureState, ScreenshotCaptureState_OnPropertyChanged,

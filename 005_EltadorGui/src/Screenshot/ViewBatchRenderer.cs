@@ -1,5 +1,6 @@
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.FileSystem;
 using Eltador.Gui.Renderer;
 using Eltador.Renderer;
@@ -59,7 +60,7 @@ namespace Eltador.Gui.Screenshot
             var progressInfo = _progressInfoFactory();
             switch (batchRenderingType)
             {
-                case BatchRenderingType.Normal:
+                case BatchRenderingType.Images:
                     // A single view silently uses the last chosen folder when no auto folder is
                     // set; several views go through folder checks and may prompt.
                     if (viewsToRender.Count == 1)
@@ -74,14 +75,14 @@ namespace Eltador.Gui.Screenshot
                     progressInfo.SetProgress(0, renderViews.Count, Localization.Commands.BatchRendering_Progress_Description, renderViews[0].View.Name);
                     break;
 
-                case BatchRenderingType.MonoPanorama:
+                case BatchRenderingType.MonoPanoramas:
                     renderViews = GetPanoramaRenderViews(viewsToRender);
                     // Panorama progress counts input views, while normal rendering counts the
                     // built render jobs.
                     progressInfo.SetProgress(0, viewsToRender.Count, Localization.Commands.MonoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
                     break;
 
-                case BatchRenderingType.StereoPanorama:
+                case BatchRenderingType.StereoPanoramas:
                     renderViews = GetPanoramaRenderViews(viewsToRender);
                     progressInfo.SetProgress(0, viewsToRender.Count, Localization.Commands.StereoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
                     break;

@@ -5,6 +5,7 @@ using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.Screenshot;
+using Eltador.ViewManagement;
 using Eltador.WorldExport;
 using System;
 using System.Collections.Generic;

@@ -56,8 +56,8 @@ namespace Eltador.Gui.SiteContext
 		static MapAreaResizer()
 		{
 			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MapAreaResizer), new FrameworkPropertyMetadata(typeof(MapAreaResizer)));
-			ClickTracking.RegisterTerminalElementForClickTracking<MapAreaResizer>(UIElement.PreviewMouseLeftButtonDownEvent);
-			EventManager.RegisterClassHandler(typeof(MapAreaResizer), ClickTracking.GenerateIdEvent, new GenerateIdEventHandler(OnGenerateId));
+			Eltador.Core.Gui.ClickTracking.ClickTracking.RegisterTerminalElementForClickTracking<MapAreaResizer>(UIElement.PreviewMouseLeftButtonDownEvent);
+			EventManager.RegisterClassHandler(typeof(MapAreaResizer), Eltador.Core.Gui.ClickTracking.ClickTracking.GenerateIdEvent, new GenerateIdEventHandler(OnGenerateId));
 		}
 
 		private static void OnGenerateId(object sender, GenerateIdEventArgs e)

@@ -21,8 +21,8 @@ namespace Eltador.Gui.SiteContext
 		static MapAreaRotator()
         {
 			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(MapAreaRotator), new FrameworkPropertyMetadata(typeof(MapAreaRotator)));
-			ClickTracking.RegisterTerminalElementForClickTracking<MapAreaRotator>(UIElement.PreviewMouseLeftButtonDownEvent);
-			EventManager.RegisterClassHandler(typeof(MapAreaRotator), ClickTracking.GenerateIdEvent, new GenerateIdEventHandler(OnGenerateId));
+			Eltador.Core.Gui.ClickTracking.ClickTracking.RegisterTerminalElementForClickTracking<MapAreaRotator>(UIElement.PreviewMouseLeftButtonDownEvent);
+			EventManager.RegisterClassHandler(typeof(MapAreaRotator), Eltador.Core.Gui.ClickTracking.ClickTracking.GenerateIdEvent, new GenerateIdEventHandler(OnGenerateId));
 		}
 
 		private static void OnGenerateId(object sender, GenerateIdEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eltador.ExtensionMethods;
+using Eltador.SiteContext;
 using Eltador.SiteContext.Geocoding;
 using Eltador.SiteContext.Maps;
 using System.Windows;
@@ -396,7 +397,7 @@ namespace Eltador.Gui.SiteContext
             if (areaSize == AreaSize)
                 return remaining == default(Vector);
 
-            if (behavior == MapAreaResizeBehavior.Resize)
+            if (behavior == MapAreaResizeBehavior.Standard)
             {
                 // Converts the metres removed by clamping to pixels and shrinks the centre offset
                 // by that much, so the centre follows only the size change actually applied. E.g.
@@ -412,15 +413,15 @@ namespace Eltador.Gui.SiteContext
 
                 // Tile coordinates count 256-pixel tiles, so the halved pixel offset is divided by
                 // 256.
-                Point centreLongLat = GeographicTileSpaceConverter.GetLongLat(
+                var centreLongLat = GeographicTileSpaceConverter.GetLongLat(
                     MapNavigator.ClampMouseTilePoint(
                         GeographicTileSpaceConverter.GetTileLocation(
                             baseCentre,
                             ZoomLevel
-                        ) + centreOffset / 2 / 256
+                        ).ToPoint() + centreOffset / 2 / 256
                         ,
                         ZoomLevel
-                    ),
+                    ).ToDvec2(),
                     ZoomLevel
                 );
 

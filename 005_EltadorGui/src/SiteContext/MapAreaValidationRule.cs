@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace Eltador.Gui.SiteContext
 {
-    public class MapAreaValidationRule : ValidationRule
+    public class MapAreaValidationRule : System.Windows.Controls.ValidationRule
     {
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {

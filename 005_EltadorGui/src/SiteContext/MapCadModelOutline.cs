@@ -344,7 +344,7 @@ namespace Eltador.Gui.SiteContext
         {
             // Outline coordinates are taken as metres and turned into screen pixels for this
             // latitude and zoom level.
-            var metresPerPixel = GeographicTileSpaceConverter.MetresPerPixel(ModelCenter.Latitude, ZoomLevel);
+            var metresPerPixel = GeographicTileSpaceConverter.MetresPerPixel((double)ModelCenter.Latitude, ZoomLevel);
             var pixelsPerMetre = 1 / metresPerPixel;
 
             return points.Select(p => new Point(p.X * pixelsPerMetre, p.Y * pixelsPerMetre));

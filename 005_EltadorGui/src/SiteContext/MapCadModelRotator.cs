@@ -1,5 +1,6 @@
 using Eltador.Core.Gui;
 using Eltador.Core.Gui.ClickTracking;
+using Eltador.Gui.Api.Renderer;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -111,7 +112,7 @@ namespace Eltador.Gui.SiteContext
                 typeof(MapCadModelRotator),
                 new FrameworkPropertyMetadata(typeof(MapCadModelRotator)));
 
-            ClickTracking.RegisterTerminalElementForClickTracking<MapCadModelRotator>(PreviewMouseLeftButtonDownEvent);
+            Eltador.Core.Gui.ClickTracking.ClickTracking.RegisterTerminalElementForClickTracking<MapCadModelRotator>(PreviewMouseLeftButtonDownEvent);
         }
 
         /// <summary>

@@ -28,6 +28,8 @@ namespace Eltador.Gui.SiteContext
                     FrameworkPropertyMetadataOptions.AffectsRender,
                     MapStatusChanged));
 
+        uint MapStatus => (uint)GetValue(MapStatusProperty);
+
         static void MapStatusChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((MapElement)d).OnMapStatusChanged();
@@ -80,9 +82,9 @@ namespace Eltador.Gui.SiteContext
                 return false;
             }
 
-            var tilePoint = GeographicTileSpaceConverter.GetTileLocation(geocodingPoint, owner.ZoomLevel);
+            var tilePoint = GeographicTileSpaceConverter.GetTileLocation(geocodingPoint, owner.ZoomLevel).ToPoint();
             var centerTilePoint =
-                GeographicTileSpaceConverter.GetTileLocation(owner.CentrePoint, owner.ZoomLevel) -
+                GeographicTileSpaceConverter.GetTileLocation(owner.CentrePoint, owner.ZoomLevel).ToPoint() -
                 owner.GetTilesToGraphicalCentre();
 
             // One tile is 256 pixels: a tile offset of (0.5, -0.25) becomes (128, -64).

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using Eltador.Gui.Api.Renderer;
 
 namespace Eltador.Gui.SiteContext
 {

@@ -1,5 +1,6 @@
 using Eltador.ExtensionMethods;
 using Eltador.Gui.Bootstrapping;
+using Eltador.SiteContext;
 using Eltador.SiteContext.Geocoding;
 using Eltador.SiteContext.Maps;
 using Unity;
@@ -170,7 +171,7 @@ namespace Eltador.Gui.SiteContext
 		}
 
 		private Point CentreTilePoint =>
-			GeographicTileSpaceConverter.GetTileLocation(CentrePoint, ZoomLevel);
+			GeographicTileSpaceConverter.GetTileLocation(CentrePoint, ZoomLevel).ToPoint();
 
 		[InjectionMethod]
 		public void SetupDependencies(IMapTileProvider mapTileProvider)
@@ -253,7 +254,7 @@ namespace Eltador.Gui.SiteContext
 			Point? mouseTilePoint = e.Parameter switch
 			{
 				MouseEventArgs mouse => GetTilePoint(mouse),
-				GeocodingPoint gps => GeographicTileSpaceConverter.GetTileLocation(gps, ZoomLevel),
+				GeocodingPoint gps => GeographicTileSpaceConverter.GetTileLocation(gps, ZoomLevel).ToPoint(),
 				_ => null
 			};
 
@@ -269,7 +270,7 @@ namespace Eltador.Gui.SiteContext
 			Point newCentrePoint = ClampMouseTilePoint(CentreTilePoint + mouseToCentreTileVector, ZoomLevel);
 
 			SetCurrentValue(CentrePointProperty, new GeocodingPoint
-				(GeographicTileSpaceConverter.GetLongLat(newCentrePoint, ZoomLevel)));
+				(GeographicTileSpaceConverter.GetLongLat(newCentrePoint.ToDvec2(), ZoomLevel)));
 			// The centre moved in code, so CanZoomIn and CanZoomOut are asked to re-evaluate.
 			CommandManager.InvalidateRequerySuggested();
 		}
@@ -279,7 +280,7 @@ namespace Eltador.Gui.SiteContext
 		/// </summary>
 		public GeocodingPoint GetGeocodingPoint(MouseEventArgs mouseEvent)
 		{
-			return new GeocodingPoint(GeographicTileSpaceConverter.GetLongLat(GetTilePoint(mouseEvent), ZoomLevel));
+			return new GeocodingPoint(GeographicTileSpaceConverter.GetLongLat(GetTilePoint(mouseEvent).ToDvec2(), ZoomLevel));
 		}
 
 		/// <summary>
@@ -337,7 +338,7 @@ namespace Eltador.Gui.SiteContext
 			// Dividing by 256 turns the pixel drag into tiles. Dragging right decreases X, which
 			// moves the map with the pointer.
 			Point newTilePoint = ClampMouseTilePoint(_dragStart.Item2 + (deltaMouse / 256), ZoomLevel);
-			Point gps = GeographicTileSpaceConverter.GetLongLat(newTilePoint, ZoomLevel);
+			var gps = GeographicTileSpaceConverter.GetLongLat(newTilePoint.ToDvec2(), ZoomLevel);
 
 			SetCurrentValue(CentrePointProperty, new GeocodingPoint(gps));
 		}
@@ -366,10 +367,10 @@ namespace Eltador.Gui.SiteContext
 			Vector tilesToCentre = GetTilesToGraphicalCentre(arrange);
 			Point centreTile = CentreTilePoint;
 
-			Point northWest = GeographicTileSpaceConverter.GetLongLat(centreTile
-				- tilesToCentre, ZoomLevel);
-			Point southEast = GeographicTileSpaceConverter.GetLongLat(centreTile
-				+ tilesToCentre, ZoomLevel);
+			var northWest = GeographicTileSpaceConverter.GetLongLat((centreTile
+				- tilesToCentre).ToDvec2(), ZoomLevel);
+			var southEast = GeographicTileSpaceConverter.GetLongLat((centreTile
+				+ tilesToCentre).ToDvec2(), ZoomLevel);
 			// The corners are clamped so that a view extending beyond the map edge still yields
 			// valid coordinates.
 			Bounds = new GeocodingBounds(GeocodingPoint.Clamp(northWest), GeocodingPoint.Clamp(southEast));

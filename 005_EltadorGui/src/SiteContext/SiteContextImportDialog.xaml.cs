@@ -14,8 +14,6 @@ using Eltador.Gui.WindowManagement;
 using Eltador.Localization;
 using Eltador.SiteContext;
 using Eltador.SiteContext.Geocoding;
-using Eltador.WebServices.Adapters;
-using Eltador.WebServices.Adapters.Core;
 
 namespace Eltador.Gui.SiteContext
 {
@@ -130,7 +128,7 @@ namespace Eltador.Gui.SiteContext
             if (TryApplyingSearchSuggestion()) return;
 
             // no search suggestion selected
-            _ = ViewModel.ApplyQuery();
+            ViewModel.ApplyQuery();
         }
 
         /// <returns><c>true</c>, if a search suggestion was successfully selected. Otherwise <c>false</c>.</returns>
@@ -186,7 +184,7 @@ namespace Eltador.Gui.SiteContext
 
         private void ResetLink_OnClick(object sender, RoutedEventArgs e)
         {
-            _ = ViewModel.ResetModelLocation();
+            ViewModel.ResetModelLocation();
         }
 
         private void SearchBox_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -47,7 +47,7 @@ namespace Eltador.Gui.SiteContext
             private set
             {
                 if (SetProperty(ref _locationOutOfBounds, value))
-                    RaisePropertyChanged(() => ImportDisabledReason);
+                    RaisePropertyChanged(nameof(ImportDisabledReason));
             }
         }
 
@@ -57,7 +57,7 @@ namespace Eltador.Gui.SiteContext
             private set
             {
                 if (SetProperty(ref _areaStatus, value))
-                    RaisePropertyChanged(() => ImportDisabledReason);
+                    RaisePropertyChanged(nameof(ImportDisabledReason));
             }
         }
 
@@ -124,7 +124,7 @@ namespace Eltador.Gui.SiteContext
             // The flag is cleared whatever the outcome, so a failed or cancelled outline load
             // never leaves the dialog loading forever.
             _loadingModelOutline = false;
-            RaisePropertyChanged(() => IsLoading);
+            RaisePropertyChanged(nameof(IsLoading));
         }
 
         public bool IsSearchBoxPopupOpen => NoSearchResults || AddressSearchSuggestions.Any();
@@ -156,7 +156,7 @@ namespace Eltador.Gui.SiteContext
             set
             {
                 if (SetProperty(ref _addressSearchSuggestions, value))
-                    RaisePropertyChanged(() => IsSearchBoxPopupOpen);
+                    RaisePropertyChanged(nameof(IsSearchBoxPopupOpen));
             }
         }
 
@@ -166,7 +166,7 @@ namespace Eltador.Gui.SiteContext
             set
             {
                 if (SetProperty(ref _noSearchResults, value))
-                    RaisePropertyChanged(() => IsSearchBoxPopupOpen);
+                    RaisePropertyChanged(nameof(IsSearchBoxPopupOpen));
             }
         }
 
@@ -222,7 +222,7 @@ namespace Eltador.Gui.SiteContext
         private void EndLocationLoading()
         {
             _loadingInitialLocation = false;
-            RaisePropertyChanged(() => IsLoading);
+            RaisePropertyChanged(nameof(IsLoading));
         }
 
         private void InitializeSiteContextLocation(ModelLocationData modelLocationData, SiteContextImportParameters parameters = null)
@@ -435,7 +435,7 @@ namespace Eltador.Gui.SiteContext
             switch (e.PropertyName)
             {
                 case nameof(SiteContextImportParameters.CurrentGeoLocation):
-                    RaisePropertyChanged(() => CanResetModelLocation);
+                    RaisePropertyChanged(nameof(CanResetModelLocation));
                     if (!_applyingLocationResult)
                         UpdateAddressAsync();
                     // Moving the pin or the area can each put the pin outside the area, so both
@@ -451,7 +451,7 @@ namespace Eltador.Gui.SiteContext
                 case nameof(SiteContextImportParameters.ImportBuildings):
                 case nameof(SiteContextImportParameters.ImportStreets):
                 case nameof(SiteContextImportParameters.ImportTopography):
-                    RaisePropertyChanged(() => ImportDisabledReason);
+                    RaisePropertyChanged(nameof(ImportDisabledReason));
                     break;
             }
         }
@@ -497,10 +497,10 @@ namespace Eltador.Gui.SiteContext
             // dividing by 256 turns pixels into tile units; with 0.5 pixels per metre, a 512 m
             // side becomes 1 tile.
             double metresPerPixel = 1.0 / GeographicTileSpaceConverter.MetresPerPixel((double) Parameters.AreaCenter.Latitude, 10);
-            var locationCenterWorld = GeographicTileSpaceConverter.GetTileLocation(Parameters.AreaCenter, 10);
+            var locationCenterWorld = GeographicTileSpaceConverter.GetTileLocation(Parameters.AreaCenter, 10).ToPoint();
             var areaSizeWorld = (System.Windows.Vector) Parameters.AreaSize * metresPerPixel / 256.0;
 
-            var currentLocationWorld = GeographicTileSpaceConverter.GetTileLocation((System.Windows.Point) Parameters.CurrentGeoLocation, 10);
+            var currentLocationWorld = GeographicTileSpaceConverter.GetTileLocation(Parameters.CurrentGeoLocation, 10).ToPoint();
             // The pin is rotated backwards around the area centre, which lets an axis-aligned Rect
             // stand in for the rotated selection box.
             var transform = new System.Windows.Media.RotateTransform(-Parameters.AreaRotation, locationCenterWorld.X, locationCenterWorld.Y);

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using Eltador.Gui.UserControls;
 
 namespace Eltador.Gui.StatusBar
 {
@@ -44,7 +45,7 @@ namespace Eltador.Gui.StatusBar
             DependencyProperty.RegisterAttached("StatusBarInfoLevel",
                                                 typeof (StatusBarInfoLevel),
                                                 typeof (StatusBarLogic),
-                                                new PropertyMetadata(StatusBarInfoLevel.Info,
+                                                new PropertyMetadata(StatusBarInfoLevel.INFO,
                                                                      StatusBarInfoLevel_ChangedCallback));
 
         /// <summary>
@@ -217,7 +218,7 @@ namespace Eltador.Gui.StatusBar
             if (provider != null)
             {
                 provider.Text      = "";
-                provider.InfoLevel = StatusBarInfoLevel.Info;
+                provider.InfoLevel = StatusBarInfoLevel.INFO;
             }
         }
     }

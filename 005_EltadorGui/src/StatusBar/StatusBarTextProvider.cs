@@ -1,4 +1,5 @@
 using Eltador;
+using Eltador.Gui.UserControls;
 
 namespace Eltador.Gui.StatusBar
 {

@@ -15,7 +15,7 @@ using Eltador.Comparers;
 using Eltador.Core.Gui;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Gui.WindowManagement;
 using Eltador.Gui.Bootstrapping;
 using Eltador.Cad.Documents;
@@ -158,7 +158,7 @@ public partial class UploadManagement : INotifyPropertyChanged
     {
         MigrationLicenseType.Trial => Localization.UploadManagement.LicenseState_Trial,
         MigrationLicenseType.Educational => Localization.UploadManagement.LicenseState_Educational,
-        MigrationLicenseType.Reseller => Localization.UploadManagement.LicenseState_Reseller,
+        MigrationLicenseType.NotForResale => Localization.UploadManagement.LicenseState_Reseller,
         _ => string.Empty
     };
 

@@ -53,7 +53,7 @@ namespace Eltador.Gui.Uploads
 
         public bool IsUserLoggedIn
         {
-            get => _authenticationManager.AuthenticationStatus == AuthenticationStatus.Authenticated;
+            get => _authenticationManager.AuthenticationStatus == AuthenticationStatus.AUTHENTICATED;
         }
 
         public WebStandaloneManagementViewModel(
@@ -164,7 +164,7 @@ namespace Eltador.Gui.Uploads
                         .ToLocalTime();
                     // A null project becomes the placeholder name, so each entry falls under some
                     // project in the project list.
-                    standalone.ProjectName ??= UploadManagement.UnknownProject_Name;
+                    standalone.ProjectName ??= Localization.UploadManagement.UnknownProject_Name;
                     _webStandalonesWriteable.Add(standalone);
                 }
                 RaisePropertyChanged(nameof(Projects));
@@ -180,7 +180,7 @@ namespace Eltador.Gui.Uploads
             try
             {
                 await _webStandaloneProvider.DeleteAsync(standalone.Id, standalone.Owner)
-                                           .Wrap(cancellationToken);
+                                           .WaitAsync(cancellationToken);
 
                 _webStandalonesWriteable.Remove(standalone);
                 // Projects is recomputed from the list. A change is raised only when the removed

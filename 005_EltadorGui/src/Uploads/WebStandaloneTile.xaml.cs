@@ -111,7 +111,7 @@ namespace Eltador.Gui.Uploads
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            ClickTracking.ReportClick(this, e);
+            Eltador.Core.Gui.ClickTracking.ClickTracking.ReportClick(this, e);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Eltador.Gui.Uploads
             // DataContext must be a UserIdentifiedPackageDetails; any other type throws on the
             // cast.
             _processProvider.Start(((UserIdentifiedPackageDetails) DataContext).ViewLink);
-            ClickTracking.ReportClick(this, e);
+            Eltador.Core.Gui.ClickTracking.ClickTracking.ReportClick(this, e);
         }
 
         private void CopyLink_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -46,17 +46,17 @@ namespace Eltador.Gui.ValueConverter
         {
             switch (value)
             {
-                case AnchorPoint.TopLeft:
-                case AnchorPoint.Left:
-                case AnchorPoint.BottomLeft:
+                case AnchorPoint.TOP_LEFT:
+                case AnchorPoint.CENTER_LEFT:
+                case AnchorPoint.BOTTOM_LEFT:
                     return HorizontalAlignment.Left;
-                case AnchorPoint.Top:
-                case AnchorPoint.Center:
-                case AnchorPoint.Bottom:
+                case AnchorPoint.TOP_CENTER:
+                case AnchorPoint.CENTER_CENTER:
+                case AnchorPoint.BOTTOM_CENTER:
                     return HorizontalAlignment.Center;
-                case AnchorPoint.TopRight:
-                case AnchorPoint.Right:
-                case AnchorPoint.BottomRight:
+                case AnchorPoint.TOP_RIGHT:
+                case AnchorPoint.CENTER_RIGHT:
+                case AnchorPoint.BOTTOM_RIGHT:
                     return HorizontalAlignment.Right;
                 // A value outside the nine named anchors throws instead of falling back to a
                 // default.
@@ -72,17 +72,17 @@ namespace Eltador.Gui.ValueConverter
         {
             switch (value)
             {
-                case AnchorPoint.Top:
-                case AnchorPoint.TopLeft:
-                case AnchorPoint.TopRight:
+                case AnchorPoint.TOP_CENTER:
+                case AnchorPoint.TOP_LEFT:
+                case AnchorPoint.TOP_RIGHT:
                     return VerticalAlignment.Top;
-                case AnchorPoint.Left:
-                case AnchorPoint.Center:
-                case AnchorPoint.Right:
+                case AnchorPoint.CENTER_LEFT:
+                case AnchorPoint.CENTER_CENTER:
+                case AnchorPoint.CENTER_RIGHT:
                     return VerticalAlignment.Center;
-                case AnchorPoint.Bottom:
-                case AnchorPoint.BottomLeft:
-                case AnchorPoint.BottomRight:
+                case AnchorPoint.BOTTOM_CENTER:
+                case AnchorPoint.BOTTOM_LEFT:
+                case AnchorPoint.BOTTOM_RIGHT:
                     return VerticalAlignment.Bottom;
                 default:
                     throw new NotImplementedException();

@@ -6,12 +6,10 @@ using Unity;
 using Eltador.BasicTypes;
 using Eltador.ClickTracking;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Adapters;
 using Converter = Eltador.EltadorSettings.Converter;
 using Setting = Eltador.EltadorSettings.Setting;
 using Eltador.Gui.Bootstrapping;
 using Eltador.License;
-using Eltador.PlatformCore;
 using Eltador.Renderer;
 using Eltador.VideoRecording;
 
@@ -143,11 +141,12 @@ namespace Eltador.Gui.VideoRecording
             var resolution = Converter.SettingsResolutionConverter.ConvertResolution(
                 ScreenshotResolution.ActiveValue,
                 ScreenshotResolutionX.SerializedValue,
-                ScreenshotResolutionY.SerializedValue);
+                ScreenshotResolutionY.SerializedValue,
+                null);
 
             // X and Y are editable only for the Custom preset. Otherwise they are locked to the
             // preset's size, or to 0 when the converter returns null.
-            var xIsLocked = ScreenshotResolution.SerializedValue != BasicTypes.ScreenshotResolution.Custom;
+            var xIsLocked = ScreenshotResolution.SerializedValue != BasicTypes.ScreenshotResolution.CUSTOM;
             ScreenshotResolutionX.SetLockedState(xIsLocked, resolution?.Item1 ?? 0);
             ScreenshotResolutionY.SetLockedState(xIsLocked, resolution?.Item2 ?? 0);
         }
@@ -185,7 +184,7 @@ namespace Eltador.Gui.VideoRecording
             // expects.
             _rendererSettingsSetter.Set("rec_bitrateMode", bitrateMode);
             _rendererSettingsSetter.Set("rec_fps", Converter.FramesPerSecondConverter.Convert(fps));
-            _rendererSettingsSetter.Set("r_captureOriginalRes", resolution == BasicTypes.ScreenshotResolution.Original);
+            _rendererSettingsSetter.Set("r_captureOriginalRes", resolution == BasicTypes.ScreenshotResolution.WINDOW);
 
             // The aspect ratio is derived from x and y. With y equal to 0 it becomes infinity or
             // NaN, not an exception.

@@ -115,11 +115,11 @@ namespace Eltador.Gui.VideoRecording
             {
                 ShowErrorMessage(exception, string.Format(Commands.Shared_Unlicensed_Body, Commands.VideoExport_Title));
             }
-            catch (EltadorRendererException exception) when (exception.ErrorCode == EltadorResult.InvalidParameter)
+            catch (EltadorRendererException exception) when (exception.ErrorCode == EltadorResult.INVALID_PARAMETER)
             {
                 ShowErrorMessage(exception, Commands.VideoExport_InvalidParameterError);
             }
-            catch (EltadorRendererException exception) when (exception.ErrorCode == EltadorResult.FailedOperation)
+            catch (EltadorRendererException exception) when (exception.ErrorCode == EltadorResult.INVALID_OPERATION)
             {
                 ShowErrorMessage(exception, string.Format(Commands.Shared_Error_InvalidOperation_Body, Commands.VideoExport_Title));
             }

@@ -95,6 +95,50 @@ namespace Eltador.Gui
             return true;
         }
 
+        /// <summary>
+        /// True once the window has closed; a closed window can no longer own a message box.
+        /// </summary>
+        public bool IsClosed { get; private set; }
+
+        /// <summary>
+        /// When set, the owner window is activated once this window has closed.
+        /// </summary>
+        public bool ActivateOwnerOnClosed { get; set; }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            IsClosed = true;
+            base.OnClosed(e);
+            if (ActivateOwnerOnClosed)
+            {
+                Owner?.Activate();
+            }
+        }
+
+        /// <summary>
+        /// Greys out the title bar's close button (and Alt+F4's system menu entry) while a step
+        /// that must not be interrupted runs.
+        /// </summary>
+        public void SetCloseButtonEnabled(bool enabled)
+        {
+            IntPtr systemMenu = GetSystemMenu(Handle, false);
+            if (systemMenu != IntPtr.Zero)
+            {
+                EnableMenuItem(systemMenu, ScClose, MfByCommand | (enabled ? MfEnabled : MfGrayed));
+            }
+        }
+
+        private const uint ScClose = 0xF060;
+        private const uint MfByCommand = 0x0;
+        private const uint MfEnabled = 0x0;
+        private const uint MfGrayed = 0x1;
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetSystemMenu(IntPtr hWnd, [MarshalAs(UnmanagedType.Bool)] bool revert);
+
+        [DllImport("user32.dll")]
+        private static extern int EnableMenuItem(IntPtr menu, uint item, uint enable);
+
         [StructLayout(LayoutKind.Sequential)]
         private struct NativeRect
         {

@@ -10,6 +10,10 @@ namespace Eltador.BasicTypes
 		/// </summary>
 		PERSPECTIVE = 0,
 		TWO_POINT = 1,
-		ORTHOGRAPHIC = 2
+		ORTHOGRAPHIC = 2,
+		/// <summary>
+		/// The video editor's camera: field of view and depth of field follow the video, not the settings.
+		/// </summary>
+		VIDEO = 3
 	}
 }

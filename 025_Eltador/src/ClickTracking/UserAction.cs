@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Eltador.ClickTracking
@@ -9,5 +11,14 @@ namespace Eltador.ClickTracking
     public abstract class UserAction
     {
         public abstract UserActionType ActionType { get; }
+
+        /// <summary>
+        /// When the action happened; reports list actions in this order.
+        /// </summary>
+        [DataMember]
+        public DateTime Timestamp { get; private set; } = DateTime.Now;
+
+        public static IComparer<UserAction> TimestampComparer { get; } =
+            Comparer<UserAction>.Create((x, y) => x.Timestamp.CompareTo(y.Timestamp));
     }
 }

@@ -12,7 +12,7 @@ namespace Eltador.EltadorSettings
         /// <param name="isLocked">The value the <see cref="ICurrentSingleSetting{T}.IsLocked"/> property should be set to. <see langword="true"/>Locked, <see langword="false"/> Unlocked. </param>
         /// <param name="lockedValue">The value the <see cref="ICurrentSingleSetting{T}.ActiveValue"/> property should be set to . </param>
         /// <typeparam name="T">The type of the setting.</typeparam>
-        public static void SetLockedState<T>(this ICurrentSingleSetting<T> settings, bool isLocked, T lockedValue)
+        public static void SetLockedState<T>(this ICurrentSingleSetting<T> settings, bool isLocked, T lockedValue = default)
         {
             // Locking always overwrites the active value, even if the setting was already locked.
             if (isLocked)

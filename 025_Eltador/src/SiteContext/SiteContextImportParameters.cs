@@ -16,11 +16,11 @@ namespace Eltador.SiteContext
         /// <summary>
         /// Area size used until one is set: 1000 by 1000.
         /// </summary>
-        public static readonly Size DefaultSize = new Size(1000, 1000);
+        public static readonly Size DefaultAreaSize = new Size(1000, 1000);
 
         private GeocodingPoint _currentGeoLocation;
         private GeocodingPoint? _areaCenter;
-        private Size _areaSize = DefaultSize;
+        private Size _areaSize = DefaultAreaSize;
         private double _areaRotation;
         private double _cadModelRotation;
         private bool _importBuildings = true;
@@ -89,7 +89,7 @@ namespace Eltador.SiteContext
         /// <summary>
         /// False only when buildings, streets and topography are all off.
         /// </summary>
-        public bool AnyImportOptionEnabled()
+        public bool AnyImportOptionsEnabled()
         {
             return ImportBuildings || ImportStreets || ImportTopography;
         }

@@ -20,7 +20,7 @@ public static class ColorUnitConverter
     /// <summary>
     /// A linear value of 0-1 to an sRGB channel of 0-255, rounded; values outside 0-1 are clamped.
     /// </summary>
-    public static byte LinearDoubleToRgbByte(double linear)
+    public static byte LinearDoubleToRgbByte(this double linear)
     {
         double c = Math.Clamp(linear, 0.0, 1.0);
         double srgb = c <= 0.0031308 ? c * 12.92 : 1.055 * Math.Pow(c, 1.0 / 2.4) - 0.055;

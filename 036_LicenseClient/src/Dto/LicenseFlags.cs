@@ -18,6 +18,11 @@ namespace Eltador.License.Dto
         /// <summary>
         /// The licence may not run inside a hosting application: its dialog is shown even in silent mode.
         /// </summary>
-        AppHostingDisabled = 2
+        AppHostingDisabled = 2,
+
+        /// <summary>
+        /// An educational licence: shown as such in the account window's licence list.
+        /// </summary>
+        Educational = 4
     }
 }

@@ -1,4 +1,3 @@
-using Eltador.Cad.Abstractions;
 using Eltador.Localization;
 
 namespace Eltador.Gui.AboutBox.LicenseAcknowledgement

@@ -188,7 +188,7 @@ public class AccountSettingsViewModel : ObservableObject
         // Only trial and hardware client keys get a separate client license entry; any other type
         // clears it to null.
         var type = _license.SelectedLicense.LicenseData.Type;
-        var clientLicenseViewModel = type == License.Dto.LicenseType.ClientKeyTrial || type == License.Dto.LicenseType.ClientKeyHardware
+        var clientLicenseViewModel = type == License.Dto.LicenseType.Trial || type == License.Dto.LicenseType.Offline
             ? new LicenseViewModel(_license, _license.SelectedLicense, null, false) : null;
         ClientLicense = clientLicenseViewModel;
     }
@@ -248,7 +248,7 @@ public class AccountSettingsViewModel : ObservableObject
             var tokenInfo = await OAuthProvider.LoginAsync(cancellationToken);
             // The license refresh starts before the identity fetch so both run concurrently; Wrap
             // ties the refresh to the cancellation token.
-            var licenseUpdateTask = _license.UpdateAsync().Wrap(cancellationToken);
+            var licenseUpdateTask = _license.UpdateAsync().WaitAsync(cancellationToken);
             await Task.WhenAll(UpdateUserDetailsAsync(tokenInfo, cancellationToken), licenseUpdateTask);
         }
         catch (Exception e)

@@ -90,7 +90,7 @@ namespace Eltador.Gui.Settings.Account
 		private void SetInitialLicenseDetailsTab()
 		{
 			// If the user is currently rendering with a client-side license, but another license has a server error, he needs to be notified.
-			var hasServerError = this.ViewModel.Licenses.Any(l => l.LicenseInfo.LicenseStatus.Error == LicenseError.ServerError);
+			var hasServerError = this.ViewModel.Licenses.Any(l => l.LicenseInfo.LicenseStatus.Error == LicenseError.ServiceIsUnavailable);
 			if (hasServerError)
 			{
 				// Server errors win over everything unless the current license is client-side,
@@ -153,7 +153,7 @@ namespace Eltador.Gui.Settings.Account
 				}
 				catch (LicenseErrorException ex)
 				{
-					object errorMessage;
+					string errorMessage;
 
 					// Only a missing seat gets a help link; every other error shares one generic
 					// message.

@@ -35,11 +35,11 @@ namespace Eltador.Gui.Settings.Account
 			// type throws until it is added here.
 			return licenseType switch
 			{
-				LicenseType.FixedSeat => Licensing.LicenseStatus_FixedType_Name,
+				LicenseType.Fixed => Licensing.LicenseStatus_FixedType_Name,
 				LicenseType.Floating => Licensing.LicenseStatus_FloatingType_Name,
 				LicenseType.Trial => Licensing.LicenseStatus_TrialType_Name,
-				LicenseType.Offline or LicenseType.ServerOffline => Licensing.LicenseStatus_OfflineType_Name,
-				LicenseType.Invalid => LicenseType.Invalid.ToString(),
+				LicenseType.Offline or LicenseType.GracePeriod => Licensing.LicenseStatus_OfflineType_Name,
+				LicenseType.Undefined => LicenseType.Undefined.ToString(),
 				_ => throw new NotImplementedException(),
 			};
 		}

@@ -23,10 +23,10 @@ namespace Eltador.Gui.Settings.Account
 		public string Name { get; }
 
 		/// <summary>Indicates whether the license is a fixed seat license.</summary>
-		public bool IsFixedSeat => this.LicenseInfo.LicenseData.Type == LicenseType.FixedSeat;
+		public bool IsFixedSeat => this.LicenseInfo.LicenseData.Type == LicenseType.Fixed;
 
 		/// <summary>Indicates whether the license is a client-side license.</summary>
-		public bool IsClientSide => this.LicenseInfo.LicenseData.Type is LicenseType.ServerOffline or LicenseType.Offline;
+		public bool IsClientSide => this.LicenseInfo.LicenseData.Type is LicenseType.GracePeriod or LicenseType.Offline;
 
 		/// <summary>Indicates whether this license is currently occupied by us (only for fixed seat licenses).</summary>
 		public bool IsActive
@@ -54,7 +54,7 @@ namespace Eltador.Gui.Settings.Account
 		private bool IsPromo { get; }
 
 		/// <summary>Indicates if the license is a user key, stored on this PC.</summary>
-		private bool IsLocalUserKey => this.LicenseInfo.LicenseKeyStorageLocation == LicenseKeyStorageLocation.LocalStorage;
+		private bool IsLocalUserKey => this.LicenseInfo.LicenseKeyStorageLocation == LicenseKeyStorageLocation.LocalCurrentUser;
 
 		/// <summary>Indicates whether this license can be activated.</summary>
 		public bool CanActivate => this.IsFixedSeat && !this.IsPromo && !this.IsActive;
@@ -72,8 +72,8 @@ namespace Eltador.Gui.Settings.Account
 			this.Name = name;
 			this.IsSuppressed = isSuppressed;
 
-			this.IsPromo = licenseInfo.LicenseData.Flags.HasFlag(LicenseFlags.IncludesPromoKeys);
-			this.IsEducational = licenseInfo.LicenseData.Flags.HasFlag(LicenseFlags.IncludesEducationalKeys);
+			this.IsPromo = licenseInfo.LicenseData.Flags.HasFlag(LicenseFlags.Promo);
+			this.IsEducational = licenseInfo.LicenseData.Flags.HasFlag(LicenseFlags.Educational);
 
 			this.UpdateIsActive();
 
@@ -120,7 +120,7 @@ namespace Eltador.Gui.Settings.Account
 
 			var error = await this._licenseManager.ActivateAsync(this.LicenseInfo);
 
-			if (error != LicenseError.None)
+			if (error != LicenseError.NoError)
 			{
 				throw new LicenseErrorException(error);
 			}
@@ -142,7 +142,7 @@ namespace Eltador.Gui.Settings.Account
 
 			var error = await this._licenseManager.DeactivateAsync(this.LicenseInfo);
 
-			if (error != LicenseError.None)
+			if (error != LicenseError.NoError)
 			{
 				var exception = new LicenseErrorException(error);
 				// Deactivation errors get a single friendly text whatever the error code was.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Eltador.EltadorSettings;
@@ -42,7 +43,7 @@ namespace Eltador.Gui.Settings.General
             get => _selectedLegacySetting;
             set
             {
-                SetPropertyField(ref _selectedLegacySetting, value);
+                SetField(ref _selectedLegacySetting, value);
                 RaisePropertyChanged(nameof(ImportCommand));
             }
         }
@@ -55,7 +56,7 @@ namespace Eltador.Gui.Settings.General
             var modernSettingsData = _legacySettingsImporter.Import(legacySettingsData);
             // The window closes only after the merge returns, so a failure in reading, converting
             // or merging leaves it open.
-            _settingsDataProvider.MergeSettingsData(modernSettingsData);
+            _settingsDataProvider.LoadSettings(SettingsChangeType.User, modernSettingsData, new HashSet<Type>(modernSettingsData.AllData.Keys));
             WindowClose?.Invoke();
         }
     }

@@ -82,9 +82,9 @@ namespace Eltador.Gui.Settings.RendererWindow
             var captureProcessIsLockingSettings = false;
             switch (_apiCaptureState.State)
             {
-                case CaptureStates.CapturedSingleFrame:
-                case CaptureStates.CapturedMultipleFrames:
-                case CaptureStates.CapturedMultipleFramesAutomatically:
+                case CaptureStates.CaptureScreenshot:
+                case CaptureStates.BatchRendering:
+                case CaptureStates.CaptureVideo:
                     captureProcessIsLockingSettings = true;
                     break;
             }

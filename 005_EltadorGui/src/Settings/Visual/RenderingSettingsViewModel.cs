@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Eltador.BasicTypes;
 using Eltador.EltadorSettings;
-using Eltador.EltadorSettings.Setting;
+using static Eltador.EltadorSettings.Setting;
 using Eltador.Hmd;
 using Eltador.Renderer;
 using Eltador.RendererApi;
@@ -42,7 +42,7 @@ namespace Eltador.Gui.Settings.Visual
         /// Raised again on each GUI mode change; callers reading it for locks should also trigger a
         /// re-evaluation.
         /// </summary>
-        public bool IsVideoEditorOpen => _applicationState.GuiMode == GuiMode.VideoEditorGui;
+        public bool IsVideoEditorOpen => _applicationState.GuiMode == GuiMode.VideoEditor;
 
         public RenderingSettingsViewModel(IHmdState hmdState, IEltadorCameraSync cameraSyncParams, ICameraSyncState cameraSyncState,
             SettingsDataProvider provider, IApplicationState applicationState)
@@ -174,9 +174,9 @@ namespace Eltador.Gui.Settings.Visual
 
             // Automatic exposure is forced on whenever a headset is in use or the rendering style
             // is selected.
-            AutoExposure.SetLockedState(hmdEnabled || style == BasicTypes.RenderingStyle.Rendering, true);
+            AutoExposure.SetLockedState(hmdEnabled || style == BasicTypes.RenderingStyle.LIGHT_VIEW, true);
             // The rendering style forces brightness to 50 and hides manual exposure control.
-            ExposureBrightness.SetLockedState(style == BasicTypes.RenderingStyle.Rendering, 50f);
+            ExposureBrightness.SetLockedState(style == BasicTypes.RenderingStyle.LIGHT_VIEW, 50f);
             
             ReevaluateFoV();
             
@@ -188,7 +188,7 @@ namespace Eltador.Gui.Settings.Visual
             }
 
             var lockProjMode = _cameraSyncState.SyncHostAppToEltador;
-            var projectionModeSetToVideoMode = ProjectionMode.ActiveValue == ProjectionModes.Video;
+            var projectionModeSetToVideoMode = ProjectionMode.ActiveValue == ProjectionModes.VIDEO;
             ProjectionMode.SetLockedState(hmdEnabled || lockProjMode, projCamProjMode);
             // The projection mode is read before locking, because locking may replace the active
             // value with the host-synced mode. Video mode only disables depth of field while the
@@ -217,12 +217,12 @@ namespace Eltador.Gui.Settings.Visual
             if (_hmdState.IsEnabled)
             {
                 FieldOfView.SetLockedState(true, _defaultFieldOfView);
-                FieldOfViewType = EltadorAPI.FovType.HorizontalPlusPerUnit;
+                FieldOfViewType = EltadorAPI.FovType.HORIZONTAL;
             }
-            else if (ProjectionMode.ActiveValue == ProjectionModes.Video)
+            else if (ProjectionMode.ActiveValue == ProjectionModes.VIDEO)
             {
                 FieldOfView.SetLockedState(true, 0f);
-                FieldOfViewType = EltadorAPI.FovType.HorizontalPlusPerUnit;
+                FieldOfViewType = EltadorAPI.FovType.HORIZONTAL;
             }
             else
             {
@@ -237,7 +237,7 @@ namespace Eltador.Gui.Settings.Visual
                 else
                 {
                     FieldOfView.SetLockedState(false, 0f);
-                    FieldOfViewType = EltadorAPI.FovType.HorizontalPlusPerUnit;
+                    FieldOfViewType = EltadorAPI.FovType.HORIZONTAL;
                 }
             }
         }

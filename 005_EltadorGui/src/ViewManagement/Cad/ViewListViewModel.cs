@@ -6,13 +6,11 @@ namespace Eltador.Gui.ViewManagement.Cad
     using System.Linq;
     using System.Windows;
     using Eltador.Cad.Views;
-    using Eltador.CadConverter;
     using Eltador.EltadorSettings;
-    using Eltador.EltadorSettings.Setting;
+    using static Eltador.EltadorSettings.Setting;
     using Eltador.Gui.Grouping;
     using Eltador.Localization;
     using Eltador.ViewManagement;
-    using Eltador.WebServices.Core.Views;
 
     /// <summary>
     /// Popup view model. It exposes the aggregator's grouped views, forwards search text, starts an

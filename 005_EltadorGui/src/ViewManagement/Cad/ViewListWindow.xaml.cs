@@ -3,8 +3,6 @@ namespace Eltador.Gui.ViewManagement.Cad
     using System;
     using System.ComponentModel;
     using System.Windows;
-    using Eltador.Gui.Help;
-    using Eltador.Gui.WindowHandle;
     using Application = System.Windows.Application;
 
     /// <summary>

@@ -61,5 +61,13 @@ namespace Eltador.WebStandalone.Client
         {
             return Authorized.PostAsync<PackageDetails>(request, "replace", cancellationToken);
         }
+
+        /// <summary>
+        /// Moves a package uploaded under a licence into the signed-in user's account.
+        /// </summary>
+        public Task<PackageDetails> MigrateAsync(MigrationRequest request, CancellationToken cancellationToken)
+        {
+            return Authorized.PostAsync<PackageDetails>(request, "migrate", cancellationToken);
+        }
     }
 }

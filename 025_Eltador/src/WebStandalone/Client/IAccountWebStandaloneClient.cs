@@ -30,5 +30,10 @@ namespace Eltador.WebStandalone.Client
         Task DeleteAsync(Guid packageId);
 
         Task<PackageDetails> ReplaceUploadAsync(ReplaceAccountPackageRequest request, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Moves a package uploaded under a licence into the signed-in user's account.
+        /// </summary>
+        Task<PackageDetails> MigrateAsync(MigrationRequest request, CancellationToken cancellationToken);
     }
 }

@@ -1,0 +1,10 @@
+namespace Eltador.Gui.Settings
+{
+    /// <summary>
+    /// Why (part of) a preset could not be applied.
+    /// </summary>
+    public interface ISettingsApplicationConflict
+    {
+        string Reason { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Eltador.BimTrack.Integration
+{
+    public enum LicenseStatusBlockType
+    {
+        Normal,
+        NoLicence,
+        Link,
+        LicenseState
+    }
+}
