@@ -92,7 +92,7 @@ namespace Eltador.Archicad.Plugin.Materials
             ImageTexture newHeightTexture = newData?.HeightSettings?.GetTexture();
             if (IsTextureChanged(newHeightTexture, oldHeightTexture, out _newHeightTexture))
             {
-                CollectChangedTexture(_newHeightTexture, texture => texture.GetTexturePath());
+                CollectChangedTexture(_newHeightTexture, GetTexturePath);
             }
 
 
@@ -100,14 +100,14 @@ namespace Eltador.Archicad.Plugin.Materials
             ImageTexture newRoughnessTexture = newData?.RoughnessSettings?.GetTexture();
             if (IsTextureChanged(newRoughnessTexture, oldRoughnessTexture, out _newRoughnessTexture))
             {
-                CollectChangedTexture(_newRoughnessTexture, texture => texture.GetTexturePath());
+                CollectChangedTexture(_newRoughnessTexture, GetTexturePath);
             }
 
             ImageTexture oldTransparencyTexture = oldDataWithTextures?.TransparencySettings.GetTexture();
             ImageTexture newTransparencyTexture = newData?.TransparencySettings?.GetTexture();
             if (IsTextureChanged(newTransparencyTexture, oldTransparencyTexture, out _newTransparencyTexture))
             {
-                CollectChangedTexture(_newTransparencyTexture, texture => texture.GetTexturePath());
+                CollectChangedTexture(_newTransparencyTexture, GetTexturePath);
             }
         }
 
@@ -160,6 +160,7 @@ namespace Eltador.Archicad.Plugin.Materials
             {
                 texture = new VideoTexture
                 {
+                    Transformation = newTexture.Transformation,
                     VideoSource = newTexture.VideoSource,
                     ThumbnailSource = ResolveThumbnailSource(newTexture.ThumbnailSource, null).newThumb,
                 };
@@ -178,6 +179,7 @@ namespace Eltador.Archicad.Plugin.Materials
             var (newThumbnailTexture, hasUpdate) = ResolveThumbnailSource(newTexture.ThumbnailSource, oldVideoTexture.ThumbnailSource);
             texture = new VideoTexture
             {
+                Transformation = newTexture.Transformation,
                 VideoSource = newTexture.VideoSource,
                 ThumbnailSource = newThumbnailTexture,
             };
@@ -209,7 +211,7 @@ namespace Eltador.Archicad.Plugin.Materials
         private bool IsTextureChanged(FileContentTextureSource newTextureSource, Texture newDiffuseTexture, out ImageTexture texture)
         {
             FileContentTextureSource albedoTextureSource = newDiffuseTexture is ImageTexture diffuseImageTexture
-                ? diffuseImageTexture.GetFileContentTextureSource()
+                ? diffuseImageTexture.ImageSource as FileContentTextureSource
                 : null;
 
             if (IsUseAlbedoTexture(newTextureSource, albedoTextureSource))
@@ -225,7 +227,7 @@ namespace Eltador.Archicad.Plugin.Materials
 
             bool IsUseAlbedoTexture(FileContentTextureSource newTexture, FileContentTextureSource albedoTexture)
             {
-                return newTexture.TextureSourceEquals(albedoTexture);
+                return albedoTexture != null && newTexture.Content.AsSpan().SequenceEqual(albedoTexture.Content);
             }
         }
         
@@ -233,6 +235,7 @@ namespace Eltador.Archicad.Plugin.Materials
         {
             return new ImageTexture
             {
+                Transformation = new ImplicitTransformation(),
                 ImageSource = ResolveSourceFromCache(textureSource),
             };
         }

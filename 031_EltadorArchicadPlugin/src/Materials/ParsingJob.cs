@@ -24,12 +24,12 @@ namespace Eltador.Archicad.Plugin.Materials
         /// </summary>
         public static ExportId GetExportId(ParsingJob entry)
         {
-            return entry.Identifier.Id;
+            return ArchicadMaterial.Identifier.CreateExportId(entry.Identifier.Name);
         }
 
         public static WorldGraphMaterial GetMaterial(ParsingJob entry)
         {
-            return entry.Material;
+            return new WorldGraphMaterial { MainMaterial = entry.Material };
         }
     }
 }

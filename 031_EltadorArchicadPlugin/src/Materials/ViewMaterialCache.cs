@@ -18,7 +18,7 @@ public class ViewMaterialCache
         // ToDictionary throws if two collected materials share an index.
         _materials = materialCollector
             .CollectViewMaterials(parsingSettings, progressReporter, cancellationToken)
-            .ToDictionary(m => m.ArchicadMaterialIndex, m => m.CadMaterial);
+            .ToDictionary(m => m.ViewMaterialIndex, m => m.Material);
     }
 
     /// <summary>
@@ -27,5 +27,5 @@ public class ViewMaterialCache
     public Material this[ViewMaterialIndex index] => _materials[index];
 
     public Dictionary<Eltador.Cad.ExportedWorld.ExportId, Eltador.Cad.ExportedWorld.WorldGraphMaterial> ToWorldGraphMaterials() =>
-        _materials.ToDictionary(m => ArchicadMaterial.Identifier.CreateExportId(m.Value), m => (Eltador.Cad.ExportedWorld.WorldGraphMaterial)m.Value);
+        _materials.ToDictionary(m => ArchicadMaterial.Identifier.CreateExportId(m.Value), m => new Eltador.Cad.ExportedWorld.WorldGraphMaterial { MainMaterial = m.Value });
 }

@@ -214,7 +214,7 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
                     {
                         // This only moves the host's view; the viewport then follows through the
                         // camera observer, so nothing is sent here when sync is off.
-                        _hostApi.ACWAPI_ExecuteViewChange(view.UniqueName);
+                        _hostApi.ACWAPI_ExecuteViewChange(view.Name);
                     }
                 }
             }, DispatchSource.Internal);
@@ -269,9 +269,8 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
             {
                 if (material.Document is ArchicadDocument archicadDocument && archicadDocument == _renderedDocument)
                 {
-                    // The ExportId is assumed to be set for materials of the rendered document.
                     // The override is stored first, so the diff update that follows picks it up.
-                    _materials.SetMaterialOverwrite(material.ExportId!, data);
+                    _materials.AddOrUpdate(ArchicadMaterial.Identifier.CreateExportId(material), new WorldGraphMaterial { MainMaterial = data });
                     ExecuteDiffUpdate(CancellationToken);
                 }
             }, DispatchSource.Internal);
@@ -636,7 +635,7 @@ public partial class ArchicadRenderingSession : ICadRenderingSession
 
         foreach (var material in materials)
         {
-            materialsToSet[ArchicadMaterial.Identifier.CreateExportId(material.Material)] = material.Material;
+            materialsToSet[ArchicadMaterial.Identifier.CreateExportId(material.Material)] = new WorldGraphMaterial { MainMaterial = material.Material };
         }
 
         _materials.Set(materialsToSet);

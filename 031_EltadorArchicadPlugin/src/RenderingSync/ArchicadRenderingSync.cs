@@ -1,5 +1,6 @@
 using Eltador.Archicad.ArchicadApi;
 using Eltador.Archicad.Plugin.DependencyInjection;
+using Eltador.Archicad.Plugin.Documents;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -42,7 +43,12 @@ public class ArchicadRenderingSync : IArchicadRenderingSync
     {
         // The session is created on the dispatcher and the event queue is flushed before it is
         // returned. The cancellation token is not passed on.
-        var session = await _dispatcher.InvokeAndFlushAsync(_eventQueue, () => _renderingSessionFactory.Create(viewport),
+        var session = await _dispatcher.InvokeAndFlushAsync(_eventQueue, () =>
+            {
+                var renderingSession = _renderingSessionFactory.CreateRenderingSession(new SynchronizedLiveViewport(viewport, _eventQueue));
+                renderingSession.Initialize((ArchicadDocument)_documents.ActiveDocument);
+                return renderingSession;
+            },
             DispatchSource.Internal);
         return session;
     }

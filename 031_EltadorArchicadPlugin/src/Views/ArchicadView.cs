@@ -278,8 +278,8 @@ public sealed class ArchicadView : ICadView
 
     private class CachedViewData
     {
-        public CachedResult<Camera> Camera { get; init; } = null!;
+        public CachedResult<Camera> Camera { get; init; }
 
-        public CachedResult<SunPosition> SunPosition { get; init; } = null!;
+        public CachedResult<SunPosition> SunPosition { get; init; }
     }
 }

@@ -50,7 +50,7 @@ public class NativeViewEditor
     /// callers must use the returned id from then on. On failure the original id is returned
     /// together with Exception, and nothing is thrown.
     /// </summary>
-    public (Guid newViewId, ViewPropertySetResult result) ModifyNativeView(Guid viewId, string? name, Camera? camera,
+    public (Guid NavigatorItemGuid, ViewPropertySetResult Result) ModifyNativeView(Guid viewId, string? name, Camera? camera,
         SunPosition? sunPosition)
     {
         var newViewId = viewId;

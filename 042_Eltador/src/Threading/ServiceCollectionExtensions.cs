@@ -18,6 +18,10 @@ public static class ServiceCollectionExtensions
         {
             Eltador.Bootstrapping.ServiceCollectionExtensions.RegisterInterfaceAndTypeSingleton<IOperatingSystemDispatcher, WindowsDispatcher>(container);
         }
+        else if (OperatingSystem.IsLinux())
+        {
+            Eltador.Bootstrapping.ServiceCollectionExtensions.RegisterInterfaceAndTypeSingleton<IOperatingSystemDispatcher, LinuxDispatcher>(container);
+        }
         else
         {
             // Other platforms fail here, at registration time, instead of when the dispatcher is

@@ -102,8 +102,8 @@ public class CadTextureParser
 			if (_fileSystemProvider.Exists(texturePath))
 			{
 				using var fileStream = _fileSystemProvider.OpenRead(texturePath, null);
-				using var bitmap = BitmapTools.Load(fileStream);
-				var (width, height) = BitmapTools.GetPhysicalSizeInMeters(bitmap);
+				using var bitmap = Eltador.Materials.Textures.BitmapTools.Load(fileStream);
+				var (width, height) = Eltador.Materials.Textures.BitmapTools.GetPhysicalSizeInMeters(bitmap);
 				size = ScaleToOneMeterLongestEdge(new dvec2(width, height));
 				return true;
 			}

@@ -18,10 +18,12 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
 
         private ExportedAsset CreateAsset()
         {
-            var exportedAsset = new ExportedAsset();
-            // Guid.Parse throws on a null or malformed AssetId.
-            exportedAsset.Id = Guid.Parse(AssetId);
-            exportedAsset.Source = SourceType;
+            var exportedAsset = new ExportedAsset
+            {
+                // Guid.Parse throws on a null or malformed AssetId.
+                Id = Guid.Parse(AssetId),
+                Source = SourceType
+            };
             return exportedAsset;
         }
 
@@ -31,23 +33,27 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
         /// </summary>
         private ExportedModelDefinition CreateDefinition(Guid id)
         {
-            var definition = new ExportedModelDefinition();
-            definition.Id = new ExportId(id);
-            definition.Content = CreateAsset();
+            var definition = new ExportedModelDefinition
+            {
+                Id = new ExportId(id),
+                Content = CreateAsset()
+            };
             return definition;
         }
 
         public ExportedModelInstance CreateModelInstance(Guid id)
         {
-            var instance = new ExportedModelInstance();
-            instance.Id = new ExportId(id);
-            // The persistent id is the element GUID string, the same one used as the cache key.
-            instance.PersistentId = [id.ToString()];
-            instance.Definition = CreateDefinition(id);
-            instance.IsLayerVisible = true;
-            instance.IsVisible = true;
-            instance.Transformation = ArchicadTransformations.ArchicadToWorldGraph(Transform);
-            instance.AssetParametricOptionsData = ParametricOptionsData;
+            var instance = new ExportedModelInstance
+            {
+                Id = new ExportId(id),
+                // The persistent id is the element GUID string, the same one used as the cache key.
+                PersistentId = [id.ToString()],
+                Definition = CreateDefinition(id),
+                IsLayerVisible = true,
+                IsVisible = true,
+                Transformation = ArchicadTransformations.ArchicadToWorldGraph(Transform),
+                AssetParametricOptionsData = ParametricOptionsData
+            };
             return instance;
         }
     }

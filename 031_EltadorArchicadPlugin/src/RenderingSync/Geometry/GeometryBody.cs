@@ -13,9 +13,11 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
 
         public ExportedGeometry CreateGeometry()
         {
-            var geometry = new ExportedGeometry();
-            // Takes a snapshot. Faces added later do not change geometry created before.
-            geometry.Faces = Faces.ToArray();
+            var geometry = new ExportedGeometry
+            {
+                // Takes a snapshot. Faces added later do not change geometry created before.
+                Faces = Faces.ToArray()
+            };
             return geometry;
         }
     }

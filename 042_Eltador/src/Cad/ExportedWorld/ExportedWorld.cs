@@ -13,6 +13,10 @@ namespace Eltador.Cad.ExportedWorld
     {
         public required ExportedModelInstance Geometry { get; init; }
         public required WorldGraphMaterials Materials { get; init; }
+        /// <summary>
+        /// Scene names by model path, set by the hosts for a VRayScene export; null otherwise.
+        /// </summary>
+        public Dictionary<EntityPath, VRaySceneName>? VRaySceneNames { get; init; }
 
         // Carries over disposable costed engine contents over non-costed clones (such as textures)
         // Carries over baked meshes from the social apis

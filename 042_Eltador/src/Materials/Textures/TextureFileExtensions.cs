@@ -32,7 +32,7 @@ namespace Eltador.Materials.Textures
         /// <summary>
         /// Compared case-insensitively, so ".MP4" matches.
         /// </summary>
-        public static bool IsVideoTextureFile(string filePath)
+        public static bool IsVideoTextureFile(this string filePath)
         {
             if (string.IsNullOrEmpty(filePath))
             {
