@@ -3,6 +3,9 @@ using System.Runtime.InteropServices;
 using Eltador.Sollavex.Plugin.Api.Delegates;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 
+using ApplicationDelegateContainer = Eltador.Sollavex.Plugin.Api.Marshaling.Delegates.ApplicationDelegateContainer;
+using VgsDelegateContainer = Eltador.Sollavex.Plugin.Api.Marshaling.Delegates.VgsDelegateContainer;
+using ViewData = Eltador.Sollavex.Plugin.Models.ViewData;
 using nuint = System.UIntPtr;
 
 namespace Eltador.Sollavex.Plugin.Api

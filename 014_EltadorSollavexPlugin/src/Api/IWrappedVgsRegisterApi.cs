@@ -2,6 +2,7 @@ using Eltador.Sollavex.Plugin.Api.Delegates;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 
 using System;
+using VgsDelegateContainer = Eltador.Sollavex.Plugin.Api.Marshaling.Delegates.VgsDelegateContainer;
 
 namespace Eltador.Sollavex.Plugin.Api
 {

@@ -5,6 +5,7 @@ namespace Eltador.Sollavex.Plugin.Commands {
   public enum CommandType {
     Button       = 0,
     Checkbox     = 1,
-    Radiogroup   = 2
+    Radiogroup   = 2,
+    Dropdown     = 3
   }
 }

@@ -2,7 +2,7 @@ using Eltador.Cad.Documents;
 using System;
 using System.Threading.Tasks;
 
-namespace Eltador.Sollavex.Plugin.Dispatching
+namespace Eltador.Sollavex.Plugin
 {
   /// <summary>
   /// Provides a mechanism to to invoke an Action either synchronously or asynchronously on the thread

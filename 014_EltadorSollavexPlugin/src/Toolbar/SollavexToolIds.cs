@@ -87,6 +87,8 @@ namespace Eltador.Sollavex.Plugin.Toolbar
         /// </summary>
         public static readonly Guid OpenUserAreaCommandId = new Guid("B0BAFE13-0BA2-4426-A750-BAF8CF95DA8D");
 
+        public static readonly Guid SelectTessellationQualityCommandId = new Guid("6C1D2E0B-7F3A-4B58-9E21-3A5D8C4F0B17");
+
         /// <summary>
         /// The required tool IDs which Vectoworks expects. If they have modes the mode is fixed for these ToolIds (not click-dependent).
         /// See https://developer.sollavex.net/index.php/Menus_and_Layout#Add_More_Tools

@@ -17,7 +17,7 @@ namespace Eltador.Sollavex.Plugin.Toolbar
         /// The enum is marshaled at its underlying integer size, so changing that underlying type
         /// changes the layout.
         /// </summary>
-        public readonly SollavexToolModeType CommandType;
+        public readonly Commands.CommandType CommandType;
 
         /// <summary>
         /// These pointers reference strings held elsewhere; the struct never frees them.
@@ -36,7 +36,7 @@ namespace Eltador.Sollavex.Plugin.Toolbar
         public SollavexToolModeDefinitionMarshalingData(
             int index,
             Guid modeId,
-            SollavexToolModeType commandType,
+            Commands.CommandType commandType,
             IntPtr helpText,
             IntPtr message,
             IntPtr title,

@@ -1,4 +1,4 @@
-using Eltador.Sollavex.Plugin.Api.Marshaling;
+using ViewEntry = Eltador.Sollavex.Plugin.Models.ViewEntry;
 
 namespace Eltador.Sollavex.Plugin.Api.Delegates
 {
