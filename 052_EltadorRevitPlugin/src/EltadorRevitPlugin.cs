@@ -11,13 +11,12 @@ using Eltador.FileSystem;
 using Eltador.IO;
 using Eltador.Localization;
 using Eltador.Logging;
-using Eltador.Revit.Plugin.Connectivity;
 using Eltador.Revit.Plugin.DependencyInjection;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.UserInterface;
 using Eltador.Revit.Plugin.Views;
-using Eltador.Revit.Plugin.WorkspaceExplorer.Documents;
 using Eltador.Settings;
+using Eltador.Threading;
 
 using JetBrains.Annotations;
 
@@ -194,7 +193,7 @@ namespace Eltador.Revit.Plugin
                 ribbonLogic.CreateLogic();
                 Container.Resolve<RevitIniObserver>().Activate(app.Application.VersionName);
                 _ = Container.Resolve<ListenToAssetPathChanges>();
-                _ = Container.Resolve<RevitDocuments>().Load();
+                Container.Resolve<RevitDocuments>().Load();
                 _ = Container.Resolve<RevitCameraSync>();
             }
             catch
@@ -275,7 +274,7 @@ namespace Eltador.Revit.Plugin
             var cadConsumer = Container.Resolve<ICadConsumer>();
             try
             {
-                cadConsumer.ShutdownAsync(ConsumerShutdownReason.NormalApplicationShutdown).GetAwaiter().GetResult();
+                cadConsumer.ShutdownAsync(ConsumerShutdownReason.ApplicationExited).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {

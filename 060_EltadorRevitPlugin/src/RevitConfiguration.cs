@@ -13,6 +13,11 @@ namespace Eltador.Revit.Plugin
         public bool AllowCadInputDuringExport { get; }
 
         public bool IsBimSupported => true;
+
+        /// <summary>
+        /// The material parser sets no persistent ids on Revit materials.
+        /// </summary>
+        public bool AreMaterialPersistentIdsSupported => false;
         
         /// <summary>
         /// Input is allowed during export only before Revit 2022; from 2022 on, export blocks

@@ -14,7 +14,9 @@ namespace Eltador.Revit.Plugin
 
         public override string HostBrandName => Constants.Revit.BrandName;
         
-        public override string HostVersion { get; }
+        public string HostVersion { get; }
+
+        public override CadVersion SemanticHostVersion { get; }
         
         public RevitEnvironment(
             ICadDispatcher dispatcher,
@@ -36,6 +38,7 @@ namespace Eltador.Revit.Plugin
             Autodesk.Revit.ApplicationServices.ControlledApplication application = uiControlledApplication.ControlledApplication;
             // For example, "Autodesk Revit 2021" plus the build string, separated by a space.
             HostVersion = application.VersionName + " " + application.VersionBuild;
+            SemanticHostVersion = new RevitCadVersion(application.VersionNumber, application.VersionBuild);
         }
 
         public override IntPtr GetHostWindowHandle() =>  _hostWindowHandle;

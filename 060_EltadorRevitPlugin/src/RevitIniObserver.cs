@@ -39,7 +39,7 @@ namespace Eltador.Revit.Plugin
                 @"Autodesk\Revit",
                 revitVersionName);
             
-            _fileSystemWatcher = _fileSystemProvider.CreateFileSystemWatcher(directory, "Revit.ini", WatcherSpecs.LastWrite);
+            _fileSystemWatcher = _fileSystemProvider.CreateFileSystemWatcher(directory, "Revit.ini", WatcherSpecs.Default);
 
             _fileSystemWatcher.Changed += IniFileChanged;
             _fileSystemWatcher.Activate();

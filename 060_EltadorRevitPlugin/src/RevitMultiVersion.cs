@@ -205,6 +205,21 @@ namespace Eltador.Revit.Plugin
         /// </summary>
         public static bool GraphicsOverridesSupported => true;
 
+        public static IList<ElementId> GetOrderedFilters(this View view) =>
+            view.GetOrderedFilters();
+
+        public static bool GetIsFilterEnabled(this View view, ElementId filterElementId) =>
+            view.GetIsFilterEnabled(filterElementId);
+
+        public static ElementFilter GetElementFilter(this ParameterFilterElement parameterFilterElement) =>
+            parameterFilterElement.GetElementFilter();
+
+        public static ProjectPosition GetProjectPosition(this ProjectLocation projectLocation, XYZ point) =>
+            projectLocation.GetProjectPosition(point);
+
+        public static SiteLocation GetSiteLocation(this ProjectLocation projectLocation) =>
+            projectLocation.GetSiteLocation();
+
         public static bool GetIsSurfaceForegroundPatternVisible(OverrideGraphicSettings graphicSettings) =>
             graphicSettings.IsSurfaceForegroundPatternVisible;
 

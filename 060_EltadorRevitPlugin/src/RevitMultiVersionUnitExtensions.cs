@@ -34,7 +34,7 @@ namespace Eltador.Revit.Plugin
 
 		/// <summary>
 		/// Maps the parameter's unit to a BimInfoUnit; any unit not in the table, custom project
-		/// units included, gives BimInfoUnit.Undefined rather than throwing.
+		/// units included, gives BimInfoUnit.NONE rather than throwing.
 		/// </summary>
 		public static BimInfoUnit GetBimInfoUnit(this Parameter parameter)
         {
@@ -44,7 +44,7 @@ namespace Eltador.Revit.Plugin
             // custom unit with a different type id string never matches a built-in entry.
             return UnitTypeIdToBimInfoUnit.Value.TryGetValue(forgeTypeId, out var bimUnit)
                 ? bimUnit
-                : BimInfoUnit.Undefined;
+                : BimInfoUnit.NONE;
         }
 
         /// <summary>
@@ -78,72 +78,72 @@ namespace Eltador.Revit.Plugin
             var unitTypeIdToBimInfoUnit = new Dictionary<ForgeTypeId, BimInfoUnit>
             {
                 //Length 
-                {UnitTypeId.Meters, BimInfoUnit.METER},
-                {UnitTypeId.Decimeters, BimInfoUnit.DECIMETER},
-                {UnitTypeId.Centimeters, BimInfoUnit.CENTIMETER},
-                {UnitTypeId.Millimeters, BimInfoUnit.MILLIMETER},
-                {UnitTypeId.Feet, BimInfoUnit.FOOT},
-                {UnitTypeId.FeetFractionalInches, BimInfoUnit.FOOT_INCH_FRACTIONAL},
-                {UnitTypeId.FractionalInches, BimInfoUnit.INCH_FRACTIONAL},
-                {UnitTypeId.Inches, BimInfoUnit.INCH},
+                {UnitTypeId.Meters, BimInfoUnit.LENGTH_METERS},
+                {UnitTypeId.Decimeters, BimInfoUnit.LENGTH_DECIMETERS},
+                {UnitTypeId.Centimeters, BimInfoUnit.LENGTH_CENTIMETERS},
+                {UnitTypeId.Millimeters, BimInfoUnit.LENGTH_MILLIMETERS},
+                {UnitTypeId.Feet, BimInfoUnit.LENGTH_DECIMAL_FEET},
+                {UnitTypeId.FeetFractionalInches, BimInfoUnit.LENGTH_FEET_AND_FRACTIONAL_INCHES},
+                {UnitTypeId.FractionalInches, BimInfoUnit.LENGTH_FRACTIONAL_INCHES},
+                {UnitTypeId.Inches, BimInfoUnit.LENGTH_DECIMAL_INCHES},
 
                 //Area
-                {UnitTypeId.Acres, BimInfoUnit.ACRE},
-                {UnitTypeId.Hectares, BimInfoUnit.HECTARE},
-                {UnitTypeId.SquareFeet, BimInfoUnit.SQ_FOOT},
-                {UnitTypeId.SquareInches, BimInfoUnit.SQ_INCH},
-                {UnitTypeId.SquareMeters, BimInfoUnit.SQ_METER},
-                {UnitTypeId.SquareCentimeters, BimInfoUnit.SQ_CENTIMETER},
-                {UnitTypeId.SquareMillimeters, BimInfoUnit.SQ_MILLIMETER},
+                {UnitTypeId.Acres, BimInfoUnit.AREA_ACRES},
+                {UnitTypeId.Hectares, BimInfoUnit.AREA_HECTARES},
+                {UnitTypeId.SquareFeet, BimInfoUnit.AREA_SQUARE_FEET},
+                {UnitTypeId.SquareInches, BimInfoUnit.AREA_SQUARE_INCHES},
+                {UnitTypeId.SquareMeters, BimInfoUnit.AREA_SQUARE_METERS},
+                {UnitTypeId.SquareCentimeters, BimInfoUnit.AREA_SQUARE_CENTIMETERS},
+                {UnitTypeId.SquareMillimeters, BimInfoUnit.AREA_SQUARE_MILLIMETERS},
 
                 //Volume
-                {UnitTypeId.CubicYards, BimInfoUnit.CUBIC_YARD},
-                {UnitTypeId.CubicFeet, BimInfoUnit.CUBIC_FOOT},
-                {UnitTypeId.CubicInches, BimInfoUnit.CUBIC_INCH},
-                {UnitTypeId.CubicMeters, BimInfoUnit.CUBIC_METER},
-                {UnitTypeId.CubicCentimeters, BimInfoUnit.CUBIC_CENTIMETER},
-                {UnitTypeId.CubicMillimeters, BimInfoUnit.CUBIC_MILLIMETER},
-                {UnitTypeId.Liters, BimInfoUnit.LITER},
-                {UnitTypeId.UsGallons, BimInfoUnit.US_LIQUID_GALLON},
+                {UnitTypeId.CubicYards, BimInfoUnit.VOLUME_CUBIC_YARDS},
+                {UnitTypeId.CubicFeet, BimInfoUnit.VOLUME_CUBIC_FEET},
+                {UnitTypeId.CubicInches, BimInfoUnit.VOLUME_CUBIC_INCHES},
+                {UnitTypeId.CubicMeters, BimInfoUnit.VOLUME_CUBIC_METERS},
+                {UnitTypeId.CubicCentimeters, BimInfoUnit.VOLUME_CUBIC_CENTIMETERS},
+                {UnitTypeId.CubicMillimeters, BimInfoUnit.VOLUME_CUBIC_MILLIMETERS},
+                {UnitTypeId.Liters, BimInfoUnit.VOLUME_LITERS},
+                {UnitTypeId.UsGallons, BimInfoUnit.VOLUME_US_GALLONS},
 
                 //Angle
-                {UnitTypeId.Radians, BimInfoUnit.RADIAN},
-                {UnitTypeId.Gradians, BimInfoUnit.GRADIAN},
-                {UnitTypeId.Degrees, BimInfoUnit.DEGREE_ANGULAR},
+                {UnitTypeId.Radians, BimInfoUnit.ANGLE_RADIANS},
+                {UnitTypeId.Gradians, BimInfoUnit.ANGLE_GRADS},
+                {UnitTypeId.Degrees, BimInfoUnit.ANGLE_DECIMAL_DEGREES},
 
                 //Mass
-                {UnitTypeId.PoundsMass, BimInfoUnit.aEC_UNITS_POUND_MASS},
-                {UnitTypeId.Tonnes, BimInfoUnit.aEC_UNITS_TONNE},
-                {UnitTypeId.UsTonnesMass, BimInfoUnit.aEC_UNITS_US_TONNE},
-                {UnitTypeId.Kilograms, BimInfoUnit.aEC_UNITS_KILOGRAM},
+                {UnitTypeId.PoundsMass, BimInfoUnit.MASS_POUNDS},
+                {UnitTypeId.Tonnes, BimInfoUnit.MASS_TONNES},
+                {UnitTypeId.UsTonnesMass, BimInfoUnit.MASS_US_TONNES},
+                {UnitTypeId.Kilograms, BimInfoUnit.MASS_KILOGRAMS},
 
                 //Electrical
-                {UnitTypeId.Amperes, BimInfoUnit.aEC_UNITS_AMPERE},
-                {UnitTypeId.Volts, BimInfoUnit.aEC_UNITS_VOLT},
-                {UnitTypeId.Hertz, BimInfoUnit.aEC_UNITS_HERTZ},
+                {UnitTypeId.Amperes, BimInfoUnit.CURRENT_AMPERES},
+                {UnitTypeId.Volts, BimInfoUnit.ELECTRICAL_POTENTIAL_VOLTS},
+                {UnitTypeId.Hertz, BimInfoUnit.FREQUENCY_HERTZ},
 
                 //Image
-                {UnitTypeId.Lux, BimInfoUnit.aEC_UNITS_LUX},
-                {UnitTypeId.Lumens, BimInfoUnit.aEC_UNITS_LUMEN},
-                {UnitTypeId.VoltAmperes, BimInfoUnit.aEC_UNITS_VOLT_AMPERE},
-                {UnitTypeId.Currency, BimInfoUnit.aEC_UNITS_CURRENCY},
-                {UnitTypeId.LumensPerWatt, BimInfoUnit.aEC_UNITS_LUMENS_PER_WATT},
-                {UnitTypeId.Watts, BimInfoUnit.aEC_UNITS_WATT},
-                {UnitTypeId.Kelvin, BimInfoUnit.aEC_UNITS_KELVIN},
-                {UnitTypeId.Candelas, BimInfoUnit.aEC_UNITS_CANDELA},
-                {UnitTypeId.CandelasPerSquareMeter, BimInfoUnit.aEC_UNITS_CANDELA_PER_SQUARE_METER},
+                {UnitTypeId.Lux, BimInfoUnit.ILLUMINANANCE_LUX},
+                {UnitTypeId.Lumens, BimInfoUnit.LUMINOUS_FLUX_LUMENS},
+                {UnitTypeId.VoltAmperes, BimInfoUnit.APPARENT_POWER_VOLT_AMPERES},
+                {UnitTypeId.Currency, BimInfoUnit.CURRENCY},
+                {UnitTypeId.LumensPerWatt, BimInfoUnit.EFFICACY_LUMENS_PER_WATT},
+                {UnitTypeId.Watts, BimInfoUnit.WATTAGE_WATTS},
+                {UnitTypeId.Kelvin, BimInfoUnit.COLOR_TEMPERATURE_KELVIN},
+                {UnitTypeId.Candelas, BimInfoUnit.LUMINOUS_INTENSITY_CANDELAS},
+                {UnitTypeId.CandelasPerSquareMeter, BimInfoUnit.LUMINANCE_CANDELAS_PER_SQUARE_METER},
 
                 //Slope
-                {UnitTypeId.Percentage, BimInfoUnit.aEC_UNITS_PERCENT},
+                {UnitTypeId.Percentage, BimInfoUnit.SLOPE_PERCENTAGE},
 
                 //Time
-                {UnitTypeId.Seconds, BimInfoUnit.SECOND},
+                {UnitTypeId.Seconds, BimInfoUnit.TIME_SECONDS},
 
                 //Angular Velocity
-                {UnitTypeId.RadiansPerSecond, BimInfoUnit.RADIAN_PER_SECOND},
+                {UnitTypeId.RadiansPerSecond, BimInfoUnit.PULSATION_RADIANS_PER_SECOND},
 
                 //Electrical resistivity
-                {UnitTypeId.OhmMeters, BimInfoUnit.OHM_METER}
+                {UnitTypeId.OhmMeters, BimInfoUnit.ELECTRICAL_RESISTIVITY_OHM_METERS}
             };
 
             return unitTypeIdToBimInfoUnit;

@@ -12,7 +12,6 @@ using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.RenderingSync;
 using Eltador.WorldExport;
 using Exception = System.Exception;
-using UnitSystem = Autodesk.Revit.DB.UnitSystem;
 
 namespace Eltador.Revit.Plugin
 {

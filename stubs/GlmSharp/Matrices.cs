@@ -392,6 +392,10 @@ namespace GlmSharp
         {
             m00 = c0.x; m01 = c0.y; m02 = c0.z; m03 = 0; m10 = c1.x; m11 = c1.y; m12 = c1.z; m13 = 0; m20 = c2.x; m21 = c2.y; m22 = c2.z; m23 = 0; m30 = 0; m31 = 0; m32 = 0; m33 = 1;
         }
+        public dmat4(dmat4 m)
+        {
+            this = m;
+        }
         public dmat4(dmat3 m)
         {
             m00 = m.m00; m01 = m.m01; m02 = m.m02; m03 = 0; m10 = m.m10; m11 = m.m11; m12 = m.m12; m13 = 0; m20 = m.m20; m21 = m.m21; m22 = m.m22; m23 = 0; m30 = 0; m31 = 0; m32 = 0; m33 = 1;

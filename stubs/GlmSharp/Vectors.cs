@@ -314,6 +314,7 @@ namespace GlmSharp
     {
         public double x, y, z;
         public dvec3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
+        public static explicit operator dvec2(dvec3 v) => new dvec2(v.x, v.y);
         public dvec3(double v) { x = v; y = v; z = v; }
         public dvec3(dvec2 xy, double z) { x = xy.x; y = xy.y; this.z = z; }
         public dvec3(dvec2 v) { x = v.x; y = v.y; z = 0; }

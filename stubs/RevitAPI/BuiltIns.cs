@@ -126,6 +126,7 @@ namespace Autodesk.Revit.DB
     {
         public static string GetLabelFor(BuiltInParameter parameter) => parameter.ToString();
         public static string GetLabelFor(BuiltInCategory category) => category.ToString();
+        public static string GetLabelFor(BuiltInParameterGroup group) => group.ToString();
         public static string GetLabelForUnit(ForgeTypeId unit) => unit.TypeId;
     }
 

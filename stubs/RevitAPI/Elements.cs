@@ -215,6 +215,8 @@ namespace Autodesk.Revit.DB
     {
         public List<ElementId> Categories { get; } = new List<ElementId>();
         public ICollection<ElementId> GetCategories() => Categories;
+        public ElementFilter ElementFilter { get; set; }
+        public ElementFilter GetElementFilter() => ElementFilter;
     }
 
     public class SelectionFilterElement : FilterElement

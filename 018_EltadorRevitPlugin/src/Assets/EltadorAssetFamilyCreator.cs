@@ -9,6 +9,7 @@ using Eltador.Cad.Assets;
 using Eltador.FileSystem;
 using Eltador.Localization;
 using Eltador.UnitConversion;
+using Family = Autodesk.Revit.DB.Family;
 
 using GlmSharp;
 
@@ -37,6 +38,11 @@ namespace Eltador.Revit.Plugin.Assets
         private const string ParametricOptionsParameter = "EltadorParametricOptions";
 
         public string AssetDefinitionPrefix => "Eltador AssetDefinition";
+
+        /// <summary>
+        /// The type parameter holding the height of an asset family's symbol (the height parameter of the planting template).
+        /// </summary>
+        public const string HeightParameterName = "Height";
 
         /// <inheritdoc cref="EltadorAssetFamilyCreator"/>
         public EltadorAssetFamilyCreator(DocumentHelper documentHelper, FaceProvider faceProvider, ILogger logger, IFileSystemProvider fileSystemProvider)
@@ -90,6 +96,15 @@ namespace Eltador.Revit.Plugin.Assets
 
                 return familySymbol;
             }
+        }
+
+        /// <summary>
+        /// The family of an asset is named after the asset, behind the prefix that keeps asset families out of the
+        /// families offered for linking.
+        /// </summary>
+        private string GetFamilyNameFromDefinition(PlaceableAsset definition)
+        {
+            return $"{AssetDefinitionPrefix} {RevitUtils.SanitizeElementName(definition.Name)}";
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using Autodesk.Revit.DB;
 
-using Eltador.AddinManager;
-using Eltador.MVVM;
 
 using System.Collections.Generic;
 using System.Windows;

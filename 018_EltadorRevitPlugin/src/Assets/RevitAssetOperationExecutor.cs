@@ -5,13 +5,13 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Eltador.Cad.Assets;
-using Eltador.Cad.Base;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.FlatWorld;
 using Eltador.Localization;
 using Eltador.Revit.Plugin.RenderingSync.Geometry;
 using GlmSharp;
 using View3D = Autodesk.Revit.DB.View3D;
+using Family = Autodesk.Revit.DB.Family;
 
 namespace Eltador.Revit.Plugin.Assets;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Autodesk.Revit.DB;
-using Eltador.Cad.Abstractions;
 using Eltador.Cad.Assets;
-using Eltador.Cad.Base;
-using Eltador.Cad.Rendering;
 using Eltador.Revit.Plugin.Assets.Placement;
+using Family = Eltador.Cad.Assets.Family;
 
 namespace Eltador.Revit.Plugin.Assets;
 

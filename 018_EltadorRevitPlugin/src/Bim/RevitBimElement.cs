@@ -43,7 +43,7 @@ namespace Eltador.Revit.Plugin.Bim
         {
             // GetBimInfos checks thread access, so it must run through the dispatcher rather than
             // directly on the caller's thread.
-            return await _dispatcher.InvokeAsync(GetBimInfos, DispatchSource.Background);
+            return await _dispatcher.InvokeAsync(GetBimInfos, DispatchSource.Internal);
         }
 
         private BimInfo[] GetBimInfos()
@@ -102,7 +102,7 @@ namespace Eltador.Revit.Plugin.Bim
 
         private static BimInfo<int> ToIntBimInfo(Parameter parameter)
         {
-            return CreateBimInfo(parameter, parameter.AsInteger(), BimInfoUnit.NoUnit);
+            return CreateBimInfo(parameter, parameter.AsInteger(), BimInfoUnit.NONE);
         }
 
         private static BimInfo<double> ToDoubleBimInfo(Parameter parameter)
@@ -110,14 +110,14 @@ namespace Eltador.Revit.Plugin.Bim
             var specification = parameter.GetUnitSpecification();
             // Revit stores doubles in internal units; this converts them to the parameter's
             // display unit before they are reported.
-            var actualValue = UnitUtils.ConvertFromInternalUnits(parameter.AsDouble(), (DisplayUnitType)specification);
+            var actualValue = UnitUtils.ConvertFromInternalUnits(parameter.AsDouble(), (ForgeTypeId)specification);
 
             return CreateBimInfo(parameter, actualValue, parameter.GetBimInfoUnit());
         }
 
         private static BimInfo<string> ToStringBimInfo(Parameter parameter)
         {
-            return CreateBimInfo(parameter, parameter.AsString(), BimInfoUnit.NoUnit);
+            return CreateBimInfo(parameter, parameter.AsString(), BimInfoUnit.NONE);
         }
 
         private static BimInfo<string> ToElementNameBimInfo(Parameter parameter, Document document)
@@ -127,7 +127,7 @@ namespace Eltador.Revit.Plugin.Bim
             var linkedElement = document.GetElement(parameter.AsElementId());
             if (linkedElement != null)
             {
-                return CreateBimInfo(parameter, linkedElement.Name, BimInfoUnit.NoUnit);
+                return CreateBimInfo(parameter, linkedElement.Name, BimInfoUnit.NONE);
             }
 
             return null;
@@ -135,7 +135,7 @@ namespace Eltador.Revit.Plugin.Bim
 
         private static BimInfo<string> ToDefaultBimInfo(Parameter parameter)
         {
-            return CreateBimInfo(parameter, parameter.AsValueString(), BimInfoUnit.NoUnit);
+            return CreateBimInfo(parameter, parameter.AsValueString(), BimInfoUnit.NONE);
         }
 
         private static BimInfo<T> CreateBimInfo<T>(Parameter parameter, T value, BimInfoUnit unit)

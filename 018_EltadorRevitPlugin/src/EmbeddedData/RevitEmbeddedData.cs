@@ -1,7 +1,6 @@
 using System;
 using Eltador.Bootstrapping;
 using Eltador.Cad.EmbeddedData;
-using Eltador.Cad.VersionDifferences;
 using Eltador.Localization;
 
 namespace Eltador.Revit.Plugin.EmbeddedData
@@ -98,6 +97,32 @@ namespace Eltador.Revit.Plugin.EmbeddedData
             DictFieldName = "EltadorEmbeddedBuildingPerformanceDict",
             StorageName = "Eltador.EmbeddedBuildingPerformanceData",
         };
+        private static readonly EmbeddedDataObjectSchema RoomDetectionSchema = new EmbeddedDataObjectSchema
+        {
+            SchemaGuid = new Guid("313AB2F5-A343-43BD-B91B-8FA3E6883F79"),
+            SchemaName = "EltadorEmbeddedRoomDetectionSchemaScoped",
+            StorageName = "Eltador.EmbeddedRoomDetectionData.Scoped",
+        };
+        private static readonly LegacyEmbeddedDataObjectSchema LegacyRoomDetectionSchema = new LegacyEmbeddedDataObjectSchema
+        {
+            SchemaGuid = new Guid("FD9EE621-8502-4B1D-BD9E-EBFD6F92D0C2"),
+            SchemaName = "EltadorEmbeddedRoomDetectionSchema",
+            DictFieldName = "EltadorEmbeddedRoomDetectionDict",
+            StorageName = "Eltador.EmbeddedRoomDetectionData",
+        };
+        private static readonly EmbeddedDataObjectSchema LightPresetsSchema = new EmbeddedDataObjectSchema
+        {
+            SchemaGuid = new Guid("927D2ED2-4781-44EF-83F1-AB2180BBCD6E"),
+            SchemaName = "EltadorEmbeddedLightPresetsSchemaScoped",
+            StorageName = "Eltador.EmbeddedLightPresetsData.Scoped",
+        };
+        private static readonly LegacyEmbeddedDataObjectSchema LegacyLightPresetsSchema = new LegacyEmbeddedDataObjectSchema
+        {
+            SchemaGuid = new Guid("E2AFDD65-0DC7-451B-9154-BB4837BFDD3B"),
+            SchemaName = "EltadorEmbeddedLightPresetsSchema",
+            DictFieldName = "EltadorEmbeddedLightPresetsDict",
+            StorageName = "Eltador.EmbeddedLightPresetsData",
+        };
         
         /// <summary>
         /// Each property is a separate record store with its own schemas and transaction name.
@@ -108,11 +133,13 @@ namespace Eltador.Revit.Plugin.EmbeddedData
         public ICadEmbeddedDataObjects SiteContextConfiguration { get; }
         public ICadEmbeddedDataObjects SiteContextData { get; }
         public ICadEmbeddedDataObjects BuildingPerformance { get; }
+        public ICadEmbeddedDataObjects RoomDetection { get; }
+        public ICadEmbeddedDataObjects LightPresets { get; }
 
         public RevitEmbeddedData(IServiceProvider container)
         {
             // Every kind is resolved from the container with its own configuration override, so
-            // all six share one implementation that differs only in schema and transaction name.
+            // all eight share one implementation that differs only in schema and transaction name.
             EltadorViews = container.Resolve<RevitEmbeddedDataObjects>(
                 DependencyOverride.Create(
                     new EmbeddedDataObjectConfiguration
@@ -170,6 +197,26 @@ namespace Eltador.Revit.Plugin.EmbeddedData
                         IndividualStorageAccess = new IndividualStorageEmbeddedDataAccess(BuildingPerformanceSchema),
                         LegacyAccess = new LegacyEmbeddedDataAccess(LegacyBuildingPerformanceSchema),
                         TransactionName = Localization.Revit.Commands_EditBuildingPerformance_Name,
+                    })
+            );
+
+            RoomDetection = container.Resolve<RevitEmbeddedDataObjects>(
+                DependencyOverride.Create(
+                    new EmbeddedDataObjectConfiguration
+                    {
+                        IndividualStorageAccess = new IndividualStorageEmbeddedDataAccess(RoomDetectionSchema),
+                        LegacyAccess = new LegacyEmbeddedDataAccess(LegacyRoomDetectionSchema),
+                        TransactionName = Localization.Revit.Commands_EditRoomDetection_Name,
+                    })
+            );
+
+            LightPresets = container.Resolve<RevitEmbeddedDataObjects>(
+                DependencyOverride.Create(
+                    new EmbeddedDataObjectConfiguration
+                    {
+                        IndividualStorageAccess = new IndividualStorageEmbeddedDataAccess(LightPresetsSchema),
+                        LegacyAccess = new LegacyEmbeddedDataAccess(LegacyLightPresetsSchema),
+                        TransactionName = Localization.Revit.Commands_EditLightPresets_Name,
                     })
             );
         }

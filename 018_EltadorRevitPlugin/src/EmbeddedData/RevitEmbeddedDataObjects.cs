@@ -12,6 +12,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using DocumentOpenedEventArgs = Eltador.Cad.Documents.DocumentOpenedEventArgs;
+using DocumentClosedEventArgs = Eltador.Cad.Documents.DocumentClosedEventArgs;
 
 namespace Eltador.Revit.Plugin.EmbeddedData
 {

@@ -38,7 +38,7 @@ namespace Eltador.Revit.Plugin.Materials
             // Any family other than None has an entry in MaterialConversionMap, because
             // GetMaterialFamily is only given the families in SupportedMaterialFamilies. Adding a
             // family to one array without the other would throw KeyNotFoundException here.
-            if (materialFamily != MaterialKeywordFamily.None)
+            if (materialFamily != MaterialKeywordFamily.Undefined)
             {
                 //Return the converted material
                 return MaterialConversionMap[materialFamily](material);
@@ -161,7 +161,7 @@ namespace Eltador.Revit.Plugin.Materials
         {
             // Long pile is the only carpet variant. Every other carpet name gets the default
             // carpet straw settings.
-            if (MaterialKeywords.Matches(name, MaterialKeyword.LongPile))
+            if (MaterialKeywords.Matches(name, MaterialKeyword.LongCarpet))
             {
                 return MaterialKeywordConstants.LongCarpetStrawSettings;
             }

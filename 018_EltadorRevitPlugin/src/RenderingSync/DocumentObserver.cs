@@ -8,7 +8,6 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Eltador.Revit.Plugin.Materials;
 using Eltador.Revit.Plugin.Views;
-using Eltador.Cad.Abstractions;
 using Eltador.Cad.FlatWorld;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -268,7 +267,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 foreach (ElementId materialId in updatedMaterialIds)
                 {
                     var material = (Material)doc.GetElement(materialId);
-                    var updatedMaterial = _materialSourceSelector.GetMaterialForWorld(material, null);
+                    var updatedMaterial = _materialSourceSelector.GetMaterialForWorld(material, (MaterialNode)null);
                     _modifiableMaterialsCollection.AddOrUpdate(new ExportedWorld.ExportId(materialId), updatedMaterial);
                     // Recorded so ExecuteDiffTransaction leaves these ids out of the next diff.
                     _alreadyUpdatedMaterialIds.Add(materialId);
@@ -706,7 +705,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 Material revitMaterial = GetMaterial(exportId.Id);
                 if (revitMaterial != null)
                 {
-                    updatedMaterials[pair.Key] = _materialSourceSelector.GetMaterialForWorld(revitMaterial, null);
+                    updatedMaterials[pair.Key] = _materialSourceSelector.GetMaterialForWorld(revitMaterial, (MaterialNode)null);
                 }
                 else
                 {

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.Utility;
 using Eltador.Cad.Assets;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Revit.Plugin.Assets;
@@ -318,7 +317,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 					IsLayerVisible = true,
 					IsVisible = true,
 					Transformation = transformation,
-					FamilyClass = symbol is not null ? FamilyClassMapping.GetFromCategory(symbol.Category) : FamilyClass.FAMILY_CLASS_UNKNOWN,
+					FamilyClass = symbol is not null ? FamilyClassMapping.GetFromCategory(symbol.Category) : FamilyClass.UNDEFINED,
 				};
 				_geometryStack.Peek().Add(mi);
 			} catch(Exception e)
@@ -566,7 +565,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 			};
 			// Decal materials are always overwritten in the cache, unlike the first-come rule for
 			// regular materials.
-			_cache.Materials[decalMaterialId] = (WorldGraphMaterial)decal.Material;
+			_cache.Materials[decalMaterialId] = new WorldGraphMaterial { MainMaterial = decal.Material };
 			// Decals inside links are exported as geometry but not registered in the decal table.
 			if (_currentLink is null)
 			{
@@ -706,8 +705,8 @@ namespace Eltador.Revit.Plugin.RenderingSync
 					Id = id,
 					Content = new ExportedAsset
 					{
-						Id = assetData.Id,
-						Source = assetData.Source
+						Id = assetData.AssetId,
+						Source = assetData.AssetSource
 					}
 				};
 

@@ -18,58 +18,58 @@ namespace Eltador.Revit.Plugin.RenderingSync
         public static FamilyClass GetFromCategory(Category category)
         {
             if (category == null)
-                return FamilyClass.Generic;
+                return FamilyClass.UNDEFINED;
             // The category id is read through RevitMultiVersion so the same switch works across
             // Revit versions with different ElementId value types.
             switch ((BuiltInCategory)RevitMultiVersion.GetValue(category.Id))
             {
                 case BuiltInCategory.OST_SpecialityEquipment:
-                    return FamilyClass.SpecialityEquipment;
+                    return FamilyClass.SPECIALTY_EQUIPMENT;
                 case BuiltInCategory.OST_FurnitureSystems:
-                    return FamilyClass.FurnitureSystems;
+                    return FamilyClass.FURNITURE_SYSTEMS;
                 case BuiltInCategory.OST_Casework:
-                    return FamilyClass.Cabinets;
+                    return FamilyClass.CASEWORK;
                 case BuiltInCategory.OST_Doors:
-                    return FamilyClass.Doors;
+                    return FamilyClass.DOOR;
                 case BuiltInCategory.OST_Walls:
-                    return FamilyClass.Walls;
+                    return FamilyClass.WALL;
                 case BuiltInCategory.OST_Ceilings:
-                    return FamilyClass.Ceilings;
+                    return FamilyClass.CEILING;
                 case BuiltInCategory.OST_Windows:
-                    return FamilyClass.Windows;
+                    return FamilyClass.WINDOW;
                 case BuiltInCategory.OST_Stairs:
-                    return FamilyClass.Stairs_Rails;
+                    return FamilyClass.STAIRS;
                 // Raw negative values are matched where no named enum member is used; they are
                 // compared as plain integers against the category id.
                 case (BuiltInCategory)(-2000175):
-                    return FamilyClass.Railings;
+                    return FamilyClass.RAILINGS;
                 case BuiltInCategory.OST_LightingFixtures:
-                    return FamilyClass.LightingFixtures;
+                    return FamilyClass.LIGHTING_FIXTURES;
                 case BuiltInCategory.OST_PlumbingFixtures:
-                    return FamilyClass.PlumbingFixtures;
+                    return FamilyClass.PLUMBING_FIXTURES;
                 case BuiltInCategory.OST_CurtainWallPanels:
-                    return FamilyClass.CurtainWallPanels;
+                    return FamilyClass.CURTAIN_PANELS;
                 case BuiltInCategory.OST_CurtainWallMullions:
-                    return FamilyClass.CurtainWallMullions;
+                    return FamilyClass.CURTAIN_WALL_MULLION;
                 case (BuiltInCategory)(-2000321):
-                    return FamilyClass.CurtainSystems;
+                    return FamilyClass.CURTAIN_WALL_GRIDS;
                 case BuiltInCategory.OST_Columns:
-                    return FamilyClass.Columns;
+                    return FamilyClass.COLUMNS;
                 case BuiltInCategory.OST_Planting:
-                    return FamilyClass.Planting;
+                    return FamilyClass.PLANTING;
                 // Mass, topography, site and one raw category all collapse into the single Site
                 // class.
                 case BuiltInCategory.OST_Mass:
                 case BuiltInCategory.OST_Topography:
                 case BuiltInCategory.OST_Site:
                 case (BuiltInCategory)(-2000185):
-                    return FamilyClass.Site;
+                    return FamilyClass.SITE;
                 case BuiltInCategory.OST_Views:
-                    return FamilyClass.Views;
+                    return FamilyClass.VIEW;
                 case BuiltInCategory.OST_Cameras:
-                    return FamilyClass.Cameras;
+                    return FamilyClass.CAMERA;
                 default:
-                    return FamilyClass.Generic;
+                    return FamilyClass.UNDEFINED;
             }
         }
     }

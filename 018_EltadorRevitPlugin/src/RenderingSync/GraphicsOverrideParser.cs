@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
-using Eltador.Core.Logging;
 using Eltador.Materials;
 using Eltador.Revit.Plugin.Materials;
 using Eltador.Revit.Plugin.Materials.Colors;
@@ -11,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Element = Autodesk.Revit.DB.Element;
+using ExportedWorld = Eltador.Cad.ExportedWorld;
 
 namespace Eltador.Revit.Plugin.RenderingSync;
 
@@ -109,7 +109,7 @@ public class GraphicsOverrideParser
             return elementInstance;
         }
 
-        return elementInstance.RewriteWorld(UpdateDefinition, i => i, face =>
+        return WorldGraphOperations.RewriteWorld(elementInstance, UpdateDefinition, i => i, face =>
         {
             var materialFrontId = face.MaterialFront;
             var materialBackId = face.MaterialBack;

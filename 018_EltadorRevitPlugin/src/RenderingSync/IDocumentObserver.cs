@@ -1,8 +1,6 @@
 using Eltador.Cad.FlatWorld;
-using Eltador.Plugin.Localization.Base;
 using Eltador.Revit.Plugin.Views;
 using Eltador.Revit.Plugin.EmbeddedData;
-using Eltador.Revit.Plugin.RenderingSync.ImportedData;
 using System;
 using System.Threading;
 
@@ -28,5 +26,9 @@ namespace Eltador.Revit.Plugin.RenderingSync
         /// Returns a copy, so the caller cannot change the queued transaction.
         /// </summary>
         RevitTransaction? GetPendingTransactionClone();
+        /// <summary>
+        /// Sends the rendered document's information again because of the given reason.
+        /// </summary>
+        void SendDocumentInformation(Message.DocumentMessageReason reason, ILogger logger);
     }
 }

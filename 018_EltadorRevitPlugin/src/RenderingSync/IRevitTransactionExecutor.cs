@@ -1,7 +1,4 @@
 using Autodesk.Revit.DB;
-using Eltador.Cad.Logging;
-using Eltador.Revit.Plugin.Configuration;
-using Eltador.Revit.Plugin.RenderingSync.ImportedData;
 using System.Threading;
 
 namespace Eltador.Revit.Plugin.RenderingSync

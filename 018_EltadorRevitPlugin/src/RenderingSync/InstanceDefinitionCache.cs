@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Autodesk.Revit.DB;
 using Eltador.Cad.ExportedWorld;
-using Eltador.Revit.Plugin.Extensions;
-using Eltador.Revit.Plugin.Log;
 
 namespace Eltador.Revit.Plugin.RenderingSync
 {

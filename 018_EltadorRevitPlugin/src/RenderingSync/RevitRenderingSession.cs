@@ -102,7 +102,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 revitView.VerifyAccess();
 
                 _documentObserver.SwitchToView(revitView);
-            }, DispatchSource.UI);
+            }, DispatchSource.External);
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
             switch (liveUpdatesRestriction)
             {
                 // AreLiveUpdatesEnabled becomes false whatever was requested.
-                case LiveUpdatesRestriction.Block:
+                case LiveUpdatesRestriction.Disabled:
                     _currentRenderingStateProvider.CurrentState
                         = _currentRenderingStateProvider.CurrentState
                         with
@@ -172,7 +172,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                         };
                     break;
                 // AreLiveUpdatesEnabled becomes true whatever was requested.
-                case LiveUpdatesRestriction.Enforce:
+                case LiveUpdatesRestriction.Enforced:
                     _currentRenderingStateProvider.CurrentState
                         = _currentRenderingStateProvider.CurrentState
                         with
@@ -182,7 +182,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                         };
                     break;
                 // AreLiveUpdatesEnabled then follows AreLiveUpdatesRequested.
-                case LiveUpdatesRestriction.Unbind:
+                case LiveUpdatesRestriction.None:
                     _currentRenderingStateProvider.CurrentState
                         = _currentRenderingStateProvider.CurrentState
                         with
@@ -221,7 +221,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 }
                 // Exports once, after all matching materials are updated.
                 _documentObserver.ExportCurrentWorld();
-            }, DispatchSource.UI);
+            }, DispatchSource.External);
         }
         private void VerifyIfDocumentIsRendered(RevitDocument revitDocument)
         {
@@ -266,7 +266,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                         transactionFinishedTask = e.TransactionTask;
                     }
                 }
-            }, DispatchSource.UI);
+            }, DispatchSource.External);
             // The dispatched callback is synchronous, so the wait happens here. The result is
             // returned only after that transaction finishes.
             if (transactionFinishedTask != null)
@@ -283,7 +283,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 // Requires a rendered view; RenderedView must not be null.
                 var renderedDoc = (RevitDocument)_currentRenderingStateProvider.CurrentState.RenderedView.Document;
                 return _bimElementReader.GetBimElements(_world.RootInstance, renderedDoc, _documentObserver.WorldContext);
-            }, DispatchSource.UI);
+            }, DispatchSource.External);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Eltador.Cad.RenderingSync;
-using Eltador.Revit.Plugin.CadIdentity.Extensions;
 using Eltador.Revit.Plugin.DependencyInjection;
 using Eltador.Revit.Plugin.Views;
 using Eltador.Threading;
@@ -24,6 +23,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
         private View _initiallyActiveView;
         private readonly RevitRenderingSessionFactory _renderingSessionFactory;
         private readonly ISynchronizedEventQueue _eventQueue;
+        private RevitRenderingSession _session;
 
         public event EventHandler<AsyncEventArgs> StartRendererRequested;
         public event EventHandler<AsyncEventArgs> OpenDocumentPanelRequested;
@@ -104,6 +104,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 // view is not restored.
                 ResetActiveView();
 
+                _session = session;
                 return session;
             });
 
@@ -194,6 +195,17 @@ namespace Eltador.Revit.Plugin.RenderingSync
                     _documentObserver.ExportCurrentWorld();
                 }
             });
+
+        /// <summary>
+        /// Stops the session started last while it still runs (a stopped session leaves the state not running).
+        /// </summary>
+        public async Task StopAllLiveSyncAsync()
+        {
+            if (_session != null && _currentRenderingStateProvider.CurrentState.IsRunning)
+            {
+                await _session.StopLiveSyncAsync();
+            }
+        }
 
         /// <inheritdoc cref="ICadRenderingSync.RequestStartRendererAsync"/>
         public async Task RequestStartRendererAsync() =>

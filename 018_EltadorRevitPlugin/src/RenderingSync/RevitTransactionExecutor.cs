@@ -145,7 +145,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 				{
 					var materialId = modifiedMaterial.Id;
 					exportCache.Materials[new ExportId(materialId)] =
-						_materialSourceSelector.GetMaterialForWorld(modifiedMaterial, null);
+						_materialSourceSelector.GetMaterialForWorld(modifiedMaterial, (MaterialNode)null);
 					// Materials are taken out of the modified set once stored, so the geometry
 					// export does not treat them as elements to parse.
 					transaction.ModifiedElementIds.Remove(materialId);

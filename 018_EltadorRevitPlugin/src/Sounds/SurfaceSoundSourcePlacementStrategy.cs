@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Autodesk.Revit.UI;
 using Eltador.Cad;
-using Eltador.Cad.Abstractions;
 using Eltador.Cad.Sounds;
 using Eltador.IO;
 using Eltador.Revit.Plugin.Documents;

@@ -18,6 +18,16 @@ public class RevitLicense : ICadLicense
    public event EventHandler<AsyncEventArgs> OpenUserAreaRequested;
 
    /// <summary>
+   /// The licence state the renderer side last reported; null until it has.
+   /// </summary>
+   public LicenseState LicenseState { get; private set; }
+
+   public void ConfigureLicenseState(LicenseState licenseState)
+   {
+      LicenseState = licenseState;
+   }
+
+   /// <summary>
    /// Awaits the handler, so the caller resumes only after the store request has been handled.
    /// </summary>
    public async Task RequestOpenEltadorStoreAsync()

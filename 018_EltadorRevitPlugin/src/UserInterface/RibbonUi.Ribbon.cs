@@ -217,7 +217,7 @@ namespace Eltador.Revit.Plugin.UserInterface
                     "AssetLibraryBrowser",
                     Localization.Commands.AssetLibrary_Title,
                     IconFilename.AssetLibrary,
-                    String.Format(Localization.Commands.AssetLibrary_HelpText, Eltador.Revit.Plugin.Constants.Revit.BrandName));
+                    String.Format(Localization.Commands.AssetLibrary_HelpText, Eltador.Constants.Revit.BrandName));
             }
 
             if (_versionInformation.RevitVersion > RevitVersion.REVIT2018)

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Eltador.Cad.UI.InputEvents;
 
 namespace Eltador.Revit.Plugin.Views
 {

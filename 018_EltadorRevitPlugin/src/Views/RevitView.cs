@@ -8,7 +8,6 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Views;
-using Eltador.Core.Logging;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.RenderingSync;
 using Eltador.Revit.Plugin.RenderingSync.VRay;
@@ -105,7 +104,7 @@ public class RevitView : ICadView
         {
             VerifyAccess();
             return _sunAndLocationParser.Parse(View3D.SunAndShadowSettings);
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public async Task<Cad.Views.Camera> GetCameraAsync()
@@ -114,7 +113,7 @@ public class RevitView : ICadView
         {
             VerifyAccess();
             return RevitCameraUtils.CalculateCamera(new ViewData {View3D = View3D});
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public async Task<ViewSectionPlanes> GetViewSectionPlanesAsync()
@@ -125,10 +124,12 @@ public class RevitView : ICadView
             // Revit views report no section planes here; VerifyAccess still runs so an invalid
             // view fails the same way as the other getters.
             return ViewSectionPlanes.NoAssociatedSectionPlanes;
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
-    public async Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress, ExportTarget exportTarget = ExportTarget.RenderingLibrary)
+    public Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress) => ExportWorldAsync(exportProgress, ExportTarget.Eltador);
+
+    public async Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress, ExportTarget exportTarget = ExportTarget.Eltador)
     {
         // InvokeAndFlushAsync also drains the event queue, so progress and change events queued
         // during export are delivered with the result.
@@ -152,8 +153,8 @@ public class RevitView : ICadView
             // Progress reports are routed through the event queue rather than called directly from
             // the export.
             var synchronizedExportProgress = new SynchronizedExportProgress(Task.FromResult(exportProgress), _eventQueue);
-            var exportedWorld = _transactionExecutor.ExecuteDiffTransaction(View3D, transaction, world, synchronizedExportProgress, CancellationToken.None);
-            if (exportTarget == ExportTarget.Lumion)
+            ExportedWorld exportedWorld = _transactionExecutor.ExecuteDiffTransaction(View3D, transaction, world, synchronizedExportProgress, CancellationToken.None);
+            if (exportTarget == ExportTarget.VRayScene)
             {
                 var document = ((RevitDocument)Document).Document;
 
@@ -180,7 +181,7 @@ public class RevitView : ICadView
             // is reused so the handle stays consistent with earlier exports.
             var context = transaction.NeedsFullExport ? new FlatWorldContext() : _documentObserver.WorldContext;
             return new FlatWorldHandle(exportedWorld, context);
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public void RefreshProperties()
@@ -196,10 +197,10 @@ public class RevitView : ICadView
         {
             VerifyAccess();
             return _viewEditor.GetLockedProperties(View3D);
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
-    public async Task<(ViewProperty ViewProperty, ViewPropertySetResult Result)[]> SetAsync(ViewProperties viewProperties)
+    public async Task<(ViewProperty Property, ViewPropertySetResult Result)[]> SetAsync(ViewProperties viewProperties)
     {
         // Flushing the queue after the edit delivers the resulting view change events before the
         // call completes.
@@ -211,7 +212,7 @@ public class RevitView : ICadView
                 viewProperties.Name,
                 viewProperties.Camera,
                 viewProperties.SunPosition);
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public bool IsValid() => View3D is { IsValidObject: true };

@@ -9,12 +9,13 @@ using Eltador.Async;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
-using Eltador.Core.Logging;
 using Eltador.Localization;
 using Eltador.Revit.Plugin.DependencyInjection;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.RenderingSync;
 using Eltador.Threading;
+using DocumentOpenedEventArgs = Eltador.Cad.Documents.DocumentOpenedEventArgs;
+using DocumentClosedEventArgs = Eltador.Cad.Documents.DocumentClosedEventArgs;
 
 namespace Eltador.Revit.Plugin.Views;
 
@@ -88,7 +89,7 @@ public class RevitViews : ICadViews
             // Throws KeyNotFoundException if the document was never opened through RevitDocuments
             // or has already closed.
             return _allViews[document].ToArray<ICadView>();
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public Task<bool> CanCreateViewAsync(ICadDocument document, ProjectionState projectionState)
@@ -123,7 +124,7 @@ public class RevitViews : ICadViews
 
             var document = (RevitDocument)viewportSnapshot.Document;
             _viewEditor.CreateView(document.Document, view.View3D, viewName, viewportSnapshot.Camera, viewportSnapshot.SunPosition);
-        }, DispatchSource.Remote);
+        }, DispatchSource.External);
     }
 
     public RevitView Get(View3D view3D)

@@ -4,7 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Eltador.Cad.Views;
 using Eltador.Revit.Plugin.RenderingSync;
-using Eltador.Revit.Plugin.UserInterface.RibbonSetup.ErrorHandling;
 
 namespace Eltador.Revit.Plugin.Views
 {

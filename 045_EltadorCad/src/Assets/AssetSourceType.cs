@@ -15,5 +15,10 @@ namespace Eltador.Cad.Assets
         /// A configured local directory of assets.
         /// </summary>
         Local,
+
+        /// <summary>
+        /// No source recorded (a Revit asset family written before the source was stored with it).
+        /// </summary>
+        Unspecified,
     }
 }

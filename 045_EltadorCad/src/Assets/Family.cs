@@ -5,7 +5,7 @@ namespace Eltador.Cad.Assets
     /// <summary>
     /// A family of a document, identified by its name.
     /// </summary>
-    public sealed record Family
+    public record Family
     {
         public required ICadDocument Document { get; init; }
         public required string Name { get; init; }

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
-using Eltador.Analytics;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
 using Eltador.Materials;
@@ -13,8 +12,6 @@ using Eltador.Revit.Plugin.Materials.Colors;
 using Eltador.Revit.Plugin.Materials.Textures;
 using Eltador.Revit.Plugin.RenderingSync;
 using Eltador.UnitConversion;
-using Eltador.Utilities;
-using Eltador.Utilities.Algebra;
 using GlmSharp;
 using Material = Eltador.Cad.Materials.Material;
 

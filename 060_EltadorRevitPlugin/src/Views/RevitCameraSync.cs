@@ -5,7 +5,6 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Eltador.Async;
-using Eltador.Cad.Extensions;
 using Eltador.Cad.Views;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.RenderingSync;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Autodesk.Revit.Exceptions;
 using Eltador.Cad.Assets;
-using Eltador.Cad.Base;
 using Eltador.Localization;
 using InvalidOperationException = Autodesk.Revit.Exceptions.InvalidOperationException;
 using OperationCanceledException = Autodesk.Revit.Exceptions.OperationCanceledException;

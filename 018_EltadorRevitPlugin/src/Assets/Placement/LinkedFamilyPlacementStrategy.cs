@@ -8,6 +8,7 @@ using Eltador.Revit.Plugin.Documents;
 using Eltador.Threading;
 using Document = Autodesk.Revit.DB.Document;
 using RevitLocalization = Eltador.Localization.Revit;
+using Family = Eltador.Cad.Assets.Family;
 
 namespace Eltador.Revit.Plugin.Assets.Placement;
 
@@ -53,7 +54,7 @@ public class LinkedFamilyPlacementStrategy : IAssetPlacementStrategy
         {
             // Revit API reads run on the UI dispatcher; the selection dialog is awaited between
             // the two dispatched calls.
-            FamilyWithLinkedAsset[] selectableFamilies = await this._dispatcher.InvokeAsync(this.GetSelectableItems, DispatchSource.UserInterface);
+            FamilyWithLinkedAsset[] selectableFamilies = await this._dispatcher.InvokeAsync(this.GetSelectableItems, DispatchSource.External);
             var assetReference = new AssetReference
             {
                 Id = asset.Id,
@@ -68,7 +69,7 @@ public class LinkedFamilyPlacementStrategy : IAssetPlacementStrategy
                 return AssetPlacementResult.CreateCanceled(true);
             }
 
-            return await this._dispatcher.InvokeAsync(() => this.LinkAsset(asset, parametricOptionsData, revitFamily), DispatchSource.UserInterface);
+            return await this._dispatcher.InvokeAsync(() => this.LinkAsset(asset, parametricOptionsData, revitFamily), DispatchSource.External);
         });
     }
 
@@ -133,8 +134,8 @@ public class LinkedFamilyPlacementStrategy : IAssetPlacementStrategy
             AssetReference linkedAsset = this._eltadorAssetManager.TryGetAssetData(fs, out var assetData)
                 ? new AssetReference
                 {
-                    Id = assetData.assetId,
-                    AssetSource = assetData.source,
+                    Id = assetData.AssetId,
+                    AssetSource = assetData.AssetSource,
                 }
                 : null;
 

@@ -3,7 +3,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Visual;
 using Eltador.Cad.Materials;
 using Eltador.Materials;
-using Eltador.Materials.MaterialValueConversion;
 using Eltador.Materials.Textures;
 using Eltador.Threading;
 using Eltador.UnitConversion;

@@ -4,11 +4,11 @@ using Autodesk.Revit.DB;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.Materials;
-using Eltador.Core;
 using Eltador.Localization;
 using Eltador.Materials;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Threading;
+using Material = Autodesk.Revit.DB.Material;
 
 namespace Eltador.Revit.Plugin.Materials.MaterialEditor;
 
@@ -39,13 +39,13 @@ public class RevitMaterial : ICadMaterial
     public string Name { get; private set; }
     public MaterialPreview Preview { get; private set; }
 
-    public Task<Eltador.Cad.Materials.Material> ReadAsync(TextureSourceOption textureSource = TextureSourceOption.TextureAssets)
+    public Task<Eltador.Cad.Materials.Material> ReadAsync(TextureSourceOption textureSource = TextureSourceOption.Default)
     {
         return _dispatcher!.InvokeAsync(() =>
         {
             VerifyAccess();
             return _materialSourceSelector!.GetMaterialForEditor(Material);
-        }, DispatchSource.UserInterface);
+        }, DispatchSource.External);
     }
 
     public Task WriteAsync(Eltador.Cad.Materials.Material data)
@@ -54,7 +54,7 @@ public class RevitMaterial : ICadMaterial
         {
             VerifyAccess();
             Write(data);
-        }, DispatchSource.UserInterface);
+        }, DispatchSource.External);
     }
 
     public void VerifyAccess()

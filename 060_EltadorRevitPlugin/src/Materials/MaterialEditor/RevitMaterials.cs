@@ -109,7 +109,7 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
 
         #region ImportMaterialAsync
 
-        public async Task<(ICadMaterial Material, MaterialImportResult ImportResult)> ImportMaterialAsync(
+        public async Task<(ICadMaterial Material, MaterialImportResult Result)> ImportMaterialAsync(
             ICadDocument document,
             string name,
             Eltador.Cad.Materials.Material material)
@@ -273,13 +273,13 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
 
             if (material == null)
             {
-                result = MaterialImportResult.CreatedNewMaterial;
+                result = MaterialImportResult.Added;
 
                 material = _nativeMaterialCreator.CreateMaterial(document.Document, name);
             }
             else
             {
-                result = MaterialImportResult.MaterialAlreadyExists;
+                result = MaterialImportResult.Replaced;
 
                 // An existing material with a non-generic appearance is not in the cache. Giving
                 // it a generic appearance makes it pass IsEditable so it can be edited and found

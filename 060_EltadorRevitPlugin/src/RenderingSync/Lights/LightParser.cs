@@ -72,12 +72,12 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                         // where ShapeParam1 is width and ShapeParam2 is length.
                         if (isLinear)
                         {
-                            return new ValueTuple<LightShape, double, double>(LightShape.Linear, length, 0);
+                            return new ValueTuple<LightShape, double, double>(LightShape.Line, length, 0);
                         }
 
                         double width = LengthUnitConverter.FootToMeter(asset.FindByName("rectangle_width")
                             .ParseDouble() ?? default);
-                        return new ValueTuple<LightShape, double, double>(LightShape.Quad, width, length);
+                        return new ValueTuple<LightShape, double, double>(LightShape.Rect, width, length);
 
                     case LightObjectAreaType.Disc:
                         double radius = LengthUnitConverter.FootToMeter(asset.FindByName("disc_radius")
@@ -89,10 +89,10 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                         var normal = asset.FindByName("disc_normal")
                             .ParseDvec3();
 
-                        return new ValueTuple<LightShape, double, double>(LightShape.Disc, Diameter, 0);
+                        return new ValueTuple<LightShape, double, double>(LightShape.Circle, Diameter, 0);
                 }
 
-                return new ValueTuple<LightShape, double, double>(LightShape.None, 0, 0);
+                return new ValueTuple<LightShape, double, double>(default(LightShape), 0, 0);
             }
 
             (LightDistribution Distribution, double PrimaryParameter, string IesFile, byte[] IesFileContent, double SolidAngle) GetLightDistribution()
@@ -106,9 +106,9 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                     // The last tuple element is the solid angle used by GetIntensity: 4π for a
                     // full sphere and π for a hemisphere.
                     case Distribution.Spherical:
-                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.Spherical, 0.0, null, null, 4 * Math.PI);
+                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.SPHERICAL, 0.0, null, null, 4 * Math.PI);
                     case Distribution.Hemispherical:
-                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.Hemispherical, 0.0, null, null, Math.PI);
+                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.HEMISPHERICAL, 0.0, null, null, Math.PI);
                     case Distribution.Spot:
                         double fallOff = asset.FindByName("fallOff")
                             .ParseDouble() ?? default;
@@ -117,7 +117,7 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                         // Blends the falloff and hotspot cones with weights 0.1 and 0.5. The
                         // falloff angle is exported as the beam angle.
                         double solidAngle = Calculator.SteradiantOfAngle(fallOff) * 0.1 + Calculator.SteradiantOfAngle(hotSpot) * 0.5;
-                        return new ValueTuple<LightDistribution, double, string, byte[], double>(LightDistribution.Spot, fallOff, null, null, solidAngle);
+                        return new ValueTuple<LightDistribution, double, string, byte[], double>(LightDistribution.SPOT, fallOff, null, null, solidAngle);
                     case Distribution.Ies:
                         string lightProfileFileName = asset.FindByName("lightProfileFileName")
                             .ParseString();
@@ -128,16 +128,16 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                         // with a solid angle of 4π.
                         if (lightProfileCacheData is not null && !string.IsNullOrEmpty(lightProfileFileName))
                         {
-                            return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.Spherical, 0.0,
+                            return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.SPHERICAL, 0.0,
                                                                                                      lightProfileFileName, lightProfileCacheData, 4 * Math.PI);
                         }
-                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.Spherical, 0.0, null,
+                        return new ValueTuple<LightDistribution, double, string, byte[], double>(Cad.ExportedWorld.LightDistribution.SPHERICAL, 0.0, null,
                                                                                                  null, 4 * Math.PI);
                 }
 
                 // A solid angle of 1 keeps the divisions in GetIntensity finite when the
                 // distribution is unknown.
-                return new ValueTuple<LightDistribution, double, string, byte[], double>(LightDistribution.None, 0.0, null, null, 1.0);
+                return new ValueTuple<LightDistribution, double, string, byte[], double>(default(LightDistribution), 0.0, null, null, 1.0);
             }
 
             dvec3 GetLightColor()
