@@ -50,6 +50,18 @@ namespace Eltador.Proxy.Plugin
             _progressInfo?.SetBasedProgress(_baseProgress, progress.Progress, 100, progress.Description);
         }
 
+        public Task ReportProgressAsync(Cad.ProgressInfo progress)
+        {
+            ReportProgress(progress);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The instance is reused for every export of the viewport; FinishExport closes it, so
+        /// disposal has nothing to release.
+        /// </summary>
+        public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+
         /// <summary>
         /// Resets all state so the next export starts fresh; an external window is left open for
         /// its owner.

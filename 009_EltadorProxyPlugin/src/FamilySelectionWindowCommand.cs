@@ -17,10 +17,10 @@ namespace Eltador.Proxy.Plugin
             _windowFactory = windowFactory;
             // The task is handed to the event args so the raiser can await the user's choice
             // before reading SelectedFamily.
-            assets.FamilySelectionRequested += (sender, e) => e.AddAwaitedTask(OnFamilySelectionRequestedAsync(e));
+            assets.LinkAssetToFamilyRequested += (sender, e) => e.AddAwaitedTask(OnFamilySelectionRequestedAsync(e));
         }
 
-        private async Task OnFamilySelectionRequestedAsync(FamilySelectionEventArgs e)
+        private async Task OnFamilySelectionRequestedAsync(LinkAssetToFamilyEventArgs e)
         {
             e.SelectedFamily = await _windowFactory.ShowAsync(e.AvailableFamilies);
         }

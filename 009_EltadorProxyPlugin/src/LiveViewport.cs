@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
 using Eltador.Collaboration.BimTrack;
@@ -16,6 +17,7 @@ using Eltador.ViewManagement;
 using Eltador.WorldExport;
 using Eltador.WorldTransfer;
 using Camera = Eltador.Cad.Views.Camera;
+using FieldOfView = Eltador.Renderer.FieldOfView;
 
 namespace Eltador.Proxy.Plugin
 {
@@ -188,14 +190,14 @@ namespace Eltador.Proxy.Plugin
 
         private void SetCamera(Camera camera, CameraTransitionFlags transitionFlags)
         {
-            var cameraParams = camera.ToCameraParams();
+            var cameraParams = CameraConverter.ToCameraParams(camera);
             // With sync on, host overrides such as ortho window, two-point and field of view are
             // pushed and the move is interpolated. With sync off, only position, roll-free
             // orientation and ortho window are sent.
             if (_cameraSyncState.SyncHostAppToEltador)
             {
                 UpdateCameraSync(cameraParams);
-                transitionFlags |= CameraTransitionFlags.INTERPOLATE;
+                transitionFlags |= CameraTransitionFlags.FLY_TO_TARGET;
             }
             else
             {
@@ -266,7 +268,7 @@ namespace Eltador.Proxy.Plugin
             _cameraSyncState.SyncHostAppToEltadorRequested = isActive;
             if (!isActive)
             {
-                _rendererCameraSetter.StripRollFromCurrentCamera(CameraTransitionFlags.INTERPOLATE);
+                _rendererCameraSetter.StripRollFromCurrentCamera(CameraTransitionFlags.FLY_TO_TARGET);
                 _cameraSync.ResetCameraSync();
             }
 
@@ -275,7 +277,7 @@ namespace Eltador.Proxy.Plugin
 
         public void SetSunPosition(SunPosition sunPosition)
         {
-            var sunAndLocationSettings = sunPosition.ToSunAndLocationSettings();
+            var sunAndLocationSettings = SunPositionConverter.ToSunAndLocationSettings(sunPosition);
             _sunSettingsUpdater.SendSunAndLocation(sunAndLocationSettings, false);
         }
 
@@ -329,7 +331,7 @@ namespace Eltador.Proxy.Plugin
                     throw new EltadorNotStartedException();
                 }
 
-                return cameraParams.FromCameraParams();
+                return CameraConverter.FromCameraParams(cameraParams);
             }
         }
 
@@ -343,7 +345,7 @@ namespace Eltador.Proxy.Plugin
                     throw new EltadorNotStartedException();
                 }
 
-                return timeData.FromTimeData();
+                return SunPositionConverter.FromTimeData(timeData);
             }
         }
 
@@ -362,6 +364,111 @@ namespace Eltador.Proxy.Plugin
         public void SetAreLiveUpdatesBlockedByCad(bool areLiveUpdatesBlockedByCad)
         {
             _liveUpdatesState.AreLiveUpdatesBlockedByCad = areLiveUpdatesBlockedByCad;
+        }
+    
+
+        public async Task InitializeContextAsync(ViewportContext context, ViewContent content, bool forceUpdate = true)
+        {
+            _viewportContextProvider.Context = context;
+            if (context.View != null)
+            {
+                await ApplyLinkedPresetAsync(context.View);
+            }
+
+            if (content.World != null)
+            {
+                SetWorld(context.Document, await ToExportedWorldAsync(content.World), !_hasInitialExportBeenDone, forceUpdate);
+            }
+
+            if (content.Camera != null)
+            {
+                SetCamera(content.Camera);
+            }
+
+            if (content.SunPosition != null)
+            {
+                SetSunPosition(content.SunPosition);
+            }
+
+            if (content.GlobalSectionPlanes != null)
+            {
+                SetGlobalSectionPlanes(content.GlobalSectionPlanes);
+            }
+        }
+
+        public Task<IExportProgress> StartExportAsync() => Task.FromResult(StartExport());
+
+        public async Task SetWorldAsync(IFlatWorldHandle world) => SetWorld(await ToExportedWorldAsync(world));
+
+        private static async Task<ExportedWorld> ToExportedWorldAsync(IFlatWorldHandle world)
+        {
+            return FlatWorldConverterToExportedWorld.CreateWorld(await world.GetWorldSnapshotAsync());
+        }
+
+        public Task FinishExportAsync()
+        {
+            FinishExport();
+            return Task.CompletedTask;
+        }
+
+        public Task SetCameraAsync(Camera camera)
+        {
+            SetCamera(camera);
+            return Task.CompletedTask;
+        }
+
+        public Task SetCameraSyncStateAsync(bool isActive)
+        {
+            SetCameraSyncState(isActive);
+            return Task.CompletedTask;
+        }
+
+        public Task SetSunPositionAsync(SunPosition sunPosition)
+        {
+            SetSunPosition(sunPosition);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The renderer takes one section plane: the first global plane is applied, none clears it.
+        /// </summary>
+        private void SetGlobalSectionPlanes(GlobalSectionPlanes globalSectionPlanes)
+        {
+            SetSectionPlane(globalSectionPlanes.SectionPlanes.Length == 0
+                ? new NoSectionPlane()
+                : new ExplicitSectionPlane { SectionPlane = globalSectionPlanes.SectionPlanes[0] });
+        }
+
+        public Task SetGlobalSectionPlanesAsync(GlobalSectionPlanes globalSectionPlanes)
+        {
+            SetGlobalSectionPlanes(globalSectionPlanes);
+            return Task.CompletedTask;
+        }
+
+        public Task SetViewportResolutionAsync(int pixelWidth, int pixelHeight)
+        {
+            SetViewportResolution(pixelWidth, pixelHeight);
+            return Task.CompletedTask;
+        }
+
+        public Task<ViewportSnapshot> CaptureCurrentViewportAsync() => Task.FromResult(CaptureCurrentViewport());
+
+        public Task SetBimTrackIssueTransformationAsync(GlmSharp.dmat4 transformation)
+        {
+            SetBimTrackIssueTransformation(transformation);
+            return Task.CompletedTask;
+        }
+
+        public Task SetAreLiveUpdatesRequestedAsync(bool areLiveUpdatesRequested)
+        {
+            SetAreLiveUpdatesRequested(areLiveUpdatesRequested);
+            return Task.CompletedTask;
+        }
+
+        public Task SetAreLiveUpdatesBlockedByCadAsync(bool areLiveUpdatesBlockedByCad)
+        {
+            SetAreLiveUpdatesBlockedByCad(areLiveUpdatesBlockedByCad);
+            return Task.CompletedTask;
         }
     }
 }

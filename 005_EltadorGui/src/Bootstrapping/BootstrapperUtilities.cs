@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Eltador.Cad.Base;
 using Unity;
 
 namespace Eltador.Gui.Bootstrapping

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Eltador.Cad.Base;
 using JetBrains.Annotations;
 using Unity;
 
@@ -24,7 +23,7 @@ namespace Eltador.Gui.Bootstrapping
 		/// only by the runtime type.
 		/// </summary>
 		[SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "Type is only relevant for compiler")]
-		public static void InjectDependencies<T>(T diObject)
+		public static void InjectDependencies<T>(this T diObject)
 		{
 			_container.BuildUp(diObject);
 		}

@@ -513,7 +513,7 @@ namespace Eltador.Core.Gui.ClickTracking
             }
         }
 
-        public static bool IsEltadorWindow(Window window)
+        public static bool IsEltadorWindow(this Window window)
         {
             return window?.GetType().Assembly.FullName.Contains("Eltador") ?? false;
         }

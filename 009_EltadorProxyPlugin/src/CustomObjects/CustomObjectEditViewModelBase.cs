@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Eltador.Cad.CustomObjects;
-using Eltador.Commands.Async;
 using Eltador.Gui;
 using Eltador.Logging;
 using Unity;

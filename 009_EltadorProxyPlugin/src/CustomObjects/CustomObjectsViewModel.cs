@@ -65,7 +65,7 @@ namespace Eltador.Proxy.Plugin.CustomObjects
 		/// </summary>
 		private RelayCommand CreateRelayCommand(Func<CustomObject> objectFactory)
 		{
-			return new RelayCommand(obj => _customObjects.AssignCustomObject(objectFactory()), obj => true);
+			return new RelayCommand(obj => _customObjects.PlaceNewObjectAsync(objectFactory()), obj => true);
 		}
 
 		private CustomObject CreateSound()

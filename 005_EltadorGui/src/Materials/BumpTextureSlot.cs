@@ -1,13 +1,14 @@
 using System.Windows.Media.Imaging;
 using Eltador.EltadorSettings;
+using Eltador.Gui.Materials.Textures;
 using Eltador.Gui.Materials.Textures.TextureSourceProvider;
 using Eltador.Materials.Textures;
 using Eltador.RendererApi;
 
-namespace Eltador.Gui.Materials.Textures
+namespace Eltador.Gui.Materials
 {
     /// <summary>
-    /// The height slot (bump, normal or displacement map, as <see cref="BumpMapType" /> says);
+    /// The height slot (in the materials namespace, where its callers take it from) (bump, normal or displacement map, as <see cref="BumpMapType" /> says);
     /// it shows its image in grayscale.
     /// </summary>
     public class BumpTextureSlot : TextureSlotBase
