@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Eltador.AssetDeployment2.Client;
+using IAccessCodeApiClient = Eltador.AssetDeployment.Clients.IAccessCodeClient;
 using Eltador.Execution;
 using Eltador.Localization;
 using Eltador.License;

@@ -6,10 +6,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Eltador.AssetDeployment2.Client;
-using Eltador.AssetDeployment2.Dto.AccessGroups;
-using Eltador.AssetDeployment2.Dto.Assets;
-using Eltador.AssetDeployment2.Dto.Variants;
+using Eltador.AssetDeployment.Clients;
+using Eltador.AssetDeployment.Dtos.AccessGroups;
+using Eltador.AssetDeployment.Dtos.Assets;
+using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.EltadorSettings.Localization;
 using Eltador.Localization.Dto.Languages;
 using Eltador.MaterialDeployment.Adapter.Clients;
@@ -134,19 +134,16 @@ namespace Eltador.Gui.Settings.Account
 
         private async Task<(ItemsControl Group, HeaderedContentControl[] Items)> LoadAssetsAsync()
         {
-            var request = new FilterAssetRequest
+            var request = new FilterMetadataRequest
             {
                 AccessGroup = new FilterAccessGroupRequest
                 {
                     AccessCode = _promoCode,
                 },
-                WithAccessGroupOnly = true,
-                Variant = new FilterVariantRequest
+                WithAccessCodeOnly = true,
+                Language = new FilterLanguageRequest
                 {
-                    Language = new FilterLanguageRequest
-                    {
-                        IsoCodes = new OneOrMany<CultureInfo>(new[] { _languagesProvider.ActiveLanguage }),
-                    },
+                    IsoCodes = new OneOrMany<CultureInfo>(new[] { _languagesProvider.ActiveLanguage }),
                 },
             };
 
@@ -154,7 +151,7 @@ namespace Eltador.Gui.Settings.Account
             // the request goes without it.
             if (EltadorClientVersion.TryParse(_productVersionReader.ReadVersion(), out var version))
             {
-                request.EltadorClientVersion = version;
+                request.ClientVersion = version;
             }
             var pageIndex = 0;
             var items = new List<HeaderedContentControl>();
@@ -164,7 +161,7 @@ namespace Eltador.Gui.Settings.Account
             do
             {
                 // With a page size of 100 and a TotalCount of 250, pages 0, 1 and 2 are requested.
-                page = await _assetApiClient.QueryAsync(request, new PageOptions { Page = pageIndex, PageSize = 100 }, _windowClosedCancellationTokenSource.Token);
+                page = await _assetApiClient.PageAsync(request, new PageOptions { Page = pageIndex, PageSize = 100 }, _windowClosedCancellationTokenSource.Token);
                 pageIndex++;
                 foreach (var asset in page.Values)
                 {

@@ -1,8 +1,6 @@
-using Eltador.AssetDeployment2.Client;
 using Eltador.EltadorSettings.Localization;
 using Eltador.Gui.WindowManagement;
 using Eltador.MaterialDeployment.Adapter.Clients;
-using Eltador.WebServices.Adapters.Core;
 
 namespace Eltador.Gui.Settings.Account
 {
