@@ -16,25 +16,14 @@ using Eltador.Cad.Assets;
 using Eltador.Cad.RenderingSync;
 using Eltador.Commands;
 using Eltador.Common;
-using Eltador.Common.Gui.Commands;
-using Eltador.Common.Gui.Threading;
-using Eltador.FileFormats.RevitRte;
 using Eltador.Gui;
 using Eltador.Gui.Bootstrapping;
 using Eltador.Gui.Commands;
-using Eltador.Gui.CustomObjects;
-using Eltador.Gui.Dialogs;
-using Eltador.Gui.Dialogs.Settings;
-using Eltador.Gui.FeedbackDialog;
 using Eltador.Gui.MaterialLibrary;
 using Eltador.Gui.Materials;
 using Eltador.Gui.Materials.Textures;
-using Eltador.Gui.Overlays.Integrated.Materials;
-using Eltador.Gui.Overlays.Integrated.MoreControls;
-using Eltador.Gui.OwnedWindows.AssetLibrary;
 using Eltador.Gui.Settings;
 using Eltador.Gui.Threading;
-using Eltador.Gui.ViewModel.MoreMenu;
 using Eltador.Gui.WindowManagement;
 using Eltador.Gui.WindowsLibraryWrappers;
 using Eltador.License;
@@ -46,7 +35,7 @@ using Eltador.Materials.Listing;
 using Eltador.Proxy.Plugin.CustomObjects;
 using Eltador.Proxy.Plugin.Gui;
 using Eltador.Proxy.Plugin.Gui.Settings;
-using Eltador.Proxy.Plugin.Gui.Settings.Visual;
+using Eltador.Gui.Settings.Visual;
 using Eltador.Proxy.Plugin.Materials;
 using Eltador.Renderer;
 using Eltador.Screenshot;
@@ -259,7 +248,7 @@ namespace Eltador.Proxy.Plugin
 
             // The visual settings window must run on the renderer window host's dispatcher and be
             // owned by its window record.
-            container.RegisterInterfaceAndTypeSingleton<IVisualSettingsWindowFactory, ProxyVisualSettingsWindowFactory>(
+            container.RegisterInterfaceAndTypeSingleton<IVisualSettingsWindowFactory, VisualSettingsWindowFactory>(
                 new InjectionProperty("EltadorDispatcher", RendererWindowHostDispatcher),
                 new InjectionProperty("WindowRecord", RendererWindowHostWindowRecord));
         }

@@ -46,7 +46,7 @@ namespace Eltador.Proxy.Plugin
 				}
 				catch (Exception ex)
 				{
-					logger.LogError(ex);
+					logger.LogException(ex);
 				}
 			};
 		}
@@ -68,14 +68,14 @@ namespace Eltador.Proxy.Plugin
 
 		private void OnAssetPlaced(object sender, AssetPlacedEventArgs e)
 		{
-			_placementController.OnAssetPlaced(e.AssetId, e.AssetSource, e.Strategy?.PlacementMode);
+			_placementController.OnAssetPlaced(e.AssetId, (Eltador.Assets.AssetSourceType)e.AssetSource, e.Strategy?.PlacementMode);
 		}
 
-		private static PlaceableAsset CreatePlaceableAsset(AssetDefinition definition, AssetSourceType source)
+		private static PlaceableAsset CreatePlaceableAsset(AssetDefinition definition, Eltador.Assets.AssetSourceType source)
 		{
 		    return new PlaceableAsset
 		    {
-		        AssetSource = source,
+		        AssetSource = (Cad.Assets.AssetSourceType)source,
 		        Id = definition.Id,
 		        Name = definition.Name,
 		        Points = definition.Outline.Points,

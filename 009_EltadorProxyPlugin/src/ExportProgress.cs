@@ -36,7 +36,7 @@ namespace Eltador.Proxy.Plugin
         {
             if (_progressInfo == null)
             {
-                _progressInfo = new Eltador.Gui.Progress.ProgressInfo();
+                _progressInfo = new Eltador.Gui.ProgressInfo();
                 _cadProgressWindowFactory.ShowBlocking(_progressInfo);
             }
         }

@@ -1,3 +1,4 @@
+using Eltador.Cad.FlatWorld;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -75,7 +76,7 @@ namespace Eltador.Proxy.Plugin
         {
             var asset = new PlaceableAsset
             {
-                AssetSource = createOperation.Source,
+                AssetSource = (Cad.Assets.AssetSourceType)createOperation.Source,
                 Id = createOperation.Definition.Id,
                 Name = createOperation.Definition.Name,
                 Points = createOperation.Definition.Outline.Points,
@@ -98,7 +99,7 @@ namespace Eltador.Proxy.Plugin
         {
             return new ModifyOperation
             {
-                TreePath = transformOperation.EntityPath.ToTreePath(),
+                AssetInstanceId = FlatWorldConverterToExportedWorld.ToInstanceId(transformOperation.EntityPath),
                 Transformation = transformOperation.Transformation,
                 ParametricOptionsData = transformOperation.ParametricOptionsData
             };
@@ -108,7 +109,7 @@ namespace Eltador.Proxy.Plugin
         {
             return new Cad.Assets.DeleteOperation
             {
-                TreePath = deleteOperation.EntityPath.ToTreePath()
+                AssetInstanceId = FlatWorldConverterToExportedWorld.ToInstanceId(deleteOperation.EntityPath)
             };
         }
     }

@@ -1,5 +1,4 @@
 using Eltador.Auralization;
-using Eltador.Base;
 using Eltador.Cad.Sounds;
 using JetBrains.Annotations;
 using System;

@@ -1,10 +1,8 @@
 using Eltador.EltadorSettings;
-using Eltador.FileFormats.Ev;
 using Eltador.FileSystem;
 using Eltador.RendererApi;
 using Eltador.Screenshot;
 using Eltador.WorldExport;
-using Eltador.WorldExport.Adapter;
 using Eltador.WorldTransfer;
 using Eltador.Panorama;
 using Eltador.Renderer;

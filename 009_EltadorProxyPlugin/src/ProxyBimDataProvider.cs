@@ -1,3 +1,4 @@
+using Eltador.Cad.FlatWorld;
 using Eltador.Bim;
 using Eltador.Cad;
 using Eltador.WorldExport;
@@ -53,7 +54,7 @@ namespace Eltador.Proxy.Plugin
             {     
                 CategoryName = bimElement.CategoryName,
                 Name = bimElement.Name, 
-                EntityPaths = bimElement.PathsToGeometry.Select(EntityPath.CreateFromTreePath).ToArray(), 
+                EntityPaths = bimElement.AssociatedInstanceIds.Select(FlatWorldConverterToExportedWorld.ToEntityPath).ToArray(), 
                 Id = new BimElementId(bimElement)
             };
         }

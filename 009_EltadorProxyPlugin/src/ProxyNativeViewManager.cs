@@ -25,7 +25,7 @@ namespace Eltador.Proxy.Plugin
         public override ViewportSnapshot CaptureCurrentViewport()
         {
             // Capture is delegated to the live viewport rather than the base view manager.
-            return _liveViewport.CaptureCurrentViewport();
+            return _liveViewport.CaptureCurrentViewportAsync().GetAwaiter().GetResult();
         }
     }
 }

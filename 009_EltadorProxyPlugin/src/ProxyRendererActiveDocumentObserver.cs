@@ -1,4 +1,3 @@
-using Eltador.Base;
 using Eltador.Cad.Documents;
 using Eltador.Renderer;
 using JetBrains.Annotations;

@@ -115,9 +115,9 @@ namespace Eltador.Proxy.Plugin
                 IsExportInProgress = true;
             }
 
-            // Stays Rejected when no rendering session exists or when the caller does not await
+            // Stays Failed when no rendering session exists or when the caller does not await
             // the transition.
-            var setCameraResult = Renderer.SetCameraResult.Rejected;
+            var setCameraResult = Renderer.SetCameraResult.Failed;
             CameraTransitionScope cameraTransitionScope = null;
             try
             {
@@ -146,12 +146,12 @@ namespace Eltador.Proxy.Plugin
                         bool hasViewSunPosition;
                         EltadorViews.ViewSunPosition viewSunPosition;
 
-                        // When the geometry must be re-exported, SelectViewAsync handles the view
+                        // When the geometry must be re-exported, ExportViewAsync handles the view
                         // switch, so the camera and reported view are not set directly here.
                         if (_viewExportHelper.IsGeometryExportRequired(view.Document,
                                 _exportedViewProvider.ExportedDocument))
                         {
-                            await _renderingSessionProvider.CurrentSession.SelectViewAsync(view);
+                            await _renderingSessionProvider.CurrentSession.ExportViewAsync(view);
 
                             camera = await view.GetCameraAsync();
                             hasViewSunPosition = _eltadorViewDataManager.TryGetSunPosition(view, out viewSunPosition);
@@ -232,19 +232,17 @@ namespace Eltador.Proxy.Plugin
         }
 
         /// <summary>
-        /// Sends the camera without position and height, saving and aggregating the state so it
-        /// joins the open aggregation context.
+        /// Sends the camera without position; it joins the camera aggregation context the caller
+        /// has open.
         /// </summary>
         private Task<Renderer.SetCameraResult> SetFullCameraAsync(Camera camera)
         {
             var cameraParams = ToCameraParams(camera).WithoutFields(
                 // Using floatParams.Reference as position leads to occasional precision problems, e.g. the translation is cut off.
                 // The rotation is not that dependent on the precision, so rotation can (and probably should) still be transferred
-                EltadorAPI.CameraFlags.POSITION
-                // Height will likely never be attribute to the camera
-                | EltadorAPI.CameraFlags.Height);
+                EltadorAPI.CameraFlags.POSITION);
 
-            var cameraTransitionFlags = CameraTransitionFlags.SaveState | CameraTransitionFlags.AggregateState;
+            var cameraTransitionFlags = CameraTransitionFlags.NONE;
             return _rendererCameraSetter.SetAsync(cameraParams, cameraTransitionFlags);
         }
 

@@ -1,5 +1,4 @@
 using Eltador.Common.Gui;
-using Eltador.Cad.RenderSurface;
 using Eltador.Core;
 
 namespace Eltador.Proxy.Plugin

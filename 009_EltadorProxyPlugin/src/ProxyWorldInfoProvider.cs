@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Eltador.Cad.Views;
-using Eltador.Common.World;
 
 namespace Eltador.Proxy.Plugin
 {
@@ -21,7 +20,8 @@ namespace Eltador.Proxy.Plugin
             Cad.ExportedWorld.ExportedWorld exportedWorld;
             try
             {
-                exportedWorld = await view.ExportWorldAsync(_exportProgress);
+                exportedWorld = Cad.FlatWorld.FlatWorldConverterToExportedWorld.CreateWorld(
+                    await (await view.ExportWorldAsync(_exportProgress)).GetWorldSnapshotAsync());
             }
             finally
             {

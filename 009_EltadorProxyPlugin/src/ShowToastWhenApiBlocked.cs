@@ -1,5 +1,4 @@
 using System.IO;
-using Eltador.Base;
 using Eltador.Cad;
 using Eltador.Core.Gui;
 using Eltador.IO;

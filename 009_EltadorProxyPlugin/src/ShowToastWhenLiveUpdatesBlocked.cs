@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using Eltador.Base;
 using Eltador.Core.Gui;
 using Eltador.IO;
 using Eltador.RendererApi;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Eltador.Cad.RenderingSync;
+using Eltador.Gui;
 using Eltador.Gui.Progress;
 using Eltador.Renderer;
 

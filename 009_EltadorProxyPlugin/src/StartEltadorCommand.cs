@@ -10,11 +10,9 @@ using Eltador.Gui.WindowManagement;
 using Eltador.Localization;
 using Eltador.License;
 using Eltador.Cad;
-using Eltador.Cad.Rendering;
 using Eltador.Cad.RenderingSync;
 using Eltador.RendererApi;
 using Eltador.Renderer;
-using Eltador.Renderer.RpcEvents;
 using Eltador.WorldTransfer;
 
 namespace Eltador.Proxy.Plugin
@@ -107,9 +105,9 @@ namespace Eltador.Proxy.Plugin
         /// The dialog is shown through the CAD window factory as blocking, so the user cannot
         /// interact with the CAD while startup progress is shown.
         /// </summary>
-        private ProgressInfo CreateProgressBar()
+        private Eltador.Gui.ProgressInfo CreateProgressBar()
         {
-            var progressDialog = new ProgressInfo();
+            var progressDialog = new Eltador.Gui.ProgressInfo();
             _cadProgressWindowFactory.ShowBlocking(progressDialog);
             return progressDialog;
         }

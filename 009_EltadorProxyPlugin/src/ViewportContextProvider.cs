@@ -1,5 +1,4 @@
 using Eltador.Cad.RenderingSync;
-using Eltador.UI.Wpf.Mvvm;
 
 namespace Eltador.Proxy.Plugin
 {

@@ -256,6 +256,16 @@ public static partial class EltadorAPI
         /// bit is clear, so only fields set here or filled by the engine can be read.
         /// </summary>
         public CameraFlags ActiveFields { readonly get; internal set; }
+
+        /// <summary>
+        /// A copy with the given fields cleared, so they are not sent and keep their renderer value.
+        /// </summary>
+        public readonly CameraParams WithoutFields(CameraFlags fields)
+        {
+            var copy = this;
+            copy.ActiveFields &= ~fields;
+            return copy;
+        }
         
         
         /// <summary>

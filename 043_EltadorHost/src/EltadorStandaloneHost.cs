@@ -4,7 +4,6 @@ using Eltador.Bootstrapping;
 using Eltador.Gui;
 using Eltador.Gui.Feedback;
 using Eltador.RendererApi;
-using Eltador.RendererApi.Extensions;
 using Eltador.EltadorSettings.Localization;
 using Eltador.Gui.Renderer;
 using Eltador.Logging;
@@ -154,7 +153,7 @@ namespace Eltador.Host
         {
             try
             {
-                Bootstrapping.EltadorPlugin.Shutdown(_container);
+                EltadorPlugin.Shutdown(_container);
             }
             catch
             {

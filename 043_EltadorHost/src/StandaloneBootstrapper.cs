@@ -1,4 +1,5 @@
 using Eltador.Assets.Modification;
+using Eltador.Bim;
 using System.Globalization;
 using System.IO;
 using Eltador.Bootstrapping;
@@ -109,7 +110,7 @@ namespace Eltador.Host
             // If the DLL is not beside this host, it falls back to Renderer\Bin64 under the
             // default ApplicationDirectories root, but only if that folder exists. Otherwise the
             // original path is kept and loading fails there.
-            if (!File.Exists(Path.Combine(binDirectory, EltadorDllName)))
+            if (!System.IO.File.Exists(Path.Combine(binDirectory, EltadorDllName)))
             {
                 var changedBinDirectory = Path.Combine(new ApplicationDirectories().RootPath, "Renderer", "Bin64");
                 if (container.Resolve<IFileSystemProvider>().DirectoryExists(changedBinDirectory))

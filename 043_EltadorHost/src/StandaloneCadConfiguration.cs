@@ -10,5 +10,6 @@ namespace Eltador.Host
         public bool IsBimSupported => false;
         public string NameForViews => string.Empty;
         public bool AllowCadInputDuringExport => false;
+        public bool AreMaterialPersistentIdsSupported => false;
     }
 }

@@ -14,7 +14,7 @@ public class StandaloneChaosAuthenticationManager : IChaosAuthenticationManager
 {
     public string AccountId => null;
 
-    public AuthenticationStatus AuthenticationStatus => AuthenticationStatus.NotAuthenticated;
+    public AuthenticationStatus AuthenticationStatus => AuthenticationStatus.UNAUTHENTICATED;
     
     public event EventHandler<AccountUserAction> AccountAction
     {

@@ -12,5 +12,8 @@ namespace Eltador.Host
             public ICadEmbeddedDataObjects CollaborationIssues { get { return null;}}
             public ICadEmbeddedDataObjects SiteContextConfiguration { get { return null;}}
             public ICadEmbeddedDataObjects SiteContextData { get { return null;}}
+            public ICadEmbeddedDataObjects BuildingPerformance { get { return null;}}
+            public ICadEmbeddedDataObjects RoomDetection { get { return null;}}
+            public ICadEmbeddedDataObjects LightPresets { get { return null;}}
     }
 }

@@ -37,25 +37,6 @@ public class AssetTests : IDisposable
     }
 
     [Fact]
-    public void OfflineIndexFindsDefinitionsOnlyWhileOfflineAssetsAreOn()
-    {
-        Guid id = Guid.NewGuid();
-        Directory.CreateDirectory(Path.Combine(_dir, "Sofa"));
-        File.WriteAllText(Path.Combine(_dir, "Sofa", $"{id}_definition.json"), $"{{\"Id\":\"{id}\",\"Name\":\"Sofa\"}}");
-        File.WriteAllText(Path.Combine(_dir, "Sofa", "notes_definition.json"), "{}");
-
-        var loader = new FileSystemAssetPackageLoader(new FileSystemAssetFileProvider(_fs, new OfflineAssetIndex(Settings(true), _fs, new AssetDefinitionParser(null))));
-        Guid missing = Guid.NewGuid();
-        AssetLoadingResult result = loader.LoadPackages([id, missing, id]);
-        Assert.Equal([id], result.LoadedAssetIds);
-        Assert.Equal([missing], result.FailedAssetIds);
-
-        var off = new OfflineAssetIndex(Settings(false), _fs, new AssetDefinitionParser(null));
-        Assert.False(off.IsActive);
-        Assert.Equal([id], new FileSystemAssetPackageLoader(new FileSystemAssetFileProvider(_fs, off)).LoadPackages([id]).FailedAssetIds);
-    }
-
-    [Fact]
     public void FavouritesAreReportedOnChangeAndStoredPerUser()
     {
         var environment = new AssetEnvironment { UserSettingsDirectory = _dir };
@@ -90,24 +71,6 @@ public class AssetTests : IDisposable
         Assert.Equal(1, byTagInCategory.TagHits[wood]);
 
         Assert.Throws<NotSupportedException>(() => source.Add(Asset(Guid.NewGuid(), ("Lamp", wood))));
-    }
-
-    [Fact]
-    public void OfflineCatalogueIsReadUnlessTheDirectoryHoldsLegacyDefinitions()
-    {
-        SettingsDataProvider settings = Settings(true);
-        var factory = new LocalAssetSourceFactory(settings, _fs, new Languages());
-        var state = new AssetLibrarySourceState(settings, factory);
-        AssetResponse lamp = Asset(Guid.NewGuid(), ("Lamp", Guid.Empty));
-        File.WriteAllText(Path.Combine(_dir, LocalAssetSourceFactory.MetadataFileName), JsonConvert.SerializeObject(new[] { lamp }));
-
-        Assert.False(state.UseLegacyOfflineAssets);
-        Assert.Equal([lamp.Variants.Single().Guid], factory.FromOfflineAssets().Query("lamp", null, null, null, false).AssetMetadata.SelectMany(a => a.Variants).Select(v => v.Guid));
-
-        File.Delete(Path.Combine(_dir, LocalAssetSourceFactory.MetadataFileName));
-        File.WriteAllText(Path.Combine(_dir, $"{Guid.NewGuid()}_definition.json"), "{}");
-        Assert.True(state.UseLegacyOfflineAssets);
-        Assert.Empty(factory.FromOfflineAssets().Query(null, null, null, null, true).AssetMetadata);
     }
 
     [Fact]

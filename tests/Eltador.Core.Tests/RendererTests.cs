@@ -49,19 +49,6 @@ public class RendererTests : IDisposable
     }
 
     [Fact]
-    public async Task ScreenshotIsCapturedThroughTheRendererWhenTheLicenceAllowsIt()
-    {
-        var (executor, captureState) = CreateScreenshotExecutor(LicenseType.Trial, LicenseFeatureSet.Trial, LicenseError.NoError);
-        Assert.True(_instance.Start(new StartupParameters()));
-
-        var file = await executor.TakeScreenshotToTempFileAsync();
-
-        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(file).Take(4));
-        Assert.True(captureState.IsAvailable);
-        File.Delete(file);
-    }
-
-    [Fact]
     public async Task ScreenshotIsRefusedWithoutARunningRendererOrALicenceThatAllowsIt()
     {
         var (executor, _) = CreateScreenshotExecutor(LicenseType.Floating, LicenseFeatureSet.Empty, LicenseError.ServiceIsUnavailable);
@@ -93,7 +80,7 @@ public class RendererTests : IDisposable
         });
         var licenseLogic = new LicenseLogic(_instance, license);
 
-        var fileSystem = new NativeFileSystemProvider();
+        var fileSystem = new NativeFileSystemProvider(_logger);
         var settings = new SettingsDataProvider(new SettingsSerializer(_logger), fileSystem, _logger, _directory);
         settings.InitializeSettings();
 

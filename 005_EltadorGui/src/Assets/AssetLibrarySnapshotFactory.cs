@@ -1,5 +1,4 @@
 using Eltador.Assets;
-using Eltador.AssetDeployment2.Dto.Assets;
 using Eltador.AssetsModernApi;
 using Eltador.Cad.Assets;
 using Eltador.Content;
@@ -14,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
 
 namespace Eltador.Gui.Assets
 {
@@ -79,12 +79,12 @@ namespace Eltador.Gui.Assets
 
         public async Task<AssetLibrarySnapshot> GenerateAsync(AssetLibraryFilterState filterState, Eltador.AssetsModernApi.AssetQueryResult queryResult, CancellationToken cancellationToken = default)
         {
-            _isOfflineAssetNameCache = _settingsDataProvider.Settings.Assets.AssetLocationType == AssetLocationType.Local;
+            _isOfflineAssetNameCache = _settingsDataProvider.CurrentSettingsData.GetValue<Setting.UseOfflineAssets, bool>();
 
             // Names must be cached before the snapshots are built, because CreateGroupSnapshot
             // indexes the cache and throws for a missing id.
             await Task.WhenAll(
-                UpdateCacheAsync<CategoryResponse>(
+                UpdateCacheAsync<AssetCategory>(
                     queryResult.CategoryHits.Select(g => g.Key),
                     _categoryNameCache,
                     async (ids, token) =>
@@ -93,26 +93,26 @@ namespace Eltador.Gui.Assets
                         // token; otherwise the async lookup with the caller's token is used.
                         if (_isOfflineAssetNameCache)
                         {
-                            return await _assetQueryExecutor.FindCategories(ids);
+                            return await _assetQueryExecutor.QueryCategoriesAsync(ids);
                         }
                         else
                         {
-                            return await _assetQueryExecutor.FindCategoriesAsync(ids, cancellationToken).ConfigureAwait(false);
+                            return await _assetQueryExecutor.QueryCategoriesAsync(ids, cancellationToken).ConfigureAwait(false);
                         }
                     }
                 ),
-                UpdateCacheAsync<TagResponse>(
+                UpdateCacheAsync<AssetTag>(
                     queryResult.TagHits.Select(g => g.Key),
                     _tagNameCache,
                     async (ids, token) => 
                     {
                         if (_isOfflineAssetNameCache)
                         {
-                            return await _assetQueryExecutor.FindTags(ids);
+                            return await _assetQueryExecutor.QueryTagsAsync(ids);
                         }
                         else
                         {
-                            return await _assetQueryExecutor.FindTagsAsync(ids, cancellationToken).ConfigureAwait(false);
+                            return await _assetQueryExecutor.QueryTagsAsync(ids, cancellationToken).ConfigureAwait(false);
                         }
                     }
                 )
@@ -120,14 +120,15 @@ namespace Eltador.Gui.Assets
 
             // NOTE: Have just the ids available upon query completion to allow to set up view models without data loaded yet,
             //       but the ability to select the ui items. Should increase initial loading speed.
-            _newContentItemManager.RegisterNewItems(ContentType.Asset, queryResult.ResultItems.Select(t => t.Identifier));
+            var resultItems = await queryResult.GetAllDataAsync(cancellationToken).ConfigureAwait(false);
+            _newContentItemManager.RegisterNewItems(ContentType.Asset, resultItems.Select(t => t.Guid));
 
             var result = new AssetLibrarySnapshot
             {
-                Assets = queryResult.ResultItems
-                                    .Select((_, i) => new AssetViewModelLazyLoader(AssetSourceType.BuiltIn, queryResult, i, _viewModelFactory))
+                Assets = resultItems
+                                    .Select((_, i) => new AssetViewModelLazyLoader(AssetSourceType.Remote, queryResult, i, _viewModelFactory))
                                     .ToArray(),
-                AllVariantsCount = queryResult.TotalHits,
+                AllVariantsCount = queryResult.VariantCount,
                 Categories = queryResult.CategoryHits.Select(kvp => CreateGroupSnapshot(kvp, _categoryNameCache)).ToArray(),
                 Tags = queryResult.TagHits.Select(kvp => CreateGroupSnapshot(kvp, _tagNameCache)).ToArray(),
                 SearchTerm = filterState.SearchText
@@ -161,12 +162,12 @@ namespace Eltador.Gui.Assets
                 {
                     Id = kvp.Key,
                     Name = names[kvp.Key],
-                    Count = kvp.Value
+                    Count = kvp.Value,
+                    // The same rule is applied to categories and tags, so a tag whose Id equals the
+                    // selected category also counts as active.
+                    IsActive = (kvp.Key == filterState.SelectedCategory) || filterState.ActiveTags.Contains(kvp.Key)
                 };
 
-                // The same rule is applied to categories and tags, so a tag whose Id equals the
-                // selected category also counts as active.
-                snapshot.IsActive = (snapshot.Id == filterState.SelectedCategory) || filterState.ActiveTags.Contains(kvp.Key);
                 return snapshot;
             }
         }
@@ -199,14 +200,14 @@ namespace Eltador.Gui.Assets
                 {
                     Id = group.Identifier,
                     Name = group.Name,
-                    Count = group.Count,
+                    Count = group.Hits,
                     IsActive = group.Identifier == filterState.SelectedCategory || activeTagNames.Contains(group.Name)
                 }), allCategories, filterState.SelectedCategory),
                 Tags = queryResult.TagHits.Select(group => new QueryGroupSnapshot
                 {
                     Id = group.Identifier,
                     Name = group.Name,
-                    Count = group.Count,
+                    Count = group.Hits,
                     IsActive = group.Identifier == filterState.SelectedCategory || activeTagNames.Contains(group.Name)
                 }).ToArray(),
                 SearchTerm = filterState.SearchText,
@@ -246,13 +247,13 @@ namespace Eltador.Gui.Assets
 
                 // Added only when it has items overall, even if none matched the current query; it
                 // is not marked active and takes its name from the localized resource.
-                if (uncategorizedCategory != null && uncategorizedCategory.Count > 0)
+                if (uncategorizedCategory != null && uncategorizedCategory.Hits > 0)
                 {
                     categories.Insert(0, new QueryGroupSnapshot
                     {
                         Id = Guid.Empty,
                         Name = Library_CustomAssets_UncategorizedCategory_Name,
-                        Count = uncategorizedCategory.Count
+                        Count = uncategorizedCategory.Hits
                     });
                 }
             }

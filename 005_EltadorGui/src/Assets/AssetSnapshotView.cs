@@ -1,5 +1,3 @@
-using Eltador.Interactivity.Commands;
-
 namespace Eltador.Gui.Assets
 {
     /// <summary>

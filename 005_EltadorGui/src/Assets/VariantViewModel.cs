@@ -5,6 +5,7 @@ using System.Windows.Media.Imaging;
 
 using Eltador.Assets;
 using Eltador.Cad.Assets;
+using AssetSourceType = Eltador.Cad.Assets.AssetSourceType;
 
 namespace Eltador.Gui.Assets
 {

@@ -1,8 +1,6 @@
 using Eltador.Account.Authentication;
-using Eltador.AssetDetection;
 using Eltador.Assets;
 using Eltador.Assets.Modification;
-using Eltador.AssetServer;
 using Eltador.Authentication;
 using Eltador.Bim;
 using Eltador.Bootstrapping;
@@ -46,8 +44,6 @@ using Eltador.Gui.ViewManagement;
 using Eltador.Gui.VrayScene;
 using Eltador.Gui.WindowManagement;
 using Eltador.Hotkeys;
-using Eltador.Input;
-using Eltador.InputHandling;
 using Eltador.IO;
 using Eltador.License;
 using Eltador.Localization;
@@ -61,7 +57,6 @@ using Eltador.SiteContext.Maps;
 using Eltador.UserAccounts;
 using Eltador.VideoRecording;
 using Eltador.ViewManagement;
-using Eltador.WebServices.Adapters.Core;
 using Eltador.WorldExport;
 using Eltador.WorldTransfer;
 using System;
@@ -183,7 +178,7 @@ namespace Eltador.Gui.Bootstrapping
                 typeof(SettingsDataProvider),
                 new ResolvedParameter<HotKeyViewModel>("ScreenshotHotKeyViewModel")));
             container.RegisterInterfaceAndTypeSingleton<IAssetLibraryWindowFactory, AssetLibraryWindowFactory>();
-            container.RegisterType<IEltadorAssetConverter, Eltador.AssetEditing.AssetConversion.EltadorAssetConverter>();
+            container.RegisterType<IEltadorAssetConverter, EltadorAssetConverterAdapter>();
             container.RegisterSingleton<AssetLoadingOperationManager>();
             container.RegisterSingleton<AssetLibrarySnapshotFactory>();
             container.RegisterSingleton<OfflineAssetDownloader>();
@@ -197,7 +192,7 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterSingleton<RecentlyImportedMaterialCache>();
             container.RegisterType<ILicensingWindowFactory, LicenseWindowFactory>();
             container.RegisterSingleton<WindowLicense>();
-            container.RegisterInterfaceAndTypeSingleton<IGraphicsDriverVersionCheck, GraphicsDriverVersionCheck>();
+            container.RegisterInterfaceAndTypeSingleton<IGraphicsDriverVersionCheck, GraphicsDriverVersionCheck.GraphicsDriverVersionCheck>();
             container.RegisterSingleton<AccountSettingsWindowFactory>();
             container.RegisterType<AboutBox.AboutBox>(new InjectionProperty(nameof(AboutBox.AboutBox.DataContext), new ResolvedParameter<AboutViewModel>()));
             container.RegisterType<AboutViewModel>();

@@ -49,7 +49,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         /// </summary>
         public bool CanExecuteSelectionCommands(RendererInstanceId instanceId, Eltador.RendererAssetLibrary.AssetPlacementDefinition assetContext) =>
             assetContext != null
-            && _rendererAssetInteractionController.ActiveTool == Eltador.RendererAssetLibrary.AssetInteractionTool.Normal
+            && _rendererAssetInteractionController.ActiveTool == Eltador.RendererAssetLibrary.AssetInteractionTool.Selection
             && _assetMouseState.IsAssetSelectable(instanceId);
 
         public bool CanSelectMatchingInstances(RendererInstanceId instanceId, Eltador.RendererAssetLibrary.AssetPlacementDefinition asset)
@@ -95,7 +95,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                 foreach (var model in models)
                 {
                     var modelEntities = _rendererAssetWorldState
-                        .GetInstanceIds((uint)model.ModelId, Eltador.RendererApi.SceneEntityType.Asset)
+                        .GetInstanceIds((uint)model.ModelId, Eltador.RendererApi.SceneEntityType.GEOMETRY)
                         .Select(instanceId => new Eltador.RendererApi.ModelEntityId((uint)model.ModelId, instanceId));
 
                     entitiesToSelect.AddRange(modelEntities);
@@ -103,7 +103,7 @@ namespace Eltador.Gui.RendererAssetLibrary
 
                 // Collected across all models first so that one SelectMultipleEntities call covers
                 // every model.
-                _assetMouseState.SelectMultipleEntities(entitiesToSelect, Eltador.RendererApi.SceneEntityType.Asset);
+                _assetMouseState.SelectMultipleEntities(entitiesToSelect, Eltador.RendererApi.SceneEntityType.GEOMETRY);
             }
 
             // Runs even when no real models exist, so placeholders standing in for assets that are
@@ -111,9 +111,9 @@ namespace Eltador.Gui.RendererAssetLibrary
             if (_rendererAssetWorldState.TryGetPlaceholderModel(assetModelKey, out var placeholderModel))
             {
                 var placeholderInstanceIds = _rendererAssetWorldState
-                    .GetInstanceIds(placeholderModel.Id, Eltador.RendererApi.SceneEntityType.AssetPlaceholder)
+                    .GetInstanceIds(placeholderModel.Id, Eltador.RendererApi.SceneEntityType.PLACEHOLDER)
                     .Select(instanceId => new Eltador.RendererApi.ModelEntityId(placeholderModel.Id, instanceId));
-                _assetMouseState.SelectMultipleEntities(placeholderInstanceIds, Eltador.RendererApi.SceneEntityType.AssetPlaceholder);
+                _assetMouseState.SelectMultipleEntities(placeholderInstanceIds, Eltador.RendererApi.SceneEntityType.PLACEHOLDER);
             }
         }
 

@@ -110,7 +110,7 @@ namespace Eltador.Gui.RendererAssetLibrary
             {
                 // Project assets are already local. Other sources are downloaded to the cache
                 // first so the definition path below exists.
-                if (_asset.Source != Cad.Assets.AssetSourceType.Project)
+                if (_asset.Source != Cad.Assets.AssetSourceType.Local)
                 {
                     await _dataProvider.DownloadAssetsToCacheAsync(new[] { _asset.AssetId }, CancellationToken.None);
                 }

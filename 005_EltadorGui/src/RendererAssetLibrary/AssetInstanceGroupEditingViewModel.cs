@@ -52,7 +52,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                     return true;
                 }
 
-                if (Asset.Source == Cad.Assets.AssetSourceType.Native)
+                if (Asset.Source == Cad.Assets.AssetSourceType.Remote)
                 {
                     // True when the count is unknown (null) as well as when it is positive; only
                     // an explicit count of zero or less hides the panel.
@@ -123,7 +123,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                 // ConfigureAwait(false) means the rest, including the finally block, may run off
                 // the UI thread.
                 var outline = await ActiveVariant.StaticData.GetOutlineAsync(ActiveVariant.VariantId).ConfigureAwait(false);
-                var placement = new AssetPlacementDefinition(ActiveVariant.Source, Asset.AssetId,
+                var placement = new AssetPlacementDefinition((Eltador.Assets.AssetSourceType)ActiveVariant.Source, Asset.AssetId,
                     ActiveVariant.VariantId, ActiveVariant.Name,
                     outline, null);
                 var newInstances = new List<RendererInstanceId>();

@@ -1,3 +1,4 @@
+using Eltador.AssetDeployment.Dtos.Legacy;
 using Eltador.Gui.Assets;
 using Eltador.Renderer;
 using System;
@@ -74,7 +75,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                     return false;
                 }
 
-                if (parentAsset.State == DeploymentState.Deprecated)
+                if (parentAsset.State == AssetState.Deprecated)
                 {
                     return false;
                 }

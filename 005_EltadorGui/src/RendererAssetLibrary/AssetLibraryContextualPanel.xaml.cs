@@ -41,7 +41,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         /// All visibility flags are false until SetupDependencies supplies the controller.
         /// </summary>
         public bool DisplaySingleAssetPlacementHint =>
-            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.Placement
+            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.SingleAssetPlacement
             && !_rendererAssetInteractionController.IsPlacingSingleAsset;
 
         public bool DisplayInputFieldsForTranslationTool =>
@@ -51,10 +51,10 @@ namespace Eltador.Gui.RendererAssetLibrary
             _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.Rotation;
 
         public bool DisplayInputFieldsForScalingTool =>
-            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.Scaling;
+            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.Scale;
 
         public bool IsMultiPlacementControlPanelVisible =>
-            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.MultiPlacement;
+            _rendererAssetInteractionController?.ActiveTool == AssetInteractionTool.MultiAssetPlacement;
 
         [InjectionMethod]
         public void SetupDependencies(

@@ -218,7 +218,6 @@ namespace Eltador.Gui.RendererAssetLibrary
 
         private void OnEntitiesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Under the Edit tool no effects are applied or updated here.
             if (!AreVisualEffectsSupported)
             {
                 return;
@@ -288,7 +287,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                 // Only Model entries are re-checked: pending changes may make a selected model
                 // read-only or modified elsewhere, and such entries must leave the selection.
                 RendererInstanceId[] invalidSelectedEntities = _selectedEntities
-                    .Where(entity => entity.Type == SceneEntityType.Model && !IsAssetSelectable(entity))
+                    .Where(entity => entity.Type == SceneEntityType.GEOMETRY && !IsAssetSelectable(entity))
                     .ToArray();
                 if (invalidSelectedEntities.Any())
                 {
@@ -335,34 +334,25 @@ namespace Eltador.Gui.RendererAssetLibrary
                 return;
             }
 
-            // Edit and Pivot ignore mouse interaction entirely, matching the tool switch handler
-            // that clears all selection for these tools.
-            switch (_rendererAssetInteractionController.ActiveTool)
-            {
-                case AssetInteractionTool.Edit:
-                case AssetInteractionTool.Pivot:
-                    return;
-            }
-
             // Collection edits and tooltip events are marshalled to the UI dispatcher because the
             // observable collections and tooltip listeners are consumed there.
             _dispatcher.InvokeAsync(() =>
             {
                 switch (e.Action)
                 {
-                    case EntityInteractionEventKind.EnterMouse:
+                    case EntityInteractionEventKind.MOUSE_ENTERED:
                         _hoveredEntities.Add(e.Entity);
                         break;
-                    case EntityInteractionEventKind.ExitMouse:
+                    case EntityInteractionEventKind.MOUSE_LEFT:
                         _hoveredEntities.Remove(e.Entity);
                         break;
-                    case EntityInteractionEventKind.MouseMove:
+                    case EntityInteractionEventKind.BEGIN_MOUSEOVER:
                         UpdateTooltip(e.Entity);
                         break;
-                    case EntityInteractionEventKind.InputFocus:
+                    case EntityInteractionEventKind.END_MOUSEOVER:
                         TooltipChanged?.Invoke(this, new TooltipChangedEventArgs(null));
                         break;
-                    case EntityInteractionEventKind.Click:
+                    case EntityInteractionEventKind.CLICKED:
                         // Read-only or externally modified assets can be hovered and tooltipped
                         // but never selected by click.
                         if (!IsAssetSelectable(e.Entity))
@@ -370,11 +360,11 @@ namespace Eltador.Gui.RendererAssetLibrary
                             break;
                         }
 
-                        if (e.PressedButton == MouseButton.Left)
+                        if (e.InteractionParams.ClickedMouseButtons == EltadorAPI.EntityMouseInteractionMouseButton.LEFT)
                         {
                             HandleEntityLeftClick(e.Entity);
                         }
-                        else if (e.PressedButton == MouseButton.Right)
+                        else if (e.InteractionParams.ClickedMouseButtons == EltadorAPI.EntityMouseInteractionMouseButton.RIGHT)
                         {
                             HandleEntityRightClick(e.Entity);
                         }
@@ -404,9 +394,9 @@ namespace Eltador.Gui.RendererAssetLibrary
 
         private void HandleEntityLeftClick(RendererInstanceId entity)
         {
-            // Ctrl-click toggling is only allowed with the Default tool; every other tool falls
+            // Ctrl-click toggling is only allowed with the Selection tool; every other tool falls
             // back to single selection even with Ctrl held.
-            bool isDefaultTool = _rendererAssetInteractionController.ActiveTool == AssetInteractionTool.Default;
+            bool isDefaultTool = _rendererAssetInteractionController.ActiveTool == AssetInteractionTool.Selection;
             using (new SelectionChangeSession(this))
             {
                 if (isDefaultTool && IsMultiSelection)
@@ -481,19 +471,12 @@ namespace Eltador.Gui.RendererAssetLibrary
             {
                 switch (_rendererAssetInteractionController.ActiveTool)
                 {
-                    case AssetInteractionTool.Default:
+                    case AssetInteractionTool.Selection:
                         //Keep all selections
                         break;
-                    case AssetInteractionTool.Duplicate:
-                    case AssetInteractionTool.Place:
-                    case AssetInteractionTool.Replace:
+                    case AssetInteractionTool.SingleAssetPlacement:
                         //Only keep the last selection
                         LimitSelectedEntitiesToLast();
-                        break;
-                    case AssetInteractionTool.Edit:
-                    case AssetInteractionTool.Pivot:
-                        //Remove all selections
-                        ClearAllEntities();
                         break;
                 }
             }
@@ -560,9 +543,10 @@ namespace Eltador.Gui.RendererAssetLibrary
                 }
             }
         }
-        private bool AreVisualEffectsSupported =>
-            _rendererAssetInteractionController.ActiveTool !=
-            AssetInteractionTool.Edit;
+        /// <summary>
+        /// Every tool of the interaction controller shows hover and selection effects.
+        /// </summary>
+        private bool AreVisualEffectsSupported => true;
         private bool IsMultiSelection => Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         public Collections.IReadOnlyObservableCollection<AssetInstanceViewModel> SelectedAssets { get; }
         public Collections.IReadOnlyObservableCollection<AssetInstanceGroupViewModel> SelectedAssetGroups { get; }
 
-        public bool CanModifySelection => SelectedAssets.Count > 0 && _rendererAssetInteractionController.ActiveTool == AssetInteractionTool.None;
+        public bool CanModifySelection => SelectedAssets.Count > 0 && _rendererAssetInteractionController.ActiveTool == AssetInteractionTool.Selection;
 
         public AssetInstanceGroupEditingViewModel ActiveGroup
         {
@@ -84,7 +84,7 @@ namespace Eltador.Gui.RendererAssetLibrary
             _rendererAssetInteractionController.PropertyChanged += RendererAssetInteractionController_PropertyChanged;
             _rendererAssetWorldState = rendererAssetWorldState;
             _assetCustomizationsViewModelFactory = assetCustomizationsViewModelFactory;
-            _legacyAssetLoader = assetComponentResolver.ResolveAssetDefinitionLoader(Eltador.Assets.AssetSourceType.Legacy);
+            _legacyAssetLoader = assetComponentResolver.ResolveAssetDefinitionLoader(Eltador.Assets.AssetSourceType.LOCAL);
 
             _selectedAssets = Collections.TransformingObservableCollection<AssetInstanceViewModel, RendererInstanceId>.FromSource(_assetMouseState.SelectedEntities, TransformRendererInstanceToInstanceViewModel);
             SelectedAssets = new Collections.ReadOnlyObservableCollection<AssetInstanceViewModel>(_selectedAssets);
@@ -187,7 +187,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         {
             switch (instanceId.Type)
             {
-                case SceneEntityType.Asset:
+                case SceneEntityType.GEOMETRY:
                     if (!_rendererAssetWorldState.TryGetAssetInstance(instanceId, out var instance))
                     {
                         throw new KeyNotFoundException("Could not find asset for the given renderer ID.");
@@ -196,7 +196,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                     // makes this cast throw.
                     var model = (WorldTransfer.SentAssetModel)instance.Item1.Model;
                     return new AssetInstanceViewModel(model.VariantId, instanceId, !string.IsNullOrEmpty(model.Customizations));
-                case SceneEntityType.Placeholder:
+                case SceneEntityType.PLACEHOLDER:
                     var key = _rendererAssetWorldState.GetAssetKeyForPlaceholder(instanceId.ModelId);
                     var operation = _rendererAssetInteractionController.GetPendingOperation(instanceId) as ICustomizationOperation;
                     // A placeholder counts as customized only when its pending customization
@@ -222,7 +222,7 @@ namespace Eltador.Gui.RendererAssetLibrary
             {
                 switch (instanceId.Type)
                 {
-                    case SceneEntityType.Asset:
+                    case SceneEntityType.GEOMETRY:
                         if (!_rendererAssetWorldState.TryGetAssetInstance(instanceId, out var instance))
                         {
                             throw new KeyNotFoundException($"Could not find an operation or sent model for asset instance {instanceId}.");
@@ -230,7 +230,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                         var model = (WorldTransfer.SentAssetModel)instance.Item1.Model;
                         assetModelKey = (AssetModelKey)model;
                         break;
-                    case SceneEntityType.Placeholder:
+                    case SceneEntityType.PLACEHOLDER:
                         assetModelKey = _rendererAssetWorldState.GetAssetKeyForPlaceholder(instanceId.ModelId);
                         break;
                     default: throw new NotSupportedException();
@@ -258,7 +258,7 @@ namespace Eltador.Gui.RendererAssetLibrary
             {
                 // Modern assets are queried online unless the offline legacy library is in use;
                 // every other case goes through the legacy definition loader.
-                if (key.source == AssetSourceType.Modern && !_assetLibrarySourceState.UseLegacyOfflineAssets)
+                if (key.source == AssetSourceType.Remote && !_assetLibrarySourceState.UseLegacyOfflineAssets)
                 {
                     var results = await _assetQueryExecutor.QueryParentAssetsAsync(new[] { key.id }, _queryCancel.Token);
                     // An empty result yields a placeholder "unknown" view model instead of failing

@@ -9,7 +9,7 @@ namespace Eltador.Auralization
     /// </summary>
     public class SoundFileSelector
     {
-        private static readonly string SoundFileFilter = $"{Commands.Auralization_SoundFiles_Name}|*.wav;*.mp3;*.ogg";
+        private static readonly string SoundFileFilter = $"{Localization.Commands.Auralization_SoundFiles_Name}|*.wav;*.mp3;*.ogg";
         private readonly IInteractionProvider _interactionProvider;
         private readonly IFileSystemProvider _fileSystemProvider;
         private readonly IProjectSettings _projectSettings;

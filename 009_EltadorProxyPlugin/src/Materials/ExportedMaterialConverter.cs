@@ -471,7 +471,7 @@ namespace Eltador.Proxy.Plugin.Materials
                 var physicalDimensions = 1d;
                 try
                 {
-                    (dimensions, physicalDimensions) = BitmapTools.GetPhysicalSizeInMetersScaledToOneMeter(_fileSystemProvider.ReadAllBytes(file));
+                    (dimensions, physicalDimensions) = Eltador.IO.BitmapTools.GetPhysicalSizeInMetersScaledToOneMeter(_fileSystemProvider.ReadAllBytes(file));
                 }
                 catch (Exception e)
                 {

@@ -4,12 +4,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Eltador.Cad.Materials;
-using Eltador.Cad.Objects.Settings;
 using Eltador.ExtensionMethods;
 using Eltador.Gui;
 using Eltador.Materials;
 using Eltador.Materials.Listing;
-using Eltador.Stream;
 
 namespace Eltador.Proxy.Plugin.Materials
 {
@@ -55,8 +53,8 @@ namespace Eltador.Proxy.Plugin.Materials
                 case MaterialImportResult.Added:
                     RaiseMaterialChangeEvent(e.Material, MaterialEntryChangeAction.Added);
                     break;
-                case MaterialImportResult.Modified:
-                    RaiseMaterialChangeEvent(e.Material, MaterialEntryChangeAction.Modified);
+                case MaterialImportResult.Replaced:
+                    RaiseMaterialChangeEvent(e.Material, MaterialEntryChangeAction.Replaced);
                     break;
             }
         }
@@ -73,7 +71,7 @@ namespace Eltador.Proxy.Plugin.Materials
 
         private void OnMaterialChanged(object sender, MaterialChangedEventArgs args)
         {
-            RaiseMaterialChangeEvent(args.Material, MaterialEntryChangeAction.Modified);
+            RaiseMaterialChangeEvent(args.Material, MaterialEntryChangeAction.Replaced);
         }
         
         private void OnSelectedMaterialChanged(object sender, SelectedMaterialChangedEventArgs args)
@@ -144,7 +142,7 @@ namespace Eltador.Proxy.Plugin.Materials
                          Color = preview.Color.ToColor()
                      }))
             {
-                MaterialEntriesChanged?.Invoke(this, new MaterialEntryChangeEventArgs(material.Id, MaterialEntryChangeAction.Updated, material));
+                MaterialEntriesChanged?.Invoke(this, new MaterialEntryChangeEventArgs(material.Id, MaterialEntryChangeAction.Replaced, material));
             }
         }
 

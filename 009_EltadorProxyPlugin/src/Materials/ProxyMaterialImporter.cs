@@ -1,6 +1,4 @@
 using Eltador.Cad.Materials;
-using Eltador.CrossPlatform.Hosting;
-using Eltador.CrossPlatform.Infrastructure;
 using Eltador.ExtensionMethods;
 using Eltador.FileFormats;
 using Eltador.FileFormats.ExchangeableMaterials;

@@ -79,7 +79,7 @@ namespace Eltador.Proxy.Plugin.Materials
                 switch (imageTexture.ImageSource)
                 {
                     case FileContentTextureSource fileContentSource:
-                        var bitmap = BitmapTools.Load(fileContentSource.Content);
+                        var bitmap = Eltador.IO.BitmapTools.Load(fileContentSource.Content);
                         var scaledAndConvertedImage = targetSlot.ProcessImageForDisplay(bitmap);
                         var textureSource = new TextureSource(fileContentSource.FilenameHint, scaledAndConvertedImage, isContentBased: true);
 
@@ -150,7 +150,7 @@ namespace Eltador.Proxy.Plugin.Materials
                 switch (videoTexture.ThumbnailSource)
                 {
                     case FileContentTextureSource fileContentSource:
-                        var thumbnailBitmapSource = BitmapTools.Load(fileContentSource.Content);
+                        var thumbnailBitmapSource = Eltador.IO.BitmapTools.Load(fileContentSource.Content);
                         var videoSource = new TextureSource(videoTexture.VideoSource.Filepath, thumbnailBitmapSource, isContentBased: false);
 
                         targetSlot.SetTexture(videoSource);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Eltador.Assets
 {
     /// <summary>
@@ -6,5 +8,12 @@ namespace Eltador.Assets
     /// </summary>
     public class AssetQueryResult
     {
+        public IReadOnlyList<AssetRevisionTuple> ResultItems { get; init; }
+
+        public int TotalHits { get; init; }
+
+        public IReadOnlyList<QueryHitGroup> CategoryHits { get; init; }
+
+        public IReadOnlyList<QueryHitGroup> TagHits { get; init; }
     }
 }

@@ -430,13 +430,13 @@ namespace Eltador.Bootstrapping
       container.RegisterFactory<IAssetRenderDataApiClient>(CreateLegacyAssetClient<AssetRenderDataApiClient>);
 
       // asset deployment 2
-      container.RegisterFactory<IAccessCodeApiClient>(CreateAssetClient<AccessCodeApiClient>);
+      container.RegisterFactory<AssetDeployment.Clients.IAccessCodeClient>(CreateAssetClient<AssetDeployment.Clients.AccessCodeClient>);
       container.RegisterFactory<IAccessGroupApiClient>(CreateAssetClient<AccessGroupApiClient>);
       container.RegisterFactory<IAssetApiClient>(CreateAssetClient<AssetApiClient>);
       container.RegisterFactory<ICategoryApiClient>(CreateAssetClient<CategoryApiClient>);
       container.RegisterFactory<IContentProviderApiClient>(CreateAssetClient<ContentProviderApiClient>, new ContainerControlledLifetimeManager());
       container.RegisterFactory<AssetDeployment.Clients.ILanguageApiClient>(CreateAssetClient<LanguageApiClient>);
-      container.RegisterFactory<IRenderAssetApiClient>(CreateAssetClient<RenderAssetApiClient>);
+      container.RegisterFactory<IAssetRenderDataApiClient>(CreateAssetClient<AssetRenderDataApiClient>);
       container.RegisterFactory<ITagApiClient>(CreateAssetClient<TagApiClient>);
 
 
@@ -687,7 +687,7 @@ namespace Eltador.Bootstrapping
     private static T CreateAssetClient<T> (IUnityContainer container)
     {
       var endpoints = container.Resolve<IWebServiceEndpoints>();
-      return container.Resolve<T>(new DependencyOverride<IWebServiceEndpoint>(Eltador.AssetDeployment2.AssetDeploymentWebServiceOptions.UseAssetDeploymentEndpoint(endpoints)));
+      return container.Resolve<T>(new DependencyOverride<IWebServiceEndpoint>(Eltador.AssetDeployment.AssetDeploymentWebServiceOptions.UseLegacyAssetDeploymentEndpoint(endpoints)));
     }
 
     private static T CreateLegacyAssetClient<T> (IUnityContainer container)

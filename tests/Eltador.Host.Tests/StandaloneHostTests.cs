@@ -1,0 +1,147 @@
+using System.Globalization;
+using Eltador.Bootstrapping;
+using Eltador.Cad.ExportedWorld;
+using Eltador.DynamicMarshal;
+using Eltador.EltadorSettings;
+using Eltador.EltadorSettings.Localization;
+using Eltador.IO;
+using Eltador.License;
+using Eltador.License.Dto;
+using Eltador.Materials;
+using Eltador.Renderer;
+using Eltador.RendererApi;
+using Eltador.ViewManagement;
+using Eltador.WorldExport;
+using Eltador.WorldTransfer;
+using Unity;
+using Unity.Lifetime;
+using Unity.Resolution;
+using Xunit;
+
+namespace Eltador.Host.Tests;
+
+/// <summary>
+/// The standalone host's start (<see cref="EltadorStandaloneHost"/>) up to the renderer window. Its
+/// <see cref="StandaloneBootstrapper"/> derives from the GUI's UiBootstrapper, whose steps make WPF dispatcher threads
+/// and windows that cannot exist on Linux; so the core's container is built by <see cref="BootstrapperBase"/> with
+/// calling-thread dispatchers, and the standalone registrations the renderer start rests on are added as
+/// StandaloneBootstrapper makes them (its native-wrapper factory itself). Then the host's steps run in its order:
+/// settings (Initialize), renderer library link and language (Link), renderer version (between Link and Load), the
+/// renderer start that RendererWindowHostManager.ShowAsync makes once the host window is shown, and the view's
+/// first world once the window has loaded.
+/// </summary>
+public class StandaloneHostTests
+{
+    [Fact]
+    public void TheStandaloneHostStartsTheRendererAndSendsItsFirstWorld()
+    {
+        using var container = new UnityContainer();
+        new StandaloneCore().RegisterTypes(container);
+
+        container.Resolve<SettingsDataProvider>().InitializeSettings();
+        container.Resolve<LinkEltadorInstanceToDynamicLoadedLibrary>();
+        var languages = container.Resolve<ILanguagesProvider>();
+        languages.SetActiveLanguage(CultureInfo.CurrentUICulture.Name);
+        Assert.Equal("en", languages.ActiveLanguage.Name);
+        Assert.False(string.IsNullOrEmpty(container.Resolve<IRendererVersionReader>().ReadVersion()));
+
+        var instance = container.Resolve<IEltadorInstance>();
+        Assert.True(instance.Start(new StartupParameters
+        {
+            Standalone = true,
+            PreInitCommands = [RendererSettingsCommandHelper.ParseAsCommand("g_locale", languages.ActiveLanguage.Name)]
+        }));
+        try
+        {
+            var view = container.Resolve<StandaloneEltadorView>(new DependencyOverride<IFavoriteViewSyncer>(new NoFavoriteViews()),
+                new ParameterOverride("assetRendererDataProvider", null), new ParameterOverride("assetLoader", null),
+                new ParameterOverride("rpcReplacementProvider", null));
+            bool initialUpdate = false;
+            view.InitialUpdateCompleted += (_, _) => initialUpdate = true;
+
+            view.OnRendererLoaded();
+
+            Assert.True(initialUpdate);
+            Assert.Empty(view.Instances);
+            Assert.Equal(ExportId.SpecialRootInstance, container.Resolve<IModifiableWorldTree>().RootInstance.Id);
+        }
+        finally
+        {
+            instance.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task TheStandaloneLicenceHoldsNoLicenceAndRefusesKeysAndSessions()
+    {
+        var license = new StandaloneEltadorLicense();
+
+        Assert.False(license.OccupiesSeat() || license.IsTrialValid());
+        Assert.Equal(LicenseError.InvalidKey, await license.SetNewLicenseKeyAsync("ANY-KEY"));
+        await Assert.ThrowsAsync<InactiveLicenseException>(() => license.EnterCriticalCodeAsync());
+    }
+
+    private sealed class StandaloneCore : BootstrapperBase
+    {
+        public override void RegisterTypes(IUnityContainer container)
+        {
+            base.RegisterTypes(container);
+            container.RegisterInstance<ILoggerFactory>(new TestLoggerFactory());
+            container.RegisterInstance<ILogger>(new EmptyLogger());
+            container.RegisterInstance<IApplicationDirectories>(new RendererBesideTheHost());
+            container.RegisterFactory<IEltadorApiNative>(StandaloneBootstrapper.CreateNativeEltadorWrapper_Standalone, new ContainerControlledLifetimeManager());
+            container.RegisterInterfaceAndTypeSingleton<IRendererActiveDocumentObserver, StandaloneRendererActiveDocumentObserver>();
+            container.RegisterInterfaceAndTypeSingleton<IHostVersionReader, StandaloneHostVersionReader>();
+            container.RegisterInterfaceAndTypeSingleton<ILanguagesProvider, StandaloneLanguagesProvider>();
+            container.RegisterInterfaceAndTypeSingleton<ILiveUpdatesState, StandaloneLiveUpdatesState>();
+            container.RegisterInterfaceAndTypeSingleton<IEltadorView, StandaloneEltadorView>();
+            container.RegisterInterfaceAndTypeSingleton<IModifiableWorldTree, ModifiableWorldTree>();
+            container.RegisterInterfaceAndTypeSingleton<IModifiableMaterialsCollection, ModifiableMaterialsCollection>();
+            container.RegisterInterfaceAndTypeSingleton<IEltadorMaterialCollection, EltadorMaterialCollection>();
+            container.RegisterInterfaceAndTypeSingleton<IEltadorLicense, StandaloneEltadorLicense>();
+            container.RegisterSingleton<EltadorViewIdManager>();
+            container.RegisterSingleton<ITextureCache, TextureCache>();
+        }
+
+        protected override void RegisterDispatchers(IUnityContainer container)
+        {
+            container.RegisterInstance<IEltadorUiDispatcher>(new CallingThreadDispatcher());
+            container.RegisterInstance<ICadDispatcher>(new CallingThreadDispatcher());
+        }
+    }
+
+    /// <summary>
+    /// The renderer binaries (the stand-in's Eltador.dll) in Renderer/Bin64 of the test output.
+    /// </summary>
+    private sealed class RendererBesideTheHost : IApplicationDirectories
+    {
+        public string RootPath => AppContext.BaseDirectory;
+        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
+        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
+        public string LocalizationBaseDir => AppContext.BaseDirectory;
+        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
+        public string AssetConverterGltfExe => null;
+    }
+
+    private sealed class NoFavoriteViews : IFavoriteViewSyncer
+    {
+        public void SendToEltador() { }
+    }
+
+    private sealed class TestLoggerFactory : ILoggerFactory
+    {
+        public LogLevel GlobalLogLevel { get; set; }
+        public ILogger CreateLogger(string name) => new EmptyLogger();
+    }
+
+    private sealed class CallingThreadDispatcher : IEltadorUiDispatcher, ICadDispatcher
+    {
+        public void Post(Action action) => action();
+        public void Invoke(Action action, CancellationToken cancellationToken = default) => action();
+        public void Invoke(Func<Task> function, CancellationToken cancellationToken = default) => function().GetAwaiter().GetResult();
+        public T Invoke<T>(Func<T> func, CancellationToken cancellationToken = default) => func();
+        public Task InvokeAsync(Action action, CancellationToken cancellationToken = default) { action(); return Task.CompletedTask; }
+        public Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default) => function();
+        public bool CheckAccess() => true;
+    }
+}
