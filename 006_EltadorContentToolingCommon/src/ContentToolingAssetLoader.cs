@@ -26,6 +26,12 @@ namespace Eltador.ContentTooling.Common
     public class ContentToolingAssetLoader : AssetLoader
     {
         /// <summary>
+        /// Width of the size indicator model, in metres. The indicator's asset package is in no part, so this is the
+        /// plain width the placement code (SizeIndicatorHelper) works with.
+        /// </summary>
+        public const float SizeIndicatorModelWidth = 0.1f;
+
+        /// <summary>
         /// Asset materials are numbered after the highest GlobalMaterials value, here 1 + 1 = 2, so
         /// package material 0 becomes renderer id 2 and 3 becomes 5. Adding a global material
         /// shifts this automatically.

@@ -207,7 +207,7 @@ namespace Eltador.CustomAssetEditor
             CategoryProvider.Reset();
 
             // Reload projects
-            _ = RefreshAsync()
+            RefreshAsync()
                     .FireAndForget(HandleRefreshException);
         }
 
@@ -374,7 +374,7 @@ namespace Eltador.CustomAssetEditor
 
                 _recategorisedProjects.AddOrUpdate(project.FilePath,
                                                    (_) => (project.Category, category),
-                                                   (_, x) => (x.initial, category));
+                                                   (_, x) => (x.Item1, category));
 
                 project.Category = category;
             }
@@ -497,7 +497,7 @@ namespace Eltador.CustomAssetEditor
                     // are deleted as well.
                     var assetIds = new HashSet<Guid>(Projects.Select(p => p.Id));
                     var obsoleteAssetDirs = _assetUtilities.ListAssetDirectories(OutputDirectory)
-                                                .Where(t => !assetIds.Contains(t.Id));
+                                                .Where(t => !assetIds.Contains(t.Item1));
 
                     foreach (var (_, assetDir) in obsoleteAssetDirs)
                     {
@@ -1007,7 +1007,7 @@ namespace Eltador.CustomAssetEditor
         {
             DisposeProjectDirectoryWatcher();
 
-            _projectDirectoryWatcher = _fileSystemProvider.CreateFileSystemWatcher(_projectDirectory, "*.*", WatcherSpecs.Creation) ;
+            _projectDirectoryWatcher = _fileSystemProvider.CreateFileSystemWatcher(_projectDirectory, "*.*", WatcherSpecs.Default) ;
             _projectDirectoryWatcher.Changed += ProjectDirectoryWatcher_HandleEvent;
             _projectDirectoryWatcher.Created += ProjectDirectoryWatcher_HandleEvent;
             _projectDirectoryWatcher.Deleted += ProjectDirectoryWatcher_HandleEvent;

@@ -1,7 +1,4 @@
-using Eltador.Base.AppMgmt;
 using Eltador.Common;
-using Eltador.Common.Infrastructure;
-using Eltador.Core.Settings;
 
 namespace Eltador.CustomAssetEditor
 {

@@ -1,5 +1,5 @@
 using Eltador.CustomAssetEditor;
-using Eltador.ManagedExportUtilities;
+using Eltador;
 
 namespace Eltador.CustomAssetEditorLauncher
 {

@@ -17,7 +17,37 @@ namespace Xceed.Wpf.Toolkit
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedColorChanged));
 
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
-            nameof(IsOpen), typeof(bool), typeof(ColorPicker), new UIPropertyMetadata(false));
+            nameof(IsOpen), typeof(bool), typeof(ColorPicker), new UIPropertyMetadata(false, OnIsOpenChanged));
+
+        public static readonly RoutedEvent OpenedEvent = EventManager.RegisterRoutedEvent(
+            nameof(Opened), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ColorPicker));
+
+        public static readonly RoutedEvent ClosedEvent = EventManager.RegisterRoutedEvent(
+            nameof(Closed), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ColorPicker));
+
+        /// <summary>
+        /// Raised when the colour popup opens.
+        /// </summary>
+        public event RoutedEventHandler Opened
+        {
+            add => AddHandler(OpenedEvent, value);
+            remove => RemoveHandler(OpenedEvent, value);
+        }
+
+        /// <summary>
+        /// Raised when the colour popup closes.
+        /// </summary>
+        public event RoutedEventHandler Closed
+        {
+            add => AddHandler(ClosedEvent, value);
+            remove => RemoveHandler(ClosedEvent, value);
+        }
+
+        private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = (ColorPicker)d;
+            picker.RaiseEvent(new RoutedEventArgs((bool)e.NewValue ? OpenedEvent : ClosedEvent, picker));
+        }
 
         public static readonly RoutedEvent SelectedColorChangedEvent = EventManager.RegisterRoutedEvent(
             nameof(SelectedColorChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<Color?>), typeof(ColorPicker));

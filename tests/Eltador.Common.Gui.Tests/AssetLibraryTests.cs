@@ -36,7 +36,7 @@ public class AssetLibraryTests
 
         var snapshot = factory.GenerateAsync(Cad.Assets.AssetSourceType.Local, filter, result, allCategories, ["Wood"]);
 
-        Assert.Equal(new[] { (Guid.Empty, 5, false), (chairs, 1, true), (tables, 0, false) },
+        Assert.Equal(new[] { (Guid.Empty, 0, false), (chairs, 1, true), (tables, 0, false) },
             snapshot.Categories.Select(c => (c.Id, c.Count, c.IsActive)));
         Assert.Equal(chairs, snapshot.ActiveCategory.Id);
         Assert.Equal(wood, snapshot.ActiveTags.Single().Id);

@@ -4,7 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
 using Eltador.Gui.Grouping;
-using Eltador.Gui.SceneManagement;
+using Eltador.Cad.Views;
+using Eltador.Gui.ViewManagement;
 using Eltador.RendererApi;
 using Eltador.Localization;
 using IScreenshotCaptureState = Eltador.Renderer.ScreenshotCaptureState;
@@ -23,7 +24,7 @@ namespace Eltador.Gui.Screenshot
         private IList<GroupViewGroupItem> _scenesByDocument;
         private GroupViewItem _selectedItem;
 
-        public BatchRenderingDialogViewModel(ISceneViewModelAggregator sceneViewModelAggregator,
+        public BatchRenderingDialogViewModel(ViewItemViewModelAggregator sceneViewModelAggregator,
             IEltadorInstance instance, IScreenshotCaptureState batchRenderingCaptureState)
         {
             _batchRenderingCaptureState = batchRenderingCaptureState;
@@ -38,11 +39,12 @@ namespace Eltador.Gui.Screenshot
 
             TextForEmptyList = Localization.Commands.BatchRendering_NoViewData;
             SelectAllButtonText = Localization.Commands.BatchRendering_SelectAllButton;
-            _scenesByDocument = BuildScenesByDocument(sceneViewModelAggregator.FlattenedAggregate);
+            var flattenedAggregate = (sceneViewModelAggregator.ViewsByDocument ?? []).SelectMany(group => group.Items).ToArray();
+            _scenesByDocument = BuildScenesByDocument(flattenedAggregate);
 
             // Computed once here; the favourites command stays enabled or disabled for the
             // dialog's lifetime even if favourites change later.
-            var hasFavorites = sceneViewModelAggregator.FlattenedAggregate.Any(x => x.IsFavorite);
+            var hasFavorites = flattenedAggregate.Any(x => x.IsFavorite);
             // Enabled only while at least one project group exists.
             SelectAllCommand = new RelayCommand(_ => SelectAllScenes(),_ => _scenesByDocument.Any());
             SelectFavoritesCommand = new RelayCommand(_ => SelectFavoritesScenes(),_ => hasFavorites);
@@ -75,13 +77,13 @@ namespace Eltador.Gui.Screenshot
             }
         }
 
-        private List<GroupViewGroupItem> BuildScenesByDocument(IReadOnlyCollection<SceneViewModel> flattenedAggregate)
+        private List<GroupViewGroupItem> BuildScenesByDocument(IReadOnlyCollection<ViewItemViewModel> flattenedAggregate)
         {
             // Groups keep the order in which each project name first appears in the flattened
             // aggregate; scenes keep their order inside each group.
             return flattenedAggregate
-                .Select(sceneViewModel => new RenderSceneViewModel(sceneViewModel.Scene, sceneViewModel.IsFavorite, sceneViewModel.IsLinked))
-                .GroupBy(viewModel => viewModel.Scene.ProjectName, (projectName, items) =>
+                .Select(sceneViewModel => new RenderSceneViewModel(sceneViewModel.View, sceneViewModel.IsFavorite, sceneViewModel.IsLinked))
+                .GroupBy(viewModel => viewModel.Scene.Document.Name, (projectName, items) =>
                 {
                     var group = new GroupViewGroupItem(projectName);
                     group.Items = items.Select(vm => new GroupViewSingleItem()
@@ -115,7 +117,7 @@ namespace Eltador.Gui.Screenshot
 
         public string SelectAllButtonText { get; }
 
-        public IList<ISceneReference> GetSelectedScenes()
+        public IList<ICadView> GetSelectedScenes()
         {
             return ScenesByDocument
                 .SelectMany(group => group.Items)

@@ -1,4 +1,4 @@
-using Eltador.Gui.SceneManagement;
+using Eltador.Cad.Views;
 
 namespace Eltador.Gui.Screenshot
 {
@@ -8,7 +8,7 @@ namespace Eltador.Gui.Screenshot
     /// </summary>
     public class RenderSceneViewModel
     {
-        public RenderSceneViewModel(ISceneReference scene, bool isFavorite, bool isLinked)
+        public RenderSceneViewModel(ICadView scene, bool isFavorite, bool isLinked)
         {
             Scene = scene;
             IsFavorite = isFavorite;
@@ -20,7 +20,7 @@ namespace Eltador.Gui.Screenshot
         /// </summary>
         public string Name => Scene.Name;
 
-        public ISceneReference Scene { get; }
+        public ICadView Scene { get; }
 
         public bool IsFavorite { get; }
 

@@ -59,7 +59,7 @@ namespace Eltador.CustomAssetEditor.Bootstrapping
 
         public static void Initialize(IUnityContainer container)
         {
-            container.AttachDefaultLoggerToApplication("Custom Asset Editor");
+            BootstrapperUtilities.AttachDefaultLoggerToApplication(container, "Custom Asset Editor");
            
             // Both factories are singletons, so setting WindowRecord here affects every later use
             // of the same instance.

@@ -135,7 +135,7 @@ namespace Eltador.CustomAssetEditor.Editor
             AssetMetaInfoProvider.SetAssetMetaInfo(ActiveProject, _assetMetaInfo);
             // Every meta info setter writes straight through to the project and raises a
             // modification event, including the calls made during conflict resolution.
-            RaiseActiveProjectModified(new(ModificationArea.AssetMetaInfo));
+            RaiseActiveProjectModified(new(ModificationArea.Attachment));
         }
 
         public async Task<IEnumerable<CategoryConflict>> DetectConflictsInProjectAsync(string assetProjectFile)

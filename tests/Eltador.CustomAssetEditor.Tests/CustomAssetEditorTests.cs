@@ -1,0 +1,284 @@
+using System.IO.Compression;
+using Eltador.AssetEditing.AssetConversion;
+using Eltador.AssetEditing.Gltf.Export;
+using Eltador.ContentTooling.Common;
+using Eltador.ContentTooling.Common.FileSystem;
+using Eltador.ContentTooling.Common.Gui;
+using Eltador.ContentTooling.Common.IO;
+using Eltador.ContentTooling.Common.IO.ModelImport;
+using Eltador.CustomAssetEditor.Categories;
+using Eltador.CustomAssetEditor.ConflictResolution;
+using Eltador.CustomAssetEditor.Editor;
+using Eltador.CustomAssetEditor.Settings;
+using Eltador.Execution;
+using Eltador.FileFormats;
+using Eltador.FileSystem;
+using Eltador.Gui;
+using Eltador.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Eltador.CustomAssetEditor.Tests;
+
+public sealed class CustomAssetEditorTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("CustomAssetEditorTests").FullName;
+    private readonly NativeFileSystemProvider _fileSystem = new(new EmptyLogger());
+    private readonly SettingsManager _settings;
+    private readonly ProjectDirectoryLockFactory _locks;
+
+    public CustomAssetEditorTests()
+    {
+        _settings = new SettingsManager(_fileSystem, new CompanyDirectory(Path.Combine(_dir, "company")));
+        Directory.CreateDirectory(Path.Combine(_dir, "projects"));
+        Directory.CreateDirectory(Path.Combine(_dir, "output"));
+        _settings.Save(new Settings.Settings { ProjectDirectory = Path.Combine(_dir, "projects"), OutputDirectory = Path.Combine(_dir, "output") });
+        _locks = new ProjectDirectoryLockFactory(_settings, _fileSystem);
+    }
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    private sealed class CompanyDirectory(string directory) : ICompanyDirectoryProvider
+    {
+        public string GetLegacyCompanyDirectory(string parentPath) => directory;
+        public string GetCompanyDirectory(string parentPath) => directory;
+        public string GetWritableDirectory() => directory;
+    }
+
+    private sealed class Directories(string converterExe) : IApplicationDirectories
+    {
+        public string RootPath => "";
+        public string PathToRendererBinaries => "";
+        public string PathToRendererTextures => "";
+        public string LocalizationBaseDir => "";
+        public string EltadorStandaloneHostLauncherDir => "";
+        public string AssetConverterGltfExe => converterExe;
+    }
+
+    private sealed class NoDeletionQueue : IDeletionQueue
+    {
+        public bool AddFileDeletion(string file) => true;
+        public bool AddDirectoryDeletion(string directory) => true;
+        public void ExecuteQueuedDeletions() { }
+        public void Dispose() { }
+    }
+
+    /// <summary>The recycle bin is Windows': here an old file is simply deleted.</summary>
+    private sealed class DeletingRecycler : IFileRecycler
+    {
+        public void MoveFileToRecycleBin(string file) => File.Delete(file);
+    }
+
+    /// <summary>The renderer is not started here, so the editor shows nothing.</summary>
+    private sealed class StoppedRenderer : Eltador.RendererApi.IEltadorInstance
+    {
+        public bool IsRunning => false;
+        public bool IsStopped => true;
+        public Eltador.RendererApi.IStartupParameters StartupParameters => null;
+        public event EventHandler EltadorStarted { add { } remove { } }
+        public event EventHandler EltadorStopped { add { } remove { } }
+        public event EventHandler EltadorStopRequested { add { } remove { } }
+        public event EventHandler<Eltador.RendererApi.RendererErrorEventArgs> OnRendererError { add { } remove { } }
+        public event EventHandler<Eltador.RendererApi.HmdUsageChangeEventArgs> OnHmdUsageChanged { add { } remove { } }
+        public event EventHandler<Eltador.RendererApi.RayTracedSunShadowsStatusChangeEventArgs> OnRayTracedSunShadowsStatusChanged { add { } remove { } }
+        public event EventHandler<Eltador.RendererApi.LibraryUsageChangeEventArgs> OnLibraryUsageChanged { add { } remove { } }
+        public bool Start(Eltador.RendererApi.IStartupParameters startupParameters = null) => false;
+        public void Stop() { }
+        public bool ShouldShowCrashWindow() => false;
+        public Eltador.RendererApi.IEltadorApiScope BeginApiScope() => throw new InvalidOperationException();
+    }
+
+    /// <summary>
+    /// The editor as the Bootstrapper joins it, with the converter as a shell script that fails every model
+    /// conversion (so a glTF source is used as it is).
+    /// </summary>
+    private EditorViewModel CreateEditor(CategoryProvider categories = null)
+    {
+        var script = Path.Combine(_dir, "AssetConverterglTF.exe");
+        File.WriteAllText(script, "#!/bin/sh\ncase \"$1\" in encrypt) cp \"$2\" \"$3\";; *) exit 1;; esac\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var logger = new EmptyLogger();
+        var converter = new EltadorAssetConverter(new Directories(script), new ProcessProvider(), _fileSystem, new NoDeletionQueue(),
+            new MaterialPacker(_fileSystem, logger), logger);
+        categories ??= new CategoryProvider(_settings, _fileSystem);
+        categories.EnsureCategoriesLoadedAsync().GetAwaiter().GetResult();
+        var provider = new CustomAssetEditorActiveAssetProjectProvider(new SourceModelImporter(converter, _fileSystem, logger), _locks,
+            new AssetOutputGenerator(new AssetMaterialEncryptor(converter, _fileSystem), () => new GltfWriterConfiguration { StripVertexColors = true, StripLods = true }),
+            categories, _fileSystem, new DeletingRecycler());
+        return new EditorViewModel(provider, categories, new CategoryUtilities(categories, _fileSystem),
+            new AssetUtilities(_fileSystem, new DeletingRecycler(), new ZipArchiveExtractor()), _settings, _fileSystem,
+            new DebugViewportController(new StoppedRenderer(), null, null, _fileSystem), null);
+    }
+
+    /// <summary>One triangle with the given ENS materials, as the converter writes it.</summary>
+    private string WriteGltf(string[] materialNames, string[] extensionsRequired = null)
+    {
+        var bytes = new[] { 0f, 0, 0, 1, 0, 0, 0, 2, 0 }.SelectMany(BitConverter.GetBytes)
+            .Concat(new[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes)).ToArray();
+        File.WriteAllBytes(Path.Combine(_dir, "model.bin"), bytes);
+        var gltf = JObject.Parse("""
+            {
+              "asset": { "version": "2.0" }, "extensionsUsed": [ "ENS_material" ],
+              "nodes": [ { "mesh": 0 } ], "meshes": [ { "primitives": [ { "attributes": { "POSITION": 0 }, "indices": 1, "material": 0 } ] } ],
+              "accessors": [ { "bufferView": 0, "componentType": 5126, "count": 3, "type": "VEC3", "min": [ 0, 0, 0 ], "max": [ 1, 2, 0 ] },
+                             { "bufferView": 1, "componentType": 5125, "count": 3, "type": "SCALAR" } ],
+              "bufferViews": [ { "buffer": 0, "byteOffset": 0, "byteLength": 36 }, { "buffer": 0, "byteOffset": 36, "byteLength": 12 } ],
+              "buffers": [ { "uri": "model.bin", "byteLength": 48 } ]
+            }
+            """);
+        gltf["materials"] = new JArray(materialNames.Select(n => new JObject
+        {
+            ["name"] = n, ["extensions"] = new JObject { ["ENS_material"] = new JObject { ["materialType"] = 0 } }
+        }));
+        if (extensionsRequired != null)
+        {
+            gltf["extensionsRequired"] = new JArray(extensionsRequired);
+        }
+        var path = Path.Combine(_dir, $"model{Guid.NewGuid():N}.gltf");
+        File.WriteAllText(path, gltf.ToString());
+        return path;
+    }
+
+    private EditorViewModel CreateEditorWithModel(params string[] materialNames)
+    {
+        var editor = CreateEditor();
+        editor.OpenNewProject();
+        editor.Title = "Chair";
+        editor.ImportModel(WriteGltf(materialNames), _ => true);
+        return editor;
+    }
+
+    [Fact]
+    public async Task NewProject_IsSavedWithMetaInfoAndCategoryUnderItsLock_AndOpensAgain()
+    {
+        var editor = CreateEditor();
+        editor.OpenNewProject();
+        editor.Title = "Chair: Oak";
+        editor.Description = "Four legs";
+        var category = new Category { Id = Guid.NewGuid(), Name = "Seating" };
+        editor.AllCategories.Add(category);
+        editor.AssetCategory = category.Id;
+        Assert.True(editor.HasUnsavedChanges && editor.HasUnsavedCategoryChanges);
+
+        await editor.SaveProjectAndCategoriesAsync();
+
+        var file = editor.ProjectFilePath;
+        Assert.Equal(Path.Combine(_dir, "projects"), Path.GetDirectoryName(file));
+        Assert.False(editor.HasUnsavedChanges || editor.IsNewProject || _locks.LocalSessionHasLockedProjectDirectory);
+        Assert.Contains("Seating", File.ReadAllText(Path.Combine(_dir, "projects", "categories.json")));
+
+        var reopened = CreateEditor();
+        using var projectLock = await _locks.LockProjectAsync(file);
+        reopened.OpenProject(file, projectLock);
+        Assert.Equal(("Chair: Oak", "Four legs", category.Id), (reopened.Title, reopened.Description, reopened.AssetCategory));
+        Assert.Contains("Seating", reopened.AllCategories.Select(c => c.Name));
+    }
+
+    [Fact]
+    public void ImportModel_PromptCancelsKeepsOrReplacesClashingMaterials_AndRefusesOfficialAssets()
+    {
+        var editor = CreateEditorWithModel("Wood");
+        var oldWood = editor.ActiveProject.ModelData.MaterialPackages["Wood.matpkg"];
+        Assert.True(editor.ActiveProject.OutputData.HasData);
+        ICollection<string> asked = null;
+
+        editor.ImportModel(WriteGltf(["Wood", "Metal"]), clashes => { asked = clashes; return null; });
+        Assert.Equal(["Wood"], asked);
+        Assert.Equal(["Wood"], editor.Materials);
+
+        editor.ImportModel(WriteGltf(["Wood", "Metal"]), _ => false);
+        Assert.Same(oldWood, editor.ActiveProject.ModelData.MaterialPackages["Wood.matpkg"]);
+        Assert.Equal(["Metal", "Wood"], editor.Materials.Order());
+
+        editor.ImportModel(WriteGltf(["Wood", "Metal"]), _ => true);
+        Assert.NotSame(oldWood, editor.ActiveProject.ModelData.MaterialPackages["Wood.matpkg"]);
+
+        Assert.Throws<UserFriendlyException>(() => editor.ImportModel(WriteGltf(["Wood"], ["ENS_buffer"]), _ => true));
+    }
+
+    [Fact]
+    public void MaterialPackage_ExportsAndImportsBack_AndRejectsANonPackage()
+    {
+        var editor = CreateEditorWithModel("Wood");
+        var file = Path.Combine(_dir, "wood.matpkg");
+
+        editor.ExportMaterialPackage("Wood", file);
+        editor.ImportMaterialPackage("Wood", file);
+
+        var imported = new MemoryStream();
+        editor.ActiveProject.ModelData.MaterialPackages["Wood.matpkg"].GetStream().CopyTo(imported);
+        Assert.Equal(File.ReadAllBytes(file), imported.ToArray());
+        File.WriteAllText(file, "no zip");
+        Assert.Throws<InvalidDataException>(() => editor.ImportMaterialPackage("Wood", file));
+        Assert.Throws<ArgumentException>(() => editor.ExportMaterialPackage("Glass", file));
+    }
+
+    [Fact]
+    public async Task GenerateAssetAndExportCategories_WriteTheAssetFolderAndTheCategoryList()
+    {
+        var editor = CreateEditorWithModel("Wood");
+        var category = new Category { Id = Guid.NewGuid(), Name = "Seating" };
+        editor.AllCategories.Add(category);
+        editor.AssetCategory = category.Id;
+        await editor.SaveProjectAndCategoriesAsync();
+
+        editor.ExportCategories();
+        editor.GenerateAsset();
+
+        var id = editor.ActiveProject.ProjectInfo.Id;
+        var assetFolder = Path.Combine(_dir, "output", $"Chair_{id}");
+        Assert.True(File.Exists(Path.Combine(assetFolder, $"{id}.json")));
+        Assert.True(File.Exists(Path.Combine(assetFolder, id.ToString(), $"{id}.gltf")));
+        var exported = JArray.Parse(File.ReadAllText(Path.Combine(_dir, "output", CategoryUtilities.CategoriesFileName))).Single();
+        Assert.Equal(category.Id, exported["Id"].ToObject<Guid>());
+        Assert.Equal([id], exported["Assets"].ToObject<Guid[]>());
+    }
+
+    [Fact]
+    public async Task SaveConflicts_ADuplicateCategoryOfAnotherSessionTakesOverTheAsset()
+    {
+        var otherSession = new CategoryProvider(_settings, _fileSystem);
+        var editor = CreateEditor();
+        editor.OpenNewProject();
+        await otherSession.EnsureCategoriesLoadedAsync();
+        var saved = new Category { Id = Guid.NewGuid(), Name = "Seating" };
+        otherSession.Categories.Add(saved);
+        await otherSession.SaveCategoryChangesAsync();
+
+        var local = new Category { Id = Guid.NewGuid(), Name = "Seating" };
+        editor.AllCategories.Add(local);
+        editor.AssetCategory = local.Id;
+        var conflicts = (await editor.DetectConflictsInActiveProjectSourceAsync()).ToList();
+
+        Assert.Equal(ConflictType.CategoryDuplicate, conflicts.Single().ConflictType);
+        Assert.Equal(saved.Id, editor.AssetCategory);
+        Assert.Equal([saved.Id], editor.AllCategories.Select(c => c.Id));
+    }
+
+    [Fact]
+    public async Task ProjectLock_IsExclusiveUntilReleased()
+    {
+        var file = Path.Combine(_dir, "projects", "Chair.assetpkg");
+        var projectLock = await _locks.LockProjectAsync("Chair.assetpkg");
+
+        Assert.True(_locks.IsLocked(file));
+        await Assert.ThrowsAsync<ProjectLockException>(() => _locks.LockProjectAsync(file));
+
+        projectLock.Dispose();
+        Assert.False(_locks.IsLocked(file));
+        (await _locks.LockProjectAsync(file)).Dispose();
+    }
+
+    [Fact]
+    public void CommandLineOptions_AreParsed_AndAMissingOrBadValueIsRefused()
+    {
+        var id = Guid.NewGuid();
+        var options = CommandLineOptions.Parse(["--assetId", id.ToString(), "--LANGUAGE", "de-DE", "--batchImport", "a.assetpkg", "--createNew", "--printOutputDirectory"]);
+
+        Assert.Equal((id, "de-DE", true, true, true), (options.AssetId, options.Language.Name, options.BatchImport, options.CreateNew, options.PrintOutputDirectory));
+        Assert.Equal(["a.assetpkg"], options.Files);
+        Assert.Null(CommandLineOptions.Parse([]).AssetId);
+        Assert.Throws<ArgumentException>(() => CommandLineOptions.Parse(["--assetId", "chair"]));
+        Assert.Throws<ArgumentException>(() => CommandLineOptions.Parse(["--language"]));
+    }
+}
