@@ -191,6 +191,9 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterSingleton<MaterialLoadingOperationManager>();
             container.RegisterSingleton<RecentlyImportedMaterialCache>();
             container.RegisterType<ILicensingWindowFactory, LicenseWindowFactory>();
+            // The licence dialogs' interaction provider: owned by the "MainWindow" record, one per resolve like
+            // IInteractionProvider.
+            container.RegisterType<IWindowInteractionProvider, WindowInteractionProvider>(new PerResolveLifetimeManager());
             container.RegisterSingleton<WindowLicense>();
             container.RegisterInterfaceAndTypeSingleton<IGraphicsDriverVersionCheck, GraphicsDriverVersionCheck.GraphicsDriverVersionCheck>();
             container.RegisterSingleton<AccountSettingsWindowFactory>();

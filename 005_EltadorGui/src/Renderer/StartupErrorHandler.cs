@@ -53,9 +53,7 @@ namespace Eltador.Gui.Renderer
 
             _logger.LogException(exception, "The renderer failed to start.");
 
-            // A window of a renderer that did not start stays empty: it goes before the failure is shown.
-            var window = _rendererWindowHostManager.ActiveWindow;
-            window?.Dispatcher.Invoke(window.Close);
+            CloseRendererWindow();
 
             if (IsFolderAccessError(exception))
             {
@@ -87,6 +85,15 @@ namespace Eltador.Gui.Renderer
                 AggregateException aggregate => aggregate.InnerExceptions.Any(IsFolderAccessError),
                 _ => IsFolderAccessError(exception.InnerException)
             };
+        }
+
+        /// <summary>
+        /// A window of a renderer that did not start stays empty: it goes before the failure is shown.
+        /// </summary>
+        private void CloseRendererWindow()
+        {
+            var window = _rendererWindowHostManager.ActiveWindow;
+            window?.Dispatcher.Invoke(window.Close);
         }
 
         private void ShowDocumentsFolderAccessDialog()
