@@ -273,7 +273,7 @@ namespace Eltador.Sketchup.SketchupApi.Sketchup {
     /// <summary>
     /// API for having access to a SketchUp object instance.
     /// </summary>
-    public interface IModel : IEntitiesHost {
+    public interface IModel : IEntitiesHost, System.IDisposable {
         
         /// <summary>
         /// Access a dictionary of attributes on the model.

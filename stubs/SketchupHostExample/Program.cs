@@ -2,6 +2,7 @@
 // Debian's libruby, loads the SketchUp Ruby stand-in, hands the Ruby C API to Eltador.Ruby.RubyApi, starts the
 // plug-in (Bootstrapper, SketchupUiDefinition.CreateToolbar), builds a model and runs a toolbar command.
 using Eltador;
+using Eltador.IO;
 using Eltador.Ruby;
 using Eltador.Sketchup.Plugin;
 using Eltador.Sketchup.Plugin.Bootstrapping;
@@ -39,6 +40,8 @@ RubyApi.Do.rb_eval_string("""
 var container = new UnityContainer();
 container.RegisterInstance<ILogger>(new ConsoleLogger());
 new Bootstrapper().RegisterTypes(container);
+// Where the extension is installed: the installer's folder layout, which SketchUp's extension loader knows.
+container.RegisterInstance<IApplicationDirectories>(new ExtensionDirectories());
 container.Resolve<SketchupUiDefinition>().CreateToolbar();
 
 // The host's part of a click on the toolbar button.
@@ -81,4 +84,15 @@ sealed class ConsoleLogger : ILogger
     {
         public void Dispose() => end();
     }
+}
+
+/// <summary>The extension's folders: everything beside the host's binaries.</summary>
+sealed class ExtensionDirectories : IApplicationDirectories
+{
+    public string RootPath => AppContext.BaseDirectory;
+    public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
+    public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
+    public string LocalizationBaseDir => AppContext.BaseDirectory;
+    public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
+    public string AssetConverterGltfExe => null;
 }

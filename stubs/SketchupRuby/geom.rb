@@ -35,6 +35,28 @@ module Geom
     def max = Point3d.new(*(@max || [0, 0, 0]))
   end
 
+  # Points and polygons with 1-based point indices; every point has the normal of its polygon and its own
+  # x and y as UV.
   class PolygonMesh
+    attr_reader :points, :polygons
+
+    def initialize(points = 0, polygons = 0)
+      @points, @polygons, @normals = [], [], []
+    end
+
+    def add_point(point)
+      @points << Point3d.new(*point.to_a)
+      @points.size
+    end
+
+    def add_polygon(*indices)
+      @polygons << indices.flatten
+      @polygons.size
+    end
+
+    def count_points = @points.size
+    def normal_at(index) = @normals[index - 1] || Vector3d.new(0, 0, 1)
+    def set_normal(index, normal) = @normals[index - 1] = normal
+    def uvs(front) = @points.map { |p| Point3d.new(p.x, p.y, 1.0) }
   end
 end

@@ -1,8 +1,8 @@
 # Stands in for SketchUp's Ruby API (host program, not rebuilt): the Sketchup module with Model, Entities,
 # entities (Face, Edge, ComponentDefinition/Instance, Material, Page, Layer, AttributeDictionary...),
 # Materials, Pages, View, Camera, Color and the observer base classes; only the members that
-# Eltador.Sketchup.SketchupApi.RubyImpl calls, plus add_face to build a model. Plain Ruby objects keeping
-# their state; observers are told of what changes.
+# Eltador.Sketchup.SketchupApi.RubyImpl calls, plus add_face to build a model and Selection#add for the user's
+# click. Plain Ruby objects keeping their state; observers are told of what changes.
 require_relative "geom"
 require_relative "ui"
 
@@ -93,11 +93,14 @@ module Sketchup
     end
 
     def [](key) = @values[key]
+    # Its observers hear of every value set or deleted.
     def []=(key, value)
       @values[key] = value
+      changed
+      value
     end
     def keys = @values.keys
-    def delete_key(key) = @values.delete(key)
+    def delete_key(key) = @values.delete(key).tap { changed }
     def to_a = @values.to_a
   end
 
@@ -123,9 +126,80 @@ module Sketchup
     end
 
     def visible? = true
+    def folder = nil
 
     # Layer zero, the model's first layer, sorts as equal to nil.
     def <=>(other) = equal?(model.layers.first) ? 0 : -1
+  end
+
+  class Layers < Entity
+    include Enumerable
+
+    def initialize(model)
+      super(model, model)
+      @layers = [Layer.new(model, "Layer0")]
+    end
+
+    def length = @layers.size
+    def at(index) = @layers[index]
+    def each(&block) = @layers.each(&block)
+  end
+
+  # Options read by name, e.g. shadow_info["Latitude"]; observers hear of each option set.
+  class OptionsProvider < Entity
+    def initialize(model, values)
+      super(model, model)
+      @values = values
+    end
+
+    def [](key) = @values[key]
+
+    def []=(key, value)
+      @values[key] = value
+      changed_option(key)
+    end
+
+    def changed_option(key) = nil
+  end
+
+  class ShadowInfo < OptionsProvider
+    CHANGE_TYPES = { "ShadowTime_time_t" => 0, "Latitude" => 2, "Longitude" => 3, "NorthAngle" => 4, "DisplayShadows" => 7 }.freeze
+
+    def changed_option(key) = notify(:onShadowInfoChanged, CHANGE_TYPES.fetch(key, 10))
+  end
+
+  class RenderingOptions < OptionsProvider
+    def changed_option(key) = notify(:onRenderingOptionsChanged, 0)
+  end
+
+  # The model's tools: the stack of active tools; its observers hear of the active tool changing.
+  class Tools < Entity
+    def initialize(model)
+      super(model, model)
+      @tools = []
+    end
+
+    def active_tool_id = @tools.empty? ? 0 : 50000 + @tools.size
+    def active_tool_name = @tools.empty? ? "SelectionTool" : @tools.last.class.name
+
+    def push_tool(tool)
+      @tools << tool
+      tool.activate if tool.respond_to?(:activate)
+      notify(:onActiveToolChanged, active_tool_name, active_tool_id)
+      true
+    end
+
+    def pop_tool
+      tool = @tools.pop
+      tool.deactivate(model.active_view) if tool.respond_to?(:deactivate)
+      notify(:onActiveToolChanged, active_tool_name, active_tool_id)
+      tool
+    end
+
+    def select_tool(tool)
+      pop_tool until @tools.empty?
+      tool ? push_tool(tool) : notify(:onActiveToolChanged, active_tool_name, active_tool_id)
+    end
   end
 
   class Texture < Entity
@@ -178,6 +252,17 @@ module Sketchup
       @vertices = points.map { |p| Geom::Point3d.new(*p.to_a) }
     end
 
+    # The edges around the face, each between two of its vertices.
+    def edges = @vertices.zip(@vertices.rotate).map { |a, b| Edge.new(model, parent, a, b) }
+
+    # The face as a fan of triangles.
+    def mesh(flags = 0)
+      Geom::PolygonMesh.new.tap do |mesh|
+        @vertices.each { |v| mesh.set_normal(mesh.add_point(v), normal) }
+        (1...@vertices.size - 1).each { |i| mesh.add_polygon(1, i + 1, i + 2) }
+      end
+    end
+
     def normal
       a, b, c = @vertices.first(3).map(&:to_a)
       u = b.zip(a).map { |x, y| x - y }
@@ -189,6 +274,13 @@ module Sketchup
   end
 
   class Edge < Drawingelement
+    def initialize(model, parent, start, finish)
+      super(model, parent)
+      @ends = [start.to_a, finish.to_a]
+    end
+
+    # The faces beside it that hold both of its ends.
+    def faces = parent.entities.to_a.grep(Face).select { |f| (@ends - f.vertices.map(&:to_a)).empty? }
   end
 
   class Group < Drawingelement
@@ -198,6 +290,11 @@ module Sketchup
   end
 
   class Behavior < Entity
+    attr_writer :always_face_camera, :no_scale_mask
+
+    def always_face_camera? = @always_face_camera || false
+    def shadows_face_sun? = false
+    def no_scale_mask? = @no_scale_mask || 0
   end
 
   class ComponentDefinition < Drawingelement
@@ -236,6 +333,7 @@ module Sketchup
 
     def to_a = @entities.dup
     def length = @entities.size
+    def active_section_plane = nil
 
     def add_face(*points) = add(Face.new(model, parent, points))
     def add_instance(definition, transformation) = add(ComponentInstance.new(model, parent, definition, transformation))
@@ -305,6 +403,18 @@ module Sketchup
     end
 
     def use_camera? = true
+    # A scene of the stand-in keeps only its camera; hidden entities, layers, shadows and section planes
+    # follow the model.
+    def use_hidden? = false
+    def use_hidden_geometry? = false
+    def use_hidden_objects? = false
+    def use_hidden_layers? = false
+    def use_shadow_info? = false
+    def use_section_planes? = false
+    def hidden_entities = []
+    def layers = []
+    def layer_folders = []
+    def shadow_info = model.shadow_info
   end
 
   class Pages < Entity
@@ -325,10 +435,22 @@ module Sketchup
       page
     end
 
+    # A page switch is instant: the frame-change observers hear of its one and last frame.
     def selected_page=(page)
-      @selected_page = page
+      from, @selected_page = @selected_page, page
       notify(:onContentsModified)
+      Pages.frame_change_observers.each_value { |o| o.frameChange(from, page, 1.0) }
     end
+
+    def self.frame_change_observers = @frame_change_observers ||= {}
+
+    def self.add_frame_change_observer(observer)
+      @next_frame_change_id = (@next_frame_change_id || 0) + 1
+      frame_change_observers[@next_frame_change_id] = observer
+      @next_frame_change_id
+    end
+
+    def self.remove_frame_change_observer(id) = !frame_change_observers.delete(id).nil?
 
     def erase(page)
       return false unless @pages.delete(page)
@@ -336,6 +458,28 @@ module Sketchup
       true
     end
     def to_a = @pages.dup
+  end
+
+  # The model's selection; its observers hear of each entity added or toggled.
+  class Selection
+    include Observable
+
+    def initialize
+      @entities = []
+    end
+
+    def to_a = @entities.dup
+
+    def add(*entities)
+      entities.flatten.each { |e| (@entities << e; notify(:onSelectionAdded, e)) unless @entities.include?(e) }
+      @entities.size
+    end
+
+    def toggle(*entities)
+      entities.flatten.each { |e| @entities.include?(e) ? @entities.delete(e) : @entities << e }
+      notify(:onSelectionBulkChange)
+      @entities.size
+    end
   end
 
   class View
@@ -352,6 +496,8 @@ module Sketchup
     end
 
     def invalidate = notify(:onViewChanged)
+    def vpwidth = 1280
+    def vpheight = 720
   end
 
   class Model
@@ -360,7 +506,7 @@ module Sketchup
 
     def initialize(path = "")
       @path = path
-      @layers = [Layer.new(self, "Layer0")]
+      @layers = Layers.new(self)
       @entities = Entities.new(self, self)
       @materials = Materials.new(self)
       @pages = Pages.new(self)
@@ -369,11 +515,36 @@ module Sketchup
       @model_entity = Entity.new(self, nil)
     end
 
+    def selection = @selection ||= Selection.new
+    def tools = @tools ||= Tools.new(self)
+    def select_tool(tool) = tools.select_tool(tool)
+    def shadow_info = @shadow_info ||= ShadowInfo.new(self, "Latitude" => 48.2, "Longitude" => 16.4, "NorthAngle" => 0.0,
+      "SunDirection" => Geom::Vector3d.new(0.3, -0.5, 0.8), "ShadowTime_time_t" => 1_700_000_000, "TZOffset" => 1.0, "DisplayShadows" => false)
+    def rendering_options = @rendering_options ||= RenderingOptions.new(self, "DisplaySectionCuts" => true)
+    def options = @options ||= { "PageOptions" => OptionsProvider.new(self, "ShowTransition" => false) }
+
+    # One undoable operation: model observers hear of its start and of its commit or abort.
+    def start_operation(name, disable_ui = false, next_transparent = false, transparent = false)
+      @operation = name
+      notify(:onTransactionStart)
+      true
+    end
+
+    def commit_operation = end_operation(:onTransactionCommit)
+    def abort_operation = end_operation(:onTransactionAbort)
+
     def title = File.basename(@path, ".skp")
     def active_entities = @entities
     def valid? = true
     def attribute_dictionary(name, create = false) = @model_entity.attribute_dictionary(name, create)
     def attribute_dictionaries = @model_entity.attribute_dictionaries
+
+    private def end_operation(event)
+      return false unless @operation
+      @operation = nil
+      notify(event)
+      true
+    end
 
     # Instances in the model's and the definitions' entities.
     def all_instances = ([@entities] + @definitions.map(&:entities)).flat_map(&:to_a).grep(ComponentInstance)

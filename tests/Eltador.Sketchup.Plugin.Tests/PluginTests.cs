@@ -1,10 +1,14 @@
 using Eltador.Cad.Documents;
+using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.RenderingSync;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.Views;
+using Eltador.IO;
 using Eltador.Sketchup.Plugin;
 using Eltador.Sketchup.Plugin.Bootstrapping;
 using Eltador.Sketchup.Plugin.SceneManagement;
 using Eltador.Sketchup.SketchupApi.Tests;
+using Eltador.WorldExport;
 using Unity;
 using Xunit;
 
@@ -30,6 +34,8 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
         var container = new UnityContainer();
         container.RegisterInstance<ILogger>(new EmptyLogger());
         new Bootstrapper().RegisterTypes(container);
+        // The extension's folders, as the host example hands them in.
+        container.RegisterInstance<IApplicationDirectories>(new Directories());
         return container;
     }
 
@@ -86,4 +92,39 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
         Assert.Empty(views.GetAllStoredData(document));
         Assert.Equal(new DataObjectIdentifier(id, "Scope1"), Assert.Single(modified[^1].Removed));
     });
+
+    [Fact]
+    public void Start_exports_the_model_and_a_committed_change_updates_it() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        sketchup.Eval("m = Sketchup.active_model; red = m.materials.add('Red'); red.color = [200, 10, 10]; m.entities.to_a.first.material = red");
+        var world = container.Resolve<IModifiableWorldTree>();
+        ExportedFace[] Faces() => ((ExportedGeometry)world.RootInstance.Definition.Content).Faces;
+
+        // No renderer is connected here: the session's world is what it sends.
+        var session = container.Resolve<ICadRenderingSync>().ExportAndStartLiveSyncAsync(null, CancellationToken.None).Result;
+        try
+        {
+            Assert.Equal("Red", Assert.Single(container.Resolve<IModifiableMaterialsCollection>().CreateSnapshot().Values).MainMaterial.Name);
+            Assert.Single(Faces());
+            Assert.Contains(world.RootInstance.Definition.SubInstances, i => i.Definition.Content is ExportedGeometry);
+
+            sketchup.Eval("m = Sketchup.active_model; m.start_operation('Face'); m.entities.add_face([0, 0, 0], [0, 100, 0], [0, 0, 100]); m.commit_operation");
+            Assert.Equal(2, Faces().Length);
+        }
+        finally
+        {
+            session.StopLiveSyncAsync().Wait();
+        }
+    });
+
+    private sealed class Directories : IApplicationDirectories
+    {
+        public string RootPath => AppContext.BaseDirectory;
+        public string PathToRendererBinaries => AppContext.BaseDirectory;
+        public string PathToRendererTextures => AppContext.BaseDirectory;
+        public string LocalizationBaseDir => AppContext.BaseDirectory;
+        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
+        public string AssetConverterGltfExe => null;
+    }
 }

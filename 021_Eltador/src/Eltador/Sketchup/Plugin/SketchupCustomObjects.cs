@@ -1,5 +1,6 @@
 using Eltador.Cad.CustomObjects;
 using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.FlatWorld;
 using Eltador.Localization;
 using Eltador.Sketchup.Plugin.Export;
 using Eltador.Sketchup.Plugin.Tools;
@@ -443,7 +444,7 @@ namespace Eltador.Sketchup.Plugin
       var state = _currentRenderingStateProvider.CurrentState.LiveViewport;
       // The renderer is updated only when a live viewport exists and the world has been exported.
       // Otherwise this is a no-op.
-      if (state != null && _world.HasData)
+      if (state != null && _world.RootInstance.Definition != null)
       {
         var content = _customObjectSerializer.ToContent(data);
         var oldDefinition = _world.GetDefinition(new ExportId(instance.Definition.Id));
@@ -471,11 +472,11 @@ namespace Eltador.Sketchup.Plugin
         }
 
         // The whole world and a material snapshot are re-sent, not just the changed object.
-        state.SetWorld(new ExportedWorld
+        state.SetWorld(new FlatWorldHandle(new ExportedWorld
         {
           Geometry = _world.RootInstance,
           Materials = _materials.CreateSnapshot()
-        });
+        }, _currentRenderingStateProvider.CurrentState.Session.WorldContext));
       }
     }
 

@@ -16,8 +16,8 @@ namespace Eltador.Sketchup.Plugin
 		public SketchupLibraryMaterial(IMaterial nativeMaterial, ISketchupMaterialParser materialParser)
 		{
 			Name = nativeMaterial.GetProperDisplayName();
-			// Parsed once, with isForEditor false, only to build the preview.
-			var scriptMaterial = materialParser.ParseMaterial(nativeMaterial, isForEditor: false);
+			// Parsed once, with shouldExtractTexture false, only to build the preview.
+			var scriptMaterial = materialParser.ParseMaterial(nativeMaterial, shouldExtractTexture: false);
 			Preview = scriptMaterial.CreatePreview();
 		}
 
@@ -27,7 +27,7 @@ namespace Eltador.Sketchup.Plugin
 
 		public MaterialPreview Preview { get; }
 
-		public Task<Material> ReadAsync()
+		public Task<Material> ReadAsync(TextureSourceOption textureSourceOption = TextureSourceOption.Default)
 		{
 			throw new System.NotSupportedException("Not supported for material in SketchUp library");
 		}

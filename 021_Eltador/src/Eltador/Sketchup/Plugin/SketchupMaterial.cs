@@ -36,13 +36,13 @@ namespace Eltador.Sketchup.Plugin
 			Update();
 		}
 
-		public async Task<Material> ReadAsync()
+		public async Task<Material> ReadAsync(TextureSourceOption textureSourceOption = TextureSourceOption.Default)
 		{
 			return await _cadDispatcher.InvokeAsync(() =>
 			{
 				VerifyAccess();
 
-				return _materialParser.ParseMaterial(Material, isForEditor: true);
+				return _materialParser.ParseMaterial(Material, shouldExtractTexture: true);
 			});
 		}
 
@@ -77,7 +77,7 @@ namespace Eltador.Sketchup.Plugin
 		public void Update()
 		{
 			Name = Material.GetProperDisplayName();
-			var parsedMaterial = _materialParser.ParseMaterial(Material, isForEditor: false);
+			var parsedMaterial = _materialParser.ParseMaterial(Material, shouldExtractTexture: false);
 			Preview = parsedMaterial.CreatePreview();
 		}
 

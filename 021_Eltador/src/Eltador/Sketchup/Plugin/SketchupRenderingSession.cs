@@ -4,9 +4,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Eltador.Cad.Assets;
+using Eltador.Cad;
 using Eltador.Cad.Bim;
 using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Materials;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -49,6 +51,7 @@ namespace Eltador.Sketchup.Plugin
         private IModel _model;
         private SectionPlane _latestSectionPlane = new NoSectionPlane();
         private SketchupTransaction _transaction;
+        internal FlatWorldContext WorldContext { get; private set; } = new FlatWorldContext();
 
         private readonly CancellationToken _cancellationToken;
 
@@ -189,7 +192,7 @@ namespace Eltador.Sketchup.Plugin
                     World = world,
                     Camera = camera,
                     SunPosition = sunPosition,
-                    SectionPlane = sectionPlane
+                    GlobalSectionPlanes = ToGlobalSectionPlanes(sectionPlane)
                 };
                 _liveViewport.InitializeContext(context, content, true);
             });
@@ -242,15 +245,15 @@ namespace Eltador.Sketchup.Plugin
             {
                 sketchupMaterial.VerifyAccess();
                 var exportId = _exportIdGenerator.Export(sketchupMaterial.Material);
-                _materials.AddOrUpdate(exportId, (WorldGraphMaterial)data);
+                _materials.AddOrUpdate(exportId, new WorldGraphMaterial { MainMaterial = data });
             });
             // Sent after the dispatcher call so the renderer receives the material already stored
             // in the collection.
-            _liveViewport.SetWorld(new ExportedWorld
+            _liveViewport.SetWorld(new FlatWorldHandle(new ExportedWorld
             {
                 Geometry = _world.RootInstance,
                 Materials = _materials.CreateSnapshot()
-            });
+            }, WorldContext));
         }
 
         public async Task<AssetOperationResult[]> ExecuteAssetOperationsAsync(IProgress<int> progress, params ICadAssetOperation[] operations)
@@ -259,7 +262,7 @@ namespace Eltador.Sketchup.Plugin
             {
                 var document = (SketchupDocument)_currentRenderingStateProvider.CurrentState.RenderedDocument;
                 document.VerifyAccess();
-                return _assetModificator.ExecuteAssetOperations(document.Model, progress, operations);
+                return _assetModificator.ExecuteAssetOperations(document.Model, progress, WorldContext, operations);
             });
         }
 
@@ -376,11 +379,11 @@ namespace Eltador.Sketchup.Plugin
             var arraySketchupComponents = _geometryParser.ParseSkatteredProxies(_model, _world.CreateOverlayComponentDefinitions(), _cancellationToken);
             var newRootDefinition = rootDefinition with { SubInstances = arraySketchupComponents };
             _world.Replace(rootDefinition, newRootDefinition);
-            _liveViewport.SetWorld(new ExportedWorld
+            _liveViewport.SetWorld(new FlatWorldHandle(new ExportedWorld
             {
                 Geometry = _world.RootInstance,
                 Materials = _materials.CreateSnapshot()
-            });
+            }, WorldContext));
         }
 
         private void OnRenderInstancesUpdated(object sender, RenderInstancesUpdatedEventArgs e)
@@ -397,11 +400,11 @@ namespace Eltador.Sketchup.Plugin
                 .Concat(arraySketchupComponents).ToArray();
             var newRootDefinition = rootDefinition with { SubInstances = allSketchupComponents };
             _world.Replace(rootDefinition, newRootDefinition);
-            _liveViewport.SetWorld(new ExportedWorld
+            _liveViewport.SetWorld(new FlatWorldHandle(new ExportedWorld
             {
                 Geometry = _world.RootInstance,
                 Materials = _materials.CreateSnapshot()
-            });
+            }, WorldContext));
         }
 
         #endregion
@@ -611,7 +614,7 @@ namespace Eltador.Sketchup.Plugin
             if (enforceScene || haveToUpdate)
             {
                 var context = ViewportContext.CreateFromView(_views.Get(toScene));
-                ExportedWorld exportedWorld = null;
+                IFlatWorldHandle exportedWorld = null;
                 Camera camera = null;
                 SunPosition sunPosition = null;
                 if (enforceScene)
@@ -712,28 +715,22 @@ namespace Eltador.Sketchup.Plugin
                 var world = _geometryParser.ParseCompleteGeometry(model,
                     tuple =>
                     {
-                        exportProgress.ReportProgress(new ProgressInfo
-                        {
-                            Progress = tuple.Item1 * 50 / tuple.Item2,
-                            Description = Commands.Start_Progress_Geometry_Name
-                        });
+                        exportProgress.ReportProgress(new ProgressInfo(tuple.Item1 * 50 / tuple.Item2, Commands.Start_Progress_Geometry_Name));
                     }, true, _cancellationToken);
                 var materials = _materialParser.ParseAllMaterialsAndTextures(model, tuple =>
                 {
-                    exportProgress.ReportProgress(new ProgressInfo
-                    {
-                        Progress = tuple.Item1 * 50 / tuple.Item2 + 50,
-                        Description = Commands.Start_Progress_Materials_Name
-                    });
+                    exportProgress.ReportProgress(new ProgressInfo(tuple.Item1 * 50 / tuple.Item2 + 50, Commands.Start_Progress_Materials_Name));
                 }, _cancellationToken);
 
                 var sectionPlane = GetVisibleSectionPlane(model);
 
-                var exportedWorld = new ExportedWorld
+                // A full export starts a new world context; later diffs are taken against this world.
+                WorldContext = new FlatWorldContext();
+                var exportedWorld = new FlatWorldHandle(new ExportedWorld
                 {
                     Geometry = world,
                     Materials = new WorldGraphMaterials(materials)
-                };
+                }, WorldContext);
                 var camera = _viewParser.ParseCamera(model.ActiveView.Camera, model.ActiveView);
                 var sunPosition = _shadowInfoParser.ParseSunPosition(model.ShadowInfo);
 
@@ -751,7 +748,7 @@ namespace Eltador.Sketchup.Plugin
                     World = exportedWorld,
                     Camera = camera,
                     SunPosition = sunPosition,
-                    SectionPlane = sectionPlane
+                    GlobalSectionPlanes = ToGlobalSectionPlanes(sectionPlane)
                 };
                 _liveViewport.InitializeContext(context, content, true);
             }
@@ -785,7 +782,7 @@ namespace Eltador.Sketchup.Plugin
         /// world; returns null when the page overrides none of them, meaning the renderer keeps its
         /// current world.
         /// </summary>
-        private ExportedWorld ApplyHiddenEntitiesAndLayers(IPage page)
+        private IFlatWorldHandle ApplyHiddenEntitiesAndLayers(IPage page)
         {
             // Geometry and objects both come from HiddenEntities; which one is applied depends on
             // the separate page flags.
@@ -796,11 +793,11 @@ namespace Eltador.Sketchup.Plugin
             if (hiddenGeometry != null || hiddenObjects != null || hiddenLayers != null || hiddenFolders != null)
             {
                 VisibilityUpdater.SetHiddenEntitiesAndLayers(_world, hiddenGeometry, hiddenObjects, hiddenLayers, hiddenFolders);
-                return new ExportedWorld
+                return new FlatWorldHandle(new ExportedWorld
                 {
                     Geometry = _world.RootInstance,
                     Materials = _materials.CreateSnapshot()
-                };
+                }, WorldContext);
             }
 
             return null;
@@ -875,7 +872,7 @@ namespace Eltador.Sketchup.Plugin
             _transactionExecutor.Execute(_world, _transaction);
             _transactionExecutor.Execute(_materials, _transaction.Materials);
             var exportedWorld = new ExportedWorld { Geometry = _world.RootInstance, Materials = _materials.CreateSnapshot() };
-            _liveViewport.SetWorld(exportedWorld);
+            _liveViewport.SetWorld(new FlatWorldHandle(exportedWorld, WorldContext));
             _transaction = null;
         }
 
@@ -931,7 +928,7 @@ namespace Eltador.Sketchup.Plugin
             if (!Equals(sectionPlane, _latestSectionPlane))
             {
                 _latestSectionPlane = sectionPlane;
-                _liveViewport.SetSectionPlane(sectionPlane);
+                _liveViewport.SetGlobalSectionPlanes(ToGlobalSectionPlanes(sectionPlane));
             }
         }
 
@@ -973,6 +970,12 @@ namespace Eltador.Sketchup.Plugin
                 _liveViewport.SetViewportResolution(resolution.x, resolution.y);
             }
         }
+
+        /// <summary>
+        /// The renderer takes the global section planes; no plane clears them.
+        /// </summary>
+        private static GlobalSectionPlanes ToGlobalSectionPlanes(SectionPlane sectionPlane) =>
+            (GlobalSectionPlanes)((sectionPlane as ExplicitSectionPlane)?.SectionPlane);
 
         // ReSharper disable once InconsistentNaming
         private static bool Equals(SectionPlane a, SectionPlane b)

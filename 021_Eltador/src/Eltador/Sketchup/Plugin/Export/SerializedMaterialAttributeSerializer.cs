@@ -141,15 +141,15 @@ namespace Eltador.Sketchup.Plugin.Export
                         {
                             result.GrassParameters = SerializedGrassMaterial.GetDefault();
                         }
-                        // A bump texture with bump type NONE is read as a plain bump map.
-                        if (result.BumpMapType == SerializedBumpMapKind.NONE && result.BumpTexture != null)
+                        // A bump texture with bump type UNDEFINED is read as a plain bump map.
+                        if (result.BumpMapType == SerializedBumpMapKind.UNDEFINED && result.BumpTexture != null)
                         {
                             result.BumpMapType = SerializedBumpMapKind.BUMP;
                         }
 
-                        // A standard material with positive emissive strength is promoted to
+                        // A generic material with positive emissive strength is promoted to
                         // self-illuminated.
-                        if (result.Type == SerializedMaterialType.STANDARD && result.EmissiveStrength > 0)
+                        if (result.Type == SerializedMaterialType.GENERIC && result.EmissiveStrength > 0)
                             result.Type = SerializedMaterialType.SELF_ILLUMINATED;
 
                         return result;

@@ -216,7 +216,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 IsVisible = true,
                 Transformation = dmat4.Identity,
                 IsReadonly = true,
-                FamilyClass = FamilyClass.BIM_SKATTER
+                FamilyClass = FamilyClass.SKATTER
             };
         }
 
@@ -491,7 +491,7 @@ namespace Eltador.Sketchup.Plugin.Export
         }
 
         /// <summary>
-        /// Groups on the two location layers named here are tagged EltadorPlant; the comparison is
+        /// Groups on the two location layers named here are tagged SITE; the comparison is
         /// exact and case-sensitive.
         /// </summary>
         public ExportedModelInstance ParseGroup( IComponentDefinitions componentDefinitions, IGroup group, System.Threading.CancellationToken cancellationToken )
@@ -501,8 +501,8 @@ namespace Eltador.Sketchup.Plugin.Export
 
             var groupFamilyClass = groupLayer?.Name == "Location Snapshot"
                                 || groupLayer?.Name == "Location Terrain"
-                                ? FamilyClass.EltadorPlant
-                                : FamilyClass.None;
+                                ? FamilyClass.SITE
+                                : FamilyClass.UNDEFINED;
 
             var groupMaterialId = _exportIdGenerator.Export( group.Material );
 
@@ -601,8 +601,9 @@ namespace Eltador.Sketchup.Plugin.Export
 
                     // The root content is cast to ExportedGeometry, which ParseTopLevelEntities
                     // always produces.
-                    var requestedDefinition = new ExportedGeometryFromExternalDocument( (ExportedGeometry)exportedGeometryFromExternalDocument.Definition.Content )
+                    var requestedDefinition = new ExportedGeometryFromExternalDocument
                     {
+                        Faces = ( (ExportedGeometry)exportedGeometryFromExternalDocument.Definition.Content ).Faces,
                         BillboardConfiguration = billboardConfiguration,
                         FileName = externalDocumentFile,
                         Materials = materialsOfExternalDocument
@@ -614,7 +615,7 @@ namespace Eltador.Sketchup.Plugin.Export
                     // Adjust property data for external document
                     tree.UpdateAll( 
                         x => ( x.Content is ExportedGeometry g ) ? 
-                             x with { Content = new ExportedGeometryFromExternalDocument( g ) { FileName = externalDocumentFile, Materials = materialsOfExternalDocument } } : 
+                             x with { Content = new ExportedGeometryFromExternalDocument { Faces = g.Faces, BillboardConfiguration = g.BillboardConfiguration, FileName = externalDocumentFile, Materials = materialsOfExternalDocument } } : 
                              x,
                         x => x,
                         x => x );

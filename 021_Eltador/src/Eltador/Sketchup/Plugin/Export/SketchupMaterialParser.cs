@@ -10,6 +10,7 @@ using Eltador.Sketchup.SketchupApi;
 using Eltador.Sketchup.SketchupApi.Sketchup;
 using GlmSharp;
 using PixelFormat = Eltador.Cad.Materials.PixelFormat;
+using MaterialType = Eltador.Sketchup.SketchupApi.Sketchup.MaterialType;
 
 namespace Eltador.Sketchup.Plugin.Export
 {
@@ -60,7 +61,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 // Progress is reported as (done, total) with done running from 1 to the array
                 // length.
                 materials[_exportIdGenerator.Export(nativeMaterial)] =
-                    (WorldGraphMaterial)ParseMaterial(nativeMaterial, true);
+                    new WorldGraphMaterial { MainMaterial = ParseMaterial(nativeMaterial, true) };
 
                 if (progress != null)
                     progress(Tuple.Create(++count, nativeMaterials.Length));
@@ -89,8 +90,8 @@ namespace Eltador.Sketchup.Plugin.Export
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                parsedMaterials[keyValue.Key] = (WorldGraphMaterial)materialParser.ParseMaterial(
-                    keyValue.Value, true);
+                parsedMaterials[keyValue.Key] = new WorldGraphMaterial { MainMaterial = materialParser.ParseMaterial(
+                    keyValue.Value, true) };
             }
 
             return parsedMaterials;
@@ -145,7 +146,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 };
 
             // For thumbnails no texture is extracted. A 1x1 pixel of the material colour stands in
-            // for it. The bytes are ordered blue, green, red, alpha to match Bgra8Unorm.
+            // for it. The bytes are ordered blue, green, red, alpha to match BGRA32.
             // TextureSize below still uses the real texture dimensions, so UV scaling is
             // unchanged.
             BitmapTextureSource textureSource = shouldExtractTexture
@@ -154,7 +155,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 {
                     Bitmap = new byte[] { color.b, color.g, color.r, byte.MaxValue },
                     FilenameHint = texture.FileName,
-                    PixelFormat = PixelFormat.Bgra8Unorm,
+                    PixelFormat = PixelFormat.BGRA32,
                     PixelWidth = 1,
                     PixelHeight = 1,
                 };
@@ -234,11 +235,11 @@ namespace Eltador.Sketchup.Plugin.Export
                     // Grass
                     case MaterialKeywordFamily.Grass:
                         StrawSettings settings;
-                        if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.Shortgrass))
+                        if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.ShortGrass))
                             settings = MaterialKeywordConstants.ShortGrassStrawSettings;
-                        else if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.Tallgrass))
+                        else if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.TallGrass))
                             settings = MaterialKeywordConstants.TallGrassStrawSettings;
-                        else if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.Wildgrass))
+                        else if (MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.WildGrass))
                             settings = MaterialKeywordConstants.WildGrassStrawSettings;
                         else settings = MaterialKeywordConstants.GrassStrawSettings;
 
@@ -319,7 +320,7 @@ namespace Eltador.Sketchup.Plugin.Export
                         {
                             Albedo = albedo,
                             Reflection = ConvertToBasicReflectionSettings(reflection),
-                            Straw = MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.Red_carpet)
+                            Straw = MaterialKeywords.Matches(nativeMaterial.Name, MaterialKeyword.LongCarpet)
                                 ? MaterialKeywordConstants.LongCarpetStrawSettings
                                 : MaterialKeywordConstants.CarpetStrawSettings,
                         };
@@ -372,7 +373,7 @@ namespace Eltador.Sketchup.Plugin.Export
                         IsInverted = false,
                         Transformation = uvTransformation,
                         ImageSource = nativeMaterial.TextureSource,
-                        Slot = SlotSource.Albedo,
+                        Slot = SlotSource.Default,
                     },
                     TintColor = (ColorSource)dvec3.Ones,
                 };
@@ -388,7 +389,7 @@ namespace Eltador.Sketchup.Plugin.Export
                         IsInverted = false,
                         Transformation = new ImplicitTransformation(),
                         ImageSource = nativeMaterial.TextureSource,
-                        Slot = SlotSource.Embedded,
+                        Slot = SlotSource.Alpha,
                     };
 
                     if (transparency is AlphaTransparencySettings alphaTransparency)
@@ -541,7 +542,7 @@ namespace Eltador.Sketchup.Plugin.Export
                             nativeMaterial.TextureSize.x, nativeMaterial.TextureSize.y, 0),
                         Brightness = 1,
                         IsInverted = false,
-                        Slot = SlotSource.Albedo,
+                        Slot = SlotSource.Default,
                         ImageSource = nativeMaterial.TextureSource,
                     },
                     TintColor = (ColorSource)dvec3.Ones,
@@ -553,7 +554,7 @@ namespace Eltador.Sketchup.Plugin.Export
                     nativeMaterial.TextureSize.x, nativeMaterial.TextureSize.y, texture.Rotation),
                 Brightness = texture.Brightness,
                 IsInverted = texture.IsInverted,
-                Slot = SlotSource.Albedo,
+                Slot = SlotSource.Default,
                 ImageSource = nativeMaterial.TextureSource,
             };
 
@@ -565,7 +566,7 @@ namespace Eltador.Sketchup.Plugin.Export
                     Transformation = diffuse.Transformation,
                     Brightness = diffuse.Brightness,
                     IsInverted = diffuse.IsInverted,
-                    Slot = SlotSource.Albedo,
+                    Slot = SlotSource.Default,
                     VideoSource = new FilepathTextureSource { Filepath = texture.Filepath },
                     ThumbnailSource = nativeMaterial.TextureSource,
                 };
@@ -613,7 +614,7 @@ namespace Eltador.Sketchup.Plugin.Export
 
             switch (texture.Source)
             {
-                case SerializedTextureSource.EMBEDDED:
+                case SerializedTextureSource.SKETCHUP:
                     // An embedded reference resolves to nothing when the material has no native
                     // texture. Callers then treat the slot as absent.
                     if (nativeMaterial.TextureSource == null)
@@ -634,16 +635,16 @@ namespace Eltador.Sketchup.Plugin.Export
                     };
 
                     SlotSource slotSource;
-                    // Only mask lookups pass the Embedded slot. Roughness and bump textures get
-                    // slot None.
-                    if (embeddedSlotSource == SlotSource.Embedded)
+                    // Only mask lookups pass the Alpha slot. Roughness and bump textures get
+                    // slot Default.
+                    if (embeddedSlotSource == SlotSource.Alpha)
                     {
                         // The texture is intended as the source for the alpha mask, but if its an external texture we need to check if it contains an alpha mask
                         slotSource = _alphaMaskDetector.HasAlphaChannel(source)
-                            ? SlotSource.Embedded
-                            : SlotSource.Albedo;
+                            ? SlotSource.Alpha
+                            : SlotSource.Default;
                     }
-                    else slotSource = SlotSource.None;
+                    else slotSource = SlotSource.Default;
 
                     return new ImageTexture
                     {
@@ -666,7 +667,7 @@ namespace Eltador.Sketchup.Plugin.Export
         {
             // A stored mask texture comes first. If there is none, the alpha of the native texture
             // is used, but only when no custom diffuse texture is set.
-            ImageTexture mask = ParseNonAlbedoTexture(nativeMaterial, custom.MaskTexture, SlotSource.Embedded);
+            ImageTexture mask = ParseNonAlbedoTexture(nativeMaterial, custom.MaskTexture, SlotSource.Alpha);
             if (mask == null)
             {
                 if (nativeMaterial.TextureSource != null &&
@@ -678,7 +679,7 @@ namespace Eltador.Sketchup.Plugin.Export
                         Transformation = new ImplicitTransformation(),
                         IsInverted = false,
                         Brightness = 1,
-                        Slot = SlotSource.Embedded,
+                        Slot = SlotSource.Alpha,
                         ImageSource = nativeMaterial.TextureSource,
                     };
                 }
@@ -740,7 +741,7 @@ namespace Eltador.Sketchup.Plugin.Export
             NativeMaterialData nativeMaterial,
             SerializedMaterial custom)
         {
-            ImageTexture texture = ParseNonAlbedoTexture(nativeMaterial, custom.RoughnessTexture, SlotSource.None);
+            ImageTexture texture = ParseNonAlbedoTexture(nativeMaterial, custom.RoughnessTexture, SlotSource.Default);
             // A roughness texture replaces the scalar roughness. The two are never combined.
             return texture == null
                 ? (RoughnessSettings)new PlainRoughnessSettings { Roughness = custom.Roughness }
@@ -753,7 +754,7 @@ namespace Eltador.Sketchup.Plugin.Export
         private HeightSettings ParseHeightSettings(NativeMaterialData nativeMaterial, SerializedMaterial custom)
         {
             ImageTexture heightTexture =
-                ParseNonAlbedoTexture(nativeMaterial, custom.BumpTexture, SlotSource.None);
+                ParseNonAlbedoTexture(nativeMaterial, custom.BumpTexture, SlotSource.Default);
             // Height settings exist only when a bump texture resolves. An embedded reference on a
             // material without a native texture therefore gives no height.
             if (heightTexture == null)
@@ -764,7 +765,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 case SerializedBumpMapKind.UNDEFINED:
                     // An undefined kind is read as a bump map for embedded textures. For external
                     // files it is left unspecified and carries BumpAmount as its height.
-                    return custom.BumpTexture.Source == SerializedTextureSource.EMBEDDED
+                    return custom.BumpTexture.Source == SerializedTextureSource.SKETCHUP
                         ? (HeightSettings)new BumpHeightSettings
                         {
                             BumpTexture = heightTexture,

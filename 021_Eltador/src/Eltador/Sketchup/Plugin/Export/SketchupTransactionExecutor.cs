@@ -495,7 +495,7 @@ namespace Eltador.Sketchup.Plugin.Export
             foreach (var modifiedMaterial in new HashSet<IMaterial>(changedMaterials.ModifiedMaterials))
             {
                 Eltador.Cad.Materials.Material parsed = _materialParser.ParseMaterial(modifiedMaterial, true);
-                materials.AddOrUpdate(new ExportId(modifiedMaterial.Id), parsed);
+                materials.AddOrUpdate(new ExportId(modifiedMaterial.Id), new WorldGraphMaterial { MainMaterial = parsed });
             }
 
             foreach (var removedMaterial in changedMaterials.RemovedMaterialIds)

@@ -22,7 +22,7 @@ namespace Eltador.Sketchup.Plugin.Export
 			{
 				ExportedModelDefinition definition = world.RootInstance.Definition;
 				IEnumerable<ExportId> subInstanceIds = definition.SubInstances.Select(x => x.Id);
-				IEnumerable<ExportId> geometryIds = definition.Content.Faces.Select(x => x.Id);
+				IEnumerable<ExportId> geometryIds = ((ExportedGeometry)definition.Content).Faces.Select(x => x.Id);
 
 				topLevelIds = new HashSet<ExportId>(subInstanceIds.Concat(geometryIds));
 			}

@@ -303,7 +303,7 @@ namespace Eltador.Sketchup.Plugin.Observers
 
             // Create Watcher and register changed event
             _logger.LogDebug($"Activating filesystem watcher for {definition} -> {path} / {filename}");
-            IFileSystemWatcher watcher = _fileSystemProvider.CreateFileSystemWatcher(path, filename);
+            IFileSystemWatcher watcher = _fileSystemProvider.CreateFileSystemWatcher(path, filename, WatcherSpecs.Default);
             // The watcher is stored before it is activated, so Clear and later reloads can always
             // dispose it.
             _externalDocumentWatchers[definition] = watcher;
