@@ -13,6 +13,15 @@ public class SynchronizedEventQueue : ISynchronizedEventQueue
     private readonly ILogger _logger;
     private readonly BlockingCollection<(Func<Task> Invocation, ExecutionContext Context)> _queue = [];
 
+    /// <summary>
+    /// Starts the consumer, which runs until CompleteAdding has been called and the queue is empty.
+    /// </summary>
+    public SynchronizedEventQueue(ILogger logger = null)
+    {
+        _logger = logger ?? new EmptyLogger();
+        _ = Task.Run(InvokeEventsAsync);
+    }
+
     private async Task InvokeEventsAsync()
     {
         // Blocks until items arrive and only ends after CompleteAdding once the queue is empty.
