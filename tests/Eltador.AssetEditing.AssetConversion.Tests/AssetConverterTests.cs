@@ -2,7 +2,6 @@ using Eltador.FileFormats.AssetFormat.Serialization;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.Execution;
 using Eltador.FileSystem;
-using Eltador.IO;
 using GlmSharp;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,7 +15,7 @@ public sealed class AssetConverterTests : IDisposable
 
     private readonly string _dir = Directory.CreateTempSubdirectory("AssetConversionTests").FullName;
 
-    private readonly DeletionQueue _deletionQueue = new();
+    private readonly CollectingDeletionQueue _deletionQueue = new();
 
     public void Dispose()
     {
@@ -24,44 +23,15 @@ public sealed class AssetConverterTests : IDisposable
         _deletionQueue.Directories.ForEach(d => Directory.Delete(d, true));
     }
 
-    private sealed class Directories(string converterExe) : IApplicationDirectories
-    {
-        public string RootPath => "";
-        public string PathToRendererBinaries => "";
-        public string PathToRendererTextures => "";
-        public string LocalizationBaseDir => "";
-        public string EltadorStandaloneHostLauncherDir => "";
-        public string AssetConverterGltfExe => converterExe;
-    }
-
-    /// <summary>Collects the queued temp directories; the test deletes them when it ends.</summary>
-    private sealed class DeletionQueue : IDeletionQueue
-    {
-        public List<string> Directories { get; } = [];
-        public bool AddFileDeletion(string file) => true;
-        public bool AddDirectoryDeletion(string directory) { Directories.Add(directory); return true; }
-        public void ExecuteQueuedDeletions() { }
-        public void Dispose() { }
-    }
-
     /// <summary>
     /// The converter as a shell script: it records its arguments, copies for "encrypt"/"decrypt"
     /// and fails every model conversion without writing a result.
     /// </summary>
-    private EltadorAssetConverter CreateConverter()
-    {
-        var script = Path.Combine(_dir, "AssetConverterglTF.exe");
-        File.WriteAllText(script, $"""
-            #!/bin/sh
-            echo "$@" >> "{_dir}/args.txt"
-            case "$1" in encrypt|decrypt) cp "$2" "$3";; *) echo "unsupported format" >&2; exit 1;; esac
-            """.ReplaceLineEndings("\n"));
-        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        var logger = new EmptyLogger();
-        var fileSystem = new NativeFileSystemProvider(logger);
-        return new EltadorAssetConverter(new Directories(script), new ProcessProvider(), fileSystem, _deletionQueue,
-            new MaterialPacker(fileSystem, logger), logger);
-    }
+    private EltadorAssetConverter CreateConverter() => ConverterScript.Create(_dir, $"""
+        #!/bin/sh
+        echo "$@" >> "{_dir}/args.txt"
+        case "$1" in encrypt|decrypt) cp "$2" "$3";; *) echo "unsupported format" >&2; exit 1;; esac
+        """, new NativeFileSystemProvider(new EmptyLogger()), _deletionQueue);
 
     /// <summary>
     /// Writes a glTF as the converter leaves it (ENS_material used): triangle primitives under a
@@ -178,8 +148,8 @@ public sealed class AssetConverterTests : IDisposable
         File.WriteAllText(plainGltf, """{ "asset": { "version": "2.0" } }""");
         Assert.Equal(plainGltf, converter.ConvertToGltf(plainGltf));
 
-        Assert.Throws<FileNotFoundException>(() => new EltadorAssetConverter(new Directories(Path.Combine(_dir, "missing.exe")),
-            new ProcessProvider(), new NativeFileSystemProvider(new EmptyLogger()), new DeletionQueue(), null, new EmptyLogger()));
+        Assert.Throws<FileNotFoundException>(() => new EltadorAssetConverter(new ConverterDirectories(Path.Combine(_dir, "missing.exe")),
+            new ProcessProvider(), new NativeFileSystemProvider(new EmptyLogger()), new CollectingDeletionQueue(), null, new EmptyLogger()));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
+using Eltador.Core.Tests;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Gui.Settings.Presets;
@@ -56,43 +57,5 @@ public class PresetsTests : IDisposable
         Assert.Equal("Night", dusk.Name);
         await panel.DeletePresetAsync(dusk.Id);
         Assert.Same(generated, Assert.Single(panel.Presets));
-    }
-
-    /// <summary>
-    /// A document's embedded data objects held in memory.
-    /// </summary>
-    private sealed class MemoryEmbeddedData : ICadEmbeddedDataObjects, ICadEmbeddedData
-    {
-        private readonly Dictionary<(ICadDocument, DataObjectIdentifier), DataObject> _objects = new();
-
-        public event EventHandler<DataObjectsModifiedEventArgs> DataObjectsModified;
-
-        public DataObject[] GetAllStoredData(ICadDocument document) =>
-            _objects.Where(x => x.Key.Item1 == document).Select(x => x.Value).ToArray();
-
-        public DataObject GetStoredData(ICadDocument document, DataObjectIdentifier identifier) =>
-            _objects.GetValueOrDefault((document, identifier));
-
-        public Task ExecuteOperationsAsync(ICadDocument document, CadEmbeddedDataOperation[] operations)
-        {
-            foreach (var operation in operations)
-            {
-                if (operation is SetEmbeddedDataOperation set)
-                    _objects[(document, set.DataObject.Identifier)] = set.DataObject;
-                else if (operation is DeleteEmbeddedDataOperation delete)
-                    _objects.Remove((document, delete.Identifier));
-            }
-            DataObjectsModified?.Invoke(this, new DataObjectsModifiedEventArgs(document, [], [], []));
-            return Task.CompletedTask;
-        }
-
-        public ICadEmbeddedDataObjects EltadorViews => this;
-        public ICadEmbeddedDataObjects VisualSettingPresets => this;
-        public ICadEmbeddedDataObjects CollaborationIssues => this;
-        public ICadEmbeddedDataObjects SiteContextConfiguration => this;
-        public ICadEmbeddedDataObjects SiteContextData => this;
-        public ICadEmbeddedDataObjects BuildingPerformance => this;
-        public ICadEmbeddedDataObjects RoomDetection => this;
-        public ICadEmbeddedDataObjects LightPresets => this;
     }
 }

@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using Eltador.AssetEditing.AssetConversion;
+using Eltador.AssetEditing.AssetConversion.Tests;
 using Eltador.ContentTooling.Common;
 using Eltador.ContentTooling.Common.FileSystem;
 using Eltador.ContentTooling.Common.IO;
@@ -16,7 +17,7 @@ namespace Eltador.ContentTooling.Common.Tests;
 public sealed class ContentToolingTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("ContentToolingTests").FullName;
-    private readonly DeletionQueue _deletionQueue = new();
+    private readonly CollectingDeletionQueue _deletionQueue = new();
     private readonly NativeFileSystemProvider _fileSystem = new(new EmptyLogger());
 
     public void Dispose()
@@ -25,41 +26,7 @@ public sealed class ContentToolingTests : IDisposable
         _deletionQueue.Directories.ForEach(d => Directory.Delete(d, true));
     }
 
-    private sealed class Directories(string converterExe) : IApplicationDirectories
-    {
-        public string RootPath => "";
-        public string PathToRendererBinaries => "";
-        public string PathToRendererTextures => "";
-        public string LocalizationBaseDir => "";
-        public string EltadorStandaloneHostLauncherDir => "";
-        public string AssetConverterGltfExe => converterExe;
-    }
-
-    private sealed class DeletionQueue : IDeletionQueue
-    {
-        public List<string> Directories { get; } = [];
-        public bool AddFileDeletion(string file) => true;
-        public bool AddDirectoryDeletion(string directory) { Directories.Add(directory); return true; }
-        public void ExecuteQueuedDeletions() { }
-        public void Dispose() { }
-    }
-
-    /// <summary>
-    /// The converter as a shell script: "encrypt" copies, any model conversion fails without a result (so a glTF
-    /// source is used as it is).
-    /// </summary>
-    private EltadorAssetConverter CreateConverter()
-    {
-        var script = Path.Combine(_dir, "AssetConverterglTF.exe");
-        File.WriteAllText(script, """
-            #!/bin/sh
-            case "$1" in encrypt) cp "$2" "$3";; *) exit 1;; esac
-            """.ReplaceLineEndings("\n"));
-        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        var logger = new EmptyLogger();
-        return new EltadorAssetConverter(new Directories(script), new ProcessProvider(), _fileSystem, _deletionQueue,
-            new MaterialPacker(_fileSystem, logger), logger);
-    }
+    private EltadorAssetConverter CreateConverter() => ConverterScript.Create(_dir, ConverterScript.EncryptOnly, _fileSystem, _deletionQueue);
 
     private static AssetMaterialPackage CreatePackage(string filename)
     {
@@ -75,30 +42,7 @@ public sealed class ContentToolingTests : IDisposable
         return package;
     }
 
-    /// <summary>One triangle with the given ENS materials, as the converter writes it.</summary>
-    private string WriteGltf(params string[] materialNames)
-    {
-        var bytes = new[] { 0f, 0, 0, 1, 0, 0, 0, 2, 0 }.SelectMany(BitConverter.GetBytes)
-            .Concat(new[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes)).ToArray();
-        File.WriteAllBytes(Path.Combine(_dir, "model.bin"), bytes);
-        var gltf = JObject.Parse("""
-            {
-              "asset": { "version": "2.0" }, "extensionsUsed": [ "ENS_material" ],
-              "nodes": [ { "mesh": 0 } ], "meshes": [ { "primitives": [ { "attributes": { "POSITION": 0 }, "indices": 1, "material": 0 } ] } ],
-              "accessors": [ { "bufferView": 0, "componentType": 5126, "count": 3, "type": "VEC3", "min": [ 0, 0, 0 ], "max": [ 1, 2, 0 ] },
-                             { "bufferView": 1, "componentType": 5125, "count": 3, "type": "SCALAR" } ],
-              "bufferViews": [ { "buffer": 0, "byteOffset": 0, "byteLength": 36 }, { "buffer": 0, "byteOffset": 36, "byteLength": 12 } ],
-              "buffers": [ { "uri": "model.bin", "byteLength": 48 } ]
-            }
-            """);
-        gltf["materials"] = new JArray(materialNames.Select(n => new JObject
-        {
-            ["name"] = n, ["extensions"] = new JObject { ["ENS_material"] = new JObject { ["materialType"] = 0 } }
-        }));
-        var path = Path.Combine(_dir, "model.gltf");
-        File.WriteAllText(path, gltf.ToString());
-        return path;
-    }
+    private string WriteGltf(params string[] materialNames) => ConverterScript.WriteTriangleGltf(_dir, "model.gltf", materialNames);
 
     [Fact]
     public void SaveAssetProject_IsReadBackWholeOrMetadataOnly()

@@ -4,15 +4,12 @@ using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.Assets;
 using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
-using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
 using Eltador.FileSystem;
 using Eltador.License;
 using Eltador.License.Dto;
 using Eltador.Localization.Dto;
-using Newtonsoft.Json;
 using Xunit;
-using static Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Core.Tests;
 
@@ -26,15 +23,6 @@ public class AssetTests : IDisposable
     private readonly NativeFileSystemProvider _fs = new(new EmptyLogger());
 
     public void Dispose() => Directory.Delete(_dir, true);
-
-    private SettingsDataProvider Settings(bool useOffline)
-    {
-        var settings = new SettingsDataProvider(new SettingsSerializer(new EmptyLogger()), _fs, new EmptyLogger(), _dir);
-        settings.InitializeSettings();
-        settings.CurrentSettingsData.SetValue<OfflineAssetsDirectory, string>(_dir);
-        settings.CurrentSettingsData.SetValue<UseOfflineAssets, bool>(useOffline);
-        return settings;
-    }
 
     [Fact]
     public void FavouritesAreReportedOnChangeAndStoredPerUser()
@@ -98,20 +86,6 @@ public class AssetTests : IDisposable
         LicenseData = new LicenseData { Type = type },
         LicenseStatus = new LicenseStatus { Error = error }
     });
-
-    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
-    {
-        public LicenseInfo SelectedLicense => selected;
-        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
-        public event EventHandler SelectedLicenseChanged;
-        public event EventHandler AllLicensesChanged;
-        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
-        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
-        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task UpdateAsync() => throw new NotSupportedException();
-    }
 
     private static LocalizedString Text(string english) => new([new(CultureInfo.GetCultureInfo("en"), english)]);
 

@@ -51,16 +51,6 @@ public class BootstrapperTests
         public ILogger CreateLogger(string name) => new EmptyLogger();
     }
 
-    private sealed class RendererBinaries : IApplicationDirectories
-    {
-        public string RootPath => AppContext.BaseDirectory;
-        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
-        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
-        public string LocalizationBaseDir => AppContext.BaseDirectory;
-        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
-        public string AssetConverterGltfExe => null;
-    }
-
     /// <summary>
     /// Runs every request at once on the calling thread.
     /// </summary>

@@ -178,23 +178,6 @@ public class LicenseTests : IAsyncLifetime
     }
 
     /// <summary>
-    /// A licence in a fixed state, as the licence server or a key would have set it.
-    /// </summary>
-    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
-    {
-        public LicenseInfo SelectedLicense => selected;
-        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
-        public event EventHandler SelectedLicenseChanged;
-        public event EventHandler AllLicensesChanged;
-        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
-        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
-        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task UpdateAsync() => throw new NotSupportedException();
-    }
-
-    /// <summary>
     /// The renderer's side of the licence: it starts and keeps the settings values it is sent.
     /// </summary>
     internal sealed class Renderer : IEltadorInstance

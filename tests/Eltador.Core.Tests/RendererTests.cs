@@ -19,7 +19,7 @@ namespace Eltador.Core.Tests;
 /// </summary>
 public class RendererTests : IDisposable
 {
-    private readonly Logger _logger = new();
+    private readonly ILogger _logger = new EmptyLogger();
     private readonly string _directory = Directory.CreateTempSubdirectory("eltador-renderer-").FullName;
     private readonly EltadorInstance _instance;
 
@@ -51,7 +51,7 @@ public class RendererTests : IDisposable
     [Fact]
     public async Task ScreenshotIsRefusedWithoutARunningRendererOrALicenceThatAllowsIt()
     {
-        var (executor, _) = CreateScreenshotExecutor(LicenseType.Floating, LicenseFeatureSet.Empty, LicenseError.ServiceIsUnavailable);
+        var executor = CreateScreenshotExecutor(LicenseType.Floating, LicenseFeatureSet.Empty, LicenseError.ServiceIsUnavailable);
         await Assert.ThrowsAsync<EltadorNotStartedException>(() => executor.TakeScreenshotToTempFileAsync());
 
         Assert.True(_instance.Start(new StartupParameters()));
@@ -71,7 +71,7 @@ public class RendererTests : IDisposable
         Assert.True(captureState.IsAvailable);
     }
 
-    private (ScreenshotExecutor Executor, ApiCaptureState CaptureState) CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
+    private ScreenshotExecutor CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
     {
         var license = new StateLicense(new LicenseInfo
         {
@@ -84,42 +84,6 @@ public class RendererTests : IDisposable
         var settings = new SettingsDataProvider(new SettingsSerializer(_logger), fileSystem, _logger, _directory);
         settings.InitializeSettings();
 
-        var captureState = new ApiCaptureState();
-        var executor = new ScreenshotExecutor(settings, null, null, _instance, new ScreenshotCaptureState(captureState), fileSystem, licenseLogic);
-        return (executor, captureState);
-    }
-
-    private sealed class RendererBinaries : IApplicationDirectories
-    {
-        public string RootPath => AppContext.BaseDirectory;
-        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
-        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
-        public string LocalizationBaseDir => AppContext.BaseDirectory;
-        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
-        public string AssetConverterGltfExe => null;
-    }
-
-    /// <summary>
-    /// A licence already in the given state, as the licence code reports it.
-    /// </summary>
-    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
-    {
-        public LicenseInfo SelectedLicense => selected;
-        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
-        public event EventHandler SelectedLicenseChanged;
-        public event EventHandler AllLicensesChanged;
-        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
-        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
-        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task UpdateAsync() => throw new NotSupportedException();
-    }
-
-    private sealed class Logger : ILogger
-    {
-        public void Log(LogLevel level, string text) { }
-        public IDisposable BeginScope(string textBegin, string textEnd) => null;
-        public bool IsEnabled(LogLevel level) => false;
+        return new ScreenshotExecutor(settings, null, null, _instance, new ScreenshotCaptureState(new ApiCaptureState()), fileSystem, licenseLogic);
     }
 }

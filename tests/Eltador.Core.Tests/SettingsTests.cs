@@ -1,8 +1,6 @@
 using Eltador.Account.Authentication;
 using Eltador.BasicTypes;
 using Eltador.Bootstrapping;
-using Eltador.Cad.Documents;
-using Eltador.Cad.EmbeddedData;
 using Eltador.ClickTracking;
 using Eltador.EltadorSettings;
 using FileSystemSettingsProvider = Eltador.EltadorSettings.Legacy.FileSystemSettingsProvider;
@@ -202,53 +200,6 @@ public class SettingsTests : IDisposable
         public string GetWritableDirectory() => root;
     }
 
-    private sealed class Document : ICadDocument
-    {
-        public string Name => "Tower";
-        public string Filepath => "Tower.cad";
-        public bool SupportsEmbeddedData => true;
-        public bool IsAccessible => true;
-        public bool IsClosed => false;
-    }
-
-    /// <summary>
-    /// A document's embedded data objects held in memory.
-    /// </summary>
-    private sealed class MemoryEmbeddedData : ICadEmbeddedDataObjects, ICadEmbeddedData
-    {
-        private readonly Dictionary<(ICadDocument, DataObjectIdentifier), DataObject> _objects = new();
-
-        public event EventHandler<DataObjectsModifiedEventArgs> DataObjectsModified;
-
-        public DataObject[] GetAllStoredData(ICadDocument document) =>
-            _objects.Where(x => x.Key.Item1 == document).Select(x => x.Value).ToArray();
-
-        public DataObject GetStoredData(ICadDocument document, DataObjectIdentifier identifier) =>
-            _objects.GetValueOrDefault((document, identifier));
-
-        public Task ExecuteOperationsAsync(ICadDocument document, CadEmbeddedDataOperation[] operations)
-        {
-            foreach (var operation in operations)
-            {
-                if (operation is SetEmbeddedDataOperation set)
-                    _objects[(document, set.DataObject.Identifier)] = set.DataObject;
-                else if (operation is DeleteEmbeddedDataOperation delete)
-                    _objects.Remove((document, delete.Identifier));
-            }
-            DataObjectsModified?.Invoke(this, new DataObjectsModifiedEventArgs(document, [], [], []));
-            return Task.CompletedTask;
-        }
-
-        public ICadEmbeddedDataObjects EltadorViews => this;
-        public ICadEmbeddedDataObjects VisualSettingPresets => this;
-        public ICadEmbeddedDataObjects CollaborationIssues => this;
-        public ICadEmbeddedDataObjects SiteContextConfiguration => this;
-        public ICadEmbeddedDataObjects SiteContextData => this;
-        public ICadEmbeddedDataObjects BuildingPerformance => this;
-        public ICadEmbeddedDataObjects RoomDetection => this;
-        public ICadEmbeddedDataObjects LightPresets => this;
-    }
-
     /// <summary>
     /// The account the user is signed in with (null: none).
     /// </summary>
@@ -261,22 +212,5 @@ public class SettingsTests : IDisposable
         public Task<string> GetAuthenticationTokenAsync(CancellationToken cancellationToken = default) => Task.FromResult<string>(null);
         public Task<AuthenticationStatus> AuthenticateAsync(string login, string password, CancellationToken cancellationToken = default) => throw new NotSupportedException();
         public void ClearAuthenticationToken() => throw new NotSupportedException();
-    }
-
-    /// <summary>
-    /// A licence in a fixed state, as the licence code would report it.
-    /// </summary>
-    private sealed class StateLicense(LicenseInfo selected) : IEltadorLicense
-    {
-        public LicenseInfo SelectedLicense => selected;
-        public IReadOnlyList<LicenseInfo> AllLicenses => [selected];
-        public event EventHandler SelectedLicenseChanged;
-        public event EventHandler AllLicensesChanged;
-        public Task<LicenseError> SetNewLicenseKeyAsync(string licenseKey) => throw new NotSupportedException();
-        public Task<ILicenseSession> EnterCriticalCodeAsync(bool silent = false) => throw new NotSupportedException();
-        public Task<LicenseError> ActivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> DeactivateAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task<LicenseError> RemoveAsync(LicenseInfo license = null) => throw new NotSupportedException();
-        public Task UpdateAsync() => throw new NotSupportedException();
     }
 }

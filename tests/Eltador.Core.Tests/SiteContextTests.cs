@@ -1,6 +1,5 @@
 using System.Text;
 using Eltador.Cad.Documents;
-using Eltador.Cad.EmbeddedData;
 using Eltador.Network;
 using Eltador.SiteContext;
 using Eltador.SiteContext.DataTypes;
@@ -111,51 +110,5 @@ public class SiteContextTests : IAsyncLifetime
             request.RequestUri = new Uri(server, "/" + outside.Host + outside.PathAndQuery);
             return Client.SendAsync(request, cancellationToken);
         }
-    }
-
-    private sealed class Document : ICadDocument
-    {
-        public string Name => "Tower";
-        public string Filepath => "Tower.cad";
-        public bool SupportsEmbeddedData => true;
-        public bool IsAccessible => true;
-        public bool IsClosed => false;
-    }
-
-    /// <summary>
-    /// The document's embedded data held in memory, keyed by document and identifier.
-    /// </summary>
-    private sealed class MemoryEmbeddedData : ICadEmbeddedDataObjects, ICadEmbeddedData
-    {
-        private readonly Dictionary<(ICadDocument, DataObjectIdentifier), DataObject> _objects = new();
-
-        public event EventHandler<DataObjectsModifiedEventArgs> DataObjectsModified;
-
-        public DataObject[] GetAllStoredData(ICadDocument document) =>
-            _objects.Where(x => x.Key.Item1 == document).Select(x => x.Value).ToArray();
-
-        public DataObject GetStoredData(ICadDocument document, DataObjectIdentifier identifier) =>
-            _objects.GetValueOrDefault((document, identifier));
-
-        public Task ExecuteOperationsAsync(ICadDocument document, CadEmbeddedDataOperation[] operations)
-        {
-            foreach (var operation in operations)
-            {
-                if (operation is SetEmbeddedDataOperation set)
-                    _objects[(document, set.DataObject.Identifier)] = set.DataObject;
-                else if (operation is DeleteEmbeddedDataOperation delete)
-                    _objects.Remove((document, delete.Identifier));
-            }
-            return Task.CompletedTask;
-        }
-
-        public ICadEmbeddedDataObjects EltadorViews => this;
-        public ICadEmbeddedDataObjects VisualSettingPresets => this;
-        public ICadEmbeddedDataObjects CollaborationIssues => this;
-        public ICadEmbeddedDataObjects SiteContextConfiguration => this;
-        public ICadEmbeddedDataObjects SiteContextData => this;
-        public ICadEmbeddedDataObjects BuildingPerformance => this;
-        public ICadEmbeddedDataObjects RoomDetection => this;
-        public ICadEmbeddedDataObjects LightPresets => this;
     }
 }

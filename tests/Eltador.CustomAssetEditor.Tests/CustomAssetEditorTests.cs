@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using Eltador.AssetEditing.AssetConversion;
+using Eltador.AssetEditing.AssetConversion.Tests;
 using Eltador.AssetEditing.Gltf.Export;
 using Eltador.ContentTooling.Common;
 using Eltador.ContentTooling.Common.FileSystem;
@@ -45,24 +46,6 @@ public sealed class CustomAssetEditorTests : IDisposable
         public string GetWritableDirectory() => directory;
     }
 
-    private sealed class Directories(string converterExe) : IApplicationDirectories
-    {
-        public string RootPath => "";
-        public string PathToRendererBinaries => "";
-        public string PathToRendererTextures => "";
-        public string LocalizationBaseDir => "";
-        public string EltadorStandaloneHostLauncherDir => "";
-        public string AssetConverterGltfExe => converterExe;
-    }
-
-    private sealed class NoDeletionQueue : IDeletionQueue
-    {
-        public bool AddFileDeletion(string file) => true;
-        public bool AddDirectoryDeletion(string directory) => true;
-        public void ExecuteQueuedDeletions() { }
-        public void Dispose() { }
-    }
-
     /// <summary>The recycle bin is Windows': here an old file is simply deleted.</summary>
     private sealed class DeletingRecycler : IFileRecycler
     {
@@ -94,12 +77,8 @@ public sealed class CustomAssetEditorTests : IDisposable
     /// </summary>
     private EditorViewModel CreateEditor(CategoryProvider categories = null)
     {
-        var script = Path.Combine(_dir, "AssetConverterglTF.exe");
-        File.WriteAllText(script, "#!/bin/sh\ncase \"$1\" in encrypt) cp \"$2\" \"$3\";; *) exit 1;; esac\n");
-        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         var logger = new EmptyLogger();
-        var converter = new EltadorAssetConverter(new Directories(script), new ProcessProvider(), _fileSystem, new NoDeletionQueue(),
-            new MaterialPacker(_fileSystem, logger), logger);
+        var converter = ConverterScript.Create(_dir, ConverterScript.EncryptOnly, _fileSystem, new CollectingDeletionQueue());
         categories ??= new CategoryProvider(_settings, _fileSystem);
         categories.EnsureCategoriesLoadedAsync().GetAwaiter().GetResult();
         var provider = new CustomAssetEditorActiveAssetProjectProvider(new SourceModelImporter(converter, _fileSystem, logger), _locks,
@@ -110,34 +89,8 @@ public sealed class CustomAssetEditorTests : IDisposable
             new DebugViewportController(new StoppedRenderer(), null, null, _fileSystem), null);
     }
 
-    /// <summary>One triangle with the given ENS materials, as the converter writes it.</summary>
-    private string WriteGltf(string[] materialNames, string[] extensionsRequired = null)
-    {
-        var bytes = new[] { 0f, 0, 0, 1, 0, 0, 0, 2, 0 }.SelectMany(BitConverter.GetBytes)
-            .Concat(new[] { 0, 1, 2 }.SelectMany(BitConverter.GetBytes)).ToArray();
-        File.WriteAllBytes(Path.Combine(_dir, "model.bin"), bytes);
-        var gltf = JObject.Parse("""
-            {
-              "asset": { "version": "2.0" }, "extensionsUsed": [ "ENS_material" ],
-              "nodes": [ { "mesh": 0 } ], "meshes": [ { "primitives": [ { "attributes": { "POSITION": 0 }, "indices": 1, "material": 0 } ] } ],
-              "accessors": [ { "bufferView": 0, "componentType": 5126, "count": 3, "type": "VEC3", "min": [ 0, 0, 0 ], "max": [ 1, 2, 0 ] },
-                             { "bufferView": 1, "componentType": 5125, "count": 3, "type": "SCALAR" } ],
-              "bufferViews": [ { "buffer": 0, "byteOffset": 0, "byteLength": 36 }, { "buffer": 0, "byteOffset": 36, "byteLength": 12 } ],
-              "buffers": [ { "uri": "model.bin", "byteLength": 48 } ]
-            }
-            """);
-        gltf["materials"] = new JArray(materialNames.Select(n => new JObject
-        {
-            ["name"] = n, ["extensions"] = new JObject { ["ENS_material"] = new JObject { ["materialType"] = 0 } }
-        }));
-        if (extensionsRequired != null)
-        {
-            gltf["extensionsRequired"] = new JArray(extensionsRequired);
-        }
-        var path = Path.Combine(_dir, $"model{Guid.NewGuid():N}.gltf");
-        File.WriteAllText(path, gltf.ToString());
-        return path;
-    }
+    private string WriteGltf(string[] materialNames, string[] extensionsRequired = null) =>
+        ConverterScript.WriteTriangleGltf(_dir, $"model{Guid.NewGuid():N}.gltf", materialNames, extensionsRequired);
 
     private EditorViewModel CreateEditorWithModel(params string[] materialNames)
     {
