@@ -1,10 +1,8 @@
 using JetBrains.Annotations;
 
-using AppState = Eltador.Sollavex.Plugin.Framework.ApplicationState;
 
 namespace Eltador.Sollavex.Plugin
 {
-    using Logic.Interprocess;
     using RenderQueue;
 
     /// <summary>
@@ -46,6 +44,9 @@ namespace Eltador.Sollavex.Plugin
         public bool AreLiveUpdatesEnforced { get; init; }
 
         /// <summary>Provides the <see cref="ISollavexDocument"/> associated with the currently running rendering.</summary>
+        [UsedImplicitly]
+        public RenderQueue.Models.TessellationQuality TessellationQuality { get; init; }
+
         [UsedImplicitly]
         public ISollavexDocument? RenderedDocument { get; init; }
 

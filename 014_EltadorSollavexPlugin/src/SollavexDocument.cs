@@ -3,6 +3,7 @@ using System.Linq;
 using Eltador.Cad.Documents;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
+using Document = Eltador.Sollavex.Plugin.Models.Document;
 
 namespace Eltador.Sollavex.Plugin
 {

@@ -8,6 +8,7 @@ using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Dispatching;
 using Eltador.Sollavex.Plugin.Models;
+using Document = Eltador.Sollavex.Plugin.Models.Document;
 
 namespace Eltador.Sollavex.Plugin
 {

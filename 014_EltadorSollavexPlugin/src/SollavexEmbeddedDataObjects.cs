@@ -12,6 +12,7 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Localization;
 using DataObjectIdentifier = Eltador.Sollavex.Plugin.Models.DataObjectIdentifier;
+using DataObjectMetadata = Eltador.Sollavex.Plugin.Models.DataObjectMetadata;
 
 namespace Eltador.Sollavex.Plugin
 {
@@ -163,7 +164,7 @@ namespace Eltador.Sollavex.Plugin
             var unchanged = _dataCache[document].TryGetValue(id, out string previousValue) &&
                             previousValue == dataObject.Data;
 
-            _undoApi.ExecuteInUndoScope(Localization.Sollavex.EmbeddedData_SaveUndoStep_Name,
+            _undoApi.ExecuteInUndoScope(Localization.Sollavex.EmbeddedData_EditUndoStep_Name,
                 () =>
                 {
                     if (activeEntry != null)
@@ -255,7 +256,7 @@ namespace Eltador.Sollavex.Plugin
             // runs first, so the null branch below cannot be reached from that path.
             var activeEntry = _activeEntriesCache[document][id];
 
-            _undoApi.ExecuteInUndoScope(Localization.Sollavex.EmbeddedData_DeleteUndoStep_Name,
+            _undoApi.ExecuteInUndoScope(Localization.Sollavex.EmbeddedData_EditUndoStep_Name,
                 () =>
                 {
                     if (activeEntry != null)

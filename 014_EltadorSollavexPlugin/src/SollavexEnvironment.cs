@@ -11,7 +11,7 @@ namespace Eltador.Sollavex.Plugin
     {
         private readonly ICadDispatcher _cadDispatcher;
 
-        public string HostName => "Sollavex";
+        public string HostBrandName => "Sollavex";
         public string HostVersion { get; }
 
         public SollavexEnvironment(ICadDispatcher cadDispatcher)
@@ -20,7 +20,7 @@ namespace Eltador.Sollavex.Plugin
 
             var process = Process.GetCurrentProcess();
             // MainModule can be null, which leaves only the host name followed by a space.
-            HostVersion = $"{HostName} {process.MainModule?.FileVersionInfo.ProductVersion}";
+            HostVersion = $"{HostBrandName} {process.MainModule?.FileVersionInfo.ProductVersion}";
         }
 
         public event EventHandler BlockedApiAccessDetected;

@@ -10,6 +10,7 @@ using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Dispatching;
 using Eltador.Sollavex.Plugin.Material.Conversion;
 using Eltador.Sollavex.Plugin.Models;
+using MaterialEntry = Eltador.Sollavex.Plugin.Models.MaterialEntry;
 
 namespace Eltador.Sollavex.Plugin
 {
@@ -70,7 +71,7 @@ namespace Eltador.Sollavex.Plugin
 
         public bool AreMaterialEventsSupported => true;
 
-        public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Centimeter;
+        public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Meter;
 
         public Task<ICadMaterial[]> GetAllMaterialsAsync(ICadDocument document) =>
             _cadDispatcher.InvokeAsync(document, () => _materials[document].Cast<ICadMaterial>().ToArray());
@@ -181,7 +182,7 @@ namespace Eltador.Sollavex.Plugin
                 {
                     existingCadMaterial.Import(material);
 
-                    return (existingCadMaterial, MaterialImportResult.Updated);
+                    return (existingCadMaterial, MaterialImportResult.Replaced);
                 }
 
                 var nativeMaterial = MaterialConverter.ConvertImportedCadMaterialToNativeMaterial(

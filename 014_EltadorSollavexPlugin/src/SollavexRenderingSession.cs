@@ -249,7 +249,7 @@ namespace Eltador.Sollavex.Plugin
         {
             // While the host pauses live sync, world changes are dropped;
             // InvokeRenderQueueDiffUpdateChanges resends them on resume using the snapshot.
-            if (_hostApi.ShouldPauseLiveSync() != PauseState.NoPause)
+            if (_hostApi.ShouldPauseLiveSync() != Api.Marshaling.LiveSyncPauseReason.None)
             {
                 return;
             }
@@ -264,7 +264,7 @@ namespace Eltador.Sollavex.Plugin
 
         private void InvokeSetSunPosition(SunPosition? oldSunPosition, SunPosition newSunPosition)
         {
-            if (_hostApi.ShouldPauseLiveSync() != PauseState.NoPause)
+            if (_hostApi.ShouldPauseLiveSync() != Api.Marshaling.LiveSyncPauseReason.None)
             {
                 return;
             }
@@ -278,7 +278,7 @@ namespace Eltador.Sollavex.Plugin
         /// <summary>
         /// Invoke the set camera if the viewport align with the camera is enabled
         /// </summary>
-        private void InvokeSetCamera(Camera? oldCamera, Camera newCamera, bool forceUpdateOnCameraSync)
+        private void InvokeSetCamera(Cad.Views.Camera? oldCamera, Cad.Views.Camera newCamera, bool forceUpdateOnCameraSync)
         {
             // Camera updates depend only on the camera sync setting, not on the host pause state
             // used for world and sun.
@@ -379,10 +379,7 @@ namespace Eltador.Sollavex.Plugin
             {
                 VerifyActiveRenderQueue();
 
-                exportProgress.ReportProgress(new ProgressInfo
-                {
-                    Description = string.Format(Localization.Commands.Start_Progress_View_Name, vwView.Name),
-                });
+                await exportProgress.ReportProgressAsync(new ProgressInfo(0, string.Format(Localization.Commands.Start_Progress_View_Name, vwView.Name)));
 
                 var (camera, sunPosition, exportedWorld) = await _activeRenderQueue!.SelectAndExportViewAsync(vwView);
 
@@ -438,7 +435,7 @@ namespace Eltador.Sollavex.Plugin
                     default:
                         break;
 
-                    case LiveUpdatesRestriction.HostForbidsDisableButAllowsPause:
+                    case LiveUpdatesRestriction.Disabled:
                         _currentRenderingStateProvider.CurrentState = _currentRenderingStateProvider.CurrentState with
                         {
                             AreLiveUpdatesPossible = false,
@@ -446,7 +443,7 @@ namespace Eltador.Sollavex.Plugin
                         };
                         break;
 
-                    case LiveUpdatesRestriction.HostForbidsDisableAndPause:
+                    case LiveUpdatesRestriction.Enforced:
                         _currentRenderingStateProvider.CurrentState = _currentRenderingStateProvider.CurrentState with
                         {
                             AreLiveUpdatesPossible = false,
@@ -454,7 +451,7 @@ namespace Eltador.Sollavex.Plugin
                         };
                         break;
 
-                    case LiveUpdatesRestriction.NoUserRestriction:
+                    case LiveUpdatesRestriction.None:
                         _currentRenderingStateProvider.CurrentState = _currentRenderingStateProvider.CurrentState with
                         {
                             AreLiveUpdatesPossible = true,
@@ -465,7 +462,7 @@ namespace Eltador.Sollavex.Plugin
             });
         }
 
-        public Task OverwriteMaterialAsync(ICadMaterial material, Material data)
+        public Task OverwriteMaterialAsync(ICadMaterial material, Cad.Materials.Material data)
         {
             VerifyActiveRenderQueue();
             // Runs synchronously on the caller's thread, unlike the other viewport updates, which

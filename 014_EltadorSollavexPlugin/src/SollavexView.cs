@@ -9,6 +9,7 @@ using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Delegates;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
+using ViewEntry = Eltador.Sollavex.Plugin.Models.ViewEntry;
 using Eltador.Sollavex.Plugin.Camera;
 using Eltador.Sollavex.Plugin.Dispatching;
 
@@ -101,10 +102,7 @@ public class SollavexView : ISollavexView
 
     public async Task<ExportedWorld> ExportWorldAsync(IExportProgress exportProgress)
     {
-        exportProgress.ReportProgress(new()
-        {
-            Description = string.Format(Localization.Commands.Start_Progress_View_Name, Name)
-        });
+        await exportProgress.ReportProgressAsync(new(0, string.Format(Localization.Commands.Start_Progress_View_Name, Name)));
 
         // Export goes through the current rendering session, which restores the host view state
         // after exporting this view.
@@ -116,7 +114,7 @@ public class SollavexView : ISollavexView
         return await _cadDispatcher.InvokeAsync(Document, () => Array.Empty<ViewProperty>());
     }
 
-    public async Task<(ViewProperty ViewProperty, ViewPropertySetResult Result)[]> SetAsync(ViewProperties viewProperties)
+    public async Task<(ViewProperty Property, ViewPropertySetResult Result)[]> SetAsync(ViewProperties viewProperties)
     {
         return await _cadDispatcher.InvokeAsync(Document, () =>
         {
@@ -130,7 +128,7 @@ public class SollavexView : ISollavexView
                 // run the host calls outside it.
                 setWorked = SetProperties(viewProperties).ToArray();
 
-                if(!setWorked.Any(r => r.Result == ViewPropertySetResult.Ok))
+                if(!setWorked.Any(r => r.Result == ViewPropertySetResult.Succeeded))
                 {
                     return UndoResult.Cancel;
                 }
@@ -155,7 +153,7 @@ public class SollavexView : ISollavexView
             // name can be "set" only if the name is the same or if it is renamed into a valid name.
             if(newName == Name)
             {
-                yield return (ViewProperty.Name, ViewPropertySetResult.Ok);
+                yield return (ViewProperty.Name, ViewPropertySetResult.Succeeded);
             }
             else
             {
@@ -163,14 +161,14 @@ public class SollavexView : ISollavexView
                 // call; either failure reports InvalidValue.
                 var renameSucceeded = _nameValidationApi.ValidateName(newName) == NameValidationResult.Valid &&
                                       _viewApi.TryRenameView(ViewEntry.Id, newName);
-                yield return (ViewProperty.Name, renameSucceeded ? ViewPropertySetResult.Ok : ViewPropertySetResult.InvalidValue);
+                yield return (ViewProperty.Name, renameSucceeded ? ViewPropertySetResult.Succeeded : ViewPropertySetResult.Failed);
             }
         }
 
         if(viewProperties.SunPosition is not null)
         {
             // Sun changes are reported as NotSupported and nothing is written to the host.
-            yield return (ViewProperty.SunPosition, ViewPropertySetResult.NotSupported);
+            yield return (ViewProperty.SunPosition, ViewPropertySetResult.Ignored);
         }
 
         if(viewProperties.Camera is { } sollavexCamera)
@@ -180,11 +178,11 @@ public class SollavexView : ISollavexView
             var distance = _viewApi.GetPerspectiveDistance();
             var viewData = _cameraParser.CreateViewData(sollavexCamera, distance);
             var updateSucceeded = _viewApi.TryUpdateViewCamera(ViewEntry.Id, viewData);
-            var result = updateSucceeded ? ViewPropertySetResult.Ok : ViewPropertySetResult.InvalidValue;
+            var result = updateSucceeded ? ViewPropertySetResult.Succeeded : ViewPropertySetResult.Failed;
             // A single camera update covers both position and projection, so both get the same
             // result.
-            yield return (ViewProperty.Position, result);
-            yield return (ViewProperty.Projection, result);
+            yield return (ViewProperty.CameraOrientation, result);
+            yield return (ViewProperty.CameraProjection, result);
 
             // Note: Focal Length (ViewProperty.FocalLength) isn't calculated since it needs a sensor size. This seems to be not available in Sollavex
         }

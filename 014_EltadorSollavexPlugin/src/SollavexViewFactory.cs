@@ -2,6 +2,7 @@ using Unity;
 using Unity.Resolution;
 using Eltador.Cad.Documents;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
+using ViewEntry = Eltador.Sollavex.Plugin.Models.ViewEntry;
 
 namespace Eltador.Sollavex.Plugin;
 

@@ -8,6 +8,7 @@ using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
+using ViewEntry = Eltador.Sollavex.Plugin.Models.ViewEntry;
 using Eltador.Sollavex.Plugin.Camera;
 using Eltador.Sollavex.Plugin.Dispatching;
 
@@ -238,7 +239,7 @@ public partial class SollavexViews : ISollavexViews
                 // NameInUse is accepted here; only an over-long name is rejected, and any other
                 // result throws.
                 case NameValidationResult.Valid:
-                case NameValidationResult.NameInUse:
+                case NameValidationResult.Duplicate:
                     return new ViewNameValidationResult()
                     {
                         IsNameValid = true

@@ -1088,5 +1088,14 @@ namespace Eltador.Localization {
         }
         
         public static string Shared_Error_UnavailableInVideoMode_Body => ResourceManager.GetString("Shared.Error.UnavailableInVideoMode.Body", resourceCulture);
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start.LicenseInvalid.HelpText.
+        /// </summary>
+        public static string Start_LicenseInvalid_HelpText {
+            get {
+                return ResourceManager.GetString("Start.LicenseInvalid.HelpText", resourceCulture);
+            }
+        }
     }
 }

@@ -320,5 +320,24 @@ namespace Eltador.Localization {
                 return ResourceManager.GetString("View.SaveView.UndoStep.Name", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start.VersionNotSupported.Title.
+        /// </summary>
+        public static string Start_VersionNotSupported_Title {
+            get {
+                return ResourceManager.GetString("Start.VersionNotSupported.Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start.VersionNotSupported.Body.
+        /// </summary>
+        public static string Start_VersionNotSupported_Body {
+            get {
+                return ResourceManager.GetString("Start.VersionNotSupported.Body", resourceCulture);
+            }
+        }
+
     }
 }

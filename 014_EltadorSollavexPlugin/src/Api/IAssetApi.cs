@@ -1,7 +1,8 @@
 using System;
-using Eltador.Cad.Base;
 using Eltador.Cad.Assets;
 using Eltador.Sollavex.Plugin.Models;
+using AssetApiOperationResult = Eltador.Sollavex.Plugin.Api.Marshaling.AssetApiOperationResult;
+using PlaceableAsset = Eltador.Sollavex.Plugin.Models.PlaceableAsset;
 
 namespace Eltador.Sollavex.Plugin.Api;
 

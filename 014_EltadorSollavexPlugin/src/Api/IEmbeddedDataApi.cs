@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Eltador.Sollavex.Plugin.Models;
+using EltadorDataTagTypes = Eltador.Sollavex.Plugin.Api.Marshaling.EltadorDataTagTypes;
 
 namespace Eltador.Sollavex.Plugin.Api;
 

@@ -5,5 +5,5 @@ namespace Eltador.Sollavex.Plugin.Api;
 /// </summary>
 public interface INameValidationApi
 {
-    Eltador.Sollavex.Plugin.Models.NameValidationResult Validate(string name);
+    Eltador.Sollavex.Plugin.Api.Marshaling.NameValidationResult Validate(string name);
 }

@@ -5,6 +5,7 @@ using Eltador.Sollavex.Plugin.Models;
 using System;
 
 using GlmSharp;
+using AssetScalingData = Eltador.Sollavex.Plugin.Api.Marshaling.AssetScalingData;
 
 namespace Eltador.Sollavex.Plugin.Api
 {

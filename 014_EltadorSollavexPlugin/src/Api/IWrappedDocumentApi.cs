@@ -2,6 +2,7 @@ using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Models;
 
 using System;
+using Document = Eltador.Sollavex.Plugin.Models.Document;
 
 namespace Eltador.Sollavex.Plugin.Api
 {

@@ -1,7 +1,6 @@
 using Eltador.Sollavex.Plugin.Api.Delegates;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Models;
-using Eltador.Base;
 
 using System;
 

@@ -1,10 +1,10 @@
 using System;
-using Eltador.Cad.Abstractions;
 using Eltador.Core;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Material.Conversion;
 using Eltador.Sollavex.Plugin.Models;
 using NativeMaterial = Eltador.Sollavex.Plugin.Models.NativeMaterial;
+using MaterialEntry = Eltador.Sollavex.Plugin.Models.MaterialEntry;
 
 namespace Eltador.Sollavex.Plugin.Api
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Eltador.Cad.Abstractions;
 using Eltador.Core;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Models;

@@ -1,7 +1,7 @@
 using System;
-using Eltador.Cad.Abstractions;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Models;
+using Eltador.Sollavex.Plugin.Api.Delegates;
 
 namespace Eltador.Sollavex.Plugin.Api
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Eltador.Cad.Observing.Models;
 using Eltador.Sollavex.Plugin.Api.Delegates;
 using Eltador.Sollavex.Plugin.Api.LowLevel;
 using Eltador.Sollavex.Plugin.Api.Marshaling;

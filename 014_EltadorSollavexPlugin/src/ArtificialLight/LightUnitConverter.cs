@@ -1,5 +1,6 @@
 using System;
 using Eltador.Sollavex.Plugin.Models;
+using LightBrightnessUnit = Eltador.Sollavex.Plugin.RenderQueue.Models.LightBrightnessUnit;
 
 namespace Eltador.Sollavex.Plugin.ArtificialLight
 {
@@ -61,7 +62,7 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
     /// Inverse of GetLuminance for supported units: luminance 100000 gives 2, 1 gives 0; values at
     /// or below 0 give -Infinity or NaN from Math.Log.
     /// </summary>
-    public static double GetIntensityFromLuminance(double intensity)
+    public static double GetIntensityFromLuminance(this double intensity)
     {
       return LightUnitConverter.ScaleLogarithmically(100000.0, intensity, 2.0);
     }

@@ -210,9 +210,9 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
             var vwObject = new SollavexObject(
                                     light.Id,
                                     light.TessellationId,
-                                    materials: new[] { GetMaterialIdFromLight(light) },
-                                    transform: light.Transform,
-                                    proxyData: null);
+                                    MaterialIds: new[] { GetMaterialIdFromLight(light) },
+                                    Transform: light.Transform,
+                                    ProxyData: null);
 
             return _geometryParser.CreateObject(vwObject, tessellation);
         }

@@ -10,6 +10,8 @@ using Eltador.Sollavex.Plugin.Geometry;
 using Eltador.Sollavex.Plugin.Models;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using Eltador.Localization;
+using PlaceableAsset = Eltador.Sollavex.Plugin.Models.PlaceableAsset;
+using AssetScalingData = Eltador.Sollavex.Plugin.Api.Marshaling.AssetScalingData;
 
 namespace Eltador.Sollavex.Plugin.Assets
 {

@@ -1,6 +1,8 @@
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using GlmSharp;
+using SollavexCamera = Eltador.Sollavex.Plugin.Models.SollavexCamera;
+using ViewData = Eltador.Sollavex.Plugin.Models.ViewData;
 
 namespace Eltador.Sollavex.Plugin.Camera
 {

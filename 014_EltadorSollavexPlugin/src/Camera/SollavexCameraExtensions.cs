@@ -1,6 +1,8 @@
 using Eltador.ExtensionMethods;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using System;
+using SollavexCamera = Eltador.Sollavex.Plugin.Models.SollavexCamera;
+using ViewData = Eltador.Sollavex.Plugin.Models.ViewData;
 
 namespace Eltador.Sollavex.Plugin.Camera
 {

@@ -5,6 +5,9 @@ using Eltador.Sollavex.Plugin.Geometry;
 using GlmSharp;
 using OrthogonalCamera = Eltador.Cad.Views.OrthogonalCamera;
 using PerspectiveCamera = Eltador.Cad.Views.PerspectiveCamera;
+using SollavexCamera = Eltador.Sollavex.Plugin.Models.SollavexCamera;
+using ViewData = Eltador.Sollavex.Plugin.Models.ViewData;
+using Projection = Eltador.Sollavex.Plugin.Models.Projection;
 
 namespace Eltador.Sollavex.Plugin.Camera
 {

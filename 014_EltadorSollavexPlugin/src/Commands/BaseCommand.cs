@@ -1,5 +1,7 @@
 using System;
 using System.Threading.Tasks;
+using Eltador.Async;
+using Eltador.Sollavex.Plugin.Models;
 using Unity;
 
 namespace Eltador.Sollavex.Plugin.Commands
@@ -15,6 +17,12 @@ namespace Eltador.Sollavex.Plugin.Commands
             Id = id;
             UniversalName = universalName;
             CommandType = commandType;
+        }
+
+        protected BaseCommand(Guid id, string universalName, CommandType commandType, ILogger logger)
+            : this(id, universalName, commandType)
+        {
+            Logger = logger;
         }
 
         [Dependency]
@@ -74,6 +82,31 @@ namespace Eltador.Sollavex.Plugin.Commands
             set => SetProperty(ref _isChecked, value);
         }
 
+        private string[] _dropDownMenuItems = Array.Empty<string>();
+
+        public string[] DropDownMenuItems
+        {
+            get => _dropDownMenuItems;
+            set => SetProperty(ref _dropDownMenuItems, value);
+        }
+
+        private ulong _dropDownMenuSelection;
+
+        public ulong DropDownMenuSelection
+        {
+            get => _dropDownMenuSelection;
+            set => SetProperty(ref _dropDownMenuSelection, value);
+        }
+
+        public void Execute() => Execute(new ToolExecutedEventArgs(Id));
+
+        /// <summary>
+        /// The command runs on without the caller waiting; a failure is logged.
+        /// </summary>
+        public void Execute(ToolExecutedEventArgs args) => ExecuteAsync(args).FireAndForget(e => Logger?.LogException(e));
+
+        protected virtual Task ExecuteAsync(ToolExecutedEventArgs args) => ExecuteAsync();
+
         private static string RemoveLineBreaks(string source)
         {
             if (string.IsNullOrWhiteSpace(source))
@@ -86,6 +119,6 @@ namespace Eltador.Sollavex.Plugin.Commands
             return source.Replace(Environment.NewLine, " ").Replace("\r", " ").Replace("\n", " ");
         }
 
-        protected abstract Task ExecuteAsync();
+        protected virtual Task ExecuteAsync() => Task.CompletedTask;
     }
 }

@@ -19,7 +19,7 @@ namespace Eltador.Sollavex.Plugin.Commands
             Title = Localization.Commands.AssetLibrary_Title;
             // The help text is formatted with the host name, so the localized string is expected
             // to contain a {0} placeholder.
-            HelpText = string.Format(Localization.Commands.AssetLibrary_HelpText, environment.HostName);
+            HelpText = string.Format(Localization.Commands.AssetLibrary_HelpText, environment.HostBrandName);
             IconName = "asset_library.png";
             IsEnabled = true;
             _assets = assets;

@@ -26,7 +26,7 @@ namespace Eltador.Sollavex.Plugin.Commands
 
             Title = Localization.Commands.CameraSync_Title;
             IconName = "synch_camera.png";
-            FixedHelpText = string.Format(Localization.Commands.CameraSync_HelpText, environment.HostName);
+            FixedHelpText = string.Format(Localization.Commands.CameraSync_HelpText, environment.HostBrandName);
 
             // Sets the initial state before subscribing, so the button is correct even if no
             // change event ever fires. The subscription is never removed.
@@ -51,7 +51,7 @@ namespace Eltador.Sollavex.Plugin.Commands
             }
             else
             {
-                HelpText = string.Format(Localization.Commands.CameraSync_Enable_HelpText, _environment.HostName);
+                HelpText = string.Format(Localization.Commands.CameraSync_Enable_HelpText, _environment.HostBrandName);
                 IsChecked = false;
             }
         }

@@ -17,7 +17,7 @@ namespace Eltador.Sollavex.Plugin.Commands
         {
             Title = Localization.Commands.AssetLibrary_Title;
             // The localized string takes the host name as {0}.
-            HelpText = string.Format(Localization.Commands.AssetLibrary_HelpText, environment.HostName);
+            HelpText = string.Format(Localization.Commands.AssetLibrary_HelpText, environment.HostBrandName);
             IconName = "asset_library.png";
             IsEnabled = true;
             _assets = assets;

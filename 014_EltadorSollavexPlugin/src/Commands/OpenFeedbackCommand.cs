@@ -15,7 +15,7 @@ namespace Eltador.Sollavex.Plugin.Commands
         public OpenFeedbackCommand(SollavexFeedbackDialog feedbackDialog)
             : base(SollavexToolIds.OpenFeedbackCommandId, "Eltador_Feedback", CommandType.Button)
         {
-            Title = Feedback.Feedback_Title;
+            Title = Localization.Feedback.Feedback_Title;
             HelpText = Localization.Commands.Feedback_HelpText;
             IconName = "feedback.png";
             _feedbackDialog = feedbackDialog;

@@ -1,4 +1,3 @@
-using Eltador.Cad.Base.Extensions;
 using Eltador.Localization;
 using Eltador.Sollavex.Plugin.Dispatching;
 using Eltador.Sollavex.Plugin.Models;
@@ -42,7 +41,7 @@ public class SelectTessellationQualityCommand : BaseCommand
     protected override async Task ExecuteAsync(ToolExecutedEventArgs args)
     {
         // Runs on the CAD thread, so the selection and state update happen there.
-        await _dispatcher.InvokeOnAnyDocumentAsync(InternalAction, Threading.DispatchSource.Default);
+        await _dispatcher.InvokeOnAnyDocumentAsync(InternalAction, Threading.DispatchSource.Internal);
         
         return;
 

@@ -1,6 +1,5 @@
 using Eltador.Cad;
 using Eltador.Cad.Documents;
-using Eltador.Cad.Extensibility.Processes;
 using Eltador.Localization;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;

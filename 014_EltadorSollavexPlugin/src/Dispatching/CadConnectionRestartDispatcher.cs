@@ -1,5 +1,4 @@
 using Eltador.Async;
-using Eltador.Cad.Base.Extensions;
 using Eltador.Cad.Remote;
 
 namespace Eltador.Sollavex.Plugin.Dispatching;
@@ -20,7 +19,7 @@ public class CadConnectionRestartDispatcher : ICadConnectionRestartDispatcher
     {
         // The queue is flushed on the CAD thread before restarting, so queued events reach the old
         // connection first.
-        return _dispatcher.InvokeOnAnyDocumentAsync(InternalRestart, Threading.DispatchSource.Default);
+        return _dispatcher.InvokeOnAnyDocumentAsync(InternalRestart, Threading.DispatchSource.Internal);
 
         T InternalRestart()
         {

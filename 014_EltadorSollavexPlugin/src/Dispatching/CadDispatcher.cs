@@ -72,6 +72,11 @@ namespace Eltador.Sollavex.Plugin.Dispatching
         /// <summary>
         /// Runs without any document check, for work that only touches global state.
         /// </summary>
+        public void InvokeOnAnyDocument(Action action)
+        {
+            Dispatcher.Invoke(action);
+        }
+
         public Task InvokeOnAnyDocumentAsync(Action action)
         {
             return Dispatcher.InvokeAsync(action).Task;

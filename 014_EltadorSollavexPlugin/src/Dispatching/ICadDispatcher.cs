@@ -50,6 +50,7 @@ namespace Eltador.Sollavex.Plugin
     /// This is intended for functions that don't access the document.
     /// </summary>
     /// <param name="action">Action to be invoked on the Dispatcher thread.</param>
+    void InvokeOnAnyDocument(Action action);
     Task InvokeOnAnyDocumentAsync(Action action);
 
     /// <summary>

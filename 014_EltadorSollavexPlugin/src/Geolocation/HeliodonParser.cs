@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 
 using Eltador.Sollavex.Plugin.Models;
+using GlmSharp;
 
 namespace Eltador.Sollavex.Plugin.Geolocation;
 

@@ -87,6 +87,6 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
     /// <summary>
     /// Synchronous, unlike the other export calls; returns the data after the replacement.
     /// </summary>
-    ExportedData ReplaceMaterial(ICadMaterial material, Material materialData);
+    ExportedData ReplaceMaterial(ICadMaterial material, Cad.Materials.Material materialData);
   }
 }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Sollavex.Plugin.DataModel;
 using Eltador.Sollavex.Plugin.Models;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
+using Layer = Eltador.Sollavex.Plugin.Models.Layer;
 
 namespace Eltador.Sollavex.Plugin.RenderQueue
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eltador.Sollavex.Plugin.Api;
-using Eltador.Sollavex.Plugin.DataModel;
 using Eltador.Sollavex.Plugin.Models;
 using Eltador.Sollavex.Plugin.RenderQueue;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;

@@ -16,6 +16,7 @@ using Eltador.Sollavex.Plugin.RenderQueue.Export;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using Eltador.Sollavex.Plugin.RenderQueue.Transaction;
 using Eltador.Sollavex.Plugin.Timers;
+using VgsDelegateContainer = Eltador.Sollavex.Plugin.Api.Marshaling.Delegates.VgsDelegateContainer;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -541,7 +542,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
         /// <summary>
         /// This runs on the caller's thread without the dispatcher or the export lock.
         /// </summary>
-        public ExportedData ReplaceMaterial(ICadMaterial material, Material materialData)
+        public ExportedData ReplaceMaterial(ICadMaterial material, Cad.Materials.Material materialData)
         {
             if (!ReferenceEquals(material.Document, Document))
             {

@@ -23,7 +23,7 @@ namespace Eltador.Sollavex.Plugin.Toolbar
         /// Commands must be registered before tools, because each tool factory resolves its
         /// commands by their GUID string names.
         /// </summary>
-        internal static void RegisterSollavexTools(IUnityContainer container)
+        internal static void RegisterSollavexTools(this IUnityContainer container)
         {
             RegisterCommands(container);
 

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Eltador.Base;
 using nuint = System.UIntPtr;
 
 namespace Eltador.Sollavex.Plugin.Api.Delegates

@@ -1,5 +1,4 @@
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Base;
 using System.Runtime.InteropServices;
 
 namespace Eltador.Sollavex.Plugin.Api.Delegates

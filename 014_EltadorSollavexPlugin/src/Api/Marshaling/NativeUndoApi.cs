@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Eltador.Sollavex.Plugin.Models;
+using Eltador.Sollavex.Plugin.Api.Delegates;
 
 namespace Eltador.Sollavex.Plugin.Api.Marshaling;
 

@@ -18,21 +18,21 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
         {
             switch (intermediateMaterial.Data.Type)
             {
-                case Materials.EltadorMaterialType.Default:
+                case Materials.EltadorMaterialType.DEFAULT:
                     return ConvertToDefaultMaterial(intermediateMaterial);
-                case Materials.EltadorMaterialType.Grass:
+                case Materials.EltadorMaterialType.GRASS:
                     return ConvertToGrassMaterial(intermediateMaterial);
-                case Materials.EltadorMaterialType.Water:
+                case Materials.EltadorMaterialType.WATER:
                     // Water is built from the plain data alone; its textures are never read, so a
                     // water material exports without albedo, height or roughness maps.
                     return ConvertToWaterMaterial(intermediateMaterial.Data);
-                case Materials.EltadorMaterialType.Foliage:
+                case Materials.EltadorMaterialType.FOLIAGE:
                     return ConvertToFoliageMaterial(intermediateMaterial);
-                case Materials.EltadorMaterialType.Clearcoat:
+                case Materials.EltadorMaterialType.CLEARCOAT:
                     return ConvertToClearcoatMaterial(intermediateMaterial);
-                case Materials.EltadorMaterialType.Carpet:
+                case Materials.EltadorMaterialType.CARPET:
                     return ConvertToCarpetMaterial(intermediateMaterial);
-                case Materials.EltadorMaterialType.SelfIllumination:
+                case Materials.EltadorMaterialType.SELF_ILLUMINATED:
                     return ConvertToSelfIlluminationMaterial(intermediateMaterial);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(intermediateMaterial.Data.Type));
@@ -281,21 +281,21 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             // NormalMapIntensity.
             switch (intermediateMaterial.Data.BumpMapType)
             {
-                case RendererApi.BumpMapKind.Bump:
+                case RendererApi.BumpMapKind.BUMP:
                     heightSettings = new BumpHeightSettings
                     {
                         Amount = intermediateMaterial.Data.BumpAmount,
                         BumpTexture = bumpTexture
                     };
                     break;
-                case RendererApi.BumpMapKind.Normal:
+                case RendererApi.BumpMapKind.NORMAL:
                     heightSettings = new NormalHeightSettings
                     {
                         Intensity = intermediateMaterial.Data.NormalMapIntensity,
                         NormalTexture = bumpTexture
                     };
                     break;
-                case RendererApi.BumpMapKind.Displacement:
+                case RendererApi.BumpMapKind.DISPLACEMENT:
                     heightSettings = new DisplacementHeightSettings
                     {
                         Amount = intermediateMaterial.Data.BumpAmount,

@@ -101,7 +101,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             var intermediateMaterial = new IntermediateMaterial
             {
                 Name = materialName,
-                Type = Materials.EltadorMaterialType.Default,
+                Type = Materials.EltadorMaterialType.DEFAULT,
                 IsDoubleSided = false,
                 DiffuseColor = Materials.MaterialConstants.AlbedoColorFallback,
                 DiffuseTextureParameters = null,
@@ -110,7 +110,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                 BumpTextureParameters = null,
                 BumpAmount = 3.0,
                 NormalMapIntensity = 1.0,
-                BumpMapType = RendererApi.BumpMapKind.Bump,
+                BumpMapType = RendererApi.BumpMapKind.BUMP,
                 EmissiveColor = Materials.MaterialConstants.EmissiveColorFallback,
                 EmissiveStrength = 5000.0,
                 RoughnessTextureParameters = null,

@@ -61,7 +61,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromWaterMaterial(IntermediateMaterial target, WaterMaterial waterMaterial)
         {
-            target.Type = EltadorMaterialType.Water;
+            target.Type = EltadorMaterialType.WATER;
 
             target.WaterColor = waterMaterial.WaterColor;
             target.CausticsIntensity = (float) waterMaterial.CausticsIntensity;
@@ -82,7 +82,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromFoliageMaterial(IntermediateWriteMaterial target, FoliageMaterial foliageMaterial)
         {
-            target.Data.Type = EltadorMaterialType.Foliage;
+            target.Data.Type = EltadorMaterialType.FOLIAGE;
 
             UpdateFromAlbedoSettings(target, foliageMaterial.Albedo);
             UpdateFromHeightSettings(target, foliageMaterial.Height);
@@ -92,7 +92,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromSelfIlluminatedMaterial(IntermediateWriteMaterial target, SelfIlluminatedMaterial selfIlluminatedMaterial)
         {
-            target.Data.Type = EltadorMaterialType.SelfIlluminated;
+            target.Data.Type = EltadorMaterialType.SELF_ILLUMINATED;
 
             UpdateFromAlbedoSettings(target, selfIlluminatedMaterial.Albedo);
             UpdateFromHeightSettings(target, selfIlluminatedMaterial.Height);
@@ -103,7 +103,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromDefaultMaterial(IntermediateWriteMaterial target, DefaultMaterial defaultMaterial)
         {
-            target.Data.Type = EltadorMaterialType.Default;
+            target.Data.Type = EltadorMaterialType.DEFAULT;
 
             UpdateFromAlbedoSettings(target, defaultMaterial.Albedo);
             UpdateFromHeightSettings(target, defaultMaterial.Height);
@@ -113,7 +113,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromCarpetMaterial(IntermediateWriteMaterial target, CarpetMaterial carpetMaterial)
         {
-            target.Data.Type = EltadorMaterialType.Carpet;
+            target.Data.Type = EltadorMaterialType.CARPET;
 
             UpdateFromAlbedoSettings(target, carpetMaterial.Albedo);
             UpdateFromHeightSettings(target, carpetMaterial.Height);
@@ -123,7 +123,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromGrassMaterial(IntermediateWriteMaterial target, GrassMaterial grassMaterial)
         {
-            target.Data.Type = EltadorMaterialType.Grass;
+            target.Data.Type = EltadorMaterialType.GRASS;
 
             UpdateFromAlbedoSettings(target, grassMaterial.Albedo);
             UpdateFromHeightSettings(target, grassMaterial.Height);
@@ -133,7 +133,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         private static void UpdateFromClearcoatMaterial(IntermediateWriteMaterial target, ClearcoatMaterial clearcoatMaterial)
         {
-            target.Data.Type = EltadorMaterialType.Clearcoat;
+            target.Data.Type = EltadorMaterialType.CLEARCOAT;
 
             UpdateFromAlbedoSettings(target, clearcoatMaterial.Albedo);
             UpdateFromHeightSettings(target, clearcoatMaterial.Height);
@@ -230,21 +230,21 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             switch (heightSettings)
             {
                 case BumpHeightSettings bumpHeight:
-                    target.Data.BumpMapType = BumpMapKind.Bump;
+                    target.Data.BumpMapType = BumpMapKind.BUMP;
                     target.Data.BumpAmount = bumpHeight.Amount;
 
                     target.BumpTexture = bumpHeight.BumpTexture.ImageSource.ConvertToWriteTexture();
                     target.Data.BumpTextureParameters = bumpHeight.BumpTexture.ConvertToTextureParameters();
                     break;
                 case DisplacementHeightSettings displacementHeight:
-                    target.Data.BumpMapType = BumpMapKind.Displacement;
+                    target.Data.BumpMapType = BumpMapKind.DISPLACEMENT;
                     target.Data.BumpAmount = displacementHeight.Amount;
 
                     target.BumpTexture = displacementHeight.DisplacementTexture.ImageSource.ConvertToWriteTexture();
                     target.Data.BumpTextureParameters = displacementHeight.DisplacementTexture.ConvertToTextureParameters();
                     break;
                 case NormalHeightSettings normalHeight:
-                    target.Data.BumpMapType = BumpMapKind.Normal;
+                    target.Data.BumpMapType = BumpMapKind.NORMAL;
                     target.Data.NormalMapIntensity = normalHeight.Intensity;
 
                     target.BumpTexture = normalHeight.NormalTexture.ImageSource.ConvertToWriteTexture();

@@ -13,7 +13,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             Cad.Materials.ColorSource color;
             // Water materials keep their visible color in WaterColor instead of DiffuseColor, so
             // the entry shows that one.
-            if (intermediateMaterial.Data.Type == EltadorMaterialType.Water)
+            if (intermediateMaterial.Data.Type == EltadorMaterialType.WATER)
             {
                 color = intermediateMaterial.Data.WaterColor;
             }

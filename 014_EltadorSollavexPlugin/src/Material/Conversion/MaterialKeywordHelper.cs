@@ -17,7 +17,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             MaterialKeywordFamily.Clearcoat,
             MaterialKeywordFamily.Cloth,
             MaterialKeywordFamily.Foliage,
-            MaterialKeywordFamily.FrostedGlass,
+            MaterialKeywordFamily.Frosted,
             MaterialKeywordFamily.Glass,
             MaterialKeywordFamily.Glazing,
             MaterialKeywordFamily.Grass,
@@ -26,7 +26,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             MaterialKeywordFamily.Mirror,
             MaterialKeywordFamily.Plastic,
             MaterialKeywordFamily.Polished,
-            MaterialKeywordFamily.Reflection,
+            MaterialKeywordFamily.Undefined,
             MaterialKeywordFamily.Water
         };
 
@@ -38,15 +38,15 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
         {
             // Only one family is applied per name, so a name with both a reflection keyword and a
             // water keyword gets just one set of changes.
-            MaterialKeywordFamily family = materialName.GetMaterialFamily(SupportedMaterialFamilies);
+            MaterialKeywordFamily family = MaterialKeywords.GetMaterialFamily(materialName, SupportedMaterialFamilies);
 
             switch (family)
             {
                 case MaterialKeywordFamily.Carpet:
-                    target.Type = EltadorMaterialType.Carpet;
+                    target.Type = EltadorMaterialType.CARPET;
                     // Long carpet uses its own straw settings; any other carpet name uses the
                     // standard carpet settings.
-                    if (materialName.Matches(MaterialKeyword.Long))
+                    if (MaterialKeywords.Matches(materialName, MaterialKeyword.LongCarpet))
                     {
                         target.UpdateFromGrassParams(MaterialKeywordConstants.LongCarpetStrawSettings);
                     }
@@ -59,16 +59,16 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.CeramicReflection);
                     break;
                 case MaterialKeywordFamily.Clearcoat:
-                    target.Type = EltadorMaterialType.Clearcoat;
+                    target.Type = EltadorMaterialType.CLEARCOAT;
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.ClearcoatReflection);
                     break;
                 case MaterialKeywordFamily.Cloth:
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.ClothReflection);
                     break;
                 case MaterialKeywordFamily.Foliage:
-                    target.Type = EltadorMaterialType.Foliage;
+                    target.Type = EltadorMaterialType.FOLIAGE;
                     break;
-                case MaterialKeywordFamily.FrostedGlass:
+                case MaterialKeywordFamily.Frosted:
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.FrostedGlassReflection);
                     // Frosted glass is the only keyword family that marks the material as solid
                     // glass, matching the cad frosted-glass path.
@@ -81,18 +81,18 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.GlazingReflection);
                     break;
                 case MaterialKeywordFamily.Grass:
-                    target.Type = EltadorMaterialType.Grass;
+                    target.Type = EltadorMaterialType.GRASS;
                     // The first matching keyword wins, checked in the order short, tall, wild; a
                     // name with none of them gets the plain grass settings.
-                    if (materialName.Matches(MaterialKeyword.Short))
+                    if (MaterialKeywords.Matches(materialName, MaterialKeyword.ShortGrass))
                     {
                         target.UpdateFromGrassParams(MaterialKeywordConstants.ShortGrassStrawSettings);
                     }
-                    else if (materialName.Matches(MaterialKeyword.Tall))
+                    else if (MaterialKeywords.Matches(materialName, MaterialKeyword.TallGrass))
                     {
                         target.UpdateFromGrassParams(MaterialKeywordConstants.TallGrassStrawSettings);
                     }
-                    else if (materialName.Matches(MaterialKeyword.Wild))
+                    else if (MaterialKeywords.Matches(materialName, MaterialKeyword.WildGrass))
                     {
                         target.UpdateFromGrassParams(MaterialKeywordConstants.WildGrassStrawSettings);
                     }
@@ -117,17 +117,17 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                     target.UpdateFromReflectionSettings(MaterialKeywordConstants.PolishedReflection);
                     break;
                 // The reflection family is recognised but leaves the material unchanged.
-                case MaterialKeywordFamily.Reflection:
+                case MaterialKeywordFamily.Undefined:
                     break;
                 case MaterialKeywordFamily.Water:
-                    target.Type = EltadorMaterialType.Water;
+                    target.Type = EltadorMaterialType.WATER;
 
                     // Ocean is checked before river, so a name with both gets the ocean settings.
-                    if (materialName.Matches(MaterialKeyword.Ocean))
+                    if (MaterialKeywords.Matches(materialName, MaterialKeyword.Ocean))
                     {
                         target.UpdateFromWaterParams(MaterialKeywordConstants.OceanMaterial);
                     }
-                    else if (materialName.Matches(MaterialKeyword.River))
+                    else if (MaterialKeywords.Matches(materialName, MaterialKeyword.River))
                     {
                         target.UpdateFromWaterParams(MaterialKeywordConstants.RiverMaterial);
                     }
@@ -191,12 +191,12 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
         {
             if (nativeMaterial.ReflectivityShader is GlowReflectivityShader)
             {
-                target.Type = EltadorMaterialType.SelfIlluminated;
+                target.Type = EltadorMaterialType.SELF_ILLUMINATED;
             }
 
             if (nativeMaterial.ColorShader is GrassColorShader)
             {
-                target.Type = EltadorMaterialType.Grass;
+                target.Type = EltadorMaterialType.GRASS;
             }
         }
     }

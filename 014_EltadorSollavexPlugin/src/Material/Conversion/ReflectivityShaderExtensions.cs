@@ -2,6 +2,7 @@ using Eltador.ExtensionMethods;
 using Eltador.Sollavex.Plugin.ArtificialLight;
 using Eltador.Sollavex.Plugin.Models;
 using GlmSharp;
+using LightBrightnessUnit = Eltador.Sollavex.Plugin.RenderQueue.Models.LightBrightnessUnit;
 
 namespace Eltador.Sollavex.Plugin.Material.Conversion
 {

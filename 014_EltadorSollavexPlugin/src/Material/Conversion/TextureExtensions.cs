@@ -6,6 +6,8 @@ using Eltador.Sollavex.Plugin.Geometry;
 using Eltador.Sollavex.Plugin.Models;
 using GlmSharp;
 using ImageFormat = System.Drawing.Imaging.ImageFormat;
+using ChannelDataType = Eltador.Sollavex.Plugin.Api.Marshaling.ChannelDataType;
+using TextureParameters = Eltador.Sollavex.Plugin.Models.TextureParameters;
 
 namespace Eltador.Sollavex.Plugin.Material.Conversion
 {
@@ -91,18 +93,20 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         public static ImageTexture ConvertToImageTexture(this IExportTexture texture, TextureParameters textureParams)
         {
-            var imageTexture = new ImageTexture();
-            // An unrecognised export texture type leaves ImageSource null, while the parameters
-            // below are still applied.
-            imageTexture.ImageSource = texture switch {
-                FileContentTexture fileContent => ConvertToFileContentTextureSource(fileContent),
-                BitmapTexture bitmapTexture => bitmapTexture.ConvertToBitmapTextureSource(),
-                FilePathTexture filepath => filepath.ConvertToFilepathTextureSource(),
-                _ => null
+            var imageTexture = new ImageTexture
+            {
+                // An unrecognised export texture type leaves ImageSource null, while the parameters
+                // below are still applied.
+                ImageSource = texture switch {
+                    FileContentTexture fileContent => ConvertToFileContentTextureSource(fileContent),
+                    BitmapTexture bitmapTexture => bitmapTexture.ConvertToBitmapTextureSource(),
+                    FilePathTexture filepath => filepath.ConvertToFilepathTextureSource(),
+                    _ => null
+                },
+                Transformation = textureParams.ExplicitOrImplicit()
             };
             imageTexture.IsInverted = textureParams.IsInverted;
             imageTexture.Brightness = textureParams.Brightness;
-            imageTexture.Transformation = textureParams.ExplicitOrImplicit();
             return imageTexture;
         }
 
@@ -114,7 +118,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             };
         }
 
-        public static FileContentTextureSource ConvertToFileContentTextureSource(FileContentTexture texture)
+        public static FileContentTextureSource ConvertToFileContentTextureSource(this FileContentTexture texture)
         {
             if (texture == null)
                 return null;
@@ -196,7 +200,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                 }
 
                 // The image is re-encoded as PNG whatever its format on disk, so the result always
-                // carries BitmapEncoding.Png. No FilenameHint is set.
+                // carries BitmapEncoding.PNG. No FilenameHint is set.
                 using (var stream = fileSystemProvider.OpenRead(filepath))
                 using (var image = System.Drawing.Image.FromStream(stream))
                 using (var memoryStream = new System.IO.MemoryStream())
@@ -206,7 +210,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                     return new FileContentTexture
                     {
                         Content = bytes,
-                        Encoding = BitmapEncoding.Png
+                        Encoding = BitmapEncoding.PNG
                     };
                 }
             }
@@ -257,18 +261,18 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
             switch (channels)
             {
                 case 1:
-                    if (dataType == ChannelDataType.Byte)
-                        return PixelFormat.RGB;
+                    if (dataType == ChannelDataType.BYTE)
+                        return PixelFormat.Gray8;
                     break;
 
                 case 3:
-                    if (dataType == ChannelDataType.Byte)
-                        return PixelFormat.BGR;
+                    if (dataType == ChannelDataType.BYTE)
+                        return PixelFormat.BGR24;
                     break;
                 
                 case 4:
-                    if (dataType == ChannelDataType.Byte)
-                        return PixelFormat.BGRA;
+                    if (dataType == ChannelDataType.BYTE)
+                        return PixelFormat.BGRA32;
                     break;
             }
 

@@ -1,8 +1,5 @@
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Sollavex.Plugin.Cad;
-using Eltador.Sollavex.Plugin.Cad.Changes;
-using Eltador.Sollavex.Plugin.Cad.Objects;
 using Eltador.Sollavex.Plugin.RenderQueue.Export;
 using Eltador.Sollavex.Plugin.Timers;
 using System;

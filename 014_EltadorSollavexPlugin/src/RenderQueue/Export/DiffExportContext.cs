@@ -1,8 +1,5 @@
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Sollavex.Plugin.Cad;
-using Eltador.Sollavex.Plugin.Cad.Changes;
-using Eltador.Sollavex.Plugin.Cad.Objects;
 using Eltador.Sollavex.Plugin.RenderQueue.Export;
 using Eltador.Sollavex.Plugin.Timers;
 using System;
@@ -18,7 +15,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Export
     /// </summary>
     public class DiffExportContext : ExportContext
     {
-        private readonly Action<(Camera OldCamera, Camera NewCamera)> _cameraDiffCallback;
+        private readonly Action<(Cad.Views.Camera OldCamera, Cad.Views.Camera NewCamera)> _cameraDiffCallback;
 
         /// <summary>
         /// Short quiet period, so a burst of diff events closes a quarter second after the last
@@ -26,7 +23,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Export
         /// </summary>
         protected override TimeSpan TransactionDelay { get; set; } = TimeSpan.FromMilliseconds(250);
 
-        public DiffExportContext(ISingleTickTimer timer, Action<(Camera OldCamera, Camera NewCamera)> cameraDiffCallback, ILogger logger) :
+        public DiffExportContext(ISingleTickTimer timer, Action<(Cad.Views.Camera OldCamera, Cad.Views.Camera NewCamera)> cameraDiffCallback, ILogger logger) :
             base(timer, logger)
         {
             _cameraDiffCallback = cameraDiffCallback;

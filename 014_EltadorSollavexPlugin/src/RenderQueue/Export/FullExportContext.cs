@@ -1,10 +1,6 @@
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Sollavex.Plugin.Cad;
-using Eltador.Sollavex.Plugin.Cad.Changes;
-using Eltador.Sollavex.Plugin.Cad.Objects;
 using Eltador.Sollavex.Plugin.RenderQueue.Export;
-using Eltador.Sollavex.Plugin.RenderQueue.Steps;
 using Eltador.Sollavex.Plugin.Timers;
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -86,11 +82,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Export
             total = Math.Max(1, total);
             var progress = Math.Min((double)completed / total * 100, 100);
             
-            _progress.ReportProgress(new ProgressInfo
-            {
-                Description = Commands.Start_Progress_GeometryMaterials_Name,
-                Progress = (int)progress,
-            });
+            _progress.ReportProgressAsync(new ProgressInfo((int)progress, Localization.Commands.Start_Progress_GeometryMaterials_Name));
         }
     }
 }

@@ -41,6 +41,13 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Models
         {
         }
 
+        public AssetHierarchy(VgsId assetInstanceId, HierarchyObject layerObject, HierarchyObject[] hierarchy, AssetObject assetObject)
+        {
+            AssetInstanceId = assetInstanceId;
+            LayerObject = layerObject;
+            HierarchyWithAsset = [.. hierarchy, assetObject];
+        }
+
         public AssetHierarchy(VgsId assetInstanceId, Eltador.Sollavex.Plugin.Api.Marshaling.HierarchyObject layerObject, Eltador.Sollavex.Plugin.Api.Marshaling.HierarchyObject[] hierarchy, Eltador.Sollavex.Plugin.Api.Marshaling.AssetObject assetObject, string parametricOptionsData)
         {
             AssetInstanceId = assetInstanceId;

@@ -1,5 +1,6 @@
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Models;
+using NativeMaterial = Eltador.Sollavex.Plugin.Models.NativeMaterial;
 using GlmSharp;
 using System.Text;
 #nullable enable

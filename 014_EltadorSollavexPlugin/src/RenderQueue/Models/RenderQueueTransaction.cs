@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Text;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
+using SollavexCamera = Eltador.Sollavex.Plugin.Models.SollavexCamera;
 #pragma warning disable 1591
 #nullable enable
 namespace Eltador.Sollavex.Plugin.RenderQueue.Models

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using GlmSharp;
+using SollavexCamera = Eltador.Sollavex.Plugin.Models.SollavexCamera;
 #pragma warning disable 1591
 #nullable enable
 namespace Eltador.Sollavex.Plugin.RenderQueue.Models

@@ -2,6 +2,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Models
 {
     using Eltador.Sollavex.Plugin.Api.Marshaling;
     using Eltador.Sollavex.Plugin.Models;
+    using NativeMaterial = Eltador.Sollavex.Plugin.Models.NativeMaterial;
 
     /// <summary>
     /// Represents a material which has been added to the Sollavex scene.

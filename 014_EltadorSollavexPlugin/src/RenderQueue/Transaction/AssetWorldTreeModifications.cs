@@ -6,6 +6,8 @@ using Eltador.Sollavex.Plugin.Geometry;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using GlmSharp;
+using HierarchyObject = Eltador.Sollavex.Plugin.RenderQueue.Models.HierarchyObject;
+using AssetObject = Eltador.Sollavex.Plugin.RenderQueue.Models.AssetObject;
 
 namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
 {

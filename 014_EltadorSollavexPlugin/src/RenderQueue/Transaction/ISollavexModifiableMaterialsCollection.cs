@@ -10,7 +10,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction {
   public interface ISollavexModifiableMaterialsCollection : IModifiableMaterialsCollection {
     void Add(RenderQueueMaterialBase material);
 
-    void Replace(string materialName, Material material);
+    void Replace(string materialName, Cad.Materials.Material material);
     /// <summary>
     /// Returns false when the rename was not applied.
     /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Eltador.Cad.ExportedWorld;
-using Eltador.RendererApi.Objects;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.Geometry;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
@@ -12,6 +11,8 @@ using Eltador.WorldExport;
 using GlmSharp;
 
 using VwExportId = Eltador.Cad.ExportedWorld.ExportId;
+using HierarchyObject = Eltador.Sollavex.Plugin.RenderQueue.Models.HierarchyObject;
+using AssetObject = Eltador.Sollavex.Plugin.RenderQueue.Models.AssetObject;
 
 namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
 {

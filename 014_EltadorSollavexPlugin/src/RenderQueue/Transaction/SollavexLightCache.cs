@@ -20,7 +20,7 @@ public sealed class SollavexLightCache : ISollavexLightCache
         _lightParser = lightParser;
     }
 
-    public void AddLights(IEnumerable<SollavexMeshLight> lights, RenderQueue.Models.ExportedTessellations tessellations)
+    public void AddLights(IEnumerable<SollavexMeshLight> lights, ExportedTessellations tessellations)
     {
         foreach (var meshLight in lights)
         {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Eltador.Cad.Abstractions.Marshaling;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
-using Eltador.Sollavex.Plugin.Logging;
 using Eltador.Sollavex.Plugin.Material.Conversion;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using Eltador.WorldExport;

@@ -4,7 +4,6 @@ using Eltador.Cad.ExportedWorld;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.ArtificialLight;
 using Eltador.Sollavex.Plugin.Geometry;
-using Eltador.Sollavex.Plugin.RenderQueue.Extensions;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using GlmSharp;
 

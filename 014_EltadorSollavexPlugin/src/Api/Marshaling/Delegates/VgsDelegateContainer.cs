@@ -45,7 +45,7 @@ public readonly struct VgsDelegateContainer
     /// Every field must be assigned here; a handler that is left unset reaches native code as a
     /// null function pointer.
     /// </summary>
-    public VgsDelegateContainer(
+    public unsafe VgsDelegateContainer(
         NativeRenderQueueObserver nativeObserver)
     {
         OnListenerSetup = nativeObserver.OnListenerSetup;
