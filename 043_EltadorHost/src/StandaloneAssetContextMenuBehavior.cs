@@ -29,7 +29,7 @@ namespace Eltador.Host
         {
         }
 
-        public Task<(RendererInstanceId InstanceId, AssetPlacementDefinition AssetPlacement)>
+        public Task<(RendererInstanceId instanceId, AssetPlacementDefinition asset)>
             GetAssetContextAsync()
         {
             // No asset context: a default instance id and a null placement, so callers must handle

@@ -1,7 +1,9 @@
 // Stands in for SketchUp with the plug-in's native Ruby extension (neither is in any part): starts Ruby from
 // Debian's libruby, loads the SketchUp Ruby stand-in, hands the Ruby C API to Eltador.Ruby.RubyApi, starts the
-// plug-in (Bootstrapper, SketchupUiDefinition.CreateToolbar), builds a model and runs a toolbar command.
+// plug-in (Bootstrapper, the renderer connection, SketchupUiDefinition.CreateToolbar), builds a model and runs a
+// toolbar command.
 using Eltador;
+using Eltador.Cad;
 using Eltador.IO;
 using Eltador.Ruby;
 using Eltador.Sketchup.Plugin;
@@ -38,10 +40,16 @@ RubyApi.Do.rb_eval_string("""
 
 // The plug-in's start.
 var container = new UnityContainer();
-container.RegisterInstance<ILogger>(new ConsoleLogger());
+var log = new ConsoleLogger();
+container.RegisterInstance<ILogger>(log);
+container.RegisterInstance<ILoggerFactory>(log);
 new Bootstrapper().RegisterTypes(container);
 // Where the extension is installed: the installer's folder layout, which SketchUp's extension loader knows.
 container.RegisterInstance<IApplicationDirectories>(new ExtensionDirectories());
+// The renderer connection, started with the plug-in as the other plug-ins start theirs: the consumer starts the
+// renderer process and serves the plug-in's ICad to it. A renderer that cannot be started is logged by the consumer;
+// SketchUp and the plug-in keep running.
+_ = container.Resolve<ICadConsumer>().StartupAsync(container.Resolve<ICad>());
 container.Resolve<SketchupUiDefinition>().CreateToolbar();
 
 // The host's part of a click on the toolbar button.
@@ -68,8 +76,12 @@ return 0;
 static string Quote(string text) => "'" + text.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
 /// <summary>The host's log: SketchUp's Ruby console.</summary>
-sealed class ConsoleLogger : ILogger
+sealed class ConsoleLogger : ILogger, ILoggerFactory
 {
+    public ILogger CreateLogger(string name) => this;
+
+    public LogLevel GlobalLogLevel { get; set; } = LogLevel.Trace;
+
     public void Log(LogLevel level, string text) => Console.WriteLine($"[{level}] {text}");
 
     public IDisposable BeginScope(string textBegin, string textEnd)

@@ -7,6 +7,7 @@ using Eltador.IO;
 using Eltador.Sketchup.Plugin;
 using Eltador.Sketchup.Plugin.Bootstrapping;
 using Eltador.Sketchup.Plugin.SceneManagement;
+using Eltador.Sketchup.SketchupApi.NativeImpl;
 using Eltador.Sketchup.SketchupApi.Tests;
 using Eltador.WorldExport;
 using Unity;
@@ -115,6 +116,29 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
         finally
         {
             session.StopLiveSyncAsync().Wait();
+        }
+    });
+
+    [Fact]
+    public void A_skp_file_is_loaded_through_the_SketchUp_C_API() => sketchup.Ruby.Run(() =>
+    {
+        var loader = Start().Resolve<ISketchupNativeModelLoader>();
+        var file = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.skp");
+        try
+        {
+            File.WriteAllText(file, "skp-standin 1\nv 0 0 0\nv 40 -10 5\n# a chair\nv 20 30 60\n");
+            using (var model = loader.LoadModel(file))
+            {
+                Assert.Equal((new GlmSharp.dvec3(0, -10, 0), new GlmSharp.dvec3(40, 30, 60)), (model.Bounds.Item1, model.Bounds.Item2));
+            }
+
+            // A file that is no model is a DocumentLoadException, which the external-document export logs and skips.
+            File.WriteAllText(file, "not a model");
+            Assert.Equal(SUResult.SU_ERROR_SERIALIZATION, Assert.Throws<DocumentLoadException>(() => loader.LoadModel(file)).Error);
+        }
+        finally
+        {
+            File.Delete(file);
         }
     });
 

@@ -130,7 +130,8 @@ namespace Eltador.Gui.Bootstrapping
             container.Resolve<AccountSettingsWindowFactory>().Close();
             container.Resolve<IAssetLibraryWindowFactory>().Close();
             container.Resolve<MaterialLibraryWindowFactory>().Close();
-            container.Resolve<CustomAssetEditorController>().Close();
+            // not in any part: CustomAssetEditorController
+            // container.Resolve<CustomAssetEditorController>().Close();
         }
 
         public override void RegisterTypes(IUnityContainer container)
@@ -139,7 +140,8 @@ namespace Eltador.Gui.Bootstrapping
             // Services registered with RegisterType and no lifetime get a new instance on every
             // resolve. Those registered with RegisterSingleton or
             // RegisterInterfaceAndTypeSingleton share one instance.
-            container.RegisterType<IBalloonService, NativeBalloonService>();
+            // not in any part: NativeBalloonService
+            // container.RegisterType<IBalloonService, NativeBalloonService>();
             container.RegisterSingleton<MainWindowManager>();
 
             container.RegisterType<IProgressInfo, ProgressInfo>();
@@ -181,16 +183,27 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterType<IEltadorAssetConverter, EltadorAssetConverterAdapter>();
             container.RegisterSingleton<AssetLoadingOperationManager>();
             container.RegisterSingleton<AssetLibrarySnapshotFactory>();
-            container.RegisterSingleton<OfflineAssetDownloader>();
-            container.RegisterSingleton<OfflineAssetsPromptFactory>();
-            container.RegisterSingleton<OfflineAssetDownloadObserverRegistry>();
-            container.RegisterSingleton<LocalCategoryProvider>();
-            container.RegisterInterfaceAndTypeSingleton<IOfflineCategoryProvider, CategoryIconProvider>();
+            // not in any part: OfflineAssetDownloader
+            // container.RegisterSingleton<OfflineAssetDownloader>();
+            // not in any part: OfflineAssetsPromptFactory
+            // container.RegisterSingleton<OfflineAssetsPromptFactory>();
+            // not in any part: OfflineAssetDownloadObserverRegistry
+            // container.RegisterSingleton<OfflineAssetDownloadObserverRegistry>();
+            // not in any part: LocalCategoryProvider
+            // container.RegisterSingleton<LocalCategoryProvider>();
+            // not in any part: IOfflineCategoryProvider, CategoryIconProvider
+            // container.RegisterInterfaceAndTypeSingleton<IOfflineCategoryProvider, CategoryIconProvider>();
             container.RegisterSingleton<MaterialLibraryWindowFactory>();
             container.RegisterSingleton<TexturePathWindowFactory>();
             container.RegisterSingleton<MaterialLoadingOperationManager>();
             container.RegisterSingleton<RecentlyImportedMaterialCache>();
-            container.RegisterType<ILicensingWindowFactory, LicenseWindowFactory>();
+            // Nothing registers IDispatcher: the licence dialogs run on the UI dispatcher.
+            container.RegisterType<ILicensingWindowFactory, LicenseWindowFactory>(new InjectionConstructor(
+                typeof(IWindowInteractionProvider),
+                typeof(IWindowService),
+                typeof(IEltadorUiDispatcher),
+                typeof(Func<TrialWindow.TrialWindowViewModel>),
+                typeof(Func<TrialWindow.TrialWindow>)));
             // The licence dialogs' interaction provider: owned by the "MainWindow" record, one per resolve like
             // IInteractionProvider.
             container.RegisterType<IWindowInteractionProvider, WindowInteractionProvider>(new PerResolveLifetimeManager());
@@ -207,7 +220,8 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterSingleton<AutoUpdater>();
             container.RegisterType<ISourceBoundsProvider, SourceBoundsProvider>();
             container.RegisterType<IAssetPlacementModeViewModelProvider, AssetPlacementModeViewModelProvider>();
-            container.RegisterSingleton<CustomAssetEditorController>();
+            // not in any part: CustomAssetEditorController
+            // container.RegisterSingleton<CustomAssetEditorController>();
             container.RegisterInterfaceAndTypeSingleton<IAssetPlacementDefinitionProvider, Gui.RendererAssetLibrary.AssetPlacementDefinitionProvider>();
             container.RegisterInterfaceAndTypeSingleton<IAssetContextMenuBehavior, Gui.RendererAssetLibrary.AssetContextMenuBehavior>();
             // One proxy type serves both the creator and the editor interface. It is also resolved
@@ -234,7 +248,8 @@ namespace Eltador.Gui.Bootstrapping
             container.RegisterType<ViewManagement.Cad.IViewListViewModelsAggregator, ViewManagement.Cad.ViewListViewModelsAggregator>(
                 new InjectionConstructor(typeof(IViewListProvider), typeof(ICadDispatcher), typeof(ILanguagesProvider), typeof(ICadDocuments), typeof(ICadViews)));
             container.RegisterSingleton<ViewItemViewModelAggregator>();
-            container.RegisterType<ISafeClipboard, SafeClipboard>();
+            // not in any part: SafeClipboard
+            // container.RegisterType<ISafeClipboard, SafeClipboard>();
             container.RegisterInterfaceAndTypeSingleton<IBimDataProvider, DummyBimDataProvider>();
             container.RegisterInterfaceAndTypeSingleton<ICachedBimDataProvider, CachedBimDataProvider>();
 
@@ -332,11 +347,12 @@ namespace Eltador.Gui.Bootstrapping
             // This asks for the concrete RendererWindowInteractionProvider, not the interface. It
             // still gets the same singleton, because the type is registered with
             // RegisterInterfaceAndTypeSingleton.
-            container.RegisterType<BcfInteractiveImportHelper>(
-                new InjectionConstructor(
-                    typeof(Eltador.Renderer.IRendererActiveDocumentObserver),
-                    typeof(BcfImporterExporter),
-                    typeof(Eltador.Gui.Renderer.RendererWindowInteractionProvider)));
+            // not in any part: BcfInteractiveImportHelper
+            // container.RegisterType<BcfInteractiveImportHelper>(
+            //     new InjectionConstructor(
+            //         typeof(Eltador.Renderer.IRendererActiveDocumentObserver),
+            //         typeof(BcfImporterExporter),
+            //         typeof(Eltador.Gui.Renderer.RendererWindowInteractionProvider)));
             container.RegisterType<Renderer.Commands.TakeScreenshotUiCommand>(
                 new InjectionConstructor(typeof(TakeScreenshotCommand), new ResolvedParameter<IHotKey>("ScreenshotHotKey")));
             container.RegisterType<BimPanelViewModel>(

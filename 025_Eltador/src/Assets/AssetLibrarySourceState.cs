@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using Eltador.Assets.Placement;
 using Eltador.AssetsModernApi;
 using Eltador.EltadorSettings;
+using Eltador.RendererAssetLibrary;
 using static Eltador.EltadorSettings.Setting;
 
 namespace Eltador.Assets
@@ -15,6 +17,8 @@ namespace Eltador.Assets
     {
         private readonly SettingsDataProvider _settingsDataProvider;
         private readonly ILocalAssetSourceFactory _localAssetSourceFactory;
+        private bool _hasPendingAssetChanges;
+        private bool _isPlacingAsset;
 
         public AssetLibrarySourceState(SettingsDataProvider settingsDataProvider, ILocalAssetSourceFactory localAssetSourceFactory)
         {
@@ -24,9 +28,46 @@ namespace Eltador.Assets
         }
 
         /// <summary>
-        /// No setting locks the source configuration.
+        /// Not while an asset is being placed or placed assets wait to be applied: they refer to the current sources.
         /// </summary>
-        public bool CanChangeAssetLibrarySourceConfiguration => true;
+        public bool CanChangeAssetLibrarySourceConfiguration => !_hasPendingAssetChanges && !_isPlacingAsset;
+
+        /// <summary>
+        /// Follows the pending changes of the renderer's asset interaction.
+        /// </summary>
+        public class LinkToRendererAssetInteractionController
+        {
+            public LinkToRendererAssetInteractionController(AssetLibrarySourceState assetLibrarySourceState,
+                IRendererAssetInteractionController rendererAssetInteractionController)
+            {
+                rendererAssetInteractionController.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName == nameof(IRendererAssetInteractionController.HasPendingChanges))
+                    {
+                        assetLibrarySourceState._hasPendingAssetChanges = rendererAssetInteractionController.HasPendingChanges;
+                        assetLibrarySourceState.RaisePropertyChanged(nameof(CanChangeAssetLibrarySourceConfiguration));
+                    }
+                };
+            }
+        }
+
+        /// <summary>
+        /// Follows the asset placements from their start to their end.
+        /// </summary>
+        public class LinkToAssetPlacementController
+        {
+            public LinkToAssetPlacementController(AssetLibrarySourceState assetLibrarySourceState, IAssetPlacementController assetPlacementController)
+            {
+                assetPlacementController.AssetPlacementStarted += (_, _) => assetLibrarySourceState.SetIsPlacingAsset(true);
+                assetPlacementController.AssetPlacementEnded += (_, _) => assetLibrarySourceState.SetIsPlacingAsset(false);
+            }
+        }
+
+        private void SetIsPlacingAsset(bool isPlacingAsset)
+        {
+            _isPlacingAsset = isPlacingAsset;
+            RaisePropertyChanged(nameof(CanChangeAssetLibrarySourceConfiguration));
+        }
 
         /// <summary>
         /// Offline assets are on and their directory holds legacy definition files.

@@ -123,9 +123,11 @@ namespace Rhino.DocObjects.Tables
             return replacement.Id;
         }
 
+        /// <summary>Finds the object by id, so the wrapper of an object that Transform replaced still reaches it.</summary>
         public bool ModifyAttributes(RhinoObject obj, ObjectAttributes newAttributes, bool quiet)
         {
-            if (obj == null || obj.IsDeleted) return false;
+            obj = obj == null ? null : FindId(obj.Id);
+            if (obj == null) return false;
             var old = obj.Attributes;
             obj.Attributes = newAttributes.Duplicate();
             RhinoDoc.RaiseModifyObjectAttributes(new RhinoModifyObjectAttributesEventArgs(obj, old));

@@ -6,10 +6,12 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.Materials;
+using Eltador.Cad.Remote;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.SiteLocations;
 using Eltador.Cad.Sounds;
 using Eltador.Cad.Views;
+using Eltador.Execution;
 using Eltador.FileSystem;
 using Eltador.IO;
 using Eltador.Sketchup.Plugin.Export;
@@ -58,6 +60,12 @@ namespace Eltador.Sketchup.Plugin.Bootstrapping
 			container.RegisterInterfaceAndTypeSingleton<ICadSiteLocations, SketchupSiteLocations>();
 			container.RegisterInterfaceAndTypeSingleton<ICadCustomObjects, SketchupCustomObjects>();
 			container.RegisterInterfaceAndTypeSingleton<ICadDispatcher, CadDispatcher>();
+
+			// The CAD side of the remote chain: the plug-in's start hands the ICad to this consumer, which starts the renderer process.
+			container.RegisterInterfaceAndTypeSingleton<ICadConsumer, RemoteCadConsumer>();
+			container.RegisterType<IProcessProvider, ProcessProvider>();
+			container.RegisterType<IProcessStartInfoProvider, EltadorProcessStartInfoProvider>();
+			container.RegisterType<ICadConnectionRestartDispatcher, CadConnectionRestartDispatcher>();
 
 			//ModifiableWorldTree and ModifiableMaterialsCollection use SharedExporterEnvironment internally and have to be singletons also that this can be injected in SketchupMaterialParser
 			container.RegisterInterfaceAndTypeSingleton<IModifiableWorldTree, ModifiableWorldTree>();
