@@ -20,6 +20,11 @@ namespace Eltador.Sollavex.Plugin
 
         public string DisplayName => string.Empty;
 
+        /// <summary>
+        /// The host has one placement of its own, so no mode id is named.
+        /// </summary>
+        public string PlacementMode => null;
+
         public AssetPlacementStrategy(IWrappedAssetApi assetApi, ICadDispatcher cadDispatcher)
         {
             _assetApi = assetApi;

@@ -8,7 +8,7 @@ namespace Eltador.Sollavex.Plugin
     public class SollavexAssets : ICadAssets
     {
         public event EventHandler<AsyncEventArgs> OpenAssetLibraryRequested;
-        public event EventHandler<FamilySelectionEventArgs> FamilySelectionRequested;
+        public event EventHandler<LinkAssetToFamilyEventArgs> LinkAssetToFamilyRequested;
         public event EventHandler<AssetPlacedEventArgs> AssetPlaced;
 
         /// <summary>

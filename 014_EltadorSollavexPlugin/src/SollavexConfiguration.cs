@@ -24,5 +24,7 @@ namespace Eltador.Sollavex.Plugin
         {
             get { return false; }
         }
+
+        public bool AreMaterialPersistentIdsSupported => false;
     }
 }

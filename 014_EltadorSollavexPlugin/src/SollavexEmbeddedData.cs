@@ -16,6 +16,10 @@ namespace Eltador.Sollavex.Plugin
         public ICadEmbeddedDataObjects CollaborationIssues { get; }
         public ICadEmbeddedDataObjects SiteContextConfiguration { get; }
         public ICadEmbeddedDataObjects SiteContextData { get; }
+        // The host has no data tag for these three, so it stores none of them.
+        public ICadEmbeddedDataObjects BuildingPerformance => null;
+        public ICadEmbeddedDataObjects RoomDetection => null;
+        public ICadEmbeddedDataObjects LightPresets => null;
 
         public SollavexEmbeddedData(IUnityContainer container)
         {

@@ -123,16 +123,16 @@ namespace Eltador.Sollavex.Plugin
                 .ToArray();
         }
 
-        public bool HasStoredData(Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
+        public bool HasStoredData(ICadDocument document, Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
         {
-            return _dataCache[dataObjectId.Document].ContainsKey(new DataObjectIdentifier(dataObjectId, _dataType));
+            return _dataCache[document].ContainsKey(new DataObjectIdentifier(dataObjectId, _dataType));
         }
 
-        public DataObject GetStoredData(Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
+        public DataObject GetStoredData(ICadDocument document, Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
         {
-            ((ISollavexDocument)dataObjectId.Document).VerifyAccess();
+            ((ISollavexDocument)document).VerifyAccess();
 
-            return _dataCache[dataObjectId.Document].TryGetValue(new DataObjectIdentifier(dataObjectId, _dataType), out var value)
+            return _dataCache[document].TryGetValue(new DataObjectIdentifier(dataObjectId, _dataType), out var value)
                 ? new DataObject(dataObjectId, value)
                 : null;
         }
@@ -141,9 +141,9 @@ namespace Eltador.Sollavex.Plugin
         /// Set runs on the document's dispatcher, but the event is raised after the await. A null
         /// result means nothing changed and no event is sent.
         /// </summary>
-        public async Task StoreDataAsync(DataObject dataObject)
+        public async Task StoreDataAsync(ICadDocument document, DataObject dataObject)
         {
-            var modifiedArgs = await _cadDispatcher.InvokeAsync(dataObject.Id.Document, () => Set(dataObject));
+            var modifiedArgs = await _cadDispatcher.InvokeAsync(document, () => Set(document, dataObject));
 
             if (modifiedArgs != null)
             {
@@ -151,10 +151,9 @@ namespace Eltador.Sollavex.Plugin
             }
         }
 
-        private DataObjectsModifiedEventArgs Set(DataObject dataObject)
+        private DataObjectsModifiedEventArgs Set(ICadDocument document, DataObject dataObject)
         {
-            var document = dataObject.Id.Document;
-            var id = new DataObjectIdentifier(dataObject.Id, _dataType);
+            var id = new DataObjectIdentifier(dataObject.Identifier, _dataType);
             // activeEntry stays null for an unknown identifier; a deleted entry is still returned
             // and is revived below.
             _activeEntriesCache[document].TryGetValue(id, out var activeEntry);
@@ -201,7 +200,7 @@ namespace Eltador.Sollavex.Plugin
                     else
                     {
                         // New data object.
-                        if (string.IsNullOrEmpty(dataObject.Id.Scope))
+                        if (string.IsNullOrEmpty(dataObject.Identifier.Scope))
                         {
                             // A new record with no Scope is stored locally; any other Scope makes
                             // it shared.
@@ -225,13 +224,12 @@ namespace Eltador.Sollavex.Plugin
             // An add covers both a new ID and a revived deleted one. A modify is reported only
             // when the data differs.
             return (activeEntry == null || activeEntry.IsDeleted)
-                ? DataObjectsModifiedEventArgs.CreateAdded(dataObject)
-                : !unchanged ? DataObjectsModifiedEventArgs.CreateModified(dataObject) : null;
+                ? new DataObjectsModifiedEventArgs(document, [dataObject], [], [])
+                : !unchanged ? new DataObjectsModifiedEventArgs(document, [], [dataObject], []) : null;
         }
 
-        public async Task DeleteDataAsync(Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
+        public async Task DeleteDataAsync(ICadDocument document, Cad.EmbeddedData.DataObjectIdentifier dataObjectId)
         {
-            var document = dataObjectId.Document;
             var modifiedArgs = await _cadDispatcher.InvokeAsync(document, () =>
             {
                 // Checked against _dataCache, so a record that is present only as a deleted entry
@@ -239,7 +237,7 @@ namespace Eltador.Sollavex.Plugin
                 if (!_dataCache[document].TryGetValue(new DataObjectIdentifier(dataObjectId, _dataType), out _))
                     throw new ArgumentException("Embedded object doesn't exist and can't be deleted.", nameof(dataObjectId));
 
-                return Clear(dataObjectId);
+                return Clear(document, dataObjectId);
             });
 
             if (modifiedArgs != null)
@@ -248,9 +246,8 @@ namespace Eltador.Sollavex.Plugin
             }
         }
 
-        private DataObjectsModifiedEventArgs Clear(Cad.EmbeddedData.DataObjectIdentifier dataObjectIdentifier)
+        private DataObjectsModifiedEventArgs Clear(ICadDocument document, Cad.EmbeddedData.DataObjectIdentifier dataObjectIdentifier)
         {
-            var document = dataObjectIdentifier.Document;
             var id = new DataObjectIdentifier(dataObjectIdentifier, _dataType);
             // The indexer throws KeyNotFoundException for an unknown ID. DeleteDataAsync's check
             // runs first, so the null branch below cannot be reached from that path.
@@ -309,7 +306,7 @@ namespace Eltador.Sollavex.Plugin
             // lets a later Set report an add.
             _dataCache[document].Remove(id);
 
-            return DataObjectsModifiedEventArgs.CreateRemoved(dataObjectIdentifier);
+            return new DataObjectsModifiedEventArgs(document, [], [], [dataObjectIdentifier]);
         }
     }
 }

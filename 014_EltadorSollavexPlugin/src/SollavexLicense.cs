@@ -23,6 +23,15 @@ namespace Eltador.Sollavex.Plugin
             _logger = logger;
         }
 
+        /// <summary>
+        /// The renderer side reports the licence state here; the start command follows it through LicenseStateChanged.
+        /// </summary>
+        public void ConfigureLicenseState(LicenseState licenseState)
+        {
+            CurrentLicenseState = licenseState;
+            LicenseStateChanged?.Invoke(this, licenseState);
+        }
+
         public event EventHandler<AsyncEventArgs> OpenEltadorStoreRequested;
         public event EventHandler<AsyncEventArgs> OpenUserAreaRequested;
 

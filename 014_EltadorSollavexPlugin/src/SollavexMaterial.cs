@@ -56,7 +56,7 @@ namespace Eltador.Sollavex.Plugin
         /// Runs on the document's dispatcher, and always reads fresh from the host before
         /// converting, so edits made in the host since the last read are picked up.
         /// </summary>
-        public Task<Cad.Materials.Material> ReadAsync() => _cadDispatcher.InvokeAsync(Document, () =>
+        public Task<Cad.Materials.Material> ReadAsync(TextureSourceOption textureSourceOption = TextureSourceOption.Default) => _cadDispatcher.InvokeAsync(Document, () =>
         {
             Read();
             return MaterialConverter.ConvertNativeMaterialToCadMaterial(_serializedNativeMaterial, true);

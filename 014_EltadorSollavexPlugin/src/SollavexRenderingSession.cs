@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 
 using Eltador.Cad;
 using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Materials;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -17,6 +18,7 @@ using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using VCS = Eltador.Cad.RenderingSync.ViewportContext;
 using RQData = Eltador.Sollavex.Plugin.RenderQueue.Models.ExportedData;
 using VwRQ = Eltador.Sollavex.Plugin.RenderQueue.IRenderQueue;
+using LiveViewport = Eltador.Proxy.Plugin.LiveViewport;
 
 namespace Eltador.Sollavex.Plugin
 {
@@ -26,7 +28,7 @@ namespace Eltador.Sollavex.Plugin
         private readonly ICurrentRenderingStateProvider _currentRenderingStateProvider;
         private readonly IRenderQueueFactory _rqFactory;
         private readonly ICadDispatcher _cadDispatcher;
-        private readonly ILiveViewport _liveViewport;
+        private readonly LiveViewport _liveViewport;
         private readonly CancellationToken _cancellationToken;
         private readonly IHostApi _hostApi;
         private readonly ILogger _logger;
@@ -56,7 +58,8 @@ namespace Eltador.Sollavex.Plugin
             _currentRenderingStateProvider = currentRenderingStateProvider;
             _rqFactory = rqFactory;
             _cadDispatcher = cadDispatcher;
-            _liveViewport = liveViewport;
+            // In process the proxy plug-in hands in its own LiveViewport, whose synchronous calls are used here.
+            _liveViewport = (LiveViewport)liveViewport;
             _cancellationToken = cancellationToken;
             _hostApi = hostApi;
             _logger = logger;
@@ -133,7 +136,7 @@ namespace Eltador.Sollavex.Plugin
                 // are marshalled onto the document's thread.
                 var (camera, sunPosition, exportedWorld) = await renderQueue.InitializeAndFullExportDocumentAsync(exportProgress);
 
-                await _cadDispatcher.InvokeAsync(document, () =>
+                await await _cadDispatcher.InvokeAsync(document, async () =>
                 {
                     // Cancellation is checked after the long export, so a cancelled start neither
                     // registers events nor marks the session running; the catch closes the new
@@ -143,14 +146,14 @@ namespace Eltador.Sollavex.Plugin
                     var initialViewportContext = VCS.CreateFromDocument(document);
                     var initialContent = new ViewContent
                     {
-                        World = exportedWorld,
+                        World = new FlatWorldHandle(exportedWorld, new FlatWorldContext()),
                         Camera = camera,
                         SunPosition = sunPosition,
                     };
 
                     // The viewport context is set before events are registered, so no diff update
                     // can reach the viewport ahead of the initial world.
-                    _liveViewport.InitializeContext(initialViewportContext, initialContent, resetTonemappingOnWorldReplace: true);
+                    await _liveViewport.InitializeContextAsync(initialViewportContext, initialContent);
 
                     // The queue becomes active only after a complete export; until then
                     // VerifyActiveRenderQueue still rejects calls.
@@ -368,7 +371,16 @@ namespace Eltador.Sollavex.Plugin
             }
         }
 
-        public async Task SelectViewAsync(ICadView view)
+        public Task StopLiveSyncAsync() => CloseAsync();
+
+        /// <summary>
+        /// The render queue sends its changes as they come (and resends them on resume), so no update waits for this call.
+        /// </summary>
+        public Task ExportViewportAsync() => Task.CompletedTask;
+
+        public Task ExportDocumentAsync(Cad.Documents.ICadDocument document) => ExecuteFullExportOnDocumentAsync((ISollavexDocument)document);
+
+        public async Task ExportViewAsync(ICadView view)
         {
             // Throws InvalidCastException for views from another host; only Sollavex views are
             // expected here.
@@ -385,16 +397,16 @@ namespace Eltador.Sollavex.Plugin
 
                 // The viewport is reinitialized with the selected view's world, camera and sun,
                 // replacing content rather than diff-updating.
-                await _cadDispatcher.InvokeAsync(_activeRenderQueue.Document, () =>
+                await await _cadDispatcher.InvokeAsync(_activeRenderQueue.Document, async () =>
                 {
                     var viewportContext = VCS.CreateFromDocument(_activeRenderQueue.Document);
                     var initialContent = new ViewContent
                     {
-                        World = exportedWorld,
+                        World = new FlatWorldHandle(exportedWorld, new FlatWorldContext()),
                         Camera = camera,
                         SunPosition = sunPosition,
                     };
-                    _liveViewport.InitializeContext(viewportContext, initialContent, resetTonemappingOnWorldReplace: true);
+                    await _liveViewport.InitializeContextAsync(viewportContext, initialContent);
                 });
             }
             finally
@@ -409,13 +421,13 @@ namespace Eltador.Sollavex.Plugin
             return Task.CompletedTask;
         }
 
-        public async Task SetCaptureStateAsync(bool isCapturing)
+        public async Task SetCaptureStateAsync(CaptureState captureState)
         {
             await _cadDispatcher.InvokeOnAnyDocumentAsync(() =>
             {
                 _currentRenderingStateProvider.CurrentState = _currentRenderingStateProvider.CurrentState with
                 {
-                    IsCapturing = isCapturing,
+                    IsCapturing = captureState.IsCapturing,
                 };
             });
         }

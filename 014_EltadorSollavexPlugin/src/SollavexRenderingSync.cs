@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Eltador.Async;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
@@ -17,14 +18,17 @@ namespace Eltador.Sollavex.Plugin
     {
         private readonly ICadDocuments _documents;
         private readonly IRenderingSessionFactory _renderingSessionFactory;
+        private readonly ICurrentRenderingStateProvider _currentRenderingStateProvider;
         private readonly ILogger _logger;
 
         public event EventHandler<AsyncEventArgs>? StartRendererRequested;
+        public event EventHandler<AsyncEventArgs>? OpenDocumentPanelRequested;
 
-        public SollavexRenderingSync(ICadDocuments documents, IRenderingSessionFactory renderingSessionFactory, ILogger logger)
+        public SollavexRenderingSync(ICadDocuments documents, IRenderingSessionFactory renderingSessionFactory, ICurrentRenderingStateProvider currentRenderingStateProvider, ILogger logger)
         {
             _documents = documents;
             _renderingSessionFactory = renderingSessionFactory;
+            _currentRenderingStateProvider = currentRenderingStateProvider;
             _logger = logger;
         }
 
@@ -40,7 +44,7 @@ namespace Eltador.Sollavex.Plugin
             var session = _renderingSessionFactory.Create(viewport, cancellationToken);
             // Cancelling the token closes the session in the background; errors are logged rather
             // than thrown, since the callback cannot await.
-            cancellationToken.Register(() => session.CloseAsync().FireAndForget(_logger));
+            cancellationToken.Register(() => session.CloseAsync().FireAndForget(e => _logger.LogException(e)));
 
             // Throws InvalidCastException unless the active document is a Sollavex document.
             var doc = (ISollavexDocument)_documents.ActiveDocument;
@@ -53,6 +57,17 @@ namespace Eltador.Sollavex.Plugin
         {
             // We will use the active view anyway and adapt to selected views while we are running.
             return Task.CompletedTask;
+        }
+
+        public Task SetGraphicsOverrideStateAsync(bool isEnabled) => Task.CompletedTask;
+
+        public async Task StopAllLiveSyncAsync()
+        {
+            var session = _currentRenderingStateProvider.CurrentState.Session;
+            if (session != null)
+            {
+                await session.StopLiveSyncAsync();
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.ExportedWorld;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Views;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Delegates;
@@ -100,13 +101,15 @@ public class SollavexView : ISollavexView
         return Task.FromResult<SectionPlane?>(null);
     }
 
-    public async Task<ExportedWorld> ExportWorldAsync(IExportProgress exportProgress)
+    public Task<ViewSectionPlanes> GetViewSectionPlanesAsync() => Task.FromResult(ViewSectionPlanes.NoAssociatedSectionPlanes);
+
+    public async Task<IFlatWorldHandle> ExportWorldAsync(IExportProgress exportProgress)
     {
         await exportProgress.ReportProgressAsync(new(0, string.Format(Localization.Commands.Start_Progress_View_Name, Name)));
 
         // Export goes through the current rendering session, which restores the host view state
         // after exporting this view.
-        return await _renderStateProvider.CurrentState.Session.ExportViewAndRestoreViewStateAsync(this);
+        return new FlatWorldHandle(await _renderStateProvider.CurrentState.Session.ExportViewAndRestoreViewStateAsync(this), new FlatWorldContext());
     }
 
     public async Task<ViewProperty[]> GetLockedPropertiesAsync()

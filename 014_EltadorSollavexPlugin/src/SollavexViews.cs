@@ -39,7 +39,7 @@ public partial class SollavexViews : ISollavexViews
     public event EventHandler<ViewAddedEventArgs>? ViewAdded;
     public event EventHandler<ViewRemovedEventArgs>? ViewRemoved;
     public event EventHandler<ViewChangedEventArgs>? ViewChanged;
-    public event EventHandler<AsyncEventArgs>? OpenViewPanelRequested;
+    public event EventHandler<OpenViewPanelRequestedEventArgs>? OpenViewPanelRequested;
     
     public SollavexViews(ISollavexDocuments documents,
                             IWrappedViewApi viewApi,

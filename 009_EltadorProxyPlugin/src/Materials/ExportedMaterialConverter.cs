@@ -1,13 +1,11 @@
 using Eltador.Cad.Materials;
-using Eltador.Cad.Materials.Extensions;
-using Eltador.ExtensionMethods.GlmExtensionMethods;
+using Eltador.ExtensionMethods;
 using Eltador.FileFormats.ExchangeableMaterials;
 using Eltador.IO;
 using Eltador.Materials;
 using Eltador.Materials.ExchangeableExport;
 using Eltador.Materials.Textures;
 using Eltador.RendererApi;
-using Eltador.Cad.Materials.MaterialLibrary;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
@@ -414,7 +412,7 @@ namespace Eltador.Proxy.Plugin.Materials
 
         private VideoTexture CreateVideoTexture(TextureSlotParams texture)
         {
-            TextureSource thumbnailSource = null;
+            Cad.Materials.TextureSource thumbnailSource = null;
             var thumbnailLocalPath = string.Empty;
 
             // If no thumbnail is produced, the thumbnail source stays null and the empty path is
@@ -458,9 +456,9 @@ namespace Eltador.Proxy.Plugin.Materials
             // export is kept as given.
             if (textureTransformation == TextureTransformationHelper.UnsetTextureTransformation)
             {
-                // In physical size mode the CAD side works out the scale itself, so no explicit
-                // matrix is built.
-                if (_cadMaterials.TextureTransformationUnit == TextureTransformationUnit.PhysicalSize)
+                // When the CAD side gives relative scale factors it works out the scale itself, so
+                // no explicit matrix is built.
+                if (_cadMaterials.TextureTransformationUnit == TextureTransformationUnit.Factor)
                 {
                     return new ImplicitTransformation();
                 }
@@ -478,7 +476,7 @@ namespace Eltador.Proxy.Plugin.Materials
                     _logger.LogException(e);
                 }
 
-                var transformation = TextureTransformationHelper.GetTransformationDouble(dimensions, physicalDimensions);
+                var transformation = TextureTransformationHelper.GetTransformationDouble(dimensions, physicalDimensions, 0);
 
                 return new ExplicitTransformation { Transformation = transformation };
             }
@@ -532,21 +530,11 @@ namespace Eltador.Proxy.Plugin.Materials
             return convertedTexture;
         }
 
-        [SuppressMessage("ReSharper", "SwitchStatementMissingSomeCases", Justification = "Lacking switch case when they are not needed")]
         private static SlotSource Convert(TextureSlotParams.SlotSource slot)
         {
-            // Slot sources without a case here fall back to Auto instead of throwing.
-            switch (slot)
-            {
-                case TextureSlotParams.SlotSource.FullSize: return SlotSource.FullSize;
-                case TextureSlotParams.SlotSource.TiledX2: return SlotSource.TiledX2;
-                case TextureSlotParams.SlotSource.TiledX3: return SlotSource.TiledX3;
-                case TextureSlotParams.SlotSource.TiledX4: return SlotSource.TiledX4;
-                case TextureSlotParams.SlotSource.TiledX8: return SlotSource.TiledX8;
-                case TextureSlotParams.SlotSource.TiledX12: return SlotSource.TiledX12;
-                default:
-                    return SlotSource.Auto;
-            }
+            // The CAD slot source names colour channels only; the renderer's full-size and tiled
+            // layouts have no counterpart there, so every slot reads the channels by default.
+            return SlotSource.Default;
         }
     }
 }

@@ -3,7 +3,6 @@ using Eltador.Cad.Materials;
 using Eltador.Gui.Materials;
 using Eltador.Localization;
 using Eltador.Materials.Textures;
-using ImageType = Eltador.Cad.Materials.ImageType;
 
 namespace Eltador.Proxy.Plugin.Materials
 {

@@ -22,8 +22,8 @@ namespace Eltador.Proxy.Plugin.Materials
             }
             else
             {
-                Height.SerializedValue = GrassParams.Default.Height;
-                HeightVariation.SerializedValue = GrassParams.Default.HeightVariation;
+                Height.SerializedValue = GrassParams.INVALID.Height;
+                HeightVariation.SerializedValue = GrassParams.INVALID.HeightVariation;
             }
         }
 

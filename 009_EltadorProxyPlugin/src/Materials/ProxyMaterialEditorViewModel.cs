@@ -12,7 +12,6 @@ using Eltador.Materials;
 using Eltador.Materials.ExchangeableExport;
 using Eltador.Materials.ExchangeableImport;
 using Eltador.Materials.Listing;
-using Constants = Eltador.Cad.Materials.Constants;
 
 namespace Eltador.Proxy.Plugin.Materials
 {
@@ -303,25 +302,30 @@ namespace Eltador.Proxy.Plugin.Materials
             switch (eltadorMaterialType)
             {
                 case EltadorMaterialType.DEFAULT:
-                    material = new DefaultMaterial();
+                    material = new DefaultMaterial { Albedo = FallbackAlbedo, Reflection = MaterialConstants.FallbackReflectionSettings };
                     break;
                 case EltadorMaterialType.GRASS:
-                    material = new Cad.Materials.GrassMaterial();
+                    material = new Cad.Materials.GrassMaterial { Albedo = FallbackAlbedo, Reflection = FallbackBasicReflection, Straw = MaterialKeywordConstants.GrassStrawSettings };
                     break;
                 case EltadorMaterialType.WATER:
-                    material = new WaterMaterial();
+                    material = MaterialKeywordConstants.WaterMaterial;
                     break;
                 case EltadorMaterialType.FOLIAGE:
-                    material = new FoliageMaterial();
+                    material = new FoliageMaterial { Albedo = FallbackAlbedo, Reflection = FallbackBasicReflection };
                     break;
                 case EltadorMaterialType.CLEARCOAT:
-                    material = new ClearcoatMaterial();
+                    material = new ClearcoatMaterial { Albedo = FallbackAlbedo, Reflection = MaterialConstants.FallbackReflectionSettings };
                     break;
                 case EltadorMaterialType.CARPET:
-                    material = new CarpetMaterial();
+                    material = new CarpetMaterial { Albedo = FallbackAlbedo, Reflection = FallbackBasicReflection, Straw = MaterialKeywordConstants.CarpetStrawSettings };
                     break;
                 case EltadorMaterialType.SELF_ILLUMINATED:
-                    material = new SelfIlluminatedMaterial();
+                    material = new SelfIlluminatedMaterial
+                    {
+                        Albedo = FallbackAlbedo,
+                        Reflection = FallbackBasicReflection,
+                        Illumination = new IlluminationSettings { Color = MaterialConstants.EmissiveColorFallback, Strength = MaterialConstants.EmissiveStrengthFallback }
+                    };
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -333,6 +337,16 @@ namespace Eltador.Proxy.Plugin.Materials
 
             return material;
         }
+
+        // The settings each material type requires start at the fallbacks; the material view
+        // models then overwrite them from the editor's fields.
+        private static AlbedoSettings FallbackAlbedo => new ColorAlbedoSettings { Color = MaterialConstants.AlbedoColorFallback };
+
+        private static BasicReflectionSettings FallbackBasicReflection => new BasicReflectionSettings
+        {
+            Roughness = MaterialConstants.FallbackRoughnessSettings,
+            Specular = MaterialConstants.SpecularFallback
+        };
 
         protected override void RefreshMaterial(MaterialEntryId materialEntryId)
         {

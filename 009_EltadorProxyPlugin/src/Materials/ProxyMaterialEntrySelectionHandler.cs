@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Eltador.Cad.Materials;
 using Eltador.Materials.Listing;
-using AppearanceGroupObjectSelectionChangedEventArgs = Eltador.Cad.Elements.AppearanceGroupObjectSelectionChangedEventArgs;
 
 namespace Eltador.Proxy.Plugin.Materials
 {
@@ -21,5 +20,21 @@ namespace Eltador.Proxy.Plugin.Materials
         /// Nothing in this class raises the event, so subscribers get no selections from it.
         /// </summary>
         public event EventHandler<EntrySelectedEventArgs> EntrySelected;
+
+        /// <summary>
+        /// Selects the entry's CAD material in the host; a failure there is logged, not thrown to
+        /// the material list.
+        /// </summary>
+        public async void UpdateSelection(MaterialEntryId entryMaterialId)
+        {
+            try
+            {
+                await _materials.SelectMaterialAsync(ProxyMaterialEntryProvider.ExtractMaterialInstance(entryMaterialId));
+            }
+            catch (Exception e)
+            {
+                _logger.LogException(e);
+            }
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Eltador.Proxy.Plugin.Materials
     {
         private readonly ProxyTextureSlotLoader _textureSlotLoader;
 
-        public ProxyReflectiveMaterialViewModel(Gui.Materials.Textures.RoughnessTextureSlot textureSlot, ProxyTextureSlotLoader textureSlotLoader)
+        public ProxyReflectiveMaterialViewModel(Eltador.Gui.Materials.Textures.RoughnessTextureSlot textureSlot, ProxyTextureSlotLoader textureSlotLoader)
             : base(textureSlot)
         {
             _textureSlotLoader = textureSlotLoader;

@@ -23,7 +23,7 @@ namespace Eltador.Proxy.Plugin.Materials
         private readonly IExchangeableMaterialExporter _materialExporter;
         private readonly IFileSystemProvider _fileSystemProvider;
         private readonly IImageLoader _imageLoader;
-        private SlotSource _slot;
+        private SlotSource? _slot;
         /// <summary>
         /// Set while loading so OnTextureChanged ignores the slot's own OriginalImage updates and
         /// keeps the sources set here.
@@ -130,7 +130,7 @@ namespace Eltador.Proxy.Plugin.Materials
                 targetSlot.OriginalTextureSource = null;
                 targetSlot.OriginalVideoSource = null;
 
-                _slot = SlotSource.Albedo;
+                _slot = SlotSource.Default;
                 targetSlot.RemoveTexture();
 
                 if (videoTexture.Transformation is ExplicitTransformation transformation)
@@ -227,7 +227,8 @@ namespace Eltador.Proxy.Plugin.Materials
             {
                 texture = new ImageTexture
                 {
-                    ImageSource = originSlot.OriginalTextureSource
+                    ImageSource = originSlot.OriginalTextureSource,
+                    Transformation = MaterialConstants.TextureTransformationFallback
                 };
             }
             else
@@ -235,7 +236,8 @@ namespace Eltador.Proxy.Plugin.Materials
                 texture = new VideoTexture
                 {
                     ThumbnailSource = originSlot.OriginalTextureSource,
-                    VideoSource = originSlot.OriginalVideoSource
+                    VideoSource = originSlot.OriginalVideoSource,
+                    Transformation = MaterialConstants.TextureTransformationFallback
                 };
             }
 
@@ -261,7 +263,7 @@ namespace Eltador.Proxy.Plugin.Materials
 
         /// <summary>
         /// Handles user changes of the slot image; a cleared image drops both sources, any new
-        /// image marks the texture as user supplied.
+        /// image is read with the default channels.
         /// </summary>
         private void OnTextureChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -287,7 +289,7 @@ namespace Eltador.Proxy.Plugin.Materials
                     {
                         Filepath = slot.FilePath
                     };
-                    _slot = SlotSource.User;
+                    _slot = SlotSource.Default;
                 }
                 else
                 {
@@ -296,7 +298,7 @@ namespace Eltador.Proxy.Plugin.Materials
                         Filepath = slot.FilePath
                     };
                     slot.OriginalVideoSource = null;
-                    _slot = SlotSource.User;
+                    _slot = SlotSource.Default;
                 }
             }
         }

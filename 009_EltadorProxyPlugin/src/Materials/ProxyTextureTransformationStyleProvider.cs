@@ -15,17 +15,17 @@ namespace Eltador.Proxy.Plugin.Materials
             TransformationStyle = Convert(materials.TextureTransformationUnit);
         }
 
-        public Gui.Materials.Textures.TransformationStyle TransformationStyle { get; }
+        public Eltador.Gui.Materials.Textures.TransformationStyle TransformationStyle { get; }
 
         /// <summary>
-        /// Only meters and centimeters are mapped; any other unit throws, so construction fails
+        /// Only meters and factors are mapped; any other unit throws, so construction fails
         /// instead of showing sizes in the wrong unit.
         /// </summary>
-        private static Gui.Materials.Textures.TransformationStyle Convert(TextureTransformationUnit textureTransformationUnit) =>
+        private static Eltador.Gui.Materials.Textures.TransformationStyle Convert(TextureTransformationUnit textureTransformationUnit) =>
             textureTransformationUnit switch
             {
-                TextureTransformationUnit.Meters => Gui.Materials.Textures.TransformationStyle.Meters,
-                TextureTransformationUnit.Centimeters => Gui.Materials.Textures.TransformationStyle.Centimeters,
+                TextureTransformationUnit.Meter => Eltador.Gui.Materials.Textures.TransformationStyle.Metric,
+                TextureTransformationUnit.Factor => Eltador.Gui.Materials.Textures.TransformationStyle.Factor,
                 _ => throw new ArgumentOutOfRangeException(nameof(textureTransformationUnit), textureTransformationUnit, null)
             };
     }

@@ -19,7 +19,7 @@ namespace Eltador.Proxy.Plugin.Materials
             // overrides, show the renderer's default values.
             WaterColor.SerializedValue = MaterialDefaults.WaterColor;
 
-            var waterParams = RendererApi.WaterParams.Default;
+            var waterParams = RendererApi.WaterParams.INVALID;
             WaveHeight.SerializedValue = waterParams.WaveHeight;
             WaveScale.SerializedValue = waterParams.WaveScale;
             CausticsIntensity.SerializedValue = waterParams.CausticsIntensity;

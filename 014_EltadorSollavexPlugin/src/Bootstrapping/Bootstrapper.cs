@@ -68,7 +68,7 @@ namespace Eltador.Sollavex.Plugin.Bootstrapping
             container.RegisterInterfaceAndTypeSingleton<ICurrentRenderingStateProvider, CurrentRenderingStateProvider>();
             // The dispatcher is captured from the thread that runs RegisterTypes, so registration
             // has to run on the host's UI thread for dispatched work to land there.
-            container.RegisterInstance<ICadDispatcher>(new CadDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher));
+            container.RegisterInstance<ICadDispatcher>(new Dispatching.CadDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher));
 
             // The deletion queue is pinned to the plain native file system provider. Otherwise its
             // dependency would resolve to the provider registered next, which itself wraps the

@@ -1,19 +1,21 @@
 using Eltador.Cad.Documents;
 using Eltador.Threading;
 using Eltador.Sollavex.Plugin.Api;
+// The plug-in's own Dispatching.CadDispatcher (WPF) shares the name; this one is 042's queued dispatcher.
+using ThreadingCadDispatcher = Eltador.Threading.CadDispatcher;
 
 namespace Eltador.Sollavex.Plugin.Dispatching;
 
 /// <summary>
 /// Queued dispatcher whose queue is drained after each pending update from the application.
 /// </summary>
-public class SollavexCadDispatcher : CadDispatcher, ISollavexCadDispatcher
+public class SollavexCadDispatcher : ThreadingCadDispatcher, ISollavexCadDispatcher
 {
     private readonly IWrappedApplicationEvents _applicationEvents;
 
     public SollavexCadDispatcher(IWrappedApplicationEvents applicationEvents,
         IOperatingSystemDispatcher internalDispatcher, ILogger logger) : base(internalDispatcher,
-        DispatchMode.Queued, new DispatchQueue(logger), logger)
+        DispatchMode.Manual, new DispatchQueue(), logger)
     {
         _applicationEvents = applicationEvents;
         applicationEvents.AfterPendingUpdate += AfterPendingUpdate;

@@ -14,9 +14,9 @@ public record DataObjectIdentifier(Guid Id, string Scope, EltadorDataTagTypes Ta
     [Pure]
     public Cad.EmbeddedData.DataObjectIdentifier ToDataObjectId(ICadDocument document)
     {
-        // The document-side identifier takes no tag type, so TagType is lost here and must be
+        // The shared identifier takes no tag type (nor the document), so TagType is lost here and must be
         // supplied again when converting back.
-        return new Cad.EmbeddedData.DataObjectIdentifier(document, Id, Scope);
+        return new Cad.EmbeddedData.DataObjectIdentifier(Id, Scope);
     }
 
     [Pure]
