@@ -483,7 +483,8 @@ EXPORT material_result ACWAPI_ReadLibraryMaterialData(uint32_t index, material_f
 EXPORT material_result ACWAPI_ReadViewMaterialData(uint32_t index, material_filter_fn filter) { return read_material(index, filter); }
 /* Writes (imports) a material by name: a new name adds a library material, a known one updates its colour. */
 /* WriteMaterialResult: {MaterialImportResult (Added 0, Replaced 1), library index, guid}. */
-typedef struct { err_t err; int32_t pad; int32_t importResult; uint32_t index; guid_t guid; void *cleanup; } write_result;
+/* The result has 4-byte alignment (guid_t is bytes), so it follows the error code with no padding. */
+typedef struct { err_t err; int32_t importResult; uint32_t index; guid_t guid; void *cleanup; } write_result;
 EXPORT write_result ACWAPI_WriteMaterialData(const uint8_t *data) {
     write_result r; memset(&r, 0, sizeof r);
     const wchar *name = *(const wchar *const *)(data + 0);
@@ -549,6 +550,11 @@ EXPORT int32_t StandIn_MoveElement(const guid_t *guid, double dz) {
 EXPORT void StandIn_MoveCamera(void) {
     static uint8_t camera[272]; camera[8]++;
     if (g_sightObserver && g_pinned) g_sightObserver(camera, 0, 0);
+}
+/* A navigator change made in ArchiCAD (API_NotifyViewEventType: notifId, mapId, item guid). */
+EXPORT int32_t StandIn_RaiseViewEvent(int32_t notifId) {
+    struct { int32_t notifId; int32_t mapId; guid_t itemGuid; } viewEvent = { notifId, Map3DModelView, {{0}} };
+    return g_viewEvents ? g_viewEvents(&viewEvent) : NoError;
 }
 EXPORT int32_t StandIn_RaiseProjectEvent(int32_t notifId) { return g_projectEvents ? g_projectEvents(notifId, 0) : NoError; }
 EXPORT void StandIn_SelectMenuItem(int16_t menuId, int32_t itemIndex) { if (g_menu) g_menu(menuId, itemIndex); }

@@ -19,12 +19,16 @@ namespace Eltador.Archicad.Plugin.Tests;
 /// connection left out). The host API can be pointed at a module once a process, so all jobs share it, and
 /// the test thread is the host's main thread that runs the dispatcher.
 /// </summary>
-public class ArchicadPluginTests
+public partial class ArchicadPluginTests
 {
     private static readonly string Module = Path.Combine(AppContext.BaseDirectory, "libArchicad_Eltador_Wrapper.so");
     private static readonly Lazy<ServiceProvider> Container = new(() =>
     {
         HostApi.Initialize(Module);
+        // The project ArchiCAD has open when the plug-in starts (as the host example fills it).
+        StandIn_AddView("Garden", 1);
+        StandIn_AddMaterial("Brick", 0.7, 0.3, 0.2);
+        StandIn_AddMaterial("Plaster", 0.9, 0.9, 0.85);
         var services = new ServiceCollection();
         services.AddSingleton<ILogger>(new NullLogger());
         IHostApi hostApi = new HostApi();
@@ -68,7 +72,6 @@ public class ArchicadPluginTests
             Assert.Equal(12, StandIn_GetUiItemCount(1));
 
             // Views: the navigator's 3D views are listed for the project; a name over ArchiCAD's 256 chars does not validate.
-            StandIn_AddView("Garden", 1);
             var documents = container.Resolve<ICadDocuments>();
             var views = Run(container.Resolve<ICadViews>().GetAllViewsAsync(documents.ActiveDocument));
             Assert.Contains("Garden", views.Select(v => v.Name));

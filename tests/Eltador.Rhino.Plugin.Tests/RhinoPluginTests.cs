@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Eltador.Rhino.Plugin.Tests;
 
+[Collection("Rhino")]
 public class RhinoPluginTests
 {
     private sealed class NullLogger : ILogger
