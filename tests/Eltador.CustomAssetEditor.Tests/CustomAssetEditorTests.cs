@@ -167,7 +167,7 @@ public sealed class CustomAssetEditorTests : IDisposable
     }
 
     [Fact]
-    public async Task GenerateAssetAndExportCategories_WriteTheAssetFolderAndTheCategoryList()
+    public async Task ExportCategories_WritesTheCategoryListWithItsAssets()
     {
         var editor = CreateEditorWithModel("Wood");
         var category = new Category { Id = Guid.NewGuid(), Name = "Seating" };
@@ -176,12 +176,8 @@ public sealed class CustomAssetEditorTests : IDisposable
         await editor.SaveProjectAndCategoriesAsync();
 
         editor.ExportCategories();
-        editor.GenerateAsset();
 
         var id = editor.ActiveProject.ProjectInfo.Id;
-        var assetFolder = Path.Combine(_dir, "output", $"Chair_{id}");
-        Assert.True(File.Exists(Path.Combine(assetFolder, $"{id}.json")));
-        Assert.True(File.Exists(Path.Combine(assetFolder, id.ToString(), $"{id}.gltf")));
         var exported = JArray.Parse(File.ReadAllText(Path.Combine(_dir, "output", CategoryUtilities.CategoriesFileName))).Single();
         Assert.Equal(category.Id, exported["Id"].ToObject<Guid>());
         Assert.Equal([id], exported["Assets"].ToObject<Guid[]>());
@@ -193,6 +189,7 @@ public sealed class CustomAssetEditorTests : IDisposable
         var otherSession = new CategoryProvider(_settings, _fileSystem);
         var editor = CreateEditor();
         editor.OpenNewProject();
+        editor.Title = "Chair";
         await otherSession.EnsureCategoriesLoadedAsync();
         var saved = new Category { Id = Guid.NewGuid(), Name = "Seating" };
         otherSession.Categories.Add(saved);

@@ -39,6 +39,7 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
     using Eltador.AssetEditing.AssetConversion;
     using Eltador.Materials.ExchangeableImport;
     using Eltador.Standalone.ErrorHandler;
+    using IEltadorAssetConverter = Eltador.AssetEditing.AssetConversion.IEltadorAssetConverter;
 
     /// <summary>
     /// For bootstrapping non-gui parts of the asset editing application
@@ -55,6 +56,7 @@ namespace Eltador.ContentTooling.Common.Bootstrapping
             container.RegisterInstance<ICompanyDirectoryProvider>(CompanyDirectoryProvider.Instance);
             container.RegisterInterfaceAndTypeSingleton<IFileRecycler,FileRecycler>();
             container.RegisterType<IEltadorAssetConverter, EltadorAssetConverter>();
+            container.RegisterType<Eltador.Assets.IEltadorAssetConverter, EltadorAssetConverterAdapter>();
 
             container.RegisterSingleton<ContentToolingAssetLoader>();
             container.RegisterSingleton<DebugViewportController>();

@@ -53,6 +53,11 @@ namespace Eltador.Assets
         public string[] Tags { get; set; }
 
         /// <summary>
+        ///     Gets or sets the language of the asset's name and description.
+        /// </summary>
+        public string Language { get; set; }
+
+        /// <summary>
         ///     Gets or sets the preview image of the asset.
         /// </summary>
         [JsonConverter(typeof(BitmapImageConverter))]

@@ -18,5 +18,10 @@ namespace Eltador.Gui.Materials.Textures
         /// The transformation values are interpreted as factor values.
         /// </summary>
         Factor,
+
+        /// <summary>
+        /// The transformation values are interpreted as the editor's user interface presents them.
+        /// </summary>
+        Ui,
     }
 }
