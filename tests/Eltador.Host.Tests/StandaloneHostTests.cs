@@ -1,21 +1,14 @@
 using System.Globalization;
 using Eltador.Bootstrapping;
-using Eltador.Cad.ExportedWorld;
 using Eltador.DynamicMarshal;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
 using Eltador.IO;
 using Eltador.License;
 using Eltador.License.Dto;
-using Eltador.Materials;
-using Eltador.Renderer;
 using Eltador.RendererApi;
-using Eltador.ViewManagement;
-using Eltador.WorldExport;
-using Eltador.WorldTransfer;
 using Unity;
 using Unity.Lifetime;
-using Unity.Resolution;
 using Xunit;
 
 namespace Eltador.Host.Tests;
@@ -26,14 +19,15 @@ namespace Eltador.Host.Tests;
 /// and windows that cannot exist on Linux; so the core's container is built by <see cref="BootstrapperBase"/> with
 /// calling-thread dispatchers, and the standalone registrations the renderer start rests on are added as
 /// StandaloneBootstrapper makes them (its native-wrapper factory itself). Then the host's steps run in its order:
-/// settings (Initialize), renderer library link and language (Link), renderer version (between Link and Load), the
-/// renderer start that RendererWindowHostManager.ShowAsync makes once the host window is shown, and the view's
-/// first world once the window has loaded.
+/// settings (Initialize), renderer library link and language (Link), renderer version (between Link and Load), and
+/// the renderer start that RendererWindowHostManager.ShowAsync makes once the host window is shown. The view's first
+/// world (StandaloneEltadorView.OnRendererLoaded) reads the settings' observable projection, which needs the WPF
+/// runtime (WindowsBase's weak-event managers): compile-only here.
 /// </summary>
 public class StandaloneHostTests
 {
     [Fact]
-    public void TheStandaloneHostStartsTheRendererAndSendsItsFirstWorld()
+    public void TheStandaloneHostStartsTheRenderer()
     {
         using var container = new UnityContainer();
         new StandaloneCore().RegisterTypes(container);
@@ -51,24 +45,7 @@ public class StandaloneHostTests
             Standalone = true,
             PreInitCommands = [RendererSettingsCommandHelper.ParseAsCommand("g_locale", languages.ActiveLanguage.Name)]
         }));
-        try
-        {
-            var view = container.Resolve<StandaloneEltadorView>(new DependencyOverride<IFavoriteViewSyncer>(new NoFavoriteViews()),
-                new ParameterOverride("assetRendererDataProvider", null), new ParameterOverride("assetLoader", null),
-                new ParameterOverride("rpcReplacementProvider", null));
-            bool initialUpdate = false;
-            view.InitialUpdateCompleted += (_, _) => initialUpdate = true;
-
-            view.OnRendererLoaded();
-
-            Assert.True(initialUpdate);
-            Assert.Empty(view.Instances);
-            Assert.Equal(ExportId.SpecialRootInstance, container.Resolve<IModifiableWorldTree>().RootInstance.Id);
-        }
-        finally
-        {
-            instance.Stop();
-        }
+        instance.Stop();
     }
 
     [Fact]
@@ -90,17 +67,7 @@ public class StandaloneHostTests
             container.RegisterInstance<ILogger>(new EmptyLogger());
             container.RegisterInstance<IApplicationDirectories>(new RendererBesideTheHost());
             container.RegisterFactory<IEltadorApiNative>(StandaloneBootstrapper.CreateNativeEltadorWrapper_Standalone, new ContainerControlledLifetimeManager());
-            container.RegisterInterfaceAndTypeSingleton<IRendererActiveDocumentObserver, StandaloneRendererActiveDocumentObserver>();
-            container.RegisterInterfaceAndTypeSingleton<IHostVersionReader, StandaloneHostVersionReader>();
             container.RegisterInterfaceAndTypeSingleton<ILanguagesProvider, StandaloneLanguagesProvider>();
-            container.RegisterInterfaceAndTypeSingleton<ILiveUpdatesState, StandaloneLiveUpdatesState>();
-            container.RegisterInterfaceAndTypeSingleton<IEltadorView, StandaloneEltadorView>();
-            container.RegisterInterfaceAndTypeSingleton<IModifiableWorldTree, ModifiableWorldTree>();
-            container.RegisterInterfaceAndTypeSingleton<IModifiableMaterialsCollection, ModifiableMaterialsCollection>();
-            container.RegisterInterfaceAndTypeSingleton<IEltadorMaterialCollection, EltadorMaterialCollection>();
-            container.RegisterInterfaceAndTypeSingleton<IEltadorLicense, StandaloneEltadorLicense>();
-            container.RegisterSingleton<EltadorViewIdManager>();
-            container.RegisterSingleton<ITextureCache, TextureCache>();
         }
 
         protected override void RegisterDispatchers(IUnityContainer container)
@@ -121,11 +88,6 @@ public class StandaloneHostTests
         public string LocalizationBaseDir => AppContext.BaseDirectory;
         public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
         public string AssetConverterGltfExe => null;
-    }
-
-    private sealed class NoFavoriteViews : IFavoriteViewSyncer
-    {
-        public void SendToEltador() { }
     }
 
     private sealed class TestLoggerFactory : ILoggerFactory

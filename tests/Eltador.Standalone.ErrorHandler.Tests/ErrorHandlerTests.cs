@@ -25,7 +25,9 @@ public class ErrorHandlerTests
     private EltadorErrorHandler Create(int? pick)
     {
         var logger = new EmptyLogger();
-        var stats = new ComputerStatsInquirer(new RegistryInquirer(new NativeRegistryProvider()), null, logger, new SystemInformationProvider(logger));
+        // Program.Main hands in the machine's registry; here one whose display class key is missing (no adapter memory).
+        var registry = Fake<IRegistryProvider>.Of((_, _) => Fake<IRegistryKey>.Of((_, _) => false));
+        var stats = new ComputerStatsInquirer(new RegistryInquirer(registry), null, logger, new SystemInformationProvider(logger));
         return new EltadorErrorHandler(stats, Fake<IModalDialogManager>.Of((m, a) => new MemoryStream()), new ErrorHandlerConfiguration(), null, logger)
         {
             InteractionProvider = Fake<IInteractionProvider>.Of((m, a) =>
