@@ -32,6 +32,8 @@ namespace Eltador.Sollavex.Plugin
         private readonly CancellationToken _cancellationToken;
         private readonly IHostApi _hostApi;
         private readonly ILogger _logger;
+        // The context of the world last handed to the viewport; asset operations map the renderer's instance ids back through it.
+        private FlatWorldContext _flatWorldContext;
 
         /// <summary>
         /// Null whenever no export has completed, the queue reported itself closed, or the session
@@ -146,7 +148,7 @@ namespace Eltador.Sollavex.Plugin
                     var initialViewportContext = VCS.CreateFromDocument(document);
                     var initialContent = new ViewContent
                     {
-                        World = new FlatWorldHandle(exportedWorld, new FlatWorldContext()),
+                        World = new FlatWorldHandle(exportedWorld, _flatWorldContext = new FlatWorldContext()),
                         Camera = camera,
                         SunPosition = sunPosition,
                     };
@@ -402,7 +404,7 @@ namespace Eltador.Sollavex.Plugin
                     var viewportContext = VCS.CreateFromDocument(_activeRenderQueue.Document);
                     var initialContent = new ViewContent
                     {
-                        World = new FlatWorldHandle(exportedWorld, new FlatWorldContext()),
+                        World = new FlatWorldHandle(exportedWorld, _flatWorldContext = new FlatWorldContext()),
                         Camera = camera,
                         SunPosition = sunPosition,
                     };
@@ -490,6 +492,7 @@ namespace Eltador.Sollavex.Plugin
 
             // The operations and the re-export happen together; the world is then replaced on the
             // document's thread.
+            Assets.AssetOperationTreePaths.Context = _flatWorldContext;
             var (operationResults, exportedData) = await _activeRenderQueue!.ExecuteAssetOperationsAndExportAsync(progress, operations);
 
             await _cadDispatcher.InvokeAsync(_activeRenderQueue.Document, () =>

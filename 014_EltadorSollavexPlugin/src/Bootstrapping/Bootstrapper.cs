@@ -69,6 +69,9 @@ namespace Eltador.Sollavex.Plugin.Bootstrapping
             // The dispatcher is captured from the thread that runs RegisterTypes, so registration
             // has to run on the host's UI thread for dispatched work to land there.
             container.RegisterInstance<ICadDispatcher>(new Dispatching.CadDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher));
+            // The queued dispatcher's message window is made on first resolve, on the thread that resolves it (the host's UI thread).
+            container.RegisterInterfaceAndTypeSingleton<Eltador.Threading.IOperatingSystemDispatcher, Eltador.Threading.WindowsDispatcher>();
+            container.RegisterInterfaceAndTypeSingleton<ISollavexCadDispatcher, SollavexCadDispatcher>();
 
             // The deletion queue is pinned to the plain native file system provider. Otherwise its
             // dependency would resolve to the provider registered next, which itself wraps the

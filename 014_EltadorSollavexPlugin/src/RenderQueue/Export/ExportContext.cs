@@ -114,7 +114,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Export
             }
         }
 
-        public Task<(ExportedData InitalData, ExportedData LastData)> WaitAsync()
+        public Task<(ExportedData oldData, ExportedData newData)> WaitAsync()
         {
             return _exportCompletion.Task;
         }

@@ -205,7 +205,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
 				return null;
 			}
 
-			VwExportId assetExportId = assetObject.AssetId;
+			Guid assetExportId = assetObject.AssetId;
 			var asset = new ExportedAsset
 			{
 				Id = assetExportId,

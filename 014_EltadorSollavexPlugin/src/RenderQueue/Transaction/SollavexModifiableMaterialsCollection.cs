@@ -63,10 +63,10 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
                 {
                     foreach (var instance in materialInstances)
                     {
-                        _exportedMaterials[GetExportId(instance)] = (WorldGraphMaterial)MaterialConverter.ConvertCadMaterialForOverwrite(
+                        _exportedMaterials[GetExportId(instance)] = new WorldGraphMaterial { MainMaterial = MaterialConverter.ConvertCadMaterialForOverwrite(
                             material,
                             instance.Color.rgb
-                        );
+                        ) };
                     }
 
                     return;
@@ -172,7 +172,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
             instances.Add(materialInstance);
             // Dictionary Add throws on a duplicate id, so callers remove an existing id before
             // adding it again.
-            _exportedMaterials.Add(GetExportId(materialInstance), (WorldGraphMaterial)material);
+            _exportedMaterials.Add(GetExportId(materialInstance), new WorldGraphMaterial { MainMaterial = material });
         }
 
         private static ExportId GetExportId(RenderQueueMaterialBase renderQueueMaterial) => new(renderQueueMaterial.Id);

@@ -1,0 +1,27 @@
+namespace Eltador.Sollavex.Plugin.Assets
+{
+  using Eltador.Cad.ExportedWorld;
+  using Eltador.Cad.FlatWorld;
+
+  using CadAssets = Eltador.Cad.Assets;
+
+  /// <summary>
+  /// The renderer names an asset by its flat-world instance id; the executor finds it by its tree
+  /// path. The rendering session sets the context of the world it handed to the viewport before
+  /// running operations.
+  /// </summary>
+  public static class AssetOperationTreePaths
+  {
+    public static FlatWorldContext Context { get; set; }
+
+    extension(CadAssets.DeleteOperation operation)
+    {
+      public TreePath TreePath => Context.ReverseMapInstanceId(operation.AssetInstanceId);
+    }
+
+    extension(CadAssets.ModifyOperation operation)
+    {
+      public TreePath TreePath => Context.ReverseMapInstanceId(operation.AssetInstanceId);
+    }
+  }
+}
