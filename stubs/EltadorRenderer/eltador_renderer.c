@@ -914,6 +914,12 @@ EXPORT int Eltador_GetVideoPathKeyframeCount(Renderer *r, uint32_t *keyframeCoun
     return OK;
 }
 
+/* No keyframe can be entered without keyframe editing, so there is never one to leave. */
+EXPORT int Eltador_LeaveKeyframe(Renderer *r)
+{
+    return r ? OK : fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);
+}
+
 EXPORT int Eltador_SetVideopath(Renderer *r, const unsigned char *serializedVideopath, int bytesCount)
 {
     if (!r) return fail(ENGINE_NOT_INITIALIZED, "No renderer", NULL);

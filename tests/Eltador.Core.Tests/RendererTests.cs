@@ -1,4 +1,6 @@
+using System.Reflection;
 using Eltador.Bootstrapping;
+using Eltador.Cad.Documents;
 using Eltador.DynamicMarshal;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
@@ -8,6 +10,7 @@ using Eltador.License.Dto;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.Screenshot;
+using Eltador.VideoRecording;
 using Unity;
 using Xunit;
 
@@ -71,6 +74,27 @@ public class RendererTests : IDisposable
         Assert.True(captureState.IsAvailable);
     }
 
+    [Fact]
+    public void AVideoPathLoadedForTheActiveDocumentGoesToTheRendererAndIsSavedToAFile()
+    {
+        var document = new Document();
+        var documents = new ActiveDocuments(document);
+        var captureState = new VideoCaptureState(_instance, new ApiCaptureState(), documents, null, new RendererActiveDocumentObserver(documents), new VideoEditor(null, _instance));
+        Assert.True(_instance.Start(new StartupParameters()));
+
+        // The path is set in the renderer and read back from it for the document.
+        captureState.LoadVideoPath(document, [1, 2, 3]);
+
+        var file = Path.Combine(_directory, "path.xml");
+        var interaction = DispatchProxy.Create<IInteractionProvider, WritePathAnswer>();
+        ((WritePathAnswer)(object)interaction).Path = file;
+        var fileSystem = new NativeFileSystemProvider(_logger);
+        new VideoPathFileManager(captureState, fileSystem, interaction, new XmlProjectSettings(fileSystem, _logger), null).SavePath(document);
+
+        Assert.Equal([1, 2, 3], System.IO.File.ReadAllBytes(file));
+        Assert.Equal(VideoPathState.Clean, captureState.ActiveVideoPath.State);
+    }
+
     private ScreenshotExecutor CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
     {
         var license = new StateLicense(new LicenseInfo
@@ -85,5 +109,27 @@ public class RendererTests : IDisposable
         settings.InitializeSettings();
 
         return new ScreenshotExecutor(settings, null, null, _instance, new ScreenshotCaptureState(new ApiCaptureState()), fileSystem, licenseLogic);
+    }
+
+    private sealed class ActiveDocuments(ICadDocument active) : ICadDocuments
+    {
+        public ICadDocument ActiveDocument => active;
+        public event EventHandler<ActiveDocumentChangedEventArgs> ActiveDocumentChanged;
+        public ICadDocument[] GetAllDocuments() => [active];
+        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+        public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
+        public event EventHandler<DocumentRenamedEventArgs> DocumentRenamed;
+        public event EventHandler<DocumentAccessChangedEventArgs> DocumentAccessChanged;
+    }
+
+    /// <summary>
+    /// The user picks <see cref="Path"/> in the save dialog.
+    /// </summary>
+    public class WritePathAnswer : DispatchProxy
+    {
+        public string Path { get; set; }
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name == nameof(IInteractionProvider.RequestFileWritePath) ? Path : throw new NotSupportedException(targetMethod.Name);
     }
 }

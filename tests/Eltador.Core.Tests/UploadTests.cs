@@ -4,6 +4,7 @@ using Eltador.Account.Authentication;
 using Eltador.Account.Client;
 using Eltador.Account;
 using Eltador.Authentication;
+using Eltador.ClickTracking.Client;
 using Eltador.Endpoints;
 using Eltador.Feedback;
 using Eltador.Feedback.Client;
@@ -186,6 +187,18 @@ public class UploadTests : IAsyncLifetime
         Assert.Equal("Crash", (string)feedback.Data.Subject);
         Assert.Equal(4, (int)feedback.FileSize);
         Assert.True((bool)feedback.Finished);
+    }
+
+    [Fact]
+    public async Task ClickTrackingReportsAreSentAsTheyAreAndARefusedOneThrows()
+    {
+        var client = new ClickTrackingClient(_http, _endpoints);
+
+        await client.SendReportAsync("""{"SessionId":7,"Actions":[{"Type":"Click"},{"Type":"Hotkey"}]}""", CancellationToken.None);
+        await Assert.ThrowsAsync<HttpRequestException>(() => client.SendReportAsync("null", CancellationToken.None));
+
+        var stored = JsonConvert.DeserializeObject<dynamic[]>(await new HttpClient().GetStringAsync(new Uri(new Uri(_server.Urls.First()), "test/clicktracking")));
+        Assert.Equal(2, ((IEnumerable<dynamic>)Assert.Single(stored).Actions).Count());
     }
 
     private static UploadPackageData Package(string project, byte content) =>

@@ -107,8 +107,8 @@ namespace Eltador.IO
 
             // Both files must exist for the installed layout; anything else is treated as a
             // developer build.
-            return File.Exists(Path.Combine(rootCandidate, @"Bin64\Eltador.Core.dll")) &&
-                   File.Exists(Path.Combine(rootCandidate, @"Renderer\Bin64\Eltador.dll"))
+            return File.Exists(Path.Combine(rootCandidate, "Bin64", "Eltador.Core.dll")) &&
+                   File.Exists(Path.Combine(rootCandidate, "Renderer", "Bin64", "Eltador.dll"))
                        ? FileSystemStructure.InstalledEltador
                        : FileSystemStructure.DevBuild;
         }
