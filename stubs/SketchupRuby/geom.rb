@@ -1,6 +1,11 @@
 # Stands in for SketchUp's Ruby API (host program, not rebuilt): the Geom module, only the members that
-# Eltador.Sketchup.SketchupApi.RubyImpl calls; plain Ruby objects keeping their values.
+# Eltador.Sketchup.SketchupApi.RubyImpl calls, and the vector helpers of the View's projection; plain Ruby objects
+# keeping their values.
 module Geom
+  def self.dot(a, b) = a.zip(b).sum { |x, y| x * y }
+  def self.cross(a, b) = [a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0]]
+  def self.unit(a) = a.map { |x| x / Math.sqrt(dot(a, a)) }
+
   class Point3d
     attr_reader :x, :y, :z
 

@@ -1,6 +1,7 @@
 # Stands in for SketchUp's Ruby API (host program, not rebuilt): the Sketchup module with Model, Entities,
 # entities (Face, Edge, ComponentDefinition/Instance, Material, Page, Layer, AttributeDictionary...),
-# Materials, Pages, View, Camera, Color and the observer base classes; only the members that
+# Materials, Pages, View (its drawing, projection and pick ray), InputPoint, Camera, Color, Length and the
+# observer base classes; only the members that
 # Eltador.Sketchup.SketchupApi.RubyImpl calls, plus add_face to build a model and Selection#add for the user's
 # click. Plain Ruby objects keeping their state; observers are told of what changes.
 require_relative "geom"
@@ -338,6 +339,10 @@ module Sketchup
     def add_face(*points) = add(Face.new(model, parent, points))
     def add_instance(definition, transformation) = add(ComponentInstance.new(model, parent, definition, transformation))
 
+    # A face for every polygon of the mesh.
+    def add_faces_from_mesh(mesh) = mesh.polygons.each { |polygon| add_face(*polygon.map { |i| mesh.points[i.abs - 1] }) }
+    def clear! = erase_entities(@entities)
+
     def erase_entities(*entities)
       entities.flatten.each { |e| @entities.delete(e); e.erase!; notify(:onElementRemoved, e.entityID) }
     end
@@ -485,9 +490,39 @@ module Sketchup
   class View
     include Observable
     attr_reader :camera
+    attr_accessor :tooltip, :drawing_color, :line_stipple, :line_width
 
     def initialize
       @camera = Camera.new
+    end
+
+    # What tools drew on the view: [kind, points] each.
+    def drawn = @drawn ||= []
+    def draw(mode, *points) = drawn << [mode, points.flatten]
+    def draw2d(mode, *points) = drawn << [:screen, points.flatten]
+    def draw_lines(*points) = drawn << [:lines, points.flatten]
+    def draw_points(points, size = 6, style = 3, color = nil) = drawn << [:points, [points].flatten]
+    def set_color_from_line(point1, point2) = nil
+
+    # A perspective projection from the camera: the pixel of a point, and the ray through a pixel.
+    def screen_coords(point)
+      direction, right, up, focal = frame
+      v = point.to_a.zip(camera.eye.to_a).map { |p, e| p - e }
+      depth = Geom.dot(v, direction)
+      Geom::Point3d.new(vpwidth / 2.0 + focal * Geom.dot(v, right) / depth, vpheight / 2.0 - focal * Geom.dot(v, up) / depth, 0)
+    end
+
+    def pickray(x, y)
+      direction, right, up, focal = frame
+      ray = (0..2).map { |i| direction[i] * focal + right[i] * (x - vpwidth / 2.0) - up[i] * (y - vpheight / 2.0) }
+      [camera.eye, Geom::Vector3d.new(*Geom.unit(ray))]
+    end
+
+    # The camera's direction, right and up vectors and its focal length in pixels.
+    private def frame
+      direction = Geom.unit(camera.direction.to_a)
+      right = Geom.unit(Geom.cross(direction, camera.up.to_a))
+      [direction, right, Geom.cross(right, direction), vpheight / 2.0 / Math.tan(camera.fov * Math::PI / 360)]
     end
 
     def camera=(camera)
@@ -498,6 +533,29 @@ module Sketchup
     def invalidate = notify(:onViewChanged)
     def vpwidth = 1280
     def vpheight = 720
+  end
+
+  # A point picked in the view with the mouse: where the pick ray meets the ground plane (z = 0).
+  class InputPoint
+    attr_reader :tooltip
+
+    def initialize(point = nil)
+      @position = point && Geom::Point3d.new(*point.to_a)
+      @tooltip = ""
+    end
+
+    def pick(view, x, y, inference = nil)
+      eye, ray = view.pickray(x, y).map(&:to_a)
+      return false if ray[2].abs < 1e-9 || -eye[2] / ray[2] < 0
+      @position = Geom::Point3d.new(*eye.zip(ray).map { |e, r| e - eye[2] / ray[2] * r })
+      true
+    end
+
+    def position = @position || Geom::Point3d.new
+    def valid? = !@position.nil?
+    def display? = valid?
+    def clear = @position = nil
+    def draw(view) = view.draw_points(position)
   end
 
   class Model
@@ -534,6 +592,8 @@ module Sketchup
     def abort_operation = end_operation(:onTransactionAbort)
 
     def title = File.basename(@path, ".skp")
+    # No group or component is open for editing in the stand-in.
+    def edit_transform = Geom::Transformation.new
     def active_entities = @entities
     def valid? = true
     def attribute_dictionary(name, create = false) = @model_entity.attribute_dictionary(name, create)
@@ -560,4 +620,10 @@ module Sketchup
   def self.app_name = "SketchUp stand-in"
   def self.add_observer(observer) = (@observers << observer; true)
   def self.set_status_text(text, position = 0) = @status[position] = text
+end
+
+# A length in inches, the model's unit, as the status bar shows it.
+class Length
+  def initialize(inches) = @inches = inches.to_f
+  def to_s = "#{@inches.round(2)}\""
 end

@@ -1,15 +1,20 @@
+using Eltador.Cad;
+using Eltador.Cad.CustomObjects;
 using Eltador.Cad.Documents;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.ExportedWorld;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.EmbeddedData;
 using Eltador.Cad.Views;
 using Eltador.IO;
+using Eltador.Ruby;
 using Eltador.Sketchup.Plugin;
 using Eltador.Sketchup.Plugin.Bootstrapping;
 using Eltador.Sketchup.Plugin.SceneManagement;
 using Eltador.Sketchup.SketchupApi.NativeImpl;
 using Eltador.Sketchup.SketchupApi.Tests;
 using Eltador.WorldExport;
+using GlmSharp;
 using Unity;
 using Xunit;
 
@@ -45,7 +50,7 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
     {
         Start().Resolve<SketchupUiDefinition>().CreateToolbar();
 
-        var toolbar = (string)sketchup.Eval("ObjectSpace.each_object(UI::Toolbar).find { |t| t.name == 'Eltador' }.items.compact.map(&:menu_text).join(',')");
+        var toolbar = ToolbarItems();
         Assert.StartsWith("Start.Title,LiveUpdates.Title,CameraSync.Title,Objects.Title", toolbar);
         // The store button waits for a licence state that shows the store; the menu has it always.
         Assert.DoesNotContain("BuyEltador.Title", toolbar);
@@ -141,6 +146,198 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
             File.Delete(file);
         }
     });
+
+    /// <summary>The command with this title in the plug-in's newest Extensions submenu, which shares its commands with the toolbar.</summary>
+    private const string Menu = "UI.menu('Extensions').items.grep(UI::Menu).select { |m| m.title == 'Eltador' }.last";
+
+    private RubyValue Command(string title) => sketchup.Eval($"{Menu}.items.compact.find {{ |c| c.menu_text == '{title}' }}");
+
+    /// <summary>The toolbar that holds the newest submenu's first command.</summary>
+    private string ToolbarItems() =>
+        (string)sketchup.Eval($"ObjectSpace.each_object(UI::Toolbar).find {{ |t| t.items.include?({Menu}.items.first) }}.items.compact.map(&:menu_text).join(',')");
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; !condition() && i < 200; i++)
+        {
+            Thread.Sleep(10);
+        }
+    }
+
+    [Fact]
+    public void Toolbar_buttons_raise_their_ICad_events_and_Buy_follows_the_licence_state() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        container.Resolve<SketchupUiDefinition>().CreateToolbar();
+        var cad = container.Resolve<ICad>();
+        var raised = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        cad.CustomObjects.OpenCustomObjectsDialogRequested += (_, _) => raised.Enqueue("Objects");
+        cad.Assets.OpenAssetLibraryRequested += (_, _) => raised.Enqueue("AssetLibrary");
+        cad.Materials.OpenMaterialLibraryRequested += (_, _) => raised.Enqueue("MaterialLibrary");
+        cad.Materials.OpenMaterialEditorRequested += (_, _) => raised.Enqueue("MaterialEditor");
+        cad.UploadManagement.OpenUploadManagementDialogRequested += (_, _) => raised.Enqueue("UploadManagement");
+        cad.Settings.OpenGeneralSettingsDialogRequested += (_, _) => raised.Enqueue("GeneralSettings");
+        cad.FeedbackDialog.OpenFeedbackDialogRequested += (_, _) => raised.Enqueue("Feedback");
+        cad.AboutDialog.OpenAboutDialogRequested += (_, _) => raised.Enqueue("About");
+        cad.License.OpenUserAreaRequested += (_, _) => raised.Enqueue("UserArea");
+        cad.License.OpenEltadorStoreRequested += (_, _) => raised.Enqueue("Store");
+        string[] buttons = ["Objects", "AssetLibrary", "MaterialLibrary", "MaterialEditor", "UploadManagement", "GeneralSettings", "Feedback", "About", "UserArea"];
+
+        foreach (var title in ((string)sketchup.Eval($"({Menu}.items.compact.map(&:menu_text) - ['Start.Title', 'LiveUpdates.Title', 'CameraSync.Title', 'BuyEltador.Title']).join(',')")).Split(','))
+        {
+            RubyApi.Do.rb_funcallv(Command(title), "execute");
+        }
+        WaitFor(() => raised.Count == buttons.Length);
+        Assert.Equal(buttons.Order(), raised.Order());
+
+        // The renderer side tells the licence state: a state without the store adds no button, the first with it adds one.
+        cad.License.ConfigureLicenseState(new LicenseState { ShowStore = false });
+        Assert.DoesNotContain("BuyEltador.Title", ToolbarItems());
+        cad.License.ConfigureLicenseState(new LicenseState { ShowStore = true });
+        cad.License.ConfigureLicenseState(new LicenseState { ShowStore = true });
+        Assert.Single(ToolbarItems().Split(',').Where(t => t == "BuyEltador.Title"));
+        sketchup.Eval($"ObjectSpace.each_object(UI::Toolbar).find {{ |t| t.items.include?({Menu}.items.first) }}.items.compact.last.execute");
+        Assert.Equal("Store", raised.Last());
+    });
+
+    [Fact]
+    public void Live_updates_and_camera_sync_toggles_steer_what_reaches_the_renderer() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        container.Resolve<SketchupUiDefinition>().CreateToolbar();
+        var viewport = new RecordingViewport();
+        var session = container.Resolve<ICadRenderingSync>().ExportAndStartLiveSyncAsync(viewport, CancellationToken.None).Result;
+        var state = container.Resolve<CurrentRenderingStateProvider>();
+        void Flush() => state.CurrentState.LiveViewport.FlushAsync().Wait();
+        void MoveCamera(int x) => sketchup.Eval($"Sketchup.active_model.active_view.camera = Sketchup::Camera.new([{x}, -500, 300], [0, 0, 0], [0, 0, 1])");
+        int Checked(string title) => (int)RubyApi.Do.rb_funcallv(Command(title), "validation_state");
+        try
+        {
+            // Live updates: the button turns the renderer's live updates off and on; a change committed while they
+            // are on is exported again through the observers.
+            RubyApi.Do.rb_funcallv(Command("LiveUpdates.Title"), "execute");
+            Assert.Equal(0, Checked("LiveUpdates.Title"));
+            RubyApi.Do.rb_funcallv(Command("LiveUpdates.Title"), "execute");
+            Assert.Equal(8, Checked("LiveUpdates.Title"));
+            sketchup.Eval("m = Sketchup.active_model; m.start_operation('Face'); m.entities.add_face([0, 0, 0], [0, 100, 0], [0, 0, 100]); m.commit_operation");
+            Flush();
+            Assert.Equal([false, true], viewport.LiveUpdatesRequested);
+            Assert.Equal(1, viewport.Worlds);
+            Assert.Equal(2, ((ExportedGeometry)container.Resolve<IModifiableWorldTree>().RootInstance.Definition.Content).Faces.Length);
+
+            // Camera sync: a camera move reaches the renderer only while the sync is on; switching it on sends the
+            // camera of the moment.
+            MoveCamera(100);
+            RubyApi.Do.rb_funcallv(Command("CameraSync.Title"), "execute");
+            MoveCamera(200);
+            RubyApi.Do.rb_funcallv(Command("CameraSync.Title"), "execute");
+            MoveCamera(300);
+            Flush();
+            Assert.Equal([true, false], viewport.CameraSyncStates);
+            Assert.Equal(2, viewport.Cameras.Count);
+        }
+        finally
+        {
+            session.StopLiveSyncAsync().Wait();
+        }
+    });
+
+    /// <summary>A view from above in which a pixel is an inch: x to the right, y up, the origin in the middle.</summary>
+    private void LookFromAbove() => sketchup.Eval("""
+        c = Sketchup.active_model.active_view.camera
+        c.set([0, 0, 720], [0, 0, -1], [0, 1, 0])
+        c.fov = 2 * Math.atan(0.5) * 180 / Math::PI
+        """);
+
+    /// <summary>
+    /// The host's part of a click with the active tool: the mouse moves to the pixel of a ground point, the button
+    /// goes down, and the view is drawn again with the tool then active.
+    /// </summary>
+    private void Click(int x, int y) => sketchup.Eval($$"""
+        m = Sketchup.active_model
+        v = m.active_view
+        px, py = v.screen_coords([{{x}}, {{y}}, 0]).to_a.first(2).map(&:round)
+        m.tools.instance_variable_get(:@tools).last.then { |t| t.onMouseMove(0, px, py, v); t.onLButtonDown(0, px, py, v) }
+        m.tools.instance_variable_get(:@tools).last&.draw(v)
+        """);
+
+    private const string PlacedInstance = "Sketchup.active_model.entities.to_a.grep(Sketchup::ComponentInstance).last";
+
+    private dvec3 PlacedAt() => new(Array.ConvertAll((RubyValue[])sketchup.Eval($"{PlacedInstance}.transformation.to_a[12, 3]"), v => (double)v));
+
+    [Fact]
+    public void A_point_light_is_placed_and_moved_with_the_Eltador_tool() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        LookFromAbove();
+        var objects = container.Resolve<ICadCustomObjects>();
+        var selected = new List<SelectedObjectChangedEventArgs>();
+        objects.SelectedObjectChanged += (_, e) => selected.Add(e);
+
+        objects.PlaceNewObjectAsync(new SphericalLight { LuminousIntensity = 1000 }).Wait();
+        Assert.Equal("Eltador::Tool", (string)sketchup.Eval("Sketchup.active_model.tools.active_tool_name"));
+        // Two picks: the start and the light's place. The tool drew the light there before the last one.
+        Click(0, 0);
+        Assert.True((bool)sketchup.Eval("Sketchup.active_model.active_view.drawn.map(&:first).include?(4)"));
+        Click(30, 40);
+        Assert.Equal(new dvec3(30, 40, 0), PlacedAt());
+        Assert.Equal("Eltador.PointLight", (string)sketchup.Eval($"{PlacedInstance}.definition.name"));
+        // The placed light is selected in the edit tool, which the renderer side hears of.
+        Assert.Equal(new SphericalLight { LuminousIntensity = 1000 }, selected[^1].CustomObjectData);
+
+        // The edit tool: a click on the light's handle takes it, two more pick its new place.
+        Click(30, 40);
+        Click(30, 40);
+        Click(-50, 10);
+        Assert.Equal(new dvec3(-50, 10, 0), PlacedAt());
+    });
+
+    [Fact]
+    public void A_sound_is_placed_and_its_distances_are_dragged_with_the_Eltador_tool() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        LookFromAbove();
+        var objects = container.Resolve<ICadCustomObjects>();
+        Sound sound = null;
+        objects.SelectedObjectChanged += (_, e) => sound = (Sound)e.CustomObjectData;
+
+        objects.PlaceNewObjectAsync(new Sound { SoundFilepath = "/sounds/rain.wav", Volume = 40, DistanceAtFullVolume = 1, DistanceAtZeroVolume = 5 }).Wait();
+        Click(0, 0);
+        Click(0, 0);
+        Assert.Equal("Eltador.SoundSource rain.wav", (string)sketchup.Eval($"{PlacedInstance}.definition.name"));
+
+        // The full-volume handle lies on +y at 1 m (39.4 in), the zero-volume handle on -y at 5 m (196.9 in).
+        Click(0, 39);
+        Click(0, 79);
+        Assert.Equal((2.0, 5.0), (Math.Round(sound.DistanceAtFullVolume, 1), Math.Round(sound.DistanceAtZeroVolume, 1)));
+        // Pulled inside the full-volume distance, the zero-volume distance takes it along.
+        Click(0, -197);
+        Click(0, -39);
+        Assert.Equal((1.0, 1.0), (Math.Round(sound.DistanceAtFullVolume, 1), Math.Round(sound.DistanceAtZeroVolume, 1)));
+    });
+
+    /// <summary>The renderer's live viewport: records what the plug-in sends.</summary>
+    private sealed class RecordingViewport : ILiveViewport
+    {
+        public readonly List<Camera> Cameras = [];
+        public readonly List<bool> CameraSyncStates = [];
+        public readonly List<bool> LiveUpdatesRequested = [];
+        public int Worlds;
+
+        public Task InitializeContextAsync(ViewportContext context, ViewContent content, bool forceUpdate = true) => Task.CompletedTask;
+        public Task<IExportProgress> StartExportAsync() => Task.FromResult<IExportProgress>(null);
+        public Task SetWorldAsync(IFlatWorldHandle world) { Worlds++; return Task.CompletedTask; }
+        public Task FinishExportAsync() => Task.CompletedTask;
+        public Task SetCameraAsync(Camera camera) { Cameras.Add(camera); return Task.CompletedTask; }
+        public Task SetCameraSyncStateAsync(bool isActive) { CameraSyncStates.Add(isActive); return Task.CompletedTask; }
+        public Task SetSunPositionAsync(SunPosition sunPosition) => Task.CompletedTask;
+        public Task SetGlobalSectionPlanesAsync(GlobalSectionPlanes globalSectionPlanes) => Task.CompletedTask;
+        public Task SetViewportResolutionAsync(int pixelWidth, int pixelHeight) => Task.CompletedTask;
+        public Task<ViewportSnapshot> CaptureCurrentViewportAsync() => Task.FromResult<ViewportSnapshot>(null);
+        public Task SetBimTrackIssueTransformationAsync(dmat4 transformation) => Task.CompletedTask;
+        public Task SetAreLiveUpdatesRequestedAsync(bool areLiveUpdatesRequested) { LiveUpdatesRequested.Add(areLiveUpdatesRequested); return Task.CompletedTask; }
+        public Task SetAreLiveUpdatesBlockedByCadAsync(bool areLiveUpdatesBlockedByCad) => Task.CompletedTask;
+    }
 
     private sealed class Directories : IApplicationDirectories
     {

@@ -235,7 +235,7 @@ public class SketchupUiDefinition
         ICommand buyCommand = CreateUiCommand(buyCommandDefinition);
         menu.AddItem(buyCommand);
         // The toolbar button depends on ShowStore at startup. When it is hidden, the first license
-        // change adds it.
+        // change that shows the store adds it.
         if(_license.LicenseState.ShowStore)
         {
             // Add icon to toolbar.
@@ -243,10 +243,15 @@ public class SketchupUiDefinition
         } else
         {
             // No icon for now, but listen for future state changes.
-            _license.LicenseStateChanged += (_, _) =>
+            EventHandler onLicenseStateChanged = null;
+            onLicenseStateChanged = (_, _) =>
             {
+                if(!_license.LicenseState.ShowStore)
+                    return;
+                _license.LicenseStateChanged -= onLicenseStateChanged;
                 toolbar.AddItem(CreateUiCommand(buyCommandDefinition));
             };
+            _license.LicenseStateChanged += onLicenseStateChanged;
         }
         toolbar.AddSeparator();
         menu.AddSeparator();

@@ -109,10 +109,12 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
     public void DrawTriangleFan(dvec3[] points)
     {
       // Drawn as a triangle strip, not a fan: with points A B C D the triangles are ABC and BCD.
+      WithoutGc(() => {
       var rubyPoints = Array.ConvertAll(points, Point3D.ToRuby);
 
       Api.rb_funcallv(Api.Do, base.Value, ( RubyId ) "draw", ( RubyValue ) (int ) OpenGlConstants.GL_TRIANGLE_STRIP,
         Api.Do.rb_ary_new_from_values(rubyPoints.Length, rubyPoints));
+      });
     }
 
     /// <inheritdoc cref="IView.DrawTriangles" />
@@ -125,28 +127,34 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         throw new ArgumentException("3n points required", nameof(points));
       }
 
+      WithoutGc(() => {
       var rubyPoints = Array.ConvertAll(points, Point3D.ToRuby);
 
       Api.rb_funcallv(Api.Do, base.Value, ( RubyId ) "draw", ( RubyValue ) (int ) OpenGlConstants.GL_TRIANGLES, Api.Do.rb_ary_new_from_values(rubyPoints.Length, rubyPoints));
+      });
     }
 
     /// <inheritdoc cref="IView.DrawPolyline" />
     public void DrawPolyline(params dvec3[] points)
     {
+      WithoutGc(() => {
       var rubyPoints = Array.ConvertAll(points, Point3D.ToRuby);
 
       Api.rb_funcallv(Api.Do, base.Value, ( RubyId ) "draw", ( RubyValue ) (int ) OpenGlConstants.GL_LINE_STRIP,
         Api.Do.rb_ary_new_from_values(rubyPoints.Length, rubyPoints));
+      });
     }
 
     /// <inheritdoc cref="IView.DrawTriangles2D" />
     public void DrawTriangles2D(params dvec2[] points)
     {
       // 2D points are sent as Point3d with z = 0, since draw2d takes screen coordinates.
+      WithoutGc(() => {
       var rubyPoints = Array.ConvertAll(points, x => Point3D.ToRuby(new dvec3(x.xy)));
 
       Api.rb_funcallv(Api.Do, base.Value, ( RubyId ) "draw2d", ( RubyValue ) (int ) OpenGlConstants.GL_TRIANGLES,
         Api.Do.rb_ary_new_from_values(rubyPoints.Length, rubyPoints));
+      });
     }
 
     /// <inheritdoc cref="IView.ScreenCoords" />
@@ -208,6 +216,27 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
     #region Private Methods
     /// <summary>
+    /// Ruby's GC marks the values on the stack, not those held in a .NET array: it is held off while the
+    /// points are made and handed to draw, and runs again afterwards unless it was off before.
+    /// </summary>
+    private static void WithoutGc(Action draw)
+    {
+      var gc = Api.Do.rb_const_get(Api.Object, ( RubyId ) "GC");
+      bool wasDisabled = Api.rb_funcallv(Api.Do, gc, ( RubyId ) "disable");
+      try
+      {
+        draw();
+      }
+      finally
+      {
+        if (!wasDisabled)
+        {
+          Api.rb_funcallv(Api.Do, gc, ( RubyId ) "enable");
+        }
+      }
+    }
+
+    /// <summary>
     /// Maps each pattern to the stipple string the host accepts; the empty string means a solid
     /// line. Any undefined enum value throws.
     /// </summary>
@@ -218,6 +247,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         case LineStipplePattern.Solid:
           return "";
         case LineStipplePattern.Dot:
+        case LineStipplePattern.Dotted:
           return ".";
         case LineStipplePattern.Tiny:
           return "_";
