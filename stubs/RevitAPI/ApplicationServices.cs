@@ -84,7 +84,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseDocumentChanged(Document document, string transactionName, UndoOperation operation)
         {
             var args = new DocumentChangedEventArgs(document, transactionName, operation,
-                document.Added.ToList(), document.Modified.ToList(), document.Deleted.ToList());
+                document.Added.ToList(), document.Modified.Except(document.Added).ToList(), document.Deleted.ToList());
             document.Added.Clear(); document.Modified.Clear(); document.Deleted.Clear();
             DocumentChanged?.Invoke(this, args);
         }

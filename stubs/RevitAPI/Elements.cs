@@ -36,7 +36,7 @@ namespace Autodesk.Revit.DB
         public Parameter LookupParameter(string name) => ParameterList.FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => ParameterList.Where(p => p.Definition.Name == name).ToList();
         public ElementId GetTypeId() => TypeId;
-        public GeometryObject GetGeometryObjectFromReference(Reference reference) => Geometry?.FirstOrDefault<GeometryObject>();
+        public GeometryObject GetGeometryObjectFromReference(Reference reference) => reference.GeometryObject ?? Geometry?.FirstOrDefault<GeometryObject>();
 
         /// <summary>Hidden in the view: by its own id or by its category.</summary>
         public bool IsHidden(View view) => view != null && view.IsElementHidden(this);
@@ -142,6 +142,8 @@ namespace Autodesk.Revit.DB
     {
         internal Document FamilyDocument { get; set; }
         internal List<ElementId> SymbolIds { get; } = new List<ElementId>();
+        /// <summary>The family's instance parameters (text): a family file of this stand-in lists their names, one a line.</summary>
+        internal List<string> InstanceParameterNames { get; } = new List<string>();
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(SymbolIds);
         public bool IsEditable => true;
     }
@@ -302,7 +304,7 @@ namespace Autodesk.Revit.DB
     {
         public static DirectShape CreateElement(Document document, ElementId categoryId) =>
             document.AddElement(new DirectShape { Category = Category.GetCategory(document, categoryId) });
-        public void SetShape(IList<GeometryObject> shape) => Geometry = new GeometryElement(shape);
+        public void SetShape(IList<GeometryObject> shape) { Geometry = new GeometryElement(shape); Document?.Modified.Add(Id); }
     }
 
     public class Viewport : Element

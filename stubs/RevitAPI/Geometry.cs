@@ -107,7 +107,10 @@ namespace Autodesk.Revit.DB
     public class Reference
     {
         public Reference(Element element) { ElementId = element.Id; }
+        /// <summary>A reference to one geometry object of the element, such as a face picked by the user.</summary>
+        public Reference(Element element, GeometryObject geometryObject) : this(element) { GeometryObject = geometryObject; }
         public ElementId ElementId { get; }
+        public GeometryObject GeometryObject { get; }
         public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
     }
 
@@ -157,7 +160,8 @@ namespace Autodesk.Revit.DB
             var solid = new Solid();
             foreach (var f in faces)
             {
-                var face = new Face { MaterialElementId = f.MaterialId };
+                var face = new PlanarFace { MaterialElementId = f.MaterialId, Origin = f.Vertices[0],
+                    FaceNormal = (f.Vertices[1] - f.Vertices[0]).CrossProduct(f.Vertices[2] - f.Vertices[0]).Normalize() };
                 for (int i = 1; i + 1 < f.Vertices.Count; i++) face.Triangles.AddRange(new[] { f.Vertices[0], f.Vertices[i], f.Vertices[i + 1] });
                 solid.FaceList.Add(face);
             }

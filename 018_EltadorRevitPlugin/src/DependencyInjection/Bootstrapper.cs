@@ -100,6 +100,12 @@ namespace Eltador.Revit.Plugin.DependencyInjection
       // shared instance.
       container.RegisterInterfaceAndTypeSingleton<ISynchronizedEventQueue, SynchronizedEventQueue>();
       container.RegisterType<IMaterialSourceSelector, MaterialSourceSelector>();
+      container.RegisterType<IMaterialStorage, MaterialStorage>();
+      container.RegisterInterfaceAndTypeSingleton<IMaterialUpdater, MaterialUpdater>();
+      container.RegisterType<INativeMaterialCreator, NativeMaterialCreator>();
+      container.RegisterInterfaceAndTypeSingleton<IMaterialCombiner, MaterialCombiner>();
+      container.RegisterType<IRevitMaterialFactory, RevitMaterialFactory>();
+      container.AddTransient<TexturePathUpdater>();
       container.RegisterType<IFileLocator, FileLocator>();
       container.RegisterType<IEltadorAssetFamilyCreator, EltadorAssetFamilyCreator>();
       container.RegisterType<IEltadorFamilyPathHelper, EltadorFamilyPathHelper>();

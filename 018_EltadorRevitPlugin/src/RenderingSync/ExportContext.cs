@@ -504,7 +504,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 					OnDecals(node);
 				} else
 				{
-					_currentDecals = null;
+					_currentDecals = [];
 				}
 
 				var materialId = node.MaterialId;
