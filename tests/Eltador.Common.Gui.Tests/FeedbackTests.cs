@@ -1,4 +1,13 @@
+using System.IO;
+using System.IO.Compression;
+using System.Net.Http;
+using System.Reflection;
+using Eltador.Endpoints;
+using Eltador.EltadorSettings;
 using Eltador.Feedback;
+using Eltador.Feedback.Client;
+using Eltador.Network;
+using EltadorWebServices;
 using Eltador.FileSystem;
 using Eltador.Gui.Feedback;
 using Eltador.License;
@@ -11,6 +20,7 @@ namespace Eltador.Common.Gui.Tests;
 /// <summary>
 /// Feedback: which log files go with a report and how, and the crash report's form, built only when it is asked for.
 /// </summary>
+[Collection("Local web services")] // both point the process-wide local server variable at their own server
 public class FeedbackTests
 {
     [Fact]
@@ -63,6 +73,42 @@ public class FeedbackTests
         Assert.Equal(LogFileAction.SendZipped, actions[dump]);
         Assert.Equal(LogFileAction.DontSend, actions[events]);
         Assert.Equal(LogFileAction.SendPlain, filter.DetermineLogFileActions(files, includeWindowsEventLogs: true)[events]);
+    }
+
+    [Fact]
+    public async Task TheSentZipHoldsTheNewestLogPlainAndOlderOnesInTheNestedZip()
+    {
+        var dir = Directory.CreateTempSubdirectory("eltador-logs-").FullName;
+        await using var server = StandInServer.Create(["--urls", "http://127.0.0.1:0"]);
+        await server.StartAsync();
+        Environment.SetEnvironmentVariable(WebServicesEndpoints.LocalServerVariable, server.Urls.First());
+        var endpoints = new WebServicesEndpoints();
+        endpoints.SetCurrentEndpointType(EndpointType.Local);
+        var files = new NativeFileSystemProvider(new EmptyLogger());
+        Directory.CreateDirectory(Path.Combine(dir, "app"));
+        LogFileData Write(string name, DateTime time)
+        {
+            var path = Path.Combine(dir, "app", name);
+            File.WriteAllText(path, name);
+            File.SetLastWriteTime(path, time);
+            return new LogFileData(files.GetFileInfo(path)) { Application = "Eltador", Description = "Log File", Category = LogFileCategory.Log };
+        }
+        var logs = new[] { Write("old.log", DateTime.Now.AddDays(-2)), Write("new.log", DateTime.Now) };
+        var viewModel = new FeedbackViewModel(null, null, new EmptyLogger(), null, null, null, null,
+            [Fake.Of<ILogFileCollector>((m, a) => logs)], new SmartLogFileFilter(), files,
+            new FeedbackClient(new HttpProvider(Fake.Of<IWebProxyProvider>()), endpoints.UseFeedbackEndpoint()),
+            new FeedbackSettingsDataProvider(null), null, null, null, null);
+
+        await (Task)typeof(FeedbackViewModel).GetMethod("SendDataAsync", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(viewModel, [true, false, new FeedbackData { Subject = "Crash" }])!;
+
+        using var client = new HttpClient { BaseAddress = new Uri(server.Urls.First()) };
+        Assert.Contains("\"Finished\":true", await client.GetStringAsync("test/feedback"));
+        using var zip = new ZipArchive(new MemoryStream(await client.GetByteArrayAsync("blobs/feedback/1")));
+        Assert.Equal(["log files.txt", "more_log_files.zip", "new.log"], zip.Entries.Select(e => e.FullName).Order());
+        using var nested = new ZipArchive(zip.GetEntry("more_log_files.zip")!.Open());
+        Assert.Equal(Path.Combine("app", "old.log"), Assert.Single(nested.Entries).FullName);
+        Directory.Delete(dir, true);
     }
 
     private static LogFileData Log(string application, DateTime time, LogFileCategory category = LogFileCategory.Log) =>

@@ -27,6 +27,7 @@ namespace Eltador.Common.Gui.Tests;
 /// The uploads migration against the web-services stand-in: a package uploaded under a licence moves into the
 /// signed-in user's account; signed out, it is reported back as failed and stays where it was.
 /// </summary>
+[Collection("Local web services")]
 public class UploadsTests : IAsyncLifetime
 {
     private const string User = "ada@example.org";
