@@ -9,8 +9,7 @@ namespace Eltador.Sollavex.Plugin.Api.Marshaling
     public readonly struct ObjectProxyData
     {
         public readonly ObjectProxyDataType DataType;
-        [MarshalAs(UnmanagedType.I1)]
-        public readonly bool AutoRotateBillboard;
+        public readonly Eltador.Marshaling.Bool AutoRotateBillboard;
 
         public ObjectProxyData(
             ObjectProxyDataType dataType,
