@@ -73,24 +73,4 @@ public class BootstrapperTests
             container.RegisterInstance<ICadDispatcher>(new CallingThreadDispatcher());
         }
     }
-
-    private sealed class EmptyLoggerFactory : ILoggerFactory
-    {
-        public LogLevel GlobalLogLevel { get; set; }
-        public ILogger CreateLogger(string name) => new EmptyLogger();
-    }
-
-    /// <summary>
-    /// Runs every request at once on the calling thread.
-    /// </summary>
-    private sealed class CallingThreadDispatcher : IEltadorUiDispatcher, ICadDispatcher
-    {
-        public void Post(Action action) => action();
-        public void Invoke(Action action, CancellationToken cancellationToken = default) => action();
-        public void Invoke(Func<Task> function, CancellationToken cancellationToken = default) => function().GetAwaiter().GetResult();
-        public T Invoke<T>(Func<T> func, CancellationToken cancellationToken = default) => func();
-        public Task InvokeAsync(Action action, CancellationToken cancellationToken = default) { action(); return Task.CompletedTask; }
-        public Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default) => function();
-        public bool CheckAccess() => true;
-    }
 }

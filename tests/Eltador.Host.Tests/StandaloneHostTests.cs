@@ -1,5 +1,6 @@
 using System.Globalization;
 using Eltador.Bootstrapping;
+using Eltador.Core.Tests;
 using Eltador.DynamicMarshal;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
@@ -63,9 +64,9 @@ public class StandaloneHostTests
         public override void RegisterTypes(IUnityContainer container)
         {
             base.RegisterTypes(container);
-            container.RegisterInstance<ILoggerFactory>(new TestLoggerFactory());
+            container.RegisterInstance<ILoggerFactory>(new EmptyLoggerFactory());
             container.RegisterInstance<ILogger>(new EmptyLogger());
-            container.RegisterInstance<IApplicationDirectories>(new RendererBesideTheHost());
+            container.RegisterInstance<IApplicationDirectories>(new RendererBinaries());
             container.RegisterFactory<IEltadorApiNative>(StandaloneBootstrapper.CreateNativeEltadorWrapper_Standalone, new ContainerControlledLifetimeManager());
             container.RegisterInterfaceAndTypeSingleton<ILanguagesProvider, StandaloneLanguagesProvider>();
         }
@@ -75,35 +76,5 @@ public class StandaloneHostTests
             container.RegisterInstance<IEltadorUiDispatcher>(new CallingThreadDispatcher());
             container.RegisterInstance<ICadDispatcher>(new CallingThreadDispatcher());
         }
-    }
-
-    /// <summary>
-    /// The renderer binaries (the stand-in's Eltador.dll) in Renderer/Bin64 of the test output.
-    /// </summary>
-    private sealed class RendererBesideTheHost : IApplicationDirectories
-    {
-        public string RootPath => AppContext.BaseDirectory;
-        public string PathToRendererBinaries => Path.Combine(AppContext.BaseDirectory, "Renderer", "Bin64");
-        public string PathToRendererTextures => Path.Combine(AppContext.BaseDirectory, "Renderer", "SystemData", "Textures");
-        public string LocalizationBaseDir => AppContext.BaseDirectory;
-        public string EltadorStandaloneHostLauncherDir => AppContext.BaseDirectory;
-        public string AssetConverterGltfExe => null;
-    }
-
-    private sealed class TestLoggerFactory : ILoggerFactory
-    {
-        public LogLevel GlobalLogLevel { get; set; }
-        public ILogger CreateLogger(string name) => new EmptyLogger();
-    }
-
-    private sealed class CallingThreadDispatcher : IEltadorUiDispatcher, ICadDispatcher
-    {
-        public void Post(Action action) => action();
-        public void Invoke(Action action, CancellationToken cancellationToken = default) => action();
-        public void Invoke(Func<Task> function, CancellationToken cancellationToken = default) => function().GetAwaiter().GetResult();
-        public T Invoke<T>(Func<T> func, CancellationToken cancellationToken = default) => func();
-        public Task InvokeAsync(Action action, CancellationToken cancellationToken = default) { action(); return Task.CompletedTask; }
-        public Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default) => function();
-        public bool CheckAccess() => true;
     }
 }
