@@ -1,7 +1,9 @@
 // Stands in for the product's asset service (v1): categories, tags, content providers, access groups, icons and asset
 // metadata are stored collections (see RecordRoutes); assets also have
 //   GET  v1/assets/{guid}/upload        upload addresses for render data, thumbnail and outline (token needed)
-//   POST v1/assets/query                one page of the filtered assets plus hits per category and tag
+//   POST v1/assets/query                one page of the filtered assets plus hits per tag, and per category among the
+//                                       assets the other filters leave (so every category on offer can be chosen; the
+//                                       chosen one always, with 0 when nothing matches)
 //   v1/assets/render-data/...           the render data addresses, read like a collection
 //   GET  v1/icons/{guid}/upload         the icon's upload address (token needed)
 //   GET  v1/access-codes/state?accessCode=   whether an access group holds the code
@@ -56,13 +58,22 @@ public static class AssetRoutes
         {
             var query = (JsonObject)await ReadJsonAsync(context.Request);
             var matches = assets.All().Where(a => JsonFilter.Matches(query, a)).ToList();
+            var otherFilters = (JsonObject)query.DeepClone();
+            otherFilters.Remove("Category");
+            var categoryHits = Hits(assets.All().Where(a => JsonFilter.Matches(otherFilters, a)).Select(a => a["CategoryGuid"]?.ToString()));
+            // The chosen category is always offered, with 0 hits when nothing matches.
+            foreach (var chosen in query["Category"]?["Guids"]?.AsArray() ?? [])
+            {
+                categoryHits[chosen.ToString()] ??= 0;
+            }
+
             var page = RecordRoutes.Page(matches.Select(a => AssetView(a, context)).ToList(), query["PageIndex"]?.GetValue<int>() ?? 0, query["PageSize"]?.GetValue<int>() ?? 0);
             return Json(new JsonObject
             {
                 ["PageIndex"] = page["Page"]?.DeepClone(),
                 ["PageSize"] = page["PageSize"]?.DeepClone(),
                 ["TotalCount"] = matches.Count,
-                ["CategoryHits"] = Hits(matches.Select(a => a["CategoryGuid"]?.ToString())),
+                ["CategoryHits"] = categoryHits,
                 ["TagHits"] = Hits(matches.SelectMany(a => a["TagGuids"]?.AsArray().Select(t => t.ToString()) ?? [])),
                 ["Values"] = page["Values"]?.DeepClone()
             });

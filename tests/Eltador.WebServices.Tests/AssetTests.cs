@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO.Compression;
 using System.Net;
 using Eltador.AssetDeployment;
 using Eltador.AssetDeployment.Clients;
@@ -6,6 +7,8 @@ using Eltador.AssetDeployment.Clients.Legacy;
 using Eltador.AssetDeployment.Dtos.Assets;
 using Eltador.AssetDeployment.Dtos.Categories;
 using Eltador.AssetDeployment.Dtos.Legacy;
+using Eltador.FileFormats.AssetFormat;
+using Eltador.FileFormats.AssetFormat.Serialization;
 using Eltador.Localization.Dto;
 using Eltador.WebServices.Errors;
 using Xunit;
@@ -37,6 +40,8 @@ public class AssetTests(StandInFixture fixture)
         Assert.Equal(birch.Guid, Assert.Single(await assets.GetKeysAsync(new FilterMetadataRequest { Name = "BIRC", Category = inTrees.Category })));
         var read = await assets.GetAsync(birch.Guid);
         Assert.Equal(2f, read.Outline.Points.Single().X);
+        // The variants are the ones the asset's render data package defines.
+        Assert.Equal(["Birch 1", "Birch 2"], read.Variants.OrderBy(v => v.Order).Select(v => v.Name[English]));
 
         var query = await assets.QueryAsync(new QueryMetadataRequest { Category = inTrees.Category, PageSize = 1 });
         Assert.Equal(2, query.CategoryHits[trees]);
@@ -82,13 +87,31 @@ public class AssetTests(StandInFixture fixture)
             Guid = Guid.NewGuid(),
             Name = Named(asset.Item1),
             CategoryGuid = asset.Item2.Guid,
-            RenderData = [1, 2, 3],
             Thumbnail = [(byte)i, 0xFF],
             Outline = new AssetGeometryDto { Points = [new VectorDto(i + 1, 0, 0)], Indices = [0] }
         }).ToList();
+        requests.ForEach(r => r.RenderData = Package(r.Guid, $"{r.Name[English]} 1", $"{r.Name[English]} 2"));
         var assets = new AssetApiClient(fixture.HttpProviders, Endpoint, new MetadataApiClient(fixture.HttpProviders, Endpoint));
         await assets.EnsureRangeAsync(requests);
         return (trees.Guid, requests[1]);
+    }
+
+    /// <summary>
+    /// A render data package as the asset editor writes one: a zip archive holding the asset's definition.
+    /// </summary>
+    internal static byte[] Package(Guid asset, params string[] variants)
+    {
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+        using (var definition = archive.CreateEntry(AssetPackageSerializer.GetAssetDefinitionFilename(asset)).Open())
+        {
+            AssetFormatSerializer.Serialize(new Asset { Variants = variants.Select(name => new AssetVariant
+            {
+                Name = name, Id = Guid.NewGuid(), PlaceholderMesh = new AssetPlaceholderMesh { VerticesBufferViewIndex = 0, IndicesBufferViewIndex = 0 }
+            }).ToArray() }, definition);
+        }
+
+        return zip.ToArray();
     }
 
     private static LocalizedString Named(string name)

@@ -46,6 +46,7 @@ namespace Eltador.Gui.Assets
 
         /// <summary>
         /// Queries with the current filter; a query still running is cancelled, so only the newest answer is shown.
+        /// Its categories (<see cref="AssetLibrarySnapshot.Categories"/>) and tags are offered for the next query.
         /// </summary>
         public async Task RefreshAsync()
         {
@@ -57,6 +58,11 @@ namespace Eltador.Gui.Assets
             var snapshot = await _snapshotFactory.GenerateAsync(Filter, result, token);
             token.ThrowIfCancellationRequested();
             Snapshot = snapshot;
+            // The tags of the answer become the filter's choices; those already offered keep their state.
+            foreach (var tag in snapshot.Tags)
+            {
+                Filter.AddOrUpdateTag(new TagState(tag));
+            }
 
             Assets.Clear();
             foreach (var loader in snapshot.Assets)

@@ -5,7 +5,7 @@ using System.Windows;
 namespace Eltador.Gui.Assets
 {
     /// <summary>
-    /// The asset library: search and tags filter the assets of the library; clicking a variant places it.
+    /// The asset library: search, category and tags filter the assets of the library; clicking a variant places it.
     /// </summary>
     public partial class AssetLibraryWindow : InteropWindow
     {
@@ -45,6 +45,14 @@ namespace Eltador.Gui.Assets
                 _logger.LogException(ex);
                 MessageBox.Show(this, Localization.Assets.Library_AccessError_Remote_Body, Localization.Assets.Library_AccessError_Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// A category of the last answer, or all categories (no data context of a category).
+        /// </summary>
+        private void Category_Click(object sender, RoutedEventArgs e)
+        {
+            _viewModel.Filter.SelectedCategory = (((FrameworkElement)sender).DataContext as QueryGroupSnapshot)?.Id;
         }
 
         private async void Variant_Click(object sender, RoutedEventArgs e)

@@ -1,7 +1,12 @@
+using System.IO.Compression;
 using System.Text;
 using Eltador.AssetDeployment.Dtos.Assets;
 using Eltador.AssetDeployment.Dtos.Legacy;
+using Eltador.AssetDeployment.Dtos.Variants;
 using Eltador.Authentication;
+using Eltador.FileFormats.AssetFormat;
+using Eltador.FileFormats.AssetFormat.Serialization;
+using Eltador.Localization.Dto;
 using Eltador.WebServices;
 using Eltador.WebServices.Extensions;
 using Newtonsoft.Json;
@@ -9,8 +14,9 @@ using Newtonsoft.Json;
 namespace Eltador.AssetDeployment.Clients;
 
 /// <summary>
-/// Combines metadata records from the metadata client with each asset's thumbnail and outline,
-/// which live behind separate URLs, so every read also downloads and every save also uploads.
+/// Combines metadata records from the metadata client with each asset's thumbnail, outline and
+/// render data package, which live behind separate URLs, so every read also downloads and every
+/// save also uploads. The asset's variants are the ones its package defines.
 /// </summary>
 public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClient
 {
@@ -112,8 +118,8 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
         // them to metadata responses regardless of order.
         var rawData = await requests.BatchAsync(r => r.Guid, UploadAsync, 100, cancellationToken).ConfigureAwait(false);
         var responses = await _metadataApiClient.EnsureRangeAsync(requests, cancellationToken).ConfigureAwait(false);
-        // The returned thumbnail and outline are the ones just uploaded, not read back from the
-        // service.
+        // The returned thumbnail, outline and variants are the ones just uploaded, not read back
+        // from the service.
         return MapRange(responses, rawData);
     }
 
@@ -121,7 +127,7 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
      * Supporting Methods
      */
 
-    private AssetResponse Map(MetadataResponse response, (byte[] Thumbnail, AssetGeometryDto Outline) data) =>
+    private AssetResponse Map(MetadataResponse response, (byte[] Thumbnail, AssetGeometryDto Outline, AssetVariant[] Variants) data) =>
         new()
         {
             Guid = response.Guid,
@@ -134,14 +140,25 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
             Revision = response.Revision,
             State = response.State,
             Thumbnail = data.Thumbnail,
-            Outline = data.Outline
+            Outline = data.Outline,
+            // The variants share the asset's tags and thumbnail and keep the package's order.
+            Variants = data.Variants?.Select((variant, index) => new VariantResponse
+                {
+                    Guid = variant.Id,
+                    AssetGuid = response.Guid,
+                    Name = LocalizedString.Create(variant.Name),
+                    TagGuids = response.TagGuids,
+                    Order = index,
+                    ThumbnailUrl = response.ThumbnailUrl
+                })
+                .ToList()
         };
 
     /// <summary>
-    /// A response whose Guid has no entry gets default data, so its Thumbnail and Outline come back
-    /// null instead of throwing.
+    /// A response whose Guid has no entry gets default data, so its Thumbnail, Outline and Variants
+    /// come back null instead of throwing.
     /// </summary>
-    private ICollection<AssetResponse> MapRange(IEnumerable<MetadataResponse> responses, Dictionary<Guid, (byte[] Thumbnail, AssetGeometryDto Outline)> datas) =>
+    private ICollection<AssetResponse> MapRange(IEnumerable<MetadataResponse> responses, Dictionary<Guid, (byte[] Thumbnail, AssetGeometryDto Outline, AssetVariant[] Variants)> datas) =>
         responses.Select(
                 metadata => Map(metadata, datas.TryGetValue(metadata.Guid, out var data) ? data : default))
             .ToList();
@@ -161,24 +178,38 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
     }
 
     /// <summary>
-    /// Both downloads start before either is awaited, so they run concurrently; the URLs come from
-    /// the metadata and are fetched without authorization.
+    /// The downloads start before any is awaited, so they run concurrently; the URLs come from the
+    /// metadata and the render data address, and are fetched without authorization.
     /// </summary>
-    private async Task<(byte[] Thumbnail, AssetGeometryDto Outline)> DownloadAsync(MetadataResponse response, CancellationToken cancellationToken)
+    private async Task<(byte[] Thumbnail, AssetGeometryDto Outline, AssetVariant[] Variants)> DownloadAsync(MetadataResponse response, CancellationToken cancellationToken)
     {
         var thumbnailTask = Unauthorized.GetAsync<byte[]>(new Uri(response.ThumbnailUrl), cancellationToken);
         var outlineTask = Unauthorized.GetAsync<AssetGeometryDto>(new Uri(response.OutlineUrl), cancellationToken);
+        var renderData = await Unauthorized.GetAsync<AssetRenderDataResponse>($"render-data/{response.Guid:D}", cancellationToken).ConfigureAwait(false);
+        var package = await Unauthorized.GetAsync<byte[]>(new Uri(renderData.RenderDataUrl), cancellationToken).ConfigureAwait(false);
         var thumbnail = await thumbnailTask.ConfigureAwait(false);
         var outline = await outlineTask.ConfigureAwait(false);
-        return (thumbnail, outline);
+        return (thumbnail, outline, ReadVariants(response.Guid, package));
+    }
+
+    /// <summary>
+    /// The variants of the asset definition in a render data package (a zip archive named by the
+    /// asset's Guid).
+    /// </summary>
+    private static AssetVariant[] ReadVariants(Guid guid, byte[] renderData)
+    {
+        using var archive = new ZipArchive(new MemoryStream(renderData), ZipArchiveMode.Read);
+        using var definition = archive.GetEntry(AssetPackageSerializer.GetAssetDefinitionFilename(guid)).Open();
+        return AssetFormatSerializer.Deserialize(definition).Variants;
     }
 
     /// <summary>
     /// Asks the service for upload URLs for this Guid, then puts all three payloads to them at once
     /// without authorization.
     /// </summary>
-    private async Task<(byte[] Thumbnail, AssetGeometryDto Outline)> UploadAsync(EnsureAssetRequest request, CancellationToken cancellationToken)
+    private async Task<(byte[] Thumbnail, AssetGeometryDto Outline, AssetVariant[] Variants)> UploadAsync(EnsureAssetRequest request, CancellationToken cancellationToken)
     {
+        var variants = ReadVariants(request.Guid, request.RenderData);
         var ensureResponse = await Authorized.GetAsync<UploadAssetResponse>($"{request.Guid}/upload", cancellationToken).ConfigureAwait(false);
 
         var glbData = new ByteArrayContent(request.RenderData);
@@ -196,6 +227,6 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
         (await glbTask.ConfigureAwait(false)).EnsureSuccessStatusCode();
         (await thumbnailTask.ConfigureAwait(false)).EnsureSuccessStatusCode();
         (await outlineTask.ConfigureAwait(false)).EnsureSuccessStatusCode();
-        return (request.Thumbnail, request.Outline);
+        return (request.Thumbnail, request.Outline, variants);
     }
 }

@@ -15,6 +15,8 @@ namespace Eltador.Content
       var (path, dates) = _itemDates[contentType];
       try
       {
+        // The per-user folder is made on the first write.
+        _fileSystemProvider.CreateDirectory(Path.GetDirectoryName(path));
         using (var writer = new JsonTextWriter(new StreamWriter(_fileSystemProvider.Create(path))))
         {
           _serializer.Serialize(writer, dates);
