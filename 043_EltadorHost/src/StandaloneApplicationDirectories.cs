@@ -34,6 +34,6 @@ namespace Eltador.Host
         public string LocalizationBaseDir => _bin64Dir;
         public string CustomAssetEditorLauncherExe => throw new System.NotSupportedException();
         public string EltadorStandaloneHostLauncherDir => _bin64Dir;
-        public string AssetConverterGltfExe => throw new System.NotImplementedException();
+        public string AssetConverterGltfExe => Path.Combine(PathToRendererBinaries, "AssetConverterglTF.exe");
     }
 }

@@ -126,6 +126,9 @@ namespace Eltador.Host
         public override void Link(IUnityContainer container)
         {
             base.Link(container);
+            // The view and the renderer world states it holds exist before the renderer starts, as the plug-ins' Link
+            // makes them: the states make their entity groups when it starts.
+            container.Resolve<StandaloneEltadorView>();
             // Follows the OS UI culture; the host later passes this language to the renderer as
             // g_locale.
             container.Resolve<ILanguagesProvider>().SetActiveLanguage(CultureInfo.CurrentUICulture.Name);

@@ -1,0 +1,43 @@
+using System.Diagnostics;
+using Xunit;
+
+namespace Eltador.Host.Tests;
+
+/// <summary>
+/// The standalone host started as a user starts it: the launcher's self-contained win-x64 build (037) under Wine, which
+/// patches its export, starts the host over the renderer stand-in beside it and shows the renderer window; the window
+/// closed as the user's close button would (close_dialog.exe, tests/Eltador.RendererHost.Tests) ends the program.
+/// </summary>
+public class LauncherUnderWineTests
+{
+    [Fact]
+    public void Launcher_ShowsTheRendererWindow_AndEndsWithExitCodeZeroWhenItIsClosed()
+    {
+        var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+        var prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-standalone-host");
+        var runUnderWine = Path.Combine(root, "009_EltadorProxyPlugin/RendererHost/run-under-wine");
+        var launcher = Path.Combine(root, "037_EltadorHostLauncher/bin", configuration, "win-x64/Bin64/Eltador.HostLauncher.dll");
+        Run(runUnderWine, prefix).WaitForExit(120_000);
+
+        using var host = Run(runUnderWine, prefix, "exec", launcher);
+        var closed = false;
+        for (var i = 0; i < 12 && !closed && !host.HasExited; i++)
+        {
+            using var closer = Run("wine", prefix, Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), "Eltador");
+            closer.WaitForExit(30_000);
+            closed = closer.ExitCode == 0;
+        }
+
+        Assert.True(closed, "The renderer window did not show.");
+        Assert.True(host.WaitForExit(30_000));
+        Assert.Equal(0, host.ExitCode);
+    }
+
+    private static Process Run(string program, string prefix, params string[] arguments)
+    {
+        var startInfo = new ProcessStartInfo(program) { Environment = { ["WINEPREFIX"] = prefix } };
+        arguments.ToList().ForEach(startInfo.ArgumentList.Add);
+        return Process.Start(startInfo)!;
+    }
+}
