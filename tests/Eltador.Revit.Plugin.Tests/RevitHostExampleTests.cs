@@ -67,11 +67,14 @@ public class RevitHostExampleTests
         var (output, exitCode) = RunExample(null, Help.FirstSteps_Title);
 
         Assert.Equal(0, exitCode);
-        Assert.Equal(["Control: Start, PauseLiveUpdates, ResumeLiveUpdates", "Camera: ChooseCameraSync [ToggleCameraSync, ToggleLiveCamera]",
-                      "Active Document: ActiveDocument, ActiveView", "Tools: RevitTakeScreenshot, AssetLibraryBrowser, MaterialLibrary, MaterialEditor",
-                      "Manage Uploads: ShowUploadsManager", "Sound: PlaceSoundsource [PlaceSoundsourceOnFace, PlaceSoundsourceOnActiveWorkplane]",
-                      "Settings: General Settings", "Misc: OpenFeedback, OpenAbout, BuyEltador", "User: OpenUserArea"],
+        // Each button with its icon as installed with the plug-in (32x32; a file that fails to load gives a transparent 2x2 image).
+        Assert.Equal(["Control: Start (32x32), PauseLiveUpdates (32x32), ResumeLiveUpdates (32x32)",
+                      "Camera: ChooseCameraSync [ToggleCameraSync (32x32), ToggleLiveCamera (32x32)]", "Active Document: ActiveDocument, ActiveView",
+                      "Tools: RevitTakeScreenshot (32x32), AssetLibraryBrowser (32x32), MaterialLibrary (32x32), MaterialEditor (32x32)",
+                      "Manage Uploads: ShowUploadsManager (32x32)", "Sound: PlaceSoundsource [PlaceSoundsourceOnFace (32x32), PlaceSoundsourceOnActiveWorkplane (32x32)]",
+                      "Settings: General Settings (32x32)", "Misc: OpenFeedback (32x32), OpenAbout (32x32), BuyEltador (32x32)", "User: OpenUserArea (32x32)"],
                      output.Where(l => l?.StartsWith("Eltador") == true && l.Contains(" / ")).Select(l => l[(l.IndexOf(" / ") + 3)..]));
+        Assert.DoesNotContain(output, l => l?.Contains("Could not load image file") == true);
         Assert.Contains("OnShutdown: Succeeded", output);
     }
 
