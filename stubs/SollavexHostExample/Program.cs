@@ -1,6 +1,6 @@
 // Host example standing in for Sollavex and its native host library EltadorSollavexPluginHost{year}: loads the host
 // stand-in (EltadorSollavexPluginHost2025.dll beside it), fills its document (a document, a layer, two materials, a saved
-// view, a stored embedded data value), constructs the plug-in's EltadorSollavexPlugin(pluginEntryFile) on its UI thread as the host does, tells it the
+// view, a stored embedded data value), shows its main window, constructs the plug-in's EltadorSollavexPlugin(pluginEntryFile) on its UI thread as the host does, tells it the
 // document is open, lists the tools and their modes through the callbacks the plug-in registered, executes the tool or
 // mode whose universal name or title (or <tool>:<mode index>) is given on the command line, runs the host's main loop
 // (window messages and pending updates), sends one scene change block and shuts down. A Windows program: on Linux it
@@ -31,6 +31,11 @@ static int Run(string[] args)
     var host = new Host(hostPath);
     host.Fill();
 
+    // Sollavex's main window, open before the host loads the plug-in: the process's main window, which the plug-in
+    // hands its windows as their owner.
+    var mainWindow = new System.Windows.Window { Title = "Sollavex" };
+    mainWindow.Show();
+
     // The host's part: load the plug-in (its dependencies as its deps.json names them) and construct its entry object with
     // the host library's path, which the plug-in binds IHostApi to.
     var resolver = new AssemblyDependencyResolver(pluginPath);
@@ -51,7 +56,7 @@ static int Run(string[] args)
         return 3;
     }
     Console.WriteLine("EltadorSollavexPlugin started");
-    Windows.Watch(closeWindows);
+    Windows.Watch(closeWindows, new System.Windows.Interop.WindowInteropHelper(mainWindow).Handle);
 
     // The host's document is open and active: the plug-in learns of it by the document event.
     host.RaiseDocumentEvent(3);
@@ -126,6 +131,7 @@ static int Run(string[] args)
     }
 
     host.RaiseApplicationShutdown();
+    mainWindow.Close();
     GC.KeepAlive(plugin);
     Console.WriteLine("Shut down");
     return executed || toolName.Length == 0 ? 0 : 1;
@@ -223,13 +229,13 @@ internal sealed unsafe class Host(string modulePath)
     public void RaiseApplicationShutdown() => ((delegate* unmanaged<void>)Export("StandIn_RaiseApplicationShutdown"))();
 }
 
-/// <summary>The windows this process shows (the plug-in's dialogs): their titles are printed as they show.</summary>
+/// <summary>The windows this process shows (the plug-in's dialogs): their titles and places are printed as they show.</summary>
 internal static class Windows
 {
     /// <summary>When the last window showed (Environment.TickCount64).</summary>
     public static long LastShown;
 
-    public static void Watch(bool close)
+    public static void Watch(bool close, nint mainWindow)
     {
         var shown = new System.Collections.Generic.Dictionary<nint, (long At, string Type)>();
         uint process = (uint)Environment.ProcessId;
@@ -240,7 +246,7 @@ internal static class Windows
                 EnumWindows((window, _) =>
                 {
                     GetWindowThreadProcessId(window, out uint owner);
-                    if (owner != process || !IsWindowVisible(window))
+                    if (owner != process || window == mainWindow || !IsWindowVisible(window))
                     {
                         return true;
                     }
@@ -251,7 +257,8 @@ internal static class Windows
                         var title = new System.Text.StringBuilder(256);
                         GetWindowTextW(window, title, title.Capacity);
                         string type = System.Windows.Interop.HwndSource.FromHwnd(window)?.RootVisual?.GetType().Name ?? "native";
-                        Console.WriteLine($"Window shown: {title} ({type})");
+                        GetWindowRect(window, out var place);
+                        Console.WriteLine($"Window shown: {title} ({type}) at {place.Left},{place.Top}");
                         shown[window] = (LastShown = Environment.TickCount64, type);
                     }
                     else if (close && seen.At > 0 && Environment.TickCount64 - seen.At > 1000 && IsWindowEnabled(window) && seen.Type != "ProgressWindow")
@@ -272,6 +279,14 @@ internal static class Windows
 
     [DllImport("user32.dll")]
     private static extern bool IsWindowEnabled(nint window);
+
+    private struct Rect
+    {
+        public int Left, Top, Right, Bottom;
+    }
+
+    [DllImport("user32.dll")]
+    private static extern bool GetWindowRect(nint window, out Rect place);
 
     private delegate bool EnumWindowsProc(nint window, nint parameter);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Eltador.Sollavex.Plugin.Tests;
@@ -9,7 +10,7 @@ namespace Eltador.Sollavex.Plugin.Tests;
 /// The plug-in as Sollavex runs it: the host example (stubs/SollavexHostExample, a win-x64 program under Wine) constructs
 /// EltadorSollavexPlugin with the host stand-in, which starts the proxy plug-in in the same process, lists the tools
 /// through the registered callbacks and executes the one named; --close-windows closes each window that shows, as a
-/// user would, after printing its title and WPF type.
+/// user would, after printing its title, WPF type and place.
 /// </summary>
 public class HostExampleTests
 {
@@ -103,6 +104,8 @@ public class HostExampleTests
         var (exitCode, output) = Run(tool);
         Assert.Equal(0, exitCode);
         Assert.Contains($"Execute tool {tool}", output);
-        Assert.Contains(window, output);
+        // On screen, placed by Sollavex's main window; the plug-in's hot-key window is never shown.
+        Assert.Matches(Regex.Escape(window) + @" at \d+,\d+", output);
+        Assert.DoesNotContain("EltadorHotKeys", output);
     }
 }

@@ -68,7 +68,8 @@ namespace Eltador.Hotkeys
         {
             if (_window == null)
             {
-                _window = new HwndSource(new HwndSourceParameters("EltadorHotKeys"));
+                // Made only to receive the hot keys' messages: it is never shown (no WS_VISIBLE style).
+                _window = new HwndSource(new HwndSourceParameters("EltadorHotKeys") { WindowStyle = 0 });
                 _window.AddHook(WndProc);
             }
 
