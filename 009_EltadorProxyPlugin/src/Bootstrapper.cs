@@ -221,11 +221,13 @@ namespace Eltador.Proxy.Plugin
             // Already a singleton resolved in Load, so this returns the existing instance.
             container.Resolve<IExportedViewProvider>();
 
-            // Material commands
+            // Material commands; the selection handler after them, so that the material of an
+            // open request reaches the editor that the request has opened.
             container.Resolve<MaterialLibraryCommand>();
             container.Resolve<MaterialLibraryDialogCommand>();
             container.Resolve<MaterialEditorCommand>();
             container.Resolve<MaterialEditorDialogCommand>();
+            container.Resolve<IMaterialEntrySelectionHandler>();
 
             // Custom objects commands
             container.Resolve<CustomObjectsCommand>();

@@ -47,9 +47,10 @@ namespace Eltador
         public event EventHandler CanExecuteChanged
         {
             // Every instance adds to one static event, so invalidating notifies the listeners of
-            // all RelayCommands. A listener is held strongly until it is removed.
-            add { RequerySuggested += value; }
-            remove { RequerySuggested -= value; }
+            // all RelayCommands. A listener is held strongly until it is removed. WPF's own
+            // requery (after input, and CommandManager.InvalidateRequerySuggested) reaches them too.
+            add { RequerySuggested += value; CommandManager.RequerySuggested += value; }
+            remove { RequerySuggested -= value; CommandManager.RequerySuggested -= value; }
         }
 
         #endregion

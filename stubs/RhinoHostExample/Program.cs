@@ -1,6 +1,6 @@
 // Host example standing in for Rhino: loads the Eltador Rhino plug-in, opens a document with a box (brep),
 // a mesh, a material, a light and a named view, runs the command named on the command line, and lets
-// Rhino go idle a few times so the plug-in's queued work and live updates run.
+// Rhino go idle for the seconds given (5 unless told) so the plug-in's queued work and live updates run.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,7 +11,8 @@ using Rhino.PlugIns;
 using Rhino.Render;
 
 string command = args.Length > 0 ? args[0] : "EltadorEnableOrDisableLiveUpdatesCommand";
-string plugInPath = args.Length > 1 ? args[1] : FindPlugIn();
+int seconds = args.Length > 1 ? int.Parse(args[1]) : 5;
+string plugInPath = args.Length > 2 ? args[2] : FindPlugIn();
 
 RhinoApp.Version = new Version(8, 0);
 if (!PlugIn.LoadPlugIn(plugInPath, out Guid plugInId))
@@ -27,7 +28,7 @@ doc.RenderMaterials.Add(renderMaterial);
 int materialIndex = doc.Materials.Add(new Material { Name = "Brick", RenderMaterial = renderMaterial });
 
 var attributes = new ObjectAttributes { MaterialIndex = materialIndex, MaterialSource = ObjectMaterialSource.MaterialFromObject };
-doc.Objects.AddBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(4000, 3000, 2500))), attributes);
+var box = doc.Objects.AddBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(4000, 3000, 2500))), attributes);
 doc.Objects.AddMesh(Mesh.CreateFromBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(5000, 0, 0), new Point3d(6000, 1000, 800))), MeshingParameters.Default)[0]);
 doc.Lights.Add(new Light { LightStyle = LightStyle.WorldPoint, Location = new Point3d(2000, 1500, 3000), Intensity = 0.5 });
 var viewport = doc.Views.ActiveView.ActiveViewport;
@@ -51,10 +52,16 @@ Console.WriteLine(plugIn.Connection.IsCompletedSuccessfully
     ? $"Renderer side started: start available = {license.LicenseState?.IsFeatureStartEltadorAvailable}"
     : "The renderer side did not start.");
 
+// The material editor asks which object's material to edit: the user picks the brick box.
+if (command == "EltadorOpenMaterialEditorCommand")
+{
+    Rhino.Input.RhinoGet.PendingObjectPicks.Enqueue(box);
+}
+
 bool ok = RhinoApp.RunScript(command, echo: true);
 // Rhino goes idle while the renderer side answers: the start stops at the licence check, whose dialog (like the
 // windows that the other commands open) stays on the renderer side until Rhino closes.
-GoIdle(() => false, 5);
+GoIdle(() => false, seconds);
 Console.WriteLine($"Licence state: start available = {license.LicenseState?.IsFeatureStartEltadorAvailable}");
 
 Console.WriteLine($"{command}: {(ok ? "Success" : "Failure")}");

@@ -85,7 +85,8 @@ public class TestHostCad : ICad
     public ICadAboutDialog AboutDialog { get; } = new HostCommands();
     public ICadViews Views { get; } = new HostViews();
     public ICadStoredRenderings StoredRenderings { get; } = new HostStoredRenderings();
-    public ICadMaterials Materials { get; } = new HostMaterials();
+    public HostMaterials HostMaterials { get; } = new();
+    public ICadMaterials Materials => HostMaterials;
     public ICadSiteLocations SiteLocations => HostSiteLocations;
     public ICadCustomObjects CustomObjects { get; } = new HostCustomObjects();
 }
@@ -187,6 +188,8 @@ public class HostMaterials : ICadMaterials
     public Task<MaterialNameValidationResult?> ValidateMaterialNameAsync(ICadDocument document, string materialName) => Task.FromResult<MaterialNameValidationResult?>(null);
     public Task<ICadMaterial[]> GetAppearanceGroupAsync(ICadMaterial material) => Task.FromResult<ICadMaterial[]>(null);
     public Task SelectMaterialAsync(ICadMaterial material) => Task.CompletedTask;
+    /// <summary>The user selects a material in the host.</summary>
+    public void Select(ICadMaterial material) => SelectedMaterialChanged?.Invoke(this, new SelectedMaterialChangedEventArgs { SelectedMaterial = material });
     public event EventHandler<MaterialAddedEventArgs> MaterialAdded;
     public event EventHandler<MaterialRemovedEventArgs> MaterialRemoved;
     public event EventHandler<MaterialChangedEventArgs> MaterialChanged;

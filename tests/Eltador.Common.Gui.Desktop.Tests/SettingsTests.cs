@@ -1,4 +1,6 @@
 using System.IO;
+using System.Windows.Input;
+using System.Windows.Threading;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Gui.Settings.General;
@@ -10,9 +12,10 @@ using Eltador.Common.Gui.Tests;
 
 /// <summary>
 /// The legacy settings import: the files an older version left are listed newest first, and importing one merges
-/// what it holds into the current settings without resetting the rest.
+/// what it holds, its horizon found among the renderer's horizon textures, into the current settings without resetting
+/// the rest. Selecting an entry lets WPF enable Import.
 /// </summary>
-public class SettingsTests : IDisposable
+public class SettingsTests(GuiHost host) : IDisposable
 {
     private static readonly ILogger Logger = new EmptyLogger();
     private readonly string _directory = Directory.CreateTempSubdirectory("eltador-gui-settings-").FullName;
@@ -25,34 +28,36 @@ public class SettingsTests : IDisposable
     {
         var legacy = Path.Combine(_directory, "legacy");
         Directory.CreateDirectory(legacy);
-        File.WriteAllText(Path.Combine(legacy, "old.xml"), "<SettingsData />");
+        File.WriteAllText(Path.Combine(legacy, "old.xml"), "<SettingsData Version=\"11\"><FieldOfView>60</FieldOfView></SettingsData>");
         File.SetLastWriteTime(Path.Combine(legacy, "old.xml"), DateTime.Now.AddDays(-1));
         File.WriteAllText(Path.Combine(legacy, "newer.xml"), "<SettingsData />");
         File.WriteAllText(Path.Combine(legacy, "notes.txt"), "not settings");
         var manager = new LegacySettingsManager(_fileSystem, Fake.Of<ICompanyDirectoryProvider>((m, a) => legacy));
         var current = new SettingsDataProvider(new SettingsSerializer(Logger), _fileSystem, Logger, _directory);
         current.InitializeSettings();
-        current.CurrentSettingsData.SetValue<Setting.MouseSpeedMultiplier, float>(2.5f);
-        string imported = null;
-        var importer = Fake.Of<ILegacySettingsImporter>((m, a) =>
-        {
-            imported = (string)a[0];
-            var data = new SettingsData();
-            data.Set(new Setting.FieldOfView { Value = 60f });
-            return data;
-        });
-        var viewModel = new LegacyImportWindowViewModel(manager, importer, current);
+        current.CurrentSettingsData.SetValue<Setting.WindIntensity, float>(0.25f);
+        var viewModel = new LegacyImportWindowViewModel(manager, host.Resolve<ILegacySettingsImporter>(), current);
         var closed = false;
         viewModel.WindowClose = () => closed = true;
+        var requeried = false;
+        EventHandler onRequery = (_, _) => requeried = true;
 
         Assert.Equal(["newer", "old"], viewModel.LegacySettingItems.Select(e => e.Name));
         Assert.False(viewModel.ImportCommand.CanExecute(null));
-        viewModel.SelectedLegacySetting = viewModel.LegacySettingItems[1];
+        host.Ui.Invoke(() =>
+        {
+            viewModel.ImportCommand.CanExecuteChanged += onRequery;
+            viewModel.SelectedLegacySetting = viewModel.LegacySettingItems[1];
+            CommandManager.InvalidateRequerySuggested();
+        });
+        host.Ui.Invoke(() => { }, DispatcherPriority.ApplicationIdle);
+        Assert.True(requeried && viewModel.ImportCommand.CanExecute(null));
         viewModel.ImportCommand.Execute(null);
 
-        Assert.Equal(Path.Combine(legacy, "old.xml"), imported);
         Assert.Equal(60f, current.CurrentSettingsData.GetValue<Setting.FieldOfView, float>());
-        Assert.Equal(2.5f, current.CurrentSettingsData.GetValue<Setting.MouseSpeedMultiplier, float>());
+        Assert.Equal("whiteGround", current.CurrentSettingsData.GetValue<Setting.HorizonSource, string>());
+        Assert.Equal(0.25f, current.CurrentSettingsData.GetValue<Setting.WindIntensity, float>());
         Assert.True(closed);
+        GC.KeepAlive(onRequery);
     }
 }

@@ -20,6 +20,7 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.PlugIns;
+using Rhino.Render;
 using Xunit;
 
 namespace Eltador.Rhino.Plugin.Tests;
@@ -163,22 +164,18 @@ public class RhinoJobTests(RhinoHost host)
         Assert.All(titles, title => Assert.Equal(0, CloseOnRendererSide(title)));
     }
 
-    /// <summary>Rhino names no selected material, so the editor opens untitled: its request is seen in the renderer host's log.</summary>
+    /// <summary>The editor opens on the material of the object the user picks: its window takes the material's name.</summary>
     [Fact]
-    public void OpenMaterialEditor_ReachesTheRendererSide()
+    public void OpenMaterialEditor_OpensOnThePickedObjectsMaterial()
     {
-        CreateDocument(out _);
-        string logs = Path.Combine(Environment.GetEnvironmentVariable("WINEPREFIX"), "drive_c/users", Environment.UserName, "Temp/Eltador");
-        string Log() => File.ReadAllText(new DirectoryInfo(logs).GetFiles("RendererHost_*.log").MaxBy(f => f.LastWriteTimeUtc).FullName);
-        int before = Regex.Count(Log(), "Cad_Materials_OpenMaterialEditorRequested");
+        var doc = CreateDocument(out _);
+        var brick = new RenderMaterial { Name = "Brick" };
+        doc.RenderMaterials.Add(brick);
+        var attributes = new ObjectAttributes { MaterialIndex = doc.Materials.Add(new Material { Name = "Brick", RenderMaterial = brick }) };
+        RhinoGet.PendingObjectPicks.Enqueue(doc.Objects.AddBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(5, 0, 0), new Point3d(6, 1, 1))), attributes));
 
         Assert.True(RhinoApp.RunScript("EltadorOpenMaterialEditorCommand", echo: false));
-        for (int i = 0; Regex.Count(Log(), "Cad_Materials_OpenMaterialEditorRequested") == before && i < 1000; i++)
-        {
-            RhinoApp.RaiseIdle();
-            Thread.Sleep(10);
-        }
-        Assert.Equal(before + 1, Regex.Count(Log(), "Cad_Materials_OpenMaterialEditorRequested"));
+        Assert.Equal(0, CloseOnRendererSide("Brick"));
     }
 
     [Fact]

@@ -25,7 +25,6 @@ namespace Eltador.Gui.Feedback
                 await viewModel.SendFeedbackAsync();
                 waitingWindow.Close();
                 MessageBox.Show(this, Localization.Feedback.Feedback_Succeded_Text, Localization.Feedback.Feedback_Succeded_Header);
-                DialogResult = true;
                 Close();
             }
             catch (Exception)

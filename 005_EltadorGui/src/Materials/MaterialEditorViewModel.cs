@@ -21,6 +21,7 @@ namespace Eltador.Gui.Materials
     public abstract class MaterialEditorViewModel : MaterialViewModelBase, IDisposable
     {
         private readonly IInteractionProvider _interactionProvider;
+        private readonly IEltadorUiDispatcher _eltadorDispatcher;
         private readonly IExchangeableMaterialExporter _exchangeableMaterialExporter;
         private readonly IMaterialImporter _materialImporter;
         private readonly LegacyTextureMaskExtraction _textureMaskExtraction;
@@ -47,6 +48,7 @@ namespace Eltador.Gui.Materials
             LegacyTextureMaskExtraction textureMaskExtraction)
         {
             _interactionProvider = interactionProvider;
+            _eltadorDispatcher = eltadorDispatcher;
             _exchangeableMaterialExporter = exchangeableMaterialExporter;
             _materialImporter = materialImporter;
             _textureMaskExtraction = textureMaskExtraction;
@@ -117,7 +119,14 @@ namespace Eltador.Gui.Materials
         public bool MaterialEditingEnabled
         {
             get => _materialEditingEnabled;
-            protected set => SetProperty(ref _materialEditingEnabled, value);
+            protected set
+            {
+                // Export follows this state, which a load from the host changes without user input.
+                if (SetProperty(ref _materialEditingEnabled, value))
+                {
+                    RelayCommand.InvalidateRequerySuggested(_eltadorDispatcher.Post, this);
+                }
+            }
         }
 
         /// <summary>

@@ -8,16 +8,28 @@ namespace Eltador.Proxy.Plugin.Materials
     public class ProxyMaterialEntrySelectionHandler : IMaterialEntrySelectionHandler
     {
         private readonly ICadMaterials _materials;
+        private readonly IEltadorUiDispatcher _dispatcher;
         private readonly ILogger _logger;
 
-        public ProxyMaterialEntrySelectionHandler(ICadMaterials materials, ILogger logger)
+        public ProxyMaterialEntrySelectionHandler(ICadMaterials materials, IEltadorUiDispatcher dispatcher, ILogger logger)
         {
             _materials = materials;
+            _dispatcher = dispatcher;
             _logger = logger;
+            // The host's selected material, and the material an open request names, are the
+            // selections the editor loads.
+            _materials.SelectedMaterialChanged += (sender, e) => RaiseEntrySelected(e.SelectedMaterial);
+            _materials.OpenMaterialEditorRequested += (sender, e) =>
+            {
+                if (e.SelectedMaterial != null)
+                {
+                    RaiseEntrySelected(e.SelectedMaterial);
+                }
+            };
         }
 
         /// <summary>
-        /// Nothing in this class raises the event, so subscribers get no selections from it.
+        /// Raised on the UI thread after the host reports a selection.
         /// </summary>
         public event EventHandler<EntrySelectedEventArgs> EntrySelected;
 
@@ -35,6 +47,12 @@ namespace Eltador.Proxy.Plugin.Materials
             {
                 _logger.LogException(e);
             }
+        }
+
+        private void RaiseEntrySelected(ICadMaterial material)
+        {
+            var id = material == null ? null : new MaterialEntryId(material);
+            _dispatcher.Post(() => EntrySelected?.Invoke(this, new EntrySelectedEventArgs(id)));
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Eltador.Rhino.Plugin
           document, geometryParser, materialParser, fileFinderSessionFactory, cameraParser, sunParser,
           clippingPlaneParser, lightParser, version, _dispatcher, transactionExecutor, _logger),
         _logger);
-      _materials = new RhinoMaterials(_dispatcher, materialParser);
+      _materials = new RhinoMaterials(_dispatcher, materialParser, documents);
       _assets = new RhinoAssets(new SurfacePlacementStrategy(_dispatcher), new BaseplanePlacementStrategy(_dispatcher), _logger);
 
       var viewFactory = new RhinoViewFactory(_dispatcher, geometryParser, materialParser, fileFinderSessionFactory, cameraParser, sunParser);

@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Materials;
 using global::Rhino;
 using global::Rhino.Commands;
+using global::Rhino.DocObjects;
+using global::Rhino.Input;
 
 public class EltadorOpenMaterialEditorCommand : EltadorCommonCommand
 {
@@ -15,11 +17,12 @@ public class EltadorOpenMaterialEditorCommand : EltadorCommonCommand
     }
 
     /// <summary>
-    /// The command just returns the material editor request task unchanged.
+    /// The editor opens on the material of the object the user picks; picking nothing opens it empty.
     /// </summary>
     protected override Task RunCoreAsync(RhinoDoc doc, RunMode mode)
     {
-        return _materials.RequestOpenMaterialEditorAsync();
+        RhinoGet.GetOneObject("Select the object whose material to edit", true, ObjectType.AnyObject, out ObjRef picked);
+        return _materials.RequestOpenMaterialEditorAsync(picked?.Object());
     }
 
     public override string EnglishName => nameof(EltadorOpenMaterialEditorCommand);

@@ -11,17 +11,23 @@ using Rhino.Render;
 namespace Eltador.Rhino.Plugin.Materials
 {
     /// <summary>
-    /// The render materials of Rhino documents, and the requests to open the material editor and library.
+    /// The render materials of Rhino documents, with Rhino's added, changed and deleted events of the top-level
+    /// render materials, and the requests to open the material editor and library.
     /// </summary>
     public class RhinoMaterials : ICadMaterials
     {
         private readonly ICadDispatcher _dispatcher;
         private readonly RhinoMaterialParser _parser;
+        private readonly RhinoDocuments _documents;
 
-        public RhinoMaterials(ICadDispatcher dispatcher, RhinoMaterialParser parser)
+        public RhinoMaterials(ICadDispatcher dispatcher, RhinoMaterialParser parser, RhinoDocuments documents)
         {
             _dispatcher = dispatcher;
             _parser = parser;
+            _documents = documents;
+            RenderContent.ContentAdded += (_, e) => Raise(MaterialAdded, e.Content, m => new MaterialAddedEventArgs { Material = m });
+            RenderContent.ContentChanged += (_, e) => Raise(MaterialChanged, e.Content, m => new MaterialChangedEventArgs { Material = m });
+            RenderContent.ContentDeleted += (_, e) => Raise(MaterialRemoved, e.Content, m => new MaterialRemovedEventArgs { Material = m });
         }
 
         public event EventHandler<MaterialAddedEventArgs> MaterialAdded;
@@ -31,13 +37,20 @@ namespace Eltador.Rhino.Plugin.Materials
         public event EventHandler<MaterialEditorOpenEventArgs> OpenMaterialEditorRequested;
         public event EventHandler<AsyncEventArgs> OpenMaterialLibraryRequested;
 
-        public bool AreMaterialEventsSupported => false;
+        public bool AreMaterialEventsSupported => true;
 
         public TextureTransformationUnit TextureTransformationUnit => TextureTransformationUnit.Meter;
 
-        public async Task RequestOpenMaterialEditorAsync()
+        /// <summary>
+        /// Opens the editor on the render material of <paramref name="rhinoObject"/>, or empty for none.
+        /// </summary>
+        public async Task RequestOpenMaterialEditorAsync(global::Rhino.DocObjects.RhinoObject rhinoObject = null)
         {
-            await OpenMaterialEditorRequested.InvokeAsync(this, new MaterialEditorOpenEventArgs());
+            var renderMaterial = rhinoObject?.GetMaterial(true)?.RenderMaterial;
+            await OpenMaterialEditorRequested.InvokeAsync(this, new MaterialEditorOpenEventArgs
+            {
+                SelectedMaterial = renderMaterial == null ? null : Wrap(_documents.Get(rhinoObject.Document), renderMaterial),
+            });
         }
 
         public async Task RequestOpenMaterialLibraryAsync()
@@ -88,5 +101,14 @@ namespace Eltador.Rhino.Plugin.Materials
         public Task SelectMaterialAsync(ICadMaterial material) => Task.CompletedTask;
 
         private RhinoMaterial Wrap(ICadDocument document, RenderMaterial material) => new(document, material, _parser, _dispatcher);
+
+        private void Raise<TEventArgs>(EventHandler<TEventArgs> handler, RenderContent content, Func<ICadMaterial, TEventArgs> createArgs)
+            where TEventArgs : AsyncEventArgs
+        {
+            if (content is RenderMaterial { TopLevel: true, Document: not null } material)
+            {
+                _ = handler.InvokeAsync(this, createArgs(Wrap(_documents.Get(material.Document), material)));
+            }
+        }
     }
 }
