@@ -22,7 +22,19 @@ namespace Eltador.CustomAssetEditor
         {
             base.OnStartup(e);
 
-            var options = CommandLineOptions.Parse(e.Args);
+            CommandLineOptions options;
+            try
+            {
+                options = CommandLineOptions.Parse(e.Args);
+            }
+            catch (ArgumentException ex)
+            {
+                // A bad argument is shown as the editor shows its other errors, and the program ends.
+                MessageBox.Show(ex.Message, Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text, MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown(1);
+                return;
+            }
+
             if (options.Language != null)
             {
                 CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = options.Language;

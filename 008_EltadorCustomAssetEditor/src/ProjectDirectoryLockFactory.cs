@@ -69,10 +69,17 @@ namespace Eltador.CustomAssetEditor
         }
 
         /// <summary>
-        /// Locks the project directory, waiting while another session holds it.
+        /// Locks the project directory, waiting while another session holds it. This session's own lock is taken again
+        /// inside itself (a save under the editor's lock): the file stays held until the outer lock is released.
         /// </summary>
         public async Task<IDisposable> LockProjectDirectoryAsync()
         {
+            if (LocalSessionHasLockedProjectDirectory)
+            {
+                _localDirectoryLocks++;
+                return new Releaser(() => _localDirectoryLocks--);
+            }
+
             var lockFile = Path.Combine(ProjectDirectory, DirectoryLockFileName);
             while (true)
             {

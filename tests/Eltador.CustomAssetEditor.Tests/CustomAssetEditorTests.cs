@@ -118,11 +118,16 @@ public sealed class CustomAssetEditorTests : IDisposable
         editor.AssetCategory = category.Id;
         Assert.True(editor.HasUnsavedChanges && editor.HasUnsavedCategoryChanges);
 
-        await editor.SaveProjectAndCategoriesAsync();
+        // As the editor panel saves a category change: under this session's directory lock, which the save takes again.
+        using (await _locks.LockProjectDirectoryAsync())
+        {
+            await editor.SaveProjectAndCategoriesAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        }
 
         var file = editor.ProjectFilePath;
         Assert.Equal(Path.Combine(_dir, "projects"), Path.GetDirectoryName(file));
         Assert.False(editor.HasUnsavedChanges || editor.IsNewProject || _locks.LocalSessionHasLockedProjectDirectory);
+        Assert.False(File.Exists(Path.Combine(_dir, "projects", "directory.lock")));
         Assert.Contains("Seating", File.ReadAllText(Path.Combine(_dir, "projects", "categories.json")));
 
         var reopened = CreateEditor();
@@ -151,7 +156,9 @@ public sealed class CustomAssetEditorTests : IDisposable
         editor.ImportModel(WriteGltf(["Wood", "Metal"]), _ => true);
         Assert.NotSame(oldWood, editor.ActiveProject.ModelData.MaterialPackages["Wood.matpkg"]);
 
-        Assert.Throws<UserFriendlyException>(() => editor.ImportModel(WriteGltf(["Wood"], ["ENS_buffer"]), _ => true));
+        var refused = Assert.Throws<UserFriendlyException>(() => editor.ImportModel(WriteGltf(["Wood"], ["ENS_buffer"]), _ => true));
+        // The editor panel shows the reason in the import error's text.
+        Assert.Contains(refused.Message, string.Format(Eltador.ContentTooling.Localization.Common.ImportModel_Error_Body, refused.Message));
     }
 
     [Fact]
@@ -221,11 +228,14 @@ public sealed class CustomAssetEditorTests : IDisposable
         var local = new Category { Id = Guid.NewGuid(), Name = "Seating" };
         editor.AllCategories.Add(local);
         editor.AssetCategory = local.Id;
+        var changed = new List<string>();
+        editor.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         var conflicts = (await editor.DetectConflictsInActiveProjectSourceAsync()).ToList();
 
         Assert.Equal(ConflictType.CategoryDuplicate, conflicts.Single().ConflictType);
         Assert.Equal(saved.Id, editor.AssetCategory);
         Assert.Equal([saved.Id], editor.AllCategories.Select(c => c.Id));
+        Assert.Contains(nameof(editor.AllCategories), changed); // the category picker follows the list the check replaced
     }
 
     [Fact]

@@ -9,31 +9,55 @@ namespace Eltador.CustomAssetEditor.Tests;
 /// </summary>
 public class LauncherUnderWineTests
 {
+    private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+    private static readonly string Prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-custom-asset-editor");
+    private static readonly string RunUnderWine = Path.Combine(Root, "009_EltadorProxyPlugin/RendererHost/run-under-wine");
+
     [Fact]
     public void Launcher_WithCreateNew_ShowsTheMainWindowOverTheDefaultDirectories_AndEndsWhenItIsClosed()
     {
-        var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
-        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
-        var prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-custom-asset-editor");
-        var runUnderWine = Path.Combine(root, "009_EltadorProxyPlugin/RendererHost/run-under-wine");
-        var launcher = Path.Combine(root, "054_EltadorCustomAssetEditorLauncher/bin", configuration, "win-x64/Bin64/Eltador.CustomAssetEditorLauncher.dll");
-        var settingsDirectory = Path.Combine(prefix, "drive_c/users", Environment.UserName, "AppData/Roaming/Eltador/CustomAssetEditor");
-        Run(runUnderWine, prefix).WaitForExit(120_000);
+        var settingsDirectory = Path.Combine(Prefix, "drive_c/users", Environment.UserName, "AppData/Roaming/Eltador/CustomAssetEditor");
+        Run(RunUnderWine, Prefix).WaitForExit(120_000);
         if (Directory.Exists(settingsDirectory)) Directory.Delete(settingsDirectory, true);
 
-        using var editor = Run(runUnderWine, prefix, "exec", launcher, "--createNew", "--language", "de-DE");
-        var closed = false;
-        for (var i = 0; i < 12 && !closed && !editor.HasExited; i++)
-        {
-            using var closer = Run("wine", prefix, Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), global::Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text);
-            closer.WaitForExit(30_000);
-            closed = closer.ExitCode == 0;
-        }
+        using var editor = StartLauncher("--createNew", "--language", "de-DE");
 
-        Assert.True(closed, "The main window did not show.");
+        Assert.True(CloseWindowOf(editor), "The main window did not show.");
         Assert.True(editor.WaitForExit(30_000));
         Assert.Equal(0, editor.ExitCode);
         Assert.True(Directory.Exists(Path.Combine(settingsDirectory, "Projects")) && Directory.Exists(Path.Combine(settingsDirectory, "Output")));
+    }
+
+    [Fact]
+    public void Launcher_WithABadAssetId_ShowsItsMessage_AndEndsWhenItIsClosed()
+    {
+        Run(RunUnderWine, Prefix).WaitForExit(120_000);
+
+        using var editor = StartLauncher("--assetId", "notaguid");
+
+        Assert.True(CloseWindowOf(editor), "The message did not show.");
+        Assert.True(editor.WaitForExit(30_000));
+        Assert.Equal(1, editor.ExitCode);
+    }
+
+    private static Process StartLauncher(params string[] arguments)
+    {
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+        var launcher = Path.Combine(Root, "054_EltadorCustomAssetEditorLauncher/bin", configuration, "win-x64/Bin64/Eltador.CustomAssetEditorLauncher.dll");
+        return Run(RunUnderWine, Prefix, ["exec", launcher, .. arguments]);
+    }
+
+    /// <summary>Closes the window with the editor's title (its main window, or its message box) as the user would.</summary>
+    private static bool CloseWindowOf(Process editor)
+    {
+        for (var i = 0; i < 12 && !editor.HasExited; i++)
+        {
+            using var closer = Run("wine", Prefix, Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), global::Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text);
+            closer.WaitForExit(30_000);
+            if (closer.ExitCode == 0) return true;
+        }
+
+        return false;
     }
 
     private static Process Run(string program, string prefix, params string[] arguments)

@@ -25,7 +25,7 @@ namespace Eltador.CustomAssetEditor.Editor
     public partial class EditorPanel : UserControl
     {
         public static readonly string SourceModelFileFilter = Eltador.ContentTooling.Localization.Common.Import_ModelFiles_Name + "|*.gltf;*.obj;*.fbx";
-        private static readonly string MaterialPackageFileFilter = Eltador.Localization.MaterialEditor.ContextMenu_FileType + " |*.matpkg";
+        private static readonly string MaterialPackageFileFilter = string.Format(Eltador.Localization.MaterialEditor.ContextMenu_FileType, "matpkg", "matpkg");
 
         public static RoutedCommand ImportModelCommand { get; } = new RoutedCommand("ImportModel", typeof(EditorPanel));
         public static RoutedCommand UnlinkCollisionModelCommand { get; } = new RoutedCommand("UnlinkCollisionModel", typeof(EditorPanel));

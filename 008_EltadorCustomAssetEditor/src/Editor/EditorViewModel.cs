@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -60,6 +61,7 @@ namespace Eltador.CustomAssetEditor.Editor
             _safeFrameManager = safeFrameManager;
 
             _projectProvider.ActiveProjectModified += ProjectProvider_ActiveProjectModified;
+            _categoryProvider.PropertyChanged += CategoryProvider_PropertyChanged;
         }
 
         #region Opening
@@ -166,6 +168,17 @@ namespace Eltador.CustomAssetEditor.Editor
         }
 
         public ObservableCollection<Category> AllCategories => _categoryProvider.Categories;
+
+        /// <summary>
+        /// A save's conflict check replaces the provider's collection; the category picker follows it.
+        /// </summary>
+        private void CategoryProvider_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(CategoryProvider.Categories))
+            {
+                RaisePropertyChanged(nameof(AllCategories));
+            }
+        }
 
         public Guid AssetCategory
         {
@@ -446,6 +459,7 @@ namespace Eltador.CustomAssetEditor.Editor
         public void Dispose()
         {
             _projectProvider.ActiveProjectModified -= ProjectProvider_ActiveProjectModified;
+            _categoryProvider.PropertyChanged -= CategoryProvider_PropertyChanged;
             _projectLock?.Dispose();
             _projectLock = null;
         }

@@ -27,13 +27,12 @@ namespace Eltador.Assets
         /// <summary>
         ///     Gets or sets the positions.
         /// </summary>
-        [JsonConverter(typeof(vec3Converter))]
+        [JsonProperty(ItemConverterType = typeof(vec3Converter))]
         public vec3[] Points { get; set; }
 
         /// <summary>
         ///     Gets or sets the triangle vertices.
         /// </summary>
-        [JsonConverter(typeof(vec3Converter))]
         public int[] TriangleIndices { get; set; }
 
         #endregion
