@@ -21,6 +21,7 @@ using Eltador.ViewManagement;
 using Eltador.WorldExport;
 using Eltador.WorldTransfer;
 using EltadorWebServices;
+using Microsoft.AspNetCore.Builder;
 using Unity;
 using Xunit;
 
@@ -37,12 +38,23 @@ public class BootstrapperTests
     [Fact]
     public void TheContainerIsBuiltAndTheRendererStartsButWithoutALicenceTheStartIsNotAllowed() => UiThread.Run(async () =>
     {
-        // The licence server: the refusing stand-in, on the Local endpoint as the endpoint setting picks it.
+        // The licence server: the refusing stand-in, on the Local endpoint as the settings file picks it at the start.
         await using var server = StandInServer.Create(["--urls", "http://127.0.0.1:0"]);
+        var licenceRequests = 0;
+        server.Use((context, next) =>
+        {
+            if (context.Request.Path.StartsWithSegments("/license"))
+                Interlocked.Increment(ref licenceRequests);
+            return next(context);
+        });
         await server.StartAsync();
         Environment.SetEnvironmentVariable(WebServicesEndpoints.LocalServerVariable, server.Urls.First());
-        using var container = CoreHost.Build();
-        container.Resolve<IProjectSettings>().WebservicesEndpoint = PluginEndpointType.Local;
+        using var container = CoreHost.Build(PluginEndpointType.Local);
+
+        // The licence reads its keys as soon as it is made, during the start: already of the stand-in.
+        for (var until = DateTime.Now.AddSeconds(30); licenceRequests == 0 && DateTime.Now < until;)
+            await Task.Delay(50);
+        Assert.NotEqual(0, licenceRequests);
 
         var instance = container.Resolve<IEltadorInstance>();
         Assert.True(instance.Start(new StartupParameters()));
@@ -61,15 +73,18 @@ public class BootstrapperTests
 internal class CoreHost : BootstrapperBase
 {
     /// <summary>
-    /// Builds the container as the program joins it: RegisterTypes, Initialize, Link, Load.
+    /// Builds the container as the program joins it: RegisterTypes, Initialize, Link, Load; <paramref name="endpoint"/>
+    /// is the web-services endpoint of the settings, when given.
     /// </summary>
-    public static UnityContainer Build()
+    public static UnityContainer Build(PluginEndpointType? endpoint = null)
     {
         // The installed renderer's horizon textures folder, which the renderer's settings are read from.
         Directory.CreateDirectory(Path.Combine(new RendererBinaries().PathToRendererTextures, "Horizons"));
         var container = new UnityContainer();
         var bootstrapper = new CoreHost();
         bootstrapper.RegisterTypes(container);
+        if (endpoint is { } endpointType)
+            container.Resolve<IProjectSettings>().WebservicesEndpoint = endpointType;
         bootstrapper.Initialize(container);
         bootstrapper.Link(container);
         bootstrapper.Load(container);

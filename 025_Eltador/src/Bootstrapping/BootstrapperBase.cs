@@ -501,6 +501,9 @@ namespace Eltador.Bootstrapping
     {
       ApplyLoggingConfig (container);
 
+      // Before anything that may call a web service (the licence reads its keys as soon as it is created).
+      InitializeWebServices (container);
+
       var settingsDataProvider = container.Resolve<SettingsDataProvider>();
       settingsDataProvider.InitializeSettings();
       
@@ -515,8 +518,6 @@ namespace Eltador.Bootstrapping
       container.Resolve<TypeNameResolver>().InitializeLocalRepository();
 
       InitializeAssetLibrary(container, settingsDataProvider);
-
-      InitializeWebServices (container);
     }
 
     private void InitializeAssetLibrary (IUnityContainer container, SettingsDataProvider settingsDataProvider)
