@@ -1,8 +1,8 @@
 // Stands in for the outside servers the site context (027) calls (Overpass interpreter, geocoding search/reverse,
-// ipgeolocation and the GMRT grid server) on 127.0.0.1. Each outside host is served under a path named after it
-// (/overpass.geofabrik.de/..., /geocoding.geofabrik.de/..., /api.ipgeolocation.io/..., /www.gmrt.org/...). The data
-// comes from what the test posts under /sitecontext/ (OSM XML, places as jsonv2, IP locations, an ESRI ASCII grid);
-// the query routes select from it.
+// ipgeolocation, the GMRT grid server and the map tiles) on 127.0.0.1. Each outside host is served under a path named
+// after it (/overpass.geofabrik.de/..., /geocoding.geofabrik.de/..., /api.ipgeolocation.io/..., /www.gmrt.org/...,
+// /tile.geofabrik.de/...). The data comes from what is posted under /sitecontext/ (OSM XML, places as jsonv2, IP
+// locations, an ESRI ASCII grid, PNG tiles at /sitecontext/tiles/{zoom}/{x}/{y}.png); the query routes select from it.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text;
@@ -31,6 +31,7 @@ public static class SiteContextRoutes
         var places = new ConcurrentBag<JsonObject>();
         var ipLocations = new ConcurrentDictionary<string, JsonObject>();
         var grids = new ConcurrentBag<AsciiGrid>();
+        var tiles = new ConcurrentDictionary<(int, int, int), byte[]>();
 
         app.MapPost("/sitecontext/osm", async (HttpRequest request) =>
         {
@@ -107,6 +108,16 @@ public static class SiteContextRoutes
                 ? Results.Text("{\"Message\":\"No elevation data for the requested area\"}", "application/json", statusCode: 404)
                 : Results.Text(cropped, "text/plain");
         });
+
+        app.MapPost("/sitecontext/tiles/{zoom:int}/{x:int}/{y:int}.png", async (HttpRequest request, int zoom, int x, int y) =>
+        {
+            using var png = new MemoryStream();
+            await request.Body.CopyToAsync(png);
+            tiles[(zoom, x, y)] = png.ToArray();
+            return Results.NoContent();
+        });
+        app.MapGet("/tile.geofabrik.de/{key}/{zoom:int}/{x:int}/{y:int}.png", (int zoom, int x, int y) =>
+            tiles.TryGetValue((zoom, x, y), out byte[] png) ? Results.Bytes(png, "image/png") : Results.NotFound());
     }
 
     private static async Task<string> ReadBodyAsync(HttpRequest request)

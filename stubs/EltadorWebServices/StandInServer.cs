@@ -33,6 +33,7 @@ public static class StandInServer
         MaterialRoutes.Map(app, store);
         LocalizationRoutes.Map(app, store);
         SiteContextRoutes.Map(app, store);
+        BimTrackRoutes.Map(app, store);
         LicenseRoutes.Map(app, store);
         UploadRoutes.Map(app, store);
         FeedbackRoutes.Map(app, store);

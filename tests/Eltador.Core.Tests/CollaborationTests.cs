@@ -1,8 +1,14 @@
+using System.Text;
 using Xunit;
+using Eltador.BimTrack.Integration;
+using Eltador.BimTrack.Integration.DTOs;
 using Eltador.EltadorViews;
+using Eltador.Network;
+using EltadorWebServices;
 
 namespace Eltador.Core.Tests;
 
+[Collection(OutsideServicesCollection.Name)]
 public class CollaborationTests
 {
 
@@ -26,5 +32,48 @@ public class CollaborationTests
         Assert.Equal((true, "Noon", "North"), (stored.FavoriteState.IsFavorite, stored.VisualSettings.Name, stored.ViewReference.Name));
         Assert.Equal(id, provider.GetOrCreateEmbeddedData("North").Item1);
         Assert.False(provider.TryGetViewData("South", out _));
+    }
+
+    /// <summary>
+    /// The BIM Track project picker's hubs and projects from the BIM Track stand-in, which the outside-services setting
+    /// points at: refused before the sign-in, listed after it. The sign-in goes through the user's browser: here a
+    /// script on PATH that hands the address over to the test, which opens it.
+    /// </summary>
+    [Fact]
+    public async Task BimTrackHubsAndProjectsAreListedOnceSignedIn()
+    {
+        await using var server = StandInServer.Create(["--urls", "http://127.0.0.1:0"]);
+        await server.StartAsync();
+        Environment.SetEnvironmentVariable(OutsideServices.LocalServerVariable, server.Urls.First());
+        using var web = new HttpClient();
+        using var hubs = new StringContent("""[{"Id":7,"Name":"Studio","Projects":[{"Id":71,"Name":"Station"}]}]""", Encoding.UTF8, "application/json");
+        (await web.PostAsync(server.Urls.First() + "/bimtrack/hubs", hubs)).EnsureSuccessStatusCode();
+        var http = new HttpProvider(new NoProxy());
+        var signIn = new BimTrackOAuthProvider(http, new OAuthTokenCache(), Logger);
+        var client = new BimTrackApiClient(http, signIn);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => client.GetHubsAsync());
+
+        string browser = Directory.CreateTempSubdirectory().FullName, path = Environment.GetEnvironmentVariable("PATH");
+        string address = Path.Combine(browser, "address");
+        File.WriteAllText(Path.Combine(browser, "xdg-open"), $"#!/bin/sh\necho \"$1\" > '{address}.part' && mv '{address}.part' '{address}'\n");
+        File.SetUnixFileMode(Path.Combine(browser, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", browser + ":" + path);
+        try
+        {
+            Task<bool> signedIn = signIn.AuthenticateAsync();
+            while (!File.Exists(address) && !signedIn.IsCompleted)
+                await Task.Delay(20);
+            (await web.GetAsync(File.ReadAllText(address).Trim())).EnsureSuccessStatusCode();
+            Assert.True(await signedIn);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Directory.Delete(browser, true);
+        }
+
+        BimTrackHub hub = Assert.Single(await client.GetHubsAsync());
+        Assert.Equal("Station", Assert.Single(await client.GetProjectsAsync(hub.Id)).Name);
     }
 }

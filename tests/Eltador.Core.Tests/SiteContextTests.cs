@@ -14,9 +14,10 @@ using Xunit;
 namespace Eltador.Core.Tests;
 
 /// <summary>
-/// Site context import with 027's map client pointed at the web-services stand-in, and the site context embedded in
-/// a document whose embedded data is held in memory.
+/// Site context import with 027's map client pointed at the web-services stand-in by the outside-services setting, and
+/// the site context embedded in a document whose embedded data is held in memory.
 /// </summary>
+[Collection(OutsideServicesCollection.Name)]
 public class SiteContextTests : IAsyncLifetime
 {
     private static readonly ILogger Logger = new EmptyLogger();
@@ -29,6 +30,7 @@ public class SiteContextTests : IAsyncLifetime
         _server = StandInServer.Create(["--urls", "http://127.0.0.1:0"]);
         await _server.StartAsync();
         _address = new Uri(_server.Urls.First());
+        Environment.SetEnvironmentVariable(OutsideServices.LocalServerVariable, _server.Urls.First());
     }
 
     public async Task DisposeAsync() => await _server.DisposeAsync();
@@ -42,7 +44,7 @@ public class SiteContextTests : IAsyncLifetime
     {
         await PostAsync("/sitecontext/osm", House(46.5, 9.0), "application/xml");
         var bounds = new BoundingBox(new GeocodingPoint(46.5, 9.0), new dvec2(200, 200), 0);
-        List<SiteContextPseudo3dData> pseudo3dData = await new InstancedSiteContextProvider(new LoopbackHttpProvider(_address), Logger)
+        List<SiteContextPseudo3dData> pseudo3dData = await new InstancedSiteContextProvider(new HttpProvider(new NoProxy()), Logger)
             .GetSiteContextInstancesAsync(new MapImportConfiguration { BoundingBox = bounds, GeometrySelection = GeometrySelections.Buildings, Location = new GeocodingPoint(46.5, 9.0) });
         var noElevation = new ElevationData { Points = [], TriangleIndices = [] };
         SiteContext3dData[] model = new SiteContextBuilder(noElevation, bounds).Build3dModel(pseudo3dData);
@@ -97,18 +99,14 @@ public class SiteContextTests : IAsyncLifetime
                + "<way id=\"7\"><nd ref=\"1\"/><nd ref=\"2\"/><nd ref=\"3\"/><nd ref=\"4\"/><nd ref=\"1\"/>"
                + "<tag k=\"building\" v=\"house\"/><tag k=\"building:levels\" v=\"3\"/><tag k=\"roof:shape\" v=\"flat\"/></way></osm>";
     }
+}
 
-    /// <summary>
-    /// The clients name their outside hosts in fixed addresses; the stand-in serves each host under a path named
-    /// after it.
-    /// </summary>
-    private sealed class LoopbackHttpProvider(Uri server) : IHttpProvider
-    {
-        public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken = default, TimeSpan? timeout = null)
-        {
-            Uri outside = request.RequestUri!;
-            request.RequestUri = new Uri(server, "/" + outside.Host + outside.PathAndQuery);
-            return Client.SendAsync(request, cancellationToken);
-        }
-    }
+/// <summary>
+/// The tests that point the outside-services setting (a variable of the whole process) at a server of their own run
+/// one after another.
+/// </summary>
+[CollectionDefinition(Name)]
+public sealed class OutsideServicesCollection
+{
+    public const string Name = "OutsideServices";
 }

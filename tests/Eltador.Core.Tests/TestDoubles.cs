@@ -108,3 +108,13 @@ internal sealed class CallingThreadDispatcher : IEltadorUiDispatcher, ICadDispat
     public Task InvokeAsync(Func<Task> function, CancellationToken cancellationToken = default) => function();
     public bool CheckAccess() => true;
 }
+
+/// <summary>
+/// No proxy: the requests go straight to the servers.
+/// </summary>
+internal sealed class NoProxy : Network.IWebProxyProvider
+{
+    public event EventHandler ProxyChanged;
+
+    public System.Net.IWebProxy GetProxy(Uri requestUri = null) => null;
+}

@@ -213,13 +213,6 @@ public class UploadTests : IAsyncLifetime
         (await client.PostAsync(new Uri(new Uri(_server.Urls.First()), path), content)).EnsureSuccessStatusCode();
     }
 
-    private sealed class NoProxy : IWebProxyProvider
-    {
-        public event EventHandler ProxyChanged;
-
-        public System.Net.IWebProxy GetProxy(Uri requestUri = null) => null;
-    }
-
     private sealed class Now : IDateTimeProvider
     {
         public DateTime UtcNow => DateTime.UtcNow;

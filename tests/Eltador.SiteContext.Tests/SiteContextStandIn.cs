@@ -13,8 +13,8 @@ using Xunit;
 namespace Eltador.SiteContext.Tests;
 
 /// <summary>
-/// Runs the site-context routes of the web-services stand-in (stubs/EltadorWebServices) on 127.0.0.1 (port chosen by the OS) for the tests of one collection, and hands
-/// the clients an <see cref="IHttpProvider"/> that sends each outside request there instead.
+/// Runs the site-context routes of the web-services stand-in (stubs/EltadorWebServices) on 127.0.0.1 (port chosen by the OS) for the tests of one collection, and
+/// points the clients' outside hosts at it as the program's setting does (<see cref="OutsideServices.LocalServerVariable"/>).
 /// </summary>
 public sealed class SiteContextStandIn : IAsyncLifetime
 {
@@ -23,7 +23,7 @@ public sealed class SiteContextStandIn : IAsyncLifetime
 
     public Uri Address { get; private set; }
 
-    public IHttpProvider HttpProvider => new LoopbackHttpProvider(Address);
+    public IHttpProvider HttpProvider { get; } = new PlainHttpProvider();
 
     public async Task InitializeAsync()
     {
@@ -34,6 +34,7 @@ public sealed class SiteContextStandIn : IAsyncLifetime
         SiteContextRoutes.Map(_app, new StandInStore());
         await _app.StartAsync();
         Address = new Uri(_app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First());
+        Environment.SetEnvironmentVariable(OutsideServices.LocalServerVariable, Address.ToString());
     }
 
     public async Task DisposeAsync() => await _app.DisposeAsync();
@@ -45,18 +46,10 @@ public sealed class SiteContextStandIn : IAsyncLifetime
         response.EnsureSuccessStatusCode();
     }
 
-    /// <summary>
-    /// The clients name their outside hosts in fixed addresses; the stand-in serves each host under a path named
-    /// after it.
-    /// </summary>
-    private sealed class LoopbackHttpProvider(Uri server) : IHttpProvider
+    private sealed class PlainHttpProvider : IHttpProvider
     {
-        public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken = default, TimeSpan? timeout = null)
-        {
-            Uri outside = request.RequestUri!;
-            request.RequestUri = new Uri(server, "/" + outside.Host + outside.PathAndQuery);
-            return Client.SendAsync(request, cancellationToken);
-        }
+        public Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken = default, TimeSpan? timeout = null) =>
+            Client.SendAsync(request, cancellationToken);
     }
 }
 

@@ -138,7 +138,7 @@ public class GmrtElevationProvider : IElevationProvider
         query.Add("mresolution", ToInvariantString(GridPrecisionInMeter));
         query.Add("layer", "topo");
 
-        var builder = new UriBuilder(GridServiceUri) { Query = query.ToString() };
+        var builder = new UriBuilder(OutsideServices.GetAddress(GridServiceUri)) { Query = query.ToString() };
         var request = new HttpRequestMessage(HttpMethod.Get, builder.Uri);
         var response = await SendAndVerifyResponseAsync(request, cancellationToken);
         return await response.Content.ReadAsStringAsync();

@@ -10,7 +10,7 @@ namespace Eltador.SiteContext.Geocoding
     /// </summary>
     public class GeocodingClient : IGeocodingClient
     {
-        private readonly Uri _baseApiUri = new("https://geocoding.geofabrik.de/");
+        private readonly Uri _baseApiUri = new(OutsideServices.GetAddress("https://geocoding.geofabrik.de/"));
         private readonly IHttpProvider _httpProvider;
 
         private const string ApiKey = "YOUR_GEOCODING_API_KEY";

@@ -12,7 +12,7 @@ public class IPGeoloactionClient
 {
     private const string TrialApiKey = "YOUR_IPGEOLOCATION_API_KEY";
 
-    private readonly Uri _baseApiUri = new("https://api.ipgeolocation.io/");
+    private readonly Uri _baseApiUri = new(OutsideServices.GetAddress("https://api.ipgeolocation.io/"));
     private readonly IHttpProvider _httpProvider;
 
     public IPGeoloactionClient(IHttpProvider httpProvider)

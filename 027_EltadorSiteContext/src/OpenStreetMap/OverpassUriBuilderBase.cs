@@ -1,4 +1,5 @@
 using System;
+using Eltador.Network;
 
 namespace Eltador.SiteContext.OpenStreetMap
 {
@@ -14,7 +15,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             var queryString = $"data={GetOverpassQuery()}";
             // UriBuilder escapes the query text, so quotes and brackets in the query reach the
             // service encoded.
-            var uriBuilder = new UriBuilder(OverpassUri) { Query = queryString };
+            var uriBuilder = new UriBuilder(OutsideServices.GetAddress(OverpassUri)) { Query = queryString };
             return uriBuilder.Uri;
         }
     }

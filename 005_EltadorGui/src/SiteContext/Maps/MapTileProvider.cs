@@ -17,7 +17,7 @@ namespace Eltador.SiteContext.Maps
     /// </summary>
     public class MapTileProvider : IMapTileProvider
     {
-        private readonly Uri _baseTileUri = new("https://tile.geofabrik.de/");
+        private readonly Uri _baseTileUri = new(OutsideServices.GetAddress("https://tile.geofabrik.de/"));
         private readonly IHttpProvider _httpProvider;
         private readonly ConcurrentDictionary<MapTileKey, WeakReference<Task<BitmapSource>>> _cache = new();
 

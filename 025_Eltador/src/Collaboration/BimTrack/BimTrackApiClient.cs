@@ -45,7 +45,7 @@ namespace Eltador.BimTrack.Integration
         {
             OAuthTokenInfo token = await _oAuthProvider.GetSafeAccessTokenAsync(cancellationToken).ConfigureAwait(false)
                 ?? throw new InvalidOperationException("Not signed in to BIM Track.");
-            using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(ApiUri), path));
+            using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(OutsideServices.GetAddress(ApiUri)), path));
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.AccessToken);
             using HttpResponseMessage response = await _httpProvider.SendAsync(request, cancellationToken).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();

@@ -18,7 +18,8 @@ namespace Eltador.BimTrack.Integration
         private const string ClientId = "YOUR_CLIENT_ID";
 
         public BimTrackOAuthProvider(IHttpProvider httpProvider, OAuthTokenCache tokenCache, ILogger logger)
-            : base(httpProvider, tokenCache, AuthenticationTarget, AuthorizeUri, TokenUri, ClientId, null, GetLocalRedirectUri(), logger)
+            : base(httpProvider, tokenCache, AuthenticationTarget, OutsideServices.GetAddress(AuthorizeUri), OutsideServices.GetAddress(TokenUri), ClientId, null,
+                GetLocalRedirectUri(), logger)
         {
         }
 
