@@ -57,7 +57,7 @@ public partial class ArchicadPluginTests
     [InlineData("AssetLibrary", "Library.AccessError.Title", "Library.Title")]
     [InlineData("GeneralSettings", "GeneralSettings.Title")]
     [InlineData("Feedback", "Feedback.Title")]
-    [InlineData("About", "About.Title")]
+    [InlineData("About", "About.Title: ArchiCad")]
     [InlineData("BuyEltador", "Shared.GenericError.Title")] // the store page: Wine has no browser, the renderer side says so
     [InlineData("UserArea", "Account")]
     [InlineData("UploadManagement", "Uploads")]

@@ -1,20 +1,24 @@
+using System.Reflection;
 using Eltador.Cad.Documents;
 using Eltador.Cad.Materials;
 using Eltador.Gui.Materials;
 using Eltador.Materials;
+using Unity;
 using Xunit;
 
 namespace Eltador.Common.Gui.Desktop.Tests;
 
 /// <summary>
-/// The material editor loads the material the user selects in the host, which enables its panels and its export.
+/// The material editor loads the material the user selects in the host, which enables its panels and its export:
+/// its save dialog offers material packages, and the licence refusal of the exchangeable export is shown as a failed export.
 /// </summary>
 public class MaterialEditorTests(GuiHost host)
 {
     [Fact]
     public async Task TheMaterialSelectedInTheHostIsLoadedIntoTheEditor()
     {
-        var editor = host.Resolve<MaterialEditorViewModel>();
+        var dialogs = DispatchProxy.Create<IInteractionProvider, Dialogs>();
+        var editor = host.Ui.Invoke(() => host.Container.CreateChildContainer().RegisterInstance(dialogs).Resolve<MaterialEditorViewModel>());
         var exportRequeried = false;
         host.Ui.Invoke(() => editor.ExportCommand.CanExecuteChanged += (_, _) => exportRequeried = true);
         Assert.False(editor.MaterialEditingEnabled);
@@ -28,6 +32,35 @@ public class MaterialEditorTests(GuiHost host)
         Assert.Equal(("Brick", true), (editor.MaterialName, editor.MaterialEditingEnabled));
         host.Ui.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         Assert.True(exportRequeried && host.Ui.Invoke(() => editor.ExportCommand.CanExecute(null)));
+
+        host.Ui.Invoke(() => editor.ExportCommand.Execute(null));
+        var shown = (Dialogs)(object)dialogs;
+        Assert.Equal("Supported Material File (*.matpkg;*.matpkg)|*.matpkg;*.matpkg", shown.Filter);
+        Assert.Equal(Localization.MaterialEditor.Material_ExportFailed_Title, shown.Acknowledged);
+    }
+
+    /// <summary>
+    /// The user names a file in the save dialog; the filter offered and the title acknowledged are kept.
+    /// </summary>
+    public class Dialogs : DispatchProxy
+    {
+        public string Filter { get; private set; }
+        public string Acknowledged { get; private set; }
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            switch (targetMethod.Name)
+            {
+                case nameof(IInteractionProvider.RequestFileWritePath):
+                    Filter = (string)args[0];
+                    return Path.Combine(Path.GetTempPath(), "Brick.matpkg");
+                case nameof(IInteractionProvider.RequestAcknowledgment):
+                    Acknowledged = (string)args[0];
+                    return null;
+                default:
+                    throw new NotSupportedException(targetMethod.Name);
+            }
+        }
     }
 
     private class HostMaterial : ICadMaterial

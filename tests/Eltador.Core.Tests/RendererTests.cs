@@ -1,6 +1,7 @@
 using System.Reflection;
 using Eltador.Bootstrapping;
 using Eltador.Cad.Documents;
+using Eltador.Commands;
 using Eltador.DynamicMarshal;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
@@ -58,7 +59,12 @@ public class RendererTests : IDisposable
         await Assert.ThrowsAsync<EltadorNotStartedException>(() => executor.TakeScreenshotToTempFileAsync());
 
         Assert.True(_instance.Start(new StartupParameters()));
-        await Assert.ThrowsAsync<EltadorLicenseInvalidException>(() => executor.TakeScreenshotToTempFileAsync());
+        var refusal = await Assert.ThrowsAsync<EltadorLicenseInvalidException>(() => executor.TakeScreenshotToTempFileAsync());
+
+        // The command error handler's message names what the licence refuses.
+        var dialogs = DispatchProxy.Create<IRendererWindowInteractionProvider, Acknowledgment>();
+        new CommandErrorHandler(dialogs, dialogs, _logger).HandleException(refusal);
+        Assert.Contains(Localization.Commands.TakeScreenshot_Title, ((Acknowledgment)(object)dialogs).Message);
     }
 
     [Fact]
@@ -120,6 +126,23 @@ public class RendererTests : IDisposable
         public event EventHandler<DocumentClosedEventArgs> DocumentClosed;
         public event EventHandler<DocumentRenamedEventArgs> DocumentRenamed;
         public event EventHandler<DocumentAccessChangedEventArgs> DocumentAccessChanged;
+    }
+
+    /// <summary>
+    /// The renderer window is not open; the message acknowledged is kept.
+    /// </summary>
+    public class Acknowledgment : DispatchProxy
+    {
+        public string Message { get; private set; }
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            if (targetMethod.Name == nameof(IInteractionProvider.RequestAcknowledgment))
+                Message = (string)args[1];
+            else if (targetMethod.Name != "get_" + nameof(IRendererWindowInteractionProvider.IsRendererWindowInitialized))
+                throw new NotSupportedException(targetMethod.Name);
+            return targetMethod.ReturnType == typeof(bool) ? false : null;
+        }
     }
 
     /// <summary>

@@ -109,7 +109,7 @@ public class RevitHostExampleTests
     [InlineData("ShowUploadsManager", "Uploads")]
     [InlineData("General Settings", "GeneralSettings_Title")]
     [InlineData("OpenFeedback", "Feedback_Title")]
-    [InlineData("OpenAbout", "About_Title")]
+    [InlineData("OpenAbout", "About.Title: Revit")]
     [InlineData("BuyEltador", "Shared_GenericError_Title")]
     [InlineData("OpenUserArea", "Account")]
     public void RendererCommands_OpenTheirWindowOnTheRendererSide(string command, params string[] windows)

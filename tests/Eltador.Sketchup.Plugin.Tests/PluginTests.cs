@@ -462,7 +462,7 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
     [InlineData("UploadManagement.Title", "Uploads")]
     [InlineData("GeneralSettings.Title", "GeneralSettings.Title")]
     [InlineData("Feedback.Title", "Feedback.Title")]
-    [InlineData("About.Title", "About.Title")]
+    [InlineData("About.Title", "About.Title: SketchUp")]
     [InlineData("UserArea.Title", "Account")]
     public void A_toolbar_command_opens_its_window_on_the_renderer_side(string command, string window) => sketchup.Ruby.Run(() =>
     {

@@ -97,7 +97,7 @@ public class HostExampleTests
     [InlineData("Eltador_UploadsManager", "(UploadsWindow)")]
     [InlineData("Eltador_GeneralSettings", "GeneralSettings.Title (GeneralSettingsWindow)")]
     [InlineData("Eltador_Feedback", "Feedback.Title (FeedbackWindow)")]
-    [InlineData("Eltador_AboutEltador", "About.Title (AboutBox)")]
+    [InlineData("Eltador_AboutEltador", "About.Title: Sollavex (AboutBox)")]
     [InlineData("Eltador_UserArea", "(AccountSettingsWindow)")]
     public void Standalone_tool_opens_its_window(string tool, string window)
     {

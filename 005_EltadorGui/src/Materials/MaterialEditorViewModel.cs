@@ -32,6 +32,8 @@ namespace Eltador.Gui.Materials
         private string _materialEditingDisabledText;
         private bool _updatingMaterial;
 
+        private static string MaterialPackageFileFilter => string.Format(MaterialEditor.ContextMenu_FileType, "matpkg", "matpkg");
+
         protected MaterialEditorViewModel(IInteractionProvider interactionProvider,
             IEltadorUiDispatcher eltadorDispatcher,
             IProjectSettings projectSettings,
@@ -229,7 +231,7 @@ namespace Eltador.Gui.Materials
                 return;
             }
 
-            var packageFile = _interactionProvider.RequestFileWritePath(MaterialEditor.ContextMenu_FileType,
+            var packageFile = _interactionProvider.RequestFileWritePath(MaterialPackageFileFilter,
                 MaterialEditor.ContextMenu_ExportButton_Text, MaterialName);
             if (string.IsNullOrEmpty(packageFile))
             {
@@ -243,7 +245,10 @@ namespace Eltador.Gui.Materials
                     ExchangeableMaterialExporter.FromPackageMaterial(exportedMaterial.ConvertToExchangeableMaterial(MaterialName)),
                     packageFile);
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
+            // The exchangeable material types refuse without a licence (a LicenseException, from
+            // their type initializer wrapped in a TypeInitializationException).
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException
+                                       || ex.GetBaseException() is System.ComponentModel.LicenseException)
             {
                 _interactionProvider.RequestAcknowledgment(MaterialEditor.Material_ExportFailed_Title,
                     MaterialEditor.Material_ExportFailed_Body, DialogSeverity.Error);
@@ -252,7 +257,7 @@ namespace Eltador.Gui.Materials
 
         private async Task ImportMaterialAsync()
         {
-            var packageFile = _interactionProvider.RequestFileReadPath(MaterialEditor.ContextMenu_FileType);
+            var packageFile = _interactionProvider.RequestFileReadPath(MaterialPackageFileFilter);
             if (string.IsNullOrEmpty(packageFile))
             {
                 return;
