@@ -1,7 +1,7 @@
 // Stands in for SketchUp with the plug-in's native Ruby extension (neither is in any part): starts Ruby from
 // Debian's libruby, loads the SketchUp Ruby stand-in, hands the Ruby C API to Eltador.Ruby.RubyApi, starts the
 // plug-in (Bootstrapper, the renderer connection, SketchupUiDefinition.CreateToolbar), builds a model and runs a
-// toolbar command.
+// toolbar command, or an entry of the context menu on the chair.
 using Eltador;
 using Eltador.Cad;
 using Eltador.IO;
@@ -60,21 +60,31 @@ container.Resolve<SketchupUiDefinition>().CreateToolbar();
 // SketchUp keeps running its timers while the renderer process starts and connects.
 PumpTimers(() => startup.IsCompleted, TimeSpan.FromSeconds(120));
 
-// The host's part of a click on the toolbar button.
+// The host's part of a click on the toolbar button; else of a right click on the chair and a click on the entry.
 var command = RubyApi.Do.rb_eval_string($$"""
     toolbar = ObjectSpace.each_object(UI::Toolbar).find { |t| t.name == 'Eltador' }
-    toolbar && toolbar.items.compact.find { |c| c.menu_text == {{Quote(args[0])}} }
+    toolbar && toolbar.items.compact.find { |c| c.menu_text == {{Quote(args[0])}} } || begin
+      model = Sketchup.active_model
+      model.selection.add(model.entities.to_a.grep(Sketchup::ComponentInstance))
+      UI.context_menu.items.compact.find { |c| c.menu_text == {{Quote(args[0])}} }
+    end
     """);
 if (command == RubyValue.Nil)
 {
-    Console.Error.WriteLine($"No toolbar command \"{args[0]}\"; the toolbar holds: " +
+    Console.Error.WriteLine($"No toolbar command or context menu entry \"{args[0]}\"; the toolbar holds: " +
         (string)RubyApi.Do.rb_eval_string("ObjectSpace.each_object(UI::Toolbar).find { |t| t.name == 'Eltador' }.items.compact.map(&:menu_text).join(', ')"));
     return 1;
 }
 RubyApi.Do.rb_funcallv(command, "execute");
-// Work that came back from other threads runs on SketchUp's timers, until the renderer side has had time to answer.
+// Work that came back from other threads runs on SketchUp's timers, until the renderer side has had time to answer and
+// the user closes SketchUp (its standard input ends).
 PumpTimers(() => false, TimeSpan.FromSeconds(10));
+var closed = Task.Run(() => Console.In.ReadToEnd());
+PumpTimers(() => closed.IsCompleted, Timeout.InfiniteTimeSpan);
 Console.WriteLine($"Ran \"{args[0]}\"");
+// The components the user saved as external documents.
+Console.Write((string)RubyApi.Do.rb_eval_string(
+    "Sketchup.active_model.definitions.map { |d| (f = d.attribute_dictionary('Eltador.Proxy')&.[]('FileName')) ? \"#{d.name}: external document #{f}\\n\" : '' }.join"));
 // SketchUp closes: the renderer process ends with it.
 var shutdown = consumer.ShutdownAsync(ConsumerShutdownReason.CadClosed);
 PumpTimers(() => shutdown.IsCompleted, TimeSpan.FromSeconds(30));
@@ -82,7 +92,7 @@ return 0;
 
 static void PumpTimers(Func<bool> done, TimeSpan limit)
 {
-    for (var end = DateTime.UtcNow + limit; !done() && DateTime.UtcNow < end; Thread.Sleep(50))
+    for (var end = limit == Timeout.InfiniteTimeSpan ? DateTime.MaxValue : DateTime.UtcNow + limit; !done() && DateTime.UtcNow < end; Thread.Sleep(50))
     {
         RubyApi.Do.rb_eval_string("UI.fire_timers");
     }

@@ -275,6 +275,8 @@ module Sketchup
   end
 
   class Edge < Drawingelement
+    attr_reader :ends
+
     def initialize(model, parent, start, finish)
       super(model, parent)
       @ends = [start.to_a, finish.to_a]
@@ -311,6 +313,19 @@ module Sketchup
 
     def path = false
     def instances = model.all_instances.select { |i| i.definition.equal?(self) }
+    def bounds = points.each_with_object(Geom::BoundingBox.new) { |p, box| box.add(p) }
+
+    # Writes the definition as a .skp file of the SketchUpAPI stand-in's plain-text format (its vertices); a path on
+    # Wine's drive Z: (where the renderer side's file dialog names it) is the machine's path from its root.
+    def save_as(path)
+      File.write(path.sub(/\A[zZ]:(?=\\)/, "").tr("\\", "/"), (["skp-standin 1"] + points.map { |p| "v #{p.join(' ')}" }).join("\n") + "\n")
+      true
+    rescue SystemCallError
+      false
+    end
+
+    # The corners of its faces and the ends of its edges.
+    private def points = entities.to_a.flat_map { |e| e.is_a?(Face) ? e.vertices.map(&:to_a) : e.is_a?(Edge) ? e.ends : [] }
   end
 
   class ComponentInstance < Drawingelement
@@ -337,6 +352,7 @@ module Sketchup
     def active_section_plane = nil
 
     def add_face(*points) = add(Face.new(model, parent, points))
+    def add_line(start, finish) = add(Edge.new(model, parent, start, finish))
     def add_instance(definition, transformation) = add(ComponentInstance.new(model, parent, definition, transformation))
 
     # A face for every polygon of the mesh.
@@ -618,6 +634,12 @@ module Sketchup
     def valid? = true
     def attribute_dictionary(name, create = false) = @model_entity.attribute_dictionary(name, create)
     def attribute_dictionaries = @model_entity.attribute_dictionaries
+
+    # The entities of these ids (nil where none has it): the model's entities, its definitions and theirs.
+    def find_entity_by_id(ids)
+      all = @entities.to_a + @definitions.to_a + @definitions.flat_map { |d| d.entities.to_a }
+      ids.map { |id| all.find { |e| e.entityID == id } }
+    end
 
     # The nearest face that the ray [point, vector] meets, in the model or its component instances: [point,
     # path], the path being the instances down to the face and the face; nil when it meets none. Every entity

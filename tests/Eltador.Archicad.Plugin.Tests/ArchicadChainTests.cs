@@ -15,6 +15,21 @@ public partial class ArchicadPluginTests
     [DllImport("Archicad_Eltador_Wrapper")] private static extern void StandIn_SelectMenuItem(short menuId, int itemIndex);
     [DllImport("Archicad_Eltador_Wrapper")] private static extern IntPtr StandIn_GetMenuItemText(short res, int index);
 
+    /// <summary>
+    /// The desktop's opener, found on the renderer host's PATH as xdg-open is (Wine's browser hands addresses to it): it
+    /// notes them in this file.
+    /// </summary>
+    private static readonly string Opened = PutOpenerOnPath();
+
+    private static string PutOpenerOnPath()
+    {
+        string bin = Directory.CreateTempSubdirectory().FullName, opened = Path.Combine(bin, "opened");
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > '{opened}.new' && mv '{opened}.new' '{opened}'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        return opened;
+    }
+
     /// <summary>The user picks the menu item whose text holds the title: ArchiCAD calls the plug-in's menu callback.</summary>
     private static void SelectMenuItem(string title)
     {
@@ -58,7 +73,6 @@ public partial class ArchicadPluginTests
     [InlineData("GeneralSettings", "GeneralSettings.Title")]
     [InlineData("Feedback", "Feedback.Title")]
     [InlineData("About", "About.Title")]
-    [InlineData("BuyEltador", "Shared.GenericError.Title")] // the store page: Wine has no browser, the renderer side says so
     [InlineData("UserArea", "Account")]
     [InlineData("UploadManagement", "Uploads")]
     public void Jobs_CommandOpensItsWindowOnTheRendererSide(string item, params string[] windows)
@@ -67,6 +81,21 @@ public partial class ArchicadPluginTests
         {
             SelectMenuItem(item);
             Assert.All(windows, window => Assert.True(CloseWindow(window), window));
+        }
+    }
+
+    [Fact]
+    public void Jobs_BuyHandsTheStorePageToTheSystem()
+    {
+        lock (Container)
+        {
+            SelectMenuItem("BuyEltador");
+            for (int i = 0; i < 3000 && !File.Exists(Opened); i++)
+            {
+                StandIn_ProcessEvents(10);
+            }
+
+            Assert.StartsWith("https://vendor.example/en/pricing/", File.ReadAllText(Opened));
         }
     }
 

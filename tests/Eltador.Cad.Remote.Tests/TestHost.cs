@@ -29,8 +29,14 @@ public class TestDocuments : ICadDocuments
         _documents.Add(active);
     }
 
-    public ICadDocument ActiveDocument { get; }
+    public ICadDocument ActiveDocument { get; private set; }
     public ICadDocument[] GetAllDocuments() => _documents.ToArray();
+
+    public Task ActivateAsync(ICadDocument document)
+    {
+        ActiveDocument = document;
+        return ActiveDocumentChanged.InvokeAsync(this, new ActiveDocumentChangedEventArgs { ActiveDocument = document });
+    }
 
     public Task OpenAsync(ICadDocument document)
     {

@@ -24,6 +24,28 @@ public class ProcessTests
     }
 
     [Fact]
+    public void StartHandsAnAddressToTheSystemsOpener()
+    {
+        // The desktop's opener, found on the PATH as xdg-open is: it notes what it was handed.
+        string bin = Directory.CreateTempSubdirectory().FullName;
+        string opener = Path.Combine(bin, "xdg-open");
+        File.WriteAllText(opener, $"#!/bin/sh\necho \"$1\" > '{bin}/opened'\n");
+        File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH")!;
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            new ProcessProvider().Start("https://vendor.example/en/pricing")!.WaitForExit();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+
+        Assert.Equal("https://vendor.example/en/pricing\n", File.ReadAllText(Path.Combine(bin, "opened")));
+    }
+
+    [Fact]
     public void StartWithoutInheritedHandlesRejectsRedirection()
     {
         var startInfo = new ProcessStartInfo("/bin/echo") { RedirectStandardOutput = true };

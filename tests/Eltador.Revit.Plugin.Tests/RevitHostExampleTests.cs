@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Eltador.Localization;
 using Xunit;
 
@@ -17,8 +19,12 @@ public class RevitHostExampleTests
 {
     private static readonly string Repo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
 
-    /// <summary>Runs the example with the command; waits for each window in turn and closes it, then closes Revit.</summary>
-    private static (List<string> Output, int ExitCode) RunExample(string command, params string[] windows)
+    /// <summary>
+    /// Runs the example with the command; chooses <paramref name="file"/> in the file dialog that opens, if given; waits for
+    /// each window in turn and closes it; waits until <paramref name="done"/>, then closes Revit. <paramref name="bin"/>
+    /// goes first on its PATH.
+    /// </summary>
+    private static (List<string> Output, int ExitCode) RunExample(string command, string[] windows, string file = null, Func<List<string>, bool> done = null, string bin = null)
     {
         // A Wine prefix of these tests' own, so that the windows closed are the ones of this renderer host.
         string prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-revit");
@@ -27,6 +33,7 @@ public class RevitHostExampleTests
             ArgumentList = { "exec", Path.Combine(Repo, "stubs/RevitHostExample/bin/Debug/net10.0-windows/win-x64/RevitHostExample.dll") },
             RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["WINEPREFIX"] = prefix },
         };
+        if (bin != null) example.Environment["PATH"] = bin + ":" + example.Environment["PATH"];
         if (command != null) example.ArgumentList.Add(command);
         var output = new List<string>();
         using var revit = Process.Start(example)!;
@@ -34,11 +41,10 @@ public class RevitHostExampleTests
         revit.BeginOutputReadLine();
         try
         {
-            foreach (string title in windows)
+            foreach (string[] closing in (file != null ? [["", file]] : Array.Empty<string[]>()).Concat(windows.Select(w => new[] { w })))
             {
-                var closer = Process.Start(new ProcessStartInfo("wine")
+                var closer = Process.Start(new ProcessStartInfo("wine", [Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), .. closing])
                 {
-                    ArgumentList = { Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), title },
                     Environment = { ["WINEPREFIX"] = prefix, ["WINEDEBUG"] = "-all" },
                 })!;
                 // The closer waits ten seconds for its window: it is started again while the example is still starting.
@@ -46,8 +52,9 @@ public class RevitHostExampleTests
                 {
                     closer = Process.Start(closer.StartInfo)!;
                 }
-                Assert.True(closer.HasExited && closer.ExitCode == 0, $"{title} did not open");
+                Assert.True(closer.HasExited && closer.ExitCode == 0, $"{closing[0]} did not open");
             }
+            SpinWait.SpinUntil(() => { lock (output) return done?.Invoke(output) ?? true; }, 60_000);
             revit.StandardInput.Close();
             Assert.True(revit.WaitForExit(60_000), "Revit did not close");
             revit.WaitForExit();
@@ -64,7 +71,7 @@ public class RevitHostExampleTests
     public void StartUp_BuildsTheRibbonAndTheLateStartStartsTheRendererHost()
     {
         // The renderer host's proxy plug-in greets the user with its first-steps window.
-        var (output, exitCode) = RunExample(null, Help.FirstSteps_Title);
+        var (output, exitCode) = RunExample(null, [Help.FirstSteps_Title]);
 
         Assert.Equal(0, exitCode);
         // Each button with its icon as installed with the plug-in (32x32; a file that fails to load gives a transparent 2x2 image).
@@ -82,7 +89,7 @@ public class RevitHostExampleTests
     public void StartRenderer_StopsAtTheLicenceCheck()
     {
         // No licence passes: the licence error dialog opens on the renderer side, and the user closes it.
-        var (output, exitCode) = RunExample("Start", Licensing.LicenseWindow_Title);
+        var (output, exitCode) = RunExample("Start", [Licensing.LicenseWindow_Title]);
 
         Assert.Equal(0, exitCode);
         Assert.Contains("Start: Succeeded ", output);
@@ -96,7 +103,7 @@ public class RevitHostExampleTests
     [InlineData("ToggleLiveCamera", "Ribbon.Camera.LiveCamera.Deactivate.HelpText")]
     public void CameraToggles_AreSwitchedOnInTheRibbon(string command, string toolTipKey)
     {
-        var (output, exitCode) = RunExample(command);
+        var (output, exitCode) = RunExample(command, []);
 
         Assert.Equal(0, exitCode);
         string toolTip = typeof(Localization.Revit).GetProperty(toolTipKey.Replace('.', '_'))!.GetValue(null)!.ToString();
@@ -110,7 +117,6 @@ public class RevitHostExampleTests
     [InlineData("General Settings", "GeneralSettings_Title")]
     [InlineData("OpenFeedback", "Feedback_Title")]
     [InlineData("OpenAbout", "About_Title")]
-    [InlineData("BuyEltador", "Shared_GenericError_Title")]
     [InlineData("OpenUserArea", "Account")]
     public void RendererCommands_OpenTheirWindowOnTheRendererSide(string command, params string[] windows)
     {
@@ -122,5 +128,37 @@ public class RevitHostExampleTests
 
         Assert.Equal(0, exitCode);
         Assert.Contains($"{command}: Succeeded ", output);
+    }
+
+    [Theory]
+    [InlineData("PlaceSoundsourceOnFace", "(6, 0.5, 10)")]
+    [InlineData("PlaceSoundsourceOnActiveWorkplane", "(6, 0.5, 8)")]
+    public void PlaceSoundSource_PlacesTheFileChosenOnTheRendererSideWhereTheUserPicks(string command, string point)
+    {
+        // The sound file the user chooses in the file dialog that opens on the renderer side (Wine's drive Z: is the root).
+        string sound = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Rain.wav");
+        File.WriteAllText(sound, "");
+
+        // Revit is closed once it has answered the renderer side's placement (done on its idle, like all the plug-in's work).
+        var (output, exitCode) = RunExample(command, [], "Z:" + sound.Replace('/', '\\'), output =>
+            output.Select(l => Regex.Match(l ?? "", @"in  \[(i\d+)\] Cad_SoundSourcePlacementStrategy_PlaceSoundSource")).FirstOrDefault(m => m.Success)
+                is { } request && output.Any(l => l?.Contains($"out [{request.Groups[1].Value}] returns") == true));
+
+        Assert.Equal(0, exitCode);
+        Assert.Contains($"Sound source Z:{sound.Replace('/', '\\')} at {point}", output);
+    }
+
+    [Fact]
+    public void Buy_HandsTheStoreAddressToTheSystem()
+    {
+        // The desktop's opener, found on the PATH as xdg-open is (Wine's browser hands addresses to it): it notes them.
+        string bin = Directory.CreateTempSubdirectory().FullName, opened = Path.Combine(bin, "opened");
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > '{opened}.new' && mv '{opened}.new' '{opened}'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+        var (_, exitCode) = RunExample("BuyEltador", [], done: _ => File.Exists(opened), bin: bin);
+
+        Assert.Equal(0, exitCode);
+        Assert.StartsWith("https://vendor.example/en/pricing/", File.ReadAllText(opened));
     }
 }

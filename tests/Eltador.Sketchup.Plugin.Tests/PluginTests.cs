@@ -419,12 +419,14 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
         }
     }
 
-    /// <summary>Closes the renderer side's window of this title as a user would; false when none shows.</summary>
-    private bool CloseWindow(string title)
+    /// <summary>
+    /// Closes the renderer side's window of this title as a user would, or in a file dialog chooses the file; false when
+    /// none shows.
+    /// </summary>
+    private bool CloseWindow(string title, params string[] file)
     {
-        var closer = Process.Start(new ProcessStartInfo("wine")
+        var closer = Process.Start(new ProcessStartInfo("wine", [Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), title, .. file])
         {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), title },
             Environment = { ["WINEDEBUG"] = "-all" },
         });
         PumpTimersUntil(() => closer.HasExited);
@@ -473,6 +475,27 @@ public class PluginTests(SketchupFixture sketchup) : IClassFixture<SketchupFixtu
             RubyApi.Do.rb_funcallv(Command(command), "execute");
             Assert.True(CloseWindow(window));
         });
+    });
+
+    [Fact]
+    public void Save_as_external_document_saves_the_component_in_the_file_chosen_on_the_renderer_side() => sketchup.Ruby.Run(() =>
+    {
+        var container = Start();
+        container.Resolve<SketchupUiDefinition>().CreateToolbar();
+        string file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "Chair.skp");
+        WithRenderer(container, () =>
+        {
+            // A right click on the chair (this plug-in's entry is the last); its save dialog opens on the renderer side
+            // (Wine's drive Z: is the root).
+            sketchup.Eval("m = Sketchup.active_model; m.selection.add(m.entities.to_a.last); UI.context_menu.items.last.execute");
+            Assert.True(CloseWindow("Commands.ExternalDocument.Title", "Z:" + file.Replace('/', '\\')));
+            PumpTimersUntil(() => File.Exists(file) && sketchup.Eval("Sketchup.active_model.definitions.first.attribute_dictionary('Eltador.Proxy')") != RubyValue.Nil);
+        });
+
+        Assert.Equal("skp-standin 1\nv 0.0 0.0 0.0\nv 20.0 0.0 0.0\nv 0.0 20.0 0.0\n", File.ReadAllText(file));
+        // The component now stands for the saved document: its box and the document's name.
+        Assert.Equal(12, (int)sketchup.Eval("Sketchup.active_model.definitions.first.entities.to_a.grep(Sketchup::Edge).size"));
+        Assert.Equal("Z:" + file.Replace('/', '\\'), (string)sketchup.Eval("Sketchup.active_model.definitions.first.attribute_dictionary('Eltador.Proxy')['FileName']"));
     });
 
     /// <summary>

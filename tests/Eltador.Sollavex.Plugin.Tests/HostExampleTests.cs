@@ -17,7 +17,8 @@ public class HostExampleTests
     private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
     private static readonly Lazy<(int ExitCode, string Output)> PlainRun = new(() => Run(""));
 
-    private static (int ExitCode, string Output) Run(string tool)
+    /// <summary>Runs the host example with the tool; <paramref name="bin"/> goes first on its PATH.</summary>
+    private static (int ExitCode, string Output) Run(string tool, string bin = null)
     {
         var start = new ProcessStartInfo(Path.Combine(Root, "009_EltadorProxyPlugin/RendererHost/run-under-wine"))
         {
@@ -25,6 +26,7 @@ public class HostExampleTests
             Environment = { ["WINEPREFIX"] = Path.Combine(Path.GetTempPath(), "eltador-wine-sollavex") },
             RedirectStandardOutput = true,
         };
+        if (bin != null) start.Environment["PATH"] = bin + ":" + start.Environment["PATH"];
         using var process = Process.Start(start)!;
         string output = process.StandardOutput.ReadToEndAsync().WaitAsync(TimeSpan.FromSeconds(150)).GetAwaiter().GetResult();
         process.WaitForExit();
@@ -51,11 +53,19 @@ public class HostExampleTests
     }
 
     [Fact]
-    public void Buy_opens_the_store_page_or_says_it_cannot()
+    public void Buy_hands_the_store_page_to_the_system()
     {
-        // Wine has no browser for the store link: the plug-in shows its error box.
-        string output = Run("Eltador_BuyEltador").Output;
-        Assert.Contains("Window shown: Shared.GenericError.Title", output);
+        // The desktop's opener, found on the PATH as xdg-open is (Wine's browser hands addresses to it): it notes them.
+        string bin = Directory.CreateTempSubdirectory().FullName, opened = Path.Combine(bin, "opened");
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > '{opened}.new' && mv '{opened}.new' '{opened}'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+        string output = Run("Eltador_BuyEltador", bin).Output;
+        // Wine's browser may still be on its way to the opener when Sollavex has quit.
+        System.Threading.SpinWait.SpinUntil(() => File.Exists(opened), 30_000);
+
+        Assert.StartsWith("https://vendor.example/en/pricing/", File.ReadAllText(opened));
+        Assert.DoesNotContain("Window shown: Shared.GenericError.Title", output);
     }
 
     [Fact]

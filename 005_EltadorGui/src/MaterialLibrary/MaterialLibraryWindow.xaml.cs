@@ -99,6 +99,13 @@ namespace Eltador.Gui.MaterialLibrary
 
         private void OnActiveDocumentChanged(object sender, EventArgs e)
         {
+            // The host's event arrives on the remote-call thread; the window changes on its own thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => OnActiveDocumentChanged(sender, e));
+                return;
+            }
+
             NoActiveDocument = _documents.ActiveDocument == null;
             CommandManager.InvalidateRequerySuggested();
         }

@@ -65,6 +65,13 @@ namespace Eltador.Gui.WindowManagement
 
 		public virtual string RequestFileReadPath(IInteractionProvider invoker, PathRequest request)
 		{
+			// Like the task dialog, a file dialog runs on the dispatcher thread: a host's request arrives on the
+			// remote-call thread and waits there for the dialog's result.
+			if (!EltadorDispatcher.CheckAccess())
+			{
+				return EltadorDispatcher.Invoke(() => RequestFileReadPath(invoker, request));
+			}
+
 			using (WindowService.AllowModalDialog())
 			{
 				using (OpenFileDialog dialog = new OpenFileDialog { Filter = request.FileTypes, FilterIndex = request.DefaultFileType, Multiselect = false, InitialDirectory = request.Directory, FileName = request.FileName, Title = request.Title })
@@ -95,6 +102,11 @@ namespace Eltador.Gui.WindowManagement
 		                                           string initialDirectory = "",
 		                                           int filterIndex = 1)
 		{
+			if (!EltadorDispatcher.CheckAccess())
+			{
+				return EltadorDispatcher.Invoke(() => RequestFileWritePath(invoker, filter, title, defaultName, initialDirectory, filterIndex));
+			}
+
 			using (WindowService.AllowModalDialog())
 			{
 				using (SaveFileDialog saveFileDialog = new SaveFileDialog

@@ -35,7 +35,8 @@ public class ProcessProvider : IProcessProvider
 	/// <inheritdoc />
 	public IProcessHandle? Start(string fileName)
 	{
-		var process = Process.Start(fileName);
+		// A document, folder or address opens through the shell, as Process.Start(fileName) did on the .NET Framework.
+		var process = Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
 		if (process == null)
 		{
 			return null;
