@@ -20,7 +20,15 @@ public class LauncherUnderWineTests
         var launcher = Path.Combine(root, "037_EltadorHostLauncher/bin", configuration, "win-x64/Bin64/Eltador.HostLauncher.dll");
         Run(runUnderWine, prefix).WaitForExit(120_000);
 
+        var started = DateTime.Now;
         using var host = Run(runUnderWine, prefix, "exec", launcher);
+        // Closed as a user would once the window shows its world: after the host's log tells the renderer started and the
+        // window has had time to load (closed before, the host takes it for a failed start and shows its error window).
+        for (var i = 0; i < 120 && !host.HasExited && !Started(prefix, started); i++)
+        {
+            Thread.Sleep(1000);
+        }
+        Thread.Sleep(10_000);
         var closed = false;
         for (var i = 0; i < 12 && !closed && !host.HasExited; i++)
         {
@@ -33,6 +41,11 @@ public class LauncherUnderWineTests
         Assert.True(host.WaitForExit(30_000));
         Assert.Equal(0, host.ExitCode);
     }
+
+    private static bool Started(string prefix, DateTime since) =>
+        Directory.GetDirectories(Path.Combine(prefix, "drive_c/users")).Select(user => Path.Combine(user, "Temp/Eltador"))
+            .Where(Directory.Exists).SelectMany(logs => Directory.GetFiles(logs, "EltadorStandaloneHost_*.log"))
+            .Any(log => File.GetLastWriteTime(log) >= since && File.ReadAllText(log).Contains("Eltador started"));
 
     private static Process Run(string program, string prefix, params string[] arguments)
     {
