@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Xunit;
+using static Eltador.CustomAssetEditor.Tests.WineLauncher;
 
 namespace Eltador.CustomAssetEditor.Tests;
 
@@ -22,7 +23,7 @@ public class LauncherUnderWineTests
 
         using var editor = StartLauncher("--createNew", "--language", "de-DE");
 
-        Assert.True(CloseWindowOf(editor), "The main window did not show.");
+        Assert.True(CloseWindowOf(editor, Prefix, global::Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text), "The main window did not show.");
         Assert.True(editor.WaitForExit(30_000));
         Assert.Equal(0, editor.ExitCode);
         Assert.True(Directory.Exists(Path.Combine(settingsDirectory, "Projects")) && Directory.Exists(Path.Combine(settingsDirectory, "Output")));
@@ -35,7 +36,7 @@ public class LauncherUnderWineTests
 
         using var editor = StartLauncher("--assetId", "notaguid");
 
-        Assert.True(CloseWindowOf(editor), "The message did not show.");
+        Assert.True(CloseWindowOf(editor, Prefix, global::Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text), "The message did not show.");
         Assert.True(editor.WaitForExit(30_000));
         Assert.Equal(1, editor.ExitCode);
     }
@@ -45,25 +46,5 @@ public class LauncherUnderWineTests
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
         var launcher = Path.Combine(Root, "054_EltadorCustomAssetEditorLauncher/bin", configuration, "win-x64/Bin64/Eltador.CustomAssetEditorLauncher.dll");
         return Run(RunUnderWine, Prefix, ["exec", launcher, .. arguments]);
-    }
-
-    /// <summary>Closes the window with the editor's title (its main window, or its message box) as the user would.</summary>
-    private static bool CloseWindowOf(Process editor)
-    {
-        for (var i = 0; i < 12 && !editor.HasExited; i++)
-        {
-            using var closer = Run("wine", Prefix, Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), global::Eltador.ContentTooling.Localization.CustomAssetEditor.Title_Text);
-            closer.WaitForExit(30_000);
-            if (closer.ExitCode == 0) return true;
-        }
-
-        return false;
-    }
-
-    private static Process Run(string program, string prefix, params string[] arguments)
-    {
-        var startInfo = new ProcessStartInfo(program) { Environment = { ["WINEPREFIX"] = prefix } };
-        arguments.ToList().ForEach(startInfo.ArgumentList.Add);
-        return Process.Start(startInfo)!;
     }
 }

@@ -1,5 +1,5 @@
-using System.Diagnostics;
 using Xunit;
+using static Eltador.CustomAssetEditor.Tests.WineLauncher;
 
 namespace Eltador.Host.Tests;
 
@@ -29,15 +29,7 @@ public class LauncherUnderWineTests
             Thread.Sleep(1000);
         }
         Thread.Sleep(10_000);
-        var closed = false;
-        for (var i = 0; i < 12 && !closed && !host.HasExited; i++)
-        {
-            using var closer = Run("wine", prefix, Path.Combine(AppContext.BaseDirectory, "close_dialog.exe"), "Eltador");
-            closer.WaitForExit(30_000);
-            closed = closer.ExitCode == 0;
-        }
-
-        Assert.True(closed, "The renderer window did not show.");
+        Assert.True(CloseWindowOf(host, prefix, "Eltador"), "The renderer window did not show.");
         Assert.True(host.WaitForExit(30_000));
         Assert.Equal(0, host.ExitCode);
     }
@@ -46,11 +38,4 @@ public class LauncherUnderWineTests
         Directory.GetDirectories(Path.Combine(prefix, "drive_c/users")).Select(user => Path.Combine(user, "Temp/Eltador"))
             .Where(Directory.Exists).SelectMany(logs => Directory.GetFiles(logs, "EltadorStandaloneHost_*.log"))
             .Any(log => File.GetLastWriteTime(log) >= since && File.ReadAllText(log).Contains("Eltador started"));
-
-    private static Process Run(string program, string prefix, params string[] arguments)
-    {
-        var startInfo = new ProcessStartInfo(program) { Environment = { ["WINEPREFIX"] = prefix } };
-        arguments.ToList().ForEach(startInfo.ArgumentList.Add);
-        return Process.Start(startInfo)!;
-    }
 }
