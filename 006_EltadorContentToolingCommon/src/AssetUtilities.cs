@@ -143,7 +143,7 @@ namespace Eltador.ContentTooling.Common
             var assetDefinition = AssetDefinitionCreator.CreateFromProject(assetProject, assetTitle, assetDescription);
             assetDefinition.Category = assetCategory.ToString();
 
-            using (var outputStream = _fileSystemProvider.OpenWrite(assetDefinitionFilename))
+            using (var outputStream = _fileSystemProvider.Create(assetDefinitionFilename))
             {
                 AssetDefinitionSerializer.Serialize(assetDefinition, outputStream);
             }

@@ -13,7 +13,7 @@ using Unity;
 
 if (args.Length == 0)
 {
-    Console.Error.WriteLine("usage: SketchupHostExample <toolbar command title>   e.g. \"Start.Title\"");
+    Console.Error.WriteLine("usage: SketchupHostExample <toolbar command or context menu entry title>   e.g. \"Start.Title\", \"Commands.ExternalDocument.Title\"");
     return 2;
 }
 

@@ -85,12 +85,13 @@ public class EditorPanelTests
     });
 
     [Fact]
-    public void Save_ANewAssetInANewCategory_WritesTheProjectAndTheDefinitionWithItsOutline() => UiThread.Run(async () =>
+    public void Save_ANewAssetInANewCategory_WritesTheProjectAndTheDefinitionWithItsOutline_WhichAShorterExportReplaces() => UiThread.Run(async () =>
     {
         var (container, editor, panel) = await OpenNewProjectAsync();
         var window = new Window { Content = panel };
         window.Show(); // the category picker takes its template from the theme dictionary
         editor.Title = "Chair";
+        editor.Description = "Four oak legs";
         var category = new Category { Id = Guid.NewGuid(), Name = "Seating" };
         editor.AllCategories.Add(category);
         editor.AssetCategory = category.Id;
@@ -114,6 +115,12 @@ public class EditorPanelTests
         Assert.True(File.Exists(editor.ProjectFilePath) && !editor.IsNewProject);
         var selector = (CategorySelector)panel.FindName("CategorySelector");
         Assert.Equal(category.Id, ((ComboBox)selector.Template.FindName(CategorySelector.ComboBoxPartName, selector)).SelectedValue);
+
+        editor.Description = "Oak";
+        EditorPanel.ExportCommand.Execute(null, panel);
+        Assert.Equal("Oak", new AssetDefinitionParser(null).ParseDefinition(File.ReadAllText(definitionFile)).Description);
+        editor.GenerateAssetFromLastSavedState(); // as Back -> Discard changes rolls back the export of unsaved changes
+        Assert.Equal("Four oak legs", new AssetDefinitionParser(null).ParseDefinition(File.ReadAllText(definitionFile)).Description);
         window.Close();
     });
 

@@ -61,6 +61,10 @@ namespace Eltador.Gui.Assets
             {
                 await _viewModel.PlaceAsync((VariantViewModel)((FrameworkElement)sender).DataContext);
             }
+            catch (Eltador.License.InactiveLicenseException)
+            {
+                MessageBox.Show(this, Localization.Licensing.WindowLicense_StatusPending_Body, Localization.Assets.Library_Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
             catch (Exception ex)
             {
                 _logger.LogException(ex);

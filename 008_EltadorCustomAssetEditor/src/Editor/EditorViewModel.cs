@@ -96,7 +96,11 @@ namespace Eltador.CustomAssetEditor.Editor
         {
             HasUnsavedChanges = false;
             RaisePropertyChanged(string.Empty);
-            _ = LoadViewportAsync();
+            // A project with a source model was shown already by the output regenerated on opening.
+            if (ActiveProject.ModelData.SourceGtlf?.Data == null)
+            {
+                _ = LoadViewportAsync();
+            }
         }
 
         #endregion
