@@ -236,7 +236,11 @@ namespace Eltador.CustomAssetEditor.Editor
         }
 
         private void SaveSplitButton_Click(object sender, RoutedEventArgs e) {
-            ((Button)sender).ContextMenu.IsOpen = true;
+            // Opened by code, the menu has no placement target unless given one, and its commands
+            // would find no command bindings (the items stay disabled).
+            var button = (Button)sender;
+            button.ContextMenu.PlacementTarget = button;
+            button.ContextMenu.IsOpen = true;
         }
 
         private void DiscardChanges_OnCanExecute(object sender, CanExecuteRoutedEventArgs e) {
