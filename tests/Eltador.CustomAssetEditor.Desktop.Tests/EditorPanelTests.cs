@@ -2,6 +2,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Eltador.Assets;
 using Eltador.ContentTooling.Common;
@@ -117,6 +118,14 @@ public class EditorPanelTests
         Assert.Equal(category.Id, ((ComboBox)selector.Template.FindName(CategorySelector.ComboBoxPartName, selector)).SelectedValue);
 
         editor.Description = "Oak";
+        var menuButton = (Button)((StackPanel)((DockPanel)panel.Content).Children[0]).Children[2]; // the Save button's drop-down part
+        Keyboard.Focus(menuButton); // the click's focus and its requery of the commands
+        menuButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+        CommandManager.InvalidateRequerySuggested();
+        var exportItem = (MenuItem)menuButton.ContextMenu.Items[1];
+        await WhileAsync(() => !exportItem.IsEnabled);
+        Assert.True(menuButton.ContextMenu.IsOpen && exportItem.IsEnabled, "The menu's Export did not reach the editor.");
+        menuButton.ContextMenu.IsOpen = false;
         EditorPanel.ExportCommand.Execute(null, panel);
         Assert.Equal("Oak", new AssetDefinitionParser(null).ParseDefinition(File.ReadAllText(definitionFile)).Description);
         editor.GenerateAssetFromLastSavedState(); // as Back -> Discard changes rolls back the export of unsaved changes
