@@ -89,7 +89,7 @@ namespace Eltador.AssetEditing.Common.Gui
             {
                 // Zero and negative scales are rejected because the effective size setters divide
                 // through the scale.
-                if (value <= 0)
+                if (value <= 0 || float.IsNaN(value) || float.IsInfinity(value))
                 {
                     throw new ArgumentOutOfRangeException(Localization.Common.Scale_NotPositiveError_Name);
                 }
