@@ -315,9 +315,12 @@ namespace Eltador.ContentTooling.Common.Gui.Materials
 
             var replacementPackage = ConstructPackageFromMaterial(exchangeableMaterial);
             var updated = _activeAssetProjectProvider.TryUpdateMaterialPackage(replacementPackage);
-            // The replacement becomes the selection whatever the update returned, so later saves
-            // compare against and replace this package.
-            _selectedMaterialPackage = replacementPackage;
+            // The replacement becomes the selection only when the project accepted it, so later
+            // saves compare against and replace this package.
+            if (updated)
+            {
+                _selectedMaterialPackage = replacementPackage;
+            }
         }
 
         private AssetMaterialPackage ConstructPackageFromMaterial(ExchangeableMaterial material)
