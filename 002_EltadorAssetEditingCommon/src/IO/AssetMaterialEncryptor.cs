@@ -19,7 +19,7 @@ namespace Eltador.ContentTooling.Common.IO
         {
             // The texture is written under its own file name in the temp folder, so files with the
             // same name overwrite each other.
-            var diskPath = Path.Combine(Path.GetTempPath(), textureFileName);
+            var diskPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(textureFileName));
             _fileSystemProvider.WriteAllBytes(diskPath, textureData);
 
             var encryptedPath = _assetConverter.EncryptMaterialTexture(diskPath);
