@@ -77,9 +77,9 @@ namespace Eltador.AssetEditing.Common.IO
                     primitive.Material = null;
                 }
 
-                gltf.Images = new Image[1];
-                gltf.Textures = new Texture[1];
-                gltf.Materials = new Material[1];
+                gltf.Images = null;
+                gltf.Textures = null;
+                gltf.Materials = null;
 
                 using (var outputStream = new MemoryStream())
                 {
