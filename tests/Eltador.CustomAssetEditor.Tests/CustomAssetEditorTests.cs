@@ -239,6 +239,22 @@ public sealed class CustomAssetEditorTests : IDisposable
     }
 
     [Fact]
+    public void CollisionModel_IsStoredWithoutMaterials_AndCanBeRemovedWhileNoModelIsImported()
+    {
+        var editor = CreateEditor();
+        editor.OpenNewProject();
+        editor.ImportCollisionModel(WriteGltf(["Wood"]));
+
+        var phys = JObject.Parse(System.Text.Encoding.UTF8.GetString(editor.ActiveProject.ModelData.PhysGtlf.Data.ToArray()));
+        Assert.Null(phys["materials"]);
+        Assert.Null(phys["textures"]);
+        Assert.Null(phys["images"]);
+
+        editor.ClearCollisionModel();
+        Assert.Null(editor.ActiveProject.ModelData.PhysGtlf);
+    }
+
+    [Fact]
     public async Task ProjectLock_IsExclusiveUntilReleased()
     {
         var file = Path.Combine(_dir, "projects", "Chair.assetpkg");

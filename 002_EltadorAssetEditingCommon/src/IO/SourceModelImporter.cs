@@ -128,7 +128,7 @@ namespace Eltador.ContentTooling.Common.IO.ModelImport
         }
 
         /// <summary>
-        /// Requires SourceGtlf to be non-null; ClearCollisionModel calls this without checking.
+        /// Requires SourceGtlf to be non-null; callers check this before calling.
         /// </summary>
         private static void UpdateBoundingBox(AssetProject assetProject)
         {
@@ -248,7 +248,10 @@ namespace Eltador.ContentTooling.Common.IO.ModelImport
             assetProject.ModelData.PhysGtlf = null;
             // The outline falls back to the source model's bounding box once the collision model
             // is removed.
-            UpdateBoundingBox(assetProject);
+            if (assetProject.ModelData.SourceGtlf != null)
+            {
+                UpdateBoundingBox(assetProject);
+            }
         }
 
         private ICollection<string> GetTextureFiles(ExchangeableMaterial exchangeableMaterial, string serachDirectory)
