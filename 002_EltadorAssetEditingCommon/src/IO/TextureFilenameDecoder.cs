@@ -13,21 +13,21 @@ namespace Eltador.AssetEditing.Common.IO
         /// </summary>
         private static readonly Dictionary<string, string> FilenameDecodeMapping = new Dictionary<string, string>
         {
-            { @"\", @"\\" }, // backslash
-            { ";", @"\;" }, // semicolon
-            { @"/", @"\/" }, // forward slash
-            { ":", @"\:" }, // colon
-            { @"*", @"\*" }, // asterisk
-            { @"?", @"\?" }, // question mark
-            { "\"", "\\\"" }, // straight quote
-            { @"'", @"\'" }, // apostrophe
-            { @"<", @"\<" }, // left angled bracket
-            { @">", @"\>" }, // right angled bracket
-            { @"|", @"\|" }, // vertical bar
-            { " ", @"\ " }, // space
-            { @"%", @"\%" }, // percent
-            { @"\(", @"\(" }, // parenthesis open
-            { @"\)", @"\)" } // parenthesis close
+            { @"\\", @"\" }, // backslash
+            { @"\;", ";" }, // semicolon
+            { @"\/", @"/" }, // forward slash
+            { @"\:", ":" }, // colon
+            { @"\*", @"*" }, // asterisk
+            { @"\?", @"?" }, // question mark
+            { "\\\"", "\"" }, // straight quote
+            { @"\'", @"'" }, // apostrophe
+            { @"\<", @"<" }, // left angled bracket
+            { @"\>", @">" }, // right angled bracket
+            { @"\|", @"|" }, // vertical bar
+            { @"\ ", " " }, // space
+            { @"\%", @"%" }, // percent
+            { @"\(", @"(" }, // parenthesis open
+            { @"\)", @")" } // parenthesis close
         };
 
         /// <summary>
