@@ -26,25 +26,30 @@ namespace Eltador.Gui.Assets
             var key = new AssetKey(assetId, assetSource);
             // Equal asset id and source share one job; a job whose requesters have all cancelled
             // is replaced rather than reused, so a new caller never receives a cancelled load.
-            return TaskCancellationShim.Wrap(_cache.AddOrUpdate(key,
-                k =>
-                {
-                    var job = new Job(this, key, targetRevision, cancellationToken);
-                    StartOrQueueJob(job);
-
-                    return job;
-                },
-                (k, job) =>
-                {
-                    if (!job.TryAddRequest(cancellationToken))
+            Job current;
+            lock (_cache)
+            {
+                current = _cache.AddOrUpdate(key,
+                    k =>
                     {
-                        job = new Job(this, key, targetRevision, cancellationToken);
-                    }
+                        var job = new Job(this, key, targetRevision, cancellationToken);
 
-                    StartOrQueueJob(job);
+                        return job;
+                    },
+                    (k, job) =>
+                    {
+                        if (!job.TryAddRequest(cancellationToken))
+                        {
+                            job = new Job(this, key, targetRevision, cancellationToken);
+                        }
 
-                    return job;
-                }).Task, cancellationToken);
+                        return job;
+                    });
+            }
+
+            StartOrQueueJob(current);
+
+            return TaskCancellationShim.Wrap(current.Task, cancellationToken);
 
             void StartOrQueueJob(Job job)
             {
