@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace Eltador.Gui.Bim
 {
@@ -61,12 +62,23 @@ namespace Eltador.Gui.Bim
 		{
 			if (ViewModel == null) return;
 			
+			if (ContainingItem(e.OriginalSource as DependencyObject) != sender) return;
+
 			object dataItem = ((TreeViewItem) sender).DataContext;
 			// Throws if the item's data is not a bim item.
 			if (ViewModel.SelectedBimElement == (HierarchicalBimItemViewModel)dataItem)
 			{
 				ViewModel.RaiseElementActivated();
 			}
+		}
+
+		private static TreeViewItem ContainingItem(DependencyObject element)
+		{
+			while (element != null && !(element is TreeViewItem))
+			{
+				element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+			}
+			return element as TreeViewItem;
 		}
 	}
 }
