@@ -69,15 +69,21 @@ namespace Eltador.Gui.Collaboration
                 return Task.FromResult<BitmapSource>(null);
             }
 
-            if (!source.TryGetValue(guid, out var task))
+            if (!source.TryGetValue(guid, out var task) || task.IsFaulted || task.IsCanceled)
             {
                 bool isThumbnail = source == _thumbnailCache;
                 var resourceTask = isThumbnail ? IssuesProvider.LoadPreviewResourceAsync(guid, cancellationToken) : IssuesProvider.LoadResourceAsync(guid, cancellationToken);
-                // The continuation runs only if loading succeeds. After a failure or cancellation
-                // the cached task is cancelled, and it stays cached for that id.
-                task = source[guid] = resourceTask.ContinueWith(CollaborationImageGenerator.DecodeImageResource, isThumbnail, TaskContinuationOptions.OnlyOnRanToCompletion);
+                // Decoding runs only if loading succeeds. After a failure or cancellation the
+                // cached task carries that outcome, and the next request for that id loads again.
+                task = source[guid] = DecodeLoadedResourceAsync(resourceTask, isThumbnail);
             }
             return task;
+        }
+
+        private static async Task<BitmapSource> DecodeLoadedResourceAsync(Task<CollaborationResourceData> resourceTask, bool isThumbnail)
+        {
+            await resourceTask.ConfigureAwait(false);
+            return CollaborationImageGenerator.DecodeImageResource(resourceTask, isThumbnail);
         }
     }
 }
