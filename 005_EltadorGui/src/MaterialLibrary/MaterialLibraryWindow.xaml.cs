@@ -150,6 +150,7 @@ namespace Eltador.Gui.MaterialLibrary
 
             if (materialDefinition.LoadingState != LoadingState.Loaded)
             {
+                _loadedMaterialsByTile.Remove(item);
                 _loadedMaterialsByTile.Add(item, materialDefinition);
                 LoadViewModelAsync(materialDefinition);
             }
