@@ -38,7 +38,9 @@ public class LegacyTextureMaskExtraction
             bitmapSource = IO.BitmapTools.Load(stream);
         }
 
-        BitmapSource mask = _alphaMaskExtractor.ExtractAlphaChannelImage(bitmapSource);
+        // As in the mask slot, a texture without alpha falls back to its grayscale conversion.
+        BitmapSource mask = _alphaMaskExtractor.ExtractAlphaChannelImage(bitmapSource)
+            ?? IO.BitmapTools.ConvertToGrayScale(bitmapSource);
 
         // Each call writes a new randomly named file in the temp folder. Nothing here deletes it.
         string maskFile = Path.ChangeExtension(Path.Combine(TempPath.GetTempPath(), Path.GetRandomFileName()), ".png");

@@ -50,9 +50,9 @@ namespace Eltador.Gui.Materials.Textures.TextureSourceProvider
 				return TextureSource.Empty;
 			}
 
-			// Here no grayscale fallback is applied, so the result is whatever the extractor
-			// returns, including null.
-			BitmapSource result = _alphaMaskExtractor.ExtractAlphaChannelImage(sourceSlot.OriginalImage);
+			// As with files, a null extractor result falls back to the grayscale conversion.
+			BitmapSource result = _alphaMaskExtractor.ExtractAlphaChannelImage(sourceSlot.OriginalImage)
+				?? BitmapTools.ConvertToGrayScale(sourceSlot.OriginalImage);
 			return new TextureSource(sourceSlot.FilePath, result, sourceSlot.IsEmbedded);
 		}
 	}
