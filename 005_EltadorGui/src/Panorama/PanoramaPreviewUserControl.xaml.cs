@@ -95,9 +95,8 @@ namespace Eltador.Gui.Panorama
             if (Math.Sign(targetSpeed - acceleratedSpeed) != direction)
             {
                 // Time after which the speed reaches targetSpeed. E.g. speed 0, target 90, time 1:
-                // accelerated 180, limitTime = 1 - (90-180)/180... limit is the overshoot time,
-                // 0.5 s.
-                var limitTime = direction * (targetSpeed - acceleratedSpeed) / Acceleration;
+                // accelerated 180, limitTime = (90-0)/180 = 0.5 s.
+                var limitTime = direction * (targetSpeed - speed) / Acceleration;
 
                 // Trapezoid area while ramping, then constant targetSpeed for the rest of the
                 // frame.
