@@ -120,9 +120,9 @@ namespace Eltador.Gui.RendererAssetLibrary
                 // Snapshot taken before the predicate changes; after the swap the old ids no
                 // longer match.
                 var instances = AssetInstances.Select(instance => instance.RendererInstanceId).ToArray();
-                // ConfigureAwait(false) means the rest, including the finally block, may run off
-                // the UI thread.
-                var outline = await ActiveVariant.StaticData.GetOutlineAsync(ActiveVariant.VariantId).ConfigureAwait(false);
+                // Awaited on the captured context, so the rest, including the finally block, runs
+                // back on the calling (UI) thread.
+                var outline = await ActiveVariant.StaticData.GetOutlineAsync(ActiveVariant.VariantId);
                 var placement = new AssetPlacementDefinition((Eltador.Assets.AssetSourceType)ActiveVariant.Source, Asset.AssetId,
                     ActiveVariant.VariantId, ActiveVariant.Name,
                     outline, null);
