@@ -178,9 +178,19 @@ namespace Eltador.Gui.RendererAssetLibrary
             {
                 if (api.TryGetInteractionApi(out IEltadorInteractionApi interactionApi))
                 {
-                    // Effects are removed before Clear because the resulting Reset notification
-                    // does not update effects.
-                    _hoveredEntities.ForEach(e => interactionApi.RemoveVisualEffect(e));
+                    // Effects are updated before Clear because the resulting Reset notification
+                    // does not update effects; entities still selected keep the selection colour.
+                    _hoveredEntities.ForEach(e =>
+                    {
+                        if (_selectedEntities.Contains(e))
+                        {
+                            interactionApi.SetVisualEffect(e, SelectedEffect);
+                        }
+                        else
+                        {
+                            interactionApi.RemoveVisualEffect(e);
+                        }
+                    });
                 }
 
                 _hoveredEntities.Clear();
