@@ -316,10 +316,10 @@ namespace Eltador.Gui.RendererAssetLibrary
                 !(ActiveGroup is null))
             {
                 // Customizing rebuilds the selection groups, so once it ends the editor is
-                // recreated against the new group with the same variant. First throws if no such
-                // group exists.
-                var updatedGroup = SelectedAssetGroups.First(g => g.VariantId == ActiveGroup.ActiveVariant.VariantId);
-                ActiveGroup = new AssetInstanceGroupEditingViewModel(updatedGroup, this, _assetCustomizationsViewModelFactory,
+                // recreated against the new group with the same variant. If no such group exists,
+                // the editor is closed.
+                var updatedGroup = SelectedAssetGroups.FirstOrDefault(g => g.VariantId == ActiveGroup.ActiveVariant.VariantId);
+                ActiveGroup = updatedGroup is null ? null : new AssetInstanceGroupEditingViewModel(updatedGroup, this, _assetCustomizationsViewModelFactory,
                     _rendererAssetInteractionController,
                     _rendererAssetWorldState,
                     _assetMouseState);
