@@ -12,7 +12,8 @@ namespace Eltador.Common.Gui.Desktop.Tests;
 
 /// <summary>
 /// The view list: the host's views, as the core's view list provider collects them, grouped by document and sorted
-/// by number-aware name; the list follows views the host adds (WPF weak events), a search and a rename.
+/// by number-aware name; the list follows views the host adds (WPF weak events), a search (kept when the host's
+/// views change) and a rename.
 /// </summary>
 public class ViewManagementTests
 {
@@ -42,6 +43,10 @@ public class ViewManagementTests
         item.PropertyChanged += (_, _) => changed++;
         views.Change(item.View);
         Assert.Equal(1, changed);
+
+        // A view the host adds while a search is applied is listed only if it matches the search.
+        views.Add(View(document, "Level 11"));
+        Assert.Equal(["Level 10", "Level 11"], Names());
     }
 
     private static ICadView View(ICadDocument document, string name) =>

@@ -25,6 +25,7 @@ namespace Eltador.Gui.SceneManagement
         private readonly ISceneListProvider _sceneListProvider;
         private readonly SceneViewModelFactory _sceneViewModelFactory;
         private readonly object _lockObject = new object();
+        private string _query;
 
         public event PropertyChangedEventHandler PropertyChanged = (sender, args) => { };
 
@@ -72,13 +73,14 @@ namespace Eltador.Gui.SceneManagement
 
         private void OnAllScenesChanged(object sender, EventArgs e)
         {
-            UpdateAggregation();
+            UpdateAggregation(_query);
         }
 
         public void ApplySearchQuery(string query)
         {
             lock (_lockObject)
             {
+                _query = query;
                 UpdateAggregation(query);
             }
         }

@@ -28,6 +28,7 @@ public class ViewListViewModelsAggregator : Disposable, IViewListViewModelsAggre
     private readonly object _lockObject = new();
     private readonly ICadDocuments _cadDocuments;
     private readonly ICadViews _cadViews;
+    private string? _query;
     public event PropertyChangedEventHandler? PropertyChanged;
 
     public IReadOnlyCollection<GroupViewGroupItem> AggregateHierarchy
@@ -82,16 +83,17 @@ public class ViewListViewModelsAggregator : Disposable, IViewListViewModelsAggre
 
     private void CadDocuments_OnDocumentRenamed(object? sender, DocumentRenamedEventArgs e)
     {
-        UpdateAggregation();
+        UpdateAggregation(_query);
     }
 
     private void ViewListProvider_OnAllViewChanged(object? sender, EventArgs e)
     {
-        UpdateAggregation();
+        UpdateAggregation(_query);
     }
     
     public void ApplySearchQuery(string? query)
     {
+        _query = query;
         UpdateAggregation(query);
     }
 
