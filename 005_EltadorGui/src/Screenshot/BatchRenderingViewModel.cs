@@ -27,6 +27,7 @@ namespace Eltador.Gui.Screenshot
         private readonly ICadDocuments _documents;
         private readonly ICadViews _cadViews;
         private bool _isDisposed;
+        private int _refreshVersion;
         private IReadOnlyCollection<ViewItemRenderingViewModel> _views;
         public bool IsViewGeometryExportConfigurable => _viewExportHelper.IsViewGeometryExportConfigurable;
 
@@ -106,6 +107,8 @@ namespace Eltador.Gui.Screenshot
             if (_isDisposed)
                 return;
 
+            var version = ++_refreshVersion;
+
             // Clearing first hides a stale list while the per-document awaits run; bindings see
             // null until the rebuild finishes.
             Views = null;
@@ -132,6 +135,10 @@ namespace Eltador.Gui.Screenshot
                     updatedViews.Add(item);
                 }
             }
+
+            // A newer rebuild started meanwhile owns the list.
+            if (version != _refreshVersion)
+                return;
 
             // Assigned once at the end so observers get a single change with the complete list.
             Views = updatedViews;
