@@ -104,6 +104,8 @@ namespace Eltador.Gui.Screenshot
             {
                 SetRendererWindowHostTopmost(false);
 
+                _instance.OnRendererError -= OnRendererError;
+
                 progressInfo.Complete();
 
                 cancellationTokenSource.Dispose();
@@ -129,11 +131,12 @@ namespace Eltador.Gui.Screenshot
                 _interactionProvider.ShowProgress(progressInfo);
                 return t;
             }
-            finally
+            catch
             {
-                // The error handler is detached when this method returns, so errors raised later
-                // during rendering are not seen by it.
+                // The error handler is detached here when starting fails; otherwise it is detached
+                // once the render task ends.
                 _instance.OnRendererError -= OnRendererError;
+                throw;
             }
         }
 
