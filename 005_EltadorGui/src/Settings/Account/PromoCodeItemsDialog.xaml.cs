@@ -95,7 +95,7 @@ namespace Eltador.Gui.Settings.Account
             {
                 _logger.LogException(task.Exception.InnerExceptions.First());
 
-                MessageBox.Show(this, Title, Localization.Assets.AssetQuery_Error_Body, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(this, Localization.Assets.AssetQuery_Error_Body, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else if (task.IsCompleted)
             {
@@ -155,9 +155,10 @@ namespace Eltador.Gui.Settings.Account
             }
             var pageIndex = 0;
             var items = new List<HeaderedContentControl>();
+            var assetCount = 0;
             PaginationResult<AssetResponse> page;
             // Pages are fetched until the collected count reaches TotalCount. Each asset adds one
-            // item per variant, so the loop compares variant count with TotalCount.
+            // item per variant, so the loop compares the asset count with TotalCount.
             do
             {
                 // With a page size of 100 and a TotalCount of 250, pages 0, 1 and 2 are requested.
@@ -165,6 +166,7 @@ namespace Eltador.Gui.Settings.Account
                 pageIndex++;
                 foreach (var asset in page.Values)
                 {
+                    assetCount++;
                     foreach (var variant in asset.Variants)
                     {
                         items.Add(new HeaderedContentControl
@@ -174,7 +176,7 @@ namespace Eltador.Gui.Settings.Account
                         });
                     }
                 }
-            } while (items.Count < page.TotalCount);
+            } while (assetCount < page.TotalCount);
 
             return (UnlockedAssets, items.ToArray());
         }
