@@ -231,7 +231,7 @@ namespace Eltador.Gui.Settings.Presets
             // Keeps focus inside the create item while an edit is in progress. Focus may move
             // freely within the item, such as to the confirm and cancel buttons, but moving
             // elsewhere is cancelled.
-            if (e.NewFocus == CreatePresetListItem || VisualTreeHelperExtension.TryFindAncestor<ListBoxItem>((DependencyObject)e.NewFocus, out var focusedListItem) && focusedListItem == CreatePresetListItem)
+            if (!(e.NewFocus == CreatePresetListItem || VisualTreeHelperExtension.TryFindAncestor<ListBoxItem>((DependencyObject)e.NewFocus, out var focusedListItem) && focusedListItem == CreatePresetListItem))
             {
                 e.Handled = true;
                 return;
@@ -459,8 +459,13 @@ namespace Eltador.Gui.Settings.Presets
         private async void ConfirmCreation_OnClick(object sender, RoutedEventArgs e)
         {
             var name = CreatePresetTextBox.Text.Trim();
-            // Same flow as pressing Return in the textbox, but this path does not check for
-            // validation errors before creating.
+            // Same flow as pressing Return in the textbox, including the check for validation
+            // errors before creating.
+            if (Validation.GetHasError(CreatePresetTextBox))
+            {
+                return;
+            }
+
             if (!SearchQueryContainsPresetName(name))
             {
                 PresetsSearch.Text = null;
