@@ -1,10 +1,17 @@
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Gui.Settings.General;
+using Eltador.Gui.Settings.RendererWindow;
 using Eltador.IO;
+using Eltador.Renderer;
+using Eltador.ViewManagement;
+using Unity;
+using Unity.Resolution;
 using Xunit;
 
 namespace Eltador.Common.Gui.Desktop.Tests;
@@ -13,7 +20,8 @@ using Eltador.Common.Gui.Tests;
 /// <summary>
 /// The legacy settings import: the files an older version left are listed newest first, and importing one merges
 /// what it holds, its horizon found among the renderer's horizon textures, into the current settings without resetting
-/// the rest. Selecting an entry lets WPF enable Import.
+/// the rest. Selecting an entry lets WPF enable Import. The renderer window's settings are locked while a capture or a
+/// view export runs, and stay locked until both have ended.
 /// </summary>
 public class SettingsTests(GuiHost host) : IDisposable
 {
@@ -59,5 +67,73 @@ public class SettingsTests(GuiHost host) : IDisposable
         Assert.Equal(0.25f, current.CurrentSettingsData.GetValue<Setting.WindIntensity, float>());
         Assert.True(closed);
         GC.KeepAlive(onRequery);
+    }
+
+    [Fact]
+    public void TheRendererWindowSettingsStayLockedWhileACaptureOrAnExportRuns()
+    {
+        var capture = new CaptureState();
+        var exports = new ViewExports();
+        var window = host.Ui.Invoke(() => host.Container.Resolve<EltadorWindowSettings>(
+            new ParameterOverride("apiCaptureState", capture), new ParameterOverride("viewExportManager", exports)));
+        bool Enabled()
+        {
+            host.Ui.Invoke(() => { }, DispatcherPriority.ApplicationIdle);
+            return host.Ui.Invoke(() => window.IsEnabled);
+        }
+
+        Assert.True(Enabled());
+        exports.Set(true);
+        Assert.False(Enabled());
+        // A screenshot taken and done while the export runs.
+        capture.Set(CaptureStates.CaptureScreenshot);
+        capture.Set(CaptureStates.NotCapturing);
+        Assert.False(Enabled());
+        exports.Set(false);
+        Assert.True(Enabled());
+
+        // A view exported and done while a video is captured.
+        capture.Set(CaptureStates.CaptureVideo);
+        exports.Set(true);
+        exports.Set(false);
+        Assert.False(Enabled());
+        capture.Set(CaptureStates.NotCapturing);
+        Assert.True(Enabled());
+        host.Ui.Invoke(window.Close);
+    }
+
+    /// <summary>The renderer's capture state, changed from another thread as the renderer changes it.</summary>
+    private sealed class CaptureState : IApiCaptureState
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public bool IsAvailable => true;
+        public CaptureStates State { get; set; }
+        public string StateName => State.ToString();
+
+        public void Set(CaptureStates state)
+        {
+            State = state;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(State)));
+        }
+
+        public void Occupy(CaptureStates state) => Set(state);
+        public void Release(CaptureStates state) => Set(CaptureStates.NotCapturing);
+    }
+
+    /// <summary>The view export manager's progress flag, as an export started from the view list sets it.</summary>
+    private sealed class ViewExports : IViewExportManager
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public bool IsExportInProgress { get; private set; }
+        public bool IsCameraUpdateInProgress => false;
+
+        public void Set(bool inProgress)
+        {
+            IsExportInProgress = inProgress;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExportInProgress)));
+        }
+
+        public Task ExportViewAsync(ICadView view) => throw new NotSupportedException();
+        public Task<SetCameraResult> ExportViewAsyncAndAwaitCameraTransitionAsync(ICadView view) => throw new NotSupportedException();
     }
 }

@@ -24,6 +24,7 @@ namespace Eltador.Gui.Settings.RendererWindow
         private readonly IApiCaptureState _apiCaptureState;
         private readonly ISettingsDataProvider _settingsDataProvider;
         private readonly IViewExportManager _viewExportManager;
+        private bool _captureProcessIsLockingSettings;
 
         public CustomizationSettingsViewModel CustomizationSettingsViewModel { get; }
         public Gui.Renderer.LoadingWindowViewModel LoadingWindowViewModel { get; }
@@ -56,15 +57,12 @@ namespace Eltador.Gui.Settings.RendererWindow
             // Weak subscription, so the capture state does not keep a closed window alive.
             PropertyChangedEventManager.AddHandler(_apiCaptureState, ApiCaptureState_OnPropertyChanged,
                 nameof(IApiCaptureState.State));
+            // The whole window is also disabled while a view export runs; both handlers write
+            // IsEnabled from both states, so neither lock lifts the other.
+            PropertyChangedEventManager.AddHandler(_viewExportManager, ViewExportManager_OnPropertyChanged,
+                nameof(IViewExportManager.IsExportInProgress));
             InitializeComponent();
-            // Bound after InitializeComponent; the whole window is disabled while a view export
-            // runs. The capture handler also writes IsEnabled, and a local set replaces this
-            // binding.
-            SetBinding(IsEnabledProperty, new Binding(nameof(IViewExportManager.IsExportInProgress))
-            {
-                Source = _viewExportManager,
-                Converter = new InverseBooleanConverter()
-            });
+            IsEnabled = !_viewExportManager.IsExportInProgress;
         }
 
         protected override void OnClosed(EventArgs e)
@@ -89,9 +87,23 @@ namespace Eltador.Gui.Settings.RendererWindow
                     break;
             }
 
-            // The capture state can change on another thread, so the update is sent to the UI
-            // thread.
-            Dispatcher.InvokeAsync(() => { IsEnabled = !captureProcessIsLockingSettings; });
+            _captureProcessIsLockingSettings = captureProcessIsLockingSettings;
+            UpdateIsEnabled();
+        }
+
+        private void ViewExportManager_OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            UpdateIsEnabled();
+        }
+
+        private void UpdateIsEnabled()
+        {
+            // The capture state and the export can change on another thread, so the update is
+            // sent to the UI thread.
+            Dispatcher.InvokeAsync(() =>
+            {
+                IsEnabled = !_captureProcessIsLockingSettings && !_viewExportManager.IsExportInProgress;
+            });
         }
 
         private void SelectImage(object sender, RoutedEventArgs e)
