@@ -260,6 +260,10 @@ namespace Eltador.Gui.SiteContext
             }
             catch (Exception exception)
             {
+                // The message box is owned by this dialog and queued so it appears over it once
+                // restoration has started the modal loop.
+                _ = Dispatcher.InvokeAsync(() => MessageBox.Show(this, exception.Message, Eltador.Localization.SiteContext.Import_ImportFailed_Title, MessageBoxButton.OK, MessageBoxImage.Hand));
+
                 // The window may already be hidden or closed, where ShowDialog throws
                 // InvalidOperationException; that is ignored so the error message is still shown.
                 try
@@ -270,9 +274,6 @@ namespace Eltador.Gui.SiteContext
                 catch (InvalidOperationException)
                 {
                 }
-
-                // The message box is owned by this dialog so it appears over it after restoration.
-                MessageBox.Show(this, exception.Message, Eltador.Localization.SiteContext.Import_ImportFailed_Title, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
     }
