@@ -473,7 +473,8 @@ namespace Eltador.Gui.SiteContext
             }
             catch
             {
-                Address = null;
+                if (!cts.IsCancellationRequested)
+                    Address = null;
             }
             finally
             {
