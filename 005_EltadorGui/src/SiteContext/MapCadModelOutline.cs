@@ -23,7 +23,7 @@ namespace Eltador.Gui.SiteContext
             nameof(ModelCenter),
             typeof(GeocodingPoint),
             typeof(MapCadModelOutline),
-            new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsRender, OnOutlinesChanged));
 
         public static readonly DependencyProperty ModelOutlinesProperty = DependencyProperty.Register(
             nameof(ModelOutlines),
@@ -212,8 +212,14 @@ namespace Eltador.Gui.SiteContext
         protected override void OnMapStatusChanged()
         {
             // The bitmap is rebuilt only at zoom 15 and above, and once per new zoom level, not
-            // when only the centre or bounds move. The handle shows from zoom 16.
-            if (_lastZoomLevel != ZoomLevel && ZoomLevel > 14)
+            // when only the centre or bounds move. The handle shows from zoom 16; levels of 14 and
+            // below collapse it and keep the bitmap of the last level above 14.
+            if (ZoomLevel <= 14)
+            {
+                _lastZoomLevel = ZoomLevel;
+                _rotationAdorner.Visibility = Visibility.Collapsed;
+            }
+            else if (_lastZoomLevel != ZoomLevel)
             {
                 _lastZoomLevel = ZoomLevel;
                 UpdateOutlineGeometries();

@@ -87,7 +87,7 @@ namespace Eltador.Gui.SiteModels
             nameof(ModelCenter),
             typeof(GeocodingPoint),
             typeof(MapCadModelOutline),
-            new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsRender, OnOutlinesChanged));
 
         /// <summary>
         /// The outlines of the CAD model, represented as an enumeration of point sets.
@@ -281,10 +281,12 @@ namespace Eltador.Gui.SiteModels
                 return;
             }
 
-            // Levels of 14 and below return before _lastZoomLevel is recorded. The bitmap and the
-            // rotator's visibility stay as the last level above 14 set them.
+            // Levels of 14 and below collapse the rotator. The bitmap stays as the last level
+            // above 14 set it.
             if (ZoomLevel <= 14)
             {
+                _lastZoomLevel = ZoomLevel;
+                _rotationAdorner.Visibility = Visibility.Collapsed;
                 return;
             }
 
