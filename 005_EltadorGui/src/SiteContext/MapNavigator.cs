@@ -87,7 +87,7 @@ namespace Eltador.Gui.SiteContext
 		/// </summary>
 		public static readonly DependencyProperty CentrePointProperty =
 			DependencyProperty.Register(nameof(CentrePoint), typeof(GeocodingPoint), typeof(MapNavigator),
-			new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsRender));
+			new FrameworkPropertyMetadata(default(GeocodingPoint), FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 
 		/// <summary>
 		/// Identifies the <see cref="ZoomLevel"/> dependency property.
@@ -95,7 +95,7 @@ namespace Eltador.Gui.SiteContext
 		public static readonly DependencyProperty ZoomLevelProperty =
 			DependencyProperty.Register(nameof(ZoomLevel), typeof(int), typeof(MapNavigator),
 			new FrameworkPropertyMetadata(15,
-				FrameworkPropertyMetadataOptions.AffectsRender, OnZoomChanged, CoerceZoom));
+				FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender, OnZoomChanged, CoerceZoom));
 
 		private static readonly DependencyPropertyKey BoundsPropertyKey =
 			DependencyProperty.RegisterReadOnly(nameof(Bounds), typeof(GeocodingBounds), typeof(MapNavigator),

@@ -32,13 +32,13 @@ namespace Eltador.Gui.SiteModels
 			DependencyProperty.Register("CentrePoint",
 				typeof(GeocodingPoint), typeof(MapNavigator),
 				new FrameworkPropertyMetadata(default(GeocodingPoint),
-					FrameworkPropertyMetadataOptions.AffectsRender));
+					FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender));
 
 		public static readonly DependencyProperty ZoomLevelProperty =
 			DependencyProperty.Register("ZoomLevel",
 				typeof(int), typeof(MapNavigator),
 				new FrameworkPropertyMetadata(15,
-					FrameworkPropertyMetadataOptions.AffectsRender,
+					FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender,
 					OnZoomChanged, CoerceZoom));
 
 		private static readonly DependencyPropertyKey BoundsPropertyKey =
