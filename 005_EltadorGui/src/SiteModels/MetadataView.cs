@@ -46,6 +46,7 @@ namespace Eltador.Gui.SiteModels
 		        CollectionChangedEventManager.AddHandler(collection, OnOwnerCollectionChanged);
 	        }
 	        WeakEventManager<SiteModelPanelViewModel, EventArgs>.AddHandler(owner, nameof(SiteModelPanelViewModel.ItemVisibilityChanged), Owner_ItemVisibilityChanged);
+	        _isAnyAncestorHidden = _owner.AnyAncestorHidden(this);
         }
 
         public T Data { get; }
