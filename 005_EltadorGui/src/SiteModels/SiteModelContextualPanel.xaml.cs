@@ -102,12 +102,18 @@ namespace Eltador.Gui.SiteModels
 
 		private void ActivateDisplayMode(NumericInputTextBox textbox)
 		{
+			Binding originalBinding = (Binding) textbox.GetValue(OriginalBindingProperty);
+			if (originalBinding == null)
+			{
+				return;
+			}
+
 			// Pushes the typed text to the source before the display binding is restored, so the
 			// edit is kept.
 			BindingOperations.GetBindingExpression(textbox, TextBox.TextProperty).UpdateSource();
 
-			Binding originalBinding = (Binding) textbox.GetValue(OriginalBindingProperty);
 			var binding = textbox.SetBinding(TextBox.TextProperty, originalBinding);
+			textbox.ClearValue(OriginalBindingProperty);
 		}
 
 		private void ActivateEditMode(NumericInputTextBox textbox)
