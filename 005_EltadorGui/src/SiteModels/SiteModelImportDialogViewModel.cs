@@ -314,13 +314,21 @@ namespace Eltador.Gui.SiteModels
                 {
                     // User entered coordinate...
                     _geocodingClient.GetLocationDataAsync(coordinate, _languagesProvider.ActiveLanguage, cancellationToken)
-                        .ContinueWith(HandleCoordinateBasedLocationResult, TaskScheduler.FromCurrentSynchronizationContext());
+                        .ContinueWith(t =>
+                        {
+                            if (!cancellationToken.IsCancellationRequested)
+                                HandleCoordinateBasedLocationResult(t);
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
 
                 }
                 else
                 {
                     var task = _geocodingClient.GetLocationDataAsync(SearchQuery, _languagesProvider.ActiveLanguage, cancellationToken)
-                        .ContinueWith(HandleAddressBasedLocationResult, TaskScheduler.FromCurrentSynchronizationContext());
+                        .ContinueWith(t =>
+                        {
+                            if (!cancellationToken.IsCancellationRequested)
+                                HandleAddressBasedLocationResult(t);
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
             }
             catch (Exception ex)
@@ -485,9 +493,10 @@ namespace Eltador.Gui.SiteModels
             }
             catch
             {
-                // Any exception clears the address rather than keeping the one for an earlier
-                // location.
-                Address = null;
+                // Any exception of a lookup that was not cancelled clears the address rather than
+                // keeping the one for an earlier location.
+                if (!cancel.IsCancellationRequested)
+                    Address = null;
             }
             finally
             {
