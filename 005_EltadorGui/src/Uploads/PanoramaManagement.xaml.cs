@@ -146,18 +146,23 @@ namespace Eltador.Gui.Uploads
         return;
       }
 
-      // Unlike the can-execute check, this handler casts directly, so a collection parameter
-      // throws here.
-      PanoramaViewModel panorama = (PanoramaViewModel)e.Parameter;
+      // Like the can-execute check, a collection parameter uploads each of its panoramas that is
+      // not yet in the cloud.
+      PanoramaViewModel[] panoramas = e.Parameter is IEnumerable collection
+        ? collection.OfType<PanoramaViewModel>().Where(p => !p.IsInCloud).ToArray()
+        : new[] { (PanoramaViewModel)e.Parameter };
 
       FrameworkElement content = _uploadModalOperationTemplate.LoadContent() as FrameworkElement;
-      content.DataContext = panorama;
       ModalOperation.SetModalOperation(this, new ModalOperation(Panorama.Uploading_Progress_Title, content));
       try
       {
         // When panorama is null, the await receives a null task and throws a
         // NullReferenceException. The catch logs it, and finally still clears the overlay.
-        await panorama?.UploadAsync();
+        foreach (PanoramaViewModel panorama in panoramas)
+        {
+          content.DataContext = panorama;
+          await panorama?.UploadAsync();
+        }
       }
       catch (Exception ex)
       {
