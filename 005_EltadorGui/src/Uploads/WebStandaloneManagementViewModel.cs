@@ -202,6 +202,9 @@ namespace Eltador.Gui.Uploads
             UserIdentifiedPackageDetails target)
         {
             PackageDetails details = await _webStandaloneProvider.ReplaceAsync(source.Id, target.Id);
+            details.CreateTime = DateTime.SpecifyKind(details.CreateTime, DateTimeKind.Utc)
+                .ToLocalTime();
+            details.ProjectName ??= Localization.UploadManagement.UnknownProject_Name;
             // Both entries are removed and a single entry built from the server result is added.
             // The returned entry differs from both inputs and carries the target's owner.
             _webStandalonesWriteable.Remove(source);
