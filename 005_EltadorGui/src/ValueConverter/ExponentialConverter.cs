@@ -29,7 +29,12 @@ namespace Eltador.Gui.ValueConverter
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // Inverse of Convert, raising to the exponent; with exponent 2, 3 becomes 9. A null
-            // parameter is not defaulted to 1 here.
+            // parameter is defaulted to 1 here, as in Convert.
+            if (parameter == null)
+            {
+                parameter = 1.0;
+            }
+
             double exponent = NumericTypeConverter.GetDoubleFromNumeric(parameter, culture);
             double dValue = NumericTypeConverter.GetDoubleFromNumeric(value, culture);
             double result = Math.Pow(Math.Abs(dValue), exponent) * Math.Sign(dValue);
