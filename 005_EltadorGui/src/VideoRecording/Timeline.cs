@@ -496,7 +496,7 @@ namespace Eltador.Gui.VideoRecording
             _hoveredKeyframe = null;
             _insertKeyframeTarget = null;
 
-            if (!IsMouseOver)
+            if (!IsMouseOver || Keyframes == null)
                 return;
             
             var scale = PixelsPerMillisecond;
