@@ -3,9 +3,14 @@ using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
 using Eltador.Common.Gui.Tests;
+using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Localization;
 using Eltador.Gui.ViewManagement.Cad;
+using Eltador.Renderer;
 using Eltador.ViewManagement;
+using System.ComponentModel;
+using System.Windows.Threading;
+using Unity;
 using Xunit;
 
 namespace Eltador.Common.Gui.Desktop.Tests;
@@ -13,9 +18,9 @@ namespace Eltador.Common.Gui.Desktop.Tests;
 /// <summary>
 /// The view list: the host's views, as the core's view list provider collects them, grouped by document and sorted
 /// by number-aware name; the list follows views the host adds (WPF weak events), a search (kept when the host's
-/// views change) and a rename.
+/// views change) and a rename. Picking a view in the list exports it; an export that fails is logged.
 /// </summary>
-public class ViewManagementTests
+public class ViewManagementTests(GuiHost host)
 {
     [Fact]
     public void TheViewListFollowsTheHostsViewsAndTheSearch()
@@ -47,6 +52,60 @@ public class ViewManagementTests
         // A view the host adds while a search is applied is listed only if it matches the search.
         views.Add(View(document, "Level 11"));
         Assert.Equal(["Level 10", "Level 11"], Names());
+    }
+
+    [Fact]
+    public void AViewWhoseExportFailsIsLoggedWhenPicked()
+    {
+        var document = Fake.Of<ICadDocument>((m, a) => m.Name == "get_Name" ? "Tower" : null);
+        var documents = Fake.Of<ICadDocuments>((m, a) => m.Name == nameof(ICadDocuments.GetAllDocuments) ? new[] { document } : null);
+        var views = new HostViews(View(document, "Level 1"), View(document, "Level 2"));
+        var provider = new ProxyViewListProvider(views, documents, Fake.Of<ICadConfiguration>());
+        var languages = Fake.Of<ILanguagesProvider>((m, a) => m.Name == "get_ActiveLanguage" ? System.Globalization.CultureInfo.InvariantCulture : null);
+        var aggregator = new ViewListViewModelsAggregator(provider, new Core.Tests.CallingThreadDispatcher(), languages, documents, views);
+        var logger = new ListLogger();
+        var unhandled = new List<Exception>();
+        DispatcherUnhandledExceptionEventHandler onUnhandled = (_, e) =>
+        {
+            unhandled.Add(e.Exception);
+            e.Handled = true;
+        };
+
+        host.Ui.UnhandledException += onUnhandled;
+        try
+        {
+            host.Ui.Invoke(() =>
+            {
+                var list = new ViewListViewModel(provider, aggregator, new RefusingExports(), host.Container.Resolve<ISettingsDataProvider>(), logger);
+                list.SelectedItem = list.ViewsInDocuments.Single().Items.Last();
+            });
+            host.Ui.Invoke(() => { }, DispatcherPriority.ApplicationIdle);
+        }
+        finally
+        {
+            host.Ui.UnhandledException -= onUnhandled;
+        }
+
+        Assert.Empty(unhandled);
+        Assert.Contains(logger.Lines, text => text.Contains("An export is already in progress."));
+    }
+
+    /// <summary>The view export manager while an earlier export still runs: it refuses the export.</summary>
+    private sealed class RefusingExports : IViewExportManager
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public bool IsExportInProgress => true;
+        public bool IsCameraUpdateInProgress => false;
+        public Task ExportViewAsync(ICadView view) => Task.FromException(new InvalidOperationException("An export is already in progress."));
+        public Task<SetCameraResult> ExportViewAsyncAndAwaitCameraTransitionAsync(ICadView view) => throw new NotSupportedException();
+    }
+
+    private sealed class ListLogger : ILogger
+    {
+        public List<string> Lines { get; } = [];
+        public void Log(LogLevel level, string text) => Lines.Add(text);
+        public IDisposable BeginScope(string textBegin, string textEnd) => null;
+        public bool IsEnabled(LogLevel level) => true;
     }
 
     private static ICadView View(ICadDocument document, string name) =>

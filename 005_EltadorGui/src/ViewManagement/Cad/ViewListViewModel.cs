@@ -160,7 +160,14 @@ namespace Eltador.Gui.ViewManagement.Cad
 
         private async void SelectView(ICadView view)
         {
-            await _viewExportManager.ExportViewAsync(view);
+            try
+            {
+                await _viewExportManager.ExportViewAsync(view);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogException(ex, "The view could not be exported.");
+            }
         }
 
 
