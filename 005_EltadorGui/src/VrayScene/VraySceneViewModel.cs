@@ -23,6 +23,7 @@ namespace Eltador.Gui.VrayScene
         private readonly ICadDocuments _documents;
         private readonly ICadViews _cadViews;
         private bool _isDisposed;
+        private int _refreshVersion;
 
         /// <summary>
         /// Keeps one item per view across refreshes, so selection and favorite state survive a
@@ -96,6 +97,7 @@ namespace Eltador.Gui.VrayScene
 
             // Null signals "loading" to consumers until the new list is assigned.
             Views = null;
+            var version = ++_refreshVersion;
 
             var result = new List<ViewItemRenderingViewModel>();
             var comparer = new AlphaNumericalComparer(_languagesProvider.ActiveLanguage);
@@ -123,6 +125,11 @@ namespace Eltador.Gui.VrayScene
 
             // Assigned only after every document is processed, so consumers never see a partial
             // list.
+            if (version != _refreshVersion)
+            {
+                return;
+            }
+
             Views = result;
         }
 
