@@ -119,7 +119,7 @@ namespace Eltador.ContentTooling.Common.IO
 
                     // The encrypted name can differ from the plain one, so it is checked for
                     // clashes again. The material's references are replaced starting from the
-                    // original texture key, as in the unencrypted case.
+                    // name they currently hold, which may already be the renamed one.
                     if (assetProject.ProjectInfo.IsMaterialEncryptionActive)
                     {
                         (string encryptedFilename, byte[] encryptedData) =
@@ -130,7 +130,7 @@ namespace Eltador.ContentTooling.Common.IO
                         }
 
                         ExchangeableMaterialTextureFilesHelper
-                            .ReplaceTextureFileNames(material, texture.Key, encryptedFilename);
+                            .ReplaceTextureFileNames(material, textureFileName, encryptedFilename);
 
                         textureFiles.Add(encryptedFilename, encryptedData);
                     }
