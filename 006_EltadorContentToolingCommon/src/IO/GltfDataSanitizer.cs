@@ -82,11 +82,10 @@ namespace Eltador.ContentTooling.Common.IO
                         primitive.Material = null;
                     }
 
-                    // The image, texture and material arrays are each replaced with a one-slot
-                    // array.
-                    gltfModel.Images = new Image[1];
-                    gltfModel.Textures = new Texture[1];
-                    gltfModel.Materials = new Material[1];
+                    // The image, texture and material arrays are each cleared.
+                    gltfModel.Images = null;
+                    gltfModel.Textures = null;
+                    gltfModel.Materials = null;
 
                     using (var stream = new MemoryStream())
                     {
