@@ -74,7 +74,8 @@ public class CircularSlider : Control
             nameof(Orientation),
             typeof(CircularSliderStartOrientation),
             typeof(CircularSlider),
-            new FrameworkPropertyMetadata(CircularSliderStartOrientation.North, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(CircularSliderStartOrientation.North, FrameworkPropertyMetadataOptions.AffectsRender,
+                (d, e) => ((CircularSlider)d).ThumbRotation = ((CircularSlider)d).Value + GetAngleOffset((CircularSliderStartOrientation)e.NewValue)));
 
     /// <summary>
     /// Identifies the <see cref="CenterIcon"/> dependency property.
