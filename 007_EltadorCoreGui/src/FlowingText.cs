@@ -115,7 +115,7 @@ namespace Eltador.Core.Gui
                 int inlineNumber = int.Parse(match.Value.Trim('{', '}'));
 
                 // A token with no matching item is dropped from the output.
-                if (inlineNumber > -1 && inlineNumber < Items.Count)
+                if (inlineNumber > -1 && inlineNumber < Items.Count && !_textContainer.Inlines.Contains(Items[inlineNumber]))
                 {
                     _textContainer.Inlines.Add(Items[inlineNumber]);
                 }
