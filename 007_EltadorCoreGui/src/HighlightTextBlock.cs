@@ -209,7 +209,7 @@ namespace Eltador.Core.Gui
             // Several changes in one dispatcher pass schedule a single update.
             if (_updateOperation == null)
             {
-                _updateOperation = Dispatcher.InvokeAsync(UpdateHighlight);
+                _updateOperation = Dispatcher.InvokeAsync(UpdateHighlight, DispatcherPriority.Loaded);
             }
         }
 
