@@ -218,7 +218,8 @@ namespace Eltador.Core.Gui
 
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
-            // Base OnItemsChanged is not called, so only the paging refresh runs on item changes.
+            // Base OnItemsChanged keeps the selection in step before the paging refresh runs.
+            base.OnItemsChanged(e);
             UpdatePages();
         }
 
