@@ -291,7 +291,7 @@ namespace Eltador.Core.Gui
 			if (double.IsPositiveInfinity(availableSize.Width))
 			{
 				// With unbounded width everything is put on one row.
-				return Children.Count;
+				return Math.Max(1, Children.Count);
 			}
 			return Math.Max(1, (int)Math.Floor(availableSize.Width / ChildSize.Width));
 		}
@@ -478,7 +478,7 @@ namespace Eltador.Core.Gui
 			}
 			else
 			{
-				if (offset >= ScrollOwner.ScrollableHeight && ScrollOwner.ScrollableHeight != 0)
+				if (ScrollOwner != null && offset >= ScrollOwner.ScrollableHeight && ScrollOwner.ScrollableHeight != 0)
 				{
 					// Scrolling past the end lands on the last row, adjusted by the partial row
 					// the viewport cannot show whole.
