@@ -178,10 +178,12 @@ namespace Eltador.CustomAssetEditor
             {
                 if (removedCategories.Contains(project.Category))
                 {
-                    // The indexer overwrites an earlier entry, so a project recategorised first
-                    // and then hit by a category removal records the category it had at removal,
-                    // not its original one.
-                    _previousProjectCategories[project.FilePath] = project.Category;
+                    // Only the first entry is kept, so a project recategorised first and then hit
+                    // by a category removal keeps its original category.
+                    if (!_previousProjectCategories.ContainsKey(project.FilePath))
+                    {
+                        _previousProjectCategories[project.FilePath] = project.Category;
+                    }
                     project.Category = default;
                 }
             }
@@ -479,7 +481,7 @@ namespace Eltador.CustomAssetEditor
                     await Task.WhenAll(writeActions.Select(Task.Run));
 
                     // Remove successfully saved projects from recategorisedProjects
-                    foreach (var path in _recategorisedProjects.Keys.ToList().Except(concurrentFailures.Keys))
+                    foreach (var path in _recategorisedProjects.Keys.ToList().Where(p => !concurrentFailures.ContainsKey(Path.GetFileNameWithoutExtension(p))))
                     {
                         _recategorisedProjects.Remove(path);
                     }
@@ -568,7 +570,7 @@ namespace Eltador.CustomAssetEditor
                             conflicts.Add(new CategoryConflict
                             {
                                 AssetName = asset.Title,
-                                Category = CategoryProvider.Categories.Single(c => c.Id == metaInfo.Category),
+                                Category = CategoryProvider.Categories.SingleOrDefault(c => c.Id == metaInfo.Category),
                                 ConflictType = ConflictType.AssetRecategorized
                             });
 
@@ -597,7 +599,7 @@ namespace Eltador.CustomAssetEditor
 
                 conflicts.Add(new CategoryConflict
                 {
-                    Category = previousCategories[assetProjects.Category],
+                    Category = previousCategories.GetValueOrDefault(assetProjects.Category),
                     ConflictType = ConflictType.CategoryDeleted
                 });
 
@@ -679,7 +681,13 @@ namespace Eltador.CustomAssetEditor
 
                     var generatedAssetPath = _assetUtilities.GetAssetDefinitionPath(assetProject, OutputDirectory);
 
-                    if (_deletedProjects.ContainsKey(assetProjectPath))
+                    bool isDeleted;
+                    lock (_deletedProjects)
+                    {
+                        isDeleted = _deletedProjects.ContainsKey(assetProjectPath);
+                    }
+
+                    if (isDeleted)
                     {
                         try
                         {
@@ -711,9 +719,12 @@ namespace Eltador.CustomAssetEditor
 
                         // The lock is released and the entry dropped even when deletion failed, so
                         // the project is not retried. The dictionary is not thread-safe and these
-                        // lambdas run in parallel.
-                        _deletedProjects[assetProjectPath].projectLock.Dispose();
-                        _deletedProjects.Remove(assetProjectPath);
+                        // lambdas run in parallel, so access to it is locked.
+                        lock (_deletedProjects)
+                        {
+                            _deletedProjects[assetProjectPath].projectLock.Dispose();
+                            _deletedProjects.Remove(assetProjectPath);
+                        }
                         return;
                     }
 
