@@ -255,6 +255,52 @@ public sealed class CustomAssetEditorTests : IDisposable
     }
 
     [Fact]
+    public async Task Categories_AnUnreadableIndexIsNotReplaced_AndARefreshTakesOverAnotherSessionsChangesAsSaved()
+    {
+        var index = Path.Combine(_dir, "projects", "categories.json");
+        File.WriteAllText(index, "[{\"Id\":");
+        await Assert.ThrowsAnyAsync<Exception>(() => new CategoryProvider(_settings, _fileSystem).EnsureCategoriesLoadedAsync());
+        File.Delete(index);
+
+        var session = new CategoryProvider(_settings, _fileSystem);
+        var otherSession = new CategoryProvider(_settings, _fileSystem);
+        await otherSession.EnsureCategoriesLoadedAsync();
+        otherSession.Categories.Add(new Category { Id = Guid.NewGuid(), Name = "Seating" });
+        await otherSession.SaveCategoryChangesAsync();
+        await session.EnsureCategoriesLoadedAsync();
+        otherSession.Categories.RemoveAt(0);
+        otherSession.Categories.Add(new Category { Id = Guid.NewGuid(), Name = "Tables" });
+        await otherSession.SaveCategoryChangesAsync();
+
+        await session.RefreshWithRemoteStateAsync();
+
+        Assert.Empty(session.UnsavedChanges);
+        Assert.Equal(["Tables"], session.Categories.Select(c => c.Name));
+        Assert.Empty(await session.DetectConflictsAsync());
+        Assert.Equal(["Tables"], session.Categories.Select(c => c.Name));
+    }
+
+    [Fact]
+    public async Task Categories_DiscardAfterAConflictCheckDropsTheUnsavedCategory_AndKeepsTheSavedOnes()
+    {
+        var session = new CategoryProvider(_settings, _fileSystem);
+        await session.EnsureCategoriesLoadedAsync();
+        session.Categories.Add(new Category { Id = Guid.NewGuid(), Name = "Seating" });
+        await session.SaveCategoryChangesAsync();
+
+        session.Categories.Add(new Category { Id = Guid.NewGuid(), Name = "Tables" });
+        await session.DetectConflictsAsync();
+        session.DiscardChanges();
+        Assert.Equal(["Seating"], session.Categories.Select(c => c.Name));
+
+        session.Categories.Add(new Category { Id = Guid.NewGuid(), Name = "Lamps" });
+        await session.DetectConflictsAsync();
+        await session.SaveCategoryChangesAsync();
+        session.DiscardChanges();
+        Assert.Equal(["Seating", "Lamps"], session.Categories.Select(c => c.Name));
+    }
+
+    [Fact]
     public async Task ProjectLock_IsExclusiveUntilReleased()
     {
         var file = Path.Combine(_dir, "projects", "Chair.assetpkg");

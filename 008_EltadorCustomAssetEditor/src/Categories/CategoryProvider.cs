@@ -232,9 +232,10 @@ namespace Eltador.CustomAssetEditor.Categories
             }
             catch
             {
-                // With unsaved changes the failure is rethrown so the user's edits are not
+                // With unsaved changes, or when the index file exists but could not be used, the
+                // failure is rethrown so neither the user's edits nor the stored categories are
                 // replaced by an empty list.
-                if (_unsavedChanges.Any())
+                if (_unsavedChanges.Any() || _fileSystemProvider.Exists(CategoryIndex))
                 {
                     throw;
                 }
@@ -251,8 +252,15 @@ namespace Eltador.CustomAssetEditor.Categories
             var remoteCategories = await SyncRemoteCategoriesAsync();
             var (localConflicts, newLocalCategories) = ResolveCategoryConflicts(remoteCategories);
 
-            // Assigning Categories also resets _lastLoadedCategories to the merged result.
+            // Assigning Categories also resets _lastLoadedCategories, so it is set back to the
+            // values read from the index file afterwards.
             Categories = new ObservableCollection<Category>(newLocalCategories);
+            _lastLoadedCategories = _unchangedCategories?.Values.Select(c => new Category
+            {
+                Id = c.Id,
+                Icon = c.Icon,
+                Name = c.Name
+            }).ToArray() ?? new Category[0];
 
             return localConflicts;
         }
@@ -263,6 +271,8 @@ namespace Eltador.CustomAssetEditor.Categories
             await _fileSystemProvider.WriteAllTextAsync(CategoryIndex, serializedString);
             // Reads back the written text to get copies that later edits cannot change.
             _unchangedCategories = JsonConvert.DeserializeObject<List<Category>>(serializedString).ToDictionary(c => c.Id);
+            // What was saved is what a later discard restores.
+            _lastLoadedCategories = JsonConvert.DeserializeObject<Category[]>(serializedString);
             ClearUnsavedChanges();
         }
 
@@ -374,6 +384,7 @@ namespace Eltador.CustomAssetEditor.Categories
         private void UpdateCategoryViewModels(IEnumerable<Category> remoteCategories)
         {
             var localCategoryDictionary = Categories.ToDictionary(c => c.Id);
+            Categories.UnsubscribeFromChangeNotifications(OnCategoryViewModelChanged, OnCategoriesChanged);
             foreach (var remoteCategory in remoteCategories)
             {
                 if (localCategoryDictionary.TryGetValue(remoteCategory.Id, out var localCategory))
@@ -393,6 +404,7 @@ namespace Eltador.CustomAssetEditor.Categories
             {
                 Categories.Remove(localCategoryDictionary[obsoleteId]);
             }
+            Categories.SubscribeToChangeNotifications(OnCategoryViewModelChanged, OnCategoriesChanged);
         }
         
         #endregion
