@@ -171,7 +171,8 @@ namespace Eltador.CustomAssetEditor.Editor
 
             foreach (var conflict in duplicates)
             {
-                SetCategory(conflict.Category.Id);
+                if (conflict.ConflictingLocalCategory.Id == CategoryId)
+                    SetCategory(conflict.Category.Id);
             }
         }
 
