@@ -40,6 +40,60 @@ public class MaterialEditorTests(GuiHost host)
     }
 
     /// <summary>
+    /// A material the editor has no type for (ArchiCAD's glass) leaves editing off; the next material is edited as usual,
+    /// and its edit is written back to the host when the user selects another material.
+    /// </summary>
+    [Fact]
+    public async Task AMaterialTheEditorCannotShowLeavesEditingOff_AndTheNextOneIsEditedAndWrittenBack()
+    {
+        var editor = host.Ui.Invoke(() => host.Container.CreateChildContainer().Resolve<MaterialEditorViewModel>());
+        var glass = new RecordingMaterial("Glass", new GlassMaterial
+        {
+            Albedo = new ColorAlbedoSettings { Color = MaterialConstants.AlbedoColorFallback },
+            Reflection = new BasicReflectionSettings { Roughness = MaterialConstants.FallbackRoughnessSettings, Specular = MaterialConstants.SpecularFallback },
+            Transparency = new AlphaTransparencySettings { Opacity = 0.2 }
+        });
+        var brick = new RecordingMaterial("Brick", new DefaultMaterial { Albedo = new ColorAlbedoSettings { Color = MaterialConstants.AlbedoColorFallback }, Reflection = MaterialConstants.FallbackReflectionSettings });
+
+        host.Cad.HostMaterials.Select(glass);
+        await WhileAsync(() => editor.MaterialName != "Glass" || editor.MaterialEditingEnabled);
+        Assert.Equal(("Glass", false), (editor.MaterialName, editor.MaterialEditingEnabled));
+
+        host.Cad.HostMaterials.Select(brick);
+        await WhileAsync(() => editor.MaterialName != "Brick" || !editor.MaterialEditingEnabled);
+        host.Ui.Invoke(() => editor.Type.ActiveValue = EltadorMaterialType.CLEARCOAT);
+        Assert.True(editor.HasChanges);
+
+        host.Cad.HostMaterials.Select(glass);
+        await WhileAsync(() => brick.Written == null);
+        Assert.IsType<ClearcoatMaterial>(brick.Written);
+        Assert.Null(glass.Written);
+    }
+
+    private static async Task WhileAsync(Func<bool> condition)
+    {
+        for (var end = DateTime.Now.AddSeconds(10); condition() && DateTime.Now < end;)
+        {
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>A host material that keeps what the editor writes into it.</summary>
+    private sealed class RecordingMaterial(string name, Material material) : ICadMaterial
+    {
+        public Material Written { get; private set; }
+        public ICadDocument Document => null;
+        public string Name => name;
+        public Cad.Materials.MaterialPreview Preview => new() { MaterialType = MaterialType.Default, Color = GlmSharp.dvec3.Ones };
+        public Task<Material> ReadAsync(TextureSourceOption textureSourceOption = TextureSourceOption.Default) => Task.FromResult(material);
+        public Task WriteAsync(Material data)
+        {
+            Written = data;
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
     /// The user names a file in the save dialog; the filter offered and the title acknowledged are kept.
     /// </summary>
     public class Dialogs : DispatchProxy

@@ -146,19 +146,24 @@ namespace Eltador.Proxy.Plugin.Materials
                     // Between BeginLoading and EndLoading, property changes are treated as loading
                     // rather than user edits.
                     BeginLoading();
-                    MaterialName = cadMaterial.Name;
-                    MaterialEditingEnabled = true;
-                    MaterialEditingDisabledText = string.Empty;
-                    // The type must be set before the panels load, since the enabled panels and
-                    // the type created on save both follow it.
-                    Type.ActiveValue = ToMaterialType(material);
-                    
-                    foreach (IProxyMaterialViewModel model in _constituentModels)
+                    try
                     {
-                        model.LoadMaterial(material);
+                        MaterialName = cadMaterial.Name;
+                        MaterialEditingEnabled = true;
+                        MaterialEditingDisabledText = string.Empty;
+                        // The type must be set before the panels load, since the enabled panels and
+                        // the type created on save both follow it.
+                        Type.ActiveValue = ToMaterialType(material);
+                        
+                        foreach (IProxyMaterialViewModel model in _constituentModels)
+                        {
+                            model.LoadMaterial(material);
+                        }
                     }
-
-                    EndLoading();
+                    finally
+                    {
+                        EndLoading();
+                    }
                 }
                 else
                 {
@@ -183,6 +188,10 @@ namespace Eltador.Proxy.Plugin.Materials
             }
             catch (Exception ex)
             {
+                // The panels do not show the material in use, so editing is switched off and no
+                // edit of them is written into it.
+                _cadMaterialInUse = null;
+                ResetMaterialEditingState();
                 _logger.LogException(ex);
             }
             finally
@@ -378,15 +387,16 @@ namespace Eltador.Proxy.Plugin.Materials
             UpdatingMaterial = true;
             try
             {
+                ICadMaterial cadMaterial = _cadMaterialInUse;
                 Material material = CreateAndUpdateCorrectTypeMaterial();
                 // Refreshes the list entries of the whole appearance group with the edited preview
                 // before the render session is updated.
-                await _materialEntryProvider.UpdateMaterialEntryWithOverridesAsync(_cadMaterialInUse, material);
+                await _materialEntryProvider.UpdateMaterialEntryWithOverridesAsync(cadMaterial, material);
                 
                 var session = _renderingSessionProvider.CurrentSession;
                 // With no running session this awaits a completed task, so the entries are still
                 // updated.
-                await (session?.OverwriteMaterialAsync(_cadMaterialInUse, material) ?? Task.FromResult(0));
+                await (session?.OverwriteMaterialAsync(cadMaterial, material) ?? Task.FromResult(0));
             }
             catch (Exception ex)
             {
