@@ -147,6 +147,10 @@ namespace Eltador.Proxy.Plugin.Materials
                     targetSlot.UseExplicitTransformation.SerializedValue = false;
                 }
 
+                targetSlot.IsInverted.SerializedValue = videoTexture.IsInverted;
+                // The material stores brightness as a fraction and the slot as a percentage.
+                targetSlot.Brightness.SerializedValue = videoTexture.Brightness * 100;
+
                 switch (videoTexture.ThumbnailSource)
                 {
                     case FileContentTextureSource fileContentSource:
