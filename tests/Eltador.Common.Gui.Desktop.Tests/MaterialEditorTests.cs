@@ -70,12 +70,42 @@ public class MaterialEditorTests(GuiHost host)
         Assert.Null(glass.Written);
     }
 
+    /// <summary>
+    /// Frosted glass at full opacity keeps its glass, tint and refraction when another setting of the material is edited.
+    /// </summary>
+    [Fact]
+    public async Task FrostedGlassAtFullOpacityKeepsItsTransparencyWhenTheRoughnessIsEdited()
+    {
+        var editor = host.Ui.Invoke(() => host.Container.CreateChildContainer().Resolve<MaterialEditorViewModel>());
+        var window = new RecordingMaterial("Window", new DefaultMaterial
+        {
+            Albedo = new ColorAlbedoSettings { Color = MaterialConstants.AlbedoColorFallback },
+            Reflection = MaterialConstants.FallbackReflectionSettings,
+            Transparency = new FrostedGlassTransparencySettings { Opacity = 1.0, TintColor = new GlmSharp.dvec3(0.5, 0.75, 1), RefractiveIndex = 1.3 }
+        });
+
+        host.Cad.HostMaterials.Select(window);
+        await WhileAsync(() => editor.MaterialName != "Window" || !editor.MaterialEditingEnabled);
+        host.Ui.Invoke(() => editor.ReflectiveProperties.Roughness.ActiveValue = 0.25);
+        host.Cad.HostMaterials.Select(null);
+        await WhileAsync(() => window.Written == null);
+
+        var transparency = Assert.IsType<FrostedGlassTransparencySettings>(Assert.IsType<DefaultMaterial>(window.Written).Transparency);
+        Assert.Equal((1.0, 1.3), (transparency.Opacity, transparency.RefractiveIndex), new ToleranceComparer());
+    }
+
     private static async Task WhileAsync(Func<bool> condition)
     {
         for (var end = DateTime.Now.AddSeconds(10); condition() && DateTime.Now < end;)
         {
             await Task.Delay(50);
         }
+    }
+
+    private sealed class ToleranceComparer : IEqualityComparer<(double, double)>
+    {
+        public bool Equals((double, double) x, (double, double) y) => Math.Abs(x.Item1 - y.Item1) < 1e-6 && Math.Abs(x.Item2 - y.Item2) < 1e-6;
+        public int GetHashCode((double, double) obj) => 0;
     }
 
     /// <summary>A host material that keeps what the editor writes into it.</summary>

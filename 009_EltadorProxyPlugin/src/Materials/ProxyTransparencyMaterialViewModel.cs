@@ -95,9 +95,11 @@ namespace Eltador.Proxy.Plugin.Materials
 
         private void ApplyAlpha(AlphaTransparencySettings alphaTransparencySettings)
         {
-            // Transparency counts as on only below full opacity; an opacity of exactly 1.0 reads
-            // as off.
-            HasTransparency.SerializedValue = alphaTransparencySettings.Opacity < 1.0;
+            // Plain alpha transparency counts as on only below full opacity; frosted glass and
+            // transparency-texture settings always count as on.
+            HasTransparency.SerializedValue = alphaTransparencySettings.Opacity < 1.0
+                || alphaTransparencySettings is FrostedGlassTransparencySettings
+                || alphaTransparencySettings is TransparencyTextureTransparencySettings;
             Opacity.SerializedValue = alphaTransparencySettings.Opacity;
             TintColor.SerializedValue = alphaTransparencySettings.TintColor.ToColor();
             IndexOfRefraction.SerializedValue = alphaTransparencySettings.RefractiveIndex;
