@@ -340,6 +340,10 @@ namespace Eltador.Revit.Plugin.Export
             }
 
             var baseMaterial = ParseAppearance(node, asset, document, material);
+            if (baseMaterial == null)
+            {
+                return null;
+            }
 
             baseMaterial.Name = material.Name;
             // Keyword typing by name is applied only to DefaultMaterial results.
