@@ -103,7 +103,7 @@ namespace Eltador.Revit.Plugin.Revit
             {
                _owner._numLongRunningScopes++;
                if (_owner._numLongRunningScopes == 1)
-                  _owner._apiBlockedTimer?.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+                  _owner.ClearApiBlockedTimer();
             }
          }
 
