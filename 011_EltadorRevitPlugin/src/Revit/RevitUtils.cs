@@ -134,9 +134,9 @@ namespace Eltador.Revit.Plugin.Revit
                         try
                         {
                             viewPoint = uiDoc.Selection.PickPoint(Localization.Revit.Utils_PickPlanar_PickPoint_HelpText);
-                            // Offsets the picked point along the untransformed face normal by
+                            // Offsets the picked point along the transformed face normal by
                             // pointOffset.
-                            viewPoint += (double)pointOffset * faceNormal;
+                            viewPoint += (double)pointOffset * normal;
                         }
                         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                         {
