@@ -66,7 +66,7 @@ namespace MaterialConversion
         return changes;
       }
 
-      // A switch between two non-null options matches no branch and returns an empty change set.
+      // Leaving a secondary option for the main model restores the primary option's elements.
       if (newOption == null && !oldOption.IsPrimary)
       {
         Log2.Info(this.Logger_, StringResources.ReadString(3616) + oldOption.Name + StringResources.ReadString(3468));
@@ -81,6 +81,13 @@ namespace MaterialConversion
             break;
           }
         }
+      }
+
+      // Switching between two options replaces the old option's elements with the new one's.
+      if (oldOption != null && newOption != null && oldOption.Id != newOption.Id)
+      {
+        changes.DeletedElementIds.UnionWith(CollectElementsInOption(view, oldOption.Id).ToElementIds());
+        changes.AddedElementIds.UnionWith(CollectElementsInOption(view, newOption.Id).ToElementIds());
       }
 
       return changes;

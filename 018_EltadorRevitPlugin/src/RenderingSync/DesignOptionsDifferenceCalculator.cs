@@ -72,8 +72,14 @@ namespace Eltador.Revit.Plugin.RenderingSync
 					}
 				}
 			}
+			// Switching between two design options: the old option's elements are replaced by the new one's.
+			else if (startDesignOption != null && targetDesignOption != null && startDesignOption.Id != targetDesignOption.Id)
+			{
+				_logger.LogDebug($"Switching from design option '{startDesignOption.Name}' to design option '{targetDesignOption.Name}'");
+				transaction.DeletedElementIds.UnionWith(GetElementsOfDesignOption(currentView, startDesignOption.Id).ToElementIds());
+				transaction.AddedElementIds.UnionWith(GetElementsOfDesignOption(currentView, targetDesignOption.Id).ToElementIds());
+			}
 
-			// Any other combination, such as option to option, yields an empty transaction.
 			return transaction;
 		}
 
