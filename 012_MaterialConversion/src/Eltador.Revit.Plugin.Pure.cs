@@ -173,7 +173,7 @@ namespace MaterialConversion
                         try
                         {
                             pickedPoint = uiDocument.Selection.PickPoint(Eltador.Localization.Revit.Utils_PickPlanar_PickPoint_HelpText);
-                            pickedPoint += offset * normal;
+                            pickedPoint += offset * transformedNormal;
                         }
                         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                         {
