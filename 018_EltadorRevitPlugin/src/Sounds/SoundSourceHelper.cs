@@ -83,9 +83,11 @@ namespace Eltador.Revit.Plugin.Sounds
                 }
 
                 // OverwriteLoadOptions lets this reload the family even if it is already in the
-                // document, for example after the cached symbol became invalid.
+                // document, for example after the cached symbol became invalid. An unchanged family
+                // that is already loaded is not loaded again, so its symbol is looked up instead.
                 if (doc.LoadFamilySymbol(sourcesymbolpath, FamilyName, new OverwriteLoadOptions(),
-                    out var loadedSoundSourceSymbol))
+                    out var loadedSoundSourceSymbol) ||
+                    (loadedSoundSourceSymbol = FindLoadedSoundSourceSymbol(doc, sourcesymbolpath)) != null)
                 {
                     // A symbol must be active before NewFamilyInstance can place it.
                     if (!loadedSoundSourceSymbol.IsActive)
@@ -104,6 +106,20 @@ namespace Eltador.Revit.Plugin.Sounds
 
                 return _soundsourceSymbols[doc];
             }
+        }
+
+        private static FamilySymbol FindLoadedSoundSourceSymbol(Document doc, string sourcesymbolpath)
+        {
+            var familyName = Path.GetFileNameWithoutExtension(sourcesymbolpath);
+            foreach (var element in new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)))
+            {
+                if (element is FamilySymbol symbol && symbol.Name == FamilyName && symbol.Family.Name == familyName)
+                {
+                    return symbol;
+                }
+            }
+
+            return null;
         }
     }
 }
