@@ -113,7 +113,7 @@ namespace MaterialConversion
 
             if (TryApplyTextureSlot(document, ((ElementAccessor)asset)[StringResources.ReadString(9789)], ref textures.BumpTexture))
             {
-                material.bumpMapKind = MappingMode.Normal;
+                material.bumpMapKind = MappingMode.Bump;
                 material.bumpAmount = GetFloatParameter(((ElementAccessor)asset)[StringResources.ReadString(9822)]) ?? 0.0f;
 
                 if (material.bumpAmount >= 5
