@@ -67,10 +67,11 @@ namespace MaterialConversion
                 if (TryApplyTextureSlot(document, parameters[StringResources.ReadString(12095)],
                     ref textures.BumpTexture))
                 {
-                    // The returned float is not assigned, so a texture under key 12095 changes
-                    // only the bump slot. It also overwrites any bump texture bound under key
+                    // A texture under key 12095 sets the bump slot and its amount. It also
+                    // overwrites any bump texture bound under key
                     // 11962.
-                    GetFloatParameter(parameters[StringResources.ReadString(12144)]);
+                    rendererMaterial.bumpAmount =
+                        GetFloatParameter(parameters[StringResources.ReadString(12144)]).GetValueOrDefault();
                 }
             }
 
