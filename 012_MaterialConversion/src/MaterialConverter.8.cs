@@ -503,8 +503,8 @@ namespace MaterialConversion
             MultiplyByColor(
                 color,
                 ref red,
-                ref blue,
-                ref green);
+                ref green,
+                ref blue);
         }
 
         /// <summary>
