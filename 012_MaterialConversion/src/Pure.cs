@@ -294,10 +294,10 @@ namespace MaterialConversion
                 case CategoryType.Internal:
                     return true;
                 case CategoryType.Model:
-                    string text = element.Category.Name;
-                    // These model categories are compared by display name and hold nothing to
+                    ElementId categoryId = element.Category.Id;
+                    // These model categories are compared by built-in category and hold nothing to
                     // export as geometry.
-                    if (text == "Revit Links" || text == "Cameras" || text == "Detail Items" || text == "Sun Path")
+                    if (categoryId.Equals(new ElementId(BuiltInCategory.OST_RvtLinks)) || categoryId.Equals(new ElementId(BuiltInCategory.OST_Cameras)) || categoryId.Equals(new ElementId(BuiltInCategory.OST_DetailComponents)) || categoryId.Equals(new ElementId(BuiltInCategory.OST_SunPath)))
                     {
                         return true;
                     }

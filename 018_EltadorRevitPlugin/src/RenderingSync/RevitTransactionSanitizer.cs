@@ -61,15 +61,17 @@ namespace Eltador.Revit.Plugin.RenderingSync
 				case CategoryType.Model:
 					// we are explicitly not using the cad categories here
 					// as they also contain sketch lines of wall host edits and such
-					switch (category.Name)
+					// Category names follow the Revit UI language, so the built-in category ids are
+					// compared as raw numbers.
+					switch (RevitMultiVersion.GetValue(category.Id))
 					{
 						// contained in the cad category
 						// these category types are all currently related to crop box or camera sketching mode
-						case "Lines": // also contains lines used in colored fills
+						case -2000051: // BuiltInCategory.OST_Lines ("Lines"), also contains lines used in colored fills
 						// the others are hardcoded in Revit
-						case "Cameras":  // camera sketching
-						case "Detail Items": // crop boxes
-                        case "<Sketch>": // actual Sketch Mode Revit category
+						case -2000500: // BuiltInCategory.OST_Cameras ("Cameras"), camera sketching
+						case -2002000: // BuiltInCategory.OST_DetailComponents ("Detail Items"), crop boxes
+                        case -2000045: // BuiltInCategory.OST_SketchLines ("<Sketch>"), actual Sketch Mode Revit category
 							return true;
 						default:
 							return false;
