@@ -111,9 +111,8 @@ namespace MaterialConversion
                     mesh.Normals = revitMesh.GetNormals().Select(x => (vec3)VectorConverter.Convert(x)).ToArray();
                     break;
                 case DistributionOfNormals.OnEachFacet:
-                    // A single normal, taken from index 0, is repeated for every point, so all
-                    // points share one direction.
-                    mesh.Normals = Enumerable.Repeat((vec3)VectorConverter.Convert(revitMesh.GetNormal(0)), mesh.Points.Length).ToArray();
+                    // Per-facet normals cannot be stored on shared points, so none are set and
+                    // each facet keeps its own orientation.
                     break;
                 // Normals are left unset here.
                 case DistributionOfNormals.OncePerMesh:
