@@ -120,7 +120,7 @@ namespace MaterialConversion
                     Latitude = location.Latitude ,
                     Longitude = location.Longitude ,
                     NorthAngle = GetNorthAngle( location.Document.ActiveProjectLocation ) ,
-                    LocalTime = new DateTimeOffset( DateTime.MinValue, TimeSpan.FromHours( location.TimeZone ) )
+                    LocalTime = new DateTimeOffset( DateTime.MinValue + TimeSpan.FromHours( Math.Max( 0, location.TimeZone ) ), TimeSpan.FromHours( location.TimeZone ) )
                 };
             return lightInfo;
         }
@@ -149,9 +149,9 @@ namespace MaterialConversion
                 default:
                 {
                     // One hour is added to the time zone offset when daylight saving is in use,
-                    // e.g. time zone +1 with DST gives an offset of +2 hours. Only the ticks of
-                    // the local frame time are kept, with this offset attached to them.
-                    var local = new DateTimeOffset( settings.ActiveFrameTime.ToLocalTime().Ticks , TimeSpan.FromHours( settings.TimeZone + ( settings.UsesDST ? 1 : 0 ) ) );
+                    // e.g. time zone +1 with DST gives an offset of +2 hours. The frame time is
+                    // taken as UTC and expressed at this offset.
+                    var local = new DateTimeOffset( DateTime.SpecifyKind( settings.ActiveFrameTime , DateTimeKind.Utc ) ).ToOffset( TimeSpan.FromHours( settings.TimeZone + ( settings.UsesDST ? 1 : 0 ) ) );
                     var lightInfo = new
                         GeoLocation
                         {
@@ -381,11 +381,11 @@ namespace MaterialConversion
                 {
                     var desiredHeight = desiredHeightParam.AsDouble();
                     var nativeHeight = nativeHeightParameter.AsDouble();
-                    // The scale is native height over desired height, e.g. native 2.0 and desired
-                    // 4.0 give 0.5. Zero or negative results and NaN (0/0) fall back to 1; a
-                    // desired height of 0 with a positive native height gives +Infinity, which
+                    // The scale is desired height over native height, e.g. native 2.0 and desired
+                    // 4.0 give 2.0. Zero or negative results and NaN (0/0) fall back to 1; a
+                    // native height of 0 with a positive desired height gives +Infinity, which
                     // passes this check.
-                    scale = (nativeHeight / desiredHeight);
+                    scale = (desiredHeight / nativeHeight);
                     if (scale <= 0d || double.IsNaN(scale))
                     {
                         scale = 1d;
