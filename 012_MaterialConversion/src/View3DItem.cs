@@ -89,7 +89,7 @@ namespace MaterialConversion
             // The early return skips the scheduler and raises no event when the flag already
             // matches; the service write, flag update and event then run together on the
             // scheduler.
-            await m_TaskScheduler.RunAsync<Task>(async () =>
+            await await m_TaskScheduler.RunAsync<Task>(async () =>
             {
                 m_ViewFavoriteService.SetFavorite(View3D, favorite);
                 bool oldIsFavorite = IsFavorite;
