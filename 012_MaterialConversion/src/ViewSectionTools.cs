@@ -311,7 +311,7 @@ namespace MaterialConversion
             var camNormMat = scCamOrientation.ToMat3;
             var xScUp = new XYZ(camNormMat.Column1.x, camNormMat.Column1.y, camNormMat.Column1.z);
             var xScFwd = new XYZ(camNormMat.Column2.x, camNormMat.Column2.y, camNormMat.Column2.z);
-            var viewOri = new ViewOrientation3D(scEye, xScFwd, xScUp);
+            var viewOri = new ViewOrientation3D(scEye, xScUp, xScFwd);
           
 
             return CreateView3D(doc, viewOri, camParams.ProjectionType);
