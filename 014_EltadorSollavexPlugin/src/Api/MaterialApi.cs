@@ -49,7 +49,7 @@ namespace Eltador.Sollavex.Plugin.Api
                 Id = materialEntry.Id,
                 Name = materialName,
 
-                ColorShader = materialEntry.ColorShader.Unmarshal($"{materialEntry.Name}_Diffuse"),
+                ColorShader = materialEntry.ColorShader.Unmarshal($"{materialName}_Diffuse"),
                 ReflectivityShader = new UnsupportedReflectivityShader(),
                 TransparencyShader = new UnsupportedTransparencyShader(),
                 BumpShader = new UnsupportedBumpShader(),
