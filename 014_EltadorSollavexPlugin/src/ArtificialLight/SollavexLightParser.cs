@@ -351,7 +351,7 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
             }
 
             // All normals need to be equal, i.e. point in the same direction
-            for (int i = 1; i < points.Length; i++)
+            for (int i = 1; i < normals.Length; i++)
             {
                 if (!dvec3.ApproxEqual(normal1, normals[i], VerticalPositionTolerance))
                 {
