@@ -44,10 +44,11 @@ namespace Eltador.Sollavex.Plugin
                 result = AssetPlacementResult.CreateCanceled(true);
             }
 
-            // The completion source is created only after the dispatched PlaceAsset call returns,
-            // so an end event raised during that call finds it null.
-            _completionSource.TrySetResult(result);
+            // The completion source is created before the dispatched PlaceAsset call, so an end
+            // event raised during that call still finds it; an event with none pending is ignored.
+            var completionSource = _completionSource;
             _completionSource = null;
+            completionSource?.TrySetResult(result);
         }
 
         public async Task<AssetPlacementResult> PlaceAssetAsync(Eltador.Cad.Assets.PlaceableAsset asset, string parametricOptionsData)
@@ -55,6 +56,8 @@ namespace Eltador.Sollavex.Plugin
             // A placement still pending is resolved as canceled with false, so its awaiting caller
             // finishes before the new placement starts.
             _completionSource?.TrySetResult(AssetPlacementResult.CreateCanceled(false));
+            var completionSource = new TaskCompletionSource<AssetPlacementResult>();
+            _completionSource = completionSource;
 
             await _cadDispatcher.InvokeOnAnyDocumentAsync(() =>
             {
@@ -63,8 +66,7 @@ namespace Eltador.Sollavex.Plugin
                 _assetApi.PlaceAsset(vwAsset, parametricOptionsData);
             });
 
-            _completionSource = new TaskCompletionSource<AssetPlacementResult>();
-            return await _completionSource.Task;
+            return await completionSource.Task;
         }
     }
 }

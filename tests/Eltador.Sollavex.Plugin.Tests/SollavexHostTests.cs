@@ -2,12 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Eltador.Cad.Assets;
+using Eltador.Cad.Documents;
 using Eltador.DynamicMarshal;
 using Eltador.Sollavex.Plugin.Api;
 using Eltador.Sollavex.Plugin.Api.Marshaling;
 using Eltador.Sollavex.Plugin.RenderQueue;
 using Eltador.Sollavex.Plugin.RenderQueue.Models;
 using Eltador.Sollavex.Plugin.RenderQueue.Transaction;
+using GlmSharp;
 using Xunit;
 using VgsDelegateContainer = Eltador.Sollavex.Plugin.Api.Marshaling.Delegates.VgsDelegateContainer;
 
@@ -71,6 +75,50 @@ public sealed unsafe class SollavexHostTests
         Assert.Equal(2, delta.MaterialsAdded.Length);
         Assert.NotNull(transaction.Camera);
         Assert.Equal(new[] { "opened", "started", "committed", "closed" }, transactions.Events);
+    }
+
+    [Fact]
+    public void AssetPlacementEndedByTheHostDuringThePlaceCallCompletes()
+    {
+        // The host stand-in places the asset and ends the placement before its PlaceAsset returns.
+        var dispatcher = new InlineDispatcher();
+        var assetApi = new WrappedAssetApi(Api, dispatcher, new EmptyLogger());
+        try
+        {
+            var strategy = new AssetPlacementStrategy(assetApi, dispatcher);
+            var asset = new Eltador.Cad.Assets.PlaceableAsset
+            {
+                Id = Guid.NewGuid(),
+                AssetSource = AssetSourceType.Remote,
+                Name = "Chair",
+                Points = new[] { new vec3(0, 0, 0), new vec3(1, 0, 0), new vec3(0, 1, 0) },
+                TriangleIndices = new[] { 0, 1, 2 },
+            };
+
+            var placement = strategy.PlaceAssetAsync(asset, "");
+
+            Assert.True(placement.Wait(TimeSpan.FromSeconds(10)), "The placement never completed.");
+            Assert.False(placement.Result.HasFailed);
+        }
+        finally
+        {
+            assetApi.Dispose();
+        }
+    }
+
+    /// <summary>The host's UI thread, here the test's own: every call runs at once.</summary>
+    private sealed class InlineDispatcher : ICadDispatcher
+    {
+        public void Invoke(Action action) => action();
+        public T Invoke<T>(Func<T> func) => func();
+        public Task InvokeAsync(ICadDocument document, Action action) { action(); return Task.CompletedTask; }
+        public Task<T> InvokeAsync<T>(ICadDocument document, Func<T> func) => Task.FromResult(func());
+        public void InvokeOnAnyDocument(Action action) => action();
+        public Task InvokeOnAnyDocumentAsync(Action action) { action(); return Task.CompletedTask; }
+        public Task<T> InvokeOnAnyDocumentAsync<T>(Func<T> func) => Task.FromResult(func());
+        public bool CheckAccess() => true;
+        public void VerifyAccess() { }
+        public bool HasShutdownStarted => false;
     }
 
     private sealed class Recorder : IRenderQueueTransactionObserver
