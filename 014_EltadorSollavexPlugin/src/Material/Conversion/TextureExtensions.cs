@@ -356,9 +356,8 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                 return;
 
             textureParameters.UseExplicitTransformation = true;
-            // This takes the current Transformation value, which may not be the implicit default,
-            // and casts it to dmat3.
-            textureParameters.Transformation = (ExplicitTransformation) (SollavexSpace.FlippedTextureTransform * (dmat3) textureParameters.Transformation);
+            // The implicit transformation is replaced by the plain flip.
+            textureParameters.Transformation = (ExplicitTransformation) SollavexSpace.FlippedTextureTransform;
         }
     }
 }
