@@ -302,6 +302,17 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
             return TryUpdateExportContext(expectedExportContextState, newExportContextState, null, contextFactory, out context) == ExportContextUpdateResult.Success;
         }
 
+        private void DropExportContext()
+        {
+            // The view was not activated, so its context is dropped rather than kept as the
+            // last export; asking for the same view again then activates it again.
+            lock (_exportLock)
+            {
+                _exportContext = null;
+                _exportContextState = RenderQueueExportState.Idle;
+            }
+        }
+
         public async Task<ExportedData> InitializeAndFullExportDocumentAsync(IExportProgress progress)
         {
             IExportContext exportContext = null;
@@ -382,7 +393,12 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
                 {
                     previousViewState = _viewApi.GetCurrentViewState();
                     _viewApi.ActivateView(view.ViewEntry.Id);
-                } 
+                }
+                catch
+                {
+                    DropExportContext();
+                    throw;
+                }
                 finally
                 {
                     // The watch dog is started even when activation throws, so WaitAsync below
@@ -436,6 +452,11 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
                 {
                     _viewApi.RestoreViewState(previousViewState);
                 }
+                catch
+                {
+                    TryUpdateExportContext(RenderQueueExportState.PendingViewExport, RenderQueueExportState.Idle, null, out _);
+                    throw;
+                }
                 finally
                 {
                     exportContext.StartWatchDog();
@@ -481,7 +502,13 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
                 try
                 {
                     _viewApi.ActivateView(view.ViewEntry.Id);
-                } finally
+                }
+                catch
+                {
+                    DropExportContext();
+                    throw;
+                }
+                finally
                 {
                     exportContext.StartWatchDog();
                 }
@@ -523,6 +550,11 @@ namespace Eltador.Sollavex.Plugin.RenderQueue
                 try
                 {
                     return _assetOperationExecutor.ExecuteAssetOperations(progress, operations);
+                }
+                catch
+                {
+                    TryUpdateExportContext(RenderQueueExportState.PendingAssetExport, RenderQueueExportState.Idle, null, out _);
+                    throw;
                 }
                 finally
                 {
