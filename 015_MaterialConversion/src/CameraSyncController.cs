@@ -78,7 +78,7 @@ namespace MaterialConversion
 		private void SynchronizeSollavexCamera(SollavexCamera camera)
 		{
 			var renderingCamera = _cameraProvider.GetPosition(camera);
-			_eltadorLink.Value.LiveViewport.SendCameraUpdate(renderingCamera);
+			_eltadorLink.Value.LiveViewport?.SendCameraUpdate(renderingCamera);
 		}
 
 		private void SubscribeToEvents()
