@@ -338,9 +338,11 @@ namespace MaterialConversion
         /// </summary>
         public Task<RenderResult> ExportAsync()
         {
-            _pendingExport = new TaskCompletionSource<RenderResult>();
+            var pendingExport = new TaskCompletionSource<RenderResult>();
 
-            return _pendingExport.Task;
+            _pendingExport = pendingExport;
+
+            return pendingExport.Task;
         }
 
         private void ProcessChanges()
@@ -420,19 +422,19 @@ namespace MaterialConversion
         /// </summary>
         private bool TryCompletePendingExport()
         {
-            if (_pendingExport != null)
+            var pendingExport = System.Threading.Interlocked.Exchange(ref _pendingExport, null);
+
+            if (pendingExport != null)
             {
                 // SetResult may be called only once per completion source, which is why the field
-                // is cleared right after.
-                _pendingExport.SetResult(new RenderResult
+                // is cleared before it.
+                pendingExport.SetResult(new RenderResult
                 {
                     Geometry = _meshProvider.RootInstance,
 
                     Materials = new MaterialMap(
                         _session.GetState())
                 });
-
-                _pendingExport = null;
 
                 return true;
             }
