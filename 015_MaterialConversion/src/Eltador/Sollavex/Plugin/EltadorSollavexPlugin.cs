@@ -105,7 +105,7 @@ namespace Eltador.Sollavex.Plugin
             // The Loaded event of the document lifecycle is what triggers full shutdown here.
             this._container.Resolve<IDocumentLifecycle>().Loaded += this.OnStateChanged;
 
-            var addedMessage = new PaletteAddedMessageDelegate(this.GetPaletteAddedMessage);
+            var addedMessage = new PaletteAddedMessageDelegate(GetPaletteAddedMessage);
             // Each delegate passed to native code is pinned with a GCHandle. Without that, the GC
             // could collect it while native code still holds a function pointer. The handles are
             // never freed.
