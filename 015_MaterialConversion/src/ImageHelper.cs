@@ -27,7 +27,7 @@ namespace MaterialConversion {
         /// between the GetBitmap overloads.
         /// </summary>
         public static byte[] ToPngBytes(this System.Windows.Media.Imaging.BitmapImage bitmap) {
-            var png = GetBitmap(bitmap);
+            using(var png = GetBitmap(bitmap))
             using(var stream = new System.IO.MemoryStream()) {
                 png.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
                 return stream.ToArray();
@@ -39,7 +39,7 @@ namespace MaterialConversion {
         /// PNG.
         /// </summary>
         public static byte[] ToPngBytes(this BitmapSource bitmap) {
-            var png = GetBitmap(bitmap);
+            using(var png = GetBitmap(bitmap))
             using(var stream = new MemoryStream()) {
                 png.Save(stream, ImageFormat.Png);
                 return stream.ToArray();
@@ -55,7 +55,8 @@ namespace MaterialConversion {
                 // GDI+ needs the source stream for as long as a Bitmap built from it is alive.
                 // Copying into a second Bitmap frees the result from the stream that is disposed
                 // here.
-                return new Bitmap(new Bitmap(stream));
+                using (var source = new Bitmap(stream))
+                    return new Bitmap(source);
 
             }
         }
@@ -66,7 +67,8 @@ namespace MaterialConversion {
             {
                 var encoder = new BmpBitmapEncoder() { Frames = { BitmapFrame.Create(bitmap) } };
                 encoder.Save(stream);
-                return new Bitmap(new Bitmap(stream));
+                using (var source = new Bitmap(stream))
+                    return new Bitmap(source);
             }
         }
 

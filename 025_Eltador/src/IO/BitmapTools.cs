@@ -40,7 +40,7 @@ namespace Eltador.IO
 
         public static byte[] ToByteArray(this BitmapSource bitmapSource)
         {
-            var bitmap = BitmapSourceToBitmap(bitmapSource);
+            using var bitmap = BitmapSourceToBitmap(bitmapSource);
             using var memoryStream = new MemoryStream();
             bitmap.Save(memoryStream, ImageFormat.Png);
             return memoryStream.ToArray();
@@ -61,7 +61,8 @@ namespace Eltador.IO
                 }
             };
             encoder.Save(memoryStream);
-            return new Bitmap(new Bitmap(memoryStream));
+            using var source = new Bitmap(memoryStream);
+            return new Bitmap(source);
         }
 
         public static BitmapSource Load(byte[] data)
