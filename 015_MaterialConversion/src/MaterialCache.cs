@@ -19,7 +19,7 @@ public MaterialCache(ITextStore textStore,IRecordStore recordStore,Logger logger
 _recordStore=recordStore;
 _logger=logger;            
 }
-internal IEnumerable<string> MaterialNames{get{return _materialsByName.Keys;}}
+internal IEnumerable<string> MaterialNames{get{lock(_sync)return _materialsByName.Keys.ToList();}}
 public Dictionary<IValue, MaterialBundle> AllMaterials{get{return GetState();}}
 /// <summary>
 /// Emissive is checked first; any other MaterialBase subtype throws.
@@ -84,13 +84,13 @@ private void Register(SurfaceMaterial material){
     bundle = CreateMaterial(material, definition);}else{bundle = CreateMaterial(material);}
     Store(material, bundle);
 }
-private void Store(MaterialBase material,MaterialBundle bundle){if(!_materialsByName.TryGetValue(material.Name,out var list)){
+private void Store(MaterialBase material,MaterialBundle bundle){
+// Add throws on a duplicate id before the name list is touched, so the two maps stay in step.
+_materials.Add(ToKey(material),bundle);
+if(!_materialsByName.TryGetValue(material.Name,out var list)){
 list=new List<MaterialBase>();
 _materialsByName.Add(material.Name,list);}
-list.Add(material);
-// Add throws on a duplicate id, and by then the material is already in the name list, so the two
-// maps would disagree.
-_materials.Add(ToKey(material),bundle);}
+list.Add(material);}
 /// <summary>
 /// Each texture slot is read with its own ImageQuality level; the fourth slot is Reflection here
 /// and Roughness in the definition overload.
