@@ -125,7 +125,7 @@ namespace MaterialConversion
 
 				case TexturedColorShader texturedColorShader:
 				{
-					texturedColorShader.Color = eMat.DiffuseColor;
+					texturedColorShader.Color = GetColor(eMat);
 					texturedColorShader.ImageBuffer = eMat.DiffuseTexture;
 					return;
 				}
