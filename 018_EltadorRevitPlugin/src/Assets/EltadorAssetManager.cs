@@ -92,9 +92,9 @@ namespace Eltador.Revit.Plugin.Assets
             {
                 var nativeValue = nativeHeight.AsDouble();
                 scale = height.AsDouble() / nativeValue;
-                // Guards against a zero or negative native height: x/0 gives Infinity, which is
-                // not caught, while 0/0 gives NaN, which is.
-                if (scale <= 0 || double.IsNaN(scale))
+                // Guards against a zero or negative native height: x/0 gives Infinity and 0/0
+                // gives NaN, both of which are caught.
+                if (scale <= 0 || double.IsNaN(scale) || double.IsInfinity(scale))
                 {
                     scale = 1;
                 }
