@@ -303,7 +303,7 @@ public class RevitAssetOperationExecutor
         {
             string newName = GenerateAvailableName(familySymbol.Family, familySymbol.Name);
             FamilySymbol duplicatedSymbol = (FamilySymbol)familySymbol.Duplicate(newName);
-            duplicatedSymbol.get_Parameter(BuiltInParameter.LEADER_CURVE_ELBOW).Set(desiredHeight);
+            duplicatedSymbol.LookupParameter(EltadorAssetFamilyCreator.HeightParameterName).Set(desiredHeight);
 
             element.Symbol = duplicatedSymbol;
         }
@@ -318,7 +318,7 @@ public class RevitAssetOperationExecutor
     /// </summary>
     private static bool HasHeight(FamilySymbol familySymbol, double height)
     {
-        Parameter parameter = familySymbol.get_Parameter(BuiltInParameter.LEADER_CURVE_ELBOW);
+        Parameter parameter = familySymbol.LookupParameter(EltadorAssetFamilyCreator.HeightParameterName);
 
         if (!parameter.HasValue)
         {
