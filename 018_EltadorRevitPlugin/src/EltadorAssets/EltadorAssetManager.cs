@@ -53,7 +53,7 @@ namespace Eltador.Revit.Plugin.EltadorAssets
 
 		/// <summary>
 		/// Gives the ratio of the current height to the native height, for example 6 ft over 3 ft
-		/// gives 2. A result that is zero, negative or NaN falls back to 1.
+		/// gives 2. A result that is zero, negative, infinite or NaN falls back to 1.
 		/// </summary>
 		public double ExtractScale(FamilySymbol familySymbol, Element element)
 		{
@@ -62,7 +62,7 @@ namespace Eltador.Revit.Plugin.EltadorAssets
 			{
 				double num = parameter.AsDouble();
 				result = height.AsDouble() / num;
-				if (result <= 0.0 || double.IsNaN(result))
+				if (result <= 0.0 || double.IsNaN(result) || double.IsInfinity(result))
 				{
 					result = 1.0;
 				}
