@@ -343,6 +343,11 @@ namespace Eltador.Revit.Plugin.Export
 			}
 
 			var parsed = ParseAppearance(node, asset, document, material);
+			if (parsed == null)
+			{
+				return null;
+			}
+
 			parsed.Name = material.Name;
 			return PostProcess(parsed);
 		}
