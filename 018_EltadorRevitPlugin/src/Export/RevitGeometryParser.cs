@@ -88,7 +88,7 @@ namespace Eltador.Revit.Plugin.Export
         /// Converts one polymesh into an exported face with flat triangle indices and
         /// single-precision points.
         /// </summary>
-        public static ExportedFace ParsePolymesh(PolymeshTopology mesh) => new ExportedFace
+        public static ExportedFace ParsePolymesh(PolymeshTopology mesh) => mesh.DistributionOfNormals == DistributionOfNormals.OnEachFacet ? ParseFacetedPolymesh(mesh) : new ExportedFace
         {
             IsLayerVisible = true,
             IsVisible = true,
@@ -98,12 +98,33 @@ namespace Eltador.Revit.Plugin.Export
             {
                 DistributionOfNormals.AtEachPoint => mesh.GetNormals().Select(x => (vec3)x.ToGlm()).ToArray(),
                 DistributionOfNormals.OnEachFacet => Enumerable.Repeat((vec3)mesh.GetNormal(0).ToGlm(), mesh.NumberOfPoints).ToArray(),
-                DistributionOfNormals.OnePerFace => null,
+                DistributionOfNormals.OnePerFace => Enumerable.Repeat((vec3)mesh.GetNormal(0).ToGlm(), mesh.NumberOfPoints).ToArray(),
                 _ => throw new System.ArgumentOutOfRangeException()
             },
             UvsFront = mesh.NumberOfUVs > 0
                 ? mesh.GetUVs().Select(uv => (vec2)(uv.ToGlm() * 0.3048)).ToArray()
                 : null
         };
+
+        /// <summary>
+        /// Gives every facet its own three points so each can carry that facet's normal.
+        /// </summary>
+        private static ExportedFace ParseFacetedPolymesh(PolymeshTopology mesh)
+        {
+            var points = mesh.GetPoints();
+            var uvs = mesh.NumberOfUVs > 0 ? mesh.GetUVs() : null;
+            var corners = mesh.GetFacets().SelectMany(x => new[] { x.V1, x.V2, x.V3 }).ToArray();
+            return new ExportedFace
+            {
+                IsLayerVisible = true,
+                IsVisible = true,
+                TriangleIndices = Enumerable.Range(0, corners.Length).ToArray(),
+                Points = corners.Select(i => (vec3)points[i].ToGlm()).ToArray(),
+                Normals = Enumerable.Range(0, corners.Length).Select(i => (vec3)mesh.GetNormal(i / 3).ToGlm()).ToArray(),
+                UvsFront = uvs != null
+                    ? corners.Select(i => (vec2)(uvs[i].ToGlm() * 0.3048)).ToArray()
+                    : null
+            };
+        }
     }
 }
