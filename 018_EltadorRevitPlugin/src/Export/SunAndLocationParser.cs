@@ -50,7 +50,7 @@ namespace Eltador.Revit.Plugin.Export
                         Latitude = settings.Latitude,
                         NorthAngle = trueNorthAngleOffset
                     },
-                    LocalTime = new DateTimeOffset(settings.ActiveFrameTime.ToLocalTime().Ticks, TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)))
+                    LocalTime = new DateTimeOffset(settings.ActiveFrameTime.Ticks, TimeSpan.Zero).ToOffset(TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0)))
                 };
             }
 
