@@ -118,12 +118,12 @@ namespace Eltador.Revit.Plugin.Export
 
         /// <summary>
         /// Tries the user's culture first, then the invariant one, so both "0,5" and "0.5" parse.
-        /// Signs are not allowed, so "-1" fails and the value stays 1.
+        /// A leading sign is allowed, so "-1" parses.
         /// </summary>
         private static bool TryParseDouble(string s, out double d)
         {
-            if (double.TryParse(s, NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out d) ||
-                double.TryParse(s, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out d))
+            if (double.TryParse(s, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.CurrentCulture, out d) ||
+                double.TryParse(s, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out d))
             {
                 return true;
             }
