@@ -366,7 +366,7 @@ namespace Eltador.Revit.Plugin.Materials
 
         /// <summary>
         /// This overload is chosen when the target's Reflection is statically
-        /// FullReflectionSettings. A self-illuminated source contributes roughness only.
+        /// FullReflectionSettings. A self-illuminated or glass source contributes roughness only.
         /// </summary>
         private static void CombineReflection( Eltador.Cad.Materials.FullReflectionSettings eltadorMaterialReflection, Eltador.Cad.Materials.Material eltadorMaterial, Eltador.Cad.Materials.Material revitMaterial )
         {
@@ -385,6 +385,11 @@ namespace Eltador.Revit.Plugin.Materials
             if( revitMaterial is Eltador.Cad.Materials.SelfIlluminatedMaterial selfIlluminatedMaterial )
             {
                 eltadorMaterialReflection.Roughness = MaterialCombiner.CombineRoughness( eltadorMaterialReflection.Roughness, selfIlluminatedMaterial.Reflection.Roughness, eltadorMaterial );
+                return;
+            }
+            if( revitMaterial is Eltador.Cad.Materials.GlassMaterial glassMaterial )
+            {
+                eltadorMaterialReflection.Roughness = MaterialCombiner.CombineRoughness( eltadorMaterialReflection.Roughness, glassMaterial.Reflection.Roughness, eltadorMaterial );
                 return;
             }
             throw new ArgumentOutOfRangeException( "revitMaterial" );
@@ -547,10 +552,10 @@ namespace Eltador.Revit.Plugin.Materials
         {
             // When the source color comes from a texture and its emission color is exactly all
             // ones, only the strength is taken and the existing emission color is kept. This reads
-            // eltadorMaterial.Illumination.Color, so that path requires the target's Illumination
-            // to be non-null. A target rebuilt from a default material by the kind switch starts
+            // eltadorMaterial.Illumination.Color, so that path is taken only when the target's
+            // Illumination is non-null. A target rebuilt from a default material by the kind switch starts
             // with Illumination set to null.
-            if( revitMaterial.Albedo is Eltador.Cad.Materials.TextureAlbedoSettings && revitMaterial.Illumination.Color.Color == GlmSharp.dvec3.Ones )
+            if( eltadorMaterial.Illumination != null && revitMaterial.Albedo is Eltador.Cad.Materials.TextureAlbedoSettings && revitMaterial.Illumination.Color.Color == GlmSharp.dvec3.Ones )
             {
                 eltadorMaterial.Illumination = new Eltador.Cad.Materials.IlluminationSettings
                 {
