@@ -1921,9 +1921,13 @@ namespace Eltador.Revit.Plugin.Materials
                 return null;
             }
 
-            // The result is dereferenced without a null check, so it relies on a non-null result
-            // from the inner parse.
+            // A null result from the inner parse is passed on as null.
             Material result = ParseAppearance(node, asset, document, material);
+            if (result == null)
+            {
+                return null;
+            }
+
             result.Name = material.Name;
             return PostProcess(result);
         }

@@ -334,6 +334,8 @@ namespace Eltador.Revit.Plugin.Materials
                 return null;
             // The name is set after parsing because the schema parsers leave it unset.
             var result = ParseAppearance(node, asset, document, material);
+            if (result == null)
+                return null;
             result.Name = material.Name;
             return PostProcess(result);
         }
