@@ -645,7 +645,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 
         public void SwitchToView(RevitView revitView)
         {
-            if (_currentRevitView != null && _currentRevitView.IsValid())
+            if (_currentRevitView != null && !_currentRevitView.IsValid())
             {
                 _currentRevitView = null;
             }
