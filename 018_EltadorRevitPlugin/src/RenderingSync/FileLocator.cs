@@ -92,9 +92,9 @@ namespace Eltador.Revit.Plugin.RenderingSync
             }
             void AddProjectRelativePaths()
             {
-                // Project folders are used only when the project path parses as a relative URI
-                // string.
-                if (!string.IsNullOrEmpty(projectPath) && Uri.IsWellFormedUriString(projectPath, UriKind.Relative))
+                // Project folders are used only when the project path contains no invalid path
+                // characters.
+                if (!string.IsNullOrEmpty(projectPath) && IsValidPath(projectPath))
                 {
                     var directory = Path.GetDirectoryName(projectPath);
                     if (!string.IsNullOrEmpty(directory))
