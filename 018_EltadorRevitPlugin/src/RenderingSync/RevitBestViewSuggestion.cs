@@ -125,7 +125,8 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 return activeDocumentBestView;
             }
 
-            var isCurrentlySelectedRenderingViewValid = currentlySelectedRenderingView != null;
+            var isCurrentlySelectedRenderingViewValid = currentlySelectedRenderingView != null
+                        && currentlySelectedRenderingView.IsValidObject;
             if (isCurrentlySelectedRenderingViewValid) { return View; }
 
             // _document may have been closed, so validity is checked before use.
@@ -158,7 +159,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 
         private static bool IsViewInDocument(View3D view3D, Document document)
         {
-            if (view3D == null) { return false; }
+            if (view3D == null || !view3D.IsValidObject) { return false; }
             return view3D.Document.Equals(document);
         }
 
