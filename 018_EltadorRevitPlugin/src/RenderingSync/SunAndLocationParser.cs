@@ -53,7 +53,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
 						Latitude = settings.Latitude,
 						NorthAngle = trueNorthAngle,
 					},
-					LocalTime = new DateTimeOffset(settings.ActiveFrameTime.ToLocalTime().Ticks, TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0))),
+					LocalTime = new DateTimeOffset(settings.ActiveFrameTime.Ticks, TimeSpan.Zero).ToOffset(TimeSpan.FromHours(settings.TimeZone + (settings.UsesDST ? 1 : 0))),
 				};
 			}
 			// Without settings, the default null means no sun position is available.
