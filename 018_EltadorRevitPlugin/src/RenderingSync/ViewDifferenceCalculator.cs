@@ -132,12 +132,16 @@ namespace Eltador.Revit.Plugin.RenderingSync
             // Elements of categories whose subcategory visibility differs between the views are
             // re-sent as modified, since their visible parts change without the element itself
             // being added or removed.
-            var categoryFilter = new ElementMulticategoryFilter(GetModifiedCategories(startView, targetView));
-            var modifiedViewSpecificCollector =
-                new FilteredElementCollector(targetView.Document, targetView.Id)
-                    .WhereElementIsNotElementType()
-                    .WherePasses(categoryFilter);
-            diffElements.ModifiedElementIds.UnionWith(modifiedViewSpecificCollector.ToElementIds());
+            var modifiedCategories = GetModifiedCategories(startView, targetView);
+            if (modifiedCategories.Count > 0)
+            {
+                var categoryFilter = new ElementMulticategoryFilter(modifiedCategories);
+                var modifiedViewSpecificCollector =
+                    new FilteredElementCollector(targetView.Document, targetView.Id)
+                        .WhereElementIsNotElementType()
+                        .WherePasses(categoryFilter);
+                diffElements.ModifiedElementIds.UnionWith(modifiedViewSpecificCollector.ToElementIds());
+            }
 
             if (NeedSectionBoxHandling(startView, targetView))
             {
