@@ -185,9 +185,9 @@ namespace Eltador.Revit.Plugin
                         {
                             result = uiDoc.Selection.PickPoint(Utils_PickPlanar_PickPoint_HelpText);
 
-                            // This uses the untransformed normal. Example: with pointOffset 0.5
+                            // This uses the model-space normal. Example: with pointOffset 0.5
                             // and normal (0,0,1), a picked point at z=3 becomes z=3.5.
-                            result += (pointOffset) * normal;
+                            result += (pointOffset) * tempPlaneNormal;
                         }
                         catch (OperationCanceledException)
                         {
@@ -272,7 +272,7 @@ namespace Eltador.Revit.Plugin
                             break;
                         }
 
-                        element = linkInstance.GetLinkDocument().GetElement(elementIdInLinkedProject.ElementId);
+                        element = linkInstance.GetLinkDocument()?.GetElement(elementIdInLinkedProject.ElementId);
                         break;
                     default:
                         throw new System.ArgumentException(

@@ -209,10 +209,10 @@ namespace Eltador.Revit.Plugin
 						try
                         {
 							pickPoint = uiDoc.Selection.PickPoint(Eltador.Localization.Revit.Utils_PickPlanar_PickPoint_HelpText);
-                            // The offset moves along the untransformed face normal, not
-                            // rotatedNormal. Example: with an offset of 0.5 and a normal of
+                            // The offset moves along the face normal in model coordinates
+                            // (rotatedNormal). Example: with an offset of 0.5 and a normal of
                             // (0,0,1), a picked point at z=3 becomes z=3.5.
-                            pickPoint = pickPoint + pointOffset * normal;
+                            pickPoint = pickPoint + pointOffset * rotatedNormal;
 
 						}
                         catch (Autodesk.Revit.Exceptions.OperationCanceledException e)
