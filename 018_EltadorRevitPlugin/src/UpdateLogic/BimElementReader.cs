@@ -75,7 +75,7 @@ namespace Eltador.Revit.Plugin.UpdateLogic
                             }
 
                             var linkedDocument = linkInstance.GetLinkDocument();
-                            element = linkedDocument.GetElement(linkedElementId.ElementId);
+                            element = linkedDocument?.GetElement(linkedElementId.ElementId);
                             return element != null;
                         }
 
