@@ -443,9 +443,9 @@ namespace Eltador.Revit.Plugin.RenderingSync
             Document document = view.Document;
 
             var newDesignOption = document.GetElement(DesignOption.GetActiveDesignOptionId(document)) as DesignOption;
-            // Compares the active option with the one last seen; when it is unchanged no diff is
-            // added.
-            if (_selectedDesignOption == newDesignOption)
+            // Compares the active option with the one last seen by id, because GetElement returns a
+            // new wrapper on each call; when it is unchanged no diff is added.
+            if (Equals(_selectedDesignOption?.Id, newDesignOption?.Id))
             {
                 // change did not relate to current design option
                 return;

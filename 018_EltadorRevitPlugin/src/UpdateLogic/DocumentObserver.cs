@@ -414,9 +414,9 @@ namespace Eltador.Revit.Plugin.UpdateLogic
             var activeDesignOption =
                 document.GetElement(DesignOption.GetActiveDesignOptionId(document)) as DesignOption;
 
-            // Reference comparison works because both values come from GetElement on the same
-            // document; a null active option means the main model.
-            if (!ReferenceEquals(_selectedDesignOption, activeDesignOption))
+            // The options are compared by id, because GetElement returns a new wrapper on each
+            // call; a null active option means the main model.
+            if (!Equals(_selectedDesignOption?.Id, activeDesignOption?.Id))
             {
                 var lastDesignOption = _selectedDesignOption;
                 _selectedDesignOption = activeDesignOption;
@@ -665,7 +665,7 @@ namespace Eltador.Revit.Plugin.UpdateLogic
                 {
                     // Material is linked, get from the linked project and cast to Material
                     return document.GetElement(materialInLink.LinkedProjectId) is RevitLinkInstance link
-                        ? link.GetLinkDocument().GetElement(materialInLink.ElementId) as Material
+                        ? link.GetLinkDocument()?.GetElement(materialInLink.ElementId) as Material
                         : null;
                 }
 
