@@ -130,7 +130,7 @@ namespace Eltador.Revit.Plugin.Views
             {
                 // A perspective camera is read by a full export, which is costly, so it is cached
                 // per view id and redone only when the active view changes.
-                if (_currentExportedViewData?.CameraInfo.ViewId != activeView.Id)
+                if (_currentExportedViewData?.CameraInfo?.ViewId != activeView.Id)
                 {
                     _currentExportedViewData = _cameraExporter.ExportView(activeView);
                 }

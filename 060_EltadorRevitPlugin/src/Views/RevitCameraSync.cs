@@ -127,7 +127,7 @@ namespace Eltador.Revit.Plugin.Views
             {
                 // Exporting is costly, so a perspective view is exported again only when the
                 // active view id changes.
-                if (_currentExportedViewData?.CameraInfo.ViewId != activeView.Id)
+                if (_currentExportedViewData?.CameraInfo?.ViewId != activeView.Id)
                 {
                     _currentExportedViewData = _cameraExporter.ExportView(activeView);
                 }
