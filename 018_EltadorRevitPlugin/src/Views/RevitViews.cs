@@ -132,7 +132,7 @@ public class RevitViews : ICadViews
         var document = _documents.Get(view3D.Document);
         // Compares by element id against each wrapper's View3D, which re-resolves handles; an
         // invalid wrapper has a null View3D here.
-        return _allViews[document].SingleOrDefault(v => v.View3D.Id == view3D.Id);
+        return _allViews[document].SingleOrDefault(v => v.IsValid() && v.View3D.Id == view3D.Id);
     }
 
     private void OnCurrentRenderingStateChanged(object _, RenderingState e)
@@ -287,7 +287,10 @@ public class RevitViews : ICadViews
         }
         
         var documentWrapper = _documents.Get(document);
-        var oldViews = _allViews[documentWrapper];
+        if (documentWrapper == null || !_allViews.TryGetValue(documentWrapper, out var oldViews))
+        {
+            return;
+        }
         View3D[] threeDViews = document.GetAll3DViews();
         // A view counts as removed if its handle is invalid or its id is absent from the fresh
         // list of 3D views.
