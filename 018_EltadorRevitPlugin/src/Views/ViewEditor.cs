@@ -304,6 +304,7 @@ namespace Eltador.Revit.Plugin.Views
             // Only elements visible in the target view are collected, then kept if they are hidden
             // in the source view and can be hidden in the target.
             var hiddenElements = new FilteredElementCollector(source.Document, target.Id)
+                .WhereElementIsNotElementType()
                 .Where(e => e.IsHidden(source) && e.CanBeHidden(target))
                 .Select(e => e.Id)
                 .ToList();
