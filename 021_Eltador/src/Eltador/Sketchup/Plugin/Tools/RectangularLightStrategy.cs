@@ -77,7 +77,7 @@ namespace Eltador.Sketchup.Plugin.Tools
             // lights; above 60 inches it scales as a quarter of the length, e.g. 80 gives 20.
             static double GetRotationAxisLength(double length)
             {
-                if (length < 15)
+                if (length < 60)
                 {
                     return 15;
                 }
