@@ -605,6 +605,9 @@ namespace LightEditing {
 		}
 
 		private void UpdateScene() {
+			if (this.material == null) {
+				return;
+			}
 			var sketchupMaterial = this.GetMaterial();
 			var assignment = this.exporter.AssignMaterial(this.material, sketchupMaterial, true);
 			this.materialLibrary.UpdateMaterial(new MaterialKey(((SketchupEntity) this.material).Id), assignment);
