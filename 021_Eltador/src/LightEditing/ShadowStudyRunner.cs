@@ -104,10 +104,11 @@ namespace LightEditing
                         using (CameraApiAccess cameraAccess = renderService.RequestCameraApiAccess())
                             cameraAccess?.SetCamera(cameraParams, CameraUpdateMode.Immediate);
 
-                        // Blocks until the preview material export has produced previewPositions;
-                        // sceneInstance is also assigned by then, since ExportModel runs before
-                        // sunReady.Set.
-                        sunReady.WaitOne();
+                        // Blocks until the preview material export has produced previewPositions
+                        // or the run is cancelled; sceneInstance is also assigned by then, since
+                        // ExportModel runs before sunReady.Set.
+                        if (WaitHandle.WaitAny(new WaitHandle[] { sunReady, cancelSource.Token.WaitHandle }) != 0)
+                            return;
                         // A zero timeout only samples the event: if the final export already
                         // finished, the preview pass is skipped and the final materials are
                         // applied directly.
@@ -119,8 +120,9 @@ namespace LightEditing
                         {
                             WaitForFrames();
                             // Waits for finalPositions; if the export is cancelled or throws,
-                            // renderFinished is never set and this task stays blocked here.
-                            renderFinished.WaitOne();
+                            // the cancellation token releases this task instead.
+                            if (WaitHandle.WaitAny(new WaitHandle[] { renderFinished, cancelSource.Token.WaitHandle }) != 0)
+                                return;
                             sceneUpdater.UpdateMaterials(finalPositions);
                         }
 
@@ -185,9 +187,11 @@ namespace LightEditing
             }
             catch (OperationCanceledException)
             {
+                cancelSource.Cancel();
             }
             catch
             {
+                cancelSource.Cancel();
                 // Stopping is deferred until startup completes; calling Stop while Start is still
                 // running is avoided by waiting on renderDone first.
                 Task.Run(() =>
@@ -259,6 +263,7 @@ namespace LightEditing
             progress.ShowNotification(NotificationTypes.NotificationFactory.Create(50, StringTable.GetString2(6742)), NotificationTypes.NotificationKind.Status);
             var previewPositions = materialExporter.ExportMaterials(model, t => progress.ShowNotification(NotificationTypes.NotificationFactory.Create(t.Item1 * 10 / t.Item2 + 50, StringTable.GetString2(6742)), NotificationTypes.NotificationKind.Progress));
             Dictionary<MaterialKey, MaterialExportResult> finalPositions = null;
+            var finalExported = false;
             // Scene update and rendering overlap with the final material export that runs below on
             // the calling thread.
             Task.Run(() =>
@@ -275,6 +280,11 @@ namespace LightEditing
                 // finalPositions is assigned before renderFinished.Set, and the wait orders that
                 // write before these reads.
                 renderFinished.WaitOne();
+                if (!finalExported)
+                {
+                    busyIndicator.EndBusy();
+                    return;
+                }
                 materialLibrary.SetMaterials(finalPositions);
                 sceneUpdater.UpdateMaterials(finalPositions);
                 WaitForFrames();
@@ -287,11 +297,18 @@ namespace LightEditing
                     errorLogger.ReportError(new AggregateException(StringTable.GetString2(11748), task.Exception?.InnerExceptions));
             });
             progress.ShowNotification(NotificationTypes.NotificationFactory.Create(60, StringTable.GetString2(6783)), NotificationTypes.NotificationKind.Status);
-            finalPositions = materialExporter.ExportMaterialsAsync(model, t => progress.ShowNotification(NotificationTypes.NotificationFactory.Create(t.Item1 * 40 / t.Item2 + 60, StringTable.GetString2(6783)), NotificationTypes.NotificationKind.Progress), CancellationToken.None);
-            progress.ShowNotification(NotificationTypes.NotificationFactory.Create(100, StringTable.GetString2(6941)), NotificationTypes.NotificationKind.Status);
-            // If ExportMaterialsAsync throws, the event is never set and the background task
-            // blocks for good while the exception propagates to the caller.
-            renderFinished.Set();
+            try
+            {
+                finalPositions = materialExporter.ExportMaterialsAsync(model, t => progress.ShowNotification(NotificationTypes.NotificationFactory.Create(t.Item1 * 40 / t.Item2 + 60, StringTable.GetString2(6783)), NotificationTypes.NotificationKind.Progress), CancellationToken.None);
+                finalExported = true;
+                progress.ShowNotification(NotificationTypes.NotificationFactory.Create(100, StringTable.GetString2(6941)), NotificationTypes.NotificationKind.Status);
+            }
+            finally
+            {
+                // If ExportMaterialsAsync throws, the event is still set and the background task
+                // ends the busy indicator while the exception propagates to the caller.
+                renderFinished.Set();
+            }
             Log.Info(logger, string.Format(StringTable.GetString2(6822), stopwatch1.ElapsedMilliseconds));
         }
 
