@@ -73,7 +73,7 @@ namespace Eltador.RendererApi.DataModel
             NumIndices += data.NumIndices;
 
             Vertices.AddRange(data.GetVertices(transform));
-            Normals.AddRange(data.GetNormals(new mat3(transform)));
+            Normals.AddRange(data.GetNormals(new mat3(transform).Inverse.Transposed));
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Eltador.RendererApi.DataModel
             }
 
             return Normals.ConvertAll(v =>
-               transform * new vec3(v));
+               (transform * new vec3(v)).Normalized);
         }
 
         /// <summary>
