@@ -42,8 +42,9 @@ namespace Eltador.RendererApi
         /// </summary>
         private readonly ManualResetEvent _emptyApiHandlesEvent = new ManualResetEvent(true);
         /// <summary>
-        /// Set only after a start has fully succeeded and EltadorStarted handlers have run. A
-        /// clean close reported during STARTING waits on it before it stops the engine.
+        /// Set once a start has ended; after a success, only once EltadorStarted handlers have run.
+        /// A clean close reported during STARTING waits on it, and stops the engine only if the
+        /// start succeeded.
         /// </summary>
         private readonly ManualResetEvent _startedEvent = new ManualResetEvent(false);
         /// <summary>
@@ -162,6 +163,7 @@ namespace Eltador.RendererApi
                 // The close callback can fire while start() is still running. This flag lets a
                 // nonzero exit during startup turn into a silent cancel once start() returns.
                 bool closedInteractivelyDueToCrashOnStartup = false;
+                bool startSucceeded = false;
                 // Close callback from the engine. During STARTING, a nonzero code only sets the
                 // flag above. A zero code waits until the start has finished, so that stop never
                 // runs before RUNNING is reached, because Stop ignores every other status.
@@ -185,6 +187,8 @@ namespace Eltador.RendererApi
                     // WaitOne happens outside the lock. Holding _statusLock here would block Start
                     // when it needs the lock to switch to RUNNING.
                     wait?.WaitOne();
+                    if (wait != null && !startSucceeded)
+                        return;
 
                     if (returnCode != 0)
                     {
@@ -297,6 +301,7 @@ namespace Eltador.RendererApi
                     // Handlers run before _startedEvent is set. A clean close that arrived during
                     // startup is held until they have finished.
                     EltadorStarted?.Invoke(this, EventArgs.Empty);
+                    startSucceeded = true;
                     _startedEvent.Set();
                 }
 
@@ -309,6 +314,10 @@ namespace Eltador.RendererApi
                     _status = EltadorInstanceStatus.STOPPED;
                 }
                 throw;
+            }
+            finally
+            {
+                _startedEvent.Set();
             }
         }
 

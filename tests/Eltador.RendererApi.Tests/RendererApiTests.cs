@@ -117,4 +117,31 @@ public class RendererApiTests
         instance.Stop();
         Assert.Contains("WARNING: API Error: AddModelInstance: Model does not exist", logger.Lines);
     }
+
+    // The engine's close callback arrives while the start is still running and the start then fails.
+    private sealed class ClosedDuringStartInstance(IRendererLogger logger) : EltadorInstance(EltadorNativeApi.DefaultInterface, logger)
+    {
+        public Thread? CloseCallback { get; private set; }
+
+        public bool StartClosedThenFailing() => Start(new StartupParameters(), () =>
+        {
+            var onClose = _onClose;
+            CloseCallback = new Thread(() => onClose(0));
+            CloseCallback.Start();
+            // The callback waits for the start to end before it acts on the close.
+            SpinWait.SpinUntil(() => CloseCallback.ThreadState.HasFlag(ThreadState.WaitSleepJoin), TimeSpan.FromSeconds(5));
+            return (EltadorResult.INTERNAL_TIMEOUT, IntPtr.Zero);
+        });
+    }
+
+    [Fact]
+    public void A_clean_close_during_a_failing_start_releases_the_close_callback()
+    {
+        var instance = new ClosedDuringStartInstance(new ListLogger());
+
+        Assert.Throws<EltadorInitializationException>(() => instance.StartClosedThenFailing());
+        Assert.True(instance.IsStopped);
+        Assert.True(instance.CloseCallback!.Join(TimeSpan.FromSeconds(5)), "the engine's close callback thread stays blocked");
+    }
+
 }
