@@ -53,9 +53,10 @@ namespace Eltador.RendererApi
 
             this.NumIndices += data.NumIndices;
             this.Vertices.AddRange(data.GetVertices(transform));
-            // Normals use only the 3x3 part, so translation does not affect them; they are not
+            // Normals use the inverse transpose of the 3x3 part, so translation does not affect
+            // them and they stay perpendicular to the surfaces under non-uniform scale; they are
             // renormalized after scaling.
-            this.Normals.AddRange(data.GetNormals(new mat3(transform)));
+            this.Normals.AddRange(data.GetNormals(new mat3(transform).Inverse.Transposed));
 
             // If any Uvs are to be added and the target does
             // not have UVs, initialize it to uv null.
@@ -109,7 +110,7 @@ namespace Eltador.RendererApi
             {
                 return Normals;
             }
-            return Normals.ConvertAll(v => transform * new vec3(v));
+            return Normals.ConvertAll(v => (transform * new vec3(v)).Normalized);
         }
 
         private IEnumerable<vec3> GetVertices(mat4 transform)

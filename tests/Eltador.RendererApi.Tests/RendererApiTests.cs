@@ -144,4 +144,28 @@ public class RendererApiTests
         Assert.True(instance.CloseCallback!.Join(TimeSpan.FromSeconds(5)), "the engine's close callback thread stays blocked");
     }
 
+    [Fact]
+    public void Merged_normals_stay_perpendicular_and_unit_length_under_non_uniform_scale()
+    {
+        // One triangle in the plane x = y (its normal points along (1, -1, 0)), merged with its x axis stretched twice.
+        var part = new ExtendedModelData();
+        part.Vertices.AddRange(new[] { vec3.Zero, new vec3(1, 1, 0), vec3.UnitZ });
+        var normal = new vec3(1, -1, 0).Normalized;
+        part.Normals.AddRange(new[] { normal, normal, normal });
+        var triangle = new IndexCollector(1);
+        triangle.Indices.AddRange(new[] { 0, 1, 2 });
+        part.IndexCollectors.Add(triangle);
+        part.NumIndices = 3;
+
+        var merged = new ExtendedModelData();
+        merged.Add(part, mat4.Scale(2, 1, 1));
+
+        var edge = merged.Vertices[1] - merged.Vertices[0];
+        Assert.All(merged.Normals, n =>
+        {
+            Assert.Equal(0, vec3.Dot(n, edge), 4);
+            Assert.Equal(0, vec3.Dot(n, merged.Vertices[2] - merged.Vertices[0]), 4);
+            Assert.Equal(1, n.Length, 4);
+        });
+    }
 }
