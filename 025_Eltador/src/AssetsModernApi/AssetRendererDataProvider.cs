@@ -198,6 +198,8 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
                 {
                     _zipArchiveExtractor.ExtractAll(stream, assetFolder);
                 }
+
+                _cache.TryRemove((response.Guid, AssetSourceType.Remote), out _);
             }
             catch (Exception e)
             {
@@ -211,7 +213,7 @@ public sealed class AssetRendererDataProvider : IAssetRendererDefinitionProvider
         foreach (AssetDeployment.Dtos.Assets.AssetRenderDataResponse response in responses)
         {
             foreach (AssetDeployment.Dtos.Variants.RenderVariantResponse variant in response.Variants.Where(
-                    v => distinctVariantIds.Contains(v.Guid) && !failed.Contains(v.Guid)))
+                    v => distinctVariantIds.Contains(v.Guid) && !failed.Contains(response.Guid)))
             {
                 _assetLookupCache[variant.Guid] = response.Guid;
                 assetLookup[variant.Guid] = response.Guid;
