@@ -161,6 +161,10 @@ namespace Eltador.AssetsModernApi
 
             _allAssets.Add(assetResponse);
             _lookup[assetResponse.Guid] = assetResponse;
+            foreach (var variant in assetResponse.Variants)
+            {
+                _variantLookup[variant.Guid] = variant;
+            }
             AssetsChanged?.Invoke(this, EventArgs.Empty);
 
             return true;
