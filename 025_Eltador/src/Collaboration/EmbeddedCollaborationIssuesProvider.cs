@@ -205,9 +205,9 @@ namespace Eltador.Collaboration
                     }
                 }
 
-                // After a clear, _issues is null, not empty, until the next load or
+                // After a clear, _issues is empty until the next load or
                 // SaveAllIssuesAsync.
-                _issues = null;
+                _issues = new List<CollaborationIssue>();
                 _maxId = 0;
                 _states = CollaborationIssueState.EltadorStates;
                 return true;
