@@ -200,9 +200,9 @@ public sealed class FilteredObservableCollectionView<T> : CollectionViewBase<T>,
             // the following flags down into that slot.
             if (_sourceMatchesFilter[startingIndex])
             {
-                // Removes by value, so with duplicate items the first equal item in the view goes,
-                // which may not be the one at this source position.
-                ViewItems.Remove(item);
+                // Removes by position, so with duplicate items the view item at this source
+                // position goes.
+                ViewItems.RemoveAt(GetCurrentFilteredIndex(startingIndex));
             }
 
             _sourceMatchesFilter.RemoveAt(startingIndex);
