@@ -94,6 +94,39 @@ public class CaptureTests
         }
     });
 
+    [Fact]
+    public void APanoramaRefusedWhileAnotherCaptureRunsLeavesLiveUpdatesOn() => UiThread.Run(() =>
+    {
+        using var container = CoreHost.Build();
+        var instance = container.Resolve<IEltadorInstance>();
+        container.RegisterInstance<ILicenseLogic>(new LicenseLogic(instance, new StateLicense(new LicenseInfo
+        {
+            LicenseData = new LicenseData { Type = LicenseType.Trial },
+            LicenseStatus = new LicenseStatus { Error = LicenseError.NoError, FeatureSet = LicenseFeatureSet.Trial }
+        })));
+        container.RegisterInstance<IRendererActiveDocumentObserver>(new RendererActiveDocumentObserver(container.Resolve<ICadDocuments>()));
+        var executor = container.Resolve<CapturePanoramaMonoCommand.Executor>();
+        var liveUpdates = container.Resolve<ILiveUpdatesState>();
+        Assert.True(instance.Start(new StartupParameters()));
+        try
+        {
+            // A screenshot holds the renderer's capture API, so the panorama is refused.
+            var captureState = container.Resolve<IApiCaptureState>();
+            captureState.Occupy(CaptureStates.CaptureScreenshot);
+
+            Assert.Throws<CommandExecutionException>(executor.Execute);
+
+            Assert.Equal(CaptureStates.CaptureScreenshot, captureState.State);
+            Assert.False(liveUpdates.IsBlockingReason(LiveUpdateBlockingReason.Capturing));
+            Assert.True(liveUpdates.LiveUpdatesEnabled);
+        }
+        finally
+        {
+            instance.Stop();
+        }
+        return Task.CompletedTask;
+    });
+
     /// <summary>
     /// A saved view of the host's open document: its camera, an explicit sun and its section planes.
     /// </summary>

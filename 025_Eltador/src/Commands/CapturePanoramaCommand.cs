@@ -287,8 +287,19 @@ namespace Eltador.Commands
           _liveUpdatesState.AddBlockingReason(WorldTransfer.LiveUpdateBlockingReason.Capturing);
           // IsStereo is set before Start so observers reacting to the start see the right mode.
           _panoramaCaptureState.IsStereo = _isStereo;
-          _panoramaCaptureState.Start();
-          captureApi.ConfigurePanorama(_isStereo);
+          try
+          {
+            _panoramaCaptureState.Start();
+            captureApi.ConfigurePanorama(_isStereo);
+          }
+          catch
+          {
+            _liveUpdatesState.RemoveBlockingReason(WorldTransfer.LiveUpdateBlockingReason.Capturing);
+            // Releases the capture state if Start took it; while another capture holds it, this
+            // throws and is ignored.
+            try { _panoramaCaptureState.Stop(); } catch { }
+            throw;
+          }
 
           _logger.LogInformation($"Capturing panorama -> '{fileName}'");
 
