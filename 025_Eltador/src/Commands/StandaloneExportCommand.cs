@@ -243,7 +243,7 @@ namespace Eltador.Commands
                                 _logger.LogException(t.Exception);
                                 
                                 _renderWindowInteractionProvider.RequestAcknowledgment(
-                                    Commands.StandaloneExport_Error_Title, t.Exception.Message);
+                                    Commands.StandaloneExport_Error_Title, t.Exception.InnerException?.Message ?? t.Exception.Message);
                             }
 
                             _standaloneCaptureState.Stop();
@@ -290,10 +290,6 @@ namespace Eltador.Commands
                 {
                     throw new CommandExecutionException(nameof(StandaloneExportCommand),
                         Commands.StandaloneExport_Error_DotNet_Body);
-                }
-                catch (IOException e)
-                {
-                    _logger.LogException(e, "Error deleting standalone tmp dir");
                 }
                 catch (Exception e)
                 {
