@@ -55,9 +55,9 @@ namespace Eltador.EltadorSettings
             current.Set(new Setting.SkyboxNormalize { Value = legacySettingsData.SkyboxNormalize });
             current.Set(new Setting.SkyboxNormalizeBrightness { Value = legacySettingsData.SkyboxNormalizeBrightness });
 
-            // SingleOrDefault throws if more than one texture file name ends with HorizonPlate, so
-            // a short plate name can match several files and fail the import.
-            var texture = _horizonTexturesProvider.GetAvailableTextures().SingleOrDefault(x => x.FileName.EndsWith(legacySettingsData.HorizonPlate));
+            // If more than one texture file name ends with HorizonPlate, the shortest, the one named
+            // exactly so, is used.
+            var texture = _horizonTexturesProvider.GetAvailableTextures().Where(x => x.FileName.EndsWith(legacySettingsData.HorizonPlate)).OrderBy(x => x.FileName.Length).FirstOrDefault();
 
             // A plate with no matching texture and the literal "Clear" are both imported as
             // "[Clear]", and no HorizonRotation is set in that case.
