@@ -61,6 +61,10 @@ namespace Eltador.EltadorViews
             {
                 // The whole object is loaded first so the type fields can be read before the
                 // concrete type is chosen, then replayed through a fresh reader.
+                if (reader.TokenType == JsonToken.Null)
+                {
+                    return null;
+                }
                 var token = JObject.Load(reader);
                 // A missing TypeName or Version field throws here, so every stored versionable
                 // object must carry both.
