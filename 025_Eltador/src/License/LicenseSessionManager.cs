@@ -258,8 +258,8 @@ namespace Eltador.License
         }
 
         /// <summary>
-        /// Ends the session, then frees the timer and semaphore and raises OnDispose; errors are
-        /// logged and not rethrown.
+        /// Ends the session and raises OnDispose, then always frees the timer and semaphore; errors
+        /// are logged and not rethrown.
         /// </summary>
         public async Task DisposeAsync()
         {
@@ -280,14 +280,16 @@ namespace Eltador.License
             {
                 var endSessionStatus = await EndSessionAsync();
 
-                _timer.Dispose();
-                _semaphore.Dispose();
-
                 OnDispose?.Invoke(this, endSessionStatus);
             }
             catch (Exception ex)
             {
                 _logger.LogException(ex);
+            }
+            finally
+            {
+                _timer.Dispose();
+                _semaphore.Dispose();
             }
         }
 
