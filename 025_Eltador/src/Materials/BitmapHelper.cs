@@ -52,11 +52,12 @@ namespace Eltador.Materials
                                                 BitmapCreateOptions.None,
                                                 BitmapCacheOption.None).Frames[0];
 
-         // Integer division: formats below 8 bits per pixel yield a stride of 0.
+         // The frame is converted to 32-bit BGRA first.
          // CreateBitmapFromBitmapData later assumes 4 bytes per pixel.
-         var stride = bitmapFrame.PixelWidth * (bitmapFrame.Format.BitsPerPixel / 8);
-         var pixelBuffer = new byte[stride * bitmapFrame.PixelHeight];
-         bitmapFrame.CopyPixels(pixelBuffer, stride, 0);
+         var convertedFrame = new FormatConvertedBitmap(bitmapFrame, PixelFormats.Bgra32, null, 0);
+         var stride = convertedFrame.PixelWidth * (convertedFrame.Format.BitsPerPixel / 8);
+         var pixelBuffer = new byte[stride * convertedFrame.PixelHeight];
+         convertedFrame.CopyPixels(pixelBuffer, stride, 0);
 
          return new BitmapData(bitmapFrame.PixelWidth, bitmapFrame.PixelHeight, pixelBuffer);
       }
