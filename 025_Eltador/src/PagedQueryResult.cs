@@ -7,8 +7,8 @@ using Eltador.WebServices;
 namespace Eltador;
 
 /// <summary>
-/// Serves items by global index and downloads each page at most once, on first access. The first
-/// page comes from the response passed to the constructor.
+/// Serves items by global index and downloads each page once, on first access, again only after a
+/// failed or cancelled download. The first page comes from the response passed to the constructor.
 /// </summary>
 public class PagedQueryResult<TRequest, TResponse, TResult> : IPagedQueryResult<TResult> where TResponse : PaginationResult<TResult>
 {
@@ -51,7 +51,7 @@ public class PagedQueryResult<TRequest, TResponse, TResult> : IPagedQueryResult<
 		lock (_responsesLock)
 		{
 			page = _responses[pageIndex];
-			if (page == null)
+			if (page == null || page.IsFaulted || page.IsCanceled)
 			{
 				page = (_responses[pageIndex] = DownloadPageAsync(pageIndex, cancellationToken));
 			}
