@@ -308,7 +308,7 @@ public class AssetLoader
 			List<short> shortIndices = new List<short>();
 			CopyBuffer(assetPackage, shortIndices, assetSubMesh.IndicesBufferViewIndex);
 			// 16-bit indices are widened to int so every collector holds int indices.
-			indexCollector.Indices.AddRange(shortIndices.Select((short s) => (int)s));
+			indexCollector.Indices.AddRange(shortIndices.Select((short s) => (int)(ushort)s));
 		}
 		else
 		{
