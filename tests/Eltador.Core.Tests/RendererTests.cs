@@ -101,6 +101,28 @@ public class RendererTests : IDisposable
         Assert.Equal(VideoPathState.Clean, captureState.ActiveVideoPath.State);
     }
 
+    [Fact]
+    public void PlacedAssetsStaySelectableWhenTheWorldIsSentAgain()
+    {
+        // The asset world state makes its entity group when the renderer starts.
+        var worldState = new RendererAssetWorldState(_instance);
+        Assert.True(_instance.Start(new StartupParameters()));
+        var placeholder = new RendererAssetLibrary.PlaceholderModel(7, new RendererApi.DataModel.PlaceholderData());
+        using (var scope = _instance.BeginApiScope())
+        {
+            Assert.True(scope.TryGetPlaceholderApi(out var placeholderApi));
+            placeholderApi.CreatePlaceholderModel(placeholder.Id, placeholder.Data);
+        }
+        worldState.AddPlaceholderModel(new AssetModelKey(Guid.NewGuid(), Cad.Assets.AssetSourceType.Remote, null), placeholder);
+        worldState.AddPlaceholderInstance(placeholder, 1, GlmSharp.dmat4.Identity.ToPlaceholderTransformation());
+
+        // A new world clears the sent asset instances (EltadorView.Clear); the placed asset stays in the
+        // selectable group, so removing it, as deleting it does, takes it out of the group again.
+        worldState.ClearAllAssetInstances();
+
+        Assert.True(worldState.RemovePlaceholderInstance(placeholder, 1));
+    }
+
     private ScreenshotExecutor CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
     {
         var license = new StateLicense(new LicenseInfo

@@ -36,6 +36,8 @@ namespace Eltador.Renderer
 
         private readonly ConcurrentDictionary<uint, uint> _placeholderInstanceIdToModelId = new ConcurrentDictionary<uint, uint>();
 
+        private readonly ConcurrentDictionary<uint, bool> _unselectablePlaceholderInstances = new ConcurrentDictionary<uint, bool>();
+
         private readonly ConcurrentDictionary<RendererInstanceId, bool> _readonlyStates = new ConcurrentDictionary<RendererInstanceId, bool>();
 
         private readonly object _editingScopesLock = new object();
@@ -313,12 +315,22 @@ namespace Eltador.Renderer
             _sentRpcReplacements.Clear();
             _localAssetInstanceTransforms.Clear();
             _readonlyStates.Clear();
-            // The group is dropped and recreated instead of removing members one by one. Only the
-            // result of the create call is checked.
+            // The group is dropped and recreated instead of removing members one by one, and the
+            // selectable placeholder instances are added back. The result of the remove call is
+            // not checked.
             WithEntityGroupApi(api =>
             {
                 api.RemoveEntityGroup(EntityGroupId);
-                return api.CreateEntityGroup(EntityGroupId);
+                var result = api.CreateEntityGroup(EntityGroupId);
+                foreach (var placeholder in _placeholderInstanceIdToModelId)
+                {
+                    if (result == EltadorResult.SUCCESS && !_unselectablePlaceholderInstances.ContainsKey(placeholder.Key))
+                    {
+                        result = api.AddPlaceholderInstanceToEntityGroup(EntityGroupId, placeholder.Value, placeholder.Key);
+                    }
+                }
+
+                return result;
             });
         }
 
@@ -372,6 +384,11 @@ namespace Eltador.Renderer
                 if (type == PlaceholderModelType.Selectable)
                 {
                     WithEntityGroupApi(api => api.AddPlaceholderInstanceToEntityGroup(EntityGroupId, placeholderModel.Id, instanceId));
+                    _unselectablePlaceholderInstances.TryRemove(instanceId, out _);
+                }
+                else
+                {
+                    _unselectablePlaceholderInstances[instanceId] = true;
                 }
             }
         }
@@ -411,6 +428,7 @@ namespace Eltador.Renderer
                 // The decrement may raise NoInstancesLeft, which drops the model from both
                 // placeholder maps. The instance map is still updated afterwards.
                 placeholderModel.DecrementInstanceCount();
+                _unselectablePlaceholderInstances.TryRemove(instanceId, out _);
                 if (_placeholderInstanceIdToModelId.TryRemove(instanceId, out _))
                 {
                     InvokeOrQueueModelInstancesRemovedEvent(new[]
@@ -441,9 +459,11 @@ namespace Eltador.Renderer
             {
                 case PlaceholderModelType.Selectable:
                     WithEntityGroupApi(api => api.AddPlaceholderInstanceToEntityGroup(EntityGroupId, modelId, placeholderInstanceId.InstanceId));
+                    _unselectablePlaceholderInstances.TryRemove(placeholderInstanceId.InstanceId, out _);
                     break;
                 case PlaceholderModelType.Unselectable:
                     WithEntityGroupApi(api => api.RemovePlaceholderInstanceFromEntityGroup(EntityGroupId, modelId, placeholderInstanceId.InstanceId));
+                    _unselectablePlaceholderInstances[placeholderInstanceId.InstanceId] = true;
                     break;
             }
         }
@@ -466,8 +486,11 @@ namespace Eltador.Renderer
                 try
                 {
                     _suppressInstanceRemovedNotifications = true;
-                    RemovePlaceholderInstance(placeholderModel, instanceId, PlaceholderModelType.Selectable);
-                    AddPlaceholderInstance(placeholderModel, instanceId, placeholderTransformation, PlaceholderModelType.Selectable);
+                    var type = _unselectablePlaceholderInstances.ContainsKey(instanceId)
+                        ? PlaceholderModelType.Unselectable
+                        : PlaceholderModelType.Selectable;
+                    RemovePlaceholderInstance(placeholderModel, instanceId, type);
+                    AddPlaceholderInstance(placeholderModel, instanceId, placeholderTransformation, type);
                     
                 }
                 finally
@@ -537,6 +560,7 @@ namespace Eltador.Renderer
             RemovePlaceholderInstancesFromEntityGroup();
             _placeholderModelIdToAssetKey.Clear();
             _placeholderInstanceIdToModelId.Clear();
+            _unselectablePlaceholderInstances.Clear();
         }
 
         /// <summary>
@@ -572,23 +596,35 @@ namespace Eltador.Renderer
         /// </summary>
         private void InvokeOrQueueModelInstancesRemovedEvent(params RendererInstanceId[] removedInstances)
         {
-            if (_suppressInstanceRemovedNotifications) return;
+            bool raiseEvent;
+            lock (_editingScopesLock)
+            {
+                if (_suppressInstanceRemovedNotifications) return;
             
-            _removedModelInstances.UnionWith(removedInstances);
-            if (!_editingScopes.Any())
+                _removedModelInstances.UnionWith(removedInstances);
+                raiseEvent = !_editingScopes.Any();
+            }
+
+            if (raiseEvent)
             {
                 RaiseModelInstancesRemoved();
             }
         }
 
         /// <summary>
-        /// Handlers receive a copy of the pending ids, and the set is then cleared. Ids queued by a
-        /// handler during the call are cleared too and are never reported.
+        /// The pending ids are copied and the set is cleared before handlers receive the copy. Ids
+        /// queued by a handler during the call are reported separately.
         /// </summary>
         private void RaiseModelInstancesRemoved()
         {
-            ModelInstancesRemoved?.Invoke(this, _removedModelInstances.ToArray());
-            ClearRemovedInstances();
+            RendererInstanceId[] removed;
+            lock (_editingScopesLock)
+            {
+                removed = _removedModelInstances.ToArray();
+                ClearRemovedInstances();
+            }
+
+            ModelInstancesRemoved?.Invoke(this, removed);
         }
 
         private void ClearRemovedInstances()
