@@ -163,9 +163,10 @@ namespace Eltador.Renderer
             // Resets the hidden flag and the effect before the maps are cleared, while the
             // instances are still known.
             ResetRendererState();
-            // Assumes a start event set this context; if no callback was registered it is null
-            // here and this call throws.
-            _geometryInteractionContext.Dispose();
+            // A start event sets this context; if no callback was registered it is null here
+            // and nothing is disposed.
+            _geometryInteractionContext?.Dispose();
+            _geometryInteractionContext = null;
             ClearAllInstances();
             ClearAllModels();
         }
