@@ -144,8 +144,8 @@ public class AssetPreviewController
 		{
 			_rendererAssetWorldState.AddPlaceholderInstance(placeholderInstanceData.Model, placeholderInstanceData.InstanceId, placeholderInstanceData.Transform, PlaceholderModelType.Selectable);
 			// The current entry is still in _customisationPreviews at this point. It is removed
-			// only at the end, so the check can still see it.
-			if (!_customisationPreviews.Values.Select(((SentModelInstance, object) t) => t.Item2).OfType<PlaceholderInstanceData>()
+			// only at the end, so the check skips it.
+			if (!_customisationPreviews.Where((KeyValuePair<RendererInstanceId, (SentModelInstance, object)> kv) => !kv.Key.Equals(asset)).Select(kv => kv.Value.Item2).OfType<PlaceholderInstanceData>()
 				.Any((PlaceholderInstanceData p) => p.Model == placeholderInstanceData.Model))
 			{
 				placeholderInstanceData.Model.Unpin();
