@@ -1758,7 +1758,7 @@ namespace Eltador.RendererAssetLibrary
 				.OfType<RendererTransformOperation>()
 				.Concat(new ISpatialOperation[] { _transformationBaseOperation })
 				.Distinct()
-				.Where(op => op.RendererInstanceId.ModelId == placeholder.Id)
+				.Where(op => op != null && op.RendererInstanceId.ModelId == placeholder.Id)
 				.ToArray();
 
 			using (var scope = _instance.BeginApiScope())
@@ -1827,6 +1827,7 @@ namespace Eltador.RendererAssetLibrary
 				_preTransformationWorldState = null;
 			}
 
+			var baseOperation = _transformationBaseOperation;
 			if (_preTransformationWorldState != null)
 			{
 				if (_transformationBaseOperation != null)
@@ -1884,9 +1885,8 @@ namespace Eltador.RendererAssetLibrary
 						return;
 					}
 
-					// Runs after the base may have been set to null above, which would make this
-					// dereference fail.
-					ph.CancelCurrentPlaceholderTransformation(_transformationBaseOperation.Transformation.ToFloatMat4());
+					// Uses the base captured before it may have been set to null above.
+					ph.CancelCurrentPlaceholderTransformation(baseOperation.Transformation.ToFloatMat4());
 				}
 			}
 
