@@ -712,7 +712,7 @@ namespace Eltador.Screenshot
                 var uvsShift = uvs.Count;
                 // AsParallel().Select does not promise to keep order unless AsOrdered is used. The
                 // shifted copy must line up index-for-index with the front list it duplicates.
-                var uvsBackShifted = facesUVs.AsParallel().Select(i => i + uvsShift).ToList();
+                var uvsBackShifted = facesUVs.AsParallel().AsOrdered().Select(i => i + uvsShift).ToList();
                 facesUVs.AddRange(uvsBackShifted);
                 uvs.AddRange(uvsBack);
                 faceMaterial.AddRange(faceBackMaterial);
