@@ -143,7 +143,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		_instanceIDs.Clear();
 		_materials.Clear();
 		_placeholderInstanceParams.Clear();
-		_geometryInteractionContext.Dispose();
+		_geometryInteractionContext?.Dispose();
+		_geometryInteractionContext = null;
 		_isPlaceholderVisible = false;
 	}
 
@@ -743,10 +744,16 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				lock (RendererLocks.WorldUpdateLock)
 				{
 					api.BeginUpdateWorld();
-					InternalReplaceSiteContextWithPlaceholder(cancellationToken);
-					cancellationToken.ThrowIfCancellationRequested();
-					api.UpdateWorld();
-					api.EndUpdateWorld();
+					try
+					{
+						InternalReplaceSiteContextWithPlaceholder(cancellationToken);
+						cancellationToken.ThrowIfCancellationRequested();
+						api.UpdateWorld();
+					}
+					finally
+					{
+						api.EndUpdateWorld();
+					}
 					api.WaitForNumFramesRendered(1uL);
 					_isPlaceholderVisible = true;
 				}
