@@ -140,9 +140,9 @@ namespace Eltador.StandaloneExport
 
         public void Compile(string sourceDir, string targetFullPath, bool useCustomCaptionIcon = false)
         {
-            // A fixed archive name in the shared temp path, deleted first so stale data is never
+            // A unique archive name in the shared temp path, deleted first so stale data is never
             // embedded.
-            string text = Path.Combine(TempPath.GetTempPath(), "eltador.dat");
+            string text = Path.Combine(TempPath.GetTempPath(), Path.GetRandomFileName());
             if (_fileSystemProvider.Exists(text))
             {
                 _fileSystemProvider.Delete(text);
@@ -198,6 +198,7 @@ namespace Eltador.StandaloneExport
             finally
             {
                 win32Resources?.Dispose();
+                _fileSystemProvider.Delete(text);
             }
             if (!emitResult.Success)
             {
