@@ -76,12 +76,7 @@ namespace Eltador.CustomAssetEditor.Categories
                 _categories?.UnsubscribeFromChangeNotifications(OnCategoryViewModelChanged, OnCategoriesChanged);
 
                 SetProperty(ref _categories, value);
-                _lastLoadedCategories = value?.Select(c => new Category
-                {
-                    Id = c.Id,
-                    Icon = c.Icon,
-                    Name = c.Name
-                }).ToArray();
+                _lastLoadedCategories = value == null ? null : CopyOf(value);
 
                 _categories?.SubscribeToChangeNotifications(OnCategoryViewModelChanged, OnCategoriesChanged);
             }
@@ -255,12 +250,7 @@ namespace Eltador.CustomAssetEditor.Categories
             // Assigning Categories also resets _lastLoadedCategories, so it is set back to the
             // values read from the index file afterwards.
             Categories = new ObservableCollection<Category>(newLocalCategories);
-            _lastLoadedCategories = _unchangedCategories?.Values.Select(c => new Category
-            {
-                Id = c.Id,
-                Icon = c.Icon,
-                Name = c.Name
-            }).ToArray() ?? new Category[0];
+            _lastLoadedCategories = CopyOf(_unchangedCategories?.Values ?? Enumerable.Empty<Category>());
 
             return localConflicts;
         }
@@ -272,9 +262,16 @@ namespace Eltador.CustomAssetEditor.Categories
             // Reads back the written text to get copies that later edits cannot change.
             _unchangedCategories = JsonConvert.DeserializeObject<List<Category>>(serializedString).ToDictionary(c => c.Id);
             // What was saved is what a later discard restores.
-            _lastLoadedCategories = JsonConvert.DeserializeObject<Category[]>(serializedString);
+            _lastLoadedCategories = CopyOf(_unchangedCategories.Values);
             ClearUnsavedChanges();
         }
+
+        private static Category[] CopyOf(IEnumerable<Category> categories) => categories.Select(c => new Category
+        {
+            Id = c.Id,
+            Icon = c.Icon,
+            Name = c.Name
+        }).ToArray();
 
         private async Task<List<Category>> SyncRemoteCategoriesAsync()
         {
