@@ -13,8 +13,15 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Geom
 
 		public static RubyValue ToRuby(dmat4 transformation)
 		{
-			var matrixValues = RubyApi.Do.rb_ary_new_from_values(16,
-				transformation.Select(x => (RubyValue)x).ToArray());
+			// Each value is a new Float in Ruby's heap. Until the array holds them they stay on this
+			// thread's stack, which Ruby's collector scans: in a .NET array alone they were freed when
+			// a later allocation ran the collector.
+			Span<RubyValue> values = stackalloc RubyValue[16];
+			for (var i = 0; i < 16; i++)
+			{
+				values[i] = transformation[i];
+			}
+			var matrixValues = RubyApi.Do.rb_ary_new_from_values(16, values.ToArray());
 
 			return RubyApi.rb_funcallv(RubyApi.Do, ThisClass, "new", matrixValues);
 		}
