@@ -25,12 +25,7 @@ public class ViewManagementTests(GuiHost host)
     [Fact]
     public void TheViewListFollowsTheHostsViewsAndTheSearch()
     {
-        var document = Fake.Of<ICadDocument>((m, a) => m.Name == "get_Name" ? "Tower" : null);
-        var documents = Fake.Of<ICadDocuments>((m, a) => m.Name == nameof(ICadDocuments.GetAllDocuments) ? new[] { document } : null);
-        var views = new HostViews(View(document, "Level 10"), View(document, "Level 2"));
-        var provider = new ProxyViewListProvider(views, documents, Fake.Of<ICadConfiguration>());
-        var languages = Fake.Of<ILanguagesProvider>((m, a) => m.Name == "get_ActiveLanguage" ? System.Globalization.CultureInfo.InvariantCulture : null);
-        var aggregator = new ViewListViewModelsAggregator(provider, new Core.Tests.CallingThreadDispatcher(), languages, documents, views);
+        var (_, aggregator, views, document) = ViewList("Level 10", "Level 2");
         string[] Names() => aggregator.AggregateHierarchy.SelectMany(g => g.Items).Select(i => ((ViewListItemViewModel)i.Value).Name).ToArray();
 
         Assert.Equal("Tower", Assert.Single(aggregator.AggregateHierarchy).Header);
@@ -57,12 +52,7 @@ public class ViewManagementTests(GuiHost host)
     [Fact]
     public void AViewWhoseExportFailsIsLoggedWhenPicked()
     {
-        var document = Fake.Of<ICadDocument>((m, a) => m.Name == "get_Name" ? "Tower" : null);
-        var documents = Fake.Of<ICadDocuments>((m, a) => m.Name == nameof(ICadDocuments.GetAllDocuments) ? new[] { document } : null);
-        var views = new HostViews(View(document, "Level 1"), View(document, "Level 2"));
-        var provider = new ProxyViewListProvider(views, documents, Fake.Of<ICadConfiguration>());
-        var languages = Fake.Of<ILanguagesProvider>((m, a) => m.Name == "get_ActiveLanguage" ? System.Globalization.CultureInfo.InvariantCulture : null);
-        var aggregator = new ViewListViewModelsAggregator(provider, new Core.Tests.CallingThreadDispatcher(), languages, documents, views);
+        var (provider, aggregator, _, _) = ViewList("Level 1", "Level 2");
         var logger = new ListLogger();
         var unhandled = new List<Exception>();
         DispatcherUnhandledExceptionEventHandler onUnhandled = (_, e) =>
@@ -106,6 +96,17 @@ public class ViewManagementTests(GuiHost host)
         public void Log(LogLevel level, string text) => Lines.Add(text);
         public IDisposable BeginScope(string textBegin, string textEnd) => null;
         public bool IsEnabled(LogLevel level) => true;
+    }
+
+    /// <summary>The view list of the host's one document, Tower, holding views of these names.</summary>
+    private static (ProxyViewListProvider Provider, ViewListViewModelsAggregator Aggregator, HostViews Views, ICadDocument Document) ViewList(params string[] names)
+    {
+        var document = Fake.Of<ICadDocument>((m, a) => m.Name == "get_Name" ? "Tower" : null);
+        var documents = Fake.Of<ICadDocuments>((m, a) => m.Name == nameof(ICadDocuments.GetAllDocuments) ? new[] { document } : null);
+        var views = new HostViews(names.Select(name => View(document, name)).ToArray());
+        var provider = new ProxyViewListProvider(views, documents, Fake.Of<ICadConfiguration>());
+        var languages = Fake.Of<ILanguagesProvider>((m, a) => m.Name == "get_ActiveLanguage" ? System.Globalization.CultureInfo.InvariantCulture : null);
+        return (provider, new ViewListViewModelsAggregator(provider, new Core.Tests.CallingThreadDispatcher(), languages, documents, views), views, document);
     }
 
     private static ICadView View(ICadDocument document, string name) =>

@@ -68,16 +68,9 @@ public class CaptureTests
     {
         using var container = CoreHost.Build();
         var instance = container.Resolve<IEltadorInstance>();
-        // A trial licence allows panoramas; the host's active document is the one the renderer shows.
-        container.RegisterInstance<ILicenseLogic>(new LicenseLogic(instance, new StateLicense(new LicenseInfo
-        {
-            LicenseData = new LicenseData { Type = LicenseType.Trial },
-            LicenseStatus = new LicenseStatus { Error = LicenseError.NoError, FeatureSet = LicenseFeatureSet.Trial }
-        })));
-        container.RegisterInstance<IRendererActiveDocumentObserver>(new RendererActiveDocumentObserver(container.Resolve<ICadDocuments>()));
+        var executor = PanoramaExecutor(container, instance);
         var added = new TaskCompletionSource<PanoramaReadEventArgs>();
         container.Resolve<IPanoramaProvider>().PanoramaRead += (_, args) => added.TrySetResult(args);
-        var executor = container.Resolve<CapturePanoramaMonoCommand.Executor>();
         Assert.True(instance.Start(new StartupParameters()));
         try
         {
@@ -99,13 +92,7 @@ public class CaptureTests
     {
         using var container = CoreHost.Build();
         var instance = container.Resolve<IEltadorInstance>();
-        container.RegisterInstance<ILicenseLogic>(new LicenseLogic(instance, new StateLicense(new LicenseInfo
-        {
-            LicenseData = new LicenseData { Type = LicenseType.Trial },
-            LicenseStatus = new LicenseStatus { Error = LicenseError.NoError, FeatureSet = LicenseFeatureSet.Trial }
-        })));
-        container.RegisterInstance<IRendererActiveDocumentObserver>(new RendererActiveDocumentObserver(container.Resolve<ICadDocuments>()));
-        var executor = container.Resolve<CapturePanoramaMonoCommand.Executor>();
+        var executor = PanoramaExecutor(container, instance);
         var liveUpdates = container.Resolve<ILiveUpdatesState>();
         Assert.True(instance.Start(new StartupParameters()));
         try
@@ -126,6 +113,21 @@ public class CaptureTests
         }
         return Task.CompletedTask;
     });
+
+    /// <summary>
+    /// The panorama capture's executor, with a trial licence (which allows panoramas) and the host's active document as
+    /// the one the renderer shows.
+    /// </summary>
+    private static CapturePanoramaMonoCommand.Executor PanoramaExecutor(IUnityContainer container, IEltadorInstance instance)
+    {
+        container.RegisterInstance<ILicenseLogic>(new LicenseLogic(instance, new StateLicense(new LicenseInfo
+        {
+            LicenseData = new LicenseData { Type = LicenseType.Trial },
+            LicenseStatus = new LicenseStatus { Error = LicenseError.NoError, FeatureSet = LicenseFeatureSet.Trial }
+        })));
+        container.RegisterInstance<IRendererActiveDocumentObserver>(new RendererActiveDocumentObserver(container.Resolve<ICadDocuments>()));
+        return container.Resolve<CapturePanoramaMonoCommand.Executor>();
+    }
 
     /// <summary>
     /// A saved view of the host's open document: its camera, an explicit sun and its section planes.
