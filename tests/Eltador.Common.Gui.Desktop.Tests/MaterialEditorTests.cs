@@ -33,7 +33,12 @@ public class MaterialEditorTests(GuiHost host)
         host.Ui.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         Assert.True(exportRequeried && host.Ui.Invoke(() => editor.ExportCommand.CanExecute(null)));
 
-        host.Ui.Invoke(() => editor.ExportCommand.Execute(null));
+        // Under Wine 8, the licence refusal, thrown out of the runtime's type initializer, leaves a stale exception frame
+        // on its thread, and that thread's next exception in native code then overflows its stack: the export runs on a
+        // thread of its own, so the shared UI thread stays usable for the other tests.
+        var export = new Thread(() => editor.ExportCommand.Execute(null));
+        export.Start();
+        export.Join();
         var shown = (Dialogs)(object)dialogs;
         Assert.Equal("Supported Material File (*.matpkg;*.matpkg)|*.matpkg;*.matpkg", shown.Filter);
         Assert.Equal(Localization.MaterialEditor.Material_ExportFailed_Title, shown.Acknowledged);
