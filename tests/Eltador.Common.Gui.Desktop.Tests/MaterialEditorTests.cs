@@ -24,10 +24,7 @@ public class MaterialEditorTests(GuiHost host)
         Assert.False(editor.MaterialEditingEnabled);
 
         host.Cad.HostMaterials.Select(new HostMaterial());
-        for (var end = DateTime.Now.AddSeconds(10); !editor.MaterialEditingEnabled && DateTime.Now < end;)
-        {
-            await Task.Delay(50);
-        }
+        await WhileAsync(() => !editor.MaterialEditingEnabled);
 
         Assert.Equal(("Brick", true), (editor.MaterialName, editor.MaterialEditingEnabled));
         host.Ui.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
