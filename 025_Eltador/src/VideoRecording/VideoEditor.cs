@@ -314,7 +314,9 @@ namespace Eltador.VideoRecording
         {
             // The scheduler is captured on the calling thread so PreviewStopped is raised there,
             // not on the renderer's callback thread.
-            var scheduler = System.Threading.Tasks.TaskScheduler.Current;
+            var scheduler = System.Threading.SynchronizationContext.Current != null
+                ? System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext()
+                : System.Threading.Tasks.TaskScheduler.Current;
             using (var apiScope = _eltadorInstance.BeginApiScope())
             {
                 var captureApi = GetCaptureApiOrThrow(apiScope);
