@@ -123,6 +123,24 @@ public class RendererTests : IDisposable
         Assert.True(worldState.RemovePlaceholderInstance(placeholder, 1));
     }
 
+    [Fact]
+    public void SunPlaceConvertedBackFromTheRendererDateIsThePlaceSent()
+    {
+        var place = new Cad.GeoLocation { Latitude = 0.8, Longitude = 0.2, NorthAngle = 0 };
+        var sent = ViewManagement.SunPositionConverter.ToSunAndLocationSettings(
+            new Cad.Views.PlaceAndTimeSunPosition { GeoLocation = place, LocalTime = new DateTimeOffset(2024, 6, 21, 12, 0, 0, TimeSpan.Zero) });
+
+        // The renderer keeps the place in its date in the degrees it was sent in.
+        var read = (Cad.Views.PlaceAndTimeSunPosition)ViewManagement.SunPositionConverter.FromTimeData(new EltadorAPI.TimeData
+        {
+            sunMode = EltadorAPI.SunMode.PlaceAndTime, year = 2024, month = 6, day = 21, hour = 12,
+            latitude = (float)sent.Location.Latitude, longitude = (float)sent.Location.Longitude,
+        });
+
+        Assert.Equal(0.8, read.GeoLocation.Latitude, 5);
+        Assert.Equal(0.2, read.GeoLocation.Longitude, 5);
+    }
+
     private ScreenshotExecutor CreateScreenshotExecutor(LicenseType type, LicenseFeatureSet featureSet, LicenseError error)
     {
         var license = new StateLicense(new LicenseInfo

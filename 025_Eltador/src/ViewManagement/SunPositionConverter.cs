@@ -9,8 +9,8 @@ using GlmSharp;
 namespace Eltador.ViewManagement
 {
     /// <summary>
-    /// Converts sun data between the CAD view model and renderer settings; angle units differ per
-    /// direction.
+    /// Converts sun data between the CAD view model and renderer settings; the renderer holds the
+    /// place in degrees, the CAD view model in radians.
     /// </summary>
     public static class SunPositionConverter
     {
@@ -74,8 +74,8 @@ namespace Eltador.ViewManagement
                     {
                         GeoLocation = new GeoLocation
                         {
-                            Latitude = date.latitude,
-                            Longitude = date.longitude,
+                            Latitude = Calculator.DegreeToRadian(date.latitude),
+                            Longitude = Calculator.DegreeToRadian(date.longitude),
                             NorthAngle = 0
                         },
                         LocalTime = new DateTimeOffset(
