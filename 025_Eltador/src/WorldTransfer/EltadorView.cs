@@ -594,9 +594,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				{
 					// The old instance is removed before the new one is added so the path maps to
 					// exactly one renderer instance.
+					bool isReadonly = _rendererAssetWorldState.IsAssetInstanceReadOnly(value);
 					RemoveCurrentInstance();
 					SentModelInstance sentModelInstance = SendModelInstance(updatedModel, ToModelInstanceParams(assetInstance.Item2), worldApi);
-					bool isReadonly = _rendererAssetWorldState.IsAssetInstanceReadOnly(new RendererInstanceId(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId));
 					_rendererAssetWorldState.AddAssetInstance(sentModelInstance, assetInstance.Item2, isReadonly);
 					StoreEntityPathInstance(key, sentModelInstance);
 				}
