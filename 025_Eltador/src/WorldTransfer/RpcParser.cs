@@ -166,10 +166,10 @@ namespace Eltador.WorldTransfer
             }
 
             // Entries taken from _sampleContentMappings are shared instances, so the random pick
-            // below overwrites their Name. A later call for that guid then no longer sees the
-            // prefix.
+            // below works on a copy and leaves the prefix in place for later calls.
             if (replacement.Name.StartsWith(RandomPrefix))
             {
+                replacement = new RpcReplacement { Name = replacement.Name, FitAabb = replacement.FitAabb, RandomRotation = replacement.RandomRotation, Identifier = replacement.Identifier };
                 GetRandomModel(guid, replacement);
             }
 
