@@ -121,6 +121,19 @@ public class GltfTests
     }
 
     [Fact]
+    public void Exported_native_material_keeps_the_image_its_texture_names()
+    {
+        // Texture 1 shows image 0, so texture and image positions differ. No override matches,
+        // so both materials keep their own textures.
+        var gltf = TriangleGltf("tri.bin", 42);
+        gltf["textures"]![1]!["source"] = 0;
+
+        var exported = GltfWriter.Write(ToStream(gltf), new GltfWriterConfiguration { MaterialOverrides = [new GltfMaterial { Name = "Glass" }] });
+
+        Assert.Equal("albedo.png", GltfMaterialParser.GetMaterials(GltfLoader.Load(new MemoryStream(exported)))[1].AlbedoTexture.Filename);
+    }
+
+    [Fact]
     public void Buffer_encrypted_by_the_asset_format_is_decrypted_for_parsing()
     {
         var builder = new BufferBuilder(BufferEncryption.Aes128);

@@ -43,6 +43,27 @@ public class GltfExport
          }
       }
 
+      // Skin joints, skeletons and animation targets also refer to nodes by index
+      if (_gltf["skins"] is JArray skins)
+      {
+         foreach (JObject skin in skins.OfType<JObject>())
+         {
+            if (skin["joints"] is JArray joints)
+               skin["joints"] = new JArray(joints.Select(j => (int)j + 1));
+            if (skin["skeleton"] != null)
+               skin["skeleton"] = (int)skin["skeleton"]! + 1;
+         }
+      }
+
+      if (_gltf["animations"] is JArray animations)
+      {
+         foreach (var target in animations.SelectMany(a => a["channels"] ?? new JArray()).Select(c => c["target"]).OfType<JObject>())
+         {
+            if (target["node"] != null)
+               target["node"] = (int)target["node"]! + 1;
+         }
+      }
+
       // Add new transformation node with the original top-level nodes as its children
       var newRootNode = new JObject
       {
@@ -51,8 +72,8 @@ public class GltfExport
          [GltfFields.Matrix] = new JArray(transformationMatrix.ToArray())
       };
 
-      // Inserting at index 0 shifts every original node by one, which is why child indices and
-      // top-level indices are incremented above.
+      // Inserting at index 0 shifts every original node by one, which is why child, skin, animation
+      // and top-level indices are incremented above.
       nodes.Insert(0, newRootNode);
 
       _gltf[GltfFields.Nodes] = new JArray(nodes);
@@ -215,9 +236,13 @@ public class GltfExport
          if (textureIndex == -1)
             return;
 
-         // Looks up the image directly by texture index, which assumes each texture's position
-         // matches its image's position in the images array.
-         var textureFilePath = _gltf[GltfFields.Images]?[textureIndex]?[GltfFields.ImageUri]?.ToString();
+         // Resolves the image through the texture's source index.
+         var imageIndex = _gltf[GltfFields.Textures]?[textureIndex]?[GltfFields.TextureSource]?.Value<int>() ?? -1;
+
+         if (imageIndex == -1)
+            return;
+
+         var textureFilePath = _gltf[GltfFields.Images]?[imageIndex]?[GltfFields.ImageUri]?.ToString();
 
          if (!string.IsNullOrEmpty(textureFilePath))
             textureData.AddTextureMapping(gltfMaterialTexture, textureFilePath);
