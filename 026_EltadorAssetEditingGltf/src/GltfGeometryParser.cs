@@ -373,6 +373,11 @@ namespace Eltador.AssetEditing.Gltf
 
       // Now get the triangle indices
 
+      if (!primitive.Indices.HasValue)
+      {
+        return (vertices, Enumerable.Range(0, vertices.Length).ToArray());
+      }
+
       var primitiveIndicesAccessorIndex = primitive.Indices.Value;
       var primitiveIndicesAccessor = gltf.Accessors[ primitiveIndicesAccessorIndex ];
 

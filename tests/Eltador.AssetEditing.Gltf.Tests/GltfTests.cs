@@ -121,6 +121,18 @@ public class GltfTests
     }
 
     [Fact]
+    public void Triangles_without_indices_take_their_vertices_in_order()
+    {
+        var gltf = TriangleGltf("tri.bin", 42);
+        ((JObject)gltf["meshes"]![0]!["primitives"]![0]!).Remove("indices");
+
+        var geometry = GltfGeometryParser.GetGeometry(ToStream(gltf), new MemoryStream(PlainBuffer()));
+
+        Assert.Equal(Points.Select(p => p + new vec3(0, 0, 5)), geometry.Points);
+        Assert.Equal([0, 1, 2], geometry.TriangleIndices);
+    }
+
+    [Fact]
     public void Exported_native_material_keeps_the_image_its_texture_names()
     {
         // Texture 1 shows image 0, so texture and image positions differ. No override matches,
