@@ -12,6 +12,11 @@ public class GeometryConverter : JsonConverter<Geometry>
     /// <inheritdoc/>
     public override Geometry ReadJson(JsonReader reader, Type objectType, Geometry existingValue, bool hasExistingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null;
+        }
+
         // Expects the value as a WKT string token.
         return new WKTReader().Read((string)reader.Value);
     }
