@@ -132,6 +132,9 @@ public class SiteContextTests(SiteContextStandIn server)
         Assert.Equal([3f, 4f], grid.Cells[0]);
         Assert.False(parser.TryParse(header.Replace("ncols 2\nnrows 2", "nrows 2\nncols 2") + "1 2\n3 4\n", out _));
         Assert.False(parser.TryParse(header + "1 2\n3\n", out _));
+        // The keys' case is free; a value that is no number fails the parse.
+        Assert.True(parser.TryParse(header.ToUpperInvariant() + "1 2\n3 4\n", out _));
+        Assert.False(parser.TryParse(header.Replace("ncols 2", "ncols two") + "1 2\n3 4\n", out _));
     }
 
     [Fact]

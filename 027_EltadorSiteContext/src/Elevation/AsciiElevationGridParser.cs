@@ -57,8 +57,8 @@ public class AsciiElevationGridParser
             // trailing white space and data rows are trimmed.
             _lines = asciiElevationGridString.Split('\n');
 
-            // Keys must appear in exactly this order, one per line, and in lowercase because
-            // StartsWith is case-sensitive. The first failure stops the chain.
+            // Keys must appear in exactly this order, one per line; their case is ignored.
+            // The first failure stops the chain.
             if (TryParseInteger("ncols", out var ncols) &&
                 TryParseInteger("nrows", out var nrows) &&
                 TryParseDouble("xllcorner", out var xllcorner) &&
@@ -151,9 +151,18 @@ public class AsciiElevationGridParser
 
             // The value starts one character after the key, e.g. "ncols 4" gives "4"; a key
             // missing from its expected line fails the whole parse.
-            if (line.StartsWith(key))
+            if (line.StartsWith(key, StringComparison.OrdinalIgnoreCase))
             {
-                value = converter(line.Substring(key.Length + 1));
+                try
+                {
+                    value = converter(line.Substring(key.Length + 1));
+                }
+                catch (Exception e)
+                {
+                    _logger.LogException(e);
+                    value = default;
+                    return false;
+                }
                 return true;
             }
 

@@ -153,9 +153,9 @@ namespace Eltador.SiteModels.Elevation
                     return false;
                 }
 
-                // The header keys must appear in this exact order, one per line. StartsWith is
-                // case sensitive, so "NCOLS" is rejected.
-                if (line.StartsWith(expectedIdentifier))
+                // The header keys must appear in this exact order, one per line; their case is
+                // ignored, so "NCOLS" is accepted.
+                if (line.StartsWith(expectedIdentifier, StringComparison.OrdinalIgnoreCase))
                 {
                     // Skips the identifier plus one separator character, so "cellsize 2.5" yields
                     // "2.5". A parse failure here throws instead of returning false.
