@@ -252,11 +252,11 @@ public static class ElevationInterpolator
 
     private static IEnumerable<int> CalculateEdgeRange(dvec2 cellStart, dvec2 cellEnd, dvec2 edgeMask)
     {
-        // The length of the masked vector is the absolute value of that one component.
-        var edgeStart = (cellStart * edgeMask).Length;
-        var edgeEnd = (cellEnd * edgeMask).Length;
+        // The sum of the masked vector is the signed value of that one component.
+        var edgeStart = (cellStart * edgeMask).Sum;
+        var edgeEnd = (cellEnd * edgeMask).Sum;
 
-        if ((int)edgeStart == (int)edgeEnd)
+        if (Math.Floor(edgeStart) == Math.Floor(edgeEnd))
         {
             // Start and end points of section belong to the same cell, so skip this edge
             return Enumerable.Empty<int>();

@@ -155,14 +155,14 @@ namespace Eltador.SiteModels.Elevation
 
 		private static IEnumerable<int> CellPathIntersections(dvec2 start, dvec2 end, dvec2 direction)
 		{
-			// Gives the coordinate along the axis, as an absolute value. Cell coordinates are
-			// taken to be non-negative.
-			double lambdaS = (start * direction).Length;
-			double lambdaE = (end * direction).Length;
+			// Gives the signed coordinate along the axis, so ends left of or below the grid keep
+			// their side.
+			double lambdaS = (start * direction).Sum;
+			double lambdaE = (end * direction).Sum;
 
-			// When both ends share the same integer part, no grid line lies strictly between them.
+			// When both ends lie in the same cell, no grid line lies strictly between them.
 			// A segment that ends exactly on a line is skipped here.
-			if ((int)lambdaS == (int)lambdaE)
+			if (Math.Floor(lambdaS) == Math.Floor(lambdaE))
 			{
 				return Enumerable.Empty<int>();
 			}
