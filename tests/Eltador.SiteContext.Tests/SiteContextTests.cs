@@ -141,6 +141,7 @@ public class SiteContextTests(SiteContextStandIn server)
     public void CoordinateTextIsParsedWithHemisphereLabelsAndRangeChecked()
     {
         Assert.Equal(new GeocodingPoint(46.95m, -7.44m), GeocodingPoint.Parse("46°57'0\"N 7°26'24\"W"));
+        Assert.Equal(new GeocodingPoint(51.5m, -0.125m), GeocodingPoint.Parse("51°30'0\"N 0°7'30\"W"));
         Assert.Equal(new GeocodingPoint(47.5m, 8.25m), GeocodingPoint.Parse("47.5, 8.25"));
         Assert.False(GeocodingPoint.TryParse("95.0, 8.0", out _));
     }

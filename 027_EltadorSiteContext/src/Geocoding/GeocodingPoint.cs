@@ -306,7 +306,7 @@ namespace Eltador.SiteContext.Geocoding
             // not match counts as 0.
             var primaryMinutes = (GroupToDecimal(match, "min") + (primarySeconds / 60)) / 60;
             // The fraction takes the sign of the degrees, so -47 with 30 minutes gives -47.5.
-            return primary + (primaryMinutes * Math.Sign(primary));
+            return primary + (primaryMinutes * (match.Groups["deg"].Value.StartsWith('-') ? -1 : 1));
         }
 
         private static decimal GroupToDecimal(Match match, string groupName)
