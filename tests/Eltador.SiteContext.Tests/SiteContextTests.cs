@@ -205,7 +205,7 @@ public class SiteContextTests(SiteContextStandIn server)
         }
 
         Node(1, -80, 0); Node(2, 0, 0); Node(3, 80, 0);
-        Way(offset + 200, [1, 2, 3], Tags("highway", "residential", "name", "Seeweg", "name:fr", "Chemin du Lac"));
+        Way(offset + 200, [1, 2, 3], Tags("highway", "residential", "oneway", "no", "name", "Seeweg", "name:fr", "Chemin du Lac"));
         Node(4, -50, -50); Node(5, 50, -50);
         Way(offset + 201, [4, 5], Tags("highway", "footway", "name", "Pfad"));
         Ring(offset + 100, 10, -40, 10, -20, 30, Tags("building", "residential", "building:levels", "4"));

@@ -239,7 +239,7 @@ namespace Eltador.SiteContext.OpenStreetMap
       }
 
       if (!tags.TryGetValue("lanes", out string lanesValue) || !TryParseDouble(lanesValue, out double lanes))
-        lanes = isOneWay || street.HasTag("oneway") ? 1 : 2;
+        lanes = isOneWay || street.HasAffirmativeTag("oneway") ? 1 : 2;
 
       double roadMarkingWidth = 0.5;
       if (!isOneWay)
