@@ -146,6 +146,21 @@ public class SiteContextTests(SiteContextStandIn server)
         Assert.False(GeocodingPoint.TryParse("95.0, 8.0", out _));
     }
 
+    [Fact]
+    public async Task TerrainRebuildKeepsAVisibleStreetThatCrossesNoTriangle()
+    {
+        ElevationData elevation = await ElevationAsync(47.2, 8.0);
+        // 1 km north of the site, beyond the elevation grid.
+        var street = new SiteContextStreetData
+        {
+            Parts = [new StreetPart { Geometry = new LineString([new Coordinate(-50, 1000), new Coordinate(50, 1000)]), Width = 10 }],
+            MetaData = new SiteContextStreetMetaData { Id = 7 }
+        };
+        var builder = new SiteContextBuilder(elevation, Box(47.2, 8.0), [street], [new SiteContextMetaDataKey(7, SiteContextMetaDataType.Streets)]);
+
+        Assert.Empty(builder.BuildElevationMeshDelta([street.MetaData]));
+    }
+
     private async Task<List<SiteContextPseudo3dData>> ImportAsync(double latitude, double longitude)
     {
         await server.PostAsync("/sitecontext/osm", Town(latitude, longitude), "application/xml");

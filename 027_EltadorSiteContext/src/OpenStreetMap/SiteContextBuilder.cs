@@ -135,7 +135,7 @@ namespace Eltador.SiteContext.OpenStreetMap
             // Triangles that changed but lie under no visible street get a plain ground mesh here.
             // Triangles under a visible street are skipped here and rebuilt in the parallel loop
             // below.
-            foreach (var newTriangle in changedTriangleIndices.Except(streetSet.SelectMany(s => _trianglesPerStreet[s].Select(t => t.TriangleIndex))))
+            foreach (var newTriangle in changedTriangleIndices.Except(streetSet.SelectMany(s => (_trianglesPerStreet.GetValueOrDefault(s) ?? Array.Empty<ElevationTriangle>()).Select(t => t.TriangleIndex))))
             {
                 var polygon = GetElevationPolygon(newTriangle);
                 if (polygon.IsEmpty)

@@ -204,10 +204,9 @@ namespace Eltador.SiteModels.OpenStreetMap
                 });
             }
 
-            // Throws KeyNotFoundException for a visible street that never intersected a terrain
-            // triangle, since the indexer needs the key to exist.
+            // A visible street that never intersected a terrain triangle adds none.
             var streetTriangles = visibleStreets.SelectMany(
-                x => streetIntersectionReverseData[x].Select(t => t.TriangleIndex));
+                x => (streetIntersectionReverseData.TryGetValue(x, out var triangles) ? triangles : new TerrainTriangle[0]).Select(t => t.TriangleIndex));
 
             // Changed triangles with no visible street get plain ground. Triangles with visible
             // streets are handled by ComputeGeometryInformation below.
