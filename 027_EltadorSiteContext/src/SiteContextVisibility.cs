@@ -23,7 +23,7 @@ namespace Eltador.SiteContext
         /// </summary>
         public SiteContextVisibility()
         {
-            HiddenElements = new List<SiteContextMetaDataKey>();
+            HiddenElements = Array.Empty<SiteContextMetaDataKey>();
             HiddenBuildingGroups = Array.Empty<string>();
         }
 
