@@ -13,6 +13,8 @@ namespace Eltador.SiteModels.DataTypes
     public class GeometryConverter: JsonConverter<IGeometry>
     {
         public override IGeometry ReadJson(JsonReader reader, Type objectType, GeoAPI.Geometries.IGeometry existingValue, bool hasExistingValue, JsonSerializer serializer) {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
             return new WKTReader().Read((string)reader.Value);
         }
 
