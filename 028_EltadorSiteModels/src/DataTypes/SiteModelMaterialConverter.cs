@@ -19,6 +19,9 @@ namespace Eltador.SiteModels.DataTypes
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+
             var jObject = JObject.Load(reader);
 
             switch (jObject[nameof(SiteModelMaterial.MaterialType)].ToString())
