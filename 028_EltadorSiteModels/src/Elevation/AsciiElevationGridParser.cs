@@ -158,8 +158,16 @@ namespace Eltador.SiteModels.Elevation
                 if (line.StartsWith(expectedIdentifier, StringComparison.OrdinalIgnoreCase))
                 {
                     // Skips the identifier plus one separator character, so "cellsize 2.5" yields
-                    // "2.5". A parse failure here throws instead of returning false.
-                    result = parse(line.Substring(expectedIdentifier.Length + 1));
+                    // "2.5". A parse failure here is logged and turns into a false result.
+                    try
+                    {
+                        result = parse(line.Substring(expectedIdentifier.Length + 1));
+                    }
+                    catch (Exception e)
+                    {
+                        Support.Log2.Exception(_logger, e);
+                        return false;
+                    }
                     return true;
                 }
 
