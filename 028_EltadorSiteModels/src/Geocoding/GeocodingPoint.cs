@@ -45,7 +45,7 @@ namespace Eltador.SiteModels.Geocoding
         /// \D* lets the two numbers touch or be split by any run of non-digits, such as a comma and
         /// spaces.
         /// </summary>
-        private static readonly Regex DecimalRegexWithNonNumericSuffix = new Regex(@"(-?\d+(?:\.\d+)?)\D*(-?\d+(?:\.\d+)?)", RegexOptions.Compiled);
+        private static readonly Regex DecimalRegexWithNonNumericSuffix = new Regex(@"(-?\d+(?:\.\d+)?)\D*?(-?\d+(?:\.\d+)?)", RegexOptions.Compiled);
         /// <summary>
         /// \D+ demands at least one non-digit between the two numbers.
         /// </summary>
@@ -358,26 +358,27 @@ namespace Eltador.SiteModels.Geocoding
         }
 
         /// <summary>
-        /// Matches are assigned by position only: the first is latitude and the second longitude.
+        /// Captured numbers are assigned by position only: the first is latitude and the second longitude.
         /// </summary>
         private static void PerformDecimalWithNonNumericSuffixParse(string str, ref decimal? lat, ref decimal? lon)
         {
             // Look for groups of DD
             var matches = DecimalRegexWithNonNumericSuffix.Matches(str);
 
-            // Exactly two are needed to parse, one each for lat/long
-            if (matches.Count == 2)
+            // Exactly one is needed to parse, holding both lat/long
+            if (matches.Count == 1)
             {
                 var items = matches.Cast<Match>().ToList();
 
                 foreach (var match in items)
                 {
-                    var magn = CalculateMagnitude(match);
+                    var magn = ParseGroupOrDefault(match, "1");
 
                     switch (items.IndexOf(match))
                     {
                         case 0:
                             lat = magn;
+                            lon = ParseGroupOrDefault(match, "2");
                             break;
 
                         case 1:
@@ -433,9 +434,9 @@ namespace Eltador.SiteModels.Geocoding
         /// </summary>
         private static decimal CalculateMagnitude(Match match)
         {
-            var d = ParseGroupOrDefault(match, "Degrees");
-            var m = ParseGroupOrDefault(match, "Minutes");
-            var s = (m + (ParseGroupOrDefault(match, "Seconds") / 60)) / 60;
+            var d = ParseGroupOrDefault(match, "1");
+            var m = ParseGroupOrDefault(match, "2");
+            var s = (m + (ParseGroupOrDefault(match, "3") / 60)) / 60;
 
             return +(d + (s * (d < 0 ? -1 : 1)));
         }
@@ -553,7 +554,7 @@ namespace Eltador.SiteModels.Geocoding
                 var gp = (GeocodingPoint)value;
                 if (destinationType == typeof(string))
                 {
-                    return gp.Latitude.ToString(CultureInfo.InvariantCulture) + DecimalRegexWithNumericSuffix + gp.Longitude.ToString(CultureInfo.InvariantCulture);
+                    return gp.Latitude.ToString(CultureInfo.InvariantCulture) + ", " + gp.Longitude.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
