@@ -112,7 +112,7 @@ namespace Eltador.SiteModels.Maps
         private BitmapSource CreateBitmapSourceFromStream(Stream stream)
         {
             var bitmap = new CachedBitmap(
-                BitmapFrame.Create(stream),
+                BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad),
                 BitmapCreateOptions.None,
                 BitmapCacheOption.Default);
 
