@@ -56,9 +56,9 @@ namespace Eltador.SiteModels.OpenStreetMap
             if (!IsGeometrySelected(GeometrySelections.Streets))
                 return new SiteModelPseudo3dData[0];
 
-            // Only street groups whose path has exactly two points are kept.
+            // Only street groups whose path has at least two points are kept.
             return StreetWays.AsParallel().GroupBy(FindNamedStreet).Select(CreateStreetData)
-                .Where(x => x.Path.Length == 2)
+                .Where(x => x.Path.Length >= 2)
                 .ToArray();
         }
 
