@@ -97,6 +97,8 @@ namespace Eltador.SiteModels.OpenStreetMap
                 $" {configuration.BoundingBox.South}; {configuration.BoundingBox.West} ", LogType.Info);
 
             osmGeos = FetchOsmGeometries();
+            Ways = osmGeos.OfType<Way>().ToArray();
+            relations = osmGeos.OfType<Relation>().ToArray();
 
             logger.Debug($"Downloaded {osmGeos.Length} map data items.", LogType.Info);
 
