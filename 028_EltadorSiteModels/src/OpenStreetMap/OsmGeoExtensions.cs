@@ -449,9 +449,8 @@ namespace Eltador.SiteModels.OpenStreetMap
         {
             var result = new Dictionary<CultureInfo, string>();
 
-            // Only keys that contain "name" and have no colon reach the culture lookup, so
-            // prefixed keys such as "name:xx" are skipped here.
-            foreach (var tag in osmGeo.Tags.Where(t => t.Key.Contains("name") && !t.Key.Contains(":")))
+            // Only keys with the "name:" prefix, such as "name:xx", reach the culture lookup.
+            foreach (var tag in osmGeo.Tags.Where(t => t.Key.StartsWith("name:")))
                 if (TryGetCultureInfoTag(tag, out var entry))
                     result[entry.Item1] = entry.Item2;
 
@@ -728,8 +727,8 @@ namespace Eltador.SiteModels.OpenStreetMap
                                         out var dh))
                     {
                         // Only m, km, mi and nm are converted. For example, "2 mi" gives 3218.688
-                        // and "1 nm" gives 1852. Any other unit the pattern matches returns false
-                        // right away, and the feet and inches form is not tried.
+                        // and "1 nm" gives 1852. Any other unit the pattern matches falls through
+                        // to the feet and inches form below.
                         switch (distanceMatch.Groups[2].Value)
                         {
                             case "m":
@@ -745,8 +744,7 @@ namespace Eltador.SiteModels.OpenStreetMap
                                 height = dh * 1852;
                                 return true;
                             default:
-                                height = 0;
-                                return false;
+                                break;
                         }
                     }
                 }
