@@ -39,7 +39,7 @@ namespace Eltador.SiteModels.OpenStreetMap
         protected override string GetOverpassQuery()
         {
             var sb = new StringBuilder();
-            sb.Append("[out:json];('");
+            sb.Append("[out:json];(");
 
             // Each filter adds one statement ending in ";"; with no filters the union stays empty.
             foreach (var geoRequest in _requests)
@@ -47,7 +47,7 @@ namespace Eltador.SiteModels.OpenStreetMap
                 sb.Append(geoRequest.BuildQuery(_searchRegion));
             }
 
-            sb.Append("');");
+            sb.Append(");");
             sb.Append("out center;");
             sb.Append("out;");
             
@@ -120,18 +120,18 @@ namespace Eltador.SiteModels.OpenStreetMap
             {
                 var coords = new List<string>();
                 // Each corner is written latitude first (y) then longitude (x), so every polygon
-                // node adds two numbers to the list.
+                // node adds two numbers to the poly filter's list.
                 foreach (var point in boundingBox.GetPolygonNodes())
                 {
                     coords.Add(ToCoordinate(point.y));
                     coords.Add(ToCoordinate(point.x));
                 }
 
-                return "(" + string.Join(",", coords) + ")";
+                return "(poly:\"" + string.Join(" ", coords) + "\")";
             }
 
             /// <summary>
-            /// Invariant culture keeps a dot decimal separator so the comma-joined list splits
+            /// Invariant culture keeps a dot decimal separator so the space-separated list splits
             /// correctly.
             /// </summary>
             private static string ToCoordinate(double value)
