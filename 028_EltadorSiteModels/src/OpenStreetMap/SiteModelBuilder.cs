@@ -522,7 +522,7 @@ namespace Eltador.SiteModels.OpenStreetMap
         {
 
             // The lock is held only for lookups and inserts, so two threads can compute the same
-            // geometry. Add throws ArgumentException if the key is already present.
+            // geometry. The first stored result is kept and returned to both.
             lock (coordinatesMemoizationTableLock)
             {
                 if (coordinatesMemoizationTable.TryGetValue(geometry, out var memoized))
@@ -537,6 +537,8 @@ namespace Eltador.SiteModels.OpenStreetMap
 
             lock (coordinatesMemoizationTableLock)
             {
+                if (coordinatesMemoizationTable.TryGetValue(geometry, out var stored))
+                    return stored;
                 coordinatesMemoizationTable.Add(geometry, coordinates);
 
             }
