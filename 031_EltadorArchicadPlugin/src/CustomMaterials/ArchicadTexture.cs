@@ -33,12 +33,12 @@ namespace Eltador.Archicad.Plugin.CustomMaterials
         };
 
         /// <summary>
-        /// Returns false only when the extension contains "svg", matched case-sensitively, so
-        /// ".SVG" still counts as compatible. A null Filepath gives a null extension and throws, so
+        /// Returns false only when the extension contains "svg", matched ignoring case, so
+        /// ".SVG" also counts as incompatible. A null Filepath gives a null extension and throws, so
         /// Filepath must be set first. An empty path gives an empty extension and counts as
         /// compatible.
         /// </summary>
-        public bool IsCompatibleWithNativeMaterial => !Path.GetExtension(Filepath).Contains("svg");
+        public bool IsCompatibleWithNativeMaterial => Path.GetExtension(Filepath).IndexOf("svg", StringComparison.OrdinalIgnoreCase) < 0;
 
         #region DATA
         public string Filepath { get; set; }
