@@ -130,10 +130,8 @@ public class ArchicadMaterialFileLocator
             if (TryLocateOnFileSystem((PathString)textureFile, out var location))
             {
                 LibraryPath libraryPath = new LibraryPath(location);
-                // Returns true when the file exists even if loading fails, in which case
-                // textureSource may be unset.
-                _textureCreator.TryLoadTextureSource(textureKey, libraryPath, out textureSource);
-                return true;
+                // Returns true only when the file exists and its texture source loads.
+                return _textureCreator.TryLoadTextureSource(textureKey, libraryPath, out textureSource);
             }
 
             return false;
