@@ -74,6 +74,11 @@ public class GsmTextureFileLoader : TextureFileLoaderBase
 		if (nullTerminatorIndex <= 0)
 			return false;
 
+		// A tag is printable ASCII text; any other byte before the zero means raw image data.
+		for (var i = 0; i < nullTerminatorIndex; i++)
+			if (fileContent[i] < 0x20 || fileContent[i] > 0x7E)
+				return false;
+
 		mimetype = (Mimetype)System.Text.Encoding.UTF8.GetString (fileContent, 0, nullTerminatorIndex);
 		// For example, 10 bytes with the zero at index 3 give a 3-byte tag and 6 image bytes at
 		// indices 4 to 9.
