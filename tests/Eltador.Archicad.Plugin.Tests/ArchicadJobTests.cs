@@ -63,6 +63,20 @@ public partial class ArchicadPluginTests
     }
 
     [Fact]
+    public void Jobs_MaterialDeletedInTheHost_ReadsAsNothing()
+    {
+        lock (Container)
+        {
+            var materials = (Materials.ArchicadMaterials)Container.Value.Resolve<ICadMaterials>();
+            var document = Container.Value.Resolve<ICadDocuments>().ActiveDocument;
+            // The library index it had before ArchiCAD deleted it.
+            var deleted = new Materials.ArchicadMaterial(new Materials.ArchicadMaterial.Identifier { Name = "Marble", Index = new ArchicadApi.Materials.LibraryMaterialIndex { Index = 99 } }, document, materials);
+
+            Assert.Null(Run(deleted.ReadAsync()));
+        }
+    }
+
+    [Fact]
     public void Jobs_EmbeddedDataStoredInTheProject_ProjectEventsReachSubscribers()
     {
         lock (Container)

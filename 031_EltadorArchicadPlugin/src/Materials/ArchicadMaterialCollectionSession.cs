@@ -54,7 +54,8 @@ public class ArchicadMaterialCollectionSession : IArchicadMaterialCollectionSess
             : _hostApi.ACWAPI_FindMaterial(cadMaterial.Name);
 
         var (nativeMaterial, newIndex) = ReadMaterial(archicadIndex, CancellationToken.None);
-        cadMaterial.Data = ParseMaterial(nativeMaterial!, CancellationToken.None);
+        if (nativeMaterial != null)
+            cadMaterial.Data = ParseMaterial(nativeMaterial, CancellationToken.None);
         // The index the read returned is stored, so a failed read leaves index 0 on the
         // identifier.
         cadMaterial.Id = cadMaterial.Id with { Index = newIndex};
