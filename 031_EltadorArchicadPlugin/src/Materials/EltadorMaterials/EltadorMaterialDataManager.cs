@@ -158,7 +158,7 @@ public static class EltadorMaterialDataManager
             // JSON null deserializes to a null object, which the ?. turns into a null result.
             deserialized = ((JObject) serializer.Deserialize(jsonReader)!)?.ToObject<EltadorMaterialData>();
         }
-        catch (JsonException ex) when (textData.Length >= Definitions.MaximumMaterialParameterTextSize)
+        catch (JsonException ex)
         {
             logger.LogException(ex);
         }
