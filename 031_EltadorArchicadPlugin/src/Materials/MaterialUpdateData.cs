@@ -168,11 +168,16 @@ namespace Eltador.Archicad.Plugin.Materials
                 return true;
             }
             
-            // A different video file means a change whatever the thumbnail is; the new texture is
-            // passed through without resolving its thumbnail.
+            // A different video file means a change whatever the thumbnail is; the thumbnail is
+            // still resolved so the texture has a path.
             if (newTexture.VideoSource.Filepath != oldVideoTexture.VideoSource.Filepath)
             {
-                texture = newTexture;
+                texture = new VideoTexture
+                {
+                    Transformation = newTexture.Transformation,
+                    VideoSource = newTexture.VideoSource,
+                    ThumbnailSource = ResolveThumbnailSource(newTexture.ThumbnailSource, oldVideoTexture.ThumbnailSource).newThumb,
+                };
                 return true;
             }
 
