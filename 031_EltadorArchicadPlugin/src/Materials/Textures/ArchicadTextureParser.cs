@@ -125,6 +125,10 @@ public class ArchicadTextureParser
 		);
 
 		var textureSource = ToTextureSource(texture);
+		if (textureSource is null)
+		{
+			return null;
+		}
 		
 		return new ImageTexture
 		{
