@@ -84,14 +84,17 @@ public class CadTextureParser
 
 	public bool TryGetScaledTextureSize(Texture texture, out dvec2 size)
 	{
-		// Only video paths resolve here, so image textures always return false with unit size.
-		if (!TryResolveTexturePath(texture, out var path))
+		// Only image textures with non-video paths can be measured; others return false with unit size.
+		(PathString? path, bool isVideoTexture) details = texture is ImageTexture imageTexture
+			? GetTexturePathAndMediaType(imageTexture.ImageSource)
+			: (null, true);
+		if (details.path is null || details.isVideoTexture)
 		{
 			size = dvec2.Ones;
 			return false;
 		}
 
-		return TryGetScaledTextureSize(path, out size);
+		return TryGetScaledTextureSize(details.path, out size);
 	}
 
 	public bool TryGetScaledTextureSize(PathString texturePath, out dvec2 size)
