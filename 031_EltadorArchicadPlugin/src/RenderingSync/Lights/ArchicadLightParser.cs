@@ -43,9 +43,9 @@ public class ArchicadLightParser : IArchicadLightParser
     exportedLight = null;
     trans = dmat4.Identity;
 
-    // When this flag is set, the lamp yields no light at all, and the flag is checked before any
-    // other setting.
-    if (c4DParams.TryGetValue("C4D_DET_SHOWINRENDER", out var c4DDetailsShowrender) && Convert.ToBoolean(c4DDetailsShowrender.As<double>()))
+    // When this flag is present but not set, the lamp yields no light at all, and the flag is
+    // checked before any other setting.
+    if (c4DParams.TryGetValue("C4D_DET_SHOWINRENDER", out var c4DDetailsShowrender) && !Convert.ToBoolean(c4DDetailsShowrender.As<double>()))
       return true;
 
     // A photometric file wins over the general type, so a spot with a file set is exported as a
