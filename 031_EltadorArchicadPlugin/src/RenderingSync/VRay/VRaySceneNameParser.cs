@@ -56,6 +56,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.VRay
                         var lightInstanceIdentifier = (Archicad.Plugin.RenderingSync.Geometry.LightElement.LightInstanceId)elementDefinition.Id.Id;
                         nodeName = $"{lightType}_{lightInstanceIdentifier.ElementId}_{lightInstanceIdentifier.LightIndex}";
                         elementId = lightInstanceIdentifier.ElementId;
+                        exportElementInfo = exportCache.GetValue(elementId);
                         break;
                     }
                 default:
