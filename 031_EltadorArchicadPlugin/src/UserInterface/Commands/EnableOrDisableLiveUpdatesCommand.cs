@@ -31,10 +31,11 @@ public class EnableOrDisableLiveUpdatesCommand : CommandDefinition
     {
         var isRunningChanged = args.OldState.IsRunning != args.NewState.IsRunning;
         var areLiveUpdatesRequestedChanged = args.OldState.AreLiveUpdatesRequested != args.NewState.AreLiveUpdatesRequested;
+        var areLiveUpdatesPossibleChanged = args.OldState.AreLiveUpdatesPossible != args.NewState.AreLiveUpdatesPossible;
 
-        // A change only in AreLiveUpdatesPossible does not trigger this branch, so the enabled
-        // state can lag behind it.
-        if ((isRunningChanged || areLiveUpdatesRequestedChanged))
+        // A change in AreLiveUpdatesPossible also triggers this branch, so the enabled
+        // state follows it.
+        if ((isRunningChanged || areLiveUpdatesRequestedChanged || areLiveUpdatesPossibleChanged))
         {
             IsEnabled = args.NewState.IsRunning && args.NewState.AreLiveUpdatesPossible;
             // A disabled command never shows as checked, even when live updates are requested.
