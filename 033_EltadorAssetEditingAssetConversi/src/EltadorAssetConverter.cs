@@ -191,9 +191,13 @@ namespace Eltador.AssetEditing.AssetConversion
 
             // Keyed by the AssetBufferView itself, so accessors that map to an equal view share
             // one index and their bytes are copied only once.
-            int? CreateOrGetBufferViewIndex(int accessorIndex) =>
-                usedBufferViews.GetOrAdd(accessorBufferViews[accessorIndex]!,
-                    _ => Interlocked.Increment(ref nextBufferIndex));
+            int? CreateOrGetBufferViewIndex(int accessorIndex)
+            {
+                lock (usedBufferViews) {
+                    return usedBufferViews.GetOrAdd(accessorBufferViews[accessorIndex]!,
+                        _ => Interlocked.Increment(ref nextBufferIndex));
+                }
+            }
 
             int? CreateOrGetAttributeBufferViewIndex(glTFLoader.Schema.MeshPrimitive primitive, string field) =>
                 primitive.Attributes.TryGetValue(field, out var accessorIndex)
