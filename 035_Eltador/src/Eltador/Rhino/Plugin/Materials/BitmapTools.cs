@@ -18,9 +18,9 @@ namespace Eltador.Rhino.Plugin.Materials
             var bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             bitmapImage.StreamSource = stream;
-            // With no caching, decoding can be deferred to later reads of the stream, so the
-            // format is read while the caller still has the stream open.
-            bitmapImage.CacheOption = BitmapCacheOption.None;
+            // The whole image is decoded and cached at load, so the stream is read while the
+            // caller still has it open.
+            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
             // Colour profiles are ignored, so loading does not fail on an embedded profile that
             // cannot be read.
             bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
