@@ -24,8 +24,8 @@ namespace LicenseClient
         public async Task<ICollection<AssetStateDto>> GetAssetStates()
         {
             var uri = new Uri(StatesUri, "users/self");
-            // Reads go through the unauthenticated client; only saving uses the authorized one.
-            return await HttpRequests.GetAsync<ICollection<AssetStateDto>>(clients.Unauthorized, uri).ConfigureAwait(false);
+            // Reads of the current user's states go through the authorized client, as saving does.
+            return await HttpRequests.GetAsync<ICollection<AssetStateDto>>(clients.Authorized, uri).ConfigureAwait(false);
         }
 
         public async Task SaveAssetStates(ICollection<AssetStateDto> assets)
