@@ -108,9 +108,11 @@ namespace LicenseClient
 
         public async Task UpdateMigration(MigrationUpdateRequest request, CancellationToken cancellationToken)
         {
-            // The response status is never checked, so a failing status code does not throw from
-            // this method.
-            HttpResponseMessage response = await this.Authorized.PutAsync(request, StringTable.GetString(6361), cancellationToken).ConfigureAwait(false);
+            // The response status is checked, so a failing status code throws from this method.
+            using (HttpResponseMessage response = await this.Authorized.PutAsync(request, StringTable.GetString(6361), cancellationToken).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+            }
         }
     }
 }
