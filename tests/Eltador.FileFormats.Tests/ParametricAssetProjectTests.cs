@@ -59,4 +59,20 @@ public class ParametricAssetProjectTests
         Assert.Equal(outline.AssetOutline.Points, readOutline.Points);
         Assert.Equal(new[] { 0, 1, 0 }, readOutline.TriangleIndices);
     }
+
+    [Fact]
+    public void ProjectSavedBeforeAnyOutputIsGenerated_OpensAgain()
+    {
+        var project = new ParametricAssetProject { ProjectInfo = new ParametricAssetProjectInfo { Id = Guid.NewGuid(), WorkingTitle = "Chair" } };
+
+        var stream = new MemoryStream();
+        using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+        {
+            ParametricAssetProjectSerializer.Serialize(project, archive);
+        }
+        ParametricAssetProject read = ParametricAssetProjectSerializer.Deserialize(stream);
+
+        Assert.Equal("Chair", read.ProjectInfo.WorkingTitle);
+        Assert.False(read.OutputData.HasData);
+    }
 }

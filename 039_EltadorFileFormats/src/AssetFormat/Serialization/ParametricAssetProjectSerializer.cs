@@ -89,8 +89,8 @@ namespace Eltador.FileFormats.AssetFormat.Serialization
             {
                 // Any failure here, including an error while copying, is reported as a missing
                 // file and the inner exception is dropped.
-                ZipArchiveEntry outputFolderEntry = archive.Entries.Single(x => x.Name.Contains(OutputArchiveFile));
-                result.OutputData = DeserializeOutputData(outputFolderEntry);
+                ZipArchiveEntry? outputFolderEntry = archive.Entries.SingleOrDefault(x => x.Name.Contains(OutputArchiveFile));
+                result.OutputData = outputFolderEntry != null ? DeserializeOutputData(outputFolderEntry) : new CompressedData();
             }
             catch
             {
@@ -138,10 +138,9 @@ namespace Eltador.FileFormats.AssetFormat.Serialization
                 var thumbnailString = ThumbnailFile;
                 var downsizedThumbnailString = DownsizedThumbnailFile;
 
-                // The extension is decided once for the whole archive: if any PNG thumbnail
-                // exists, every variant is looked up as PNG, so a variant stored as JPG loses its
-                // thumbnail.
-                if (entryLookup.Contains($"{ThumbnailFile}{Png}"))
+                // The extension is decided per variant: if this variant has a PNG thumbnail it is
+                // looked up as PNG, otherwise as JPG.
+                if (entryLookup[$"{ThumbnailFile}{Png}"].Any(t => t.FullName.Contains(variantId)))
                 {
                     thumbnailString += Png;
                     downsizedThumbnailString += Png;
@@ -261,8 +260,7 @@ namespace Eltador.FileFormats.AssetFormat.Serialization
 
         private static void SerializeOutputData(CompressedData outputData, Func<string, Stream> streamFactory)
         {
-            // Without data no Output.zip is written, but Deserialize requires one, so such a
-            // project cannot be read back.
+            // Without data no Output.zip is written; Deserialize then yields empty output data.
             if (outputData.HasData)
             {
                 using Stream entryStream = streamFactory(OutputArchiveFile);
