@@ -54,6 +54,7 @@ namespace Eltador.FileFormats
             }
             catch
             {
+                stream.Seek(0, SeekOrigin.Begin);
                 return false;
             }
         }
