@@ -144,7 +144,7 @@ namespace Eltador.FileFormats.ExchangeableMaterials
             {
                 // Matches by file name only, so every texture slot with the same file name is
                 // pointed at the new path, even if its folder differs.
-                if (Path.GetFileName(texture?.File) == textureFileName)
+                if (Path.GetFileName(texture?.File) == Path.GetFileName(textureFileName))
                 {
                     texture!.File = texturePath;
                 }
