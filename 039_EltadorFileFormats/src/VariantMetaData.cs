@@ -64,8 +64,9 @@ namespace Eltador.FileFormats
 
         public void CopyThumbnailFrom(VariantMetaData other)
         {
-            // Only the full-size thumbnail is copied; the downsized one keeps its current bytes.
+            // Both the full-size and the downsized thumbnail are copied.
             _thumbnailData = other._thumbnailData.ToArray();
+            _downsizedThumbnailData = other._downsizedThumbnailData.ToArray();
         }
 
         /// <inheritdoc />
