@@ -100,11 +100,11 @@ namespace Eltador.IO
                 return dir;
             }
 
-            // The current folder could not be checked but probably exists, yet the old folder was
-            // not found, so the fallback path is returned anyway.
+            // The current folder could not be checked but probably exists, and the old folder was
+            // not found, so the current path is returned.
             if(directoryCheckThrew)
             {
-                return fallback;
+                return dir;
             }
             return dir;
         }
