@@ -20,7 +20,7 @@ public class Log4NetLoggerFactory : ILoggerFactory
 {
     public LogLevel GlobalLogLevel
     {
-        get => ConvertLogLevel(((Hierarchy) LogManager.GetRepository()).Root.Level);
+        get => ConvertLogLevel(((Logger) _rootLogger.Logger).Level);
         // Sets the level on every existing logger, not just the root, so explicit per-logger
         // levels are overwritten too.
         set
