@@ -18,6 +18,7 @@ public abstract class CadDispatcher : Disposable, ICadDispatcher
 	private readonly DispatchMode _mode;
 	private readonly object _dispatchLock = new();
 	private bool _isDispatching = false;
+	private bool _dispatchRequested = false;
 
 	protected CadDispatcher(
 		IOperatingSystemDispatcher internalDispatcher,
@@ -87,21 +88,38 @@ public abstract class CadDispatcher : Disposable, ICadDispatcher
 			// tasks.
 			if (_isDispatching)
 			{
+				_dispatchRequested = true;
 				return;
 			}
 			_isDispatching = true;
 		}
 
+		bool again = true;
 		try
 		{
-			foreach (IGuardedAction next in TaskContainer.GetTasks())
+			while (again)
 			{
-				next.Invoke();
+				foreach (IGuardedAction next in TaskContainer.GetTasks())
+				{
+					next.Invoke();
+				}
+				lock (_dispatchLock)
+				{
+					again = _dispatchRequested;
+					_dispatchRequested = false;
+					_isDispatching = again;
+				}
 			}
 		}
 		finally
 		{
-			_isDispatching = false;
+			if (again)
+			{
+				lock (_dispatchLock)
+				{
+					_isDispatching = false;
+				}
+			}
 		}
 
 		// Idle is raised after every full dispatch pass, even when it ran no tasks.
