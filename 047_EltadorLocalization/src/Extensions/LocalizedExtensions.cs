@@ -234,7 +234,7 @@ public static class LocalizedExtensions
         {
             foreach (var item in isoCodeToItems.Value)
             {
-                if (filteredReferences.Contains(item.ReferenceGuid))
+                if (!filteredReferences.Contains(item.ReferenceGuid))
                 {
                     continue;
                 }
