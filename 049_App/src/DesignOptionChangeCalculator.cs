@@ -64,6 +64,7 @@ namespace App
             // Main model to a secondary option: its elements are added and the first primary
             // option's elements, other than the current option, are removed.
             if (previousOption == null
+            && currentOption != null
             && !currentOption.IsPrimary)
             {
                 LogWriter.Info(
@@ -99,6 +100,7 @@ namespace App
             // A secondary option back to the main model: its elements are removed and the first
             // primary option's elements come back.
             if (currentOption == null
+            && previousOption != null
             && !previousOption.IsPrimary)
             {
                 LogWriter.Info(
