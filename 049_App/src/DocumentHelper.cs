@@ -88,7 +88,12 @@ namespace App
                     {
                         TaskDialog.Show(EmbeddedStrings.GetString(4206),
                             string.Format(FamilyLoadFailedFormat, familyName, familyPath));
+                        return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch (Exception exception)
@@ -195,10 +200,10 @@ namespace App
                         try
                         {
                             newPoint = uiDoc.Selection.PickPoint("select a point in 3D view to determine the position of new family.");
-                            // The offset uses the untransformed normal, not instNormal. The point
+                            // The offset uses instNormal, the model-space normal. The point
                             // moves distanceOfOffest units along the face normal, so a negative
                             // distance moves it behind the face.
-                            newPoint = newPoint + distanceOfOffest * normal;
+                            newPoint = newPoint + distanceOfOffest * instNormal;
                         }
                         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                         {
