@@ -36,9 +36,8 @@ namespace App
 
         public bool HasChanges
         {
-            // True when all three sets are empty, so the value is the reverse of what the name
-            // says.
-            get { return !this.AddedElementIds.Any() && !this.ModifiedElementIds.Any() && !this.DeletedElementIds.Any(); }
+            // True when any of the three sets holds an id.
+            get { return this.AddedElementIds.Any() || this.ModifiedElementIds.Any() || this.DeletedElementIds.Any(); }
         }
 
         /// <summary>
