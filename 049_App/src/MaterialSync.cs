@@ -55,7 +55,7 @@ namespace App
 				vec3 tint = vec3.Zero;
 				// If the color cannot be read, the color passed in is left unchanged.
 				if (TryReadColor(((AssetProperties)asset)[EmbeddedStrings.GetString(17182)], ref tint))
-					MultiplyColor(tint, ref red, ref blue, ref green);
+					MultiplyColor(tint, ref red, ref green, ref blue);
 			}
 		}
 
