@@ -140,6 +140,7 @@ namespace App
 			// the keyword fallbacks.
 			if (TryGetRpcSettings(contentId, out texturePathData) || TryGetCategorySettings(contentId, out texturePathData)) {
 				if (texturePathData.DisplayText.StartsWith(categoryPrefix)) {
+					texturePathData = new PlacementSettings { DisplayText = texturePathData.DisplayText, FitAabb = texturePathData.FitAabb, RandomRotation = texturePathData.RandomRotation };
 					PickVariant(contentId, texturePathData);
 				}
 
@@ -226,10 +227,8 @@ namespace App
 					rpcPath = alternativeRpcPath;
 				}
 
-				// This writes into the shared instance stored in the settings dictionaries, so
-				// later lookups of the same key see the resolved path rather than the category
-				// reference, and a category entry shared by several assets keeps the first asset's
-				// pick.
+				// This writes into the per-call copy made by ResolveEntry, so the instances stored
+				// in the settings dictionaries keep the category reference for later lookups.
 				texturePathData.DisplayText = rpcPath;
 			}
 		}
