@@ -86,7 +86,7 @@ namespace App
 								// temporary file can be deleted.
 								View rv = ImageView.Create(document, imageFilePath);
 								rv.ViewName =
-									string.Format("Rendering View {0} at {1}", viewName, DateTime.Now);
+									string.Format("Rendering View {0} at {1:yyyy-MM-dd HH-mm-ss}", viewName, DateTime.Now);
 								transaction.Commit();
 							}
 						}
