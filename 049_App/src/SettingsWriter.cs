@@ -85,6 +85,7 @@ namespace App
             // both locations stay in step.
             this.store.SetValue(EmbeddedStrings.GetString(7381), kindText);
             this.store.SetSectionValue(EmbeddedStrings.GetString(7408), EmbeddedStrings.GetString(7381), kindText);
+            this.WriteValue();
         }
 
         /// <summary>
@@ -100,8 +101,8 @@ namespace App
                 this.store.SetSectionValue(EmbeddedStrings.GetString(7408), EmbeddedStrings.GetString(7431), this.primaryValue);
             }
 
-            // SetKind does not call this method, so switching kind does not rewrite the value
-            // stored for the newly selected source.
+            // SetKind calls this method, so switching kind rewrites the value stored for the newly
+            // selected source.
             if (this.kind == SourceKind.Secondary)
             {
                 this.store.SetValue(EmbeddedStrings.GetString(7431), this.secondaryValue);
