@@ -72,11 +72,15 @@ namespace App
             FilteredElementCollector addedViewCollector = new FilteredElementCollector(newView.Document, newView.Id).WhereElementIsNotElementType().Excluding(previousViewCollector.ToElementIds()).WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_SectionBox, true)).WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Cameras, true));
             result.AddedElementIds.UnionWith(addedViewCollector.ToElementIds());
 
-            // If no category has a subcategory visibility change, the list is empty. The code
-            // relies on the Revit filter accepting that empty list.
-            ElementMulticategoryFilter modifiedCategoryFilter = new ElementMulticategoryFilter(GetCategoriesWithVisibilityChanges(oldView, newView));
-            FilteredElementCollector modifiedViewCollector = new FilteredElementCollector(newView.Document, newView.Id).WhereElementIsNotElementType().WherePasses(modifiedCategoryFilter);
-            result.ModifiedElementIds.UnionWith(modifiedViewCollector.ToElementIds());
+            // If no category has a subcategory visibility change, the list is empty. The Revit
+            // filter rejects an empty list, so the collection is skipped in that case.
+            List<ElementId> modifiedCategoryIds = GetCategoriesWithVisibilityChanges(oldView, newView);
+            if (modifiedCategoryIds.Count > 0)
+            {
+                ElementMulticategoryFilter modifiedCategoryFilter = new ElementMulticategoryFilter(modifiedCategoryIds);
+                FilteredElementCollector modifiedViewCollector = new FilteredElementCollector(newView.Document, newView.Id).WhereElementIsNotElementType().WherePasses(modifiedCategoryFilter);
+                result.ModifiedElementIds.UnionWith(modifiedViewCollector.ToElementIds());
+            }
 
             // Elements outside the section box are marked modified from both views. This covers
             // elements that left the box and elements that came back into view.
