@@ -132,6 +132,8 @@ namespace App
             {
                 var el = doc.GetElement(elId);
                 var bb = el.get_BoundingBox(v);
+                if (bb == null)
+                    continue;
                 var outl = BoundingBoxExtensions.GetOutline(bb, bb.Transform);
                 // The offset is in Revit internal units. A box spanning 0..1 on an axis becomes
                 // -0.02..1.02, so elements that only touch are still caught.
@@ -143,6 +145,8 @@ namespace App
 
                 sectionBoxFilter.Add(filterInside);
             }
+            if (sectionBoxFilter.Count == 0)
+                return new LogicalAndFilter(new ElementIsElementTypeFilter(false), new ElementIsElementTypeFilter(true));
             var elemFilter = new LogicalOrFilter(sectionBoxFilter);
             return elemFilter;
         }

@@ -123,6 +123,11 @@ namespace Eltador.Revit.Plugin.RenderingSync
             foreach (var decalId in decals)
             {
                 var box = document.GetElement(decalId).get_BoundingBox(view);
+                if (box == null)
+                {
+                    continue;
+                }
+
                 var transformedOutline = box.GetTransformedOutline(box.Transform);
                 var offsetInMillimeters = 0.02;
                 transformedOutline.MinimumPoint -= new XYZ(offsetInMillimeters, offsetInMillimeters, offsetInMillimeters);
@@ -131,7 +136,10 @@ namespace Eltador.Revit.Plugin.RenderingSync
                 filters.Add(filter);
             }
 
-            return new LogicalOrFilter(filters);
+            // Revit refuses an empty OR filter; without any decal box, a filter that passes no element.
+            return filters.Count == 0
+                ? new LogicalAndFilter(new ElementCategoryFilter(BuiltInCategory.OST_Walls), new ElementCategoryFilter(BuiltInCategory.OST_Walls, true))
+                : new LogicalOrFilter(filters);
         }
 
         /// <summary>Gets filter of element which are cut by section box. Section box can be any
