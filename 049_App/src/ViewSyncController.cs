@@ -135,14 +135,14 @@ namespace App
         changes.ModifiedElementIds.Remove(cameraElementId);
       }
       this._viewFilterUpdater.RefreshViewElements(changes, inputView);
-      if (changes.HasChanges)
+      if (!changes.HasChanges)
         return;
       // Type and decal expansion must run before CreateChangedScene, so the extra ids are stripped
       // from the cache too.
       this.MarkTypeInstancesModified(changes, inputView);
       this.MarkDecalChanges(changes, inputView, this._decalProvider.Decals);
       DecalScene scene = this.CreateChangedScene(changes);
-      if (changes.HasChanges)
+      if (!changes.HasChanges)
         return;
       using (this._logger.WithStartMessage(EmbeddedStrings.GetString(6889), EmbeddedStrings.GetString(6950)))
       {
