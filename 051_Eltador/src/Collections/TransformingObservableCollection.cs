@@ -105,9 +105,12 @@ namespace Eltador.Collections
                         // re-inserted rather than transformed again.
                         var items = this.Skip(e.OldStartingIndex).Take(e.OldItems.Count).ToList();
 
-                        // RemoveItem runs the cleanup action on these items even though they are
-                        // inserted again below.
-                        RemoveOldItems(e);
+                        // The base removal is used so the cleanup action does not run on items
+                        // that are inserted again below.
+                        for(var x = 0; x < items.Count; x++)
+                        {
+                            base.RemoveItem(e.OldStartingIndex);
+                        }
                         for(var i = 0; i < items.Count; ++i)
                         {
                             Insert(e.NewStartingIndex + i, items[i]);
@@ -134,12 +137,9 @@ namespace Eltador.Collections
                     // Clear goes through ClearItems, so the cleanup action runs for every current
                     // item first.
                     Clear();
-                    if(e.NewItems != null)
+                    foreach(var item in (IEnumerable<TSource>)_source)
                     {
-                        foreach(TSource item in e.NewItems)
-                        {
-                            Add(Transform(item));
-                        }
+                        Add(Transform(item));
                     }
                 }
 
