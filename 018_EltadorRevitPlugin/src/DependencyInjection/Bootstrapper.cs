@@ -32,6 +32,7 @@ using Eltador.Revit.Plugin.Views;
 using Eltador.Threading;
 using Eltador.WorldExport;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Eltador.Revit.Plugin.DependencyInjection
 {
@@ -93,8 +94,8 @@ namespace Eltador.Revit.Plugin.DependencyInjection
       container.RegisterSingleton<CurrentRenderingStateProvider>();
       container.RegisterSingleton<RevitBestViewSuggestion>();
       container.RegisterSingleton<RevitLiveCameraObserver>();
-      // RevitCameraSync is registered again as transient further down; with this container the
-      // last registration wins for a single resolve.
+      // RevitCameraSync is also offered as transient further down; that registration is only
+      // tried, so this singleton registration stays in effect.
       container.RegisterSingleton<Views.RevitCameraSync>();
       // Every document and active-view event is delivered through this queue, so it has to be one
       // shared instance.
@@ -138,7 +139,7 @@ namespace Eltador.Revit.Plugin.DependencyInjection
       container.AddTransient<SurfacePlacementStrategy>();
       container.AddTransient<LinkedFamilyPlacementStrategy>();
       container.AddTransient<RevitRenderingSessionFactory>();
-      container.AddTransient<Views.RevitCameraSync>();
+      container.TryAddTransient<Views.RevitCameraSync>();
       container.AddTransient<RevitAssetOperationExecutor>();
       container.AddTransient<BimElementReader>();
       container.AddTransient<RevitBimElementFactory>();

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Eltador.Bootstrapping;
 using Eltador.Cad;
 using Eltador.Cad.CustomObjects;
@@ -101,8 +102,8 @@ namespace Eltador.Revit.Plugin.Bootstrapping
          container.RegisterSingleton<RevitBestViewSuggestion>();
 
          container.RegisterSingleton<RevitLiveCameraObserver>();
-         // RevitCameraSync is also added as transient further down; a single resolve then takes
-         // the later, transient registration.
+         // RevitCameraSync is also offered as transient further down; that registration is only
+         // tried, so this singleton registration stays in effect.
          container.RegisterSingleton<RevitCameraSync>();
          container.RegisterInterfaceAndTypeSingleton<ISynchronizedEventQueue, SynchronizedEventQueue>();
 
@@ -155,7 +156,7 @@ namespace Eltador.Revit.Plugin.Bootstrapping
 
          container.AddTransient<RevitRenderingSessionFactory>(); //This class passes a context as an argument. It needs a factory.
 
-         container.AddTransient<RevitCameraSync>();
+         container.TryAddTransient<RevitCameraSync>();
          container.AddTransient<CameraExporter>();
          container.AddTransient<RevitAssetOperationExecutor>();
 
