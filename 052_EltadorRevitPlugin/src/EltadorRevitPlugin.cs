@@ -239,6 +239,11 @@ namespace Eltador.Revit.Plugin
         /// </summary>
         public Result OnShutdown(UIControlledApplication application)
         {
+            if (Container == null)
+            {
+                return Result.Succeeded;
+            }
+
             Container.Resolve<RevitIniObserver>().Deactivate();
 
             var shutdownProxy = TryShutdownProxy();

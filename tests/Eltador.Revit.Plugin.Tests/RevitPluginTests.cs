@@ -60,4 +60,13 @@ public class RevitPluginTests
         Assert.Same(closed, closing);
         Assert.Single(documents.GetAllDocuments());
     }
+
+    [Fact]
+    public void ShutdownBeforeTheLateStartRanSucceeds()
+    {
+        // Revit closes before its first idle, so the late start that builds the container never ran.
+        var application = new UIControlledApplication(new UIApplication(new Application()), new AddInId(Guid.NewGuid()));
+
+        Assert.Equal(Result.Succeeded, new Eltador.Revit.Plugin.EltadorRevitPlugin().OnShutdown(application));
+    }
 }
