@@ -114,9 +114,13 @@ public class ViewDifferenceCalculator
 		diffElements.AddedElementIds.UnionWith(collector4.ToElementIds());
 		// Elements of categories whose subcategory visibility differs between the views are
 		// re-sent as modified.
-		var filter2 = new ElementMulticategoryFilter(GetModifiedCategories(startView, targetView));
-		var collector5 = new FilteredElementCollector(targetView.Document, targetView.Id).WhereElementIsNotElementType().WherePasses(filter2);
-		diffElements.ModifiedElementIds.UnionWith(collector5.ToElementIds());
+		var modifiedCategories = GetModifiedCategories(startView, targetView);
+		if (modifiedCategories.Count > 0)
+		{
+			var filter2 = new ElementMulticategoryFilter(modifiedCategories);
+			var collector5 = new FilteredElementCollector(targetView.Document, targetView.Id).WhereElementIsNotElementType().WherePasses(filter2);
+			diffElements.ModifiedElementIds.UnionWith(collector5.ToElementIds());
+		}
 		if (NeedSectionBoxHandling(startView, targetView))
 		{
 			// Both views are handled so elements cut by either the old or the new box are
