@@ -21,7 +21,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
     {
       GL_TRIANGLES      = 4,
       GL_TRIANGLE_STRIP = 6,
-      GL_LINE_STRIP     = 2,
+      GL_LINE_STRIP     = 3,
     }
     #endregion
 
