@@ -47,7 +47,7 @@ namespace RubyBindings
 		{
 			get
 			{
-				return new FaceCollection (RubyApi.CallMethod (RubyApi.Interpreter, Value, (RubyId)"active_view"));
+				return new FaceCollection (RubyApi.CallMethod (RubyApi.Interpreter, Value, (RubyId)"entities"));
 			}
 		}
 
@@ -400,7 +400,7 @@ namespace RubyBindings
 				RubyValue c_SketchupModel = RubyApi.Interpreter.rb_const_get (RubyApi.Object, (RubyId)"SketchupModel");
 				if ((bool)RubyApi.CallMethod (RubyApi.Interpreter, c_SketchupModel, (RubyId)"const_defined?", (RubyValue)"GROUPS"))
 				{
-					RubyValue c_Groups = RubyApi.CallMethod (RubyApi.Interpreter, c_SketchupModel, (RubyId)"GROUPS");
+					RubyValue c_Groups = RubyApi.Interpreter.rb_const_get (c_SketchupModel, (RubyId)"GROUPS");
 					// GROUPS is keyed by the active model's object_id, so each open model has its
 					// own entry.
 					return RubyApi.Interpreter.rb_hash_aref (c_Groups, GetActiveModelId ());
