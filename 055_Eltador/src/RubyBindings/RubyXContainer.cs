@@ -160,9 +160,9 @@ namespace RubyBindings
         {
             RubyValue timerHost = RubyApi.Interpreter.rb_const_get(RubyApi.Object, (RubyId)StringTable.GetString(225));
             // The block captures the callback; it runs once, since the second argument passed is
-            // true.
+            // nil.
             RubyApi.RubyBlockCallback block = (self, data, argc, argv) => { callback(); return RubyValue.Nil; };
-            RubyApi.Interpreter.rb_block_call(timerHost, (RubyId)StringTable.GetString(458), 2, new RubyValue[] { (RubyValue)delay.TotalSeconds, RubyValue.True }, block, RubyValue.Nil);
+            RubyApi.Interpreter.rb_block_call(timerHost, (RubyId)StringTable.GetString(458), 2, new RubyValue[] { (RubyValue)delay.TotalSeconds, RubyValue.Nil }, block, RubyValue.Nil);
             // The handle is never freed, so the delegate stays reachable across the native call
             // and after it.
             GCHandle.Alloc(block);
