@@ -102,7 +102,6 @@ namespace ClippingPlanes
             string viewName = GenerateViewName(doc);
             doc.NamedViews.Add(viewName, viewport.Id);
             bool popped = viewport.PopViewProjection();
-            bool poppedAgain = viewport.PopViewProjection();
 
             viewport.ParentView.Redraw();
 
