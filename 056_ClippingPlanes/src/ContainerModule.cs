@@ -34,11 +34,12 @@ namespace ClippingPlanes
             container.RegisterType<ClippingPlaneSink, RhinoClippingPlaneSink>(new ContainerControlledLifetimeManager());
             container.RegisterType<IGeometryProvider, GeometryProvider>(new ContainerControlledLifetimeManager());
             container.RegisterType<IMaterialProvider, MaterialProvider>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IObjectRegistry, ObjectIdentityMap>(new ContainerControlledLifetimeManager());
-            // ObjectIdentityMap is registered under two interfaces, each with its own
-            // container-controlled lifetime manager, so IObjectRegistry and IIdentityMap can
-            // resolve to two separate instances.
-            container.RegisterType<IIdentityMap, ObjectIdentityMap>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ObjectIdentityMap>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IObjectRegistry, ObjectIdentityMap>();
+            // ObjectIdentityMap is registered under two interfaces that both map to its single
+            // container-controlled registration, so IObjectRegistry and IIdentityMap resolve to
+            // the same instance.
+            container.RegisterType<IIdentityMap, ObjectIdentityMap>();
             container.RegisterType<DocumentEventHub>(new ContainerControlledLifetimeManager());
             container.RegisterType<LiveUpdateSettings, RhinoLiveUpdateSettings>(new ContainerControlledLifetimeManager());
             container.RegisterType<ILayerService>(new ContainerControlledLifetimeManager());
