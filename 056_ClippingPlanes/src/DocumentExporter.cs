@@ -49,11 +49,11 @@ namespace ClippingPlanes
             PreProcessMeshing(document);
 
             AddMaterials(document, writer);
-            AddLights(document, sceneAccess);
+            AddLights(document, (ExportScope)sceneAccess);
             // AddBlocks writes definitions into the scene cache that AddRhinoObjects passes to
             // instance-node building, so blocks go first.
-            AddBlocks(document, sceneAccess);
-            AddRhinoObjects(document, sceneAccess);
+            AddBlocks(document, (ExportScope)sceneAccess);
+            AddRhinoObjects(document, (ExportScope)sceneAccess);
 
             // Mappings are only sent when the host supports the texture mapping event.
             if (_hostCapabilities.SupportsTextureMappingEvent) {
