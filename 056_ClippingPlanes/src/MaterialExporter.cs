@@ -23,7 +23,15 @@ namespace ClippingPlanes
 
 		private readonly FileInfoProvider fileInfoProvider;
 
-		private static readonly MaterialKeywordFamily[] keywordFamilies;
+		private static readonly MaterialKeywordFamily[] keywordFamilies = new MaterialKeywordFamily[]
+		{
+			MaterialKeywordFamily.Water,
+			MaterialKeywordFamily.Foliage,
+			MaterialKeywordFamily.Grass,
+			MaterialKeywordFamily.Metal,
+			MaterialKeywordFamily.Chrome,
+			MaterialKeywordFamily.Glass
+		};
 
 		public MaterialExporter(FileService fileService, FileInfoProvider fileInfoProvider)
 		{
