@@ -93,7 +93,8 @@ namespace DependencyInstaller
 
             var proc = Process.Start(Path.Combine(Path.GetTempPath(), ExeFileName), "/install /passive");
             proc.WaitForExit();
-            if (proc.ExitCode != 0)
+            // 3010: restart required, 1641: restart initiated, 1638: another version already installed
+            if (proc.ExitCode != 0 && proc.ExitCode != 3010 && proc.ExitCode != 1641 && proc.ExitCode != 1638)
             {
                 throw new DependencyInstallFailedException("VisualCppRedistributable15: Installer ExitCode: " + proc.ExitCode, null);
             }
