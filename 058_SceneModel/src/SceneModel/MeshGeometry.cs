@@ -15,6 +15,11 @@ namespace SceneModel
             this._impl = impl;
         }
 
+        ~MeshGeometry()
+        {
+            _impl.Release();
+        }
+
         public vec3[] GetPoints() {
             return Array.ConvertAll(_impl.GetVertices(), x => (vec3)x);
         }

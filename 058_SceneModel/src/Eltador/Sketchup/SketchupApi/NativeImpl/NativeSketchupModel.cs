@@ -719,6 +719,11 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             _mesh = mesh;
         }
 
+        ~NativeMesh()
+        {
+            _mesh.Release();
+        }
+
         public vec3[] GetPoints()
         {
             return _mesh.GetVertices().Select(x => x.ToFloatVec3()).ToArray();
