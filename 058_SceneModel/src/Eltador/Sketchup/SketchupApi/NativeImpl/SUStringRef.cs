@@ -30,10 +30,10 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             }
             
             NativeApi.Do.SUStringGetUTF8Length(this, out var length);
-            // The buffer uses exactly the reported length, so every copied byte is decoded.
-            var array = new byte[length];
-            NativeApi.Do.SUStringGetUTF8(this, length, array, out length);
-            return Encoding.UTF8.GetString(array);
+            // The buffer holds the reported length plus the terminator, which is not decoded.
+            var array = new byte[length + 1];
+            NativeApi.Do.SUStringGetUTF8(this, length + 1, array, out length);
+            return Encoding.UTF8.GetString(array, 0, array.Length - 1);
         }
     }
 }
