@@ -27,7 +27,7 @@ namespace SceneModel
 
         public double Alpha
         {
-            get { return _material.Alpha; }
+            get { return _material.Opacity; }
             set { throw new NotSupportedException(); }
         }
         public IColor Color
@@ -74,7 +74,7 @@ namespace SceneModel
         }
         public bool UsesAlpha
         {
-            get { return _material.UsesAlpha; }
+            get { return _material.UseOpacity; }
         }
 
         public void SetTexture(string filename)
