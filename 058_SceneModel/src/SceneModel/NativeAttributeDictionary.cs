@@ -15,8 +15,8 @@ namespace SceneModel
         }
 
         /// <summary>
-        /// Returns null unless the stored value has Array type. The finally block releases the
-        /// native TypedValue even if the cast throws.
+        /// Returns null unless the stored value has type code 9 (Array here), the native string
+        /// type. The finally block releases the native TypedValue even if the cast throws.
         /// </summary>
         public string this[string key] 
         {
@@ -25,7 +25,7 @@ namespace SceneModel
                 TypedValue value = TypedValue.Create();
                 try
                 {
-                    native.SetValue(key, ref value);
+                    native.GetValue(key, ref value);
                     if (value.GetValueType() != TypedValueType.Array)
                         return null;
                     else
