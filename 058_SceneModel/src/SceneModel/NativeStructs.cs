@@ -192,10 +192,10 @@ namespace SceneModel
                 return "";
             var res = SUStringGetUTF16Length_Native(this, out var length);
             // The length is in UTF-16 code units, matching char, so the buffer holds the text
-            // exactly; a length of zero yields an empty string.
-            char[] text = new char[length];
-            var res2 = SUStringGetUTF16_Native(this, length, text, out length);
-            return new string(text);
+            // plus the terminator; a length of zero yields an empty string.
+            char[] text = new char[length + 1];
+            var res2 = SUStringGetUTF16_Native(this, length + 1, text, out var retrievedLength);
+            return new string(text, 0, (int)length);
         }
 
     }
