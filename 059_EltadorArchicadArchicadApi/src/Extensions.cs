@@ -23,14 +23,14 @@ public static class HostApiExtensions
         // until the host has switched to the new one.
         HostApiErrCode callResult = hostApi.ACWAPI_RegisterSightObserver(onCameraChanged);
         
-        if (_sightObserverHandle.HasValue)
+        if (callResult == HostApiErrCode.NO_ERROR && _sightObserverHandle.HasValue)
         {
             _sightObserverHandle.Value.Free();
             _sightObserverHandle = null;
         }
         
-        // Only a successful registration with a non-null delegate is pinned; a null delegate or a
-        // failed call leaves no handle at all.
+        // Only a successful registration with a non-null delegate is pinned; a null delegate leaves
+        // no handle, and a failed call keeps the previous handle in place.
         if (callResult == HostApiErrCode.NO_ERROR && onCameraChanged != null)
         {
             _sightObserverHandle = GCHandle.Alloc(onCameraChanged);
