@@ -227,7 +227,7 @@ namespace Eltador.Archicad.ArchicadApi
         public unsafe delegate void OnStringProperty(
             [MarshalAs(UnmanagedType.LPWStr)] string name,
             [MarshalAs(UnmanagedType.LPWStr)] string groupName,
-            string value
+            [MarshalAs(UnmanagedType.LPWStr)] string value
         );
 
         /// <summary>

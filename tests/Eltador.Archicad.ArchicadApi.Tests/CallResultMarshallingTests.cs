@@ -88,4 +88,19 @@ public unsafe class CallResultMarshallingTests
         Assert.Equal(("Door", item.guid, true), (back.Name, back.guid, (bool)back.customName));
         Assert.Equal('D', *(char*)&native1);
     }
+
+    [Fact]
+    public void StringPropertyCallback_ReadsTheHostsWideStrings()
+    {
+        string received = null;
+        HostApi.OnStringProperty onString = (_, _, value) => received = value;
+        var fromHost = (delegate* unmanaged[Stdcall]<char*, char*, char*, void>)Marshal.GetFunctionPointerForDelegate(onString);
+        fixed (char* name = "Finish", group = "Surfaces", value = "Oak veneer")
+        {
+            fromHost(name, group, value);
+        }
+
+        GC.KeepAlive(onString);
+        Assert.Equal("Oak veneer", received);
+    }
 }
