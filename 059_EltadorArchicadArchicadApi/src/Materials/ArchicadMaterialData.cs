@@ -122,7 +122,7 @@ public static class ArchicadMaterialParameterExtensions
             YSize = data.YSize,
             RotAng = data.RotAng,
             IsTransparentPattern = data.IsTransparentPattern.ToSByte(),
-            LocationHasExtension = (!string.IsNullOrEmpty(Path.GetExtension(data.Name))).ToSByte(),
+            LocationHasExtension = (!string.IsNullOrEmpty(Path.GetExtension(data.TextureLocation))).ToSByte(),
             TextureLocation = StringToIntPtr(data.TextureLocation, cleanupActions),
             TextureContent = CreateTextureContent(data, cleanupActions),
             EltadorMaterialDataContainer = SerializeEltadorMaterialData(data.EltadorMaterialData, cleanupActions)
