@@ -50,8 +50,8 @@ namespace Eltador.Revit.Plugin.Materials.Textures
                             Filepath = videoTextureParameters.Filepath
                         },
                         Transformation = TextureTransformationHelper.GetTransformationDouble(
-                            LengthUnitConverter.FootToMeter(videoTextureParameters.WidthMeter),
-                            LengthUnitConverter.FootToMeter(videoTextureParameters.HeightMeter),
+                            videoTextureParameters.WidthMeter,
+                            videoTextureParameters.HeightMeter,
                             Calculator.DegreeToRadian(videoTextureParameters.RotationDegree))
                     };
 
