@@ -73,7 +73,6 @@ namespace Eltador.IO
         /// </summary>
         private string GetDirectoryWithFallback(string dir, string fallback)
         {
-            bool directoryCheckThrew = false;
             try
             {
                 if (_fileSystemProvider.DirectoryExists(dir))
@@ -83,7 +82,6 @@ namespace Eltador.IO
             }
             catch (Exception)
             {
-                directoryCheckThrew = true;
                 // ignored - if the new company directory already exists the Exists call can fail due to lack of permissions
             }
 
@@ -100,12 +98,8 @@ namespace Eltador.IO
                 return dir;
             }
 
-            // The current folder could not be checked but probably exists, and the old folder was
-            // not found, so the current path is returned.
-            if(directoryCheckThrew)
-            {
-                return dir;
-            }
+            // Neither folder was found, or the current one could not be checked but probably
+            // exists: the current path is returned.
             return dir;
         }
     }
