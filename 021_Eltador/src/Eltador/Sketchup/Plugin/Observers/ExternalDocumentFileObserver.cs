@@ -308,7 +308,7 @@ namespace Eltador.Sketchup.Plugin.Observers
             // dispose it.
             _externalDocumentWatchers[definition] = watcher;
 
-            // Bugfix: Issue #38143 -> remove LastAccess to prevent triggers any interaction with the file
+            // Bugfix: remove LastAccess to prevent triggers any interaction with the file
             watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.CreationTime;
             // The handler captures the definition, so each watcher reports changes for its own
             // definition.
