@@ -20,7 +20,7 @@ namespace Eltador.Ruby
         }
 
         private static readonly Dictionary<int, Stub> Instances = new Dictionary<int, Stub>();
-        private static readonly Dictionary<TNative, Stub> Instances2 = new Dictionary<TNative, Stub>();
+        private static readonly Dictionary<TNative, Stub> InstancesByNativeObject = new Dictionary<TNative, Stub>();
         private static int _nextId;
 
         public static RubyValue Allocate(RubyValue baseClass)
@@ -42,7 +42,7 @@ namespace Eltador.Ruby
         {
             // Returning the cached value keeps one interpreter object per .NET object, so identity
             // checks in scripts stay consistent.
-            if (Instances2.TryGetValue(obj, out var stub))
+            if (InstancesByNativeObject.TryGetValue(obj, out var stub))
                 return stub.RubyValue;
 
             // Ids start at 1 and are never reused; the id is stored as the data pointer, so only
@@ -53,7 +53,7 @@ namespace Eltador.Ruby
                 FreeFunc = () =>
                 {
                     Instances.Remove(id);
-                    Instances2.Remove(obj);
+                    InstancesByNativeObject.Remove(obj);
                 }
             };
 
@@ -62,7 +62,7 @@ namespace Eltador.Ruby
             var result = Do.rb_data_object_alloc(baseClass, (IntPtr) id, null, stub.FreeFunc);
             stub.NativeObject = obj;
             Instances[id] = stub;
-            Instances2[obj] = stub;
+            InstancesByNativeObject[obj] = stub;
             stub.RubyValue = result;
             // Registration makes the mark callback keep result alive for as long as obj is
             // reachable from .NET.

@@ -82,8 +82,8 @@ namespace Eltador.Ruby
             {
                 var length = arr.Length;
                 var newArr = new RubyValue[length];
-                for (var i1 = 0; i1 < length; i1++)
-                    newArr[i1] = ConvertToRubyValue(arr.GetValue(i1));
+                for (var index = 0; index < length; index++)
+                    newArr[index] = ConvertToRubyValue(arr.GetValue(index));
                 return Do.rb_ary_new_from_values(length, newArr);
             }
             throw new ArgumentException();

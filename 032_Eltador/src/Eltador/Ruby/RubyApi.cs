@@ -63,43 +63,43 @@ namespace Eltador.Ruby
         public static RubyValue rb_define_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc method)
         {
             // Wrap function for exception interception
-            RubyFunc method2 = (c, p, s) => { try { return method(c, p, s); } catch (Exception e) { return RecoverFromException(e); } };
+            RubyFunc safeMethod = (c, p, s) => { try { return method(c, p, s); } catch (Exception e) { return RecoverFromException(e); } };
             // The handle is never freed, so the delegate and its native thunk stay alive for the
             // rest of the process; the interpreter may call the method at any time.
-            GCHandle.Alloc(method2);
-            return api.rb_define_method(receiver, name, method2, -1);
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_method(receiver, name, safeMethod, -1);
         }
 
         public static RubyValue rb_define_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc0 method)
         {
             // Wrap function for exception interception
-            RubyFunc0 method2 = (p) => { try { return method(p); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(method2);
-            return api.rb_define_method(receiver, name, method2, 0);
+            RubyFunc0 safeMethod = (p) => { try { return method(p); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_method(receiver, name, safeMethod, 0);
         }
 
         public static RubyValue rb_define_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc1 method)
         {
             // Wrap function for exception interception
-            RubyFunc1 method2 = (p, a1) => { try { return method(p, a1); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(method2);
-            return api.rb_define_method(receiver, name, method2, 1);
+            RubyFunc1 safeMethod = (p, a1) => { try { return method(p, a1); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_method(receiver, name, safeMethod, 1);
         }
 
         public static RubyValue rb_define_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc2 method)
         {
             // Wrap function for exception interception
-            RubyFunc2 method2 = (p, a1, a2) => { try { return method(p, a1, a2); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(method2);
-            return api.rb_define_method(receiver, name, method2, 2);
+            RubyFunc2 safeMethod = (p, a1, a2) => { try { return method(p, a1, a2); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_method(receiver, name, safeMethod, 2);
         }
 
         public static RubyValue rb_define_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc3 method)
         {
             // Wrap function for exception interception
-            RubyFunc3 method2 = (p, a1, a2, a3) => { try { return method(p, a1, a2, a3); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(method2);
-            return api.rb_define_method(receiver, name, method2, 3);
+            RubyFunc3 safeMethod = (p, a1, a2, a3) => { try { return method(p, a1, a2, a3); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_method(receiver, name, safeMethod, 3);
         }
 
         /// <summary>
@@ -108,16 +108,16 @@ namespace Eltador.Ruby
         public static RubyValue rb_define_module_method(this IRubyApi api, RubyValue receiver, string name, RubyFunc method)
         {
             // Wrap function for exception interception
-            RubyFunc method2 = (c, p, s) => { try { return method(c, p, s); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(method2);
-            return api.rb_define_module_function(receiver, name, method2, -1);
+            RubyFunc safeMethod = (c, p, s) => { try { return method(c, p, s); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeMethod);
+            return api.rb_define_module_function(receiver, name, safeMethod, -1);
         }
 
         public static RubyValue rb_define_alloc_func_safe(this IRubyApi api, RubyValue baseClass, RubyAllocFunc allocFunc)
         {
-            RubyAllocFunc allocFunc2 = @class => { try { return allocFunc(@class); } catch (Exception e) { return RecoverFromException(e); } };
-            GCHandle.Alloc(allocFunc2);
-            return api.rb_define_alloc_func(baseClass, allocFunc2);
+            RubyAllocFunc safeAllocFunc = @class => { try { return allocFunc(@class); } catch (Exception e) { return RecoverFromException(e); } };
+            GCHandle.Alloc(safeAllocFunc);
+            return api.rb_define_alloc_func(baseClass, safeAllocFunc);
         }
 
         public static RubyValue rb_funcallv(this IRubyApi api, RubyValue receiver, RubyId id)

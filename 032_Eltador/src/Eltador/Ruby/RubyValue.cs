@@ -456,12 +456,12 @@ namespace Eltador.Ruby
                 // The sign bit picks the two restored exponent bits: 2 - 0 = 2 when the sign bit
                 // is clear, 2 - 1 = 1 when it is set. They replace the tag before rotating right
                 // by three.
-                ulong num = (ulong)value.Value >> 63;
+                ulong signBit = (ulong)value.Value >> 63;
                 // Rotating right by three moves the three low bits back to the top, which rebuilds
                 // the IEEE-754 bit pattern of the double.
-                ulong num2 = RotateRight(2 - num | (ulong)(value.Value & ~FLONUM_MASK), 3);
+                ulong bits = RotateRight(2 - signBit | (ulong)(value.Value & ~FLONUM_MASK), 3);
 #pragma warning disable RS0030
-                return BitConverter.Int64BitsToDouble(unchecked((long)num2));
+                return BitConverter.Int64BitsToDouble(unchecked((long)bits));
 #pragma warning restore RS0030
             }
             
