@@ -31,8 +31,8 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             get {
                 long time;
                 // The native value may arrive as a long or an int; any other type throws.
-                var o = GetValue("ShadowTime_time_t");
-                switch (o)
+                var value = GetValue("ShadowTime_time_t");
+                switch (value)
                 {
                     case long l:
                         time = l;

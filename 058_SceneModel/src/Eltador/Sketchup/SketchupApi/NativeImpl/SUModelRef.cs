@@ -14,10 +14,10 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
         /// </summary>
         public Tuple<int, int, int> GetVersion()
         {
-            var m = NativeApi.Do.SUModelGetVersion(this, out var major, out var minor, out var build);
-            if (m != SUResult.SU_ERROR_NONE)
+            var result = NativeApi.Do.SUModelGetVersion(this, out var major, out var minor, out var build);
+            if (result != SUResult.SU_ERROR_NONE)
             {
-                throw new Exception("Result: " + m);
+                throw new Exception("Result: " + result);
             }
 
             return Tuple.Create(major, minor, build);
@@ -28,10 +28,10 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
             // The native call fills a caller-sized buffer; eight slots is the size this wrapper
             // assumes.
             var statistics = new int[8];
-            var m = NativeApi.Do.SUModelGetStatistics(this, statistics);
-            if (m != SUResult.SU_ERROR_NONE)
+            var result = NativeApi.Do.SUModelGetStatistics(this, statistics);
+            if (result != SUResult.SU_ERROR_NONE)
             {
-                throw new Exception("Result: " + m);
+                throw new Exception("Result: " + result);
             }
 
             return statistics;
@@ -43,10 +43,10 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
         /// </summary>
         public static SUModelRef CreateFromFile(string filePath)
         {
-            var r = NativeApi.Do.SUModelCreateFromFile(out var model, filePath);
-            if (r != SUResult.SU_ERROR_NONE)
+            var result = NativeApi.Do.SUModelCreateFromFile(out var model, filePath);
+            if (result != SUResult.SU_ERROR_NONE)
             {
-                throw new DocumentLoadException(filePath, r);
+                throw new DocumentLoadException(filePath, result);
             }
 
             return model;
