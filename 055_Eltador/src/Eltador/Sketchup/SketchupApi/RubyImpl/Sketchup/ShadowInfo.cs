@@ -40,8 +40,8 @@ internal class ShadowInfo : Entity, IShadowInfo
 		set
 		{
 			// Integer division drops fractional seconds, so 12:00:00.9 is stored as 12:00:00.
-			var value2 = ((TimeSpan)(value - new DateTime(1970, 1, 1))).Ticks / TimeSpan.TicksPerSecond;
-			RubyApi.rb_funcallv(RubyApi.Do, Value, "[]=", "ShadowTime_time_t", value2);
+			var seconds = ((TimeSpan)(value - new DateTime(1970, 1, 1))).Ticks / TimeSpan.TicksPerSecond;
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "[]=", "ShadowTime_time_t", seconds);
 		}
 	}
 
