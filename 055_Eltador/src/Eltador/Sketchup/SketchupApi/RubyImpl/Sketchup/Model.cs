@@ -457,8 +457,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
             // The entityID of the definitions collection serves as the model key, so it must match
             // the key other plugins used when filling the hash.
             RubyValue definitions = RubyApi.rb_funcallv(RubyApi.Do, Value, "definitions");
-            var value = RubyApi.rb_funcallv(RubyApi.Do, definitions, "entityID");
-            return value;
+            return RubyApi.rb_funcallv(RubyApi.Do, definitions, "entityID");
         }
 
         public static IModel Create(RubyValue value)

@@ -33,8 +33,7 @@ internal class ShadowInfo : Entity, IShadowInfo
 			var shadowTimeTicks = (long)RubyApi.rb_funcallv(RubyApi.Do, Value, "[]", "ShadowTime_time_t");
 			// ShadowTime_time_t holds whole seconds since 1970-01-01; a value of 86400 reads as
 			// 1970-01-02 00:00.
-			var shadowTime = new DateTime(1970, 1, 1) + TimeSpan.FromSeconds(shadowTimeTicks);
-			return shadowTime;
+			return new DateTime(1970, 1, 1) + TimeSpan.FromSeconds(shadowTimeTicks);
 		}
 
 		set

@@ -180,9 +180,7 @@ public class Sketchup : ISketchup
 		var lengthClass = RubyApi.Do.rb_const_get(RubyApi.Object, "Length");
 		// Lets Ruby's Length format the number, so the text follows Length#to_s.
 		var lengthInstance = RubyApi.rb_funcallv(RubyApi.Do, lengthClass, "new", length);
-		var res = (string)RubyApi.rb_funcallv(RubyApi.Do, lengthInstance, "to_s");
-
-		return res;
+		return (string)RubyApi.rb_funcallv(RubyApi.Do, lengthInstance, "to_s");
 	}
 
 	/// <summary>
