@@ -410,8 +410,7 @@ namespace Eltador.Sketchup.SketchupApi.NativeImpl
 
         public IAttributeDictionaries AttributeDictionaries {
             get {
-                var arr = new NativeAttributeDictionariesOfEntity(NativeModel, _handle, this);
-                return arr;
+                return new NativeAttributeDictionariesOfEntity(NativeModel, _handle, this);
             }
         }
 
