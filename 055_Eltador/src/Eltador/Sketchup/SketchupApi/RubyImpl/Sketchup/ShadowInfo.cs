@@ -39,7 +39,7 @@ internal class ShadowInfo : Entity, IShadowInfo
 		set
 		{
 			// Integer division drops fractional seconds, so 12:00:00.9 is stored as 12:00:00.
-			var seconds = ((TimeSpan)(value - new DateTime(1970, 1, 1))).Ticks / TimeSpan.TicksPerSecond;
+			var seconds = (value - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerSecond;
 			RubyApi.rb_funcallv(RubyApi.Do, Value, "[]=", "ShadowTime_time_t", seconds);
 		}
 	}
