@@ -98,14 +98,12 @@ public class SketchupUiDefinition
 
     internal IToolbar CreateEmptyToolbar(string name)
     {
-        var toolbar = _factory.CreateToolbar(name);
-        return toolbar;
+        return _factory.CreateToolbar(name);
     }
 
     internal IMenu CreateEmptyMenu()
     {
-        var menu = _factory.GetMenu("Extensions").AddSubmenu("Eltador");
-        return menu;
+        return _factory.GetMenu("Extensions").AddSubmenu("Eltador");
     }
 
     [SuppressMessage("Style", "IDE0060:Entfernen Sie nicht verwendete Parameter.", Justification = "<Ausstehend>")]

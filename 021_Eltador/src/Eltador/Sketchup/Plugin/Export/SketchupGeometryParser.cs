@@ -231,7 +231,7 @@ namespace Eltador.Sketchup.Plugin.Export
             // TriangleIndices appears twice; OR-ing a flag with itself has no effect.
             var mesh = face.Mesh( PolygonMeshFlags.PointsAndNormals | PolygonMeshFlags.TriangleIndices | PolygonMeshFlags.TriangleIndices );
 
-            var exportedFace = new ExportedFace
+            return new ExportedFace
             {
                 Id = _exportIdGenerator.Export( face.Id ),
                 Points = mesh.GetPoints(),
@@ -245,8 +245,6 @@ namespace Eltador.Sketchup.Plugin.Export
                 IsLayerVisible = CalculateVisibility( effectiveLayer ),
                 IsVisible = face.IsVisible
             };
-
-            return exportedFace;
         }
 
         /// <summary>
@@ -467,7 +465,7 @@ namespace Eltador.Sketchup.Plugin.Export
             // The same material id is used for both sides of the instance.
             var instanceMaterial = _exportIdGenerator.Export( instance.Material );
 
-            var exportedInstance = new ExportedModelInstance
+            return new ExportedModelInstance
             {
                 Id = _exportIdGenerator.Export( instance.Id ),
                 Definition = parsedDefinition,
@@ -486,8 +484,6 @@ namespace Eltador.Sketchup.Plugin.Export
 
                 AssetParametricOptionsData = serializedParametricOptions
             };
-
-            return exportedInstance;
         }
 
         /// <summary>
@@ -506,7 +502,7 @@ namespace Eltador.Sketchup.Plugin.Export
 
             var groupMaterialId = _exportIdGenerator.Export( group.Material );
 
-            var exportedGroup = new ExportedModelInstance
+            return new ExportedModelInstance
             {
                 Id = _exportIdGenerator.Export( group.Id ),
                 Definition = parsedDefinition,
@@ -522,8 +518,6 @@ namespace Eltador.Sketchup.Plugin.Export
                 IsVisible = group.IsVisible,
                 FamilyClass = groupFamilyClass
             };
-
-            return exportedGroup;
         }
 
         /// <summary>
@@ -535,7 +529,7 @@ namespace Eltador.Sketchup.Plugin.Export
             var imageDefinition = image.Model.GetDefinitionOfEntity( image );
             var layer = GetEffectiveLayer( image );
 
-            var exportedGroup = new ExportedModelInstance
+            return new ExportedModelInstance
             {
                 Id = _exportIdGenerator.Export( image.Id ),
                 Definition = GetOrParse( componentDefinitions, imageDefinition, cancellationToken ),
@@ -545,8 +539,6 @@ namespace Eltador.Sketchup.Plugin.Export
                 IsLayerVisible = CalculateVisibility( layer ),
                 IsVisible = image.IsVisible,
             };
-
-            return exportedGroup;
         }
 
         /// <summary>

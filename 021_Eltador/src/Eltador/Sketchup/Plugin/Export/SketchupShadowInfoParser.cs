@@ -25,25 +25,21 @@ namespace Eltador.Sketchup.Plugin.Export
                 timeZoneOffset -= 24;
             }
 
-            var sunPosition = new PlaceAndTimeSunPosition
+            return new PlaceAndTimeSunPosition
             {
                 GeoLocation = ParseGeoLocation(shadowInfo),
                 LocalTime = new DateTimeOffset(shadowTime, TimeSpan.FromHours(timeZoneOffset)),
             };
-
-            return sunPosition;
         }
 
         public GeoLocation ParseGeoLocation(IShadowInfo shadowInfo)
         {
-            var geoLocation = new GeoLocation
+            return new GeoLocation
             {
                 Latitude = Calculator.DegreeToRadian(shadowInfo.Latitude),
                 Longitude = Calculator.DegreeToRadian(shadowInfo.Longitude),
                 NorthAngle = Calculator.DegreeToRadian(shadowInfo.NorthAngle)
             };
-
-            return geoLocation;
         }
     }
 }

@@ -321,8 +321,7 @@ namespace Eltador.Sketchup.Plugin.Export
             {
                 var replacedFaces = Array.ConvertAll(geometry.Faces, x =>
                     replacements.TryGetValue(x, out var replaced) ? replaced : x);
-                var replacedContent = geometry with { Faces = replacedFaces };
-                return replacedContent;
+                return geometry with { Faces = replacedFaces };
             }
 
             return content;
@@ -484,8 +483,7 @@ namespace Eltador.Sketchup.Plugin.Export
                 return geometry;
             }
 
-            var changedConfiguration = geometry with { BillboardConfiguration = designatedConfiguration };
-            return changedConfiguration;
+            return geometry with { BillboardConfiguration = designatedConfiguration };
         }
 
         public void Execute(IModifiableMaterialsCollection materials, ChangedMaterials changedMaterials)

@@ -202,9 +202,7 @@ namespace Eltador.Sketchup.Plugin.Tools
                 _customObjectSerializer.Write(definition, Data);
 
                 dmat4 transformation = Model.GetCurrentTransformation();
-                IComponentInstance instance = model.CreateInstance(definition, transformation);
-
-                return instance;
+                return model.CreateInstance(definition, transformation);
             });
         }
 
