@@ -252,7 +252,7 @@ namespace Eltador.Ruby
         {
             // Every int fits in the fixnum range after widening to long, so no bignum path is
             // needed here. For example, 3 becomes 7.
-            return new RubyValue(((long)value << 1) + 1);
+            return new RubyValue(((long)value << 1) + FIXNUM_FLAG);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Eltador.Ruby
             if (value <= half && value >= ~half)
             {
                 // Tagging shifts left and sets bit 0: 5 becomes 11 and -1 becomes -1.
-                return new RubyValue((value << 1) + 1);
+                return new RubyValue((value << 1) + FIXNUM_FLAG);
             }
 
             return RubyApi.Do.rb_int2big(value);            
