@@ -29,7 +29,7 @@ namespace Eltador.Gui.Screenshot
             // lambda.
             EltadorDispatcher.Invoke(() =>
             {
-                var result1 = CreateAndShowDialog(w =>
+                var dialog = CreateAndShowDialog(w =>
                 {
                     // The view list fills asynchronously, so the empty check is only meaningful
                     // after the update task finishes.
@@ -42,13 +42,13 @@ namespace Eltador.Gui.Screenshot
                     // shown, if any.
                     LastWindowState?.ApplyToWindow(w);
                 });
-                if (result1.DialogResult == true)
+                if (dialog.DialogResult == true)
                 {
                     // Waits again so the selection is read from a finished view list and not from
                     // one still being updated.
-                    WaitForViews(result1);
-                    viewsToRenderSelection = result1.ViewModel.Views.Where(v => v.IsSelected).Select(v => v.View).ToArray();
-                    renderType = result1.ViewModel.BatchRenderingType;
+                    WaitForViews(dialog);
+                    viewsToRenderSelection = dialog.ViewModel.Views.Where(v => v.IsSelected).Select(v => v.View).ToArray();
+                    renderType = dialog.ViewModel.BatchRenderingType;
                     result = true;
                 }
             });
