@@ -55,21 +55,21 @@ namespace Eltador.Gui.Materials
             {
                 SpecularBitmap = BitmapHelper.SetupBitmapData(stream);
             }
-            using (Stream stream2 = Application.GetResourceStream(new Uri("pack://application:,,,/Eltador.Common.Gui;component/Resources/shaderball_multiply_1k.png")).Stream)
+            using (Stream diffuseStream = Application.GetResourceStream(new Uri("pack://application:,,,/Eltador.Common.Gui;component/Resources/shaderball_multiply_1k.png")).Stream)
             {
-                DiffuseBitmap = BitmapHelper.SetupBitmapData(stream2);
+                DiffuseBitmap = BitmapHelper.SetupBitmapData(diffuseStream);
             }
         }
 
         private void MaterialPreviewEditor_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue is MaterialPreviewViewModel materialPreviewViewModel)
+            if (e.OldValue is MaterialPreviewViewModel oldViewModel)
             {
-                materialPreviewViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                oldViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             }
-            if (e.NewValue is MaterialPreviewViewModel materialPreviewViewModel2)
+            if (e.NewValue is MaterialPreviewViewModel newViewModel)
             {
-                materialPreviewViewModel2.PropertyChanged += ViewModel_PropertyChanged;
+                newViewModel.PropertyChanged += ViewModel_PropertyChanged;
                 // Queued rather than run inline so the first preview draws after the new
                 // DataContext is in place.
                 base.Dispatcher.InvokeAsync(RegeneratePreviewAsync);
