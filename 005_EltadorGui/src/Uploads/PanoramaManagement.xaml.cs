@@ -132,8 +132,8 @@ namespace Eltador.Gui.Uploads
     /// </summary>
     private void CanExecuteIf_NotUploadedYet(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = e.Parameter is PanoramaViewModel p1 && !p1.IsInCloud ||
-                     e.Parameter is IEnumerable p2 && p2.OfType<PanoramaViewModel>()
+      e.CanExecute = e.Parameter is PanoramaViewModel panorama && !panorama.IsInCloud ||
+                     e.Parameter is IEnumerable collection && collection.OfType<PanoramaViewModel>()
                                                         .Any(p => !p.IsInCloud);
     }
 
@@ -273,8 +273,8 @@ namespace Eltador.Gui.Uploads
 
     private void RemoveFromCloud_CanExecute(object sender, CanExecuteRoutedEventArgs e)
     {
-      e.CanExecute = e.Parameter is PanoramaViewModel p1 && p1.CanRemoveFromCloud() ||
-                     e.Parameter is IEnumerable p2 && p2.OfType<PanoramaViewModel>()
+      e.CanExecute = e.Parameter is PanoramaViewModel panorama && panorama.CanRemoveFromCloud() ||
+                     e.Parameter is IEnumerable collection && collection.OfType<PanoramaViewModel>()
                                                         .Any(p => p.CanRemoveFromCloud());
     }
 
