@@ -355,7 +355,7 @@ namespace Eltador.Core.Gui.ClickTracking
                 {
                     explicitId = explicitId ?? GetImplicitId(ancestor);
                 }
-                else if (ancestor is UIElement element1 && explicitId != null)
+                else if (ancestor is UIElement && explicitId != null)
                 {
                 }
                 else
