@@ -108,8 +108,7 @@ namespace Eltador.Gui.SiteContext
                 var outlinesBounds =
                     new Rect(new Size(_modelOutlineImage.PixelWidth, _modelOutlineImage.PixelHeight));
 
-                var outlinesBoundOffset = Rect.Offset(outlinesBounds, -(Vector)outlinesBounds.Size / 2);
-                return outlinesBoundOffset;
+                return Rect.Offset(outlinesBounds, -(Vector)outlinesBounds.Size / 2);
             }
         }
 
