@@ -205,7 +205,7 @@ namespace Eltador.Gui.Feedback
                 Thread thread = new Thread(() =>
                 {
                     // Implements recommendation of BeginComputerInfoAnonymous() method documentation 
-                    // Solves issue: "PresentationFramework.dll error - 'An error occurred in an external library while sending your feedback'" (TTP-22753)
+                    // Avoids the error "PresentationFramework.dll error - 'An error occurred in an external library while sending your feedback'"
                     try
                     {
                         tcs.SetResult(GetFeedbackData());
