@@ -183,12 +183,12 @@ namespace Eltador.Core.Gui
             var me = (InputSlider) sender;
             if (me._textInput == null || e.Command != ApplyDefaultValueCommand)
                 return;
-            // Assumes the text binding set by ReapplyStringFormatBinding exists; with none, b is
+            // Assumes the text binding set by ReapplyStringFormatBinding exists; with none, textBinding is
             // null.
-            var b = me._textInput.GetBindingExpression(TextBox.TextProperty);
+            var textBinding = me._textInput.GetBindingExpression(TextBox.TextProperty);
             // Pushes the new Value into the text at once, so the field does not keep showing text
             // that no longer matches Value.
-            b.UpdateTarget();
+            textBinding.UpdateTarget();
         }
 
         private static void OnStringFormatChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
@@ -332,8 +332,8 @@ namespace Eltador.Core.Gui
             {
                 var slider = (Slider) parameter;
                 var range = slider.Maximum - slider.Minimum;
-                var sq = (double) value;
-                return range / sq;
+                var stepCount = (double) value;
+                return range / stepCount;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
