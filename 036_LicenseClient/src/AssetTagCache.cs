@@ -41,7 +41,7 @@ namespace LicenseClient
                 return new List<Guid>();
             }
             Uri uri = new Uri(BaseUri, string.Format(StringTable.GetString(7996), culture));
-            return await transport.c907fdf352de30a97ad4aa7903b6af362<ICollection<Guid>>(uri, names, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            return await transport.PostAsync<ICollection<Guid>>(uri, names, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         }
 
         public async Task<ICollection<string>> ResolveAssetTagNames(ICollection<Guid> ids, CultureInfo culture, CancellationToken cancellationToken = default)
@@ -57,7 +57,7 @@ namespace LicenseClient
             if (missingIds.Any())
             {
                 Uri uri = new Uri(BaseUri, string.Format(StringTable.GetString(7929), culture));
-                ICollection<(Guid, string)> tags = await transport.c907fdf352de30a97ad4aa7903b6af362<ICollection<(Guid, string)>>(uri, missingIds, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+                ICollection<(Guid, string)> tags = await transport.PostAsync<ICollection<(Guid, string)>>(uri, missingIds, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                 StoreNames(tags, culture);
             }
             // Returns names in the order of ids, skipping any id the server did not answer for, so
@@ -72,7 +72,7 @@ namespace LicenseClient
         public async Task<IDictionary<Guid, AssetTagDto>> GetAssetTagDictionary(CultureInfo culture, CancellationToken cancellationToken = default)
         {
             Uri uri = new Uri(BaseUri, string.Format(StringTable.GetString(7878), culture));
-            ICollection<(Guid, string)> tags = await transport.c59f70a3b2d82aab276628f33a784a8a9<ICollection<(Guid, string)>>(uri, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            ICollection<(Guid, string)> tags = await transport.GetAsync<ICollection<(Guid, string)>>(uri, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
             StoreNames(tags, culture);
             IDictionary<Guid, AssetTagDto> result = (from tag in tags
                 select new AssetTagDto

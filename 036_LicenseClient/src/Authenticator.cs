@@ -34,7 +34,7 @@ namespace LicenseClient
         /// Returns a null Task, not a task holding null, when there is no token or the domain
         /// differs, so callers must check before awaiting.
         /// </summary>
-        public Task<string> cf6553922da0297fc1cfef46879308877(string domain, CancellationToken cancellationToken = default(CancellationToken))
+        public Task<string> GetAuthenticationTokenAsync(string domain, CancellationToken cancellationToken = default(CancellationToken))
         {
             if (authToken == null)
             {

@@ -49,7 +49,7 @@ namespace LicenseClient
         {
             get
             {
-                return AuthorizationByEndpoint[settings.cf131941bcbda797004e4a84bb2b000d3];
+                return AuthorizationByEndpoint[settings.Endpoint];
             }
         }
 
@@ -59,7 +59,7 @@ namespace LicenseClient
             StringContent content = new StringContent(payload, Encoding.UTF8, @"application/x-www-form-urlencoded");
             content.Headers.Add(@"Authorization", AuthorizationHeader);
 
-            using (HttpResponseMessage response = await HttpRequests.c078db6951618da9c1977371e6b7a65c4(transport, RequestUri, content, cancellationToken, default(TimeSpan?)).ConfigureAwait(false))
+            using (HttpResponseMessage response = await HttpRequests.PostAsync(transport, RequestUri, content, cancellationToken, default(TimeSpan?)).ConfigureAwait(false))
             {
                 // Throws HttpRequestException on a non-success status; the response is disposed
                 // either way.
