@@ -19,20 +19,17 @@ public class AssetRenderDataApiClient : ReadOnlyApiClient<AssetRenderDataRespons
     {
         // The "D" format gives the hyphenated Guid with no braces, which becomes the relative
         // path.
-        var response = await Unauthorized.GetAsync<AssetRenderDataResponse>($"{guid:D}", cancellationToken).ConfigureAwait(false);
-        return response;
+        return await Unauthorized.GetAsync<AssetRenderDataResponse>($"{guid:D}", cancellationToken).ConfigureAwait(false);
     }
 
     public override async Task<ICollection<AssetRenderDataResponse>> GetRangeAsync(IEnumerable<Guid> guids, CancellationToken cancellationToken = default)
     {
         // The Guid list goes in the POST body, so a large range is not limited by URL length.
-        var responses = await Unauthorized.PostAsync<ICollection<AssetRenderDataResponse>>(guids, "filtered/range", cancellationToken).ConfigureAwait(false);
-        return responses;
+        return await Unauthorized.PostAsync<ICollection<AssetRenderDataResponse>>(guids, "filtered/range", cancellationToken).ConfigureAwait(false);
     }
 
     public override async Task<PaginationResult<AssetRenderDataResponse>> PageAsync(FilterMetadataRequest filter, PageOptions pageOptions, CancellationToken cancellationToken = default)
     {
-        var responses = await Unauthorized.GetPagedAsync<FilterMetadataRequest, AssetRenderDataResponse>(filter, pageOptions, "paged", cancellationToken).ConfigureAwait(false);
-        return responses;
+        return await Unauthorized.GetPagedAsync<FilterMetadataRequest, AssetRenderDataResponse>(filter, pageOptions, "paged", cancellationToken).ConfigureAwait(false);
     }
 }

@@ -22,26 +22,22 @@ public class ContentProviderApiClient : CrudApiClient<ContentProviderResponse, E
     /// </summary>
     public override Task<ContentProviderResponse> GetAsync(Guid guid, CancellationToken cancellationToken = default)
     {
-        var response = Unauthorized.GetAsync<ContentProviderResponse>($"{guid:D}", cancellationToken);
-        return response;
+        return Unauthorized.GetAsync<ContentProviderResponse>($"{guid:D}", cancellationToken);
     }
 
     public override Task<ICollection<ContentProviderResponse>> GetRangeAsync(IEnumerable<Guid> guids, CancellationToken cancellationToken = default)
     {
-        var responses = Unauthorized.PostAsync<ICollection<ContentProviderResponse>>(guids, "filtered/range", cancellationToken);
-        return responses;
+        return Unauthorized.PostAsync<ICollection<ContentProviderResponse>>(guids, "filtered/range", cancellationToken);
     }
 
     public override Task<ICollection<Guid>> GetKeysAsync(FilterContentProviderRequest filter, CancellationToken cancellationToken = default)
     {
         // Returns only the matching Guids, with the filter sent as the POST body.
-        var guids = Unauthorized.PostAsync<ICollection<Guid>>(filter, "filtered/keys", cancellationToken);
-        return guids;
+        return Unauthorized.PostAsync<ICollection<Guid>>(filter, "filtered/keys", cancellationToken);
     }
 
     public override async Task<PaginationResult<ContentProviderResponse>> PageAsync(FilterContentProviderRequest filter, PageOptions pageOptions, CancellationToken cancellationToken = default)
     {
-        var responses = await Unauthorized.GetPagedAsync<FilterContentProviderRequest, ContentProviderResponse>(filter, pageOptions, "paged", cancellationToken).ConfigureAwait(false);
-        return responses;
+        return await Unauthorized.GetPagedAsync<FilterContentProviderRequest, ContentProviderResponse>(filter, pageOptions, "paged", cancellationToken).ConfigureAwait(false);
     }
 }

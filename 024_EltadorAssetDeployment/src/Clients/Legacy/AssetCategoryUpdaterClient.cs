@@ -26,8 +26,7 @@ public class AssetCategoryUpdaterClient : IAssetCategoryUpdaterClient
         }).ConfigureAwait(false);
 
         // Only the first returned pair's id is taken; an empty reply makes indexing throw.
-        var firstCategoryId = uploadedCategories[0].Item1;
-        return firstCategoryId;
+        return uploadedCategories[0].Item1;
     }
 
     
