@@ -22,8 +22,7 @@ public class LanguageApiClient : ReadOnlyApiClient<LanguageResponse, FilterLangu
     public async Task<LanguageResponse> EnsureAsync(EnsureLanguageRequest request, CancellationToken cancellationToken = default)
     {
         // The culture name is lowercased for the path, so "en-US" is sent as "en-us".
-        LanguageResponse group = await Authorized.PutAsync<LanguageResponse>(request, request.IsoCode.Name.ToLower(), cancellationToken).ConfigureAwait(false);
-        return group;
+        return await Authorized.PutAsync<LanguageResponse>(request, request.IsoCode.Name.ToLower(), cancellationToken).ConfigureAwait(false);
     }
     public Task<ICollection<LanguageResponse>> EnsureRangeAsync(IEnumerable<CultureInfo> isoCodes, CancellationToken cancellationToken = default) =>
         EnsureRangeAsync(isoCodes.Select(isoCode => new EnsureLanguageRequest { IsoCode = isoCode }), cancellationToken);
@@ -32,8 +31,7 @@ public class LanguageApiClient : ReadOnlyApiClient<LanguageResponse, FilterLangu
     /// </summary>
     public async Task<ICollection<LanguageResponse>> EnsureRangeAsync(IEnumerable<EnsureLanguageRequest> requests, CancellationToken cancellationToken = default)
     {
-        ICollection<LanguageResponse> group = await Authorized.PutAsync<ICollection<LanguageResponse>>(requests, null, cancellationToken).ConfigureAwait(false);
-        return group;
+        return await Authorized.PutAsync<ICollection<LanguageResponse>>(requests, null, cancellationToken).ConfigureAwait(false);
     }
 }
 

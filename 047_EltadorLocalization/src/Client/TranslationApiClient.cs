@@ -26,24 +26,21 @@ public abstract class TranslationApiClientBase : ErrorHandlingAuthorizableApiCli
     {
         // The culture goes into the path by its string form, so "en-US" stays in that case, unlike
         // the lowercased language path.
-        string text = await Authorized.GetAsync<string>($"{referenceGuid}/terms/{termGuid}/texts/{isoCode}", cancellationToken).ConfigureAwait(false);
-        return text;
+        return await Authorized.GetAsync<string>($"{referenceGuid}/terms/{termGuid}/texts/{isoCode}", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Reads all cultures of one term for a reference as a single localized string.
     /// </summary>
     public async Task<LocalizedString> GetAsync(Guid referenceGuid, Guid termGuid, CancellationToken cancellationToken = default)
     {
-        LocalizedString translation = await Authorized.GetAsync<LocalizedString>($"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
-        return translation;
+        return await Authorized.GetAsync<LocalizedString>($"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Reads every term of a reference, keyed by term Guid.
     /// </summary>
     public async Task<IReadOnlyDictionary<Guid, LocalizedString>> GetAsync(Guid referenceGuid, CancellationToken cancellationToken = default)
     {
-        Dictionary<Guid, LocalizedString> translations = await Authorized.GetAsync<Dictionary<Guid, LocalizedString>>($"{referenceGuid}", cancellationToken).ConfigureAwait(false);
-        return translations;
+        return await Authorized.GetAsync<Dictionary<Guid, LocalizedString>>($"{referenceGuid}", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Builds the same filter shape as the text client; every argument may be left null.
@@ -63,56 +60,49 @@ public abstract class TranslationApiClientBase : ErrorHandlingAuthorizableApiCli
     {
         // Filtering is a POST to "filtered" so the filter travels in the body instead of the query
         // string.
-        LocalizedCollection translations = await Authorized.PostAsync<LocalizedCollection>(filter, "filtered", cancellationToken).ConfigureAwait(false);
-        return translations;
+        return await Authorized.PostAsync<LocalizedCollection>(filter, "filtered", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Creates the translations of one term for a reference with a POST.
     /// </summary>
     public async Task<LocalizedString> CreateAsync(Guid referenceGuid, Guid termGuid, LocalizedString text, CancellationToken cancellationToken = default)
     {
-        LocalizedString localized = await Authorized.PostAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
-        return localized;
+        return await Authorized.PostAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Posts the whole collection to the base path in one request.
     /// </summary>
     public async Task<LocalizedCollection> CreateAsync(LocalizedCollection translations, CancellationToken cancellationToken = default)
     {
-        LocalizedCollection localized = await Authorized.PostAsync<LocalizedCollection>(translations, null, cancellationToken).ConfigureAwait(false);
-        return localized;
+        return await Authorized.PostAsync<LocalizedCollection>(translations, null, cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Ensures one term's translations with a PUT and returns what the service holds.
     /// </summary>
     public async Task<LocalizedString> EnsureAsync(Guid referenceGuid, Guid termGuid, LocalizedString text, CancellationToken cancellationToken = default)
     {
-        LocalizedString localized = await Authorized.PutAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
-        return localized;
+        return await Authorized.PutAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Puts the whole collection to the base path in one request.
     /// </summary>
     public async Task<LocalizedCollection> EnsureAsync(LocalizedCollection translations, CancellationToken cancellationToken = default)
     {
-        LocalizedCollection localized = await Authorized.PutAsync<LocalizedCollection>(translations, null, cancellationToken).ConfigureAwait(false);
-        return localized;
+        return await Authorized.PutAsync<LocalizedCollection>(translations, null, cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Patches many translations in one request against the base path.
     /// </summary>
     public async Task<LocalizedCollection> PatchAsync(LocalizedCollection request, CancellationToken cancellationToken = default)
     {
-        LocalizedCollection translations = await Authorized.PatchAsync<LocalizedCollection>(request, uri: null, cancellationToken).ConfigureAwait(false);
-        return translations;
+        return await Authorized.PatchAsync<LocalizedCollection>(request, uri: null, cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
     /// Patches the translations of one term for a reference.
     /// </summary>
     public async Task<LocalizedString> PatchAsync(Guid referenceGuid, Guid termGuid, LocalizedString text, CancellationToken cancellationToken = default)
     {
-        LocalizedString localized = await Authorized.PatchAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
-        return localized;
+        return await Authorized.PatchAsync<LocalizedString>(text, $"{referenceGuid}/terms/{termGuid}", cancellationToken).ConfigureAwait(false);
     }
 }
 
