@@ -24,13 +24,13 @@ namespace Eltador.RendererApi
         /// </summary>
         public vec3 ToSunVector(double northAngle)
         {
-            var mat1 = mat4.RotateX((float)Altitude);
-            var a = 2 * System.Math.PI  - Azimuth - northAngle;
-            var mat2 = mat4.RotateY((float)a);
-            var mat = mat2 * mat1;
+            var altitudeRotation = mat4.RotateX((float)Altitude);
+            var yAngle = 2 * System.Math.PI  - Azimuth - northAngle;
+            var azimuthRotation = mat4.RotateY((float)yAngle);
+            var rotation = azimuthRotation * altitudeRotation;
             // -Z is the unrotated sun direction; w is 0, so only rotation applies.
             var sunVector = -vec4.UnitZ;
-            return (mat * sunVector).xyz;
+            return (rotation * sunVector).xyz;
         }
     }
 }

@@ -487,26 +487,26 @@ namespace Eltador.RendererApi
             if (str == null)
                 str = string.Empty;
 
-            var num = enc.GetByteCount(str);
+            var byteCount = enc.GetByteCount(str);
             var bytes = enc.GetBytes(str);
             // maxSizeBytes must be at least the terminator's byte count; otherwise the allocation
             // or the writes below go out of range.
-            var num2 = Math.Min(num, maxSizeBytes - enc.GetByteCount("\0"));
-            var array = new byte[maxSizeBytes];
+            var copiedByteCount = Math.Min(byteCount, maxSizeBytes - enc.GetByteCount("\0"));
+            var buffer = new byte[maxSizeBytes];
 
-            for (var i = 0; i < num2; i++)
+            for (var i = 0; i < copiedByteCount; i++)
             {
-                array[i] = bytes[i];
+                buffer[i] = bytes[i];
             }
 
             // The terminator goes directly after the copied bytes. Everything after it is already
             // zero from the allocation.
             for (var j = 0; j < enc.GetByteCount("\0"); j++)
             {
-                array[num2 + j] = enc.GetBytes("\0")[j];
+                buffer[copiedByteCount + j] = enc.GetBytes("\0")[j];
             }
 
-            return array;
+            return buffer;
         }
     }
 
