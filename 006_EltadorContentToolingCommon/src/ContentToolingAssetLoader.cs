@@ -269,7 +269,7 @@ namespace Eltador.ContentTooling.Common
             {
                 var modelDataId = _idManager.ModelIds.GetId();
                 // 2.1. MeshData
-                api.CreateModelFromGeometry2(modelDataId, (ExtendedModelData)tuple.Item1);
+                api.CreateModelFromGeometryExtended(modelDataId, (ExtendedModelData)tuple.Item1);
 
                 // 2.2 Create render instance
                 var instanceParams = ModelInstanceParams.FromMatrix(mat4.Identity);
@@ -367,7 +367,7 @@ namespace Eltador.ContentTooling.Common
                     worldApi.AddMaterial((int)GlobalMaterials.SizeIndicator, ref material, ref texture);
 
                     // Create model from asset model
-                    worldApi.CreateModelFromGeometry2((int)_sizeIndicatorModelDataId, (ExtendedModelData)modelData);
+                    worldApi.CreateModelFromGeometryExtended((int)_sizeIndicatorModelDataId, (ExtendedModelData)modelData);
 
                     var instanceParams = ModelInstanceParams.FromMatrix(transformation);
                     worldApi.AddModelInstance((int)_sizeIndicatorModelDataId, 0, ref instanceParams);

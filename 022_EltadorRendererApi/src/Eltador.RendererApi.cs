@@ -488,8 +488,8 @@ public interface IEltadorWorldApi
     /// <summary>
     /// The 2 suffix marks the overloads that take extended data.
     /// </summary>
-    EltadorResult CreateModelFromGeometry2(int modelDataId, ExtendedModelData extendedModelData);
-    EltadorResult CreateModelFromGeometry2(int modelDataId, in ModelGeometryParamsExtended modelGeometryParams2);
+    EltadorResult CreateModelFromGeometryExtended(int modelDataId, ExtendedModelData extendedModelData);
+    EltadorResult CreateModelFromGeometryExtended(int modelDataId, in ModelGeometryParamsExtended modelGeometryParamsExtended);
     EltadorResult CreateModelFromRpcData(int modelDataId, in ModelRpcParams modelRpcParams);
     EltadorResult CreateModelFromRpcData(int modelDataId, Eltador.RendererApi.DataModel.RpcData rpcData);
     EltadorResult CreateModelFromAssetFile(int modelDataId, string filename);

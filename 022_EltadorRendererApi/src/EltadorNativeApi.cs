@@ -149,7 +149,7 @@ public static partial class EltadorNativeApi
     [DllImport(Lib)]
     public static extern EltadorResult Eltador_CreateModelFromGeometryExtended(nint eltadorInstance,
                                                                               uint modelDataId,
-                                                                              in ModelGeometryParamsExtended modelGeometryParams2);
+                                                                              in ModelGeometryParamsExtended modelGeometryParamsExtended);
 
     /// <summary>
     /// The parameter block is passed by value here, unlike the geometry overloads above, which pass
@@ -1285,9 +1285,9 @@ public static partial class EltadorNativeApi
         {
             return EltadorNativeApi.Eltador_CreateModelFromGeometry(eltadorInstance, modelDataId, in modelGeometryParams);
         }
-        public EltadorResult Eltador_CreateModelFromGeometryExtended(nint eltadorInstance, uint modelDataId, in ModelGeometryParamsExtended modelGeometryParams2)     
+        public EltadorResult Eltador_CreateModelFromGeometryExtended(nint eltadorInstance, uint modelDataId, in ModelGeometryParamsExtended modelGeometryParamsExtended)     
         {
-            return EltadorNativeApi.Eltador_CreateModelFromGeometryExtended(eltadorInstance, modelDataId, in modelGeometryParams2);
+            return EltadorNativeApi.Eltador_CreateModelFromGeometryExtended(eltadorInstance, modelDataId, in modelGeometryParamsExtended);
         }
         /// <summary>
         /// The interface takes the parameters by readonly reference, but the extern takes them by

@@ -96,20 +96,20 @@ namespace Eltador.RendererApi
             }
         }
         
-        public EltadorResult CreateModelFromGeometry2(int modelDataId, in ModelGeometryParamsExtended modelGeometryParams2)
+        public EltadorResult CreateModelFromGeometryExtended(int modelDataId, in ModelGeometryParamsExtended modelGeometryParamsExtended)
         {
-            var result = _eltadorHandle.Api.Eltador_CreateModelFromGeometryExtended(_eltadorHandle.Instance, modelDataId, modelGeometryParams2);
-            _eltadorHandle.HandleResult(result, nameof(CreateModelFromGeometry2));
+            var result = _eltadorHandle.Api.Eltador_CreateModelFromGeometryExtended(_eltadorHandle.Instance, modelDataId, modelGeometryParamsExtended);
+            _eltadorHandle.HandleResult(result, nameof(CreateModelFromGeometryExtended));
             return result;
         }
 
-        public EltadorResult CreateModelFromGeometry2(int modelDataId, ExtendedModelData extendedModelData)
+        public EltadorResult CreateModelFromGeometryExtended(int modelDataId, ExtendedModelData extendedModelData)
         {
             var modelGeometryParams = ModelGeometryParamsExtended.Allocate(extendedModelData, out var cleanupAction);
 
             try
             {
-                return CreateModelFromGeometry2(modelDataId, modelGeometryParams);
+                return CreateModelFromGeometryExtended(modelDataId, modelGeometryParams);
             }
             finally
             {
@@ -263,9 +263,9 @@ namespace Eltador.RendererApi
             return CreateModelFromGeometry(modelDataId, modelGeometryParams);
         }
 
-        EltadorResult IEltadorWorldApi.CreateModelFromGeometry2(int modelDataId, in ModelGeometryParamsExtended modelGeometryParams2)
+        EltadorResult IEltadorWorldApi.CreateModelFromGeometryExtended(int modelDataId, in ModelGeometryParamsExtended modelGeometryParamsExtended)
         {
-            return CreateModelFromGeometry2(modelDataId, modelGeometryParams2);
+            return CreateModelFromGeometryExtended(modelDataId, modelGeometryParamsExtended);
         }
 
         EltadorResult IEltadorWorldApi.CreateModelFromRpcData(int modelDataId, in ModelRpcParams modelRpcParams)

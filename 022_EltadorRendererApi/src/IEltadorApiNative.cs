@@ -159,7 +159,7 @@ namespace Eltador.RendererApi
         /// Extended variant of Eltador_CreateModelFromGeometry. modelDataId follows the same rule:
         /// one unique id per model, which instances later refer to.
         /// </summary>
-        EltadorResult Eltador_CreateModelFromGeometryExtended(IntPtr eltadorInstance, int modelDataId, in ModelGeometryParamsExtended modelGeometryParams2);
+        EltadorResult Eltador_CreateModelFromGeometryExtended(IntPtr eltadorInstance, int modelDataId, in ModelGeometryParamsExtended modelGeometryParamsExtended);
         /// <summary>
         /// Creates model data from RPC parameters under modelDataId. Instances reference it through
         /// the same id passed to Eltador_AddModelInstance.

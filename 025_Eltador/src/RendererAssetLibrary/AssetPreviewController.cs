@@ -353,7 +353,7 @@ public class AssetPreviewController
 					_logger.LogError($"Unable to send asset material {newMaterial.Filename} to renderer: {eltadorResult}.");
 				}
 			}
-			EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometry2(modelId, modelData);
+			EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometryExtended(modelId, modelData);
 			if (eltadorResult2 != 0)
 			{
 				throw new EltadorRendererException(eltadorResult2, $"Failed to preview asset {modelKey.VariantId}");

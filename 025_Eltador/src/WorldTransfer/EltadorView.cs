@@ -1472,7 +1472,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		// Recorded before the model is created, so the materials are tracked even if creation
 		// fails.
 		_assetMaterials[modelId] = materials.ToArray();
-		EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometry2(modelId, extendedModelData);
+		EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometryExtended(modelId, extendedModelData);
 		if (eltadorResult2 != 0)
 		{
 			_logger.LogError($"Unable to send asset {assetRendererDataFile} to renderer: {eltadorResult2}.");
