@@ -116,7 +116,7 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
         requests = requests.AsCollection();
         // Uploads run in batches of 100, and the results are keyed by Guid so MapRange can match
         // them to metadata responses regardless of order.
-        var rawData = await requests.BatchAsync(r => r.Guid, UploadAsync, 100, cancellationToken).ConfigureAwait(false);
+        var rawData = await requests.BatchAsync(r => r.Guid, UploadAsync, AssetDeploymentBatchOptions.MaxParallelUploads, cancellationToken).ConfigureAwait(false);
         var responses = await _metadataApiClient.EnsureRangeAsync(requests, cancellationToken).ConfigureAwait(false);
         // The returned thumbnail, outline and variants are the ones just uploaded, not read back
         // from the service.
@@ -173,7 +173,7 @@ public class AssetApiClient : ErrorHandlingAuthorizableApiClient, IAssetApiClien
     {
         // Materialized so the batch download and the later mapping walk the same sequence.
         responses = responses.AsCollection();
-        var datas = await responses.BatchAsync(r => r.Guid, DownloadAsync, 100, cancellationToken).ConfigureAwait(false);
+        var datas = await responses.BatchAsync(r => r.Guid, DownloadAsync, AssetDeploymentBatchOptions.MaxParallelDownloads, cancellationToken).ConfigureAwait(false);
         return MapRange(responses, datas);
     }
 

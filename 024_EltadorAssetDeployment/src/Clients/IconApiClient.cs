@@ -240,7 +240,7 @@ public class IconApiClient : ErrorHandlingAuthorizableApiClient, IIconApiClient,
 
         // Uploads run in batches of 100 and are keyed by identity; requests without an image still
         // get an entry with null bytes.
-        var icons = await requests.BatchAsync(r => r.Guid, UploadAsync, 100, cancellationToken).ConfigureAwait(false);
+        var icons = await requests.BatchAsync(r => r.Guid, UploadAsync, AssetDeploymentBatchOptions.MaxParallelUploads, cancellationToken).ConfigureAwait(false);
 
         // A single bulk POST sends every request after all uploads have finished, so one failed
         // upload stops the whole range before any record is written.
@@ -306,7 +306,7 @@ public class IconApiClient : ErrorHandlingAuthorizableApiClient, IIconApiClient,
         var icons = await requests.BatchAsync(
             r => r.Guid,
             UploadAsync,
-            100,
+            AssetDeploymentBatchOptions.MaxParallelUploads,
             cancellationToken).ConfigureAwait(false);
 
         // Sent with no route suffix, so the whole collection is ensured in one request to the base
@@ -369,7 +369,7 @@ public class IconApiClient : ErrorHandlingAuthorizableApiClient, IIconApiClient,
         requests = requests.AsCollection();
 
         // All uploads finish before the patch is sent; an upload failure stops the patch.
-        var icons = await requests.BatchAsync(r => r.Guid, UploadAsync, 100, cancellationToken).ConfigureAwait(false);
+        var icons = await requests.BatchAsync(r => r.Guid, UploadAsync, AssetDeploymentBatchOptions.MaxParallelUploads, cancellationToken).ConfigureAwait(false);
 
         // One PATCH to the base path carries every request.
         var metadatas = await Authorized.PatchAsync<ICollection<LightweightIconResponse>>(
@@ -461,7 +461,7 @@ public class IconApiClient : ErrorHandlingAuthorizableApiClient, IIconApiClient,
         var icons = await metadatas.BatchAsync(
             r => r.Guid,
             DownloadAsync,
-            100,
+            AssetDeploymentBatchOptions.MaxParallelDownloads,
             cancellationToken).ConfigureAwait(false);
 
         return MapRange(metadatas, icons);
