@@ -112,7 +112,7 @@ namespace Eltador.RendererApi
 			var ptr = Marshal.AllocCoTaskMem(checked(Encoding.UTF8.GetByteCount(str) + 1));
 			// For example, "ä" encodes to 2 bytes, so 3 bytes are allocated, with the last one
 			// holding the terminator.
-			var span = new Span<byte>((void*)ptr, (int)checked(Encoding.UTF8.GetByteCount(str) + 1));
+			var span = new Span<byte>((void*)ptr, checked(Encoding.UTF8.GetByteCount(str) + 1));
 			var realByteCount = Encoding.UTF8.GetBytes(str, span);
 			span[realByteCount] = 0; // Write null terminator
 
