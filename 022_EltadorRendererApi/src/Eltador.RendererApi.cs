@@ -60,7 +60,7 @@ public interface IEltadorEntityGroupApi
     /// A groupId of -1 is the default when no group is given; the box is delivered asynchronously
     /// through the returned task.
     /// </summary>
-    System.Threading.Tasks.Task<BoundingBoxResult> GetEntityGroupBoundingBox(int groupId = -1);
+    System.Threading.Tasks.Task<BoundingBoxResult> GetEntityGroupBoundingBox(int groupId = EltadorAPI.NO_GROUP);
 }
 
 public interface IEltadorFootprintPathApi

@@ -118,7 +118,7 @@ namespace Eltador.RendererApi
         /// groupId defaults to -1; its meaning is defined natively. A native failure or a stop
         /// request returns CANCELLED. Any other exception returns GENERIC_ERROR with a default box.
         /// </summary>
-        public async Task<BoundingBoxResult> GetEntityGroupBoundingBox(int groupId = -1)
+        public async Task<BoundingBoxResult> GetEntityGroupBoundingBox(int groupId = EltadorAPI.NO_GROUP)
         {
             TaskCompletionSource<BoundingBox> callbackTcs = new TaskCompletionSource<BoundingBox>();
             // The result is completed on the thread pool so that awaiting continuations don't run
