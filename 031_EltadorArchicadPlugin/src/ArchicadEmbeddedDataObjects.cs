@@ -19,7 +19,7 @@ namespace Eltador.Archicad.Plugin
             documents.DocumentOpened += OnDocumentOpened;
 
             // Defensive default initialization for models that are already opened,
-            // e.g., during plugin initialization (see SAC-3615).
+            // e.g., during plugin initialization.
             ICadDocument document = documents.GetAllDocuments().SingleOrDefault();
             if (document is not null)
             {
