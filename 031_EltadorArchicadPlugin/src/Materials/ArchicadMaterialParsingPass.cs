@@ -29,9 +29,7 @@ public class ArchicadMaterialParsingPass
         EnsureEltadorMaterialDataInited();
         
         var cadMaterialParser = new ArchicadMaterialParser(_materialData, _textureParser, _logger);
-        var material = cadMaterialParser.CreateCadMaterial();
-
-        return material;
+        return cadMaterialParser.CreateCadMaterial();
     }
 
     /// <summary>

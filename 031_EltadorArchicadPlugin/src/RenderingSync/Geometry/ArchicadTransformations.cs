@@ -67,8 +67,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
             var scaling = dmat4.Scale(archicadTransform.ScalingFactor);
             // Read right to left, this applies InverseWorldTransformation first and translation
             // last. Reordering changes the result, and EltadorToArchicad depends on this order.
-            var transform = translation * rotation * refelctedElementTransform * scaling * InverseWorldTransformation;
-            return transform;
+            return translation * rotation * refelctedElementTransform * scaling * InverseWorldTransformation;
         }
         private static dmat4 RotateAroundArchicadUpAxis(ArchicadTransform archicadTransform)
         {

@@ -61,7 +61,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
         {
             // Guid.Empty is passed as the element filter. The callbacks below are driven by the
             // host.
-            var errCode = _hostApi.ACWAPI_ExportElement(
+            return _hostApi.ACWAPI_ExportElement(
                 in Guid.Empty,
                 OnElementCount,
                 OnElementBegin,
@@ -74,8 +74,6 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
                 OnParameterList,
                 OnEltadorAsset,
                 OnLocation);
-
-            return errCode;
         }
 
         public void OnElementCount(uint count)

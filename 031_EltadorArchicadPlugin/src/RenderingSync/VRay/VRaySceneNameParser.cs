@@ -69,8 +69,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.VRay
             // Stays null when the element has no cached info.
             layerName = exportElementInfo?.Item2.Layer.Name;
 
-            var sceneName = new VRaySceneName(nodeName, groupsPath, layerName);
-            return sceneName;
+            return new VRaySceneName(nodeName, groupsPath, layerName);
         }
     }
 }
