@@ -27,8 +27,8 @@ public static class AssetMarshaling
 
         // The id is written as ASCII into 38 bytes, and the name as UTF-16 into 256 bytes, which
         // holds at most 127 characters plus a terminator.
-        assetData.Id = ToFixedLengthByteArray(idString, Encoding.ASCII, 38);
-        assetData.Name = ToFixedLengthByteArray(nameString, Encoding.Unicode, 256);
+        assetData.Id = ToFixedLengthByteArray(idString, Encoding.ASCII, EltadorAssetData.IdLengthBytes);
+        assetData.Name = ToFixedLengthByteArray(nameString, Encoding.Unicode, EltadorAssetData.NameLengthBytes);
 
         // Points are taken out of world space with the inverse world transformation and narrowed
         // to single-precision vectors.

@@ -18,7 +18,7 @@ public class ArchicadEmbeddedDataObjects : ICadEmbeddedDataObjects
     /// The delete call returns this code when nothing is stored under the key. It is treated as
     /// "nothing removed", not as a failure.
     /// </summary>
-    private const int StoredDataNotFoundErrorCode = -2130312811;
+    private const HostApiErrCode StoredDataNotFoundErrorCode = HostApiErrCode.APIERR_NOMODULEDATA;
 
     private readonly IHostApi _hostApi;
     private readonly string _prefix;
@@ -283,7 +283,7 @@ public class ArchicadEmbeddedDataObjects : ICadEmbeddedDataObjects
         var err = _hostApi.ACWAPI_DeleteStoredData(dataKey);
 
         // Leaves the cache unchanged and returns false, so the caller records no removal.
-        if ((int)err == StoredDataNotFoundErrorCode)
+        if (err == StoredDataNotFoundErrorCode)
         {
             data = string.Empty;
             return false;

@@ -351,7 +351,7 @@ public class CadMaterialParser
             _material.EmissionRgb = ArchicadColorUtils.ToApiRgbColor(illumination.Color.Color);
             // Strength is scaled down by 50 for native attenuation; for example, a strength of 100
             // gives 2.0.
-            _material.EmissionAtt = illumination.Strength / 50.0;
+            _material.EmissionAtt = illumination.Strength / ArchicadMaterialParameterDefaults.EmissionFactor;
         }
 
         private void ApplyTransparencySettings(TransparencySettings transparency)

@@ -26,7 +26,7 @@ public static class ArchicadMaterialParameterColorExtensions
     public static ExplicitColor GetTintColor(this ArchicadMaterialData material)
     {
         return
-            1.0 - material.TranspPc < 0.95f
+            1.0 - material.TranspPc < ArchicadMaterialParameterDefaults.TransparencyThreshold
                 ? material.SurfaceRgb.ToDvec3()
                 : MaterialConstants.TintColorFallback;
     }
