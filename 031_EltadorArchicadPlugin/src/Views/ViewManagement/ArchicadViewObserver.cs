@@ -80,7 +80,7 @@ public class ArchicadViewObserver : IArchicadViewObserver
         catch (Exception e)
         {
             _logger.LogException(e);
-            return unchecked((HostApiErrCode)0x81060001);
+            return HostApiErrCode.APIERR_GENERAL;
         }
     }
 
