@@ -22,7 +22,7 @@ public class ArchicadViewItemManager : IArchicadViewItemManager
         var axonometricItems = GetFilteredNavigatorItems(AxonometricFilterItem);
         return perspectiveItems
             .Concat(axonometricItems)
-            .Where(item => !GetViewItem(item).usePhotoRendering)
+            .Where(item => !GetNavigatorView(item).usePhotoRendering)
             .ToArray();
     }
 
@@ -276,7 +276,7 @@ public class ArchicadViewItemManager : IArchicadViewItemManager
     /// A mapId of NONE falls back to the 3D model map. An empty guid is rejected before the host is
     /// called.
     /// </summary>
-    private API_NavigatorView GetViewItem(API_NavigatorItem item)
+    private API_NavigatorView GetNavigatorView(API_NavigatorItem item)
     {
         if (item.mapId == API_NavigatorMapID.NONE)
             item.mapId = API_NavigatorMapID.APINavimap_3DModelViewID;
