@@ -85,9 +85,7 @@ public class BimElementReader : IBimElementReader
                         AssociatedInstanceIds = elementPaths.Select(worldContext.MapInstanceId).ToArray()
                     };
 
-                    var result = _bimElementFactory.CreateBimElement(document, elementDefinition);
-
-                    return result;
+                    return _bimElementFactory.CreateBimElement(document, elementDefinition);
                 })
                 .Where(x => x != null)
                 .ToArray();
