@@ -110,8 +110,8 @@ public class ArchicadMaterials : ICadMaterials
 		document.VerifyAccess();
 
 		var result = new ArchicadMaterial(name, document, this);
-		var success = WriteMaterial(result, material);
-		return (result, success.Result);
+		var writeResult = WriteMaterial(result, material);
+		return (result, writeResult.Result);
 	}
 
 	private Material UpdateMaterial(ArchicadMaterial cadMaterial, Material material)

@@ -39,8 +39,8 @@ namespace Eltador.Archicad.Plugin.Materials.Textures
         {
             return texture switch
             {
-                FilepathTextureSource floatingArchicadTextureSettings => HasAlphaChannel(floatingArchicadTextureSettings.Filepath),
-                FileContentTextureSource embeddedArchicadTextureSettings => HasAlphaChannel(embeddedArchicadTextureSettings.Content),
+                FilepathTextureSource filepathTextureSource => HasAlphaChannel(filepathTextureSource.Filepath),
+                FileContentTextureSource fileContentTextureSource => HasAlphaChannel(fileContentTextureSource.Content),
                 null => false,
                 _ => throw new ArgumentOutOfRangeException(nameof(texture)),
             };

@@ -49,7 +49,7 @@ public static class ArchicadTextureExtensions
 		return roughnessSettings switch
 		{
 			PlainRoughnessSettings => null,
-			TextureRoughnessSettings plainMirrorSettings => plainMirrorSettings.RoughnessTexture,
+			TextureRoughnessSettings textureRoughnessSettings => textureRoughnessSettings.RoughnessTexture,
 			null => null,
 			_ => throw new ArgumentOutOfRangeException(nameof(roughnessSettings))
 		};
