@@ -18,13 +18,12 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
 
         private ExportedAsset CreateAsset()
         {
-            var exportedAsset = new ExportedAsset
+            return new ExportedAsset
             {
                 // Guid.Parse throws on a null or malformed AssetId.
                 Id = Guid.Parse(AssetId),
                 Source = SourceType
             };
-            return exportedAsset;
         }
 
         /// <summary>
@@ -33,17 +32,16 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
         /// </summary>
         private ExportedModelDefinition CreateDefinition(Guid id)
         {
-            var definition = new ExportedModelDefinition
+            return new ExportedModelDefinition
             {
                 Id = new ExportId(id),
                 Content = CreateAsset()
             };
-            return definition;
         }
 
         public ExportedModelInstance CreateModelInstance(Guid id)
         {
-            var instance = new ExportedModelInstance
+            return new ExportedModelInstance
             {
                 Id = new ExportId(id),
                 // The persistent id is the element GUID string, the same one used as the cache key.
@@ -54,7 +52,6 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
                 Transformation = ArchicadTransformations.ArchicadToWorldGraph(Transform),
                 AssetParametricOptionsData = ParametricOptionsData
             };
-            return instance;
         }
     }
 }

@@ -13,12 +13,11 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
 
         public ExportedGeometry CreateGeometry()
         {
-            var geometry = new ExportedGeometry
+            return new ExportedGeometry
             {
                 // Takes a snapshot. Faces added later do not change geometry created before.
                 Faces = Faces.ToArray()
             };
-            return geometry;
         }
     }
 }
