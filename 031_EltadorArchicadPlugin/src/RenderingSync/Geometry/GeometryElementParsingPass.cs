@@ -25,7 +25,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync.Geometry
         /// <summary>
         /// Stays 0 unless OnLocation sets it to PhysLight.
         /// </summary>
-        private FamilyClass _family = 0;
+        private FamilyClass _family = FamilyClass.UNDEFINED;
 
         public GeometryElementParsingPass(
             IArchicadLightParser lightParser,
