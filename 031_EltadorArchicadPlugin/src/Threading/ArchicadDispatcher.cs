@@ -18,16 +18,16 @@ public class ArchicadDispatcher : CadDispatcher, IArchicadDispatcher
 	public ArchicadDispatcher(IHostApi hostApi, IOperatingSystemDispatcher internalDispatcher, ILogger logger)
 		: base(internalDispatcher, DispatchMode.Manual, new DispatchQueue(), logger)
 	{
-		_ = (_hostApi = hostApi);
-		_ = (_execute = Dispatch);
+		_hostApi = hostApi;
+		_execute = Dispatch;
 		// The constructing thread is taken as the API thread, so the dispatcher must be created on
 		// that thread.
 		_dispatcherThread = System.Threading.Thread.CurrentThread;
 
-		var operation = RegisterDispatchCallback();
+		var errorCode = RegisterDispatchCallback();
 		// Any result other than NoError aborts construction.
-		if (operation != HostApiErrCode.NoError) {
-			throw new ArchicadInternalException(operation, $"Failed to register API dispatch callback.");
+		if (errorCode != HostApiErrCode.NoError) {
+			throw new ArchicadInternalException(errorCode, $"Failed to register API dispatch callback.");
 		}
 	}
 
