@@ -5,7 +5,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync
 {
     public class ProgressReporter : IProgressReporter
     {
-        private readonly ISynchronizedExportProgress _progessReporter;
+        private readonly ISynchronizedExportProgress _exportProgress;
         /// <summary>
         /// Counters are never reset, so a fresh reporter is needed per export.
         /// </summary>
@@ -15,9 +15,9 @@ namespace Eltador.Archicad.Plugin.RenderingSync
         public int TotalNumOfMaterials { get; set; }
         public int TotalNumOfObjects { get; set; }
 
-        public ProgressReporter(ISynchronizedExportProgress progessReporter)
+        public ProgressReporter(ISynchronizedExportProgress exportProgress)
         {
-            _progessReporter = progessReporter;
+            _exportProgress = exportProgress;
         }
 
         public void ReportMaterialFinished()
@@ -26,7 +26,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync
             // Materials fill the first half of the bar; with 3 of 4 done, 3 * 50 / 4 = 37 after
             // integer division. Totals must be set above zero first, or this divides by zero.
             var progress = new ProgressInfo(_finishedMaterials * 50 / TotalNumOfMaterials, Commands.Start_Progress_Materials_Name);
-            _progessReporter.ReportProgress(progress);
+            _exportProgress.ReportProgress(progress);
         }
 
         public void ReportObjectFinished()
@@ -34,7 +34,7 @@ namespace Eltador.Archicad.Plugin.RenderingSync
             _finishedObjects++;
             // Geometry fills 50 to 100; with 1 of 3 done, 50 + 50 / 3 = 66.
             var progress = new ProgressInfo(50 + (_finishedObjects * 50 / TotalNumOfObjects), Commands.Start_Progress_Geometry_Name);
-            _progessReporter.ReportProgress(progress);
+            _exportProgress.ReportProgress(progress);
         }
     }
 }
