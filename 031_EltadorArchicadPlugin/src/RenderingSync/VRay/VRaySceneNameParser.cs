@@ -61,13 +61,13 @@ namespace Eltador.Archicad.Plugin.RenderingSync.VRay
                     }
                 default:
                     // Without cached info the node name is empty, giving "Element_".
-                    nodeName = exportElementInfo?.Item2.Name ?? string.Empty;
+                    nodeName = exportElementInfo?.Info.Name ?? string.Empty;
                     break;
             }
             elementName = $"Element_{nodeName}";
-            var groupsPath = $"{GetGroupsPath(exportElementInfo?.Item2)}/{elementName}";
+            var groupsPath = $"{GetGroupsPath(exportElementInfo?.Info)}/{elementName}";
             // Stays null when the element has no cached info.
-            layerName = exportElementInfo?.Item2.Layer.Name;
+            layerName = exportElementInfo?.Info.Layer.Name;
 
             return new VRaySceneName(nodeName, groupsPath, layerName);
         }
