@@ -43,14 +43,13 @@ public class ArchicadRenderingSync : IArchicadRenderingSync
     {
         // The session is created on the dispatcher and the event queue is flushed before it is
         // returned. The cancellation token is not passed on.
-        var session = await _dispatcher.InvokeAndFlushAsync(_eventQueue, () =>
+        return await _dispatcher.InvokeAndFlushAsync(_eventQueue, () =>
             {
                 var renderingSession = _renderingSessionFactory.CreateRenderingSession(new SynchronizedLiveViewport(viewport, _eventQueue));
                 renderingSession.Initialize((ArchicadDocument)_documents.ActiveDocument);
                 return renderingSession;
             },
             DispatchSource.Internal);
-        return session;
     }
 
     /// <inheritdoc />
