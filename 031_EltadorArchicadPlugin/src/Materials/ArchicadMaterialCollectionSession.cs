@@ -99,8 +99,8 @@ public class ArchicadMaterialCollectionSession : IArchicadMaterialCollectionSess
         {
             // The host calls this back by material name; its result tells the host whether to read
             // that material.
-            Marshaling.Bool MethodWrapper(string name) => (Marshaling.Bool)_materialFilter(ArchicadMaterial.Identifier.CreateExportId(name));
-            filterMethod = MethodWrapper;
+            Marshaling.Bool ShouldReadMaterial(string name) => (Marshaling.Bool)_materialFilter(ArchicadMaterial.Identifier.CreateExportId(name));
+            filterMethod = ShouldReadMaterial;
         }
 
         cancellationToken.ThrowIfCancellationRequested();
