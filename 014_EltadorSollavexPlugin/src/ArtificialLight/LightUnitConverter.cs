@@ -14,17 +14,17 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
 
     public static double GetLumen(LightBrightnessUnit unit, double brightness)
     {
-      return LightUnitConverter.GetFromPercentage(unit, brightness, 300000.0);
+      return LightUnitConverter.GetFromPercentage(unit, brightness, MaxLumen);
     }
 
     public static double GetCandela(LightBrightnessUnit unit, double brightness)
     {
-      return LightUnitConverter.GetFromPercentage(unit, brightness, 1000000.0);
+      return LightUnitConverter.GetFromPercentage(unit, brightness, MaxCandela);
     }
 
     public static double GetLuminance(LightBrightnessUnit unit, double brightness)
     {
-      return LightUnitConverter.GetFromPercentage(unit, brightness, 100000.0);
+      return LightUnitConverter.GetFromPercentage(unit, brightness, MaxLuminance);
     }
 
     private static double GetFromPercentage(
@@ -34,11 +34,11 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
     {
       // Units other than Intensity get a fixed 1000 regardless of brightness or target unit.
       if (!LightUnitConverter.IsSupportedLightUnit(unit))
-        return 1000.0;
+        return FallbackIntensity;
       // Brightness is capped at 2 so the output never exceeds intensityMax; there is no lower
       // bound, so negative values yield results below 1.
-      brightness = Math.Min(brightness, 2.0);
-      return LightUnitConverter.ScaleExponentially(intensityMax, brightness, 2.0);
+      brightness = Math.Min(brightness, MaxSollavexBrightness);
+      return LightUnitConverter.ScaleExponentially(intensityMax, brightness, MaxSollavexBrightness);
     }
 
     public static bool IsSupportedLightUnit(LightBrightnessUnit unit)
@@ -64,7 +64,7 @@ namespace Eltador.Sollavex.Plugin.ArtificialLight
     /// </summary>
     public static double GetIntensityFromLuminance(this double intensity)
     {
-      return LightUnitConverter.ScaleLogarithmically(100000.0, intensity, 2.0);
+      return LightUnitConverter.ScaleLogarithmically(MaxLuminance, intensity, MaxSollavexBrightness);
     }
 
     private static double ScaleLogarithmically(

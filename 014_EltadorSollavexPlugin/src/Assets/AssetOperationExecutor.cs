@@ -91,8 +91,8 @@ namespace Eltador.Sollavex.Plugin.Assets
     {
       // Each of the first three columns holds one axis of the matrix, so its xyz length is that
       // axis's scale factor; translation in Column3 is not checked.
-      if (transformation.Column0.xyz.Length > 10000000.0 || transformation.Column1.xyz.Length > 10000000.0 || transformation.Column2.xyz.Length > 10000000.0)
-        throw new InvalidOperationException(string.Format("Requested scale exceeds the CADs scale factor limit of {0}\"", (object) 10000000.0));
+      if (transformation.Column0.xyz.Length > MaxScale || transformation.Column1.xyz.Length > MaxScale || transformation.Column2.xyz.Length > MaxScale)
+        throw new InvalidOperationException(string.Format("Requested scale exceeds the CADs scale factor limit of {0}\"", (object) MaxScale));
     }
 
     private void ModifyAsset(ModifyOperation operation)
