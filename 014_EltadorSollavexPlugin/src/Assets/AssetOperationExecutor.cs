@@ -43,7 +43,7 @@ namespace Eltador.Sollavex.Plugin.Assets
         }
         // The undo scope is cancelled only when every operation failed; if at least one succeeded,
         // the whole batch commits, including the partial results, and an empty batch is cancelled.
-        return !results.Any<AssetOperationResult>((Func<AssetOperationResult, bool>) (x => x.WasSuccessful)) ? UndoResult.Cancel : UndoResult.Ok;
+        return !results.Any<AssetOperationResult>(x => x.WasSuccessful) ? UndoResult.Cancel : UndoResult.Ok;
       }));
       return results.ToArray();
     }
@@ -92,7 +92,7 @@ namespace Eltador.Sollavex.Plugin.Assets
       // Each of the first three columns holds one axis of the matrix, so its xyz length is that
       // axis's scale factor; translation in Column3 is not checked.
       if (transformation.Column0.xyz.Length > MaxScale || transformation.Column1.xyz.Length > MaxScale || transformation.Column2.xyz.Length > MaxScale)
-        throw new InvalidOperationException(string.Format("Requested scale exceeds the CADs scale factor limit of {0}\"", (object) MaxScale));
+        throw new InvalidOperationException(string.Format("Requested scale exceeds the CADs scale factor limit of {0}\"", MaxScale));
     }
 
     private void ModifyAsset(ModifyOperation operation)
@@ -126,13 +126,13 @@ namespace Eltador.Sollavex.Plugin.Assets
     /// </summary>
     private GlmSharp.dmat4 GetParentTransform(TreePath treePath)
     {
-      return treePath.PathFromRootToLeaf.Select<ExportId, object>((Func<ExportId, object>) (i => (object) i.Id)).OfType<HierarchyId>().TakeWhile<HierarchyId>((Func<HierarchyId, bool>) (id => id.HierarchyType != HierarchyType.Asset)).Aggregate<HierarchyId, GlmSharp.dmat4>(GlmSharp.dmat4.Identity, (Func<GlmSharp.dmat4, HierarchyId, GlmSharp.dmat4>) ((current, proxyId) => current * this._assetApi.GetTransform(proxyId.Id)));
+      return treePath.PathFromRootToLeaf.Select<ExportId, object>(i => i.Id).OfType<HierarchyId>().TakeWhile<HierarchyId>(id => id.HierarchyType != HierarchyType.Asset).Aggregate<HierarchyId, GlmSharp.dmat4>(GlmSharp.dmat4.Identity, (current, proxyId) => current * this._assetApi.GetTransform(proxyId.Id));
     }
 
     private static Guid GetAssetObjectId(TreePath treePath)
     {
       // A default HierarchyId from FirstOrDefault means no entry on the path is of type Asset.
-      HierarchyId hierarchyId = treePath.PathFromRootToLeaf.Select<ExportId, object>((Func<ExportId, object>) (eId => (object) eId.Id)).OfType<HierarchyId>().FirstOrDefault<HierarchyId>((Func<HierarchyId, bool>) (v => v.HierarchyType == HierarchyType.Asset));
+      HierarchyId hierarchyId = treePath.PathFromRootToLeaf.Select<ExportId, object>(eId => eId.Id).OfType<HierarchyId>().FirstOrDefault<HierarchyId>(v => v.HierarchyType == HierarchyType.Asset);
       if (hierarchyId.Equals(new HierarchyId()))
         throw new InvalidOperationException("No object in tree has an asset id.");
       return hierarchyId.Id;
@@ -141,7 +141,7 @@ namespace Eltador.Sollavex.Plugin.Assets
     private Guid GetFirstObjectIdInHierarchy(TreePath treePath)
     {
       // First throws when the path holds no HierarchyId at all.
-      Guid objectId = treePath.PathFromRootToLeaf.Select<ExportId, object>((Func<ExportId, object>) (eId => (object) eId.Id)).OfType<HierarchyId>().First<HierarchyId>().Id;
+      Guid objectId = treePath.PathFromRootToLeaf.Select<ExportId, object>(eId => eId.Id).OfType<HierarchyId>().First<HierarchyId>().Id;
       return this._assetApi.GetFirstObjectInHierarchy(objectId);
     }
 
@@ -167,11 +167,11 @@ namespace Eltador.Sollavex.Plugin.Assets
         case AssetApiOperationResult.Ok:
           break;
         case AssetApiOperationResult.NotFound:
-          throw new InvalidOperationException(string.Format("Object {0} doesn't exist.", (object) objectId));
+          throw new InvalidOperationException(string.Format("Object {0} doesn't exist.", objectId));
         case AssetApiOperationResult.NotAnAsset:
-          throw new InvalidOperationException(string.Format("Object {0} isn't an asset.", (object) objectId));
+          throw new InvalidOperationException(string.Format("Object {0} isn't an asset.", objectId));
         case AssetApiOperationResult.IsReadonly:
-          throw new InvalidOperationException(string.Format("Object {0} is read only.", (object) objectId));
+          throw new InvalidOperationException(string.Format("Object {0} is read only.", objectId));
         case AssetApiOperationResult.CreateFailed:
           throw new InvalidOperationException("Object could not be created.");
         case AssetApiOperationResult.EmbedAssetDataFailed:
