@@ -64,11 +64,11 @@ namespace Eltador.Sollavex.Plugin
         /// </summary>
         public (bool IsClosed, bool IsActive) GetRefreshedState()
         {
-            var v = _documentApi.GetAllDocuments();
-            var isClosed = v.All(d => Document.Id != d.Id);
+            var documents = _documentApi.GetAllDocuments();
+            var isClosed = documents.All(d => Document.Id != d.Id);
             // First is reached only when the id is present, because isClosed is checked first and
             // short-circuits.
-            var isActive = !isClosed && v.First(d => Document.Id == d.Id).IsActive;
+            var isActive = !isClosed && documents.First(d => Document.Id == d.Id).IsActive;
             return (isClosed, isActive);
         }
 
