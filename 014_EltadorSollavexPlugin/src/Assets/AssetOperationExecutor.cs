@@ -32,7 +32,7 @@ namespace Eltador.Sollavex.Plugin.Assets
       params ICadAssetOperation[] operations)
     {
       List<AssetOperationResult> results = new List<AssetOperationResult>();
-      this._undoApi.ExecuteInUndoScope(Eltador.Localization.Assets.Modification_ModifyAssets_Title, (UndoableCallback) (() =>
+      this._undoApi.ExecuteInUndoScope(Eltador.Localization.Assets.Modification_ModifyAssets_Title, () =>
       {
         foreach (ICadAssetOperation operation in operations)
         {
@@ -44,7 +44,7 @@ namespace Eltador.Sollavex.Plugin.Assets
         // The undo scope is cancelled only when every operation failed; if at least one succeeded,
         // the whole batch commits, including the partial results, and an empty batch is cancelled.
         return !results.Any<AssetOperationResult>(x => x.WasSuccessful) ? UndoResult.Cancel : UndoResult.Ok;
-      }));
+      });
       return results.ToArray();
     }
 
