@@ -63,11 +63,11 @@ namespace Eltador.Sollavex.Plugin.Camera
 
         internal static dvec4 ParseOrthoWindow(SollavexCamera camera)
         {
-            // Halved because the window is given as symmetric extents about the centre; 1E-3
+            // Halved because the window is given as symmetric extents about the centre; MetersPerUnit (1E-3)
             // scales host units down by a thousand. Example: a width of 2000 gives a half width of
             // 1.0.
-            var planeWidth = camera.ViewPlane.x / 2.0 * 1E-3;
-            var planeHeight = camera.ViewPlane.y / 2.0 * 1E-3;
+            var planeWidth = camera.ViewPlane.x / 2.0 * SollavexSpace.MetersPerUnit;
+            var planeHeight = camera.ViewPlane.y / 2.0 * SollavexSpace.MetersPerUnit;
 
             return new dvec4(-planeWidth, planeWidth, -planeHeight, planeHeight);
         }
@@ -132,7 +132,7 @@ namespace Eltador.Sollavex.Plugin.Camera
             var viewSpaceCenterPosition4D = viewMatrixDouble.Inverse * new dvec4(planeCenter.x, planeCenter.y, ArbitraryOrthoDistance, 1.0);
             var position = (SollavexSpace.WorldTransformation * viewSpaceCenterPosition4D).xyz;
 
-            const double worldUnitFactor = 1E-3;
+            const double worldUnitFactor = SollavexSpace.MetersPerUnit;
             // Half extents of the clip rectangle, scaled by the same 1E-3 factor as
             // ParseOrthoWindow. Example: clip x from -500 to 1500 gives halfX 1000 and a half
             // width of 1.0.
