@@ -177,12 +177,12 @@ namespace Eltador.Sollavex.Plugin
                             // - Turn on Worksharing.
                             // - Go back to dialog and save it again. Old data is still stored (not deleted). Data is getting
                             // overwritten, so that it is not outdated, but there are 2 old instances with same ID lingering around.
-                            foreach (var e in _allEntriesCache[document][id].Select(e => e.ObjectId))
+                            foreach (var objectId in _allEntriesCache[document][id].Select(e => e.ObjectId))
                             {
                                 // Only the active instance survives; every other instance with
                                 // this ID is removed before the modify.
-                                if (activeEntry.ObjectId != e)
-                                    _embeddedDataApi.DeleteEntry(e); // Delete non-active entries.
+                                if (activeEntry.ObjectId != objectId)
+                                    _embeddedDataApi.DeleteEntry(objectId); // Delete non-active entries.
                             }
                             // Existing shared data object. Modify by cloning into new, not deleted instance & overwriting the data.
                             _embeddedDataApi.ModifyShared(activeEntry.ObjectId, id, dataObject.Data, DateTime.UtcNow, false);
@@ -269,10 +269,10 @@ namespace Eltador.Sollavex.Plugin
                             {
                                 // Same cleanup as in Set: keep one instance, then mark it deleted
                                 // with empty data rather than removing it.
-                                foreach (var e in _allEntriesCache[document][id].Select(e => e.ObjectId))
+                                foreach (var objectId in _allEntriesCache[document][id].Select(e => e.ObjectId))
                                 {
-                                    if (activeEntry.ObjectId != e)
-                                        _embeddedDataApi.DeleteEntry(e); // Delete non-active entries.
+                                    if (activeEntry.ObjectId != objectId)
+                                        _embeddedDataApi.DeleteEntry(objectId); // Delete non-active entries.
                                 }
 
                                 // Existing shared data object. Modify by cloning into new, not deleted instance & overwriting the data.
@@ -281,11 +281,11 @@ namespace Eltador.Sollavex.Plugin
                             else // Shared Scene
                             {
                                 // Delete all old & the new data now.
-                                foreach (var e in _allEntriesCache[document][id].Select(e => e.ObjectId))
+                                foreach (var objectId in _allEntriesCache[document][id].Select(e => e.ObjectId))
                                 {
                                     // For a scoped shared record, every instance is removed
                                     // outright, including the active one.
-                                    _embeddedDataApi.DeleteEntry(e);
+                                    _embeddedDataApi.DeleteEntry(objectId);
                                 }
                             }
                         }
