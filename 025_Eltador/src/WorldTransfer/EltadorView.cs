@@ -534,9 +534,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		// cache, unless offline assets are in use.
 		if (sentAssetModel == null && key.Source == AssetSourceType.Remote && !_settingsDataProvider.CurrentSettingsData.GetValue<UseOfflineAssets, bool>())
 		{
-			Guid[] array = new Guid[1] { key.VariantId };
+			Guid[] variantIds = new Guid[1] { key.VariantId };
 			// Blocks the caller until the download ends.
-			if (_assetRendererDataProvider.DownloadAssetsToCacheAsync(array).GetAwaiter().GetResult().Succeeded.Any())
+			if (_assetRendererDataProvider.DownloadAssetsToCacheAsync(variantIds).GetAwaiter().GetResult().Succeeded.Any())
 			{
 				sentAssetModel = SendAsset(key, worldApi, assetRendererDataPath, reload: true);
 			}
@@ -550,10 +550,10 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				where x.Value.Model == model
 				select x).ToArray())
 			{
-				RendererInstanceId key2 = item.Value;
-				if (_rendererAssetWorldState.TryGetPlaceholderTransform(key2, out var transform))
+				RendererInstanceId instanceId = item.Value;
+				if (_rendererAssetWorldState.TryGetPlaceholderTransform(instanceId, out var transform))
 				{
-					bool isReadonly = _rendererAssetWorldState.IsAssetInstanceReadOnly(key2);
+					bool isReadonly = _rendererAssetWorldState.IsAssetInstanceReadOnly(instanceId);
 					_failedAssetExports[item.Key] = new FailedAssetExport(key, transform, isReadonly);
 				}
 			}
@@ -562,9 +562,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		worldApi.RemoveModel(modelId);
 		// Materials that the new model reuses are removed from the old model's list first, so
 		// RemoveModelMaterials below does not delete them from the renderer.
-		if (sentAssetModel != null && _assetMaterials.TryGetValue(modelId, out var value) && _assetMaterials.TryGetValue(sentAssetModel.ModelId, out var value2))
+		if (sentAssetModel != null && _assetMaterials.TryGetValue(modelId, out var oldModelMaterials) && _assetMaterials.TryGetValue(sentAssetModel.ModelId, out var newModelMaterials))
 		{
-			_assetMaterials[modelId] = value.Except(value2).ToArray();
+			_assetMaterials[modelId] = oldModelMaterials.Except(newModelMaterials).ToArray();
 		}
 		RemoveModelMaterials(modelId, worldApi);
 	}
@@ -674,26 +674,26 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	/// </summary>
 	private void SendMaterials(IDictionary<ExportId, WorldGraphMaterial> materials, IEltadorWorldApi worldApi)
 	{
-		Dictionary<ExportId, WorldGraphMaterial> dictionary = new Dictionary<ExportId, WorldGraphMaterial>(_materials);
-		Dictionary<ExportId, WorldGraphMaterial> dictionary2 = new Dictionary<ExportId, WorldGraphMaterial>();
+		Dictionary<ExportId, WorldGraphMaterial> previousMaterials = new Dictionary<ExportId, WorldGraphMaterial>(_materials);
+		Dictionary<ExportId, WorldGraphMaterial> changedMaterials = new Dictionary<ExportId, WorldGraphMaterial>();
 		// Asset materials are taken out of the previous set so they are never removed here; they
 		// are owned by their asset models.
-		foreach (ExportId item in dictionary.Keys.Where((ExportId k) => k.Id is AssetMaterialId).ToArray())
+		foreach (ExportId assetMaterialId in previousMaterials.Keys.Where((ExportId k) => k.Id is AssetMaterialId).ToArray())
 		{
-			dictionary.Remove(item);
+			previousMaterials.Remove(assetMaterialId);
 		}
-		foreach (KeyValuePair<ExportId, WorldGraphMaterial> material2 in materials)
+		foreach (KeyValuePair<ExportId, WorldGraphMaterial> material in materials)
 		{
-			if (!dictionary.TryGetValue(material2.Key, out var value) || !object.ReferenceEquals(value, material2.Value))
+			if (!previousMaterials.TryGetValue(material.Key, out var previousMaterial) || !object.ReferenceEquals(previousMaterial, material.Value))
 			{
-				_materials[material2.Key] = material2.Value;
-				dictionary2[material2.Key] = material2.Value;
+				_materials[material.Key] = material.Value;
+				changedMaterials[material.Key] = material.Value;
 			}
-			dictionary.Remove(material2.Key);
+			previousMaterials.Remove(material.Key);
 		}
-		foreach (KeyValuePair<ExportId, WorldGraphMaterial> item2 in dictionary)
+		foreach (KeyValuePair<ExportId, WorldGraphMaterial> removedMaterial in previousMaterials)
 		{
-			ExportId key = item2.Key;
+			ExportId key = removedMaterial.Key;
 			// Materials brought in by external-document geometry are not part of the exported set,
 			// so their absence here does not remove them.
 			if (!_externalDocumentMaterialIds.Contains(key))
@@ -701,13 +701,13 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				RemoveMaterial(worldApi, key);
 			}
 		}
-		foreach (KeyValuePair<ExportId, WorldGraphMaterial> item3 in dictionary2)
+		foreach (KeyValuePair<ExportId, WorldGraphMaterial> changedMaterial in changedMaterials)
 		{
-			ChangeMaterial(worldApi, item3.Key, item3.Value);
+			ChangeMaterial(worldApi, changedMaterial.Key, changedMaterial.Value);
 		}
 		// Lights take their colour from their front material, so they must follow material
 		// changes.
-		ChangeColorOfLights(dictionary2, worldApi);
+		ChangeColorOfLights(changedMaterials, worldApi);
 	}
 
 	private void ResendAllMaterials(IEltadorWorldApi worldApi)
@@ -726,9 +726,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 
 	private void ChangeMaterial(IEltadorWorldApi worldApi, ExportId id, WorldGraphMaterial material)
 	{
-		if (_materialCollection.HasId(id, out var id2))
+		if (_materialCollection.HasId(id, out var eltadorId))
 		{
-			SendMaterial(worldApi, material, id2);
+			SendMaterial(worldApi, material, eltadorId);
 		}
 	}
 
@@ -787,24 +787,24 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		}
 		foreach (KeyValuePair<EntityPath, ActiveLight> item in _lights.ToList())
 		{
-			ActiveLight value = item.Value;
-			if (!value.MaterialId.HasValue || !changedMaterials.TryGetValue(value.MaterialId, out var value2))
+			ActiveLight light = item.Value;
+			if (!light.MaterialId.HasValue || !changedMaterials.TryGetValue(light.MaterialId, out var changedMaterial))
 			{
 				continue;
 			}
 			// The light is removed and added again with the same id to change its colour.
-			if (worldApi.RemoveLight(value.EltadorId) == EltadorResult.LIGHT_DOES_NOT_EXIST)
+			if (worldApi.RemoveLight(light.EltadorId) == EltadorResult.LIGHT_DOES_NOT_EXIST)
 			{
 				_lights.Remove(item.Key);
 				continue;
 			}
-			LightParams lightParams = value.LightParams;
-			dvec3 diffuseColor = GetDiffuseColor(value2.MainMaterial);
+			LightParams lightParams = light.LightParams;
+			dvec3 diffuseColor = GetDiffuseColor(changedMaterial.MainMaterial);
 			lightParams.red = (float)diffuseColor.r;
 			lightParams.green = (float)diffuseColor.g;
 			lightParams.blue = (float)diffuseColor.b;
-			value.LightParams = lightParams;
-			worldApi.AddLight(value.EltadorId, ref lightParams);
+			light.LightParams = lightParams;
+			worldApi.AddLight(light.EltadorId, ref lightParams);
 		}
 	}
 
@@ -847,52 +847,49 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private void SendGeometry(ExportedModelInstance root, IEltadorWorldApi worldApi, WorldTransferEventArgs eventArgs)
 	{
 		TreeDifferences differences = new TreeDifferences(_root, root);
-		EntityPath[] array = differences.RemovedPaths.ToArray();
+		EntityPath[] removedPaths = differences.RemovedPaths.ToArray();
 		Dictionary<EntityPath, int> soundHolder = new Dictionary<EntityPath, int>();
-		HashSet<ExportedGeometryFromExternalDocument> collection = new HashSet<ExportedGeometryFromExternalDocument>();
+		HashSet<ExportedGeometryFromExternalDocument> releasedExternalGeometries = new HashSet<ExportedGeometryFromExternalDocument>();
 		this.SendingGeometry?.Invoke(this, eventArgs);
 		using (_rendererAssetWorldState.BeginEditingScope())
 		{
-			EntityPath[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < removedPaths.Length; i++)
 			{
-				EntityPath instancePath = array2[i];
-				if (_lights.TryGetValue(instancePath, out var value))
+				EntityPath instancePath = removedPaths[i];
+				if (_lights.TryGetValue(instancePath, out var light))
 				{
-					worldApi.RemoveLight(value.EltadorId);
+					worldApi.RemoveLight(light.EltadorId);
 					_lights.Remove(instancePath);
 				}
-				if (_sounds.TryGetValue(instancePath, out var value2))
+				if (_sounds.TryGetValue(instancePath, out var soundId))
 				{
 					// Sounds are held back rather than removed, so a sound path that is added
 					// again in this diff keeps its renderer id and is only updated.
-					soundHolder[instancePath] = value2;
+					soundHolder[instancePath] = soundId;
 				}
-				if (_externalDocumentGeometries.TryGetValue(instancePath, out var value3))
+				if (_externalDocumentGeometries.TryGetValue(instancePath, out var externalGeometry))
 				{
 					_externalDocumentGeometries.Remove(instancePath);
-					Dictionary<ExportedGeometryFromExternalDocument, int> externalDocumentGeometryUseCounts = _externalDocumentGeometryUseCounts;
-					ExportedGeometryFromExternalDocument key = value3;
 					// When the last path using an external geometry is removed, its materials
 					// become candidates for removal; they are kept if the same geometry is added
 					// again below.
-					if (--externalDocumentGeometryUseCounts[key] == 0)
+					if (--_externalDocumentGeometryUseCounts[externalGeometry] == 0)
 					{
-						_externalDocumentGeometryUseCounts.Remove(value3);
-						collection.Add(value3);
+						_externalDocumentGeometryUseCounts.Remove(externalGeometry);
+						releasedExternalGeometries.Add(externalGeometry);
 					}
 				}
-				if (_instances.TryGetValue(instancePath, out var value4))
+				if (_instances.TryGetValue(instancePath, out var sentInstance))
 				{
-					worldApi.RemoveModelInstance(value4.Model.ModelId, value4.InstanceId);
+					worldApi.RemoveModelInstance(sentInstance.Model.ModelId, sentInstance.InstanceId);
 					// The count is not decremented below zero; a zero count here is only logged.
-					if (value4.Model.UsageCount == 0)
+					if (sentInstance.Model.UsageCount == 0)
 					{
-						_logger.LogWarning($"Negative usage count for {value4.Model.ModelId}");
+						_logger.LogWarning($"Negative usage count for {sentInstance.Model.ModelId}");
 					}
 					else
 					{
-						value4.Model.UsageCount--;
+						sentInstance.Model.UsageCount--;
 					}
 					RemoveInstanceFromCache(instancePath);
 				}
@@ -905,8 +902,8 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			// All downloads happen before any model is sent so each asset is fetched only once per
 			// diff.
 			DownloadAssets(addedModels, rpcReplacements);
-			Dictionary<ExportId, WorldGraphMaterial> dictionary = new Dictionary<ExportId, WorldGraphMaterial>();
-			List<ExportedGeometryFromExternalDocument> list = new List<ExportedGeometryFromExternalDocument>();
+			Dictionary<ExportId, WorldGraphMaterial> addedExternalDocumentMaterials = new Dictionary<ExportId, WorldGraphMaterial>();
+			List<ExportedGeometryFromExternalDocument> addedExternalGeometries = new List<ExportedGeometryFromExternalDocument>();
 			foreach (PathedModelDefinition pathedModelDefinition in addedModels)
 			{
 				if (pathedModelDefinition.Definition.Content is ExportedLight exportedLight)
@@ -925,18 +922,18 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				if (pathedModelDefinition.Definition.Content is ExportedSound exportedSound)
 				{
 					SoundSourceParams soundSourceParams = AdjustSound(exportedSound, pathedModelDefinition.EvaluatedPath);
-					if (soundHolder.TryGetValue(pathedModelDefinition.Path, out var value5))
+					if (soundHolder.TryGetValue(pathedModelDefinition.Path, out var heldSoundId))
 					{
-						soundSourceParams.id = value5;
+						soundSourceParams.id = heldSoundId;
 						worldApi.UpdateSoundSource(soundSourceParams);
 						soundHolder.Remove(pathedModelDefinition.Path);
 					}
 					else
 					{
-						int num = _eltadorViewIdManager.SoundIds.GetId();
-						soundSourceParams.id = num;
+						int newSoundId = _eltadorViewIdManager.SoundIds.GetId();
+						soundSourceParams.id = newSoundId;
 						worldApi.AddSoundSource(soundSourceParams);
-						_sounds[pathedModelDefinition.Path] = num;
+						_sounds[pathedModelDefinition.Path] = newSoundId;
 					}
 					continue;
 				}
@@ -959,8 +956,8 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 						dvec4 dvec = transformation * dvec4.UnitW;
 						// Example: a draw of 0.25 gives a rotation of 0.25 × 2π ≈ 1.571 radians
 						// about Z.
-						double num2 = new Random(dvec.xyz.GetHashCode()).NextDouble() * (Math.PI * 2.0);
-						transformation *= dmat4.RotateZ(num2);
+						double rotationAngle = new Random(dvec.xyz.GetHashCode()).NextDouble() * (Math.PI * 2.0);
+						transformation *= dmat4.RotateZ(rotationAngle);
 					}
 					SentModelInstance sentModelInstance = SendModelInstance(sentModel, ToModelInstanceParams(transformation), worldApi);
 					StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance);
@@ -969,42 +966,42 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				}
 				if (pathedModelDefinition.Definition.Content is ExportedAsset exportedAsset)
 				{
-					AssetModelKey assetModelKey2 = new AssetModelKey(exportedAsset.Id, exportedAsset.Source, pathedModelDefinition.EvaluatedPath.AssetParametricOptionsData);
-					string assetRendererDataPath = ToAssetRendererDataPath(assetModelKey2);
-					SentAssetModel sentAssetModel2 = SendAssetOrGetExisting(assetModelKey2, worldApi, assetRendererDataPath);
+					AssetModelKey assetModelKey = new AssetModelKey(exportedAsset.Id, exportedAsset.Source, pathedModelDefinition.EvaluatedPath.AssetParametricOptionsData);
+					string assetRendererDataPath = ToAssetRendererDataPath(assetModelKey);
+					SentAssetModel sentAssetModel = SendAssetOrGetExisting(assetModelKey, worldApi, assetRendererDataPath);
 					dmat4 transform = pathedModelDefinition.EvaluatedPath.Transform;
-					bool isReadonly2 = pathedModelDefinition.EvaluatedPath.IsReadonly;
-					if (sentAssetModel2 != null)
+					bool isReadonly = pathedModelDefinition.EvaluatedPath.IsReadonly;
+					if (sentAssetModel != null)
 					{
-						SentModelInstance sentModelInstance2 = SendModelInstance(sentAssetModel2, ToModelInstanceParams(transform), worldApi);
-						StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance2);
-						_rendererAssetWorldState.AddAssetInstance(sentModelInstance2, transform, isReadonly2);
+						SentModelInstance sentModelInstance = SendModelInstance(sentAssetModel, ToModelInstanceParams(transform), worldApi);
+						StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance);
+						_rendererAssetWorldState.AddAssetInstance(sentModelInstance, transform, isReadonly);
 					}
 					else
 					{
-						_failedAssetExports[pathedModelDefinition.Path] = new FailedAssetExport(assetModelKey2, transform, isReadonly2);
+						_failedAssetExports[pathedModelDefinition.Path] = new FailedAssetExport(assetModelKey, transform, isReadonly);
 						_logger.LogError($"Asset data for asset id: '{exportedAsset.Id}' unavailable.");
 					}
 					continue;
 				}
 				if (pathedModelDefinition.Definition.Content is ExportedGeometryFromExternalDocument exportedGeometryFromExternalDocument)
 				{
-					if (_externalDocumentGeometryUseCounts.TryGetValue(exportedGeometryFromExternalDocument, out var value6))
+					if (_externalDocumentGeometryUseCounts.TryGetValue(exportedGeometryFromExternalDocument, out var useCount))
 					{
-						_externalDocumentGeometryUseCounts[exportedGeometryFromExternalDocument] = value6 + 1;
+						_externalDocumentGeometryUseCounts[exportedGeometryFromExternalDocument] = useCount + 1;
 					}
 					else
 					{
 						_externalDocumentGeometryUseCounts[exportedGeometryFromExternalDocument] = 1;
 						// If the geometry was released earlier in this diff it is being reused, so
 						// its materials are kept and not sent again.
-						if (!collection.Remove(exportedGeometryFromExternalDocument))
+						if (!releasedExternalGeometries.Remove(exportedGeometryFromExternalDocument))
 						{
-							list.Add(exportedGeometryFromExternalDocument);
+							addedExternalGeometries.Add(exportedGeometryFromExternalDocument);
 							foreach (KeyValuePair<ExportId, WorldGraphMaterial> material in exportedGeometryFromExternalDocument.Materials)
 							{
 								_materials[material.Key] = material.Value;
-								dictionary[material.Key] = material.Value;
+								addedExternalDocumentMaterials[material.Key] = material.Value;
 								_externalDocumentMaterialIds.Add(material.Key);
 							}
 						}
@@ -1018,32 +1015,32 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 					dmat4 transformationForInstance = GetTransformationForInstance(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath, out var isMirrored);
 					if ((FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass == FamilyClass.MASSING)
 					{
-						SentModel sentModel2 = SendMassing(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
+						SentModel sentModel = SendMassing(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
 						ModelInstanceParams instanceParams = ToModelInstanceParams(transformationForInstance);
 						RendererInstanceId rendererId;
 						// While massings are hidden, only an instance id is reserved and stored in
 						// the massing state; nothing is sent to the renderer.
 						if (_rendererNativeMassingWorldState.AreMassingsHidden)
 						{
-							rendererId = new RendererInstanceId(sentModel2.ModelId, sentModel2.InstanceIds.GetId());
+							rendererId = new RendererInstanceId(sentModel.ModelId, sentModel.InstanceIds.GetId());
 						}
 						else
 						{
-							SentModelInstance sentModelInstance3 = SendModelInstance(sentModel2, instanceParams, worldApi);
-							StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance3);
-							rendererId = sentModelInstance3;
+							SentModelInstance sentModelInstance = SendModelInstance(sentModel, instanceParams, worldApi);
+							StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance);
+							rendererId = sentModelInstance;
 						}
 						_rendererNativeMassingWorldState.AddInstance(rendererId, instanceParams);
 					}
 					else
 					{
-						SentModel sentModel3 = SendModel(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
+						SentModel sentModel = SendModel(pathedModelDefinition.Definition, pathedModelDefinition.EvaluatedPath.FrontMaterial, pathedModelDefinition.EvaluatedPath.BackMaterial, (FamilyClass)pathedModelDefinition.EvaluatedPath.FamilyClass, isMirrored, worldApi);
 						// A null model means its data was empty, so no instance is created.
-						if (sentModel3 != null)
+						if (sentModel != null)
 						{
-							ModelInstanceParams instanceParams2 = ToModelInstanceParams(transformationForInstance);
-							SentModelInstance value7 = SendModelInstance(sentModel3, instanceParams2, worldApi);
-							StoreEntityPathInstance(pathedModelDefinition.Path, value7);
+							ModelInstanceParams instanceParams = ToModelInstanceParams(transformationForInstance);
+							SentModelInstance sentModelInstance = SendModelInstance(sentModel, instanceParams, worldApi);
+							StoreEntityPathInstance(pathedModelDefinition.Path, sentModelInstance);
 						}
 					}
 				}
@@ -1055,23 +1052,23 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			}
 			// Materials still used by geometry added in this pass are kept even if a released
 			// geometry also lists them.
-			List<ExportId> remainingExternalDocumentMaterials = list.SelectMany((ExportedGeometryFromExternalDocument m) => m.Materials.Keys).ToList();
-			foreach (ExportedGeometryFromExternalDocument item in collection)
+			List<ExportId> remainingExternalDocumentMaterials = addedExternalGeometries.SelectMany((ExportedGeometryFromExternalDocument m) => m.Materials.Keys).ToList();
+			foreach (ExportedGeometryFromExternalDocument releasedGeometry in releasedExternalGeometries)
 			{
-				foreach (KeyValuePair<ExportId, WorldGraphMaterial> item2 in item.Materials.Where((KeyValuePair<ExportId, WorldGraphMaterial> m) => !remainingExternalDocumentMaterials.Contains(m.Key)))
+				foreach (KeyValuePair<ExportId, WorldGraphMaterial> material in releasedGeometry.Materials.Where((KeyValuePair<ExportId, WorldGraphMaterial> m) => !remainingExternalDocumentMaterials.Contains(m.Key)))
 				{
-					_materials.Remove(item2.Key);
-					_externalDocumentMaterialIds.Remove(item2.Key);
+					_materials.Remove(material.Key);
+					_externalDocumentMaterialIds.Remove(material.Key);
 				}
 			}
-			foreach (KeyValuePair<ExportId, WorldGraphMaterial> item3 in dictionary)
+			foreach (KeyValuePair<ExportId, WorldGraphMaterial> addedMaterial in addedExternalDocumentMaterials)
 			{
-				ChangeMaterial(worldApi, item3.Key, item3.Value);
+				ChangeMaterial(worldApi, addedMaterial.Key, addedMaterial.Value);
 			}
-			foreach (KeyValuePair<EntityPath, int> item4 in soundHolder)
+			foreach (KeyValuePair<EntityPath, int> heldSound in soundHolder)
 			{
-				worldApi.RemoveSoundSource(item4.Value);
-				_sounds.Remove(item4.Key);
+				worldApi.RemoveSoundSource(heldSound.Value);
+				_sounds.Remove(heldSound.Key);
 			}
 			// Models are released only after all additions, so a model whose last instance was
 			// removed but which is placed again in this diff is reused.
@@ -1216,11 +1213,11 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			lightIntensity = (float)light.Intensity
 		};
 		// Swaps axes so the light's local X points along the placement's Z axis.
-		dmat4 obj = path.Transform * new dmat4(dvec3.UnitZ, dvec3.UnitY, -dvec3.UnitX);
-		vec3 vec2 = (vec3)obj.Column0.xyz.Normalized;
-		vec3 vec3 = (vec3)obj.Column1.xyz.Normalized;
-		vec3 vec4 = (vec3)obj.Column2.xyz.Normalized;
-		result.rotation = new float[9] { vec2.x, vec2.y, vec2.z, vec3.x, vec3.y, vec3.z, vec4.x, vec4.y, vec4.z };
+		dmat4 lightTransform = path.Transform * new dmat4(dvec3.UnitZ, dvec3.UnitY, -dvec3.UnitX);
+		vec3 axisX = (vec3)lightTransform.Column0.xyz.Normalized;
+		vec3 axisY = (vec3)lightTransform.Column1.xyz.Normalized;
+		vec3 axisZ = (vec3)lightTransform.Column2.xyz.Normalized;
+		result.rotation = new float[9] { axisX.x, axisX.y, axisX.z, axisY.x, axisY.y, axisY.z, axisZ.x, axisZ.y, axisZ.z };
 		if (light is ExportedPointLight exportedPointLight)
 		{
 			result.lightShape = LightShape.POINT;
@@ -1279,12 +1276,12 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		}
 		else if (path.FrontMaterial.HasValue)
 		{
-			if (_materials.TryGetValue(path.FrontMaterial, out var value))
+			if (_materials.TryGetValue(path.FrontMaterial, out var frontMaterial))
 			{
-				dvec3 vec5 = GetDiffuseColor(value.MainMaterial);
-				result.red = (float)vec5.r;
-				result.green = (float)vec5.g;
-				result.blue = (float)vec5.b;
+				dvec3 diffuseColor = GetDiffuseColor(frontMaterial.MainMaterial);
+				result.red = (float)diffuseColor.r;
+				result.green = (float)diffuseColor.g;
+				result.blue = (float)diffuseColor.b;
 			}
 		}
 		return result;
@@ -1293,17 +1290,17 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private SoundSourceParams AdjustSound(ExportedSound sound, EvaluatedEntityPath path)
 	{
 		vec4 vec = (vec4)path.Transform.Column3;
-		SoundSourceParams sound2 = default(SoundSourceParams);
-		sound2.SetToDefault();
-		sound2.file = sound.SoundFile;
-		sound2.maxVol = (uint)sound.Volume;
-		sound2.minDist = (float)sound.DistanceAtFullVolume;
-		sound2.maxDist = (float)sound.DistanceAtZeroVolume;
-		sound2.x = vec.x;
-		sound2.y = vec.y;
-		sound2.z = vec.z;
-		SanitizeSound(ref sound2);
-		return sound2;
+		SoundSourceParams soundParams = default(SoundSourceParams);
+		soundParams.SetToDefault();
+		soundParams.file = sound.SoundFile;
+		soundParams.maxVol = (uint)sound.Volume;
+		soundParams.minDist = (float)sound.DistanceAtFullVolume;
+		soundParams.maxDist = (float)sound.DistanceAtZeroVolume;
+		soundParams.x = vec.x;
+		soundParams.y = vec.y;
+		soundParams.z = vec.z;
+		SanitizeSound(ref soundParams);
+		return soundParams;
 	}
 
 	/// <summary>
@@ -1427,16 +1424,16 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				Name = filename,
 				CustomizationData = customizationData
 			});
-			bool flag = _materialCollection.HasId(exportId, out var eltadorId);
+			bool hasId = _materialCollection.HasId(exportId, out var eltadorId);
 			// On reload, the material is removed and uncached so it is rebuilt from the newly
 			// loaded data rather than reused.
 			if (reload)
 			{
 				RemoveMaterial(worldApi, exportId);
 				_assetLoader.UncacheMaterial(assetId, source, filename);
-				flag = false;
+				hasId = false;
 			}
-			if (flag)
+			if (hasId)
 			{
 				materials.Add(eltadorId);
 			}
@@ -1444,25 +1441,23 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			{
 				eltadorId = _materialCollection.GetId(exportId);
 			}
-			return (eltadorId, flag);
+			return (eltadorId, hasId);
 		});
-		var (extendedModelData, array) = tuple;
-		AssetLoader.NewMaterial[] array2 = array;
-		foreach (AssetLoader.NewMaterial newMaterial in array2)
+		var (extendedModelData, newMaterials) = tuple;
+		foreach (AssetLoader.NewMaterial newMaterial in newMaterials)
 		{
-			ExportId id2 = new ExportId(new AssetMaterialId
+			ExportId materialId = new ExportId(new AssetMaterialId
 			{
 				AssetId = assetPackage.Id,
 				Source = key.Source,
 				Name = newMaterial.Filename,
 				CustomizationData = newMaterial.CustomizationData
 			});
-			WorldGraphMaterial worldGraphMaterial = (_materials[id2] = new WorldGraphMaterial
+			WorldGraphMaterial worldGraphMaterial = (_materials[materialId] = new WorldGraphMaterial
 			{
 				MainMaterial = newMaterial.Material
 			});
-			WorldGraphMaterial worldGraphMaterial2 = worldGraphMaterial;
-			EltadorResult eltadorResult = SendMaterial(worldApi, worldGraphMaterial2, newMaterial.Id);
+			EltadorResult eltadorResult = SendMaterial(worldApi, worldGraphMaterial, newMaterial.Id);
 			if (eltadorResult != 0)
 			{
 				_logger.LogError($"Unable to send asset material {newMaterial.Filename} to renderer: {eltadorResult}.");
@@ -1472,10 +1467,10 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		// Recorded before the model is created, so the materials are tracked even if creation
 		// fails.
 		_assetMaterials[modelId] = materials.ToArray();
-		EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometryExtended(modelId, extendedModelData);
-		if (eltadorResult2 != 0)
+		EltadorResult createModelResult = worldApi.CreateModelFromGeometryExtended(modelId, extendedModelData);
+		if (createModelResult != 0)
 		{
-			_logger.LogError($"Unable to send asset {assetRendererDataFile} to renderer: {eltadorResult2}.");
+			_logger.LogError($"Unable to send asset {assetRendererDataFile} to renderer: {createModelResult}.");
 			return null;
 		}
 		SentAssetModel sentAssetModel = new SentAssetModel
@@ -1594,19 +1589,19 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	{
 		ExportedGeometry exportedGeometry = (ExportedGeometry)definition.Content;
 		ModelData modelData = new ModelData();
-		foreach (ExportedFace item in exportedGeometry.Faces.Where(FaceIsValid))
+		foreach (ExportedFace face in exportedGeometry.Faces.Where(FaceIsValid))
 		{
-			modelData.Add(ToModelData(item, frontMaterial, backMaterial, _materialCollection));
+			modelData.Add(ToModelData(face, frontMaterial, backMaterial, _materialCollection));
 		}
 		// Only visible sub-instances on visible layers with geometry content are merged,
 		// recursively.
-		IEnumerable<ExportedModelInstance> source = definition.SubInstances.Where((ExportedModelInstance instance) => instance.IsVisible && instance.IsLayerVisible && instance.Definition.Content is ExportedGeometry);
-		foreach (ExportedModelInstance item2 in source)
+		IEnumerable<ExportedModelInstance> visibleSubInstances = definition.SubInstances.Where((ExportedModelInstance instance) => instance.IsVisible && instance.IsLayerVisible && instance.Definition.Content is ExportedGeometry);
+		foreach (ExportedModelInstance subInstance in visibleSubInstances)
 		{
-			ExportId frontMaterial2 = ((item2.FrontMaterial == ExportId.UseParentMaterial) ? frontMaterial : item2.FrontMaterial);
-			ExportId backMaterial2 = ((item2.BackMaterial == ExportId.UseParentMaterial) ? backMaterial : item2.BackMaterial);
-			ModelData data = CreateFlattenedModelData(item2.Definition, frontMaterial2, backMaterial2);
-			modelData.Add(data, item2.Transformation.ToFloatMat4());
+			ExportId subInstanceFrontMaterial = ((subInstance.FrontMaterial == ExportId.UseParentMaterial) ? frontMaterial : subInstance.FrontMaterial);
+			ExportId subInstanceBackMaterial = ((subInstance.BackMaterial == ExportId.UseParentMaterial) ? backMaterial : subInstance.BackMaterial);
+			ModelData data = CreateFlattenedModelData(subInstance.Definition, subInstanceFrontMaterial, subInstanceBackMaterial);
+			modelData.Add(data, subInstance.Transformation.ToFloatMat4());
 		}
 		return modelData;
 	}
