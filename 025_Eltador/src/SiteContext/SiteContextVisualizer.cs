@@ -156,22 +156,20 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			return;
 		}
 		RendererInstanceId key = new RendererInstanceId(modelId, instanceId, entityType);
-		if (_instanceIDs.TryGetValue(key, out var value))
+		if (_instanceIDs.TryGetValue(key, out var metaData))
 		{
 			EltadorAPI.EntityMouseInteractionParams entityMouseInteractionParams;
 			// Only clicks carry their interaction parameters; hover and other events receive
 			// default values.
 			if (action != EntityInteractionEventKind.CLICKED)
 			{
-				EltadorAPI.EntityMouseInteractionParams entityMouseInteractionParams2 = default(EltadorAPI.EntityMouseInteractionParams);
-				entityMouseInteractionParams = entityMouseInteractionParams2;
+				entityMouseInteractionParams = default(EltadorAPI.EntityMouseInteractionParams);
 			}
 			else
 			{
 				entityMouseInteractionParams = interactionParams;
 			}
-			EltadorAPI.EntityMouseInteractionParams interactionParams2 = entityMouseInteractionParams;
-			this.RendererMouseEvent?.Invoke(this, new SiteContextMouseInteractionEventArgs(value, key, action, interactionParams2));
+			this.RendererMouseEvent?.Invoke(this, new SiteContextMouseInteractionEventArgs(metaData, key, action, entityMouseInteractionParams));
 		}
 	}
 
@@ -298,69 +296,68 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				.Single();
 		}
 		int id = _materialCollection.GetId(_materials[material]);
-		int num2;
+		int secondMaterialId;
 		// Second material id of the collector: streets use the ground material when one exists,
 		// ground uses its own id, everything else gets -1.
 		switch (material)
 		{
 		default:
-			num2 = -1;
+			secondMaterialId = -1;
 			break;
 		case SiteContextStreetMaterial:
 		{
 			int? groundMaterialId = _groundMaterialId;
-			num2 = ((!groundMaterialId.HasValue) ? (-1) : groundMaterialId.GetValueOrDefault());
+			secondMaterialId = ((!groundMaterialId.HasValue) ? (-1) : groundMaterialId.GetValueOrDefault());
 			break;
 		}
 		case SiteContextGroundMaterial:
-			num2 = id;
+			secondMaterialId = id;
 			break;
 		}
-		IndexCollector item = new IndexCollector(id, num2);
+		IndexCollector indexCollector = new IndexCollector(id, secondMaterialId);
 		// Vertices are unrolled per triangle index, so each triangle has its own three vertices
 		// and the index list is just 0..n-1.
-		vec3[] array = mesh.TriangleIndices.Select((int i) => (vec3)mesh.Points[i]).ToArray();
-		modelData.Vertices.AddRange(array);
-		item.Indices.AddRange(Enumerable.Range(0, array.Length));
-		int? num3 = null;
+		vec3[] vertices = mesh.TriangleIndices.Select((int i) => (vec3)mesh.Points[i]).ToArray();
+		modelData.Vertices.AddRange(vertices);
+		indexCollector.Indices.AddRange(Enumerable.Range(0, vertices.Length));
+		int? elevationTriangleStart = null;
 		if (_elevationData?.IsEmpty == false)
 		{
 			// A street takes its normals from the elevation triangle under its centroid; a terrain
 			// segment uses its own triangle.
 			if (data.MetaData is SiteContextStreetMetaData)
 			{
-				num3 = ElevationInterpolator.GetTriangleIndexFromPoint(_elevationData, (mesh.Points.Aggregate((dvec3 a, dvec3 b) => a + b) / (double)mesh.Points.Length).xy);
+				elevationTriangleStart = ElevationInterpolator.GetTriangleIndexFromPoint(_elevationData, (mesh.Points.Aggregate((dvec3 a, dvec3 b) => a + b) / (double)mesh.Points.Length).xy);
 			}
 			else if (data is SiteContextTerrainSegment siteContextTerrainSegment)
 			{
-				num3 = siteContextTerrainSegment.ElevationTriangleIndex;
+				elevationTriangleStart = siteContextTerrainSegment.ElevationTriangleIndex;
 			}
 		}
-		if (num3.HasValue)
+		if (elevationTriangleStart.HasValue)
 		{
 			// The start index is the offset of the triangle's first corner in TriangleIndices; the
 			// next three entries are its corners.
-			var array2 = (from i in Enumerable.Range(num3.Value, 3)
+			var elevationCorners = (from i in Enumerable.Range(elevationTriangleStart.Value, 3)
 				select _elevationData.TriangleIndices[i] into i
 				select (ToCoordinate(_elevationData.Points[i]), _elevationTrianglesSmoothNormals[i])).ToArray();
 			List<vec3> normals = new List<vec3>(mesh.Points.Length);
-			double elevationTriangleArea = Triangle.Area(array2[0].Item1, array2[1].Item1, array2[2].Item1);
-			IEnumerable<Coordinate> enumerable = from p in mesh.Points
+			double elevationTriangleArea = Triangle.Area(elevationCorners[0].Item1, elevationCorners[1].Item1, elevationCorners[2].Item1);
+			IEnumerable<Coordinate> meshCoordinates = from p in mesh.Points
 				select ToCoordinate(p);
-			foreach (Coordinate point in enumerable)
+			foreach (Coordinate point in meshCoordinates)
 			{
 				// Barycentric weights: each corner's normal is scaled by the sub-triangle area
 				// opposite it over the full area, e.g. a point at the centroid gives 1/3 for each
 				// corner.
 				IEnumerable<dvec3> normalsWithWeightings = new double[3]
 					{
-						Triangle.Area(point, array2[1].Item1, array2[2].Item1),
-						Triangle.Area(point, array2[2].Item1, array2[0].Item1),
-						Triangle.Area(point, array2[0].Item1, array2[1].Item1)
-					}.Zip(array2, delegate(double area, (Coordinate p, dvec3 normal) en)
+						Triangle.Area(point, elevationCorners[1].Item1, elevationCorners[2].Item1),
+						Triangle.Area(point, elevationCorners[2].Item1, elevationCorners[0].Item1),
+						Triangle.Area(point, elevationCorners[0].Item1, elevationCorners[1].Item1)
+					}.Zip(elevationCorners, delegate(double area, (Coordinate p, dvec3 normal) en)
 					{
-						(Coordinate, dvec3) tuple = en;
-						return tuple.Item2 * (area / elevationTriangleArea);
+						return en.Item2 * (area / elevationTriangleArea);
 					});
 				normals.Add((vec3)NormalisedAverage(normalsWithWeightings));
 			}
@@ -373,8 +370,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			// so they are unrolled the same way here.
 			modelData.Normals.AddRange(mesh.TriangleIndices.Select((int i) => normals[i]));
 		}
-		modelData.NumIndices = item.Indices.Count;
-		modelData.IndexCollectors.Add(item);
+		modelData.NumIndices = indexCollector.Indices.Count;
+		modelData.IndexCollectors.Add(indexCollector);
 		return modelData;
 	}
 
@@ -384,24 +381,23 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	/// </summary>
 	private Dictionary<int, dvec3> GenerateElevationNormals()
 	{
-		Dictionary<int, dvec3[]> dictionary = new Dictionary<int, dvec3[]>();
+		Dictionary<int, dvec3[]> vertexFaceNormals = new Dictionary<int, dvec3[]>();
 		for (int i = 0; i < _elevationData.TriangleIndices.Length; i += 3)
 		{
-			int[] array = Enumerable.Range(i, 3).Select((int j) => _elevationData.TriangleIndices[j]).ToArray();
-			dvec3[] array2 = (from v in array
+			int[] cornerIndices = Enumerable.Range(i, 3).Select((int j) => _elevationData.TriangleIndices[j]).ToArray();
+			dvec3[] corners = (from v in cornerIndices
 				select _elevationData.Points[v]).ToArray();
 			// Cross product of the edges taken from corner 1; the argument order fixes which side
 			// the normal points to.
-			dvec3 dvec = dvec3.Cross(array2[2] - array2[1], array2[0] - array2[1]);
-			dvec = dvec.Normalized;
-			dvec3[] normalArray = new dvec3[1] { dvec };
-			int[] array3 = array;
-			foreach (int key in array3)
+			dvec3 faceNormal = dvec3.Cross(corners[2] - corners[1], corners[0] - corners[1]);
+			faceNormal = faceNormal.Normalized;
+			dvec3[] normalArray = new dvec3[1] { faceNormal };
+			foreach (int cornerIndex in cornerIndices)
 			{
-				dictionary.AddOrUpdate(key, (int _) => normalArray, (int _, dvec3[] c) => c.Concat(normalArray).ToArray());
+				vertexFaceNormals.AddOrUpdate(cornerIndex, (int _) => normalArray, (int _, dvec3[] c) => c.Concat(normalArray).ToArray());
 			}
 		}
-		return dictionary.ToDictionary((KeyValuePair<int, dvec3[]> kvp) => kvp.Key, (KeyValuePair<int, dvec3[]> kvp) => NormalisedAverage(kvp.Value));
+		return vertexFaceNormals.ToDictionary((KeyValuePair<int, dvec3[]> kvp) => kvp.Key, (KeyValuePair<int, dvec3[]> kvp) => NormalisedAverage(kvp.Value));
 	}
 
 	private static Coordinate ToCoordinate(dvec3 vec)
@@ -498,16 +494,16 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				}
 				foreach (ModelEntityId modelInstanceId in intersectionQueryResult.IntersectingModelInstanceIds)
 				{
-					if (_instanceIDs.TryGetValue(new RendererInstanceId(modelInstanceId.ModelId, modelInstanceId.InstanceId, SceneEntityType.GEOMETRY), out var value))
+					if (_instanceIDs.TryGetValue(new RendererInstanceId(modelInstanceId.ModelId, modelInstanceId.InstanceId, SceneEntityType.GEOMETRY), out var metaData))
 					{
-						items.Add(value);
+						items.Add(metaData);
 					}
 				}
 				foreach (ModelEntityId placeholderInstanceId in intersectionQueryResult.IntersectingPlaceholderInstanceIds)
 				{
-					if (_instanceIDs.TryGetValue(new RendererInstanceId(placeholderInstanceId.ModelId, placeholderInstanceId.InstanceId, SceneEntityType.PLACEHOLDER), out var value2))
+					if (_instanceIDs.TryGetValue(new RendererInstanceId(placeholderInstanceId.ModelId, placeholderInstanceId.InstanceId, SceneEntityType.PLACEHOLDER), out var metaData))
 					{
-						items.Add(value2);
+						items.Add(metaData);
 					}
 				}
 			}
@@ -526,20 +522,20 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			return;
 		}
-		List<RendererInstanceId> list = new List<RendererInstanceId>();
+		List<RendererInstanceId> instanceIds = new List<RendererInstanceId>();
 		foreach (SiteContextMetaData item in items)
 		{
-			if (!_allItems.TryGetValue(item, out var value))
+			if (!_allItems.TryGetValue(item, out var visualization))
 			{
 				// Items are only reachable here if they still have an entry in the map.
 				_logger.LogDebug($"Item {item.Id} not found. An item's highlight should be configured before it is hidden.");
 			}
 			else
 			{
-				list.AddRange(value.Items.Select((SiteContextRendererItem instance) => (RendererInstanceId)instance));
+				instanceIds.AddRange(visualization.Items.Select((SiteContextRendererItem instance) => (RendererInstanceId)instance));
 			}
 		}
-		api.SetVisualEffects(list, effect);
+		api.SetVisualEffects(instanceIds, effect);
 	}
 
 	public void HideItems(IEnumerable<SiteContextMetaData> items)
@@ -557,15 +553,15 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				foreach (SiteContextMetaData item in items)
 				{
 					// Models are kept after hiding, so showing again only needs new instances.
-					if (_allItems.TryGetValue(item, out var value) && value.State == ItemState.Visible)
+					if (_allItems.TryGetValue(item, out var visualization) && visualization.State == ItemState.Visible)
 					{
-						SiteContextRendererItem[] items2 = value.Items.ToArray();
-						foreach (SiteContextRendererItem sentModelInstance in items2)
+						SiteContextRendererItem[] rendererItems = visualization.Items.ToArray();
+						foreach (SiteContextRendererItem sentModelInstance in rendererItems)
 						{
 							api.RemoveModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId);
 							api2.RemoveModelInstanceFromEntityGroup(2, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
 						}
-						value.State = ItemState.Hidden;
+						visualization.State = ItemState.Hidden;
 					}
 				}
 			}
@@ -591,11 +587,11 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			{
 				foreach (SiteContextMetaData item in items)
 				{
-					if (!_allItems.TryGetValue(item, out var value))
+					if (!_allItems.TryGetValue(item, out var visualization))
 					{
 						continue;
 					}
-					switch (value.State)
+					switch (visualization.State)
 					{
 					// Unsent items still need their models created before instances can be added.
 					case ItemState.Unsent:
@@ -603,8 +599,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 						break;
 					case ItemState.Hidden:
 					{
-						SiteContextRendererItem[] items2 = value.Items.ToArray();
-						foreach (SiteContextRendererItem sentModelInstance in items2)
+						SiteContextRendererItem[] rendererItems = visualization.Items.ToArray();
+						foreach (SiteContextRendererItem sentModelInstance in rendererItems)
 						{
 							ModelInstanceParams modelInstanceParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
 							api.AddModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId, ref modelInstanceParams);
@@ -614,7 +610,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 					}
 					}
 					// Also marks already visible items, which needs no renderer call.
-					value.State = ItemState.Visible;
+					visualization.State = ItemState.Visible;
 				}
 			}
 			finally
@@ -630,8 +626,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	/// </summary>
 	private void RemoveHiddenModels()
 	{
-		MetadataVisualization[] array = HiddenItems.ToArray();
-		if (!array.Any())
+		MetadataVisualization[] hiddenItems = HiddenItems.ToArray();
+		if (!hiddenItems.Any())
 		{
 			return;
 		}
@@ -642,8 +638,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		}
 		lock (RendererLocks.WorldUpdateLock)
 		{
-			MetadataVisualization[] array2 = array;
-			foreach (MetadataVisualization metadataVisualization in array2)
+			foreach (MetadataVisualization metadataVisualization in hiddenItems)
 			{
 				SiteContextRendererItem[] items = metadataVisualization.Items.ToArray();
 				foreach (SiteContextRendererItem sentModel in items)
@@ -775,7 +770,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			return;
 		}
-		List<ModelEntityId> list = new List<ModelEntityId>();
+		List<ModelEntityId> replacedInstanceIds = new List<ModelEntityId>();
 		// Each building and landmark gets its own placeholder so it can be singled out; all other
 		// items are merged into one placeholder per metadata type.
 		foreach (IGrouping<object, KeyValuePair<SiteContextMetaData, MetadataVisualization>> group in _allItems.GroupBy(delegate(KeyValuePair<SiteContextMetaData, MetadataVisualization> kvp)
@@ -785,15 +780,15 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		}))
 		{
 			cancelationToken.ThrowIfCancellationRequested();
-			IEnumerable<SiteContextRendererItem> enumerable = (from kvp in @group
+			IEnumerable<SiteContextRendererItem> visibleRendererItems = (from kvp in @group
 				where kvp.Value.State == ItemState.Visible
 				select kvp).SelectMany((KeyValuePair<SiteContextMetaData, MetadataVisualization> kvp) => kvp.Value.Items);
-			if (!enumerable.Any())
+			if (!visibleRendererItems.Any())
 			{
 				continue;
 			}
 			uint modelId = (uint)_eltadorViewIdManager.PlaceholderIds.GetId();
-			ModelData modelData = enumerable.Aggregate(new ModelData(), delegate(ModelData existing, SiteContextRendererItem next)
+			ModelData modelData = visibleRendererItems.Aggregate(new ModelData(), delegate(ModelData existing, SiteContextRendererItem next)
 			{
 				existing.Add(next.ModelData);
 				return existing;
@@ -804,33 +799,33 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			placeholderData.IndexCollectors.AddRange(modelData.IndexCollectors.Where((IndexCollector c) => c.MaterialId != _hiddenGroundMaterialId));
 			placeholderData.NumIndices = modelData.NumIndices;
 			api3.CreatePlaceholderModel(modelId, placeholderData);
-			uint num = (uint)_placeholderInstanceIdManager.GetId();
-			PlaceholderInstanceParams value = PlaceholderInstanceParams.CreateDefault();
-			value.Transformation = SiteContextTransformation.ToPlaceholderTransformation();
+			uint placeholderInstanceId = (uint)_placeholderInstanceIdManager.GetId();
+			PlaceholderInstanceParams placeholderInstanceParams = PlaceholderInstanceParams.CreateDefault();
+			placeholderInstanceParams.Transformation = SiteContextTransformation.ToPlaceholderTransformation();
 			// The colour of the first index collector stands for the whole placeholder.
-			vec4 vec = _materialColors[modelData.IndexCollectors[0].MaterialId];
-			value.DiffuseR = vec.r;
-			value.DiffuseB = vec.b;
-			value.DiffuseG = vec.g;
+			vec4 diffuseColor = _materialColors[modelData.IndexCollectors[0].MaterialId];
+			placeholderInstanceParams.DiffuseR = diffuseColor.r;
+			placeholderInstanceParams.DiffuseB = diffuseColor.b;
+			placeholderInstanceParams.DiffuseG = diffuseColor.g;
 			// Buildings and landmarks are drawn partly transparent; terrain and streets stay
 			// opaque.
-			value.DiffuseA = (@group.Key is SiteContextBuildingMetaData || @group.Key is SiteContextLandmarkMetaData) ? 0.65f : 1f;
+			placeholderInstanceParams.DiffuseA = (@group.Key is SiteContextBuildingMetaData || @group.Key is SiteContextLandmarkMetaData) ? 0.65f : 1f;
 			// Ambient is the diffuse colour doubled and clamped to 0..1, e.g. 0.47 becomes 0.94
 			// and 0.6 becomes 1.
-			vec4 vec2 = vec4.Clamp(vec * 2f, vec4.Zero, vec4.Ones);
-			value.AmbientR = vec2.r;
-			value.AmbientB = vec2.b;
-			value.AmbientG = vec2.r;
-			value.AmbientA = 1f;
-			_placeholderInstanceParams.Add(new RendererInstanceId(modelId, num, SceneEntityType.PLACEHOLDER), value);
-			list.AddRange(enumerable.Select((SiteContextRendererItem i) => new ModelEntityId((uint)i.Model.ModelId, (uint)i.InstanceId)));
+			vec4 ambientColor = vec4.Clamp(diffuseColor * 2f, vec4.Zero, vec4.Ones);
+			placeholderInstanceParams.AmbientR = ambientColor.r;
+			placeholderInstanceParams.AmbientB = ambientColor.b;
+			placeholderInstanceParams.AmbientG = ambientColor.r;
+			placeholderInstanceParams.AmbientA = 1f;
+			_placeholderInstanceParams.Add(new RendererInstanceId(modelId, placeholderInstanceId, SceneEntityType.PLACEHOLDER), placeholderInstanceParams);
+			replacedInstanceIds.AddRange(visibleRendererItems.Select((SiteContextRendererItem i) => new ModelEntityId((uint)i.Model.ModelId, (uint)i.InstanceId)));
 		}
 		// Sends the whole collected set in one batch after all placeholders are built.
 		IEnumerable<(ModelEntityId, PlaceholderInstanceParams)> instParams = _placeholderInstanceParams.Select((KeyValuePair<RendererInstanceId, PlaceholderInstanceParams> p) => (new ModelEntityId(p.Key.ModelId, p.Key.InstanceId), p.Value));
 		api3.AddPlaceholderInstances(instParams, out EltadorResult[] _);
 		api2.AddPlaceholderInstancesToEntityGroup(3, instParams.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
-		api2.RemoveModelInstancesFromEntityGroup(2, list, out EltadorResult[] _);
-		api.RemoveModelInstances(list, out EltadorResult[] _);
+		api2.RemoveModelInstancesFromEntityGroup(2, replacedInstanceIds, out EltadorResult[] _);
+		api.RemoveModelInstances(replacedInstanceIds, out EltadorResult[] _);
 	}
 
 	public void ReplacePlaceholderWithSiteContext(mat4? updatedTransformation = null)
@@ -920,27 +915,26 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			lock (RendererLocks.WorldUpdateLock)
 			{
-				List<SiteContextRendererItem> list = new List<SiteContextRendererItem>();
+				List<SiteContextRendererItem> removedItems = new List<SiteContextRendererItem>();
 				MetadataVisualization metadataVisualization = _allItems[SiteContextElevationMetaData.Default];
-				foreach (SiteContextTerrainSegment item in terrainDelta)
+				foreach (SiteContextTerrainSegment terrainSegment in terrainDelta)
 				{
 					// Throws if a segment's triangle was never sent.
-					SiteContextRendererItem rendererItem = _elevationTriangleItems[item.ElevationTriangleIndex];
+					SiteContextRendererItem rendererItem = _elevationTriangleItems[terrainSegment.ElevationTriangleIndex];
 					// Renderer objects exist only once the elevation item has been sent.
 					if (metadataVisualization.State != 0)
 					{
 						RemoveRendererItem(rendererItem);
 					}
-					list.Add(rendererItem);
+					removedItems.Add(rendererItem);
 				}
-				SiteContextRendererItem[] array = metadataVisualization.Items.Except(list).ToArray();
+				SiteContextRendererItem[] keptItems = metadataVisualization.Items.Except(removedItems).ToArray();
 				// New items overwrite the entries of the triangle map for their triangle index.
-				SiteContextRendererItem[] array2 = terrainDelta.Select(ToRendererItem).ToArray();
-				metadataVisualization.Items = array.Concat(array2).ToArray();
+				SiteContextRendererItem[] newItems = terrainDelta.Select(ToRendererItem).ToArray();
+				metadataVisualization.Items = keptItems.Concat(newItems).ToArray();
 				if (metadataVisualization.State != 0)
 				{
-					SiteContextRendererItem[] array3 = array2;
-					foreach (SiteContextRendererItem sentModel in array3)
+					foreach (SiteContextRendererItem sentModel in newItems)
 					{
 						CreateModelInRenderer(sentModel, api);
 					}
@@ -948,10 +942,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				// Hidden terrain gets models but no instances, matching how hiding works.
 				if (metadataVisualization.State == ItemState.Visible)
 				{
-					SiteContextRendererItem[] array4 = array2;
-					foreach (SiteContextRendererItem sentModel2 in array4)
+					foreach (SiteContextRendererItem sentModel in newItems)
 					{
-						CreateInstanceInRenderer(metadataVisualization.Data, sentModel2, api, api2);
+						CreateInstanceInRenderer(metadataVisualization.Data, sentModel, api, api2);
 					}
 				}
 			}
