@@ -30,14 +30,12 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public event EventHandler<SiteContextMouseInteractionEventArgs>? RendererMouseEvent;
 
 	/// <summary>
-	/// Entity group holding every real site model instance; the numeric literal 2 used below must
-	/// match it.
+	/// Entity group holding every real site model instance.
 	/// </summary>
 	public const int EntityGroupId = 2;
 
 	/// <summary>
-	/// Entity group holding placeholder instances while the site is replaced by placeholders; the
-	/// literal 3 used below must match it.
+	/// Entity group holding placeholder instances while the site is replaced by placeholders.
 	/// </summary>
 	public const int PlaceHolderEntityGroupId = 3;
 
@@ -127,9 +125,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
 		if (eltadorApiScope.TryGetEntityGroupApi(out var api) && eltadorApiScope.TryGetInteractionApi(out var api2))
 		{
-			api.CreateEntityGroup(2);
-			api.CreateEntityGroup(3);
-			api2.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, 2, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
+			api.CreateEntityGroup(EntityGroupId);
+			api.CreateEntityGroup(PlaceHolderEntityGroupId);
+			api2.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, EntityGroupId, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
 		}
 	}
 
@@ -473,7 +471,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		ModelInstanceParams modelInstanceParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
 		worldApi.AddModelInstance(sentModel.Model.ModelId, sentModel.InstanceId, ref modelInstanceParams);
 		// Only instances in group 2 fire pointer callbacks and take part in intersection queries.
-		entityGroupApi.AddModelInstanceToEntityGroup(2, (uint)sentModel.Model.ModelId, (uint)sentModel.InstanceId);
+		entityGroupApi.AddModelInstanceToEntityGroup(EntityGroupId, (uint)sentModel.Model.ModelId, (uint)sentModel.InstanceId);
 		sentModel.Model.UsageCount++;
 		_instanceIDs[(RendererInstanceId)sentModel] = metaData;
 	}
@@ -486,7 +484,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		{
 			if (apiScope.TryGetIntersectionQueryApi(out IEltadorIntersectionQueryApi api))
 			{
-				IntersectionQueryResult intersectionQueryResult = await api.QueryIntersectionsOfGroup(2);
+				IntersectionQueryResult intersectionQueryResult = await api.QueryIntersectionsOfGroup(EntityGroupId);
 				// Any non-zero result counts as a failure.
 				if (intersectionQueryResult.Result != 0)
 				{
@@ -559,7 +557,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 						foreach (SiteContextRendererItem sentModelInstance in rendererItems)
 						{
 							api.RemoveModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId);
-							api2.RemoveModelInstanceFromEntityGroup(2, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
+							api2.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
 						}
 						visualization.State = ItemState.Hidden;
 					}
@@ -604,7 +602,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 						{
 							ModelInstanceParams modelInstanceParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
 							api.AddModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId, ref modelInstanceParams);
-							api2.AddModelInstanceToEntityGroup(2, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
+							api2.AddModelInstanceToEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
 						}
 						break;
 					}
@@ -681,7 +679,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	{
 		// Unsent items have nothing in the renderer, so they are skipped.
 		RemoveInstances((from s in _allItems.Values
-			where s.State != 0
+			where s.State != ItemState.Unsent
 			select s into s
 			from x in s.Items
 			select x).ToArray(), worldApi, entityGroupApi);
@@ -699,7 +697,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	{
 		foreach (SiteContextRendererItem sentInstance in sentInstances)
 		{
-			entityGroupApi.RemoveModelInstanceFromEntityGroup(2, (uint)sentInstance.Model.ModelId, (uint)sentInstance.InstanceId);
+			entityGroupApi.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)sentInstance.Model.ModelId, (uint)sentInstance.InstanceId);
 			worldApi.RemoveModelInstance(sentInstance.Model.ModelId, sentInstance.InstanceId);
 			sentInstance.Model.UsageCount--;
 			worldApi.RemoveModel(sentInstance.Model.ModelId);
@@ -712,8 +710,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		if (eltadorApiScope.TryGetEntityGroupApi(out var api))
 		{
 			// Removing and recreating the groups empties them without tracking each member.
-			ResetEntityGroup(api, 2);
-			ResetEntityGroup(api, 3);
+			ResetEntityGroup(api, EntityGroupId);
+			ResetEntityGroup(api, PlaceHolderEntityGroupId);
 		}
 		_materials.Clear();
 		_allItems.Clear();
@@ -823,8 +821,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		// Sends the whole collected set in one batch after all placeholders are built.
 		IEnumerable<(ModelEntityId, PlaceholderInstanceParams)> instParams = _placeholderInstanceParams.Select((KeyValuePair<RendererInstanceId, PlaceholderInstanceParams> p) => (new ModelEntityId(p.Key.ModelId, p.Key.InstanceId), p.Value));
 		api3.AddPlaceholderInstances(instParams, out EltadorResult[] _);
-		api2.AddPlaceholderInstancesToEntityGroup(3, instParams.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
-		api2.RemoveModelInstancesFromEntityGroup(2, replacedInstanceIds, out EltadorResult[] _);
+		api2.AddPlaceholderInstancesToEntityGroup(PlaceHolderEntityGroupId, instParams.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
+		api2.RemoveModelInstancesFromEntityGroup(EntityGroupId, replacedInstanceIds, out EltadorResult[] _);
 		api.RemoveModelInstances(replacedInstanceIds, out EltadorResult[] _);
 	}
 
@@ -853,7 +851,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			api.BeginUpdateWorld();
 			api3.RemoveAllPlaceholders();
 			_placeholderInstanceParams.Clear();
-			ResetEntityGroup(api2, 3);
+			ResetEntityGroup(api2, PlaceHolderEntityGroupId);
 			// All real instances share one transformation, which may have been updated while
 			// placeholders were shown.
 			ModelInstanceParams sharedModelParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
@@ -862,7 +860,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				select (new ModelEntityId((uint)l.Model.ModelId, (uint)l.InstanceId), sharedModelParams);
 			EltadorResult[] _;
 			api.AddModelInstances(instParams, out _);
-			api2.AddModelInstancesToEntityGroup(2, instParams.Select(((ModelEntityId, ModelInstanceParams) m) => m.Item1), out _);
+			api2.AddModelInstancesToEntityGroup(EntityGroupId, instParams.Select(((ModelEntityId, ModelInstanceParams) m) => m.Item1), out _);
 			api.UpdateWorld();
 			api.EndUpdateWorld();
 			api.WaitForNumFramesRendered(1uL);
@@ -884,7 +882,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			return mat4.Identity;
 		}
 		// The box of all scene content; on failure no alignment is applied.
-		BoundingBoxResult boundingBoxResult = await apiResult.GetEntityGroupBoundingBox(-1);
+		BoundingBoxResult boundingBoxResult = await apiResult.GetEntityGroupBoundingBox(UngroupedEntitiesId);
 		if (boundingBoxResult.Result != 0)
 		{
 			return mat4.Identity;
@@ -922,7 +920,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 					// Throws if a segment's triangle was never sent.
 					SiteContextRendererItem rendererItem = _elevationTriangleItems[terrainSegment.ElevationTriangleIndex];
 					// Renderer objects exist only once the elevation item has been sent.
-					if (metadataVisualization.State != 0)
+					if (metadataVisualization.State != ItemState.Unsent)
 					{
 						RemoveRendererItem(rendererItem);
 					}
@@ -932,7 +930,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				// New items overwrite the entries of the triangle map for their triangle index.
 				SiteContextRendererItem[] newItems = terrainDelta.Select(ToRendererItem).ToArray();
 				metadataVisualization.Items = keptItems.Concat(newItems).ToArray();
-				if (metadataVisualization.State != 0)
+				if (metadataVisualization.State != ItemState.Unsent)
 				{
 					foreach (SiteContextRendererItem sentModel in newItems)
 					{
@@ -961,7 +959,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			// The visual effect is cleared first so no highlight stays attached to a removed
 			// instance id.
 			api3.SetVisualEffect((RendererInstanceId)rendererItem, null);
-			api2.RemoveModelInstanceFromEntityGroup(2, (uint)id, (uint)id2);
+			api2.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)id, (uint)id2);
 			api.RemoveModelInstance(id, id2);
 			api.RemoveModel(id);
 			rendererItem.Model.UsageCount--;
@@ -1001,7 +999,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		using IEltadorApiScope apiScope = _instance.BeginApiScope();
 		if (apiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api))
 		{
-			BoundingBoxResult boundingBoxResult = await api.GetEntityGroupBoundingBox(-1);
+			BoundingBoxResult boundingBoxResult = await api.GetEntityGroupBoundingBox(UngroupedEntitiesId);
 			if (boundingBoxResult.Result == EltadorResult.SUCCESS)
 			{
 				return boundingBoxResult.BoundingBox;
