@@ -123,11 +123,11 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	private void OnEltadorStarted(object? sender, EventArgs e)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetEntityGroupApi(out var api) && eltadorApiScope.TryGetInteractionApi(out var api2))
+		if (eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi) && eltadorApiScope.TryGetInteractionApi(out var interactionApi))
 		{
-			api.CreateEntityGroup(EntityGroupId);
-			api.CreateEntityGroup(PlaceHolderEntityGroupId);
-			api2.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, EntityGroupId, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
+			entityGroupApi.CreateEntityGroup(EntityGroupId);
+			entityGroupApi.CreateEntityGroup(PlaceHolderEntityGroupId);
+			interactionApi.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY, EntityGroupId, uint.MaxValue, OnSiteContextItemMouseOver, out _geometryInteractionContext);
 		}
 	}
 
@@ -174,17 +174,17 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void SendSiteContextWithWorldUpdate(SiteContextTransferArgs transferArgs)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api2))
+		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi entityGroupApi))
 		{
 			// Old content is removed and new content sent inside one world update, so the renderer
 			// never shows a half-replaced site.
 			lock (RendererLocks.WorldUpdateLock)
 			{
-				api.BeginUpdateWorld();
-				RemoveExistingSiteContext(api, api2);
-				SendSiteContext(transferArgs, api, api2);
-				api.UpdateWorld();
-				api.EndUpdateWorld();
+				worldApi.BeginUpdateWorld();
+				RemoveExistingSiteContext(worldApi, entityGroupApi);
+				SendSiteContext(transferArgs, worldApi, entityGroupApi);
+				worldApi.UpdateWorld();
+				worldApi.EndUpdateWorld();
 			}
 		}
 	}
@@ -194,9 +194,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		lock (RendererLocks.WorldUpdateLock)
 		{
 			using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-			if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api2))
+			if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi entityGroupApi))
 			{
-				SendSiteContext(transferArgs, api, api2);
+				SendSiteContext(transferArgs, worldApi, entityGroupApi);
 			}
 		}
 	}
@@ -482,9 +482,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		IEltadorApiScope apiScope = _instance.BeginApiScope();
 		try
 		{
-			if (apiScope.TryGetIntersectionQueryApi(out IEltadorIntersectionQueryApi api))
+			if (apiScope.TryGetIntersectionQueryApi(out IEltadorIntersectionQueryApi intersectionQueryApi))
 			{
-				IntersectionQueryResult intersectionQueryResult = await api.QueryIntersectionsOfGroup(EntityGroupId);
+				IntersectionQueryResult intersectionQueryResult = await intersectionQueryApi.QueryIntersectionsOfGroup(EntityGroupId);
 				// Any non-zero result counts as a failure.
 				if (intersectionQueryResult.Result != 0)
 				{
@@ -516,7 +516,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void SetItemHighlights(IEnumerable<SiteContextMetaData> items, IVisualEffect effect)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetInteractionApi(out var api))
+		if (!eltadorApiScope.TryGetInteractionApi(out var interactionApi))
 		{
 			return;
 		}
@@ -533,19 +533,19 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				instanceIds.AddRange(visualization.Items.Select((SiteContextRendererItem instance) => (RendererInstanceId)instance));
 			}
 		}
-		api.SetVisualEffects(instanceIds, effect);
+		interactionApi.SetVisualEffects(instanceIds, effect);
 	}
 
 	public void HideItems(IEnumerable<SiteContextMetaData> items)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out var api) || !eltadorApiScope.TryGetEntityGroupApi(out var api2))
+		if (!eltadorApiScope.TryGetWorldApi(out var worldApi) || !eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi))
 		{
 			return;
 		}
 		lock (RendererLocks.WorldUpdateLock)
 		{
-			api.BeginUpdateWorld();
+			worldApi.BeginUpdateWorld();
 			try
 			{
 				foreach (SiteContextMetaData item in items)
@@ -556,8 +556,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 						SiteContextRendererItem[] rendererItems = visualization.Items.ToArray();
 						foreach (SiteContextRendererItem sentModelInstance in rendererItems)
 						{
-							api.RemoveModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId);
-							api2.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
+							worldApi.RemoveModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId);
+							entityGroupApi.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
 						}
 						visualization.State = ItemState.Hidden;
 					}
@@ -565,8 +565,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			}
 			finally
 			{
-				api.UpdateWorld();
-				api.EndUpdateWorld();
+				worldApi.UpdateWorld();
+				worldApi.EndUpdateWorld();
 			}
 		}
 	}
@@ -574,13 +574,13 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void ShowItems(IEnumerable<SiteContextMetaData> items)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out var api) || !eltadorApiScope.TryGetEntityGroupApi(out var api2))
+		if (!eltadorApiScope.TryGetWorldApi(out var worldApi) || !eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi))
 		{
 			return;
 		}
 		lock (RendererLocks.WorldUpdateLock)
 		{
-			api.BeginUpdateWorld();
+			worldApi.BeginUpdateWorld();
 			try
 			{
 				foreach (SiteContextMetaData item in items)
@@ -593,7 +593,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 					{
 					// Unsent items still need their models created before instances can be added.
 					case ItemState.Unsent:
-						CreateModelAndInstance(item, api, api2);
+						CreateModelAndInstance(item, worldApi, entityGroupApi);
 						break;
 					case ItemState.Hidden:
 					{
@@ -601,8 +601,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 						foreach (SiteContextRendererItem sentModelInstance in rendererItems)
 						{
 							ModelInstanceParams modelInstanceParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
-							api.AddModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId, ref modelInstanceParams);
-							api2.AddModelInstanceToEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
+							worldApi.AddModelInstance(sentModelInstance.Model.ModelId, sentModelInstance.InstanceId, ref modelInstanceParams);
+							entityGroupApi.AddModelInstanceToEntityGroup(EntityGroupId, (uint)sentModelInstance.Model.ModelId, (uint)sentModelInstance.InstanceId);
 						}
 						break;
 					}
@@ -613,8 +613,8 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			}
 			finally
 			{
-				api.UpdateWorld();
-				api.EndUpdateWorld();
+				worldApi.UpdateWorld();
+				worldApi.EndUpdateWorld();
 			}
 		}
 	}
@@ -630,7 +630,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			return;
 		}
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api))
+		if (!eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi))
 		{
 			return;
 		}
@@ -641,7 +641,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				SiteContextRendererItem[] items = metadataVisualization.Items.ToArray();
 				foreach (SiteContextRendererItem sentModel in items)
 				{
-					api.RemoveModel(sentModel.Model.ModelId);
+					worldApi.RemoveModel(sentModel.Model.ModelId);
 					sentModel.Model.UsageCount--;
 					_instanceIDs.Remove((RendererInstanceId)sentModel);
 				}
@@ -653,15 +653,15 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void RemoveSiteContextWithWorldUpdate()
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api2))
+		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi entityGroupApi))
 		{
 			lock (RendererLocks.WorldUpdateLock)
 			{
-				api.BeginUpdateWorld();
-				RemoveExistingSiteContext(api, api2);
-				api.UpdateWorld();
-				api.EndUpdateWorld();
-				api.WaitForNumFramesRendered(1uL);
+				worldApi.BeginUpdateWorld();
+				RemoveExistingSiteContext(worldApi, entityGroupApi);
+				worldApi.UpdateWorld();
+				worldApi.EndUpdateWorld();
+				worldApi.WaitForNumFramesRendered(1uL);
 			}
 		}
 	}
@@ -669,9 +669,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void RemoveSiteContext()
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api2))
+		if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi) && eltadorApiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi entityGroupApi))
 		{
-			RemoveExistingSiteContext(api, api2);
+			RemoveExistingSiteContext(worldApi, entityGroupApi);
 		}
 	}
 
@@ -707,11 +707,11 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void ResetSiteContextState()
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetEntityGroupApi(out var api))
+		if (eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi))
 		{
 			// Removing and recreating the groups empties them without tracking each member.
-			ResetEntityGroup(api, EntityGroupId);
-			ResetEntityGroup(api, PlaceHolderEntityGroupId);
+			ResetEntityGroup(entityGroupApi, EntityGroupId);
+			ResetEntityGroup(entityGroupApi, PlaceHolderEntityGroupId);
 		}
 		_materials.Clear();
 		_allItems.Clear();
@@ -732,22 +732,22 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				throw new InvalidOperationException("Site Models have already been replaced by Placeholders");
 			}
 			using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-			if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api))
+			if (eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi))
 			{
 				lock (RendererLocks.WorldUpdateLock)
 				{
-					api.BeginUpdateWorld();
+					worldApi.BeginUpdateWorld();
 					try
 					{
 						InternalReplaceSiteContextWithPlaceholder(cancellationToken);
 						cancellationToken.ThrowIfCancellationRequested();
-						api.UpdateWorld();
+						worldApi.UpdateWorld();
 					}
 					finally
 					{
-						api.EndUpdateWorld();
+						worldApi.EndUpdateWorld();
 					}
-					api.WaitForNumFramesRendered(1uL);
+					worldApi.WaitForNumFramesRendered(1uL);
 					_isPlaceholderVisible = true;
 				}
 			}
@@ -764,7 +764,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	private void InternalReplaceSiteContextWithPlaceholder(CancellationToken cancelationToken)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out var api) || !eltadorApiScope.TryGetEntityGroupApi(out var api2) || !eltadorApiScope.TryGetPlaceholderApi(out var api3))
+		if (!eltadorApiScope.TryGetWorldApi(out var worldApi) || !eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi) || !eltadorApiScope.TryGetPlaceholderApi(out var placeholderApi))
 		{
 			return;
 		}
@@ -796,7 +796,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			placeholderData.Normals.AddRange(modelData.Normals);
 			placeholderData.IndexCollectors.AddRange(modelData.IndexCollectors.Where((IndexCollector c) => c.MaterialId != _hiddenGroundMaterialId));
 			placeholderData.NumIndices = modelData.NumIndices;
-			api3.CreatePlaceholderModel(modelId, placeholderData);
+			placeholderApi.CreatePlaceholderModel(modelId, placeholderData);
 			uint placeholderInstanceId = (uint)_placeholderInstanceIdManager.GetId();
 			PlaceholderInstanceParams placeholderInstanceParams = PlaceholderInstanceParams.CreateDefault();
 			placeholderInstanceParams.Transformation = SiteContextTransformation.ToPlaceholderTransformation();
@@ -820,10 +820,10 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		}
 		// Sends the whole collected set in one batch after all placeholders are built.
 		IEnumerable<(ModelEntityId, PlaceholderInstanceParams)> instParams = _placeholderInstanceParams.Select((KeyValuePair<RendererInstanceId, PlaceholderInstanceParams> p) => (new ModelEntityId(p.Key.ModelId, p.Key.InstanceId), p.Value));
-		api3.AddPlaceholderInstances(instParams, out EltadorResult[] _);
-		api2.AddPlaceholderInstancesToEntityGroup(PlaceHolderEntityGroupId, instParams.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
-		api2.RemoveModelInstancesFromEntityGroup(EntityGroupId, replacedInstanceIds, out EltadorResult[] _);
-		api.RemoveModelInstances(replacedInstanceIds, out EltadorResult[] _);
+		placeholderApi.AddPlaceholderInstances(instParams, out EltadorResult[] _);
+		entityGroupApi.AddPlaceholderInstancesToEntityGroup(PlaceHolderEntityGroupId, instParams.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
+		entityGroupApi.RemoveModelInstancesFromEntityGroup(EntityGroupId, replacedInstanceIds, out EltadorResult[] _);
+		worldApi.RemoveModelInstances(replacedInstanceIds, out EltadorResult[] _);
 	}
 
 	public void ReplacePlaceholderWithSiteContext(mat4? updatedTransformation = null)
@@ -842,16 +842,16 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	private void InternalReplacePlaceholderWithSiteMode()
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out var api) || !eltadorApiScope.TryGetEntityGroupApi(out var api2) || !eltadorApiScope.TryGetPlaceholderApi(out var api3))
+		if (!eltadorApiScope.TryGetWorldApi(out var worldApi) || !eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi) || !eltadorApiScope.TryGetPlaceholderApi(out var placeholderApi))
 		{
 			return;
 		}
 		lock (RendererLocks.WorldUpdateLock)
 		{
-			api.BeginUpdateWorld();
-			api3.RemoveAllPlaceholders();
+			worldApi.BeginUpdateWorld();
+			placeholderApi.RemoveAllPlaceholders();
 			_placeholderInstanceParams.Clear();
-			ResetEntityGroup(api2, PlaceHolderEntityGroupId);
+			ResetEntityGroup(entityGroupApi, PlaceHolderEntityGroupId);
 			// All real instances share one transformation, which may have been updated while
 			// placeholders were shown.
 			ModelInstanceParams sharedModelParams = ModelInstanceParams.FromMatrix(SiteContextTransformation);
@@ -859,11 +859,11 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				from l in s.Items
 				select (new ModelEntityId((uint)l.Model.ModelId, (uint)l.InstanceId), sharedModelParams);
 			EltadorResult[] _;
-			api.AddModelInstances(instParams, out _);
-			api2.AddModelInstancesToEntityGroup(EntityGroupId, instParams.Select(((ModelEntityId, ModelInstanceParams) m) => m.Item1), out _);
-			api.UpdateWorld();
-			api.EndUpdateWorld();
-			api.WaitForNumFramesRendered(1uL);
+			worldApi.AddModelInstances(instParams, out _);
+			entityGroupApi.AddModelInstancesToEntityGroup(EntityGroupId, instParams.Select(((ModelEntityId, ModelInstanceParams) m) => m.Item1), out _);
+			worldApi.UpdateWorld();
+			worldApi.EndUpdateWorld();
+			worldApi.WaitForNumFramesRendered(1uL);
 			_isPlaceholderVisible = false;
 		}
 	}
@@ -903,12 +903,12 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			return;
 		}
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetWorldApi(out var api) || !eltadorApiScope.TryGetEntityGroupApi(out var api2) || !eltadorApiScope.TryGetInteractionApi(out var api3))
+		if (!eltadorApiScope.TryGetWorldApi(out var worldApi) || !eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi) || !eltadorApiScope.TryGetInteractionApi(out var interactionApi))
 		{
 			return;
 		}
 		// Unlike the other updates, the world update begins before the lock is taken.
-		api.BeginUpdateWorld();
+		worldApi.BeginUpdateWorld();
 		try
 		{
 			lock (RendererLocks.WorldUpdateLock)
@@ -934,7 +934,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				{
 					foreach (SiteContextRendererItem sentModel in newItems)
 					{
-						CreateModelInRenderer(sentModel, api);
+						CreateModelInRenderer(sentModel, worldApi);
 					}
 				}
 				// Hidden terrain gets models but no instances, matching how hiding works.
@@ -942,26 +942,26 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 				{
 					foreach (SiteContextRendererItem sentModel in newItems)
 					{
-						CreateInstanceInRenderer(metadataVisualization.Data, sentModel, api, api2);
+						CreateInstanceInRenderer(metadataVisualization.Data, sentModel, worldApi, entityGroupApi);
 					}
 				}
 			}
 		}
 		finally
 		{
-			api.EndUpdateWorld();
-			api.UpdateWorld();
+			worldApi.EndUpdateWorld();
+			worldApi.UpdateWorld();
 		}
 		void RemoveRendererItem(SiteContextRendererItem rendererItem)
 		{
-			int id = rendererItem.Model.ModelId;
-			int id2 = rendererItem.InstanceId;
+			int modelId = rendererItem.Model.ModelId;
+			int instanceId = rendererItem.InstanceId;
 			// The visual effect is cleared first so no highlight stays attached to a removed
-			// instance id.
-			api3.SetVisualEffect((RendererInstanceId)rendererItem, null);
-			api2.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)id, (uint)id2);
-			api.RemoveModelInstance(id, id2);
-			api.RemoveModel(id);
+			// instance modelId.
+			interactionApi.SetVisualEffect((RendererInstanceId)rendererItem, null);
+			entityGroupApi.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)modelId, (uint)instanceId);
+			worldApi.RemoveModelInstance(modelId, instanceId);
+			worldApi.RemoveModel(modelId);
 			rendererItem.Model.UsageCount--;
 			_instanceIDs.Remove((RendererInstanceId)rendererItem);
 		}
@@ -970,14 +970,14 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	public void UpdateSiteContextPlaceholderTransformation(mat4 updatedPlaceholderSiteContextTransformation)
 	{
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (!eltadorApiScope.TryGetPlaceholderApi(out IEltadorPlaceholderApi api) || !eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi api2))
+		if (!eltadorApiScope.TryGetPlaceholderApi(out IEltadorPlaceholderApi placeholderApi) || !eltadorApiScope.TryGetWorldApi(out IEltadorWorldApi worldApi))
 		{
 			return;
 		}
 		PlaceholderTransformation transformation = updatedPlaceholderSiteContextTransformation.ToPlaceholderTransformation();
 		lock (RendererLocks.WorldUpdateLock)
 		{
-			api2.BeginUpdateWorld();
+			worldApi.BeginUpdateWorld();
 			List<(ModelEntityId, PlaceholderInstanceParams)> list = new List<(ModelEntityId, PlaceholderInstanceParams)>();
 			foreach (KeyValuePair<RendererInstanceId, PlaceholderInstanceParams> placeholderInstanceParam in _placeholderInstanceParams)
 			{
@@ -987,19 +987,19 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			}
 			// Instances are removed and re-added because their transformation is only set when
 			// they are added.
-			api.RemovePlaceholderInstances(list.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
-			api.AddPlaceholderInstances(list, out EltadorResult[] _);
-			api2.UpdateWorld();
-			api2.EndUpdateWorld();
+			placeholderApi.RemovePlaceholderInstances(list.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
+			placeholderApi.AddPlaceholderInstances(list, out EltadorResult[] _);
+			worldApi.UpdateWorld();
+			worldApi.EndUpdateWorld();
 		}
 	}
 
 	public async Task<RendererApi.BoundingBox> GetBoundingBoxAsync()
 	{
 		using IEltadorApiScope apiScope = _instance.BeginApiScope();
-		if (apiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi api))
+		if (apiScope.TryGetEntityGroupApi(out IEltadorEntityGroupApi entityGroupApi))
 		{
-			BoundingBoxResult boundingBoxResult = await api.GetEntityGroupBoundingBox(UngroupedEntitiesId);
+			BoundingBoxResult boundingBoxResult = await entityGroupApi.GetEntityGroupBoundingBox(UngroupedEntitiesId);
 			if (boundingBoxResult.Result == EltadorResult.SUCCESS)
 			{
 				return boundingBoxResult.BoundingBox;
@@ -1030,16 +1030,16 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			return;
 		}
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
-		if (eltadorApiScope.TryGetWorldApi(out var api) && eltadorApiScope.TryGetEntityGroupApi(out var api2))
+		if (eltadorApiScope.TryGetWorldApi(out var worldApi) && eltadorApiScope.TryGetEntityGroupApi(out var entityGroupApi))
 		{
 			lock (RendererLocks.WorldUpdateLock)
 			{
-				api.BeginUpdateWorld();
-				RemoveInstances(value.Items, api, api2);
-				CreateModelAndInstance(SiteContextElevationMetaData.Default, api, api2, merge);
-				api.EndUpdateWorld();
-				api.UpdateWorld();
-				api.WaitForNumFramesRendered(1uL);
+				worldApi.BeginUpdateWorld();
+				RemoveInstances(value.Items, worldApi, entityGroupApi);
+				CreateModelAndInstance(SiteContextElevationMetaData.Default, worldApi, entityGroupApi, merge);
+				worldApi.EndUpdateWorld();
+				worldApi.UpdateWorld();
+				worldApi.WaitForNumFramesRendered(1uL);
 			}
 		}
 	}
