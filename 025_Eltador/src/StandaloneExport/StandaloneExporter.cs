@@ -130,15 +130,15 @@ namespace Eltador.StandaloneExport
             {
                 if (standaloneSettings.SettingsData.TryGetValue<T>(out var setting))
                 {
-                    string text = setting.Value;
+                    string path = setting.Value;
                     // Blank or missing files keep their original value rather than pointing to a
                     // texture that will not exist.
-                    if (!string.IsNullOrWhiteSpace(text) && _fileSystemProvider.Exists(text))
+                    if (!string.IsNullOrWhiteSpace(path) && _fileSystemProvider.Exists(path))
                     {
                         SettingsData settingsData = standaloneSettings.SettingsData;
-                        T val = new T();
-                        val.Value = Path.Combine("Data", "Textures", newNameWithoutExtension + Path.GetExtension(text));
-                        settingsData.Set(val);
+                        T adjustedSetting = new T();
+                        adjustedSetting.Value = Path.Combine("Data", "Textures", newNameWithoutExtension + Path.GetExtension(path));
+                        settingsData.Set(adjustedSetting);
                     }
                 }
             }

@@ -124,17 +124,17 @@ namespace Eltador.StandaloneExport
 
         private void CopyAssemblies(string targetDir, params string[] assemblyNames)
         {
-            string text = Path.Combine(targetDir, "Bin64");
+            string bin64Dir = Path.Combine(targetDir, "Bin64");
             // Bin64 is only created when targetDir already exists; otherwise the copies below
             // fail.
             if (_fileSystemProvider.DirectoryExists(targetDir))
             {
-                _fileSystemProvider.CreateDirectory(text);
+                _fileSystemProvider.CreateDirectory(bin64Dir);
             }
             string eltadorStandaloneHostLauncherDir = _applicationDirectories.EltadorStandaloneHostLauncherDir;
             foreach (string fileName in assemblyNames)
             {
-                _fileSystemProvider.Copy(Path.Combine(eltadorStandaloneHostLauncherDir, fileName), Path.Combine(text, fileName), overwrite: true);
+                _fileSystemProvider.Copy(Path.Combine(eltadorStandaloneHostLauncherDir, fileName), Path.Combine(bin64Dir, fileName), overwrite: true);
             }
         }
 
@@ -142,43 +142,43 @@ namespace Eltador.StandaloneExport
         {
             // A unique archive name in the shared temp path, deleted first so stale data is never
             // embedded.
-            string text = Path.Combine(TempPath.GetTempPath(), Path.GetRandomFileName());
-            if (_fileSystemProvider.Exists(text))
+            string archivePath = Path.Combine(TempPath.GetTempPath(), Path.GetRandomFileName());
+            if (_fileSystemProvider.Exists(archivePath))
             {
-                _fileSystemProvider.Delete(text);
+                _fileSystemProvider.Delete(archivePath);
             }
-            List<string> list = new List<string>();
-            CompressDirectory(sourceDir, text, list);
+            List<string> archivedFiles = new List<string>();
+            CompressDirectory(sourceDir, archivePath, archivedFiles);
             string assemblyName = Path.GetRandomFileName();
             // The loader targets the .NET 4 framework on the machine; any missing reference aborts
             // before compiling.
-            string[] array = new string[3]
+            string[] frameworkReferencePaths = new string[3]
             {
                 Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Microsoft.NET\\Framework\\v4.0.30319\\mscorlib.dll",
                 Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Microsoft.NET\\Framework\\v4.0.30319\\System.dll",
                 Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Microsoft.NET\\Framework\\v4.0.30319\\System.Windows.Forms.dll"
             };
-            if (array.Any((string reference) => !_fileSystemProvider.Exists(reference)))
+            if (frameworkReferencePaths.Any((string reference) => !_fileSystemProvider.Exists(reference)))
             {
                 throw new Net40FrameworkMissingException();
             }
-            MetadataReference[] array2 = new MetadataReference[array.Length];
-            for (int i = 0; i < array.Length; i++)
+            MetadataReference[] references = new MetadataReference[frameworkReferencePaths.Length];
+            for (int i = 0; i < frameworkReferencePaths.Length; i++)
             {
-                array2[i] = MetadataReference.CreateFromFile(array[i]);
+                references[i] = MetadataReference.CreateFromFile(frameworkReferencePaths[i]);
             }
             // Streams open lazily during Emit, so the archive must still exist then.
-            ResourceDescription resource = new ResourceDescription("EltadorLoader.Resources.StandaloneData", () => _fileSystemProvider.OpenRead(text), isPublic: true);
+            ResourceDescription dataResource = new ResourceDescription("EltadorLoader.Resources.StandaloneData", () => _fileSystemProvider.OpenRead(archivePath), isPublic: true);
             // Index lines are "relativePath|size", for example "Bin64\\log4net.dll|301568", joined
             // with "\n".
-            string fileList = string.Join("\n", list.Select((string s) => $"{s}|{_fileSystemProvider.GetFileInfo(Path.Combine(sourceDir, s)).Length}"));
+            string fileList = string.Join("\n", archivedFiles.Select((string s) => $"{s}|{_fileSystemProvider.GetFileInfo(Path.Combine(sourceDir, s)).Length}"));
             Stream openFileList() => new MemoryStream(Encoding.UTF8.GetBytes(fileList));
-            ResourceDescription resource2 = new ResourceDescription("EltadorLoader.Resources.DataIndex", openFileList, isPublic: true);
-            CSharpCompilation cSharpCompilation = CSharpCompilation.Create(assemblyName, LoaderCodeFiles.Select((string x) => CSharpSyntaxTree.ParseText(GetLoaderSourceFile(x))), array2, new CSharpCompilationOptions(OutputKind.WindowsApplication, reportSuppressedDiagnostics: false, null, null, null, null, OptimizationLevel.Release));
+            ResourceDescription dataIndexResource = new ResourceDescription("EltadorLoader.Resources.DataIndex", openFileList, isPublic: true);
+            CSharpCompilation cSharpCompilation = CSharpCompilation.Create(assemblyName, LoaderCodeFiles.Select((string x) => CSharpSyntaxTree.ParseText(GetLoaderSourceFile(x))), references, new CSharpCompilationOptions(OutputKind.WindowsApplication, reportSuppressedDiagnostics: false, null, null, null, null, OptimizationLevel.Release));
             using Stream stream = _fileSystemProvider.OpenWrite(targetFullPath);
             _logger.LogInformation("Compiling EltadorStandaloneLoader...");
-            string text2 = Path.Combine(_applicationDirectories.RootPath, "Resources", "Eltador.ico");
-            using MemoryStream memoryStream = new MemoryStream(useCustomCaptionIcon ? _fileSystemProvider.ReadAllBytes(_customIconSetting.Value.Value) : _fileSystemProvider.ReadAllBytes(text2));
+            string defaultIconPath = Path.Combine(_applicationDirectories.RootPath, "Resources", "Eltador.ico");
+            using MemoryStream memoryStream = new MemoryStream(useCustomCaptionIcon ? _fileSystemProvider.ReadAllBytes(_customIconSetting.Value.Value) : _fileSystemProvider.ReadAllBytes(defaultIconPath));
             Stream win32Resources;
             try
             {
@@ -188,25 +188,25 @@ namespace Eltador.StandaloneExport
             }
             catch
             {
-                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(versionResource: false, noManifest: true, null, _fileSystemProvider.OpenRead(text2));
+                win32Resources = cSharpCompilation.CreateDefaultWin32Resources(versionResource: false, noManifest: true, null, _fileSystemProvider.OpenRead(defaultIconPath));
             }
             EmitResult emitResult;
             try
             {
-                emitResult = cSharpCompilation.Emit(stream, null, null, win32Resources, new ResourceDescription[2] { resource, resource2 });
+                emitResult = cSharpCompilation.Emit(stream, null, null, win32Resources, new ResourceDescription[2] { dataResource, dataIndexResource });
             }
             finally
             {
                 win32Resources?.Dispose();
-                _fileSystemProvider.Delete(text);
+                _fileSystemProvider.Delete(archivePath);
             }
             if (!emitResult.Success)
             {
                 // Only errors and warnings promoted to errors are logged; the caller just gets a
                 // generic failure message.
-                foreach (Diagnostic item in emitResult.Diagnostics.Where((Diagnostic diagnostic) => diagnostic.IsWarningAsError || diagnostic.Severity == DiagnosticSeverity.Error))
+                foreach (Diagnostic error in emitResult.Diagnostics.Where((Diagnostic diagnostic) => diagnostic.IsWarningAsError || diagnostic.Severity == DiagnosticSeverity.Error))
                 {
-                    _logger.LogWarning(item.Id + ": " + item.GetMessage());
+                    _logger.LogWarning(error.Id + ": " + error.GetMessage());
                     Console.Error.WriteLine();
                 }
                 throw new Exception(Commands.StandaloneExport_Error_Title);
@@ -226,17 +226,16 @@ namespace Eltador.StandaloneExport
             string[] files = _fileSystemProvider.GetFiles(dir, "*.*", SearchOption.AllDirectories);
             // Length of the prefix to strip, including the separator, so stored paths are relative
             // to dir.
-            int num = ((dir[dir.Length - 1] != Path.DirectorySeparatorChar) ? (dir.Length + 1) : dir.Length);
+            int prefixLength = ((dir[dir.Length - 1] != Path.DirectorySeparatorChar) ? (dir.Length + 1) : dir.Length);
             using (Stream output = _fileSystemProvider.OpenWrite(gzipFile))
             using (GZipStream resultStream = new GZipStream(output, CompressionMode.Compress))
             using (BinaryWriter writer = new BinaryWriter(resultStream))
             {
-                string[] array = files;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    string text = array[i].Substring(num);
-                    contents.Add(text);
-                    CompressFile(dir, text, writer);
+                    string relativePath = files[i].Substring(prefixLength);
+                    contents.Add(relativePath);
+                    CompressFile(dir, relativePath, writer);
                 }
             }
             long length = _fileSystemProvider.GetFileInfo(gzipFile).Length;
