@@ -34,9 +34,9 @@ public class PagedQueryResult<TRequest, TResponse, TResult> : IPagedQueryResult<
 		Count = firstPageResponse.TotalCount;
 		// Page count is rounded up: 45 items with a page size of 20 gives 3 pages. Zero items
 		// gives no pages, so slot 0 stays empty.
-		int num = (int)Math.Ceiling((float)firstPageResponse.TotalCount / (float)firstPageResponse.PageSize);
-		_responses = new Task<TResult[]>[num];
-		if (num > 0)
+		int pageCount = (int)Math.Ceiling((float)firstPageResponse.TotalCount / (float)firstPageResponse.PageSize);
+		_responses = new Task<TResult[]>[pageCount];
+		if (pageCount > 0)
 		{
 			_responses[0] = Task.FromResult(firstPageResponse.Values.ToArray());
 		}
@@ -56,8 +56,8 @@ public class PagedQueryResult<TRequest, TResponse, TResult> : IPagedQueryResult<
 				page = (_responses[pageIndex] = DownloadPageAsync(pageIndex, cancellationToken));
 			}
 		}
-		TResult[] array = await page.ConfigureAwait(continueOnCapturedContext: false);
-		return array[index % _pageSize];
+		TResult[] pageValues = await page.ConfigureAwait(continueOnCapturedContext: false);
+		return pageValues[index % _pageSize];
 	}
 
 	public async Task<TResult[]> GetAllDataAsync(CancellationToken cancellationToken = default(CancellationToken))

@@ -389,32 +389,32 @@ public class XmlProjectSettings : ObservableObject, IProjectSettings, INotifyPro
 			_lastUsedPaths.Clear();
 			// LastSoundFileFolder and LastVideoSaveFolder map to the SoundFileSelector and
 			// VideoExporter keys. LastUsedPath elements read afterwards override them.
-			XElement xElement = root.Element("LastSoundFileFolder");
-			if (xElement != null)
+			XElement lastSoundFileFolder = root.Element("LastSoundFileFolder");
+			if (lastSoundFileFolder != null)
 			{
-				_lastUsedPaths["SoundFileSelector"] = xElement.Value;
+				_lastUsedPaths["SoundFileSelector"] = lastSoundFileFolder.Value;
 			}
-			XElement xElement2 = root.Element("LastVideoSaveFolder");
-			if (xElement2 != null)
+			XElement lastVideoSaveFolder = root.Element("LastVideoSaveFolder");
+			if (lastVideoSaveFolder != null)
 			{
-				_lastUsedPaths["VideoExporter"] = xElement2.Value;
+				_lastUsedPaths["VideoExporter"] = lastVideoSaveFolder.Value;
 			}
-			XElement[] array = root.Elements(LastUsedPathName).ToArray();
-			foreach (XElement item in array)
+			XElement[] lastUsedPathElements = root.Elements(LastUsedPathName).ToArray();
+			foreach (XElement lastUsedPathElement in lastUsedPathElements)
 			{
 				// An element missing its Key or Value attribute throws and ends the load at this
 				// point.
-				string text3 = item.Attribute(KeyName).Value;
-				if (text3 == "VideoExportCommand")
+				string key = lastUsedPathElement.Attribute(KeyName).Value;
+				if (key == "VideoExportCommand")
 				{
-					text3 = "VideoExporter";
+					key = "VideoExporter";
 				}
-				_lastUsedPaths[text3] = item.Attribute(ValueName).Value;
+				_lastUsedPaths[key] = lastUsedPathElement.Attribute(ValueName).Value;
 			}
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			LoggerExtensionMethods.LogException(_logger, exception2, "Error loading project settings", LogLevel.Error);
+			LoggerExtensionMethods.LogException(_logger, exception, "Error loading project settings", LogLevel.Error);
 		}
 	}
 

@@ -12,8 +12,8 @@ public static class DtoExtensions
     {
         // A JSON round trip gives a deep copy, so setting Variants leaves the source response
         // unchanged.
-        AssetResponse obj = JObject.FromObject(assetResponse).ToObject<AssetResponse>();
-        obj.Variants = variants;
-        return obj;
+        AssetResponse copy = JObject.FromObject(assetResponse).ToObject<AssetResponse>();
+        copy.Variants = variants;
+        return copy;
     }
 }

@@ -978,17 +978,17 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		lock (RendererLocks.WorldUpdateLock)
 		{
 			worldApi.BeginUpdateWorld();
-			List<(ModelEntityId, PlaceholderInstanceParams)> list = new List<(ModelEntityId, PlaceholderInstanceParams)>();
+			List<(ModelEntityId, PlaceholderInstanceParams)> movedPlaceholders = new List<(ModelEntityId, PlaceholderInstanceParams)>();
 			foreach (KeyValuePair<RendererInstanceId, PlaceholderInstanceParams> placeholderInstanceParam in _placeholderInstanceParams)
 			{
-				PlaceholderInstanceParams value = placeholderInstanceParam.Value;
-				value.Transformation = transformation;
-				list.Add((new ModelEntityId((uint)placeholderInstanceParam.Key.ModelId, placeholderInstanceParam.Key.InstanceId), value));
+				PlaceholderInstanceParams instanceParams = placeholderInstanceParam.Value;
+				instanceParams.Transformation = transformation;
+				movedPlaceholders.Add((new ModelEntityId((uint)placeholderInstanceParam.Key.ModelId, placeholderInstanceParam.Key.InstanceId), instanceParams));
 			}
 			// Instances are removed and re-added because their transformation is only set when
 			// they are added.
-			placeholderApi.RemovePlaceholderInstances(list.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
-			placeholderApi.AddPlaceholderInstances(list, out EltadorResult[] _);
+			placeholderApi.RemovePlaceholderInstances(movedPlaceholders.Select(((ModelEntityId, PlaceholderInstanceParams) p) => p.Item1), out EltadorResult[] _);
+			placeholderApi.AddPlaceholderInstances(movedPlaceholders, out EltadorResult[] _);
 			worldApi.UpdateWorld();
 			worldApi.EndUpdateWorld();
 		}

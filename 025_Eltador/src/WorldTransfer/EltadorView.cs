@@ -1101,21 +1101,21 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	/// </summary>
 	private void DownloadAssets(PathedModelDefinition[] paths, Dictionary<string, RpcReplacement> rpcReplacements)
 	{
-		List<Guid> list = new List<Guid>();
-		foreach (IGrouping<AssetSourceType, Guid> item in from a in paths.Select((PathedModelDefinition x) => x.Definition.Content).OfType<ExportedAsset>()
+		List<Guid> failedAssetIds = new List<Guid>();
+		foreach (IGrouping<AssetSourceType, Guid> sourceGroup in from a in paths.Select((PathedModelDefinition x) => x.Definition.Content).OfType<ExportedAsset>()
 			group a.Id by a.Source)
 		{
 			// Local assets and legacy offline assets are loaded as packages; other sources are
 			// downloaded to the renderer data cache.
-			if (item.Key == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
+			if (sourceGroup.Key == AssetSourceType.Local || _assetLibrarySourceState.UseLegacyOfflineAssets)
 			{
-				AssetLoadingResult assetLoadingResult = _assetComponentResolver.ResolveAssetPackageLoader((Eltador.Assets.AssetSourceType)item.Key).LoadPackages(item.ToArray());
-				list.AddRange(assetLoadingResult.FailedAssetIds);
+				AssetLoadingResult assetLoadingResult = _assetComponentResolver.ResolveAssetPackageLoader((Eltador.Assets.AssetSourceType)sourceGroup.Key).LoadPackages(sourceGroup.ToArray());
+				failedAssetIds.AddRange(assetLoadingResult.FailedAssetIds);
 				continue;
 			}
 			// Task.Run runs the async download off the calling context before blocking on it.
-			IAssetRendererDataProvider.AssetDownloadResult assetDownloadResult = Task.Run(async () => await _assetRendererDataProvider.DownloadAssetsToCacheAsync(item)).GetAwaiter().GetResult();
-			list.AddRange(assetDownloadResult.Failed);
+			IAssetRendererDataProvider.AssetDownloadResult assetDownloadResult = Task.Run(async () => await _assetRendererDataProvider.DownloadAssetsToCacheAsync(sourceGroup)).GetAwaiter().GetResult();
+			failedAssetIds.AddRange(assetDownloadResult.Failed);
 		}
 		if (!_settingsDataProvider.CurrentSettingsData.GetValue<UseOfflineAssets, bool>())
 		{
@@ -1124,15 +1124,15 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				select r).ToArray();
 			if (rpcAssets.Any())
 			{
-				var (_, collection) = Task.Run(async () => await _rpcReplacementProvider.DownloadRpcReplacementsToCacheAsync(rpcAssets)).GetAwaiter().GetResult();
-				list.AddRange(collection);
+				var (_, failedRpcIds) = Task.Run(async () => await _rpcReplacementProvider.DownloadRpcReplacementsToCacheAsync(rpcAssets)).GetAwaiter().GetResult();
+				failedAssetIds.AddRange(failedRpcIds);
 			}
 		}
-		if (list.Any())
+		if (failedAssetIds.Any())
 		{
 			this.AssetDownloadFailed?.Invoke(this, new AssetDownloadFailedEventArgs
 			{
-				AssetIds = list.ToArray()
+				AssetIds = failedAssetIds.ToArray()
 			});
 		}
 	}
