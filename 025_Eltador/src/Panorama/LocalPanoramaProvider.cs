@@ -167,8 +167,8 @@ namespace Eltador.Panorama
                 // DelayCreation reads only what is needed for the pixel size rather than decoding
                 // the whole image.
                 var image = BitmapFrame.Create(memStream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
-                data.Width = (int)image.PixelWidth;
-                data.Height = (int)image.PixelHeight;
+                data.Width = image.PixelWidth;
+                data.Height = image.PixelHeight;
                 return true;
             }
         }

@@ -416,10 +416,10 @@ namespace Eltador.Screenshot
                     // Orthographic cameras with a FOV field get special transitions: animated
                     // rotation when a focal height is also set, otherwise an instant rotate. All
                     // others move instantly.
-                    if (((CameraFlags)cameraParams.ActiveFields).HasFlag(CameraFlags.FOV) &&
+                    if (cameraParams.ActiveFields.HasFlag(CameraFlags.FOV) &&
                         cameraParams.ProjectionType == ProjectionType.ORTHO)
                     {
-                        transitionFlags = ((CameraFlags)cameraParams.ActiveFields).HasFlag(CameraFlags.ORTHO_WINDOW)
+                        transitionFlags = cameraParams.ActiveFields.HasFlag(CameraFlags.ORTHO_WINDOW)
                             ? CameraTransitionFlags.FLY_TO_TARGET
                             : CameraTransitionFlags.NONE;
                     }

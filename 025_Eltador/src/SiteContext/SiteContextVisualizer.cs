@@ -983,7 +983,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			{
 				PlaceholderInstanceParams instanceParams = placeholderInstanceParam.Value;
 				instanceParams.Transformation = transformation;
-				movedPlaceholders.Add((new ModelEntityId((uint)placeholderInstanceParam.Key.ModelId, placeholderInstanceParam.Key.InstanceId), instanceParams));
+				movedPlaceholders.Add((new ModelEntityId(placeholderInstanceParam.Key.ModelId, placeholderInstanceParam.Key.InstanceId), instanceParams));
 			}
 			// Instances are removed and re-added because their transformation is only set when
 			// they are added.
