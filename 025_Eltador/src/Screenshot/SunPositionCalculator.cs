@@ -56,10 +56,10 @@ namespace Eltador.Screenshot
 		{
 			// Orbital elements are linear in the day number d: obliquity, perihelion longitude w,
 			// eccentricity e and mean anomaly M, all in degrees.
-			double oblecl = Calculator.DegreeToRadian((double)23.4393) - Calculator.DegreeToRadian(d * 3.563E-7);
-			double w = (double)282.9404 + 4.70935E-5 * d;
-			double e = (double)0.016709 - 1.151E-9 * d;
-			double M = (double)356.0470 + (0.9856002585 * d);
+			double oblecl = Calculator.DegreeToRadian(23.4393) - Calculator.DegreeToRadian(d * 3.563E-7);
+			double w = 282.9404 + 4.70935E-5 * d;
+			double e = 0.016709 - 1.151E-9 * d;
+			double M = 356.0470 + (0.9856002585 * d);
 			L = FNrange(Calculator.DegreeToRadian(w) + Calculator.DegreeToRadian(M));
 			g = FNrange(Calculator.DegreeToRadian(M));
 			// One step of Kepler's equation approximation for the eccentric anomaly, adequate
@@ -82,7 +82,7 @@ namespace Eltador.Screenshot
 			RA = Calculator.RadianToDegree(Math.Atan2(xequat, x));
 			// The return value is an ecliptic longitude including the equation-of-centre terms;
 			// callers here use only the ref outputs.
-			return FNrange(L + Calculator.DegreeToRadian((double)1.915 * Math.Sin(g) + (double)0.020 * Math.Sin(2 * g)));
+			return FNrange(L + Calculator.DegreeToRadian(1.915 * Math.Sin(g) + 0.020 * Math.Sin(2 * g)));
 		}
 
 		/// <summary>
@@ -107,13 +107,13 @@ namespace Eltador.Screenshot
 		{
 			// Converts local clock time to UT; results below 0 or at least 24 are still valid
 			// because FNday treats hours as a day fraction.
-			double hour1 = hour % 24.0 - timeZone;
-			double universalTime = FNday(year, month, day, hour1);
+			double universalHour = hour % 24.0 - timeZone;
+			double dayNumber = FNday(year, month, day, universalHour);
 			double L = 0, g = 0, RA = 0, delta = 0;
-			FNsun(universalTime, ref L, ref g, ref RA, ref delta);
+			FNsun(dayNumber, ref L, ref g, ref RA, ref delta);
 			// Local sidereal time in hours: sun mean longitude over 15 gives hours, plus 12, plus
 			// UT, plus longitude over 15, east positive.
-			double localMeanTime = (Calculator.RadianToDegree(L)) / 15.0 + 12.0 + hour1 + (double)longitude / (double)15.0;
+			double localMeanTime = (Calculator.RadianToDegree(L)) / 15.0 + 12.0 + universalHour + longitude / 15.0;
 			double localMeanSiderealTime = (15.0 * localMeanTime) - RA;
 			localMeanSiderealTime = FNrange(Calculator.DegreeToRadian(localMeanSiderealTime));
 			var alpha = Math.Cos(localMeanSiderealTime) * Math.Cos(delta);
@@ -121,11 +121,10 @@ namespace Eltador.Screenshot
 			var gamma = Math.Sin(delta);
 			// Rotates the hour-angle and declination direction into the local frame by latitude;
 			// trueNorthOffset is not applied here.
-			var sunVec = new dvec3(-beta, alpha * Math.Cos(Calculator.DegreeToRadian(latitude))
+			return new dvec3(-beta, alpha * Math.Cos(Calculator.DegreeToRadian(latitude))
 						+ gamma * Math.Sin(Calculator.DegreeToRadian(latitude)),
 						 alpha * Math.Sin(Calculator.DegreeToRadian(latitude))
 						 - gamma * Math.Cos(Calculator.DegreeToRadian(latitude)));
-			return sunVec;
 		}
 	}
 }
