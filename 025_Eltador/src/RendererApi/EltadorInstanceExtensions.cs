@@ -41,14 +41,14 @@ namespace Eltador.RendererApi
         /// </summary>
         public static void RegisterShuttingDownListeners(this IEltadorInstance instance)
         {
-            instance.EltadorStopRequested += (a, b) => { _waitingForStop = true; };
-            instance.EltadorStopped += (a, b) => { _waitingForStop = false; };
+            instance.EltadorStopRequested += (sender, args) => { _waitingForStop = true; };
+            instance.EltadorStopped += (sender, args) => { _waitingForStop = false; };
         }
 
         /// <summary>
         /// The argument is ignored, and the result is the shared static flag.
         /// </summary>
-        public static bool IsShuttingDown(this IEltadorInstance a)
+        public static bool IsShuttingDown(this IEltadorInstance instance)
         {
             return _waitingForStop;
         }
