@@ -28,8 +28,7 @@ namespace Eltador.Collaboration {
                 Project = new Project {Name = projectName},
             };
             var bcfTopicDatas = await ConstructBcfTopicsAsync(issues);
-            var bcfProjectData = new BcfProjectData(projectExtension, bcfTopicDatas);
-            return bcfProjectData;
+            return new BcfProjectData(projectExtension, bcfTopicDatas);
         }
 
         private async Task<List<BcfTopicData>> ConstructBcfTopicsAsync(ICollection<IEmbeddedCollaborationIssue> issues)

@@ -27,8 +27,7 @@ namespace Eltador.Collaboration
                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance |
                 System.Reflection.BindingFlags.DeclaredOnly);
             // Properties with a non-public or no setter are excluded.
-            var writeableProperties = properties.Where(p => p.SetMethod?.IsPublic == true).ToArray();
-            return writeableProperties;
+            return properties.Where(p => p.SetMethod?.IsPublic == true).ToArray();
         }
     }
 }

@@ -112,8 +112,7 @@ namespace Eltador.EltadorSettings
             try
             {
                 var contents = this.fileSystemProvider.ReadAllText(this.userSettingsFile);
-                var settings = this.settingsSerializer.Deserialize(contents);
-                return settings;
+                return this.settingsSerializer.Deserialize(contents);
             }
             catch (Exception exception)
             {

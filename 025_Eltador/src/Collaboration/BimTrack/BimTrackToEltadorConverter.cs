@@ -35,8 +35,7 @@ namespace Eltador.Collaboration.BimTrack
         {
             var guidBytes = new byte[16];
             BitConverter.GetBytes(value).CopyTo(guidBytes, 0);
-            var guid = new Guid(guidBytes); 
-            return guid;
+            return new Guid(guidBytes);
         }
 
         public static long GuidToId(Guid guid)

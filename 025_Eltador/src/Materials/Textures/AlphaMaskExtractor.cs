@@ -108,8 +108,7 @@ namespace Eltador.Materials.Textures
 			source.CopyPixels(alphaPixels, rowSizeBytes, 0);
 			// Reads byte 3, which is alpha on little-endian machines, as the comment above
 			// describes.
-			var alphas = Array.ConvertAll(alphaPixels, x => BitConverter.GetBytes(x)[3]);
-			return alphas;
+			return Array.ConvertAll(alphaPixels, x => BitConverter.GetBytes(x)[3]);
 		}
 	}
 }
