@@ -1573,16 +1573,16 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			modelData.BillboardFlags = BillboardType.BILLBOARD;
 			return modelData;
 		}
-		ModelData modelData2 = new ModelData();
-		foreach (ExportedFace item in exportedGeometry.Faces.Where(FaceIsValid))
+		ModelData facesModelData = new ModelData();
+		foreach (ExportedFace face in exportedGeometry.Faces.Where(FaceIsValid))
 		{
-			modelData2.Add(ToModelData(item, frontMaterial, backMaterial, _materialCollection));
+			facesModelData.Add(ToModelData(face, frontMaterial, backMaterial, _materialCollection));
 		}
 		if (exportedGeometry is ExportedGeometryFromExternalDocument)
 		{
-			modelData2.FamilyClass = FamilyClass.EXTERNAL_MODEL;
+			facesModelData.FamilyClass = FamilyClass.EXTERNAL_MODEL;
 		}
-		return modelData2;
+		return facesModelData;
 	}
 
 	private ModelData CreateFlattenedModelData(ExportedModelDefinition definition, ExportId frontMaterial, ExportId backMaterial)
@@ -1614,17 +1614,17 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			// Faces without normals get smoothed normals generated first.
 			face = _smoothedMeshGenerator.GenerateSmoothMesh(face);
 		}
-		ExportId id = ((face.MaterialFront == ExportId.UseParentMaterial) ? frontMaterialId : face.MaterialFront);
-		ExportId id2 = ((face.MaterialBack == ExportId.UseParentMaterial) ? backMaterialId : face.MaterialBack);
-		IndexCollector item = new IndexCollector(materialCollection.GetId(id), materialCollection.GetId(id2));
-		modelData.IndexCollectors.Add(item);
+		ExportId frontMaterial = ((face.MaterialFront == ExportId.UseParentMaterial) ? frontMaterialId : face.MaterialFront);
+		ExportId backMaterial = ((face.MaterialBack == ExportId.UseParentMaterial) ? backMaterialId : face.MaterialBack);
+		IndexCollector indexCollector = new IndexCollector(materialCollection.GetId(frontMaterial), materialCollection.GetId(backMaterial));
+		modelData.IndexCollectors.Add(indexCollector);
 		modelData.Vertices.AddRange(face.Points);
 		if (face.Normals != null)
 		{
 			modelData.Normals.AddRange(face.Normals);
 		}
-		item.Indices.AddRange(face.TriangleIndices);
-		modelData.NumIndices = item.Indices.Count;
+		indexCollector.Indices.AddRange(face.TriangleIndices);
+		modelData.NumIndices = indexCollector.Indices.Count;
 		modelData.BacksideUvs = face.UvsBack?.ToList();
 		modelData.Uvs = face.UvsFront?.ToList();
 		if (face.Decals != null)
