@@ -353,10 +353,10 @@ public class AssetPreviewController
 					_logger.LogError($"Unable to send asset material {newMaterial.Filename} to renderer: {eltadorResult}.");
 				}
 			}
-			EltadorResult eltadorResult2 = worldApi.CreateModelFromGeometryExtended(modelId, modelData);
-			if (eltadorResult2 != 0)
+			EltadorResult createModelResult = worldApi.CreateModelFromGeometryExtended(modelId, modelData);
+			if (createModelResult != 0)
 			{
-				throw new EltadorRendererException(eltadorResult2, $"Failed to preview asset {modelKey.VariantId}");
+				throw new EltadorRendererException(createModelResult, $"Failed to preview asset {modelKey.VariantId}");
 			}
 			// The new model is built from the key, so the preview's ParametricOptions become its
 			// Customizations.

@@ -61,19 +61,19 @@ namespace Eltador.StandaloneExport
         {
             // Written by the renderer callback, possibly on another thread, and read only after
             // the wait handle is signalled.
-            EltadorResult eltadorResult = EltadorResult.GENERIC_ERROR;
+            EltadorResult exportResult = EltadorResult.GENERIC_ERROR;
             // Busy stays the result if no capture API is available, so that case throws instead of
             // waiting forever.
-            EltadorResult eltadorResult2 = EltadorResult.INVALID_STATE;
+            EltadorResult startResult = EltadorResult.INVALID_STATE;
             string resultMessage = "";
             AutoResetEvent waitHandle = new AutoResetEvent(false);
             using (IEltadorApiScope eltadorApiScope = _instance.BeginApiScope())
             {
                 if (eltadorApiScope.TryGetCaptureApi(out var captureApi))
                 {
-                    eltadorResult2 = captureApi.StartCreateStandalone(TargetTempDir, standaloneName, mode, delegate(int code, string message)
+                    startResult = captureApi.StartCreateStandalone(TargetTempDir, standaloneName, mode, delegate(int code, string message)
                     {
-                        eltadorResult = (EltadorResult)code;
+                        exportResult = (EltadorResult)code;
                         resultMessage = message;
                         waitHandle.Set();
                     });
@@ -81,14 +81,14 @@ namespace Eltador.StandaloneExport
             }
             // A nonzero start result means the callback will not run; waiting would block
             // indefinitely.
-            if (eltadorResult2 != 0)
+            if (startResult != 0)
             {
-                throw new EltadorRendererException(eltadorResult2, Commands.StandaloneExport_Error_Title);
+                throw new EltadorRendererException(startResult, Commands.StandaloneExport_Error_Title);
             }
             waitHandle.WaitOne();
-            if (eltadorResult != 0)
+            if (exportResult != 0)
             {
-                throw new EltadorRendererException(eltadorResult, resultMessage);
+                throw new EltadorRendererException(exportResult, resultMessage);
             }
         }
 
