@@ -348,13 +348,13 @@ public class AssetPreviewController
 				EltadorResult eltadorResult = worldApi.AddMaterial(newMaterial.Id, ref materialParameter, ref textureParams);
 				// A failed material is only logged, and the model is still created. A failed model
 				// creation throws.
-				if (eltadorResult != 0)
+				if (eltadorResult != EltadorResult.SUCCESS)
 				{
 					_logger.LogError($"Unable to send asset material {newMaterial.Filename} to renderer: {eltadorResult}.");
 				}
 			}
 			EltadorResult createModelResult = worldApi.CreateModelFromGeometryExtended(modelId, modelData);
-			if (createModelResult != 0)
+			if (createModelResult != EltadorResult.SUCCESS)
 			{
 				throw new EltadorRendererException(createModelResult, $"Failed to preview asset {modelKey.VariantId}");
 			}
@@ -404,7 +404,7 @@ public class AssetPreviewController
 		// id instead, so the restored instance keeps its old identity.
 		int resolvedInstanceId = instanceId ?? model.InstanceIds.GetId();
 		EltadorResult eltadorResult = api.AddModelInstance(model.ModelId, resolvedInstanceId, ref instanceParams);
-		if (eltadorResult != 0)
+		if (eltadorResult != EltadorResult.SUCCESS)
 		{
 			throw new EltadorRendererException(eltadorResult, $"Failed to preview asset {model.VariantId}");
 		}

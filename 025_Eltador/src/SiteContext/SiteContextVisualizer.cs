@@ -486,7 +486,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			{
 				IntersectionQueryResult intersectionQueryResult = await intersectionQueryApi.QueryIntersectionsOfGroup(EntityGroupId);
 				// Any non-zero result counts as a failure.
-				if (intersectionQueryResult.Result != 0)
+				if (intersectionQueryResult.Result != EltadorResult.SUCCESS)
 				{
 					throw new EltadorRendererException(intersectionQueryResult.Result, "Could not query site context intersections");
 				}
@@ -883,7 +883,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		}
 		// The box of all scene content; on failure no alignment is applied.
 		BoundingBoxResult boundingBoxResult = await apiResult.GetEntityGroupBoundingBox(UngroupedEntitiesId);
-		if (boundingBoxResult.Result != 0)
+		if (boundingBoxResult.Result != EltadorResult.SUCCESS)
 		{
 			return mat4.Identity;
 		}

@@ -81,12 +81,12 @@ namespace Eltador.StandaloneExport
             }
             // A nonzero start result means the callback will not run; waiting would block
             // indefinitely.
-            if (startResult != 0)
+            if (startResult != EltadorResult.SUCCESS)
             {
                 throw new EltadorRendererException(startResult, Commands.StandaloneExport_Error_Title);
             }
             waitHandle.WaitOne();
-            if (exportResult != 0)
+            if (exportResult != EltadorResult.SUCCESS)
             {
                 throw new EltadorRendererException(exportResult, resultMessage);
             }

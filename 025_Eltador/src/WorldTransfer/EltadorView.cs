@@ -1458,7 +1458,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				MainMaterial = newMaterial.Material
 			});
 			EltadorResult eltadorResult = SendMaterial(worldApi, worldGraphMaterial, newMaterial.Id);
-			if (eltadorResult != 0)
+			if (eltadorResult != EltadorResult.SUCCESS)
 			{
 				_logger.LogError($"Unable to send asset material {newMaterial.Filename} to renderer: {eltadorResult}.");
 			}
@@ -1468,7 +1468,7 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 		// fails.
 		_assetMaterials[modelId] = materials.ToArray();
 		EltadorResult createModelResult = worldApi.CreateModelFromGeometryExtended(modelId, extendedModelData);
-		if (createModelResult != 0)
+		if (createModelResult != EltadorResult.SUCCESS)
 		{
 			_logger.LogError($"Unable to send asset {assetRendererDataFile} to renderer: {createModelResult}.");
 			return null;
