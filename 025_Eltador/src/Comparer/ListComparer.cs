@@ -10,10 +10,10 @@ namespace Eltador.Comparer
         /// <summary>
         /// A null list throws here, while Equals accepts null.
         /// </summary>
-        public int GetHashCode(List<T> array)
+        public int GetHashCode(List<T> list)
         {
             var total = 17;
-            foreach (var item in array)
+            foreach (var item in list)
             {
                 unchecked
                 {

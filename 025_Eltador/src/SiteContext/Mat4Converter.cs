@@ -14,9 +14,9 @@ namespace Eltador.SiteContext
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            mat4 val = (mat4)value;
+            mat4 matrix = (mat4)value;
             writer.WriteStartArray();
-            foreach (float item in val)
+            foreach (float item in matrix)
             {
                 writer.WriteValue(item);
             }
@@ -26,9 +26,9 @@ namespace Eltador.SiteContext
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // Fewer than 16 values throw IndexOutOfRangeException; extra values are ignored.
-            float[] array = JArray.Load(reader).Values<float>().ToArray();
+            float[] values = JArray.Load(reader).Values<float>().ToArray();
             // Values go back to the constructor in the order WriteJson enumerates them.
-            return new mat4(array[0], array[1], array[2], array[3], array[4], array[5], array[6], array[7], array[8], array[9], array[10], array[11], array[12], array[13], array[14], array[15]);
+            return new mat4(values[0], values[1], values[2], values[3], values[4], values[5], values[6], values[7], values[8], values[9], values[10], values[11], values[12], values[13], values[14], values[15]);
         }
 
         public override bool CanConvert(Type objectType)

@@ -241,9 +241,9 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		// Smooth normals are only needed when terrain segments exist; they must be computed before
 		// ToRendererItem runs below.
 		_elevationTrianglesSmoothNormals = (transferArgs.Data.OfType<SiteContextTerrainSegment>().Any() ? GenerateElevationNormals() : null);
-		IEnumerable<IGrouping<SiteContextMetaData, SiteContext3dData>> enumerable = from d in transferArgs.Data
+		IEnumerable<IGrouping<SiteContextMetaData, SiteContext3dData>> dataByMetaData = from d in transferArgs.Data
 			group d by d.MetaData;
-		foreach (IGrouping<SiteContextMetaData, SiteContext3dData> group in enumerable)
+		foreach (IGrouping<SiteContextMetaData, SiteContext3dData> group in dataByMetaData)
 		{
 			// Items are built even for hidden data, so that ShowItems can later send them without
 			// the original transfer.

@@ -254,10 +254,10 @@ namespace Eltador.StandaloneExport
         {
             // Two bytes per char copies the UTF-16 code units as they are; "a.txt" yields 10
             // bytes.
-            byte[] array = new byte[relativePath.Length * 2];
-            Buffer.BlockCopy(relativePath.ToArray(), 0, array, 0, array.Length);
-            writer.Write(array.Length);
-            writer.Write(array);
+            byte[] nameBytes = new byte[relativePath.Length * 2];
+            Buffer.BlockCopy(relativePath.ToArray(), 0, nameBytes, 0, nameBytes.Length);
+            writer.Write(nameBytes.Length);
+            writer.Write(nameBytes);
             using Stream stream = _fileSystemProvider.OpenRead(Path.Combine(dir, relativePath));
             writer.Write(stream.Length);
             // Writes through BaseStream, so the BinaryWriter must hold no buffered data before

@@ -1172,10 +1172,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 
 	private void RemoveModelMaterials(int modelId, IEltadorWorldApi worldApi)
 	{
-		if (_assetMaterials.TryGetValue(modelId, out var value))
+		if (_assetMaterials.TryGetValue(modelId, out var materialIds))
 		{
-			int[] array = value;
-			foreach (int materialId in array)
+			foreach (int materialId in materialIds)
 			{
 				worldApi.RemoveMaterial(materialId);
 			}
