@@ -21,8 +21,8 @@ namespace Eltador.ViewManagement
             cadDocuments.DocumentClosed += OnDocumentClosed;
             cadDocuments.DocumentRenamed += OnDocumentRenamed;
             cadDocuments.DocumentAccessChanged += OnDocumentAccessChanged;
-            _cadViews.ViewAdded += OnCadViewAddedAsync;
-            _cadViews.ViewRemoved += OnCadViewRemovedAsync;
+            _cadViews.ViewAdded += OnCadViewAdded;
+            _cadViews.ViewRemoved += OnCadViewRemoved;
 
             _ = InitializeDocumentsAsync(cadDocuments.GetAllDocuments());
         }

@@ -85,14 +85,14 @@ namespace Eltador.ViewManagement
             _allViews.RemoveAll(v => v.Document == document);
         }
 
-        private void OnCadViewAddedAsync(object sender, ViewAddedEventArgs e)
+        private void OnCadViewAdded(object sender, ViewAddedEventArgs e)
         {
             _allViews.Add(e.View);
 
             RaisePropertyChanged(nameof(AllViews));
         }
 
-        private void OnCadViewRemovedAsync(object sender, ViewRemovedEventArgs e)
+        private void OnCadViewRemoved(object sender, ViewRemovedEventArgs e)
         {
             _allViews.Remove(e.View);
 
