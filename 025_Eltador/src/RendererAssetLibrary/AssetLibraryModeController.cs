@@ -60,13 +60,13 @@ namespace Eltador.RendererAssetLibrary
                 {
                     IDisposable modelHighlightContext;
                     interactionApi.SetOnEntityInteractionCallback(SceneEntityType.GEOMETRY,
-                        1,
+                        RendererAssetWorldState.EntityGroupId,
                         uint.MaxValue,
                         OnEntityMouseOver,
                         out modelHighlightContext);
                     IDisposable placeholderHighlightContext;
                     interactionApi.SetOnEntityInteractionCallback(SceneEntityType.PLACEHOLDER,
-                        1,
+                        RendererAssetWorldState.EntityGroupId,
                         uint.MaxValue,
                         OnEntityMouseOver,
                         out placeholderHighlightContext);

@@ -352,7 +352,7 @@ namespace Eltador.RendererAssetLibrary
 					{
 						interactionApi.SetOnDragSelectionUpdateCallback(
 							SceneEntityType.GEOMETRY,
-							1,
+							RendererAssetWorldState.EntityGroupId,
 							unchecked((uint)-1),
 							OnUpdateDragAreaSelectionGeometry,
 							out _updateDragAreaSelectionCallbackGeometrySubscriptionContext);
@@ -362,7 +362,7 @@ namespace Eltador.RendererAssetLibrary
 					{
 						interactionApi.SetOnDragSelectionUpdateCallback(
 							SceneEntityType.PLACEHOLDER,
-							1,
+							RendererAssetWorldState.EntityGroupId,
 							unchecked((uint)-1),
 							OnUpdateDragAreaSelectionPlaceholder,
 							out _updateDragAreaSelectionCallbackPlaceholderSubscriptionContext);
