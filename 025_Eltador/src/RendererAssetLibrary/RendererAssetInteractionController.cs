@@ -353,7 +353,7 @@ namespace Eltador.RendererAssetLibrary
 						interactionApi.SetOnDragSelectionUpdateCallback(
 							SceneEntityType.GEOMETRY,
 							RendererAssetWorldState.EntityGroupId,
-							unchecked((uint)-1),
+							uint.MaxValue,
 							OnUpdateDragAreaSelectionGeometry,
 							out _updateDragAreaSelectionCallbackGeometrySubscriptionContext);
 					}
@@ -363,7 +363,7 @@ namespace Eltador.RendererAssetLibrary
 						interactionApi.SetOnDragSelectionUpdateCallback(
 							SceneEntityType.PLACEHOLDER,
 							RendererAssetWorldState.EntityGroupId,
-							unchecked((uint)-1),
+							uint.MaxValue,
 							OnUpdateDragAreaSelectionPlaceholder,
 							out _updateDragAreaSelectionCallbackPlaceholderSubscriptionContext);
 					}
