@@ -37,9 +37,9 @@ namespace Eltador.Materials
 		public void ApplyAlbedoSettings(AlbedoSettings defaultMaterialAlbedo)
 		{
 			if (defaultMaterialAlbedo is ColorAlbedoSettings colorAlbedoSettings
-				&& colorAlbedoSettings.Color is ExplicitColor explicitColor1)
+				&& colorAlbedoSettings.Color is ExplicitColor explicitAlbedoColor)
 			{
-				SetDiffuseColor(explicitColor1.Color);
+				SetDiffuseColor(explicitAlbedoColor.Color);
 			}
 
 			if (defaultMaterialAlbedo is TextureAlbedoSettings textureAlbedoSettings)
@@ -52,17 +52,17 @@ namespace Eltador.Materials
 				// ColoredTextureAlbedoSettings supplies a partial fade.
 				_materialParameter.imageFade = 1f;
 
-				if (textureAlbedoSettings.TintColor is ExplicitColor explicitColor2)
+				if (textureAlbedoSettings.TintColor is ExplicitColor explicitTintColor)
 				{
-					SetTintColor(explicitColor2.Color);
+					SetTintColor(explicitTintColor.Color);
 				}
 			}
 
 			if (defaultMaterialAlbedo is ColoredTextureAlbedoSettings coloredTextureAlbedoSettings)
 			{
-				if (coloredTextureAlbedoSettings.Color is ExplicitColor explicitColor3)
+				if (coloredTextureAlbedoSettings.Color is ExplicitColor explicitColoredTextureColor)
 				{
-					SetDiffuseColor(explicitColor3.Color);
+					SetDiffuseColor(explicitColoredTextureColor.Color);
 				}
 
 				_materialParameter.imageFade = (float)coloredTextureAlbedoSettings.ImageFade;
