@@ -108,9 +108,9 @@ namespace Eltador.IO
                 return metadata;
             }
 
-            void WriteFile(BitmapMetadata metadata1, BitmapEncoder bitmapEncoder)
+            void WriteFile(BitmapMetadata frameMetadata, BitmapEncoder bitmapEncoder)
             {
-                var frame = BitmapFrame.Create(image, null, metadata1, null);
+                var frame = BitmapFrame.Create(image, null, frameMetadata, null);
                 bitmapEncoder.Frames.Add(frame);
                 bitmapEncoder.Save(destinaton);
             }
