@@ -86,9 +86,9 @@ public class AssetPreviewController
 		IEnumerable<(SentModelInstance, object)> indexTuples = ActivateAssetPreview(instances.Zip(customisations), default((Action, Action)), false, cancellationToken);
 		// The results are paired with instances in the same order. Skipped entries come back as
 		// (null, null) and are not tracked.
-		foreach (var (instanceId, tuple) in instances.Zip(indexTuples))
+		foreach (var (instanceId, preview) in instances.Zip(indexTuples))
 		{
-			var (sentInstance, oldInstance) = tuple;
+			var (sentInstance, oldInstance) = preview;
 			if (sentInstance == null && oldInstance == null)
 			{
 				continue;
@@ -109,22 +109,21 @@ public class AssetPreviewController
 				_rendererAssetWorldState.TryGetAssetInstance(instanceId, out var assetInstance);
 				instanceTransformation = assetInstance.Item2;
 			}
-			_rendererAssetWorldState.AddAssetInstance(tuple.Item1, instanceTransformation, false);
+			_rendererAssetWorldState.AddAssetInstance(preview.Item1, instanceTransformation, false);
 			// The tracking key is the new preview instance's id, not the id that was passed in.
 			// Deactivation must be called with that returned id.
-			_customisationPreviews[(RendererInstanceId)tuple.Item1] = tuple;
+			_customisationPreviews[(RendererInstanceId)preview.Item1] = preview;
 		}
 		return indexTuples.Select(((SentModelInstance, object) r) => r.Item1).ToArray();
 	}
 
 	public RendererInstanceId? DeactivateAssetCustomisationPreview(RendererInstanceId asset)
 	{
-		if (!_customisationPreviews.TryGetValue(asset, out (SentModelInstance, object) value))
+		if (!_customisationPreviews.TryGetValue(asset, out (SentModelInstance, object) preview))
 		{
 			return null;
 		}
-		(SentModelInstance, object) tuple = value;
-		var (sentInstance, oldInstance) = tuple;
+		var (sentInstance, oldInstance) = preview;
 		using IEltadorApiScope eltadorApiScope = _instance.BeginApiScope();
 		if (!eltadorApiScope.TryGetWorldApi(out var worldApi))
 		{
@@ -376,15 +375,15 @@ public class AssetPreviewController
 	{
 		// The key includes this controller. Identical materials from two controllers therefore get
 		// separate ids in the shared collection.
-		var tuple = (this, assetId, source, materialName, customizationData);
+		var previewMaterialKey = (this, assetId, source, materialName, customizationData);
 		// An id that already exists is returned with IsNew true. A newly taken id is recorded in
 		// _previewMaterials and returned with IsNew false.
-		if (_materialCollection.HasId(new Eltador.Cad.ExportedWorld.ExportId(tuple), out var id))
+		if (_materialCollection.HasId(new Eltador.Cad.ExportedWorld.ExportId(previewMaterialKey), out var id))
 		{
 			return (GeometryId: id, IsNew: true);
 		}
-		_previewMaterials[tuple] = _materialCollection.GetId(new Eltador.Cad.ExportedWorld.ExportId(tuple));
-		return (GeometryId: _materialCollection.GetId(new Eltador.Cad.ExportedWorld.ExportId(tuple)), IsNew: false);
+		_previewMaterials[previewMaterialKey] = _materialCollection.GetId(new Eltador.Cad.ExportedWorld.ExportId(previewMaterialKey));
+		return (GeometryId: _materialCollection.GetId(new Eltador.Cad.ExportedWorld.ExportId(previewMaterialKey)), IsNew: false);
 	}
 
 	private SentModelInstance SendModelInstance(SentAssetModel model, dmat4 transformation, IEltadorWorldApi api, int? instanceId = null)
