@@ -819,9 +819,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 			// Asset materials are sent by SendAsset itself.
 			if (!(args.ExportId.Id is AssetMaterialId))
 			{
-				if (_materials.TryGetValue(args.ExportId, out var value))
+				if (_materials.TryGetValue(args.ExportId, out var material))
 				{
-					SendMaterial(worldApi, value, args.EltadorId);
+					SendMaterial(worldApi, material, args.EltadorId);
 				}
 				else
 				{
@@ -1085,12 +1085,12 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	/// </summary>
 	private void RemoveInstanceFromCache(EntityPath path)
 	{
-		if (_instances.TryGetValue(path, out var value))
+		if (_instances.TryGetValue(path, out var sentInstance))
 		{
-			RendererInstanceId key = value;
-			_rendererAssetWorldState.RemoveAssetInstance(key);
-			_rendererNativeMassingWorldState.RemoveInstance(key);
-			_entityIdPaths.Remove(key);
+			RendererInstanceId instanceId = sentInstance;
+			_rendererAssetWorldState.RemoveAssetInstance(instanceId);
+			_rendererNativeMassingWorldState.RemoveInstance(instanceId);
+			_entityIdPaths.Remove(instanceId);
 		}
 		_instances.Remove(path);
 	}
@@ -1321,9 +1321,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	private SentModel SendModel(ExportedModelDefinition definition, ExportId frontMaterial, ExportId backMaterial, FamilyClass familyClass, bool isMirrored, IEltadorWorldApi worldApi)
 	{
 		ConfiguredModelDefinition key = new ConfiguredModelDefinition(definition, frontMaterial, backMaterial, familyClass, isMirrored);
-		if (_sentModels.TryGetValue(key, out var value))
+		if (_sentModels.TryGetValue(key, out var existingModel))
 		{
-			return value;
+			return existingModel;
 		}
 		ModelData data = CreateModelData(definition, frontMaterial, backMaterial, familyClass, isMirrored);
 		// An id is taken even when the data turns out empty and nothing is sent.
@@ -1346,9 +1346,9 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 	/// </summary>
 	private SentModel SendRpc(ExportedRpc rpc, RpcReplacement replacement, IEltadorWorldApi worldApi, string gltfPath)
 	{
-		if (_sentRpcs.TryGetValue(rpc, out var value))
+		if (_sentRpcs.TryGetValue(rpc, out var existingRpcModel))
 		{
-			return value;
+			return existingRpcModel;
 		}
 		bool fitAabb = false;
 		FamilyClass familyClass = FamilyClass.UNDEFINED;
