@@ -459,9 +459,9 @@ namespace Eltador.Screenshot
                         // The callback hands out one id per distinct (asset, source, name,
                         // customization) across the whole export. The second tuple item tells the
                         // loader whether the id was already known.
-                        if (_loadedVrayMaterials.TryGetValue(materialId, out var value))
+                        if (_loadedVrayMaterials.TryGetValue(materialId, out var vrayMaterialId))
                         {
-                            return (value, true);
+                            return (vrayMaterialId, true);
                         }
 
                         var vrayMeterialId = _loadedVrayMaterialId++;

@@ -1025,7 +1025,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 	private void RebuildElevationMesh(bool merge)
 	{
 		// Only visible elevation is rebuilt; hidden or unsent elevation is left as is.
-		if (!_allItems.TryGetValue(SiteContextElevationMetaData.Default, out var value) || value.State != ItemState.Visible)
+		if (!_allItems.TryGetValue(SiteContextElevationMetaData.Default, out var elevation) || elevation.State != ItemState.Visible)
 		{
 			return;
 		}
@@ -1035,7 +1035,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			lock (RendererLocks.WorldUpdateLock)
 			{
 				worldApi.BeginUpdateWorld();
-				RemoveInstances(value.Items, worldApi, entityGroupApi);
+				RemoveInstances(elevation.Items, worldApi, entityGroupApi);
 				CreateModelAndInstance(SiteContextElevationMetaData.Default, worldApi, entityGroupApi, merge);
 				worldApi.EndUpdateWorld();
 				worldApi.UpdateWorld();
