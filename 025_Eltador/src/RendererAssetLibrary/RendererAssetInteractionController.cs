@@ -1763,27 +1763,27 @@ namespace Eltador.RendererAssetLibrary
 
 			using (var scope = _instance.BeginApiScope())
 			{
-				if (scope.TryGetPlaceholderApi(out var ph))
+				if (scope.TryGetPlaceholderApi(out var placeholderApi))
 				{
 					var previouslyEditMode = IsTransformTool(ActiveTool);
 					if (previouslyEditMode)
 					{
-						ph.LeavePlaceholderEditMode();
+						placeholderApi.LeavePlaceholderEditMode();
 					}
 
 					foreach (var operation in affectedOperations)
 					{
-						ph.RemovePlaceholderInstance(placeholder.Id, operation.RendererInstanceId.InstanceId);
+						placeholderApi.RemovePlaceholderInstance(placeholder.Id, operation.RendererInstanceId.InstanceId);
 					}
 
 					// The model is recreated under the same id, so existing operations keep valid
 					// renderer ids.
-					ph.RemovePlaceholderModel(placeholder.Id);
-					ph.CreatePlaceholderModel(placeholder.Id, definition.ToPlaceholderData());
+					placeholderApi.RemovePlaceholderModel(placeholder.Id);
+					placeholderApi.CreatePlaceholderModel(placeholder.Id, definition.ToPlaceholderData());
 
 					foreach (var operation in affectedOperations)
 					{
-						ph.AddPlaceholderInstance(placeholder.Id, operation.RendererInstanceId.InstanceId, operation.Transformation.ToPlaceholderTransformation());
+						placeholderApi.AddPlaceholderInstance(placeholder.Id, operation.RendererInstanceId.InstanceId, operation.Transformation.ToPlaceholderTransformation());
 					}
 
 					RendererAssetInteractionHelper.UpdateWorld(_instance);
@@ -1793,7 +1793,7 @@ namespace Eltador.RendererAssetLibrary
 						// Expects exactly one selected entity while in edit mode.
 						var selected = _assetMouseState.SelectedEntities.Single();
 
-						ph.EnterPlaceholderEditMode(placeholder.Id, selected.InstanceId,
+						placeholderApi.EnterPlaceholderEditMode(placeholder.Id, selected.InstanceId,
 							ToolToPlaceholderEditKind(ActiveTool));
 					}
 				}
@@ -1808,11 +1808,11 @@ namespace Eltador.RendererAssetLibrary
 
 		private void LeavePlaceholderEditMode()
 		{
-			using (var s = _instance.BeginApiScope())
+			using (var apiScope = _instance.BeginApiScope())
 			{
-				if (s.TryGetPlaceholderApi(out var ph))
+				if (apiScope.TryGetPlaceholderApi(out var placeholderApi))
 				{
-					ph.LeavePlaceholderEditMode();
+					placeholderApi.LeavePlaceholderEditMode();
 				}
 			}
 		}
@@ -1878,15 +1878,15 @@ namespace Eltador.RendererAssetLibrary
 
 			if (_isTransformationInProgress)
 			{
-				using (var s = _instance.BeginApiScope())
+				using (var apiScope = _instance.BeginApiScope())
 				{
-					if (!s.TryGetPlaceholderApi(out var ph))
+					if (!apiScope.TryGetPlaceholderApi(out var placeholderApi))
 					{
 						return;
 					}
 
 					// Uses the base captured before it may have been set to null above.
-					ph.CancelCurrentPlaceholderTransformation(baseOperation.Transformation.ToFloatMat4());
+					placeholderApi.CancelCurrentPlaceholderTransformation(baseOperation.Transformation.ToFloatMat4());
 				}
 			}
 
@@ -2109,11 +2109,11 @@ namespace Eltador.RendererAssetLibrary
 
 		private void EndTransformationMode()
 		{
-			using (var s = _instance.BeginApiScope())
+			using (var apiScope = _instance.BeginApiScope())
 			{
-				if (s.TryGetPlaceholderApi(out var ph))
+				if (apiScope.TryGetPlaceholderApi(out var placeholderApi))
 				{
-					ph.LeavePlaceholderEditMode();
+					placeholderApi.LeavePlaceholderEditMode();
 				}
 
 				_assetLibraryModeController.PlaceholderTransformationStatusChanged -=
