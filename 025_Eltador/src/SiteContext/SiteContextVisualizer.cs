@@ -685,10 +685,10 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			select x).ToArray(), worldApi, entityGroupApi);
 		// The material ids are released from the shared collection before their renderer materials
 		// are removed.
-		foreach (ExportId value in _materials.Values)
+		foreach (ExportId exportId in _materials.Values)
 		{
-			_materialCollection.RemoveId(value, out var id);
-			worldApi.RemoveMaterial(id);
+			_materialCollection.RemoveId(exportId, out var eltadorId);
+			worldApi.RemoveMaterial(eltadorId);
 		}
 		ResetSiteContextState();
 	}
