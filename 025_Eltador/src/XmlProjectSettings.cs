@@ -364,9 +364,9 @@ public class XmlProjectSettings : ObservableObject, IProjectSettings, INotifyPro
 				_originalUnencryptedProxyPassword = text;
 			}
 			WebProxySettings.Password = text;
-			string type = (string)root.Element("WebservicesEndpoint");
+			string endpoint = (string)root.Element("WebservicesEndpoint");
 			// Missing or unknown endpoint text falls back to Production.
-			WebservicesEndpoint = ConvertStringToEndpointType(type);
+			WebservicesEndpoint = ConvertStringToEndpointType(endpoint);
 			// These assignments go through the setters, so loading raises SettingChanged for every
 			// value that differs from the current one.
 			UsageReportingActive = (bool?)root.Element("UsageReportingActive") ?? UsageReportingActive;
@@ -379,9 +379,9 @@ public class XmlProjectSettings : ObservableObject, IProjectSettings, INotifyPro
 			SurveyAnswered = (bool?)root.Element("SurveyAnswered") ?? SurveyAnswered;
 			SurveySuppressDate = (DateTime?)root.Element("SurveySuppressDate") ?? SurveySuppressDate;
 			// A missing or unparsable level keeps the current level.
-			if (Enum.TryParse<LogLevel>(root.Element("LogLevel")?.Value, out var result))
+			if (Enum.TryParse<LogLevel>(root.Element("LogLevel")?.Value, out var logLevel))
 			{
-				LogLevel = result;
+				LogLevel = logLevel;
 			}
 			SuppressCriticalGraphicsDriverWarning = (bool?)root.Element("SuppressCriticalGraphicsDriverWarning") ?? SuppressCriticalGraphicsDriverWarning;
 			PrioritizePreConfigDuringStartup = (bool?)root.Element("PrioritizePreConfigDuringStartup") ?? PrioritizePreConfigDuringStartup;
