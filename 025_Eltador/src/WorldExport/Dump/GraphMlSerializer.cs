@@ -118,11 +118,11 @@ namespace Eltador.WorldExport.Dump
         private static void WriteEdges<TNode>(XmlWriter writer, IEnumerable<Tuple<TNode, TNode>> edges, IReadOnlyDictionary<TNode, int> nodeIdLookup)
         {
             var edgeId = 0;
-            foreach (var (t, t1) in edges)
+            foreach (var (source, target) in edges)
             {
                 // An edge whose endpoint was never added as a node throws KeyNotFoundException
                 // part way through the output.
-                WriteEdge(writer, edgeId++, nodeIdLookup[t], nodeIdLookup[t1]);
+                WriteEdge(writer, edgeId++, nodeIdLookup[source], nodeIdLookup[target]);
             }
         }
 
