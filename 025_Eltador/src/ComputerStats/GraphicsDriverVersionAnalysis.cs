@@ -143,9 +143,9 @@ namespace Eltador.ComputerStats
         /// </summary>
         public override string ToString()
         {
-            var laType = typeof(GraphicsDriverVersionAnalysis);
-            var fields = laType.GetFields();
-            var properties = laType.GetProperties();
+            var analysisType = typeof(GraphicsDriverVersionAnalysis);
+            var fields = analysisType.GetFields();
+            var properties = analysisType.GetProperties();
             var thisObject = this;
             var values = new Dictionary<string, object>();
 
