@@ -55,8 +55,8 @@ namespace Eltador.Collaboration
         private static Annotation ToAnnotation(IViewport viewport)
         {
             var position = GetEffectivePosition(viewport);
-            var c = viewport.Owner.State.Color;
-            var color = new vec3(c.ScR, c.ScG, c.ScB);
+            var stateColor = viewport.Owner.State.Color;
+            var color = new vec3(stateColor.ScR, stateColor.ScG, stateColor.ScB);
             return new Annotation(GetOwnerId(viewport), position, color);
         }
 

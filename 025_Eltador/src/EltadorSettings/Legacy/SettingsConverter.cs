@@ -319,8 +319,8 @@ namespace Eltador.EltadorSettings.Legacy
     private void ScreenshotResolution(XDocument doc)
     {
       var xscreenshotResolution = doc.Root.Descendants("ScreenshotResolution").SingleOrDefault();
-      var xx = doc.Root.Descendants("ScreenshotResolutionX").SingleOrDefault();
-      var xy = doc.Root.Descendants("ScreenshotResolutionY").SingleOrDefault();
+      var xscreenshotResolutionX = doc.Root.Descendants("ScreenshotResolutionX").SingleOrDefault();
+      var xscreenshotResolutionY = doc.Root.Descendants("ScreenshotResolutionY").SingleOrDefault();
       // The X and Y lookups above still throw if either element occurs more than once.
       if (xscreenshotResolution == null) return;
 
@@ -340,10 +340,10 @@ namespace Eltador.EltadorSettings.Legacy
 
             // The pixel size is written only when both dimension elements exist; otherwise CUSTOM
             // falls back to the stored or default size.
-            if (xx != null && xy != null)
+            if (xscreenshotResolutionX != null && xscreenshotResolutionY != null)
             {
-              xx.Value = "3840";
-              xy.Value = "2160";
+              xscreenshotResolutionX.Value = "3840";
+              xscreenshotResolutionY.Value = "2160";
             }
           }
           break;
