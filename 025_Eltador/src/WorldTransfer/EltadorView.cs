@@ -1046,8 +1046,8 @@ public partial class EltadorView : ObservableObject, IEltadorView, INotifyProper
 				}
 				else
 				{
-					string text = ((pathedModelDefinition.Definition.Content == null) ? "content is missing" : $"unexpected content type '{pathedModelDefinition.Definition.Content.GetType()}'");
-					_logger.LogWarning($"{pathedModelDefinition.Definition.Id}: {text}");
+					string problem = ((pathedModelDefinition.Definition.Content == null) ? "content is missing" : $"unexpected content type '{pathedModelDefinition.Definition.Content.GetType()}'");
+					_logger.LogWarning($"{pathedModelDefinition.Definition.Id}: {problem}");
 				}
 			}
 			// Materials still used by geometry added in this pass are kept even if a released
