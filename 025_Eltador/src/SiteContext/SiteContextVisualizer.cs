@@ -957,7 +957,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			int modelId = rendererItem.Model.ModelId;
 			int instanceId = rendererItem.InstanceId;
 			// The visual effect is cleared first so no highlight stays attached to a removed
-			// instance modelId.
+			// instance id.
 			interactionApi.SetVisualEffect((RendererInstanceId)rendererItem, null);
 			entityGroupApi.RemoveModelInstanceFromEntityGroup(EntityGroupId, (uint)modelId, (uint)instanceId);
 			worldApi.RemoveModelInstance(modelId, instanceId);
