@@ -105,9 +105,9 @@ namespace Eltador.Screenshot
 			try
 			{
 				var result = captureApi.StartScreenshotCapturing(fileName, 
-					success =>
+					code =>
 					{
-						var resultCategory = (EltadorResult) success;
+						var resultCategory = (EltadorResult) code;
 						// The callback itself only schedules work; setting the result inline would
 						// run awaiting continuations on the renderer's thread.
 						new Task(() =>
