@@ -46,15 +46,15 @@ namespace Eltador.Cad.Remote
             var context = await request.ReadViewportContextAsync ();
             // The only read here that is awaited besides the context, because resolving a
             // reference may need the channel; the camera, sun and planes are read synchronously.
-            var content0 = await request.ReadReferenceAsync<IFlatWorldHandle>();
-            var content1 = request.ReadCamera();
-            var content2 = request.ReadSunPosition();
-            var content3 = request.ReadGlobalSectionPlanes();
+            var world = await request.ReadReferenceAsync<IFlatWorldHandle>();
+            var camera = request.ReadCamera();
+            var sunPosition = request.ReadSunPosition();
+            var globalSectionPlanes = request.ReadGlobalSectionPlanes();
             var content = new ViewContent {
-                World = content0,
-                Camera = content1,
-                SunPosition = content2,
-                GlobalSectionPlanes = content3
+                World = world,
+                Camera = camera,
+                SunPosition = sunPosition,
+                GlobalSectionPlanes = globalSectionPlanes
             };
             // forceUpdate is written last, after the content fields, so it must also be read last.
             var forceUpdate = request.ReadBoolean ();
