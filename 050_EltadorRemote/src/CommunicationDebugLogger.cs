@@ -60,12 +60,12 @@ namespace Eltador.Remote
                     break;
                 
                 case RemoteMessage.Kind.Response:
-                    var (callId2, methodId2, responseBytes) =
+                    var (responseCallId, responseMethodId, responseBytes) =
                         RemoteMessage.ParseResponseMessage(message);
                     
                     _logger.LogDebug(
-                        $"{prefix} [{inCall}{callId2.Value}] returns: " +
-                        $"{responseBytes.Count} bytes ({methodId2})");
+                        $"{prefix} [{inCall}{responseCallId.Value}] returns: " +
+                        $"{responseBytes.Count} bytes ({responseMethodId})");
                     break;
                 
                 case RemoteMessage.Kind.Exception:
