@@ -156,9 +156,9 @@ namespace Eltador.Rhino.Plugin.Assets
       var path = treePath.PathFromRootToLeaf;
 
       Guid meshId;
-      if (path.Length >= 1 && path[path.Length - 1] is { Id: Guid id })
+      if (path.Length >= 1 && path[path.Length - 1] is { Id: Guid leafId })
       {
-        meshId = id;
+        meshId = leafId;
       }
       else
       {
@@ -166,9 +166,9 @@ namespace Eltador.Rhino.Plugin.Assets
       }
 
       Guid instanceId;
-      if (path.Length >= 2 && path[path.Length - 2] is { Id: Guid id2 })
+      if (path.Length >= 2 && path[path.Length - 2] is { Id: Guid parentId })
       {
-        instanceId = id2;
+        instanceId = parentId;
       }
       else
       {

@@ -49,8 +49,8 @@ public static class EltadorAssetManager
         mesh.Vertices.AddVertices(asset.Points.Select(point => new Point3d(new Vector3d(point.x, -point.z, point.y) * scalingFactor)));
         int[] triangleIndices = asset.TriangleIndices;
         // The index count must be a multiple of three, with one triangle per three indices.
-        for (var index1 = 0; index1 < triangleIndices.Length; index1 += 3)
-            mesh.Faces.AddFace(triangleIndices[index1], triangleIndices[index1 + 1], triangleIndices[index1 + 2]);
+        for (var index = 0; index < triangleIndices.Length; index += 3)
+            mesh.Faces.AddFace(triangleIndices[index], triangleIndices[index + 1], triangleIndices[index + 2]);
         mesh.SetUserString(AssetIdKey, asset.Id.ToString());
         mesh.SetUserString(AssetSourceKey, FormatAssetSource(asset.AssetSource));
         // The factor is stored in invariant culture so GetUnitScalingFactor parses it regardless
