@@ -21,7 +21,7 @@ public static class ElevationInterpolator
     {
         if (elevationData == null || elevationData.TriangleIndices.Length == 0)
         {
-            // We don't have any elevation, assume it's 0 (INSG-1573)
+            // We don't have any elevation, assume it's 0
             return groundCoordinate;
         }
 
