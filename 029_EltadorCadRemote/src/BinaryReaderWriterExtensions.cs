@@ -850,8 +850,7 @@ public static class BinaryReaderWriterExtensions
             case 2:
                 using (var jsonReader = new JsonTextReader(new StringReader(reader.ReadString())))
                 {
-                    var content = JsonSerializer.Deserialize<ExportedModelContent>(jsonReader)!;
-                    return content;
+                    return JsonSerializer.Deserialize<ExportedModelContent>(jsonReader)!;
                 }
 
             default:

@@ -181,9 +181,7 @@ namespace Eltador.Cad.Remote
 
             var response = await call.CallAsync();
 
-            var flatWorld = await response.ReadReferenceAsync<FlatWorld.IFlatWorldHandle>();
-
-            return flatWorld;
+            return await response.ReadReferenceAsync<FlatWorld.IFlatWorldHandle>();
         }
 
         private static async Task OnExportWorldAsync(
