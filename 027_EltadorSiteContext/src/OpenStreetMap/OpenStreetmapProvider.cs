@@ -930,9 +930,7 @@ public class OpenStreetmapProvider
 
         // Only geometry touching the import box is kept. Partial overlap is enough, so elements
         // that cross the edge stay whole.
-        bool value = geometry.Intersects(_importBounds);
-
-        return value;
+        return geometry.Intersects(_importBounds);
     }
 
     private static IReadOnlyDictionary<SiteContextBuildingData, int[]> CalculateBuildingCells(Elevation.ElevationData cellGrid, IEnumerable<SiteContextBuildingData> buildings)
