@@ -56,8 +56,7 @@ namespace Eltador.Collections
 
         private T Transform(TSource sourceItem)
         {
-            var result = _transform.Invoke(sourceItem);
-            return result;
+            return _transform.Invoke(sourceItem);
         }
 
         private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
