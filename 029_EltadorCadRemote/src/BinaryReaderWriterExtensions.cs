@@ -291,9 +291,9 @@ public static class BinaryReaderWriterExtensions
 
         public override dmat3 ReadJson(JsonReader reader, Type objectType, dmat3 existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            var arr = JArray.Load(reader);
-            var a = Enumerable.Range(0, 9).Select(i => (double)arr[i]).ToArray();
-            return new dmat3(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], a[8]);
+            var array = JArray.Load(reader);
+            var values = Enumerable.Range(0, 9).Select(i => (double)array[i]).ToArray();
+            return new dmat3(values[0], values[1], values[2], values[3], values[4], values[5], values[6], values[7], values[8]);
         }
     }
 
@@ -311,9 +311,9 @@ public static class BinaryReaderWriterExtensions
 
         public override dquat ReadJson(JsonReader reader, Type objectType, dquat existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            var arr = JArray.Load(reader);
-            var a = Enumerable.Range(0, 4).Select(i => (double)arr[i]).ToArray();
-            return new dquat(a[0], a[1], a[2], a[3]);
+            var array = JArray.Load(reader);
+            var values = Enumerable.Range(0, 4).Select(i => (double)array[i]).ToArray();
+            return new dquat(values[0], values[1], values[2], values[3]);
         }
     }
 
