@@ -100,7 +100,7 @@ namespace Eltador.AssetEditing.Gltf
         }
         else
         {
-          lods.Add(int.Parse(lod.Substring(3)));
+          lods.Add(int.Parse(lod.Substring(LodPrefix.Length)));
         }
       }
 
