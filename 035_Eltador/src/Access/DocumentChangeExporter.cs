@@ -8,7 +8,7 @@ using Rhino.DocObjects;
 
 namespace Access
 {
-    public class SceneExporter2
+    public class DocumentChangeExporter
     {
         private readonly SceneExporter sceneExporter;
 
@@ -22,7 +22,7 @@ namespace Access
 
         private readonly IPrincipalSource principalSource;
 
-        public SceneExporter2(
+        public DocumentChangeExporter(
             SceneExporter sceneExporter,
             MaterialExporter materialExporter,
             LightExporter lightExporter,
