@@ -79,8 +79,8 @@ namespace Eltador.Rhino.Plugin.Assets
     {
       if (!this._createdAssetDefinitions.TryGetValue(assetId, out var result))
       {
-        var definitionname = this._definitionNameCache.CreateUniqueName(assetDefinition.Name);
-        result = EltadorAssetManager.CreateAssetDefinition(assetDefinition, definitionname, this._document);
+        var definitionName = this._definitionNameCache.CreateUniqueName(assetDefinition.Name);
+        result = EltadorAssetManager.CreateAssetDefinition(assetDefinition, definitionName, this._document);
         this._createdAssetDefinitions[assetId] = result;
       }
 

@@ -142,8 +142,8 @@ namespace Eltador.Rhino.Plugin.Rendering
 
 				var rhinoMaterialId = (RhinoMaterialId) exportId.Id;
 				var materialId = rhinoMaterialId.MaterialId;
-				if (modifiedMaterialAssignments.TryGetValue(materialId, out var rhinoMaterialId_)) {
-					return new ExportId(rhinoMaterialId with {RenderMaterialId = rhinoMaterialId_});
+				if (modifiedMaterialAssignments.TryGetValue(materialId, out var assignedRenderMaterialId)) {
+					return new ExportId(rhinoMaterialId with {RenderMaterialId = assignedRenderMaterialId});
 				}
 
 				return exportId;
@@ -158,8 +158,8 @@ namespace Eltador.Rhino.Plugin.Rendering
 				var rhinoMaterialId = (RhinoMaterialId) exportId.Id;
 				return modifiedMaterialAssignments.TryGetValue(
 					       rhinoMaterialId.MaterialId,
-					       out var rhinoMaterialId_)
-					&& rhinoMaterialId_ != rhinoMaterialId.RenderMaterialId;
+					       out var assignedRenderMaterialId)
+					&& assignedRenderMaterialId != rhinoMaterialId.RenderMaterialId;
 			}
 		}
 
