@@ -25,7 +25,7 @@ public class GeometryConverter : JsonConverter<Geometry>
     public override void WriteJson(JsonWriter writer, Geometry value, JsonSerializer serializer)
     {
         // Writes three ordinates, so Z values survive the round trip.
-        var writer2D = new WKTWriter(3);
-        writer.WriteValue(writer2D.Write(value));
+        var wktWriter = new WKTWriter(3);
+        writer.WriteValue(wktWriter.Write(value));
     }
 }
