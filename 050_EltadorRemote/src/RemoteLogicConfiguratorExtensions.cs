@@ -323,10 +323,10 @@ public static class RemoteLogicConfiguratorExtensions
                     // The handler itself returns synchronously. The remote call is attached to the
                     // event args, so a raiser that awaits the args' tasks waits for the proxy's
                     // handlers to finish, and it sees any failure of the call.
-                    e.AddAwaitedTask(Func());
+                    e.AddAwaitedTask(ForwardEventAsync());
                     return;
 
-                    async Task Func()
+                    async Task ForwardEventAsync()
                     {
                         using var call = context.InitializeMethodCall(eventInvocationMethodId);
                         // The object reference must be written before any event data. The
@@ -392,10 +392,10 @@ public static class RemoteLogicConfiguratorExtensions
             {
                 EventHandler<TEventArgs> handler = (_, e) =>
                 {
-                    e.AddAwaitedTask(Func());
+                    e.AddAwaitedTask(ForwardEventAsync());
                     return;
 
-                    async Task Func()
+                    async Task ForwardEventAsync()
                     {
                         using var call = context.InitializeMethodCall(eventInvocationMethodId);
                         call.Request.WriteReference(target);
@@ -465,10 +465,10 @@ public static class RemoteLogicConfiguratorExtensions
             {
                 EventHandler<TEventArgs> handler = (_, e) =>
                 {
-                    e.AddAwaitedTask(Func());
+                    e.AddAwaitedTask(ForwardEventAsync());
                     return;
 
-                    async Task Func()
+                    async Task ForwardEventAsync()
                     {
                         using var call = context.InitializeMethodCall(eventInvocationMethodId);
                         call.Request.WriteReference(target);
@@ -546,10 +546,10 @@ public static class RemoteLogicConfiguratorExtensions
             {
                 EventHandler<TEventArgs> handler = (_, e) =>
                 {
-                    e.AddAwaitedTask(Func());
+                    e.AddAwaitedTask(ForwardEventAsync());
                     return;
 
-                    async Task Func()
+                    async Task ForwardEventAsync()
                     {
                         using var call = context.InitializeMethodCall(eventInvocationMethodId);
                         call.Request.WriteReference(target);
