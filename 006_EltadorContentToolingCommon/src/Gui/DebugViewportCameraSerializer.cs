@@ -24,10 +24,10 @@ namespace Eltador.ContentTooling.Common.Gui
             };
 
             using (StringWriter stringWriter = new StringWriter())
-            using (JsonTextWriter jsonTestWriter = new JsonTextWriter(stringWriter))
+            using (JsonTextWriter jsonTextWriter = new JsonTextWriter(stringWriter))
             {
                 JsonSerializer serializer = JsonSerializer.CreateDefault();
-                serializer.Serialize(jsonTestWriter, dto);
+                serializer.Serialize(jsonTextWriter, dto);
                 return stringWriter.ToString();
             }
         }
