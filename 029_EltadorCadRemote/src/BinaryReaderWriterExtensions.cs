@@ -826,7 +826,7 @@ public static class BinaryReaderWriterExtensions
                         var materialBack = new FlatWorldMaterialId(reader.ReadInt32());
                         var decals = reader.ReadDecals();
 
-                        FlatWorldFace f = new()
+                        FlatWorldFace face = new()
                         {
                             TriangleIndices = triangleIndices,
                             Points = points,
@@ -837,7 +837,7 @@ public static class BinaryReaderWriterExtensions
                             MaterialBack = materialBack,
                             Decals = decals,
                         };
-                        faces[i] = f;
+                        faces[i] = face;
                     }
 
                     return new FlatWorldGeometry

@@ -65,8 +65,8 @@ public class RemoteCadEmbeddedData : RemoteProxy<ICadEmbeddedData>, ICadEmbedded
 
    public static void Configure(IRemoteLogicConfigurator logic)
    {
-      var cls = logic.DefineType<ICadEmbeddedData, RemoteCadEmbeddedData>();
-      cls.Factory(MethodIds.Cad_EmbeddedData_Initialize,
+      var type = logic.DefineType<ICadEmbeddedData, RemoteCadEmbeddedData>();
+      type.Factory(MethodIds.Cad_EmbeddedData_Initialize,
              (response, target) =>
              {
                 // Writes one reference per collection in GetAllObjects order, eight in all.
