@@ -367,10 +367,10 @@ namespace Eltador.ContentTooling.Common
                     worldApi.AddMaterial((int)GlobalMaterials.SizeIndicator, ref material, ref texture);
 
                     // Create model from asset model
-                    worldApi.CreateModelFromGeometryExtended((int)_sizeIndicatorModelDataId, (ExtendedModelData)modelData);
+                    worldApi.CreateModelFromGeometryExtended(_sizeIndicatorModelDataId, (ExtendedModelData)modelData);
 
                     var instanceParams = ModelInstanceParams.FromMatrix(transformation);
-                    worldApi.AddModelInstance((int)_sizeIndicatorModelDataId, 0, ref instanceParams);
+                    worldApi.AddModelInstance(_sizeIndicatorModelDataId, 0, ref instanceParams);
 
                     worldApi.UpdateWorld();
                     worldApi.EndUpdateWorld();
@@ -417,8 +417,8 @@ namespace Eltador.ContentTooling.Common
                         }
 
                         worldApi.BeginUpdateWorld();
-                        worldApi.RemoveModelInstance((int)_sizeIndicatorModelDataId, 0);
-                        worldApi.RemoveModel((int)_sizeIndicatorModelDataId);
+                        worldApi.RemoveModelInstance(_sizeIndicatorModelDataId, 0);
+                        worldApi.RemoveModel(_sizeIndicatorModelDataId);
                         worldApi.UpdateWorld();
                         worldApi.EndUpdateWorld();
                         // Cleared only after a successful removal; if the world API was missing,
