@@ -153,18 +153,18 @@ namespace Eltador.ContentTooling.Common
                         // Remaps each collector's package material index to its renderer id, e.g.
                         // 0 to 2. The models are built fresh on each call, so the offset is never
                         // applied twice.
-                        for (int i = 0; i < ((ExtendedModelData)tuple.Item1).IndexCollectors.Count; i++)
+                        for (int i = 0; i < tuple.Item1.IndexCollectors.Count; i++)
                         {
-                            var item = ((ExtendedModelData)tuple.Item1).IndexCollectors[i];
+                            var item = tuple.Item1.IndexCollectors[i];
                             var collector = new IndexCollector(FirstAssetMaterial + item.MaterialId, -1);
                             collector.Indices.AddRange(item.Indices);
-                            ((ExtendedModelData)tuple.Item1).IndexCollectors[i] = collector;
+                            tuple.Item1.IndexCollectors[i] = collector;
                         }
                     }
 
                     // Collect the materials used by the geometry
                     var usedMaterials =
-                        new HashSet<int>(models.SelectMany(m => ((ExtendedModelData)m.Item1).IndexCollectors).Select(c => c.MaterialId));
+                        new HashSet<int>(models.SelectMany(m => m.Item1.IndexCollectors).Select(c => c.MaterialId));
 
                     // 1. Send materials to Renderer
                     var materials = assetPackage.MaterialPackages
@@ -269,7 +269,7 @@ namespace Eltador.ContentTooling.Common
             {
                 var modelDataId = _idManager.ModelIds.GetId();
                 // 2.1. MeshData
-                api.CreateModelFromGeometryExtended(modelDataId, (ExtendedModelData)tuple.Item1);
+                api.CreateModelFromGeometryExtended(modelDataId, tuple.Item1);
 
                 // 2.2 Create render instance
                 var instanceParams = ModelInstanceParams.FromMatrix(mat4.Identity);
@@ -367,7 +367,7 @@ namespace Eltador.ContentTooling.Common
                     worldApi.AddMaterial((int)GlobalMaterials.SizeIndicator, ref material, ref texture);
 
                     // Create model from asset model
-                    worldApi.CreateModelFromGeometryExtended(_sizeIndicatorModelDataId, (ExtendedModelData)modelData);
+                    worldApi.CreateModelFromGeometryExtended(_sizeIndicatorModelDataId, modelData);
 
                     var instanceParams = ModelInstanceParams.FromMatrix(transformation);
                     worldApi.AddModelInstance(_sizeIndicatorModelDataId, 0, ref instanceParams);

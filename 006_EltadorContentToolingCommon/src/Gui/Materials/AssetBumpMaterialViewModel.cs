@@ -30,7 +30,7 @@ public class AssetBumpMaterialViewModel : BumpMaterialViewModel, IAssetMaterialV
 		base.NormalMapIntensity.SerializedValue = exchangeableMaterial.BumpAmount;
 		try
 		{
-			((MaterialViewModelBase)_bumpTextureSlot).BeginLoading();
+			_bumpTextureSlot.BeginLoading();
 			// Grouped between BeginLoading and EndLoading so the map type and the texture change
 			// are applied as one load; the finally block ensures loading always ends, even on
 			// failure.
@@ -39,7 +39,7 @@ public class AssetBumpMaterialViewModel : BumpMaterialViewModel, IAssetMaterialV
 		}
 		finally
 		{
-			((MaterialViewModelBase)_bumpTextureSlot).EndLoading();
+			_bumpTextureSlot.EndLoading();
 		}
 	}
 
