@@ -323,7 +323,7 @@ public class GltfExport
          gltfMaterial[GltfFields.Extensions]![GltfExtensionFields.MaterialExtension] = extensionProperties;
       }
 
-      extensionProperties[GltfExtensionFields.MaterialType] = new JValue((int)materialReplacement.Type);
+      extensionProperties[GltfExtensionFields.MaterialType] = new JValue(materialReplacement.Type);
       extensionProperties[GltfExtensionFields.AlbedoColor] = new JArray(materialReplacement.AlbedoColor);
       extensionProperties[GltfExtensionFields.ImageFade] = new JValue(materialReplacement.ImageFade);
 
@@ -338,7 +338,7 @@ public class GltfExport
 
       // The height texture is always dropped so it is not written back into the native material.
       extensionProperties.Remove(GltfExtensionFields.HeightTexture);
-      extensionProperties[GltfExtensionFields.BumMapType] = new JValue((int)materialReplacement.BumpMapType);
+      extensionProperties[GltfExtensionFields.BumMapType] = new JValue(materialReplacement.BumpMapType);
       extensionProperties[GltfExtensionFields.BumAmount] = new JValue(materialReplacement.BumpAmount);
       AddOrRemoveMaterialTexture(materialReplacement.RoughnessTexture, extensionProperties, GltfExtensionFields.RoughnessTexture, materialReplacement.AlbedoTexture);
 
@@ -371,7 +371,7 @@ public class GltfExport
       {
          extensionProperties[GltfExtensionFields.GrassParams] = new JObject
          {
-            [GltfExtensionFields.GrassTextureType] = new JValue((int)materialReplacement.GrassParams.GrassTextureType),
+            [GltfExtensionFields.GrassTextureType] = new JValue(materialReplacement.GrassParams.GrassTextureType),
             [GltfExtensionFields.GrassHeight] = new JValue(materialReplacement.GrassParams.GrassHeight),
             [GltfExtensionFields.GrassHeightVariation] = new JValue(materialReplacement.GrassParams.GrassHeightVariation),
          };
