@@ -401,7 +401,7 @@ namespace Eltador.SiteContext.OpenStreetMap
 
           // A zero buffer rebuilds an invalid polygon, such as a self-intersecting one, into valid
           // geometry.
-          return polygon.IsValid ? (Geometry)polygon : polygon.Buffer(0.0);
+          return polygon.IsValid ? polygon : polygon.Buffer(0.0);
         }
       }
 
