@@ -158,7 +158,7 @@ namespace Eltador.Cad.Remote
 
                                         // Widened to long so the handle keeps its full width
                                         // whatever the pointer size of either process.
-                                        response.Write((long)target.GetHostWindowHandle());
+                                        response.Write(target.GetHostWindowHandle());
                                     },
                                     response =>
                                     {
