@@ -44,13 +44,13 @@ namespace Eltador.FileFormats.AssetFormat {
                 builder.Append(", ");
             }
             builder.Append("CustomizableProperties = ");
-            builder.Append((object)CustomizableProperties);
+            builder.Append(CustomizableProperties);
             return true;
         }
 
         public override Int32 GetHashCode() => base.GetHashCode() * -1521134295 + System.Collections.Generic.EqualityComparer<AssetMaterialProperty[]>.Default.GetHashCode(customizableProperties);
 
-        public virtual Boolean Equals(PartialAssetMaterialCustomization other) => (ReferenceEquals(this, other) || (base.Equals((AssetMaterialCustomization)other) && System.Collections.Generic.EqualityComparer<AssetMaterialProperty[]>.Default.Equals(customizableProperties, other.customizableProperties)));
+        public virtual Boolean Equals(PartialAssetMaterialCustomization other) => (ReferenceEquals(this, other) || (base.Equals(other) && System.Collections.Generic.EqualityComparer<AssetMaterialProperty[]>.Default.Equals(customizableProperties, other.customizableProperties)));
 
         [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         protected PartialAssetMaterialCustomization(PartialAssetMaterialCustomization original) : base(original)
@@ -94,13 +94,13 @@ namespace Eltador.FileFormats.AssetFormat {
                 builder.Append(", ");
             }
             builder.Append("AlternativeMaterialIndices = ");
-            builder.Append((object)AlternativeMaterialIndices);
+            builder.Append(AlternativeMaterialIndices);
             return true;
         }
 
         public override Int32 GetHashCode() => base.GetHashCode() * -1521134295 + System.Collections.Generic.EqualityComparer<Int32[]>.Default.GetHashCode(alternativeMaterialIndices);
 
-        public virtual Boolean Equals(SelectiveAssetMaterialCustomization other) => (ReferenceEquals(this, other) || (base.Equals((AssetMaterialCustomization)other) && System.Collections.Generic.EqualityComparer<Int32[]>.Default.Equals(alternativeMaterialIndices, other.alternativeMaterialIndices)));
+        public virtual Boolean Equals(SelectiveAssetMaterialCustomization other) => (ReferenceEquals(this, other) || (base.Equals(other) && System.Collections.Generic.EqualityComparer<Int32[]>.Default.Equals(alternativeMaterialIndices, other.alternativeMaterialIndices)));
 
         [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
         protected SelectiveAssetMaterialCustomization(SelectiveAssetMaterialCustomization original) : base(original)
@@ -157,11 +157,11 @@ namespace Eltador.FileFormats.AssetFormat {
             builder.Append((object)Name);
             builder.Append(", SubMeshes = ");
             // Arrays print as their type name, not as their elements.
-            builder.Append((object)SubMeshes);
+            builder.Append(SubMeshes);
             builder.Append(", LodLevels = ");
-            builder.Append((object)LodLevels);
+            builder.Append(LodLevels);
             builder.Append(", Transformation = ");
-            builder.Append((object)Transformation);
+            builder.Append(Transformation);
             return true;
         }
 
@@ -289,7 +289,7 @@ namespace Eltador.FileFormats.AssetFormat {
             builder.Append("MaterialIndex = ");
             builder.Append(this.MaterialIndex.ToString());
             builder.Append(", MaterialCustomization = ");
-            builder.Append((object)this.MaterialCustomization);
+            builder.Append(this.MaterialCustomization);
             builder.Append(", VerticesBufferViewIndex = ");
             builder.Append(this.VerticesBufferViewIndex.ToString());
             builder.Append(", IndicesBufferViewIndex = ");
