@@ -37,7 +37,7 @@ namespace Eltador.Remote
                 (writer, target) => serializer(writer, (TException) target);
             _deserializers[typeof(TException).FullName!] =
                 async (reader, exceptionMessage, innerException) => await deserializer(reader,
-                    exceptionMessage, innerException) as Exception;
+                    exceptionMessage, innerException);
         }
         
         public void Serialize(RemoteBinaryWriter writer, Exception ex)
