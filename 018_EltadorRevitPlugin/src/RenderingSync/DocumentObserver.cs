@@ -430,9 +430,7 @@ namespace Eltador.Revit.Plugin.RenderingSync
                     documentChangedEventArgs.GetModifiedElementIds(new ElementClassFilter(typeof(DesignOption), true)));
             var deletedElementIds = new HashSet<ElementId>(documentChangedEventArgs.GetDeletedElementIds());
 
-            var transaction = new RevitTransaction(addedElementIds, modifiedElementIds, deletedElementIds);
-
-            return transaction;
+            return new RevitTransaction(addedElementIds, modifiedElementIds, deletedElementIds);
         }
 
         private void HandleDesignOptionChange(

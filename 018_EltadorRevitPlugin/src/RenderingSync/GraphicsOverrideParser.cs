@@ -178,12 +178,11 @@ public class GraphicsOverrideParser
         var color = GetColor(elementOverride, filterOverride, categoryOverride);
         var opacity = GetOpacity(elementOverride, filterOverride, categoryOverride);
 
-        var graphicsOverride = new GraphicsOverride
+        return new GraphicsOverride
         {
             Color = color,
             Opacity = opacity,
         };
-        return graphicsOverride;
     }
 
     private static WorldGraphMaterial ApplyOverride(WorldGraphMaterial? baseMaterial, GraphicsOverride graphicsOverride)
@@ -228,12 +227,11 @@ public class GraphicsOverrideParser
                 Transparency = transparencySettings,
             };
 
-            var material = new WorldGraphMaterial
+            return new WorldGraphMaterial
             {
                 MainMaterial = overriddenMainMaterial,
                 AlternativeMaterial = overriddenMainMaterial
             };
-            return material;
         }
     }
 

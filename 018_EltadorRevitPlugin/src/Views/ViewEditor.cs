@@ -142,13 +142,12 @@ namespace Eltador.Revit.Plugin.Views
         {
             var type = RenderingSync.ViewUtils.GetViewFamilyType(doc);
 
-            View3D view = camera switch
+            return camera switch
             {
                 PerspectiveCamera _ => View3D.CreatePerspective(doc, type.Id),
                 OrthogonalCamera _ => View3D.CreateIsometric(doc, type.Id),
                 _ => throw new ArgumentOutOfRangeException(nameof(camera))
             };
-            return view;
         }
 
         private static void ModifyCameraProjection(View3D view3D, Camera camera)

@@ -125,13 +125,12 @@ namespace Eltador.Revit.Plugin.Materials
             var roughness = RoughnessOf(finish);
             var specularity = 0.5;
  
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {                
                 Albedo = CreateAlbedoSettings(albedoColor, albedoTexture, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(finalHeightTexture, finalHeightAmount),
             };
-            return result;
         }
 
         private static double RoughnessOf(CeramicApplication? finish)
@@ -179,13 +178,12 @@ namespace Eltador.Revit.Plugin.Materials
             var roughness = RoughnessOf(seal);
             var specularity = 0.4;
 
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, albedoTexture, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(heightTexture, finalHeightAmount),
             };
-            return result;
         }
 
         private static double RoughnessOf(ConcreteSealant? finish)
@@ -564,7 +562,7 @@ namespace Eltador.Revit.Plugin.Materials
                     var transformationComplete = new dmat3(transformationXYPart.Column0, transformationXYPart.Column1,
                         new dvec3(-transformationOffset.xy, 1.0));
  
-                    var texture = new ImageTexture
+                    return new ImageTexture
                     {
                         ImageSource = new FilepathTextureSource{Filepath = filepathAbsolute },
                         Transformation = transformationComplete,
@@ -572,7 +570,6 @@ namespace Eltador.Revit.Plugin.Materials
                         Brightness = resultBrightness,
                         Slot = SlotSource.Red
                     };
-                    return texture;
                 }
             }
             return null;
@@ -642,7 +639,7 @@ namespace Eltador.Revit.Plugin.Materials
             var transformationComplete = new dmat3(transformationXYPart.Column0, transformationXYPart.Column1,
                 new dvec3(-transformationOffset.xy, 1.0));
 
-            var texture = new ImageTexture
+            return new ImageTexture
             {
                 ImageSource = new FilepathTextureSource { Filepath = filepathAbsolute },
                 IsInverted = false,
@@ -650,7 +647,6 @@ namespace Eltador.Revit.Plugin.Materials
                 Slot = SlotSource.Red,
                 Transformation = transformationComplete
             };
-            return texture;
         }
 
         private static double ParseBumpAmount(Asset bitmapAsset, ILogger logger)
@@ -1222,14 +1218,13 @@ namespace Eltador.Revit.Plugin.Materials
             var roughness = 0;
             var specularity = reflectance ?? 0.5;
             
-            var result = new GlassMaterial
+            return new GlassMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, transmissionMap, tintColor),
                 Transparency = CreateAlphaTransparencySettings(transparencyTintColor, opacity,
                     refractiveIndex),
                 Reflection = CreateBasicReflectionSettings(roughness, specularity),
             };
-            return result;
         }
 
         private static AlphaTransparencySettings CreateAlphaTransparencySettings(dvec3 transparencyTintColor,
@@ -1339,13 +1334,12 @@ namespace Eltador.Revit.Plugin.Materials
                 heightSettings = CreateBumpHeightSettings(color, height);
             }
 
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, color, tint, albedoImageFade),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = heightSettings,
             };
-            return result;
         }
 
         private static HeightSettings CreateBumpHeightSettings(ImageTexture bumpTexture, double bumpAmount)
@@ -1416,13 +1410,12 @@ namespace Eltador.Revit.Plugin.Materials
             var roughness = RoughnessOf(finish);
             var specularity = 0.4;
 
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {                
                 Albedo = CreateAlbedoSettings(albedoColor, colorTexture, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(patternTexture, height),
             };
-            return result;
         }
 
         private static double RoughnessOf(MasonryFinish? finish)
@@ -1612,14 +1605,13 @@ namespace Eltador.Revit.Plugin.Materials
             var specularity = 0.5;
             var metallic = 1;
 
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateColorAlbedoSettings(albedoColor, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity, metallic),
                 Height = CreateUnspecifiedHeightSettings(patternTexture, patternHeight ?? 0.0),
                 Transparency = CreateMaskTrasparencySettings(perforationTexture),
             };
-            return result;
         }
 
         [SuppressMessage("ReSharper", "StringLiteralTypo")]
@@ -1709,12 +1701,11 @@ namespace Eltador.Revit.Plugin.Materials
             var specularity = 0.5;
             // Mirrors get a fixed tinted colour with constant reflection values.
             var roughness = 1;
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateColorAlbedoSettings(albedoColor, tintColor),
                 Reflection = CreateFullReflectionSettings(metallic, specularity, roughness),
             };
-            return result;
         }
 
         [SuppressMessage("ReSharper", "UnusedMember.Local")]
@@ -1776,14 +1767,13 @@ namespace Eltador.Revit.Plugin.Materials
             }
 
             var height2 = height ?? 0;
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, colorTexture, tintColor),
                 Transparency = CreateAlphaTransparencySettings(opacity, refractiveIndex, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(heightTexture, height2),
             };
-            return result;
         }
 
         private static double RoughnessOf(PlasticVinylFinish? finish)
@@ -2329,13 +2319,12 @@ namespace Eltador.Revit.Plugin.Materials
             // amount is used with it.
             var heightTexture = patternTexture ?? bumpTexture;
             var height = patternTexture != null ? patternHeight ?? 0 : bumpHeight ?? 0;
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, color, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(heightTexture, height),
             };
-            return result;
         }
 
         private static double RoughnessOf(StoneFinish? finish)
@@ -2389,12 +2378,11 @@ namespace Eltador.Revit.Plugin.Materials
             var specularity = 0.5;
             
             // ReSharper disable once HeapView.ObjectAllocation.Evident
-            var result = new DefaultMaterial
+            return new DefaultMaterial
             {
                 Albedo = CreateColorAlbedoSettings(albedoColor, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
             };
-            return result;
         }
 
         [SuppressMessage("ReSharper", "UnusedMember.Local")]

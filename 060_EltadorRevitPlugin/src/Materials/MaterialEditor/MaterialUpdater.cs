@@ -333,7 +333,7 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
                     throw new ArgumentOutOfRangeException();
             }
 
-            var imageTexture = new ImageTexture
+            return new ImageTexture
             {
                 Brightness = videoTexture.Brightness,
                 Slot = videoTexture.Slot,
@@ -344,7 +344,6 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
                     Filepath = filepath
                 }
             };
-            return imageTexture;
         }
 
         private static void UpdateHeight(Asset asset, HeightSettings height, dmat3 albedoTransformation)

@@ -421,9 +421,8 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
 
             // Deleted materials are detected by their cached object turning invalid, not by the
             // event's deleted ids.
-            var removedMaterials = _allMaterials[revitDocument].Values
+            return _allMaterials[revitDocument].Values
                 .Where(m => !m.Material.IsValidObject || !IsEditable(m.Material)).ToList();
-            return removedMaterials;
         }
 
         private List<RevitMaterial> EvaluateModifiedMaterials(DocumentChangedEventArgs e)
@@ -460,8 +459,7 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
                 modifiedMaterialsFromChangedApperances.Union(modifiedMaterialsFromChangedMaterial);
             // A material modified into a non-generic appearance is reported as removed, so it is
             // dropped here.
-            var modifiedMaterials = modifiedMaterialsFromBoth.Where(m => IsEditable(m.Material)).ToList();
-            return modifiedMaterials;
+            return modifiedMaterialsFromBoth.Where(m => IsEditable(m.Material)).ToList();
         }
 
         private List<Material> EvaluateAddedMaterials(DocumentChangedEventArgs e)
@@ -484,8 +482,7 @@ namespace Eltador.Revit.Plugin.Materials.MaterialEditor
                 .Where(m => !_allMaterials[revitDocument].ContainsKey(m.Id))
                 .Where(IsEditable);
 
-            var addedMaterials2 = addedMaterials.Concat(newMaterials).ToList();
-            return addedMaterials2;
+            return addedMaterials.Concat(newMaterials).ToList();
         }
 
         /// <summary>

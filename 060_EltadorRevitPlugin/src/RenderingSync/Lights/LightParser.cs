@@ -34,7 +34,7 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
             var lightColor = GetLightColor();
             var intensity = GetIntensity();
 
-            var light = new ExportedComplexLight
+            return new ExportedComplexLight
             {
                 LightShape = areaType.LightShape,
                 ShapeParam1 = (float)areaType.PrimaryParameter,
@@ -46,7 +46,6 @@ namespace Eltador.Revit.Plugin.RenderingSync.Lights
                 IesFile = lightDistribution.IesFile,
                 IesFileContent = lightDistribution.IesFileContent,
             };
-            return light;
 
 
             (LightShape LightShape, double PrimaryParameter, double SecondaryParameter) GetAreaType()
