@@ -175,9 +175,9 @@ namespace Eltador.Revit.Plugin.UserInterface
 
             // The stacked button stands in as a read-only text label and is disabled straight
             // after, so the command class bound to it is never run from here.
-            var training1 = new PushButtonData("ActiveDocument", "Text", typeof(DummyExternalCommand).Assembly.Location, typeof(DummyExternalCommand).FullName);
-            var training2 = new ComboBoxData("ActiveView");
-            var items = panel.AddStackedItems(training1, training2);
+            var documentLabelData = new PushButtonData("ActiveDocument", "Text", typeof(DummyExternalCommand).Assembly.Location, typeof(DummyExternalCommand).FullName);
+            var viewComboBoxData = new ComboBoxData("ActiveView");
+            var items = panel.AddStackedItems(documentLabelData, viewComboBoxData);
 
             // AddStackedItems returns items in argument order: index 0 is the label button and
             // index 1 is the view combo box.
