@@ -367,7 +367,7 @@ namespace Eltador.Revit.Plugin.Assets
                 // The asset points are converted from meters to feet (0.3048 m per foot) and the
                 // axes are remapped so that the asset's y becomes Revit's Z. For example, the
                 // point (1, 2, 3) m becomes (3.28, -9.84, 6.56) ft.
-                Vertices = asset.Points.Select(p => new XYZ(p.x, -p.z, p.y) / 0.3048).ToArray();
+                Vertices = asset.Points.Select(p => new XYZ(p.x, -p.z, p.y) / RevitConstants.FeetToMeter).ToArray();
                 Indices = asset.TriangleIndices;
                 // Min and Max throw on an asset with no points.
                 Height = DetermineHeight(Vertices.Min(v => v.Z), Vertices.Max(v => v.Z));

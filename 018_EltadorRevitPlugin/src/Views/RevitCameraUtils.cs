@@ -108,8 +108,8 @@ namespace Eltador.Revit.Plugin.Views
 
             // 0.3048 converts feet to meters; e.g. a 10 ft wide window becomes 3.048 m, so a half
             // width of 1.524.
-            var minInMeters = min * 0.3048;
-            var maxInMeters = max * 0.3048;
+            var minInMeters = min * RevitConstants.FeetToMeter;
+            var maxInMeters = max * RevitConstants.FeetToMeter;
             var size = maxInMeters - minInMeters;
             var halfWidth = size.x / 2;
             var halfHeight = size.y / 2;

@@ -179,8 +179,8 @@ namespace Eltador.Revit.Plugin.Views
             var window = orthogonalCamera.OrthoWindow;
             var cropBox = new BoundingBoxXYZ
             {
-                Min = new XYZ(window.x, window.z, 0) / 0.3048,
-                Max = new XYZ(window.y, window.w, 0) / 0.3048
+                Min = new XYZ(window.x, window.z, 0) / RevitConstants.FeetToMeter,
+                Max = new XYZ(window.y, window.w, 0) / RevitConstants.FeetToMeter
             };
             view3D.CropBox = cropBox;
         }

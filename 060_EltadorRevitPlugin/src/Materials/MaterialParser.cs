@@ -919,7 +919,7 @@ namespace Eltador.Revit.Plugin.Materials
                 return null;
             }
             // Corner positions are scaled by 0.3048, the metre length of one foot.
-            const double convertFromFootToMeters = 0.3048;
+            const double convertFromFootToMeters = RevitConstants.FeetToMeter;
             // SingleOrDefault throws when more than one connected property is named
             // DecalAppearance; with none the decal is skipped.
             var decalAppearance = decalProperty.GetAllConnectedProperties().SingleOrDefault(x => x.Name == "DecalAppearance") as Asset;
