@@ -145,12 +145,12 @@ namespace Eltador.Revit.Plugin.Materials
                     // When both sides have colored-texture albedo, the target's base Color is kept
                     // while the texture, fade and tint come from the source. Every other case
                     // takes the source's albedo as is, including null.
-                    Eltador.Cad.Materials.ColoredTextureAlbedoSettings coloredTextureAlbedoSettings2 = MaterialCombiner.GetAlbedo( eltadorMaterial ) as Eltador.Cad.Materials.ColoredTextureAlbedoSettings;
-                    if( coloredTextureAlbedoSettings2 != null )
+                    Eltador.Cad.Materials.ColoredTextureAlbedoSettings currentColoredTextureAlbedoSettings = MaterialCombiner.GetAlbedo( eltadorMaterial ) as Eltador.Cad.Materials.ColoredTextureAlbedoSettings;
+                    if( currentColoredTextureAlbedoSettings != null )
                     {
                         MaterialCombiner.SetAlbedo( eltadorMaterial, new Eltador.Cad.Materials.ColoredTextureAlbedoSettings
                         {
-                            Color = coloredTextureAlbedoSettings2.Color,
+                            Color = currentColoredTextureAlbedoSettings.Color,
                             ImageFade = coloredTextureAlbedoSettings.ImageFade,
                             Texture = coloredTextureAlbedoSettings.Texture,
                             TintColor = coloredTextureAlbedoSettings.TintColor
@@ -447,11 +447,11 @@ namespace Eltador.Revit.Plugin.Materials
             }
             // Every other case replaces the transparency outright with the source's, which may be
             // null. The old texture is read first so its placement can still be compared.
-            Eltador.Cad.Materials.TransparencySettings transparency2 = eltadorMaterial.Transparency;
+            Eltador.Cad.Materials.TransparencySettings currentTransparency = eltadorMaterial.Transparency;
             Eltador.Cad.Materials.ImageTexture eltadorTexture;
-            if( transparency2 is Eltador.Cad.Materials.TransparencyTextureTransparencySettings transparencyTextureTransparencySettings )
+            if( currentTransparency is Eltador.Cad.Materials.TransparencyTextureTransparencySettings transparencyTextureTransparencySettings )
                 eltadorTexture = transparencyTextureTransparencySettings.TransparencyTexture;
-            else if( transparency2 is Eltador.Cad.Materials.MaskTextureTransparencySettings maskTextureTransparencySettings )
+            else if( currentTransparency is Eltador.Cad.Materials.MaskTextureTransparencySettings maskTextureTransparencySettings )
                 eltadorTexture = maskTextureTransparencySettings.MaskTexture;
             else
                 eltadorTexture = null;
