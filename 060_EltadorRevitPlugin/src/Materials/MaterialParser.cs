@@ -992,16 +992,16 @@ namespace Eltador.Revit.Plugin.Materials
             
             var tintColor = ParseTint(asset);
             var albedoColor = dvec3.Ones;
-            var roughnessValues = new List<double>(2);
+            var reflectivities = new List<double>(2);
             if (directReflectivity.HasValue)
-                roughnessValues.Add(directReflectivity.Value);
+                reflectivities.Add(directReflectivity.Value);
             if (obliqueReflectivity.HasValue)
-                roughnessValues.Add(obliqueReflectivity.Value);
-            // Decal roughness is the mean of the reflectivities that are present, raised to 0.4.
+                reflectivities.Add(obliqueReflectivity.Value);
+            // Decal specularity is the mean of the reflectivities that are present, raised to 0.4.
             // For example 0.2 and 0.6 average 0.4, giving about 0.693. With neither present it is
             // 0.5.
-            var roughness = roughnessValues.Count > 0 ? Math.Pow(roughnessValues.Average(), 0.4) : 0.5;
-            var specularity = 1 - (glossiness ?? 0);
+            var specularity = reflectivities.Count > 0 ? Math.Pow(reflectivities.Average(), 0.4) : 0.5;
+            var roughness = 1 - (glossiness ?? 0);
             var metallic = 0.0;
             var opacity = 1 - (transparency ?? 0.0);
             var refractionIndex = refractiveIndex ?? 1.0;
@@ -1020,7 +1020,7 @@ namespace Eltador.Revit.Plugin.Materials
                 return new SelfIlluminatedMaterial
                 {                
                     Albedo = CreateAlbedoSettings(albedoColor, diffuseTexture, tintColor),
-                    Reflection = CreateBasicReflectionSettings(specularity, roughness),
+                    Reflection = CreateBasicReflectionSettings(roughness, specularity),
                     Illumination = CreateIlluminationSettings(selfIlluminationColor.Value,
                         selfIlluminationLuminance),
                     Height = CreateUnspecifiedHeightSettings(bumpTexture, height),
@@ -1030,7 +1030,7 @@ namespace Eltador.Revit.Plugin.Materials
             return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, diffuseTexture, tintColor),
-                Reflection = CreateFullReflectionSettings(specularity, roughness, metallic),
+                Reflection = CreateFullReflectionSettings(roughness, specularity, metallic),
                 Height = CreateUnspecifiedHeightSettings(bumpTexture, height),
                 Transparency = CreateTransparencySettings(maskTexture, opacity, refractionIndex, tintColor)
             };
@@ -1499,8 +1499,8 @@ namespace Eltador.Revit.Plugin.Materials
             // Only the car-paint top coat gives a clearcoat material, and a missing top coat
             // counts as not car paint.
             var carPaint = topCoat == MetallicPaintTopCoat.CarPaint;
-            var metallic = carPaint ? 0.5 : 0.0;
-            var roughness = carPaint ? 1.0 : 0.1;
+            var roughness = carPaint ? 0.5 : 0.0;
+            var metallic = carPaint ? 1.0 : 0.1;
             var specularity = 0.5;
             
             if (carPaint)
@@ -1509,13 +1509,13 @@ namespace Eltador.Revit.Plugin.Materials
                 return new ClearcoatMaterial
                 {
                     Albedo = CreateAlbedoSettings(albedoColor, colorTexture, tintColor),
-                    Reflection = CreateFullReflectionSettings(metallic, specularity, roughness),
+                    Reflection = CreateFullReflectionSettings(roughness, specularity, metallic),
                 };
             }
             return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, colorTexture, tintColor),
-                Reflection = CreateFullReflectionSettings(metallic, specularity, roughness),
+                Reflection = CreateFullReflectionSettings(roughness, specularity, metallic),
             };
         }
 
@@ -1697,14 +1697,14 @@ namespace Eltador.Revit.Plugin.Materials
             var tint = asset.FindByName("mirror_tintcolor").ParseColor();
             var tintColor = ParseTint(asset);
             var albedoColor = tint ?? dvec3.Ones;
-            var metallic = 0;
+            var roughness = 0;
             var specularity = 0.5;
             // Mirrors get a fixed tinted colour with constant reflection values.
-            var roughness = 1;
+            var metallic = 1;
             return new DefaultMaterial
             {
                 Albedo = CreateColorAlbedoSettings(albedoColor, tintColor),
-                Reflection = CreateFullReflectionSettings(metallic, specularity, roughness),
+                Reflection = CreateFullReflectionSettings(roughness, specularity, metallic),
             };
         }
 
@@ -1766,13 +1766,13 @@ namespace Eltador.Revit.Plugin.Materials
                 height = bumpHeight;
             }
 
-            var height2 = height ?? 0;
+            var heightAmount = height ?? 0;
             return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(albedoColor, colorTexture, tintColor),
                 Transparency = CreateAlphaTransparencySettings(opacity, refractiveIndex, tintColor),
                 Reflection = CreateFullReflectionSettings(roughness, specularity),
-                Height = CreateUnspecifiedHeightSettings(heightTexture, height2),
+                Height = CreateUnspecifiedHeightSettings(heightTexture, heightAmount),
             };
         }
 
@@ -1975,10 +1975,10 @@ namespace Eltador.Revit.Plugin.Materials
             {
                 topLayerRoughnessTexture = layeredRoughnessTexture;
             }
-            var roughness = topLayerRoughnessTexture;
+            var roughnessTexture = topLayerRoughnessTexture;
             // The two untextured roughness values are multiplied, and each missing one counts as
             // 1. For example 0.5 and 0.4 give 0.2.
-            var specular = (layeredRoughnessValue ?? 1.0) * (topLayerRoughnessValue ?? 1.0);
+            var roughness = (layeredRoughnessValue ?? 1.0) * (topLayerRoughnessValue ?? 1.0);
             double specularity;
             // With both an f0 colour and a layer f0 value present, specularity is the mean of the
             // colour's luma and the value. For example luma 0.3 and value 0.5 give 0.4.
@@ -2003,7 +2003,7 @@ namespace Eltador.Revit.Plugin.Materials
             return new DefaultMaterial
             {                
                 Albedo = CreateAlbedoSettings(layeredAlbedoColor, layeredColorTexture, colorTint, opacity),
-                Reflection = CreateFullReflectionSettings(roughness, specular, specularity, metallic),
+                Reflection = CreateFullReflectionSettings(roughnessTexture, roughness, specularity, metallic),
                 Height = normalTexture,
                 Transparency = CreateMaskTrasparencySettings(surfaceCutoutTexture)
             };
@@ -2030,14 +2030,14 @@ namespace Eltador.Revit.Plugin.Materials
             var colorColorFinal = colorColor ?? dvec3.Ones;
             var tintColorFinal = dvec3.Ones;
             var roughnessValueFinal = roughnessValue ?? 1.0;
-            var opacity = 0.5;
+            var specularity = 0.5;
             var metallic = 1;
             
             // ReSharper disable once HeapView.ObjectAllocation.Evident
             return new DefaultMaterial
             {
                 Albedo = CreateAlbedoSettings(colorColorFinal, colorTexture, tintColorFinal),
-                Reflection = CreateFullReflectionSettings(roughnessTexture, roughnessValueFinal, opacity, metallic),
+                Reflection = CreateFullReflectionSettings(roughnessTexture, roughnessValueFinal, specularity, metallic),
                 Height = layeredNormalProperty,
                 Transparency = CreateMaskTrasparencySettings(surfaceCutoutTexture)
             };
@@ -2205,7 +2205,7 @@ namespace Eltador.Revit.Plugin.Materials
             }
             var reflectance = asset.FindByName("solidglass_reflectance").ParseDouble();
             var refractiveIndex = asset.FindByName("solidglass_refr_ior").ParseDouble();
-            var roughness = asset.FindByName("solidglass_glossiness").ParseDouble();
+            var glossiness = asset.FindByName("solidglass_glossiness").ParseDouble();
             // A missing relief choice means off. Rippled and Wavy read an amount without a
             // texture, so they yield no height.
             var bump = asset.FindByName("solidglass_bump_enable").ParseEnum<SolidGlassReliefPattern>() ?? SolidGlassReliefPattern.Off;
@@ -2235,12 +2235,12 @@ namespace Eltador.Revit.Plugin.Materials
             // The common tint multiplies the transmittance colour, whether it is a preset or
             // custom.
             transparencyTintColor *= tintColor;
-            var specularity = roughness ?? 1.0;
+            var roughness = glossiness ?? 1.0;
             // Solid glass is always fully transparent, and its tint comes only from the
             // transmittance colour.
             var opacity = 0;
-            var roughness2 = reflectance ?? 0.5;
-            var refractiveIndex2 = refractiveIndex ?? 1.0;
+            var specularity = reflectance ?? 0.5;
+            var refractionIndex = refractiveIndex ?? 1.0;
 
             return new GlassMaterial
             {
@@ -2249,9 +2249,9 @@ namespace Eltador.Revit.Plugin.Materials
                 {
                     TintColor = transparencyTintColor,
                     Opacity = opacity,
-                    RefractiveIndex = refractiveIndex2,
+                    RefractiveIndex = refractionIndex,
                 },
-                Reflection = CreateBasicReflectionSettings(specularity, roughness2),
+                Reflection = CreateBasicReflectionSettings(roughness, specularity),
                 Height = CreateUnspecifiedHeightSettings(bumpTexture, bumpHeight ?? 0)                
             };
         }
