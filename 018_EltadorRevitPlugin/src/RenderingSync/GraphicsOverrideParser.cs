@@ -304,11 +304,11 @@ public class GraphicsOverrideParser
         // Each level is merged over the previous one, category first, then filter, then element,
         // so the element level wins where it sets a pattern. The merge starts from empty settings,
         // so the inputs are never changed.
-        var higherPriorityOverrides = new OverrideGraphicSettings();
-        ApplyHigherPriorityOverrides(higherPriorityOverrides, categoryOverrides);
-        ApplyHigherPriorityOverrides(higherPriorityOverrides, filterOverrides);
-        ApplyHigherPriorityOverrides(higherPriorityOverrides, elementOverrides);
-        return TryParseSurfaceColor(higherPriorityOverrides, out var color) ? color : null;
+        var mergedOverrides = new OverrideGraphicSettings();
+        ApplyHigherPriorityOverrides(mergedOverrides, categoryOverrides);
+        ApplyHigherPriorityOverrides(mergedOverrides, filterOverrides);
+        ApplyHigherPriorityOverrides(mergedOverrides, elementOverrides);
+        return TryParseSurfaceColor(mergedOverrides, out var color) ? color : null;
     }
 
     /// <summary>
