@@ -658,9 +658,9 @@ namespace Eltador.Revit.Plugin.Materials
             }
             // The result is 60 × depth. For example a depth of 0.01 gives 0.6. A missing depth
             // gives an amount of 1, not 0, so a bump map without depth still shows.
-            const double convertFootToMeters = 12;
+            const double convertFootToInches = 12;
             const double scale = 5;
-            return convertFootToMeters * someDepth * scale;
+            return convertFootToInches * someDepth * scale;
         }
 
         private static double ParseNormalIntensity(Asset bitmapAsset)
