@@ -503,9 +503,9 @@ namespace Eltador.Revit.Plugin.Materials
                 eltadorMaterial.Transparency = ((transparency is Eltador.Cad.Materials.MaskTextureTransparencySettings maskTextureTransparencySettings) ? new Eltador.Cad.Materials.TransparencyTextureTransparencySettings
                 {
                     TransparencyTexture = maskTextureTransparencySettings.MaskTexture,
-                    Opacity = 1.0,
+                    Opacity = Eltador.Materials.MaterialConstants.OpacityFallback,
                     TintColor = Eltador.Materials.MaterialConstants.TintColorFallback,
-                    RefractiveIndex = 1.5
+                    RefractiveIndex = Eltador.Materials.MaterialConstants.IndexOfRefractionFallback
                 } : ((Eltador.Cad.Materials.AlphaTransparencySettings)(transparency as Eltador.Cad.Materials.TransparencyTextureTransparencySettings)) ?? MaterialCombiner.GetFallbackGlassAlphaTransparencySettings( eltadorMaterial.Transparency ));
             }
         }
@@ -520,9 +520,9 @@ namespace Eltador.Revit.Plugin.Materials
                 return glassTransparencySettings;
             return new Eltador.Cad.Materials.AlphaTransparencySettings
             {
-                Opacity = 1.0,
+                Opacity = Eltador.Materials.MaterialConstants.OpacityFallback,
                 TintColor = Eltador.Materials.MaterialConstants.TintColorFallback,
-                RefractiveIndex = 1.5
+                RefractiveIndex = Eltador.Materials.MaterialConstants.IndexOfRefractionFallback
             };
         }
 

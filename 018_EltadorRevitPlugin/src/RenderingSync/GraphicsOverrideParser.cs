@@ -200,8 +200,8 @@ public class GraphicsOverrideParser
                 Reflection = null,
                 Transparency = new AlphaTransparencySettings()
                 {
-                    Opacity = graphicsOverride.Opacity ?? 1.0,
-                    RefractiveIndex = 1.5,
+                    Opacity = graphicsOverride.Opacity ?? MaterialConstants.OpacityFallback,
+                    RefractiveIndex = MaterialConstants.IndexOfRefractionFallback,
                     TintColor = MaterialConstants.TintColorFallback,
                 },
             };

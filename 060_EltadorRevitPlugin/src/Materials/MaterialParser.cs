@@ -318,7 +318,7 @@ namespace Eltador.Revit.Plugin.Materials
                 var opacity = TransparencyToOpacity(materialElement.Transparency);
                 result.Transparency = new AlphaTransparencySettings
                 {
-                    Opacity = opacity, RefractiveIndex = 1.5, TintColor = MaterialConstants.TintColorFallback
+                    Opacity = opacity, RefractiveIndex = MaterialConstants.IndexOfRefractionFallback, TintColor = MaterialConstants.TintColorFallback
                 };
             }
             return result;
