@@ -144,9 +144,9 @@ namespace Eltador.Revit.Plugin.Assets
                        Guid.TryParse(id, out Guid result) &&
                        result == definition.Id;
             }
-            bool IsMatchingAssetSourceType(FamilySymbol candidateInstance)
+            bool IsMatchingAssetSourceType(FamilySymbol candidateSymbol)
             {
-                if (candidateInstance.TryGetParameterValue(AssetSourceParameter, out string source))
+                if (candidateSymbol.TryGetParameterValue(AssetSourceParameter, out string source))
                 {
                     return AssetSourceTypeSerializer.TryParse(source, out AssetSourceType type) && definition.AssetSource == type;
                 }
