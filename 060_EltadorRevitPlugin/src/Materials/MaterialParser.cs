@@ -1050,7 +1050,7 @@ namespace Eltador.Revit.Plugin.Materials
             var isMetal = asset.FindByName("generic_is_metal").ParseBoolean();
             var directReflectivity = asset.FindByName("generic_reflectivity_at_0deg").ParseDouble();
             var obliqueReflectivity = asset.FindByName("generic_reflectivity_at_90deg").ParseDouble();
-            var opacity = asset.FindByName("generic_transparency").ParseDouble();
+            var transparency = asset.FindByName("generic_transparency").ParseDouble();
             var transparencyTexture = ParseTexture(document, asset.FindByName("generic_transparency"));
             var transparencyTextureFade = asset.FindByName("generic_transparency_image_fade").ParseDouble();
             var translucencyTexture = ParseTexture(document, asset.FindByName("generic_refraction_translucency_weight"));
@@ -1106,7 +1106,7 @@ namespace Eltador.Revit.Plugin.Materials
             var diffTextureImageFade = diffuseTextureFade ?? 1;
             // A generic transparency of 0.3 gives opaqueness 0.7, and a missing value means fully
             // opaque.
-            var opaqueness = 1 - (opacity ?? 0);
+            var opaqueness = 1 - (transparency ?? 0);
             // Roughness is 1 − glossiness. When a glossiness texture exists the value is not read
             // and roughness becomes 1, but the texture then drives roughness.
             var roughness = 1 - (glossinessValue ?? 0);
@@ -1844,33 +1844,33 @@ namespace Eltador.Revit.Plugin.Materials
             {
                 transparencyTintColor = asset.FindByName("glazing_transmission_color").ParseColor();
             }
-            var transparencyTexture = ParseTexture(document, asset.FindByName("glazing_transmission_roughness"));
-            double? transparencyValue = null;
-            if (transparencyTexture == null)
+            var transmissionRoughnessTexture = ParseTexture(document, asset.FindByName("glazing_transmission_roughness"));
+            double? transmissionRoughnessValue = null;
+            if (transmissionRoughnessTexture == null)
             {
-                transparencyValue = asset.FindByName("glazing_transmission_roughness").ParseDouble();
+                transmissionRoughnessValue = asset.FindByName("glazing_transmission_roughness").ParseDouble();
             }
-            var opacityTexture = ParseTexture(document, asset.FindByName("glazing_f0"));
-            dvec3? opacityColor = null;
-            if (opacityTexture == null)
+            var f0Texture = ParseTexture(document, asset.FindByName("glazing_f0"));
+            dvec3? f0Color = null;
+            if (f0Texture == null)
             {
-                opacityColor = asset.FindByName("glazing_f0").ParseColor();
+                f0Color = asset.FindByName("glazing_f0").ParseColor();
             }
             var heightProperty = asset.FindByName("surface_normal");
             var opacityTextureFinal = ParseTexture(document, asset.FindByName("surface_cutout"));
 
             var albedoColorFinal = albedoColor ?? dvec3.Ones;
-            var roughnessTextureFinal = transparencyTexture ?? roughnessTexture;
+            var roughnessTextureFinal = transmissionRoughnessTexture ?? roughnessTexture;
             // A transmission roughness above 1e-5 overrides the surface roughness value. Otherwise
             // the surface roughness is used, and 1 when that is missing too. A transmission
             // texture also takes precedence over the roughness texture.
-            var roughnessValueFinal = transparencyValue > 0.00001 ? transparencyValue.Value : roughnessValue ?? 1.0;
+            var roughnessValueFinal = transmissionRoughnessValue > 0.00001 ? transmissionRoughnessValue.Value : roughnessValue ?? 1.0;
             var specularity = 0.5;
-            if (opacityTexture == null && opacityColor.HasValue)
+            if (f0Texture == null && f0Color.HasValue)
             {
                 // Without an f0 texture, the luma of the f0 colour sets specularity; otherwise it
                 // stays at 0.5.
-                specularity = ColorUtils.ToLuma(opacityColor.Value);
+                specularity = ColorUtils.ToLuma(f0Color.Value);
             }
             var height = ParseHeightSettings(document, heightProperty);
             var opacity = 0;
@@ -1879,7 +1879,7 @@ namespace Eltador.Revit.Plugin.Materials
             // && binds tighter than ||, so frosted glass is chosen when a transmission-roughness
             // texture exists, or when no roughness texture exists and the transmission roughness
             // value is positive.
-            var createFrostedGlass = transparencyTexture != null || roughnessTextureFinal == null && transparencyValue > 0.00001;
+            var createFrostedGlass = transmissionRoughnessTexture != null || roughnessTextureFinal == null && transmissionRoughnessValue > 0.00001;
             var albedo = CreateAlbedoSettings(albedoColorFinal, albedoTexture, dvec3.Ones);
             var transparency = CreateAlphaTransperancySettings(opacityTextureFinal, opacity, refractionIndex,
                 transparencyTintColorFinal, createFrostedGlass);
