@@ -35,9 +35,9 @@ namespace Eltador.Revit.Plugin.Materials
 			if (a.Size != b.Size || a.Name != b.Name)
 				return true;
 
-			var schemeA = (a.FindByName("VersionGUID") as AssetPropertyString)?.Value;
-			var schemeB = (b.FindByName("VersionGUID") as AssetPropertyString)?.Value;
-			if (schemeA != schemeB)
+			var versionGuidA = (a.FindByName("VersionGUID") as AssetPropertyString)?.Value;
+			var versionGuidB = (b.FindByName("VersionGUID") as AssetPropertyString)?.Value;
+			if (versionGuidA != versionGuidB)
 				return true;
 
 			return false;
