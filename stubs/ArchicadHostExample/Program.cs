@@ -49,7 +49,7 @@ static string FindPlugin()
 {
     var baseDirectory = new DirectoryInfo(AppContext.BaseDirectory);
     string configuration = baseDirectory.Parent!.Name;
-    return Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../031_EltadorArchicadPlugin/bin",
+    return Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../Eltador.Archicad.Plugin/bin",
         configuration, "net10.0-windows", "Eltador.Archicad.Plugin.dll"));
 }
 

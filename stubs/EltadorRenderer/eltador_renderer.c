@@ -1,6 +1,6 @@
 /*
  * Stands in for the native renderer library (Eltador.Renderer, and Eltador.dll when built with
- * ELTADOR_FLAT_ABI) that the renderer API wrapper (022_EltadorRendererApi) calls. The renderer is
+ * ELTADOR_FLAT_ABI) that the renderer API wrapper (Eltador.RendererApi) calls. The renderer is
  * not rebuilt: this plain library renders nothing. It keeps the state it was sent (models,
  * instances, materials, lights, scenes) so that it can be read back through the StandIn_
  * getters, hands out handles, and reports failures through its result codes and

@@ -1,6 +1,6 @@
 /*
  * Stands in for the native embedded-window library (Eltador.WindowApi) that the renderer API
- * wrapper (022_EltadorRendererApi, EltadorNativeWindowApi) calls. No window is made: starting a
+ * wrapper (Eltador.RendererApi, EltadorNativeWindowApi) calls. No window is made: starting a
  * renderer starts the stand-in renderer of eltador_renderer.c headless, and the window state
  * (rectangle, focus, minimized) is only kept.
  */

@@ -83,10 +83,10 @@ static string FindPlugIn()
     var baseDirectory = new DirectoryInfo(AppContext.BaseDirectory);
     string configuration = baseDirectory.Parent!.Name;
     var repo = baseDirectory;
-    while (repo != null && !Directory.Exists(Path.Combine(repo.FullName, "035_Eltador")))
+    while (repo != null && !Directory.Exists(Path.Combine(repo.FullName, "Eltador.Rhino.Plugin")))
     {
         repo = repo.Parent;
     }
 
-    return Path.Combine(repo!.FullName, "035_Eltador", "bin", configuration, "net10.0-windows", "Eltador.Rhino.Plugin.dll");
+    return Path.Combine(repo!.FullName, "Eltador.Rhino.Plugin", "bin", configuration, "net10.0-windows", "Eltador.Rhino.Plugin.dll");
 }

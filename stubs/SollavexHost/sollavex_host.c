@@ -1,6 +1,6 @@
 /*
  * Stands in for the native Sollavex host library EltadorSollavexPluginHost{year} that the Sollavex
- * plug-in (014_EltadorSollavexPlugin) binds at run time through IHostApi (025's DynamicMarshalBuilder:
+ * plug-in (Eltador.Sollavex.Plugin) binds at run time through IHostApi (025's DynamicMarshalBuilder:
  * one cdecl export per IHostApi method, looked up by the method's name). Sollavex is not rebuilt:
  * this plain library holds one document model in memory (documents, layers, materials, views,
  * embedded data, undo steps, message boxes) that a host example fills through the StandIn_

@@ -1,5 +1,5 @@
 // Stands in for vc_redist.x64.exe, the Visual C++ 2015-2017 x64 runtime installer that
-// 057_DependencyInstaller downloads and starts with "/install /passive". Like the real one it
+// DependencyInstaller downloads and starts with "/install /passive". Like the real one it
 // registers the runtime under the machine's Uninstall key (Mono keeps that registry under
 // MONO_REGISTRY_PATH); it exits 0 once that is written and non-zero when it can't be.
 using Microsoft.Win32;

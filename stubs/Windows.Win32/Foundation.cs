@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated declarations (Windows.Win32.Foundation) that 023_Eltador and 042_Eltador use;
+// Stands in for the CsWin32-generated declarations (Windows.Win32.Foundation) that Eltador.Platform and Eltador use;
 // the generator is not served here. Only the members the callers use are declared.
 using global::System;
 using global::System.Runtime.InteropServices;

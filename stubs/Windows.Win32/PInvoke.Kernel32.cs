@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated PInvoke members (kernel32) that 023_Eltador and 042_Eltador call;
+// Stands in for the CsWin32-generated PInvoke members (kernel32) that Eltador.Platform and Eltador call;
 // the generator is not served here. Each friendly overload forwards to the exported kernel32 function, so they
 // work on Windows only; elsewhere a call fails to load kernel32.
 using global::System;

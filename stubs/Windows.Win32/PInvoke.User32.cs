@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated PInvoke members (user32) that 042_Eltador calls; the generator is not served
+// Stands in for the CsWin32-generated PInvoke members (user32) that Eltador calls; the generator is not served
 // here. Each forwards to the exported user32 function, so they work on Windows only.
 using global::System;
 using global::System.Runtime.InteropServices;

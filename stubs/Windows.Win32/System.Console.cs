@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Console) that 042_Eltador uses;
+// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Console) that Eltador uses;
 // the generator is not served here.
 using global::System;
 

@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Diagnostics.Debug) that 023_Eltador uses;
+// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Diagnostics.Debug) that Eltador.Platform uses;
 // the generator is not served here.
 using global::System;
 

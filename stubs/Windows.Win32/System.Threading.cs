@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Threading) that 023_Eltador uses;
+// Stands in for the CsWin32-generated declarations (Windows.Win32.System.Threading) that Eltador.Platform uses;
 // the generator is not served here. Layouts follow the Win32 headers (processthreadsapi.h).
 using global::System;
 using Windows.Win32.Foundation;

@@ -1,4 +1,4 @@
-// Stands in for the CsWin32-generated declarations (Windows.Win32.UI.WindowsAndMessaging) that 042_Eltador uses;
+// Stands in for the CsWin32-generated declarations (Windows.Win32.UI.WindowsAndMessaging) that Eltador uses;
 // the generator is not served here. Layouts follow the Win32 headers (winuser.h).
 using global::System;
 using global::System.Runtime.InteropServices;

@@ -12,7 +12,7 @@ public class LauncherUnderWineTests
 {
     private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
     private static readonly string Prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-custom-asset-editor");
-    private static readonly string RunUnderWine = Path.Combine(Root, "009_EltadorProxyPlugin/RendererHost/run-under-wine");
+    private static readonly string RunUnderWine = Path.Combine(Root, "Eltador.Proxy.Plugin/RendererHost/run-under-wine");
 
     [Fact]
     public void Launcher_WithCreateNew_ShowsTheMainWindowOverTheDefaultDirectories_AndEndsWhenItIsClosed()
@@ -44,7 +44,7 @@ public class LauncherUnderWineTests
     private static Process StartLauncher(params string[] arguments)
     {
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
-        var launcher = Path.Combine(Root, "054_EltadorCustomAssetEditorLauncher/bin", configuration, "win-x64/Bin64/Eltador.CustomAssetEditorLauncher.dll");
+        var launcher = Path.Combine(Root, "Eltador.CustomAssetEditorLauncher/bin", configuration, "win-x64/Bin64/Eltador.CustomAssetEditorLauncher.dll");
         return Run(RunUnderWine, Prefix, ["exec", launcher, .. arguments]);
     }
 }

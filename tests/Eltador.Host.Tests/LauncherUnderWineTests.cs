@@ -16,8 +16,8 @@ public class LauncherUnderWineTests
         var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
         var prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-standalone-host");
-        var runUnderWine = Path.Combine(root, "009_EltadorProxyPlugin/RendererHost/run-under-wine");
-        var launcher = Path.Combine(root, "037_EltadorHostLauncher/bin", configuration, "win-x64/Bin64/Eltador.HostLauncher.dll");
+        var runUnderWine = Path.Combine(root, "Eltador.Proxy.Plugin/RendererHost/run-under-wine");
+        var launcher = Path.Combine(root, "Eltador.HostLauncher/bin", configuration, "win-x64/Bin64/Eltador.HostLauncher.dll");
         Run(runUnderWine, prefix).WaitForExit(120_000);
 
         var started = DateTime.Now;

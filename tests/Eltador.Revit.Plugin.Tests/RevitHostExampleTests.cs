@@ -28,7 +28,7 @@ public class RevitHostExampleTests
     {
         // A Wine prefix of these tests' own, so that the windows closed are the ones of this renderer host.
         string prefix = Path.Combine(Path.GetTempPath(), "eltador-wine-revit");
-        var example = new ProcessStartInfo(Path.Combine(Repo, "009_EltadorProxyPlugin/RendererHost/run-under-wine"))
+        var example = new ProcessStartInfo(Path.Combine(Repo, "Eltador.Proxy.Plugin/RendererHost/run-under-wine"))
         {
             ArgumentList = { "exec", Path.Combine(Repo, "stubs/RevitHostExample/bin/Debug/net10.0-windows/win-x64/RevitHostExample.dll") },
             RedirectStandardInput = true, RedirectStandardOutput = true, Environment = { ["WINEPREFIX"] = prefix },

@@ -20,7 +20,7 @@ public class HostExampleTests
     /// <summary>Runs the host example with the tool; <paramref name="bin"/> goes first on its PATH.</summary>
     private static (int ExitCode, string Output) Run(string tool, string bin = null)
     {
-        var start = new ProcessStartInfo(Path.Combine(Root, "009_EltadorProxyPlugin/RendererHost/run-under-wine"))
+        var start = new ProcessStartInfo(Path.Combine(Root, "Eltador.Proxy.Plugin/RendererHost/run-under-wine"))
         {
             ArgumentList = { "exec", Path.Combine(Root, "stubs/SollavexHostExample/bin/Debug/net10.0-windows/win-x64/SollavexHostExample.dll"), tool, "--close-windows" },
             Environment = { ["WINEPREFIX"] = Path.Combine(Path.GetTempPath(), "eltador-wine-sollavex") },

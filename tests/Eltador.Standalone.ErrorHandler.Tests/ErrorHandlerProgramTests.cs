@@ -18,12 +18,12 @@ public class ErrorHandlerProgramTests
 
     private static Process Start(params string[] args)
     {
-        var start = new ProcessStartInfo(Path.Combine(Root, "009_EltadorProxyPlugin/RendererHost/run-under-wine"))
+        var start = new ProcessStartInfo(Path.Combine(Root, "Eltador.Proxy.Plugin/RendererHost/run-under-wine"))
         {
             // Its own Wine prefix, so that the dialogs closed below are this program's; no debugger on an unhandled exception.
             Environment = { ["WINEPREFIX"] = Prefix, ["WINEDLLOVERRIDES"] = "mshtml=;winedbg.exe=d" },
         };
-        if (args is not [""]) start.ArgumentList.Add(Path.Combine(Root, "017_App/bin/Debug/win-x64/Bin64/Eltador.Standalone.ErrorHandler.dll"));
+        if (args is not [""]) start.ArgumentList.Add(Path.Combine(Root, "Eltador.Standalone.ErrorHandler/bin/Debug/win-x64/Bin64/Eltador.Standalone.ErrorHandler.dll"));
         foreach (var arg in args) start.ArgumentList.Add(arg);
         return Process.Start(start);
     }
