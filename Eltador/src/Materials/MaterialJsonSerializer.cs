@@ -64,7 +64,7 @@ public abstract class MaterialJsonSerializer
         JObject jsonMaterial = new()
         {
             ["Name"] = material.Name,
-            ["PersistentId"] = new JArray(((IEnumerable<string>)material.PersistentId).Cast<object>().ToArray())
+            ["PersistentId"] = new JArray(material.PersistentId.Cast<object>().ToArray())
         };
 
         // Which type does the material have?

@@ -46,5 +46,5 @@ public sealed record ExportedGeometryFromExternalDocument : ExportedGeometry
     /// The cast calls the ExportedGeometry overload, so the set-based face comparison still
     /// applies.
     /// </summary>
-    public bool Equals(ExportedGeometryFromExternalDocument? other) => ReferenceEquals(this, other) || (base.Equals((ExportedGeometry?)other) && EqualityComparer<string>.Default.Equals(FileName, other.FileName) && EqualityComparer<Dictionary<ExportId, WorldGraphMaterial>>.Default.Equals(Materials, other.Materials));
+    public bool Equals(ExportedGeometryFromExternalDocument? other) => ReferenceEquals(this, other) || (base.Equals(other) && EqualityComparer<string>.Default.Equals(FileName, other.FileName) && EqualityComparer<Dictionary<ExportId, WorldGraphMaterial>>.Default.Equals(Materials, other.Materials));
 }
