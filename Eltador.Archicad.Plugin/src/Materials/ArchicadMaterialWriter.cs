@@ -59,7 +59,7 @@ public class ArchicadMaterialWriter
 			// failure from Result rather than by catching.
 			_logger.LogException(exception);
 			var failedIndex = new LibraryMaterialIndex();
-			((MaterialIndex)failedIndex).Index = -1;
+			failedIndex.Index = -1;
 			return new WriteMaterialResult { Result = Archicad.ArchicadApi.Materials.MaterialImportResult.Failed, Index = failedIndex };
 		}
 		finally
