@@ -34,7 +34,7 @@ public class PagedQueryResult<TRequest, TResponse, TResult> : IPagedQueryResult<
 		Count = firstPageResponse.TotalCount;
 		// Page count is rounded up: 45 items with a page size of 20 gives 3 pages. Zero items
 		// gives no pages, so slot 0 stays empty.
-		int pageCount = (int)Math.Ceiling((float)firstPageResponse.TotalCount / (float)firstPageResponse.PageSize);
+		int pageCount = (int)Math.Ceiling(firstPageResponse.TotalCount / (float)firstPageResponse.PageSize);
 		_responses = new Task<TResult[]>[pageCount];
 		if (pageCount > 0)
 		{

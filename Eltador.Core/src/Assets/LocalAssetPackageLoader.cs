@@ -5,7 +5,7 @@ namespace Eltador.Assets
     /// </summary>
     public class LocalAssetPackageLoader : FileSystemAssetPackageLoader
     {
-        public LocalAssetPackageLoader(LocalAssetFileProvider assetFileProvider) : base((IAssetFileProvider)assetFileProvider)
+        public LocalAssetPackageLoader(LocalAssetFileProvider assetFileProvider) : base(assetFileProvider)
         {
         }
     }

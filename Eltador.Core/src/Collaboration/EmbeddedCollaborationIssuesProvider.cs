@@ -59,7 +59,7 @@ namespace Eltador.Collaboration
             // fails for lack of stored data.
             var data = TryGetPayload(_issuesGuid, out var embedded)
                 ? embedded.Payload
-                : new EmbeddedIssuesData((ObservableCollection<ICollaborationIssue>)null, (IEnumerable<CollaborationIssueState>)null);
+                : new EmbeddedIssuesData(null, null);
             ProcessPayload(data);
             return Task.FromResult((ICollaborationSnapshotData)data);
         }

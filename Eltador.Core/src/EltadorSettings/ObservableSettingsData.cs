@@ -156,14 +156,14 @@ namespace Eltador.EltadorSettings
                 {
                     // Detaches from the previous value object so only the current one forwards its
                     // changes.
-                    PropertyChangedEventManager.RemoveHandler((INotifyPropertyChanged)Value, PropagatePropertyChanged, string.Empty);
+                    PropertyChangedEventManager.RemoveHandler(Value, PropagatePropertyChanged, string.Empty);
                 }
 
                 projection.SettingsData.TryGetValue(out T setting);
 
                 Value = setting;
 
-                PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)Value, PropagatePropertyChanged, string.Empty);
+                PropertyChangedEventManager.AddHandler(Value, PropagatePropertyChanged, string.Empty);
 
                 if (!object.Equals(Value.Value, oldValue))
                 {

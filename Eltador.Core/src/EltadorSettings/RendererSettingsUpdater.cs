@@ -385,7 +385,7 @@ namespace Eltador.EltadorSettings
             // A null aspect ratio tells the converter not to follow the viewport.
             double? aspectRatio = _observableSettingsData.GetValue<Setting.ScreenshotViewportAspectRatio, bool>()
                 ? _viewportInformationProvider.AspectRatio
-                : (double?)null;
+                : null;
 
             ScreenshotResolution resolutionSetting = _observableSettingsData.GetValue<Setting.ScreenshotResolution, ScreenshotResolution>();
             uint resolutionX = _observableSettingsData.GetValue<Setting.ScreenshotResolutionX, uint>();

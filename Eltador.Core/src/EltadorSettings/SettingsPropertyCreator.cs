@@ -35,7 +35,7 @@ namespace Eltador.EltadorSettings
                 // The weak event manager avoids keeping this wrapper alive through the setting's
                 // event. An empty property name subscribes to every change. The cast throws if the
                 // setting does not implement INotifyPropertyChanged.
-                PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)_settingValueSource, SettingValueSourceOnChanged, string.Empty);
+                PropertyChangedEventManager.AddHandler(_settingValueSource, SettingValueSourceOnChanged, string.Empty);
             }
 
             private void SettingValueSourceOnChanged(object sender, EventArgs e)

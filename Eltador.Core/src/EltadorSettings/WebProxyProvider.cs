@@ -33,7 +33,7 @@ public class WebProxyProvider : IWebProxyProvider
 
         // Each call builds a new proxy, so setting changes apply on the next request without
         // caching.
-        var proxy = new WebProxy(_settings.WebProxySettings.Url, (int)_settings.WebProxySettings.Port)
+        var proxy = new WebProxy(_settings.WebProxySettings.Url, _settings.WebProxySettings.Port)
         {
             Credentials = new NetworkCredential(_settings.WebProxySettings.Username,
                 _settings.WebProxySettings.Password)

@@ -189,8 +189,8 @@ namespace Eltador.IO
             var source = Load(data);
             // Uses the image's own DPI; an image reporting 96 DPI at 960 pixels wide measures 10
             // inches.
-            var widthInch = (double)source.PixelWidth / source.DpiX;
-            var heightInch = (double)source.PixelHeight / source.DpiY;
+            var widthInch = source.PixelWidth / source.DpiX;
+            var heightInch = source.PixelHeight / source.DpiY;
 
             var widthM = LengthUnitConverter.InchToMeter(widthInch);
             var heightM = LengthUnitConverter.InchToMeter(heightInch);

@@ -119,42 +119,42 @@ namespace Eltador.RendererAssetLibrary
             var paramsCopy = action == EntityInteractionEventKind.CLICKED ? interactionParams : default;
             // Renderer callbacks arrive off the UI thread; each event is queued onto the
             // dispatcher instead of raised inline.
-            _uiDispatcher.InvokeAsync((Action)(() =>
+            _uiDispatcher.InvokeAsync(() =>
             {
                 AssetMouseInteraction?.Invoke(this, new EntityMouseInteractionEventArgs(new RendererInstanceId(modelId, instanceId, entityType), action, paramsCopy));
-            }));
+            });
         }
 
         private void OnPlaceholderTransformed(uint placeholderId, uint instanceId, GlmSharp.mat4 transformation)
         {
-            _uiDispatcher.InvokeAsync((Action)(() =>
+            _uiDispatcher.InvokeAsync(() =>
             {
                 PlaceholderTransformed?.Invoke(this, new PlaceholderTransformedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.PLACEHOLDER), transformation));
-            }));
+            });
         }
 
         private void OnPlaceholderTransformationStatusChanged(uint placeholderId, uint instanceId, EltadorAPI.PlaceholderTransformationOperationChange newStatus)
         {
-            _uiDispatcher.InvokeAsync((Action)(() =>
+            _uiDispatcher.InvokeAsync(() =>
             {
                 PlaceholderTransformationStatusChanged?.Invoke(this, new PlaceholderTransformationStatusChangedEventArgs(new RendererInstanceId(placeholderId, instanceId, SceneEntityType.PLACEHOLDER), newStatus));
-            }));
+            });
         }
 
         private void OnAreaSelectionStateChanged(bool isActive)
         {
-            _uiDispatcher.InvokeAsync((Action)(() =>
+            _uiDispatcher.InvokeAsync(() =>
             {
                 SelectedAreaStateChanged?.Invoke(this, new SelectedAreaStateChangedEventArgs(isActive));
-            }));
+            });
         }
 
         private void OnAreaSelectionChanged()
         {
-            _uiDispatcher.InvokeAsync((Action)(() =>
+            _uiDispatcher.InvokeAsync(() =>
             {
                 SelectedAreaChanged?.Invoke(this, EventArgs.Empty);
-            }));
+            });
         }
     }
 }

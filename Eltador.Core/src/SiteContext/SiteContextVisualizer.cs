@@ -325,7 +325,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 			// segment uses its own triangle.
 			if (data.MetaData is SiteContextStreetMetaData)
 			{
-				elevationTriangleStart = ElevationInterpolator.GetTriangleIndexFromPoint(_elevationData, (mesh.Points.Aggregate((dvec3 a, dvec3 b) => a + b) / (double)mesh.Points.Length).xy);
+				elevationTriangleStart = ElevationInterpolator.GetTriangleIndexFromPoint(_elevationData, (mesh.Points.Aggregate((dvec3 a, dvec3 b) => a + b) / mesh.Points.Length).xy);
 			}
 			else if (data is SiteContextTerrainSegment siteContextTerrainSegment)
 			{
@@ -774,7 +774,7 @@ public class SiteContextVisualizer : ISiteContextVisualizer
 		foreach (IGrouping<object, KeyValuePair<SiteContextMetaData, MetadataVisualization>> group in _allItems.GroupBy(delegate(KeyValuePair<SiteContextMetaData, MetadataVisualization> kvp)
 		{
 			SiteContextMetaData key = kvp.Key;
-			return (!(key is SiteContextBuildingMetaData) && !(key is SiteContextLandmarkMetaData)) ? ((object)kvp.Key.GetType()) : ((object)kvp.Key);
+			return (!(key is SiteContextBuildingMetaData) && !(key is SiteContextLandmarkMetaData)) ? kvp.Key.GetType() : ((object)kvp.Key);
 		}))
 		{
 			cancelationToken.ThrowIfCancellationRequested();

@@ -217,7 +217,7 @@ namespace Eltador.StandaloneExport
         private static double ToGigabytes(long bytes)
         {
             // Example: 3221225472 bytes gives 3.0.
-            return Math.Round((double)bytes / 1024.0 / 1024.0 / 1024.0, 3);
+            return Math.Round(bytes / 1024.0 / 1024.0 / 1024.0, 3);
         }
 
         private void CompressDirectory(string dir, string gzipFile, ICollection<string> contents)

@@ -11,7 +11,7 @@ namespace Eltador.Network
 
         public OAuthTokenInfo? Get(string authenticationTarget)
         {
-            return _tokens.TryGetValue(authenticationTarget, out var token) ? token : (OAuthTokenInfo?)null;
+            return _tokens.TryGetValue(authenticationTarget, out var token) ? token : null;
         }
 
         public void Set(string authenticationTarget, OAuthTokenInfo token)

@@ -44,7 +44,7 @@ namespace Eltador.VideoRecording
         public TimeSpan? Timestamp
         {
             // Stored as float seconds, e.g. 2.5 maps to 00:00:02.5; -1 maps to null.
-            get => _keyframe.Timestamp == InternalUnsetValue ? null : (TimeSpan?)TimeSpan.FromSeconds(_keyframe.Timestamp);
+            get => _keyframe.Timestamp == InternalUnsetValue ? null : TimeSpan.FromSeconds(_keyframe.Timestamp);
             set => _keyframe.Timestamp = value.HasValue ? (float)value.Value.TotalSeconds : InternalUnsetValue;
         }
 
@@ -64,11 +64,11 @@ namespace Eltador.VideoRecording
         public TimeSpan? EffectiveTimeOfDay => GetTimeSpanFromTimeOfDayFloat(_keyframe.EffectiveTimeOfDay);
 
         private static TimeSpan? GetTimeSpanFromTimeOfDayFloat(float timeOfDay)
-            => timeOfDay == InternalUnsetValue ? null : (TimeSpan?)RendererTimeConverter.ConvertFromHour(timeOfDay);
+            => timeOfDay == InternalUnsetValue ? null : RendererTimeConverter.ConvertFromHour(timeOfDay);
 
         public float? FieldOfView
         {
-            get => _keyframe.FieldOfView == InternalUnsetValue ? null : (float?)_keyframe.FieldOfView;
+            get => _keyframe.FieldOfView == InternalUnsetValue ? null : _keyframe.FieldOfView;
             set => _keyframe.FieldOfView = value ?? InternalUnsetValue;
         }
 
@@ -76,7 +76,7 @@ namespace Eltador.VideoRecording
 
         public float? FocalDistance
         {
-            get => _keyframe.FocalDistance == InternalUnsetValue ? null : (float?)_keyframe.FocalDistance;
+            get => _keyframe.FocalDistance == InternalUnsetValue ? null : _keyframe.FocalDistance;
             set => _keyframe.FocalDistance = value ?? InternalUnsetValue;
         }
 

@@ -63,8 +63,8 @@ namespace Eltador.ViewManagement
                     // Width over height, e.g. 1920x1080 gives about 1.778. Both sides are doubles,
                     // so a zero height yields infinity or NaN instead of an exception.
                     double? aspectRatio = cameraParams.ActiveFields.HasFlag(CameraFlags.RESOLUTION)
-                        ? ((double)cameraParams.Resolution.x) / ((double)cameraParams.Resolution.y)
-                        : (double?)null;
+                        ? cameraParams.Resolution.x / ((double)cameraParams.Resolution.y)
+                        : null;
                     // A missing Fov flag gives a null FieldOfView, matching ToCameraParams, which
                     // skips SetFov on null.
                     FieldOfView fieldOfView =

@@ -79,7 +79,7 @@ namespace Eltador.WebStandalone
         /// Sign-in status is read on every call, so signing in or out between calls switches the
         /// storage used.
         /// </summary>
-        private IOnlineWebStandaloneProvider CurrentProvider => IsLoggedIn() ? (IOnlineWebStandaloneProvider)_accountWebStandaloneProvider : _onlineWebStandaloneProvider;
+        private IOnlineWebStandaloneProvider CurrentProvider => IsLoggedIn() ? _accountWebStandaloneProvider : _onlineWebStandaloneProvider;
 
         private void OnPackageUploaded(object sender, PackageUploadedEventArgs args) => PackageUploaded?.Invoke(this, args);
 
