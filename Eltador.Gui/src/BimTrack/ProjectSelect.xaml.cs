@@ -104,7 +104,7 @@ namespace Eltador.Gui.BimTrack
             var text = ((TextBox) sender).Text;
             // A blank or whitespace-only search removes the filter; otherwise the hub or project
             // name must contain the text, ignoring case.
-            ProjectList.Items.Filter = string.IsNullOrWhiteSpace(text) ? (Predicate<object>) null : (obj => FilterProject((ProjectViewModel) obj, text));
+            ProjectList.Items.Filter = string.IsNullOrWhiteSpace(text) ? null : (obj => FilterProject((ProjectViewModel) obj, text));
             Core.Gui.HighlightTextBlock.SetHighlightText(ProjectList, text);
         }
 

@@ -78,7 +78,7 @@ namespace Eltador.Gui.BimTrack
         public static explicit operator BimTrackProjectId? (ProjectViewModel vm)
         {
             // A struct is never null, so this always yields an id.
-            return Equals(vm, null) ? (BimTrackProjectId?)null : new BimTrackProjectId(vm.Hub.Id, vm.Project.Id);
+            return Equals(vm, null) ? null : new BimTrackProjectId(vm.Hub.Id, vm.Project.Id);
         }
 
         public ProjectViewModel(BimTrackHub hub, BimTrackProject project)

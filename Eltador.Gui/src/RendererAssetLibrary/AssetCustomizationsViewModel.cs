@@ -202,7 +202,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                         return (T?)tc;
                     }
                 }
-                return (T?)null;
+                return null;
             });
 
 
@@ -217,7 +217,7 @@ namespace Eltador.Gui.RendererAssetLibrary
                 // value for those submeshes. A null value means the customization is removed.
                 var cachedCustomizations = MaterialCustomizations
                     .Where(m => !m.IsMultiValue)
-                    .Select(m => m.IsCustomized ? m.GetData() : (m.SubmeshKey, (Eltador.Assets.Customization.IMaterialCustomizationData)null))
+                    .Select(m => m.IsCustomized ? m.GetData() : (m.SubmeshKey, null))
                     .ToDictionary(m => m.Value.Item1, m => m.Value.Item2);
 
                 // Each instance's existing map is merged with the shown values. Only instances

@@ -35,7 +35,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         /// is current, so counts and lookups always reflect the selection at that moment.
         /// </summary>
         private IEnumerable<AssetInstanceViewModel> AssetInstances =>
-            ((IEnumerable<AssetInstanceViewModel>)_selectionViewModel.SelectedAssets).Where(_isEditedItem);
+            _selectionViewModel.SelectedAssets.Where(_isEditedItem);
 
         public VariantViewModel ActiveVariant
         {
@@ -93,7 +93,7 @@ namespace Eltador.Gui.RendererAssetLibrary
             // Fixed to the group's variant at construction; SwitchVariantAsync replaces it so the
             // view keeps following the replaced instances under their new variant.
             _isEditedItem = inst => inst.VariantId == group.VariantId;
-            ((INotifyCollectionChanged)_selectionViewModel.SelectedAssets).CollectionChanged += AssetInstanceCollectionChanged;
+            _selectionViewModel.SelectedAssets.CollectionChanged += AssetInstanceCollectionChanged;
 
             // Sets ActiveVariant from the selected instances before the first Refresh, because
             // VariantIndex reads ActiveVariant.
@@ -189,7 +189,7 @@ namespace Eltador.Gui.RendererAssetLibrary
 
         public void Dispose()
         {
-            ((INotifyCollectionChanged)_selectionViewModel.SelectedAssets).CollectionChanged -= AssetInstanceCollectionChanged;
+            _selectionViewModel.SelectedAssets.CollectionChanged -= AssetInstanceCollectionChanged;
         }
 
         private void Refresh()

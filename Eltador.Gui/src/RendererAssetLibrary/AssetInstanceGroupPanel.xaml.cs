@@ -126,7 +126,7 @@ namespace Eltador.Gui.RendererAssetLibrary
         private void SelectiveAssetSelector_Loaded(object sender, RoutedEventArgs e)
         {
             var selector = sender as VariantSelector;
-            var viewModel = ((FrameworkElement)selector).DataContext as SelectiveAssetCustomizationViewModel;
+            var viewModel = selector.DataContext as SelectiveAssetCustomizationViewModel;
             // -1 shows no selection when the grouped instances hold differing variants; otherwise
             // the shared active index is shown. The ConvertBack filter keeps this -1 from being
             // written back.

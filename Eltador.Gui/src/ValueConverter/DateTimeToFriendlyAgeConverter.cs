@@ -13,7 +13,7 @@ namespace Eltador.Gui.ValueConverter
         {
             // A DateTime is passed through ToLocalTime, so an Unspecified kind is treated as UTC;
             // anything else shows nothing.
-            DateTime? ageTime = value is DateTimeOffset dateTime ? dateTime.LocalDateTime : (value is DateTime localDateTime ? localDateTime.ToLocalTime() : (DateTime?)null);
+            DateTime? ageTime = value is DateTimeOffset dateTime ? dateTime.LocalDateTime : (value is DateTime localDateTime ? localDateTime.ToLocalTime() : null);
 
             if (!ageTime.HasValue)
             {

@@ -154,7 +154,7 @@ public class AccountSettingsViewModel : ObservableObject
         WeakEventManager<OAuthProvider, EventArgs>.AddHandler(chaosOAuthProviders.Sandbox, "AuthenticationChanged", OnAuthenticationChanged);
         // An endpoint change is treated as an authentication change, since it swaps the active
         // provider.
-        PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)projectSettings, OnAuthenticationChanged, nameof(projectSettings.WebservicesEndpoint));
+        PropertyChangedEventManager.AddHandler(projectSettings, OnAuthenticationChanged, nameof(projectSettings.WebservicesEndpoint));
 
         UpdateClientLicense();
     }

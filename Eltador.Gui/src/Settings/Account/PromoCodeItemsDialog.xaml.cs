@@ -69,7 +69,7 @@ namespace Eltador.Gui.Settings.Account
                 {
                     IsIndeterminate = true,
                 },
-                (CancellationTokenSource)null);
+                null);
 
             InitializeComponent();
         }

@@ -17,7 +17,7 @@ namespace Eltador.Gui.Settings.RendererWindow {
 
 			// Weak subscription, so the auralization logic does not keep this view model alive. An
 			// empty property name receives every property change.
-			PropertyChangedEventManager.AddHandler((INotifyPropertyChanged) auralizationLogic, AuralizationLogic_OnPropertyChanged, string.Empty);
+			PropertyChangedEventManager.AddHandler(auralizationLogic, AuralizationLogic_OnPropertyChanged, string.Empty);
 
 			// Sync once now so the lock matches the current state before any change arrives.
 			AuralizationLogic_OnPropertyChanged(auralizationLogic, EventArgs.Empty);
