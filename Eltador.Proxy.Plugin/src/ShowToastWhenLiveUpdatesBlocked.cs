@@ -24,7 +24,7 @@ namespace Eltador.Proxy.Plugin
             // The toast auto-closes after 5000 milliseconds.
             _toast = new Toast("Eltador - ArchiCAD", ArchicadLoc.LiveUpdatesLost_Body, resourcePath, 5000);
 
-            ((INotifyPropertyChanged) _liveUpdatesState).PropertyChanged += LiveUpdatesStateOnPropertyChanged;
+            _liveUpdatesState.PropertyChanged += LiveUpdatesStateOnPropertyChanged;
             instance.EltadorStopped += InstanceOnEltadorStopped;
         }
 

@@ -63,7 +63,7 @@ namespace Eltador.Proxy.Plugin.Materials
                 // A transparent colour cannot be stored as an explicit water colour, because it
                 // would read back as per-object colour.
                 waterMaterial.WaterColor = WaterColor.ActiveValue == Colors.Transparent
-                                               ? (ColorSource)new PerObjectColor()
+                                               ? new PerObjectColor()
                                                : new ExplicitColor { Color = WaterColor.ActiveValue.ToDvec3() };
                 // Turning the override off discards the edited wind intensity and angle.
                 waterMaterial.WindSettingsOverrides = !OverrideWindSettings.ActiveValue
