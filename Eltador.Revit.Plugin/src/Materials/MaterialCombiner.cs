@@ -167,7 +167,7 @@ namespace Eltador.Revit.Plugin.Materials
                 // This assumes the source's albedo texture is an image texture. Any other texture
                 // type makes the cast throw.
                 videoTexture.ThumbnailSource = ((Eltador.Cad.Materials.ImageTexture)textureAlbedoSettings.Texture).ImageSource;
-                ((Eltador.Cad.Materials.Texture)videoTexture).Transformation = textureAlbedoSettings.Texture.Transformation;
+                videoTexture.Transformation = textureAlbedoSettings.Texture.Transformation;
             }
         }
 
@@ -270,7 +270,7 @@ namespace Eltador.Revit.Plugin.Materials
             // existing texture is left alone, and the new texture arrives without the albedo
             // placement. The placement source is always the target's albedo texture, and only when
             // that placement is explicit.
-            if( eltadorTexture == null || ((Eltador.Cad.Materials.Texture)eltadorTexture).Transformation is Eltador.Cad.Materials.ImplicitTransformation )
+            if( eltadorTexture == null || eltadorTexture.Transformation is Eltador.Cad.Materials.ImplicitTransformation )
             {
                 Eltador.Cad.Materials.ExplicitTransformation explicitTransformation = (MaterialCombiner.GetAlbedo( eltadorMaterial ) as Eltador.Cad.Materials.TextureAlbedoSettings)?.Texture.Transformation as Eltador.Cad.Materials.ExplicitTransformation;
                 if( explicitTransformation != null )

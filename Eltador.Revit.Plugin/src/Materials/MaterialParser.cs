@@ -328,7 +328,7 @@ namespace Eltador.Revit.Plugin.Materials
         {
             var document = material.Document;
             var asset = _assetFinder.FindAsset(material, node);
-            if (asset == (Asset)null)
+            if (asset == null)
                 return null;
             // The name is set after parsing because the schema parsers leave it unset.
             var result = ParseAppearance(node, asset, document, material);

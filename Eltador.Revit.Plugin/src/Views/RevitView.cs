@@ -160,7 +160,7 @@ public class RevitView : ICadView
 
                 // Diffing against a null root treats every exported model as added, so scene names
                 // are produced for the whole geometry.
-                var modelDifferences = new TreeDifferences((ExportedModelInstance)null, exportedWorld.Geometry);
+                var modelDifferences = new TreeDifferences(null, exportedWorld.Geometry);
                 PathedModelDefinition[] addedModels = modelDifferences.AddedModels.ToArray();
 
                 // This target rebuilds the world with only geometry, materials and scene names;

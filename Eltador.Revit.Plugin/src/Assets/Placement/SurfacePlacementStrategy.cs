@@ -71,7 +71,7 @@ namespace Eltador.Revit.Plugin.Assets.Placement
                 }
 
                 // No level is passed, so the instance is tied only to the picked point.
-                FamilyInstance? instance = doc.Document.Create.NewFamilyInstance(pointResult.Point, family, (Level)null, StructuralType.NonStructural);
+                FamilyInstance? instance = doc.Document.Create.NewFamilyInstance(pointResult.Point, family, null, StructuralType.NonStructural);
                 _assetManager.WriteParametricOptions(instance, parametricOptionsData);
                 transaction.Commit();
             }
