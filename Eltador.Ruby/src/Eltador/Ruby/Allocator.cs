@@ -59,7 +59,7 @@ namespace Eltador.Ruby
 
             // The stub keeps the FreeFunc delegate reachable from a static table, so the callback
             // the interpreter holds is not collected while the object lives.
-            var result = Do.rb_data_object_alloc(baseClass, (IntPtr) id, null, stub.FreeFunc);
+            var result = Do.rb_data_object_alloc(baseClass, id, null, stub.FreeFunc);
             stub.NativeObject = obj;
             Instances[id] = stub;
             InstancesByNativeObject[obj] = stub;

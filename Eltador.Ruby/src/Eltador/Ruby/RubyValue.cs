@@ -401,7 +401,7 @@ namespace Eltador.Ruby
                 // InvalidCastException.
                 return checked((int)(value.Value >> 1));
             }
-            return (int)RubyApi.Do.rb_num2long(value);
+            return RubyApi.Do.rb_num2long(value);
         }
 
         /// <summary>
