@@ -446,7 +446,7 @@ namespace Eltador.Sketchup.Plugin.Export
             SerializedMaterial custom) =>
             custom.Type switch
             {
-                SerializedMaterialType.GENERIC => (Material)new DefaultMaterial
+                SerializedMaterialType.GENERIC => new DefaultMaterial
                 {
                     Albedo = ParseAlbedoSettings(nativeMaterial, custom),
                     Height = ParseHeightSettings(nativeMaterial, custom),
@@ -744,7 +744,7 @@ namespace Eltador.Sketchup.Plugin.Export
             ImageTexture texture = ParseNonAlbedoTexture(nativeMaterial, custom.RoughnessTexture, SlotSource.Default);
             // A roughness texture replaces the scalar roughness. The two are never combined.
             return texture == null
-                ? (RoughnessSettings)new PlainRoughnessSettings { Roughness = custom.Roughness }
+                ? new PlainRoughnessSettings { Roughness = custom.Roughness }
                 : new TextureRoughnessSettings
                 {
                     RoughnessTexture = texture,
@@ -766,7 +766,7 @@ namespace Eltador.Sketchup.Plugin.Export
                     // An undefined kind is read as a bump map for embedded textures. For external
                     // files it is left unspecified and carries BumpAmount as its height.
                     return custom.BumpTexture.Source == SerializedTextureSource.SKETCHUP
-                        ? (HeightSettings)new BumpHeightSettings
+                        ? new BumpHeightSettings
                         {
                             BumpTexture = heightTexture,
                             Amount = custom.BumpAmount,

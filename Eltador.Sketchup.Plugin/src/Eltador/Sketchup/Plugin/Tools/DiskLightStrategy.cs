@@ -37,7 +37,7 @@ namespace Eltador.Sketchup.Plugin.Tools
                 {
                     // Data is replaced with a copy rather than mutated; the handle measures the
                     // diameter, so it is halved back to a radius in meters.
-                    Data = (DiskLight)Data with { LightSourceRadius = (size / 2d).InchToMeter() };
+                    Data = Data with { LightSourceRadius = (size / 2d).InchToMeter() };
 
                     Model.Move(sketchup.ActiveModel, transformation);
                 });

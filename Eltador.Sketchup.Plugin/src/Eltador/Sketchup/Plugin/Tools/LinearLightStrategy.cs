@@ -36,7 +36,7 @@ namespace Eltador.Sketchup.Plugin.Tools
                 {
                     // Data is replaced with a copy holding the new length in meters; the handle
                     // moves along local Y.
-                    Data = (LinearLight)Data with { Length = size.InchToMeter() };
+                    Data = Data with { Length = size.InchToMeter() };
 
                     Model.Move(sketchup.ActiveModel, transformation);
                 });
