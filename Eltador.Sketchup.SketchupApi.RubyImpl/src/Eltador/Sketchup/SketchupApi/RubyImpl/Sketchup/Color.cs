@@ -29,8 +29,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         public static RubyValue ToRuby(gvec4<byte> color)
         {
             // The Color constructor receives four integers in red, green, blue, alpha order.
-            return RubyApi.Do.rb_funcallv(ThisClass, "new", (RubyValue) (int) color.r, (RubyValue) (int) color.g, (RubyValue) (int) color.b,
-                (RubyValue) (int) color.a);
+            return RubyApi.Do.rb_funcallv(ThisClass, "new", (RubyValue)color.r, (RubyValue)color.g, (RubyValue)color.b,
+                (RubyValue)color.a);
         }
     }
 }

@@ -55,7 +55,7 @@ end
 		/// folder also maps to null.
 		/// </summary>
 		public ILayerFolder Folder => Sketchup.VersionNumber < 2100000000 
-			? (ILayerFolder) null 
+			? null 
 			: LayerFolder.CreateLayerFolder(RubyApi.rb_funcallv(RubyApi.Do, Value, IdFolder));
 
 	}
