@@ -141,7 +141,7 @@ public static class NativeRenderQueueApi
         {
             // Hierarchy is copied into a managed array so the model survives after the callback
             // returns.
-            return new RenderQueue.Models.AssetHierarchy((RenderQueue.Models.VgsId)AssetInstanceId, LayerObject.Unmarshal(), Hierarchy.ToArray(h => h.Unmarshal()), Asset.Unmarshal());
+            return new RenderQueue.Models.AssetHierarchy(AssetInstanceId, LayerObject.Unmarshal(), Hierarchy.ToArray(h => h.Unmarshal()), Asset.Unmarshal());
         }
     }
 }

@@ -41,8 +41,8 @@ public static class UnmanagedSpanExtensions
     /// Throws OverflowException when Size exceeds int.MaxValue; it reads Size UTF-16 code units
     /// with no terminator.
     /// </summary>
-    public static unsafe string GetString(this in UnmanagedSpan<char> span) => new((char*)span.Data, 0, checked((int)span.Size));
-    public static unsafe string GetString(this in UnmanagedSpan<byte> span) => Encoding.UTF8.GetString((byte*)span.Data, checked((int)span.Size));
+    public static unsafe string GetString(this in UnmanagedSpan<char> span) => new(span.Data, 0, checked((int)span.Size));
+    public static unsafe string GetString(this in UnmanagedSpan<byte> span) => Encoding.UTF8.GetString(span.Data, checked((int)span.Size));
     
     /// <summary> Converts to a managed array, while applying a mapping to each entry. </summary>
     public static unsafe TNew[] ToArray<T, TNew>(this in UnmanagedSpan<T> span, Func<T, TNew> mapping) where T : unmanaged
@@ -53,7 +53,7 @@ public static class UnmanagedSpanExtensions
         {
             // Maps each element while native memory is still valid; the result keeps no pointer
             // into it.
-            array[i] = mapping(*((T*)span.Data + i));
+            array[i] = mapping(*(span.Data + i));
         }
 
         return array;
@@ -65,7 +65,7 @@ public static class UnmanagedSpanExtensions
         var array = new T[span.Size];
         for (var i = 0ul; i < span.Size; ++i)
         {
-            array[i] = *((T*)span.Data + i);
+            array[i] = *(span.Data + i);
         }
 
         return array;

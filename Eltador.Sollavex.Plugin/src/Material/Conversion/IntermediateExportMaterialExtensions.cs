@@ -199,7 +199,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
                     Filepath = intermediateMaterial.Data.VideoFilePath
                 },
                 Transformation = textureParams.ExplicitOrImplicit(),
-                ThumbnailSource = (TextureSource)(intermediateMaterial.DiffuseTexture as FileContentTexture).ConvertToFileContentTextureSource(),
+                ThumbnailSource = (intermediateMaterial.DiffuseTexture as FileContentTexture).ConvertToFileContentTextureSource(),
                 IsInverted = textureParams.IsInverted,
                 Brightness = textureParams.Brightness,
             };

@@ -286,7 +286,7 @@ namespace Eltador.Sollavex.Plugin.RenderQueue.Transaction
             ExportId layerExportId)
         {
             var content = new ExportedAsset() {Id = assetObject.AssetId, Source = assetObject.SourceType};
-            var definition = AddDefinition(assetObject.DefinitionExportId, (ExportedModelContent)content);
+            var definition = AddDefinition(assetObject.DefinitionExportId, content);
             return AddInstance(assetObject.InstanceExportId, definition, assetObject.IsReadonly, assetObject.IsVisible,
                 isLayerVisible, layerExportId, GetTransformation(assetObject),
                 assetObject.ParametricOptionsData);
