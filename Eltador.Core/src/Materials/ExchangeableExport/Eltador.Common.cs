@@ -213,7 +213,7 @@ namespace IntelliLock.Licensing
             algorithm.Mode = global::System.Security.Cryptography.CipherMode.CBC;
             global::System.Security.Cryptography.ICryptoTransform encryptor = algorithm.CreateEncryptor(global::LicenseNative.NativeLicenseBridge.AesKey, global::LicenseNative.NativeLicenseBridge.AesIV);
             global::System.IO.MemoryStream stream = new global::System.IO.MemoryStream();
-            global::System.Security.Cryptography.CryptoStream cryptoStream = new global::System.Security.Cryptography.CryptoStream(stream, encryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
+            global::System.Security.Cryptography.CryptoStream cryptoStream = new global::System.Security.Cryptography.CryptoStream((global::System.IO.Stream)stream, encryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
             cryptoStream.Write(input, 0, input.Length);
             // Without this the last block and its padding are never written, and the output is
             // truncated.
@@ -237,7 +237,7 @@ namespace IntelliLock.Licensing
                 algorithm.Mode = global::System.Security.Cryptography.CipherMode.CBC;
                 global::System.Security.Cryptography.ICryptoTransform decryptor = algorithm.CreateDecryptor(global::LicenseNative.NativeLicenseBridge.AesKey, global::LicenseNative.NativeLicenseBridge.AesIV);
                 global::System.IO.MemoryStream stream = new global::System.IO.MemoryStream();
-                global::System.Security.Cryptography.CryptoStream cryptoStream = new global::System.Security.Cryptography.CryptoStream(stream, decryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
+                global::System.Security.Cryptography.CryptoStream cryptoStream = new global::System.Security.Cryptography.CryptoStream((global::System.IO.Stream)stream, decryptor, global::System.Security.Cryptography.CryptoStreamMode.Write);
                 cryptoStream.Write(input, 0, input.Length);
                 // A padding check on the final block happens here, so corrupt input ends in the
                 // catch.
