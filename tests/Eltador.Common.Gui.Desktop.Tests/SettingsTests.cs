@@ -2,11 +2,14 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Eltador.BasicTypes;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Gui.Settings.General;
 using Eltador.Gui.Settings.RendererWindow;
+using Eltador.Gui.Settings.Visual;
+using Eltador.Hmd;
 using Eltador.IO;
 using Eltador.Renderer;
 using Eltador.ViewManagement;
@@ -21,7 +24,8 @@ using Eltador.Common.Gui.Tests;
 /// The legacy settings import: the files an older version left are listed newest first, and importing one merges
 /// what it holds, its horizon found among the renderer's horizon textures, into the current settings without resetting
 /// the rest. Selecting an entry lets WPF enable Import. The renderer window's settings are locked while a capture or a
-/// view export runs, and stay locked until both have ended.
+/// view export runs, and stay locked until both have ended. In video projection, depth of field is locked while the
+/// video editor is closed.
 /// </summary>
 public class SettingsTests(GuiHost host) : IDisposable
 {
@@ -100,6 +104,42 @@ public class SettingsTests(GuiHost host) : IDisposable
         capture.Set(CaptureStates.NotCapturing);
         Assert.True(Enabled());
         host.Ui.Invoke(window.Close);
+    }
+
+    [Fact]
+    public void TheDepthOfFieldLockOfTheVideoProjectionFollowsTheVideoEditor()
+    {
+        var settings = new SettingsDataProvider(new SettingsSerializer(Logger), _fileSystem, Logger, _directory);
+        settings.InitializeSettings();
+        settings.CurrentSettingsData.SetValue<Setting.ProjectionMode, ProjectionModes>(ProjectionModes.VIDEO);
+        var state = new AppState();
+        var viewModel = host.Ui.Invoke(() => new RenderingSettingsViewModel(Fake.Of<IHmdState>(),
+            Fake.Of<IEltadorCameraSync>(), Fake.Of<ICameraSyncState>(), settings, state));
+
+        Assert.True(viewModel.DofStrength.IsLocked);
+        host.Ui.Invoke(() => state.Set(GuiMode.VideoEditor));
+        Assert.False(viewModel.DofStrength.IsLocked);
+        host.Ui.Invoke(() => state.Set(GuiMode.Default));
+        Assert.True(viewModel.DofStrength.IsLocked);
+    }
+
+    /// <summary>The GUI mode, switched as the video editor is opened and closed.</summary>
+    private sealed class AppState : IApplicationState
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler<GuiModeChangedEventArgs> GuiModeChanged;
+        public GuiMode GuiMode { get; private set; }
+        public bool HasExited => false;
+
+        public void Set(GuiMode mode)
+        {
+            var old = GuiMode;
+            GuiMode = mode;
+            GuiModeChanged?.Invoke(this, new GuiModeChangedEventArgs(old, mode));
+        }
+
+        public bool ResetGuiMode() => throw new NotSupportedException();
+        public void Exit() => throw new NotSupportedException();
     }
 
     /// <summary>The renderer's capture state, changed from another thread as the renderer changes it.</summary>

@@ -39,8 +39,7 @@ namespace Eltador.Gui.Settings.Visual
         public ICurrentSingleSetting<BasicTypes.RenderQuality> RenderQuality { get; }
 
         /// <summary>
-        /// Raised again on each GUI mode change; callers reading it for locks should also trigger a
-        /// re-evaluation.
+        /// Raised again on each GUI mode change, which also re-evaluates the locks that read it.
         /// </summary>
         public bool IsVideoEditorOpen => _applicationState.GuiMode == GuiMode.VideoEditor;
 
@@ -104,6 +103,7 @@ namespace Eltador.Gui.Settings.Visual
         private void OnGuiModeChanged(object sender, GuiModeChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(IsVideoEditorOpen));
+            ReevaluateViewParams();
         }
 
         private void OnViewParamsRelatedPropertyChanged(object sender, PropertyChangedEventArgs e)
