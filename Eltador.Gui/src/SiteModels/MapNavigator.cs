@@ -127,10 +127,9 @@ namespace Eltador.Gui.SiteModels
 
 		public Vector GetTilesToGraphicalCentre(Size? size = null)
 		{
-			// When a size is given, its width and height are used unhalved, while the fallback
-			// halves ActualWidth and ActualHeight. The result is measured in tiles: 512 px gives
-			// 2.
-			var point = new Point(size?.Width ?? ActualWidth / 2, size?.Height ?? ActualHeight / 2);
+			// Half the given size, or half of ActualWidth and ActualHeight when none is given. The
+			// result is measured in tiles: 512 px gives 1.
+			var point = new Point((size?.Width ?? ActualWidth) / 2, (size?.Height ?? ActualHeight) / 2);
 			return new Vector(point.X / 256d, point.Y / 256d);
 		}
 
