@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,7 @@ using Eltador.Archicad.Plugin.Views.ViewManagement;
 using Eltador.Bootstrapping;
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
+using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Materials;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -141,6 +143,22 @@ public partial class ArchicadPluginTests
             {
                 views.ViewAdded -= onAdded;
             }
+        }
+    }
+
+    [Fact]
+    public void Jobs_ViewExportedWithNoRenderingSession_GivesItsWorld()
+    {
+        lock (Container)
+        {
+            var container = Container.Value;
+            var views = Run(container.Resolve<ICadViews>().GetAllViewsAsync(container.Resolve<ICadDocuments>().ActiveDocument));
+            // ExportWorldAsync's export after its view switch, which only the thread that made the dispatcher may run.
+            var view = views.Single(v => v.Name == "Garden");
+            var export = view.GetType().GetMethod("ExportWorld", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            var world = (IFlatWorldHandle)export.Invoke(view, [null, null, ExportTarget.Eltador]);
+
+            Assert.NotNull(Run(world.GetWorldSnapshotAsync()));
         }
     }
 }

@@ -236,21 +236,21 @@ public sealed class ArchicadView : ICadView
     private IFlatWorldHandle ExportWorld(IExportProgress exportProgress, ArchicadRenderingSession? session, ExportTarget exportTarget = ExportTarget.Eltador)
     {
         var progress = new ProgressReporter(new SynchronizedExportProgress(Task.FromResult(exportProgress), _eventQueue));
-        // The session is assumed present here; with no active rendering session this throws a null
-        // reference.
-        var materials = new ViewMaterialCache(TextureParsingSettings.ForRenderer, _materialCollector, progress, session!.CancellationToken);
+        // With no active rendering session the view is parsed from scratch, uncancelled, into a
+        // world context of its own.
+        var materials = new ViewMaterialCache(TextureParsingSettings.ForRenderer, _materialCollector, progress, session?.CancellationToken ?? CancellationToken.None);
         var (worldGraph, newCachedData) = _geometryParser.ParseCompleteDocument(
-            session!.ExportCache,
+            session?.ExportCache ?? new ArchicadExportCache(),
             materials,
             progress,
-            session!.CancellationToken);
+            session?.CancellationToken ?? CancellationToken.None);
 
         PathedModelDefinition[] GetAddedModels() =>
             new TreeDifferences(null, worldGraph).AddedModels.ToArray();
 
         // The export cache is updated only after a complete parse, so a cancelled parse leaves the
         // previous cache untouched.
-        session!.ExportCache.UpdateWith(newCachedData);
+        session?.ExportCache.UpdateWith(newCachedData);
 
         return new FlatWorldHandle(new ExportedWorld
         {
@@ -260,7 +260,7 @@ public sealed class ArchicadView : ICadView
                 VRaySceneNameParser.CreateVRaySceneNames(GetAddedModels(), newCachedData) :
                 null
             // Format the models for VRay
-        }, session.WorldContext);
+        }, session?.WorldContext ?? new FlatWorldContext());
     }
 
     /// <summary>
