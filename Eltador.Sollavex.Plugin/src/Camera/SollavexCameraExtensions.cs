@@ -41,20 +41,16 @@ namespace Eltador.Sollavex.Plugin.Camera
                 return false;
             }
 
-            // View-plane fields are only compared for orthographic cameras. For perspective
-            // cameras they are ignored.
-            if (sollavexCamera.IsOrthogonal())
+            // The view plane gives an orthographic camera its window and, with its distance, a
+            // perspective camera its field of view.
+            if (!sollavexCamera.ViewPlane.ApproximatelyEqual(other.ViewPlane, 1e-4))
             {
-                if (!sollavexCamera.ViewPlane.ApproximatelyEqual(other.ViewPlane, 1e-4))
-                {
-                    return false;
-                }
+                return false;
+            }
 
-                // In this branch both distances are exactly 0, so the check can never fail here.
-                if (Math.Abs(sollavexCamera.ViewPlaneDistance - other.ViewPlaneDistance) > 1e-4)
-                {
-                    return false;
-                }
+            if (Math.Abs(sollavexCamera.ViewPlaneDistance - other.ViewPlaneDistance) > 1e-4)
+            {
+                return false;
             }
 
             return true;
