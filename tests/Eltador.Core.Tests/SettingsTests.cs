@@ -169,6 +169,15 @@ public class SettingsTests : IDisposable
     }
 
     [Fact]
+    public void TheFixedLanguageIgnoresALanguageChosenFromOutside()
+    {
+        ILanguagesProvider languages = new FixedCultureLanguagesProvider("en");
+
+        languages.SetActiveLanguage("de");
+        Assert.Equal("en", languages.ActiveLanguage.Name);
+    }
+
+    [Fact]
     public void PromoCodesAreStoredAndReadBack()
     {
         var storage = new PromoCodeStorage(_fileSystem);

@@ -16,8 +16,7 @@ public class FixedCultureLanguagesProvider : ILanguagesProvider
 
     public void SetActiveLanguage(string languageCode)
     {
-        // Any attempt to change language throws instead of being silently ignored.
-        throw new NotSupportedException();
+        // The language stays fixed: a change asked for from outside is ignored.
     }
 
     public FixedCultureLanguagesProvider(string languageCode) : this(new CultureInfo(languageCode))
