@@ -174,10 +174,10 @@ namespace LightEditing
             {
                 textureParams.BumpTexture = textureSlotParams;
 
-                // A bump map taken from the host's own texture is marked as a normal-kind bump
+                // A bump map taken from the host's own texture is marked as a height (bump-kind)
                 // map.
                 if (sketchupMaterial.BumpTexture.Source == SketchupTextureSource.SKETCHUP)
-                    materialParams.bumpMapKind = BumpMapKind.BUMPKIND_NORMAL;
+                    materialParams.bumpMapKind = BumpMapKind.BUMPKIND_BUMP;
 
                 materialParams.bumpAmount = (float)sketchupMaterial.BumpAmount;
             }
