@@ -152,9 +152,9 @@ namespace LightEditing {
         
         void SetVolume(double volume);
         
-        void SetPitch(double value);
+        void SetDistanceAtFullVolume(double value);
         
-        void SetDuration(double value);
+        void SetDistanceAtZeroVolume(double value);
         
         void SetFilePath(string path);
         

@@ -189,8 +189,8 @@ namespace LightEditing
 			SetChildTools(new InteractionTool[]
 			{
 				new SnapDragTool(Sketchup, m_ExportTarget, GetCenter, SetCenter),
-				new AxisRotateTool(GetDistanceAtFullVolume, m_ViewModel.SetPitch, GetCenter2, () => vec3.UnitZ),
-				new AxisRotateTool(GetDistanceAtZeroVolume, m_ViewModel.SetDuration, GetCenter3, () => -vec3.UnitZ)
+				new AxisRotateTool(GetDistanceAtFullVolume, m_ViewModel.SetDistanceAtFullVolume, GetCenter2, () => vec3.UnitZ),
+				new AxisRotateTool(GetDistanceAtZeroVolume, m_ViewModel.SetDistanceAtZeroVolume, GetCenter3, () => -vec3.UnitZ)
 			});
 		}
 
