@@ -112,6 +112,30 @@ public class RubyImplTests(SketchupFixture sketchup) : IClassFixture<SketchupFix
         Assert.Equal(face, erased);
     });
 
+    private sealed class AppAndCommonObserver : IAppObserver, ICommonObserver
+    {
+        public void OnActivateModel(IModel model) { }
+        public void OnNewModel(IModel model) { }
+        public void OnOpenModel(IModel model) { }
+        public void OnQuit() { }
+        public void OnObserverAttached() { }
+        public void OnRenderInstancesUpdated(EntityId modelId, string pluginName, IComponentDefinition definition) { }
+    }
+
+    [Fact]
+    public void App_and_common_observers_answer_only_their_own_callbacks() => sketchup.Ruby.Run(() =>
+    {
+        sketchup.Eval("module Common; def self.add_observer(o) = (@observer = o; true); def self.observer = @observer; end");
+        var host = new RubySketchup();
+        var observer = new AppAndCommonObserver();
+        host.AddObserver((IAppObserver)observer);
+        host.AddObserver((ICommonObserver)observer);
+        sketchup.Eval("UI.fire_timers");
+
+        Assert.False((bool)sketchup.Eval("Sketchup.instance_variable_get(:@observers).last.respond_to?(:on_render_instances_updated)"));
+        Assert.False((bool)sketchup.Eval("Common.observer.respond_to?(:onQuit)"));
+    });
+
     [Fact]
     public void Toolbar_menu_and_timer_commands_run_dotnet_code() => sketchup.Ruby.Run(() =>
     {

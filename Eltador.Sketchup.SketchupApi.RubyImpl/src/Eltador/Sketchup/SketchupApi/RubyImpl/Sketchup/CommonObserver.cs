@@ -20,7 +20,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			RubyValue extensionModule = RubyApi.Do.rb_const_get(RubyApi.Object, "Eltador");
 			RubyValue sketchupApi = RubyApi.Do.rb_const_get(RubyApi.Object, "Sketchup");
 			RubyValue observerClass = RubyApi.Do.rb_const_get(sketchupApi, "AppObserver");
-			ThisClass = RubyApi.Do.rb_define_class_under(extensionModule, "AppObserver", observerClass);
+			ThisClass = RubyApi.Do.rb_define_class_under(extensionModule, "CommonObserver", observerClass);
 			RubyApi.rb_define_alloc_func_safe(RubyApi.Do, ThisClass, Allocator<ICommonObserver>.Allocate);
 
 			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "on_render_instances_updated", OnRenderInstancesUpdated);
