@@ -66,7 +66,7 @@ public class RemoteCadConsumer : ICadConsumer
 					await cad.RenderingSync.StopAllLiveSyncAsync();
 
 					_logger.LogInformation("Restart remote connection ...");
-					(connection, messageLoopTask) = await _restartDispatcher.InvokeAsync(() => StartupOnceAsync(cad, restartAttempt++).GetAwaiter().GetResult()).ConfigureAwait(false);
+					(connection, messageLoopTask) = await _restartDispatcher.InvokeAsync(() => StartupOnceAsync(cad, restartAttempt++)).Unwrap().ConfigureAwait(false);
 					await MaintainConnectionAsync(connection, messageLoopTask).ConfigureAwait(false);
 				}
 			}

@@ -15,12 +15,13 @@ public sealed class Session : IAsyncDisposable
 {
     public TestCad Host { get; } = new();
     public InProcessRendererProvider Renderers { get; } = new();
+    public DirectRestartDispatcher Restarts { get; } = new();
     public RemoteCadConsumer Consumer { get; }
     public Task ConnectionTask { get; private set; }
 
     public Session() =>
         Consumer = new RemoteCadConsumer(new EmptyLogger(), Renderers, new FixedStartInfoProvider(),
-            new RemoteCadServer(new NullLoggerFactory()), new DirectRestartDispatcher());
+            new RemoteCadServer(new NullLoggerFactory()), Restarts);
 
     public static async Task<Session> StartAsync()
     {
@@ -90,6 +91,25 @@ public class RemoteCadRoundTripTests
         Assert.Equal(1, second.Args.RestartAttempt);
         Assert.Equal("Plan", (await second.Cad.Task.WaitAsync(TimeSpan.FromSeconds(10))).Documents.ActiveDocument.Name);
         Assert.Equal(1, session.Host.TestRenderingSync.StopAllLiveSyncCount);
+    }
+
+    [Fact]
+    public async Task Shutdown_during_a_restarted_renderer_start_is_not_held_up_and_ends_that_renderer()
+    {
+        await using var session = await Session.StartAsync();
+        await (await session.Renderers.WaitForRendererAsync(0)).Cad.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var startup = new TaskCompletionSource();
+        session.Renderers.StartupGate = startup.Task;
+
+        session.BreakConnection();
+        var second = await session.Renderers.WaitForRendererAsync(1);
+        await second.Cad.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        // The CAD's thread is free while the restarted renderer starts, so the user's shutdown can run.
+        Assert.True(SpinWait.SpinUntil(() => !session.Restarts.Running, TimeSpan.FromSeconds(5)), "the restart holds the CAD's thread");
+        await session.Consumer.ShutdownAsync(ConsumerShutdownReason.CadClosed);
+        startup.SetResult();
+        Assert.Equal(ConsumerShutdownReason.ApplicationExited, await second.Shutdown.Task.WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
     [Fact]

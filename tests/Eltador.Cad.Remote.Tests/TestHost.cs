@@ -141,9 +141,17 @@ public class NullLoggerFactory : ILoggerFactory
     public ILogger CreateLogger(string name) => new EmptyLogger();
 }
 
+/// <summary>Runs a restart at once on the caller, as on the CAD's thread; Running is true while a restart holds it.</summary>
 public class DirectRestartDispatcher : ICadConnectionRestartDispatcher
 {
-    public Task<T> InvokeAsync<T>(Func<T> restartConnection) => Task.FromResult(restartConnection());
+    public bool Running { get; private set; }
+
+    public Task<T> InvokeAsync<T>(Func<T> restartConnection)
+    {
+        Running = true;
+        try { return Task.FromResult(restartConnection()); }
+        finally { Running = false; }
+    }
 }
 
 public class FixedStartInfoProvider : IProcessStartInfoProvider
@@ -168,6 +176,9 @@ public class InProcessRendererProvider : IProcessProvider
     private readonly List<Renderer> _renderers = [];
     private readonly SemaphoreSlim _started = new(0);
 
+    /// <summary>What the start of renderers launched from now on waits for.</summary>
+    public Task StartupGate { get; set; } = Task.CompletedTask;
+
     public async Task<Renderer> WaitForRendererAsync(int index)
     {
         while (true)
@@ -184,7 +195,7 @@ public class InProcessRendererProvider : IProcessProvider
     {
         var renderer = new Renderer { Args = ApplicationArgs.Parse(startInfo.Arguments.Split(' ')) };
         var client = new RemoteCadClient(new NullLoggerFactory(),
-            cad => { renderer.Cad.TrySetResult(cad); return Task.CompletedTask; },
+            cad => { renderer.Cad.TrySetResult(cad); return StartupGate; },
             reason => { renderer.Shutdown.TrySetResult(reason); return Task.CompletedTask; });
         renderer.Run = Task.Run(() => client.ConnectAndRunMessageLoopAsync(renderer.Args.Port));
         lock (_renderers)
