@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using static Eltador.RendererApi.EltadorAPI;
@@ -30,6 +31,7 @@ namespace Eltador.RendererApi
             int queryHandle = -1;
             var modelInstanceResult = new ModelEntityId[0];
             var placeholderInstanceResult = new ModelEntityId[0];
+            GCHandle callbackHandle = default;
 
             void Callback(
                 int referencedQueryHandle,
@@ -38,6 +40,9 @@ namespace Eltador.RendererApi
                 uint numPlaceholderIntersections,
                 IntPtr placeholderEntities)
             {
+                // The native side calls back once, so the delegate is released from here on.
+                callbackHandle.Free();
+
                 // Once cancellation is requested, late results are dropped. The task has already
                 // been cancelled by the registration.
                 if (cancellationToken.IsCancellationRequested)
@@ -54,9 +59,10 @@ namespace Eltador.RendererApi
                 Task.Run(() => callbackTcs.TrySetResult(null));
             }
 
-            // This local reference keeps the delegate reachable, and GC.KeepAlive in the finally
-            // block holds it until the query finishes.
+            // The handle keeps the delegate reachable until the native callback has run, also when
+            // a cancellation or stop request ends this method first; no native cancel exists.
             EltadorCallbackGroupIntersectionsComputed pinnedCallback = Callback;
+            callbackHandle = GCHandle.Alloc(pinnedCallback);
 
             void CancelQuery()
             {
@@ -94,6 +100,9 @@ namespace Eltador.RendererApi
             }
             catch
             {
+                // A query that did not start never calls back.
+                if (callbackHandle.IsAllocated)
+                    callbackHandle.Free();
                 return new IntersectionQueryResult(EltadorResult.GENERIC_ERROR);
             }
             finally

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using Eltador.RendererApi;
@@ -142,6 +143,44 @@ public class RendererApiTests
         Assert.Throws<EltadorInitializationException>(() => instance.StartClosedThenFailing());
         Assert.True(instance.IsStopped);
         Assert.True(instance.CloseCallback!.Join(TimeSpan.FromSeconds(5)), "the engine's close callback thread stays blocked");
+    }
+
+    // The native stand-in, whose intersection query runs on and holds its callback only as native code would.
+    public class RunningQueryApi : DispatchProxy
+    {
+        public WeakReference? Callback;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name != nameof(IEltadorApiNative.Eltador_QueryIntersectionsOfGroup))
+                return method.Invoke(EltadorNativeApi.DefaultInterface, args);
+            Callback = new WeakReference(args![3]);
+            return EltadorResult.OK;
+        }
+    }
+
+    [Fact]
+    public async Task A_cancelled_intersection_query_keeps_its_callback_for_the_native_side()
+    {
+        var api = DispatchProxy.Create<IEltadorApiNative, RunningQueryApi>();
+        var instance = new EltadorInstance(api, new ListLogger());
+        instance.OnLibraryUsageChanged += (_, args) => args.FilePath = Path.Combine(AppContext.BaseDirectory, "libEltador.Renderer.so");
+        Assert.True(instance.Start(new StartupParameters()));
+
+        using (var scope = instance.BeginApiScope())
+        {
+            Assert.True(scope.TryGetIntersectionQueryApi(out var queries));
+            var cancellation = new CancellationTokenSource();
+            var query = queries.QueryIntersectionsOfGroup(5, cancellation.Token);
+            cancellation.Cancel();
+            Assert.Equal(EltadorResult.CANCELLED, (await query).Result);
+        }
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        var callback = (EltadorAPI.EltadorCallbackGroupIntersectionsComputed?)((RunningQueryApi)(object)api).Callback!.Target;
+        Assert.NotNull(callback);
+        callback(0, 0, 0, 0, 0);
+        instance.Stop();
     }
 
     [Fact]
