@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using GlmSharp;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,8 +31,12 @@ namespace Eltador.RendererApi
             uint[] numberOfVerticesPerPath = new uint[0];
             vec2[] vertices = new vec2[0];
 
+            GCHandle callbackHandle = default;
             EltadorCallbackFootprintPaths callback = (uint numPaths, IntPtr numVerticesPerPathArray, uint numTotalVertices, IntPtr verticeArray, IntPtr _) =>
             {
+                // The native side calls back once, so the delegate is released from here on.
+                callbackHandle.Free();
+
                 if (cancellationToken.IsCancellationRequested)
                 {
                     callbackTcs.TrySetCanceled();
@@ -46,6 +51,9 @@ namespace Eltador.RendererApi
                 Task.Run(() => callbackTcs.TrySetResult(null));
             };
 
+            // The handle keeps the delegate reachable until the native callback has run, also when a
+            // stop request ends this method first; no native cancel exists.
+            callbackHandle = GCHandle.Alloc(callback);
             _eltadorInstance.EltadorStopRequested += OnStopCapturingCallback;
 
             try
@@ -68,6 +76,9 @@ namespace Eltador.RendererApi
             }
             catch (Exception)
             {
+                // A request that did not start never calls back.
+                if (callbackHandle.IsAllocated)
+                    callbackHandle.Free();
                 return new FootprintPathDataResult(EltadorResult.GENERIC_ERROR);
             }
             finally

@@ -152,9 +152,12 @@ public class RendererApiTests
 
         protected override object? Invoke(MethodInfo? method, object?[]? args)
         {
-            if (method!.Name != nameof(IEltadorApiNative.Eltador_QueryIntersectionsOfGroup))
+            if (method!.Name == nameof(IEltadorApiNative.Eltador_RequestFootprintPaths))
+                Callback = new WeakReference(args![1]);
+            else if (method.Name != nameof(IEltadorApiNative.Eltador_QueryIntersectionsOfGroup))
                 return method.Invoke(EltadorNativeApi.DefaultInterface, args);
-            Callback = new WeakReference(args![3]);
+            else
+                Callback = new WeakReference(args![3]);
             return EltadorResult.OK;
         }
     }
@@ -181,6 +184,30 @@ public class RendererApiTests
         Assert.NotNull(callback);
         callback(0, 0, 0, 0, 0);
         instance.Stop();
+    }
+
+    [Fact]
+    public async Task A_footprint_request_ended_by_a_stop_keeps_its_callback_for_the_native_side()
+    {
+        var api = DispatchProxy.Create<IEltadorApiNative, RunningQueryApi>();
+        var instance = new EltadorInstance(api, new ListLogger());
+        instance.OnLibraryUsageChanged += (_, args) => args.FilePath = Path.Combine(AppContext.BaseDirectory, "libEltador.Renderer.so");
+        Assert.True(instance.Start(new StartupParameters()));
+
+        Task stop;
+        using (var scope = instance.BeginApiScope())
+        {
+            Assert.True(scope.TryGetFootprintImageApi(out var footprints));
+            var request = footprints.RequestFootprintPaths();
+            stop = Task.Run(instance.Stop);
+            Assert.Equal(EltadorResult.CANCELLED, (await request).Result);
+        }
+        await stop;
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        var callback = (EltadorAPI.EltadorCallbackFootprintPaths?)((RunningQueryApi)(object)api).Callback!.Target;
+        Assert.NotNull(callback);
+        callback(0, 0, 0, 0, 0);
     }
 
     [Fact]
