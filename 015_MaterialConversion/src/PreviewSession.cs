@@ -28,17 +28,6 @@ namespace MaterialConversion
 
         public async Task<ServiceBase> LoadPreviewAsync(Viewport viewport, CancellationToken cancellationToken)
         {
-            // Register the reset first so cancelling the token clears the running, capture,
-            // document, viewport and BIM-mode state set below. If the token is already cancelled,
-            // Register runs this reset at once.
-            cancellationToken.Register(() => this.viewerState.Subscribe(state =>
-            {
-                state.IsRunning = false;
-                state.IsCapturing = false;
-                state.RenderedDocument = null;
-                state.LiveViewport = null;
-                state.IsBimModeActive = false;
-            }));
             CaptureService captureService = this.captureServiceFactory();
             this.viewerState.Subscribe(state =>
             {
@@ -49,6 +38,17 @@ namespace MaterialConversion
                 state.RenderedDocument = (DocumentHandle)this.documentStore.ActiveDocument;
                 state.LiveViewport = viewport;
             });
+            // Registered after the state above is set, so cancelling the token clears the running,
+            // capture, document, viewport and BIM-mode state. If the token is already cancelled,
+            // Register runs this reset at once.
+            cancellationToken.Register(() => this.viewerState.Subscribe(state =>
+            {
+                state.IsRunning = false;
+                state.IsCapturing = false;
+                state.RenderedDocument = null;
+                state.LiveViewport = null;
+                state.IsBimModeActive = false;
+            }));
             // The view is built from the same active document recorded as RenderedDocument above.
             DocumentView documentView = DocumentView.FromDocument(this.documentStore.ActiveDocument);
             viewport.Attach(documentView);
