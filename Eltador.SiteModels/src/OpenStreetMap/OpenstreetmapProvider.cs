@@ -251,8 +251,15 @@ namespace Eltador.SiteModels.OpenStreetMap
             var parentsById = new ConcurrentDictionary<long, OsmGeo[]>();
 
             // Entries for which CreatePseudo3dData returns null are left out, so the count logged
-            // afterwards can be lower than the number of buildings.
-            var pseudo3dData = taggedWayData.AsParallel().Select(osmGeo => osmGeo.CreatePseudo3dData(nodeCoordinates, osmGeo.IsBuilding(), boundaryGeometry, culture)).Where(_ => _ is not null).ToArray();
+            // afterwards can be lower than the number of buildings. Each entry records its
+            // geometries under its id: the building parts linked to it, else the building itself.
+            var pseudo3dData = taggedWayData.AsParallel().Select(osmGeo =>
+            {
+                var data = osmGeo.CreatePseudo3dData(nodeCoordinates, osmGeo.IsBuilding(), boundaryGeometry, culture);
+                if (data is not null)
+                    parentsById[data.Id] = wayWithParts.TryGetValue(osmGeo, out var parts) ? parts : new[] { osmGeo };
+                return data;
+            }).Where(_ => _ is not null).ToArray();
 
             // geometriesById wraps parentsById directly, so it reflects whatever parentsById
             // holds.
