@@ -54,17 +54,20 @@ public class RawImageConverter : IImageConverter
 
         // Result of this line is actually BGRA32, so we need to swap
         // This implicit conversion is not documented!!!
+        var buffer = sollavexBitmap.Buffer;
         if (pixelFormat.Value == PixelFormats.Bgra32)
         {
-            // Swaps in place, so the Bitmap2 buffer is changed and a second call swaps it back.
-            SwapRedBlueChannels(sollavexBitmap.Buffer);
+            // Swaps in a copy, so the Bitmap2 buffer is left as it is and a second call gives the
+            // same colours.
+            buffer = (byte[])sollavexBitmap.Buffer.Clone();
+            SwapRedBlueChannels(buffer);
         }
 
         // Assumes one byte per channel with no row padding, which matches the only accepted data
         // type, UINT8. A width of 10 with 4 channels gives 40.
         var stride = sollavexBitmap.Width * sollavexBitmap.Channels;
         var bitmap = new WriteableBitmap(sollavexBitmap.Width, sollavexBitmap.Height, 96.0, 96.0, pixelFormat.Value, null);
-        bitmap.WritePixels(new(0, 0, sollavexBitmap.Width, sollavexBitmap.Height), sollavexBitmap.Buffer, stride, 0);
+        bitmap.WritePixels(new(0, 0, sollavexBitmap.Width, sollavexBitmap.Height), buffer, stride, 0);
         bitmap.Freeze(); // Prevent memory leaks
         return bitmap;
     }

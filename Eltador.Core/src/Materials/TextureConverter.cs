@@ -86,6 +86,7 @@ namespace Eltador.Materials
 			}
 
 			System.Windows.Media.PixelFormat format;
+			var pixels = texture.Bitmap;
 			switch (texture.PixelFormat)
 			{
 				case Cad.Materials.PixelFormat.Gray8:
@@ -98,9 +99,10 @@ namespace Eltador.Materials
 					format = PixelFormats.Bgr24;
 					break;
 				case Cad.Materials.PixelFormat.RGBA32:
-					// This swaps the channels in place in the caller's buffer, so converting the
-					// same texture twice swaps the channels back.
-					ConvertRgbaToBgra(texture.Bitmap);
+					// The channels are swapped in a copy, so the caller's buffer keeps its RGBA
+					// order and converting the same texture twice gives the same colours.
+					pixels = (byte[])texture.Bitmap.Clone();
+					ConvertRgbaToBgra(pixels);
 					format = PixelFormats.Bgra32;
 					break;
 				case Cad.Materials.PixelFormat.BGRA32:
@@ -116,7 +118,7 @@ namespace Eltador.Materials
 			var stride = texture.PixelWidth * bitsPerPixel; // width * pixel
 
 			WriteableBitmap bitmap = new WriteableBitmap(texture.PixelWidth, texture.PixelHeight, 96, 96, format, null);
-			bitmap.WritePixels(new Int32Rect(0, 0, texture.PixelWidth, texture.PixelHeight), texture.Bitmap, stride, 0);
+			bitmap.WritePixels(new Int32Rect(0, 0, texture.PixelWidth, texture.PixelHeight), pixels, stride, 0);
 			bitmap.Freeze();
 
 			return bitmap;
