@@ -134,6 +134,39 @@ public class EditorPanelTests
     });
 
     [Fact]
+    public void Back_AfterAnExportAndAFailedSave_RebuildsTheAssetFromTheSavedProject() => UiThread.Run(async () =>
+    {
+        var (container, editor, panel) = await OpenNewProjectAsync();
+        var window = new Window { Content = panel };
+        window.Show();
+        editor.Title = "Chair";
+        editor.Description = "Four oak legs";
+        var model = Path.Combine(container.Resolve<ISettingsManager>().Load().ProjectDirectory, "..", "chair.obj");
+        File.WriteAllText(model, "v 0 0 0\nv 1 0 0\nv 1 2 0\nf 1 2 3\n");
+        editor.ImportModel(model, _ => true);
+        await WhileAsync(() => editor.IsModelLoading);
+        EditorPanel.CreateThumbnailCommand.Execute(null, panel);
+        await WhileAsync(() => !editor.HasThumbnail);
+        ApplicationCommands.Save.Execute(null, panel);
+        var definitionFile = container.Resolve<AssetUtilities>().GetAssetDefinitionPath(editor.ActiveProject, container.Resolve<ISettingsManager>().Load().OutputDirectory);
+
+        editor.Description = "Oak";
+        EditorPanel.ExportCommand.Execute(null, panel);
+        File.Move(editor.ProjectFilePath, editor.ProjectFilePath + ".saved");
+        Directory.CreateDirectory(editor.ProjectFilePath); // the save cannot write the project file
+        var saveFailed = Task.Run(() => CloseWindow(Eltador.ContentTooling.Localization.Common.SaveChangesAndExport_Button, new CancellationTokenSource(10_000).Token));
+        ApplicationCommands.Save.Execute(null, panel);
+        Assert.True(await saveFailed, "The save's error message did not show.");
+        Directory.Delete(editor.ProjectFilePath);
+        File.Move(editor.ProjectFilePath + ".saved", editor.ProjectFilePath);
+        editor.DiscardChanges(); // as the prompt's Discard does before Back goes on
+        NavigationCommands.BrowseBack.Execute(null, panel);
+
+        Assert.Equal("Four oak legs", new AssetDefinitionParser(null).ParseDefinition(File.ReadAllText(definitionFile)).Description);
+        window.Close();
+    });
+
+    [Fact]
     public void ExportMaterial_AsksForTheFileOfAMaterialPackage() => UiThread.Run(async () =>
     {
         var (_, _, panel) = await OpenNewProjectAsync();

@@ -208,8 +208,10 @@ namespace Eltador.CustomAssetEditor.Editor
             }
 
             // A full save makes the last export match the saved state, so there is nothing to roll
-            // back when leaving.
-            _unsavedExport = false;
+            // back when leaving. After a failed save an export-only run is still rolled back.
+            if (saveProjectTask.Result) {
+                _unsavedExport = false;
+            }
 
             // The return value reports the save only; an export failure after a successful save
             // still yields true.
