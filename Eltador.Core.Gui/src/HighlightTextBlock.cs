@@ -242,10 +242,9 @@ namespace Eltador.Core.Gui
                 var text = start.GetTextInRun(LogicalDirection.Forward);
                 var startBase = start;
 
-                // HighlightText is used as a regex pattern, matched case-insensitively. Characters
-                // such as "." or "(" act as pattern syntax, and an invalid pattern throws
-                // ArgumentException.
-                foreach (Match match in Regex.Matches(text, highlightText, RegexOptions.IgnoreCase))
+                // HighlightText is matched as plain text, case-insensitively. Characters such as
+                // "." or "(" are escaped, so they match themselves.
+                foreach (Match match in Regex.Matches(text, Regex.Escape(highlightText), RegexOptions.IgnoreCase))
                 {
                     start = startBase.GetPositionAtOffset(match.Index, LogicalDirection.Forward);
 
