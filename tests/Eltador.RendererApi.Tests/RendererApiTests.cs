@@ -25,9 +25,9 @@ public class RendererApiTests
     [DllImport("Eltador.Renderer")] private static extern int StandIn_GetInstance(nint renderer, uint model, uint instance, float[] translation);
     [DllImport("Eltador.Renderer")] private static extern int StandIn_GetMaterialDiffuseFile(nint renderer, uint id, StringBuilder file, int fileSize);
 
-    private static EltadorInstance CreateInstance(ListLogger logger, string libraryDirectory)
+    private static EltadorInstance CreateInstance(ListLogger logger, string libraryDirectory, IEltadorApiNative? api = null)
     {
-        var instance = new EltadorInstance(EltadorNativeApi.DefaultInterface, logger);
+        var instance = new EltadorInstance(api ?? EltadorNativeApi.DefaultInterface, logger);
         instance.OnLibraryUsageChanged += (_, args) =>
         {
             if (args.IsUsed)
@@ -166,8 +166,7 @@ public class RendererApiTests
     public async Task A_cancelled_intersection_query_keeps_its_callback_for_the_native_side()
     {
         var api = DispatchProxy.Create<IEltadorApiNative, RunningQueryApi>();
-        var instance = new EltadorInstance(api, new ListLogger());
-        instance.OnLibraryUsageChanged += (_, args) => args.FilePath = Path.Combine(AppContext.BaseDirectory, "libEltador.Renderer.so");
+        var instance = CreateInstance(new ListLogger(), AppContext.BaseDirectory, api);
         Assert.True(instance.Start(new StartupParameters()));
 
         using (var scope = instance.BeginApiScope())
@@ -190,8 +189,7 @@ public class RendererApiTests
     public async Task A_footprint_request_ended_by_a_stop_keeps_its_callback_for_the_native_side()
     {
         var api = DispatchProxy.Create<IEltadorApiNative, RunningQueryApi>();
-        var instance = new EltadorInstance(api, new ListLogger());
-        instance.OnLibraryUsageChanged += (_, args) => args.FilePath = Path.Combine(AppContext.BaseDirectory, "libEltador.Renderer.so");
+        var instance = CreateInstance(new ListLogger(), AppContext.BaseDirectory, api);
         Assert.True(instance.Start(new StartupParameters()));
 
         Task stop;
