@@ -112,34 +112,23 @@ public class SettingsTests(GuiHost host) : IDisposable
         var settings = new SettingsDataProvider(new SettingsSerializer(Logger), _fileSystem, Logger, _directory);
         settings.InitializeSettings();
         settings.CurrentSettingsData.SetValue<Setting.ProjectionMode, ProjectionModes>(ProjectionModes.VIDEO);
-        var state = new AppState();
+        var mode = GuiMode.Default;
+        EventHandler<GuiModeChangedEventArgs> modeChanged = null;
+        var state = Fake.Of<IApplicationState>((method, args) =>
+        {
+            if (method.Name == "add_GuiModeChanged") modeChanged += (EventHandler<GuiModeChangedEventArgs>)args[0];
+            return method.Name == "get_GuiMode" ? mode : null;
+        });
+        // The GUI mode, switched as the video editor is opened and closed.
+        void Set(GuiMode next) => modeChanged(state, new GuiModeChangedEventArgs(mode, mode = next));
         var viewModel = host.Ui.Invoke(() => new RenderingSettingsViewModel(Fake.Of<IHmdState>(),
             Fake.Of<IEltadorCameraSync>(), Fake.Of<ICameraSyncState>(), settings, state));
 
         Assert.True(viewModel.DofStrength.IsLocked);
-        host.Ui.Invoke(() => state.Set(GuiMode.VideoEditor));
+        host.Ui.Invoke(() => Set(GuiMode.VideoEditor));
         Assert.False(viewModel.DofStrength.IsLocked);
-        host.Ui.Invoke(() => state.Set(GuiMode.Default));
+        host.Ui.Invoke(() => Set(GuiMode.Default));
         Assert.True(viewModel.DofStrength.IsLocked);
-    }
-
-    /// <summary>The GUI mode, switched as the video editor is opened and closed.</summary>
-    private sealed class AppState : IApplicationState
-    {
-        public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler<GuiModeChangedEventArgs> GuiModeChanged;
-        public GuiMode GuiMode { get; private set; }
-        public bool HasExited => false;
-
-        public void Set(GuiMode mode)
-        {
-            var old = GuiMode;
-            GuiMode = mode;
-            GuiModeChanged?.Invoke(this, new GuiModeChangedEventArgs(old, mode));
-        }
-
-        public bool ResetGuiMode() => throw new NotSupportedException();
-        public void Exit() => throw new NotSupportedException();
     }
 
     /// <summary>The renderer's capture state, changed from another thread as the renderer changes it.</summary>
