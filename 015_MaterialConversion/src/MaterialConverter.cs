@@ -167,18 +167,17 @@ public sealed class MaterialConverter : IRecordStore
         var tintColor = localVwMaterial.TintColor;
         var waterColor = localVwMaterial.WaterColor;
 
-        // Only the first colour equal to transparent white is replaced, in the order tint, then
-        // water, then diffuse. If tint and water are both transparent white, only the tint takes
-        // the free-space colour and the water keeps transparent white.
+        // Each of tint, water and diffuse that equals transparent white takes the free-space
+        // colour.
         if (tintColor == MaterialColorMapper.TransparentWhite)
         {
             tintColor = ColorMath.ToMediaColor(freeSpaceToSpaceColor);
         }
-        else if (waterColor == MaterialColorMapper.TransparentWhite)
+        if (waterColor == MaterialColorMapper.TransparentWhite)
         {
             waterColor = ColorMath.ToMediaColor(freeSpaceToSpaceColor);
         }
-        else if (diffuse == MaterialColorMapper.TransparentWhite)
+        if (diffuse == MaterialColorMapper.TransparentWhite)
         {
             diffuse = ColorMath.ToMediaColor(freeSpaceToSpaceColor);
         }
