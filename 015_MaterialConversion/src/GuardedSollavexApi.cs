@@ -311,7 +311,7 @@ public sealed class GuardedSollavexApi : IPluginApi
 	}
 
 	/// <summary>
-	/// LiveSyncController treats any value other than None as a reason to pause.
+	/// LiveSyncController treats any value other than Running as a reason to pause.
 	/// </summary>
 	public LiveSyncPauseState ShouldPauseLiveSync()
 	{

@@ -22,7 +22,7 @@ public class LiveSyncController : IToolHandle
 		{
 			if (owner.refreshGate.IsRegistered(queueId))
 			{
-				if (owner.pluginApi.ShouldPauseLiveSync() != LiveSyncPauseState.None)
+				if (owner.pluginApi.ShouldPauseLiveSync() != LiveSyncPauseState.Running)
 				{
 					owner.IsPausedByHost = true;
 				}
@@ -134,7 +134,7 @@ public class LiveSyncController : IToolHandle
 	{
 		if (refreshGate.IsIdle())
 		{
-			if (pluginApi.ShouldPauseLiveSync() == LiveSyncPauseState.None)
+			if (pluginApi.ShouldPauseLiveSync() == LiveSyncPauseState.Running)
 			{
 				IsPausedByHost = false;
 			}
