@@ -210,8 +210,8 @@ namespace MaterialConversion
         private enum ReflectionMode
         {
             Off,
-            Sharp,
-            Blurred
+            Blurred,
+            Sharp
         }
 
         /// <summary>

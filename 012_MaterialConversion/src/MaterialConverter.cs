@@ -152,7 +152,7 @@ namespace MaterialConversion
         }
 
         /// <summary>
-        /// Roughness rises as reflection is reduced: Off gives 0.95, Sharp 0.90 and Blurred 0.80.
+        /// Roughness rises as reflection is reduced: Off gives 0.95, Blurred 0.90 and Sharp 0.80.
         /// Anything else gives null.
         /// </summary>
         private static float? LevelToValue(ReflectionMode? reflection)
@@ -161,9 +161,9 @@ namespace MaterialConversion
             {
                 case ReflectionMode.Off:
                     return 0.95f;
-                case ReflectionMode.Sharp:
-                    return 0.90f;
                 case ReflectionMode.Blurred:
+                    return 0.90f;
+                case ReflectionMode.Sharp:
                     return 0.80f;
                 default:
                     return null;
