@@ -254,7 +254,7 @@ namespace Eltador.Sollavex.Plugin.Material.Conversion
 
         /// <summary>
         /// Only byte channels with 1, 3 or 4 channels are supported. A single channel is reported
-        /// as RGB.
+        /// as grey.
         /// </summary>
         private static PixelFormat? GetPixelFormat(ChannelDataType dataType, int channels)
         {
