@@ -1,4 +1,5 @@
 using LibRuby;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace Eltador.Ruby.Tests;
@@ -81,6 +82,26 @@ public class RubyApiTests(RubyFixture ruby) : IClassFixture<RubyFixture>
         Assert.Equal(3, (int)Do.rb_funcallv(value, "count"));
         Assert.Contains("can not be created from ruby", Assert.Throws<RubyException>(() => Do.rb_eval_string("NetThing.new")).Message);
     });
+
+    [Fact]
+    public void Wrapped_dotnet_objects_are_released_once_both_sides_drop_them() => ruby.Run(() =>
+    {
+        var dropped = WrapAndDrop(Do.rb_define_class("NetDropped", RubyApi.Object));
+        for (var i = 0; i < 3 && dropped.IsAlive; i++)
+        {
+            Do.rb_funcallv(Do.rb_const_get(RubyApi.Object, "GC"), "start");
+            GC.Collect();
+        }
+        Assert.False(dropped.IsAlive);
+    });
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference WrapAndDrop(RubyValue rubyClass)
+    {
+        var list = new List<int> { 1 };
+        Allocator<List<int>>.Get(list, rubyClass);
+        return new WeakReference(list);
+    }
 
     [Fact]
     public void Exceptions_cross_both_ways() => ruby.Run(() =>

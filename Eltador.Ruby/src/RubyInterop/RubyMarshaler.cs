@@ -81,10 +81,9 @@ namespace RubyInterop
             val2Cont[val] = cont;
             cont.RubyValue = v;
 
-            // Ties the .NET object to the interpreter value so it is not collected while the value
-            // is reachable.
-            NativeWrapper.KeepAlive(val, v);
-
+            // The dictionaries hold the .NET object for as long as the interpreter holds v, and the
+            // free callback drops them; v is not kept alive through NativeWrapper, since the
+            // dictionaries would keep it marked for good.
             return v;
         }
     }

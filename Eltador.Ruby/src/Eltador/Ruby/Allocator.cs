@@ -64,9 +64,9 @@ namespace Eltador.Ruby
             Instances[id] = stub;
             InstancesByNativeObject[obj] = stub;
             stub.RubyValue = result;
-            // Registration makes the mark callback keep result alive for as long as obj is
-            // reachable from .NET.
-            RubyInstance.RegisterAllocatedInstance(obj, result);
+            // The tables hold obj for as long as the interpreter holds result, and its free callback
+            // drops them; result is not registered for marking, since the tables would keep it
+            // marked for good.
             return result;
         }
     }
