@@ -370,8 +370,8 @@ namespace RubyInterop {
 
         /// <summary>
         /// Maps fixnums to long, floats to double, booleans and nil to their .NET forms, and
-        /// strings and arrays through the explicit casts; any other heap type throws
-        /// NotImplementedException naming its tag.
+        /// strings and arrays through the explicit casts; symbols throw NotSupportedException, and
+        /// any other heap type throws NotImplementedException naming its tag.
         /// </summary>
         public static object ToNativeObject(RubyValue value) {
             if ((value.Value & SpecialMask) != 0) {
@@ -383,6 +383,8 @@ namespace RubyInterop {
                     return true;
                 } else if (value == Undefined) {
                     throw new Exception(StringTable.ReadEmbeddedString(401));
+                } else if ((value.Value & SymbolMask) == SymbolFlag) {
+                    throw new NotSupportedException("Symbols not supported in CLR");
                 }
             }
 
