@@ -25,7 +25,7 @@ using Eltador.Common.Gui.Tests;
 /// what it holds, its horizon found among the renderer's horizon textures, into the current settings without resetting
 /// the rest. Selecting an entry lets WPF enable Import. The renderer window's settings are locked while a capture or a
 /// view export runs, and stay locked until both have ended. In video projection, depth of field is locked while the
-/// video editor is closed.
+/// video editor is closed, also when the host sync sets that projection.
 /// </summary>
 public class SettingsTests(GuiHost host) : IDisposable
 {
@@ -128,6 +128,21 @@ public class SettingsTests(GuiHost host) : IDisposable
         host.Ui.Invoke(() => Set(GuiMode.VideoEditor));
         Assert.False(viewModel.DofStrength.IsLocked);
         host.Ui.Invoke(() => Set(GuiMode.Default));
+        Assert.True(viewModel.DofStrength.IsLocked);
+    }
+
+    [Fact]
+    public void TheDepthOfFieldIsLockedWhenTheHostSyncLocksTheVideoProjection()
+    {
+        var settings = new SettingsDataProvider(new SettingsSerializer(Logger), _fileSystem, Logger, _directory);
+        settings.InitializeSettings();
+        // The host syncs its camera in video projection while the page's own mode is perspective.
+        var cameraSync = Fake.Of<IEltadorCameraSync>((method, args) => method.Name == "GetOverwrittenProjectionMode" ? ProjectionModes.VIDEO : null);
+        var syncState = Fake.Of<ICameraSyncState>((method, args) => method.Name == "get_SyncHostAppToEltador" ? true : null);
+        var viewModel = host.Ui.Invoke(() => new RenderingSettingsViewModel(Fake.Of<IHmdState>(), cameraSync, syncState,
+            settings, Fake.Of<IApplicationState>()));
+
+        Assert.Equal(ProjectionModes.VIDEO, viewModel.ProjectionMode.ActiveValue);
         Assert.True(viewModel.DofStrength.IsLocked);
     }
 

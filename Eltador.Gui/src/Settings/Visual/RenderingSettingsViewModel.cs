@@ -178,8 +178,6 @@ namespace Eltador.Gui.Settings.Visual
             // The rendering style forces brightness to 50 and hides manual exposure control.
             ExposureBrightness.SetLockedState(style == BasicTypes.RenderingStyle.LIGHT_VIEW, 50f);
             
-            ReevaluateFoV();
-            
             var projCamProjMode = default(ProjectionModes);
             // Without a host-supplied mode, the lock falls back to the enum's default value.
             if (_cameraSyncParams.GetOverwrittenProjectionMode() is ProjectionModes value)
@@ -188,11 +186,12 @@ namespace Eltador.Gui.Settings.Visual
             }
 
             var lockProjMode = _cameraSyncState.SyncHostAppToEltador;
-            var projectionModeSetToVideoMode = ProjectionMode.ActiveValue == ProjectionModes.VIDEO;
             ProjectionMode.SetLockedState(hmdEnabled || lockProjMode, projCamProjMode);
-            // The projection mode is read before locking, because locking may replace the active
+            ReevaluateFoV();
+            // The projection mode is read after locking, because locking may replace the active
             // value with the host-synced mode. Video mode only disables depth of field while the
             // video editor is closed or the mode is locked.
+            var projectionModeSetToVideoMode = ProjectionMode.ActiveValue == ProjectionModes.VIDEO;
             if (!ProjectionMode.IsLocked && projectionModeSetToVideoMode && IsVideoEditorOpen)
                 projectionModeSetToVideoMode = false;
             DofStrength.SetLockedState(hmdEnabled || projectionModeSetToVideoMode, 0f);
