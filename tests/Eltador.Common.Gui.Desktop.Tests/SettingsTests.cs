@@ -1,11 +1,14 @@
 using System.ComponentModel;
 using System.IO;
+using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Eltador.BasicTypes;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
+using Eltador.Gui.Settings;
 using Eltador.Gui.Settings.General;
 using Eltador.Gui.Settings.RendererWindow;
 using Eltador.Gui.Settings.Visual;
@@ -25,7 +28,8 @@ using Eltador.Common.Gui.Tests;
 /// what it holds, its horizon found among the renderer's horizon textures, into the current settings without resetting
 /// the rest. Selecting an entry lets WPF enable Import. The renderer window's settings are locked while a capture or a
 /// view export runs, and stay locked until both have ended. In video projection, depth of field is locked while the
-/// video editor is closed, also when the host sync sets that projection.
+/// video editor is closed, also when the host sync sets that projection. Dragging a slider raises its begin and end of
+/// change to handlers of the events' declared type.
 /// </summary>
 public class SettingsTests(GuiHost host) : IDisposable
 {
@@ -145,6 +149,20 @@ public class SettingsTests(GuiHost host) : IDisposable
         Assert.Equal(ProjectionModes.VIDEO, viewModel.ProjectionMode.ActiveValue);
         Assert.True(viewModel.DofStrength.IsLocked);
     }
+
+    [Fact]
+    public void ADragOfTheSliderReachesHandlersOfTheDeclaredHandlerType() => host.Ui.Invoke(() =>
+    {
+        var slider = new SliderSetting();
+        var raised = new List<string>();
+        slider.AddHandler(SliderSetting.BeginChangeValueEvent, new SliderSetting.ResetEventHandler((_, _) => raised.Add("begin")));
+        slider.AddHandler(SliderSetting.EndChangeValueEvent, new SliderSetting.ResetEventHandler((_, _) => raised.Add("end")));
+        var thumbHost = (UIElement)slider.FindName("NativeSlider");
+
+        thumbHost.RaiseEvent(new DragStartedEventArgs(0, 0));
+        thumbHost.RaiseEvent(new DragCompletedEventArgs(0, 0, false));
+        Assert.Equal(["begin", "end"], raised);
+    });
 
     /// <summary>The renderer's capture state, changed from another thread as the renderer changes it.</summary>
     private sealed class CaptureState : IApiCaptureState

@@ -372,12 +372,12 @@ namespace Eltador.Gui.Settings
 
         private void NativeSlider_OnDragStarted(object sender, DragStartedEventArgs e)
         {
-            this.RaiseEvent(new RoutedEventArgs(BeginChangeValueEvent));
+            this.RaiseEvent(new ResetEventArgs(BeginChangeValueEvent, this));
         }
 
         private void NativeSlider_OnDragCompleted(object sender, DragCompletedEventArgs e)
         {
-            this.RaiseEvent(new RoutedEventArgs(EndChangeValueEvent));
+            this.RaiseEvent(new ResetEventArgs(EndChangeValueEvent, this));
         }
 
         /// <summary>
