@@ -222,16 +222,20 @@ namespace Eltador
             {
                 foreach (var dataEntry in _resetPointData)
                 {
+                    var existed = Strategy.GetStoredData(Document, new Cad.EmbeddedData.DataObjectIdentifier(dataEntry.Key, string.Empty)) != null;
                     await Strategy.ExecuteOperationsAsync(Document, [new Cad.EmbeddedData.SetEmbeddedDataOperation { DataObject = new Cad.EmbeddedData.DataObject(new Cad.EmbeddedData.DataObjectIdentifier(dataEntry.Key, string.Empty), dataEntry.Value) }]);
-                    storedIds.Add(dataEntry.Key);
+                    if (!existed)
+                    {
+                        storedIds.Add(dataEntry.Key);
+                    }
                 }
 
                 return true;
             }
             catch (Exception ex)
             {
-                // Deletes only the ids written during this restore. Their values from before the
-                // restore are not brought back.
+                // Deletes only the ids that this restore created. Ids that were already in the
+                // document are left, with the value the restore wrote.
                 foreach (var storedId in storedIds)
                 {
                     await DeleteAsync(storedId);

@@ -34,6 +34,28 @@ public class CollaborationTests
         Assert.False(provider.TryGetViewData("South", out _));
     }
 
+    [Fact]
+    public async Task ARestoreThatFailsMidwayKeepsTheViewsThatWereInTheDocument()
+    {
+        var resolver = new TypeNameResolver(new DummyExternalTypeRepositoryProvider());
+        resolver.InitializeLocalRepository();
+        var store = new MemoryEmbeddedData();
+        var factory = new EmbeddedEltadorViewsProviderFactory(store, new EltadorViewsSerializer(resolver), Logger);
+        var provider = (EmbeddedEltadorViewsProvider)factory.CreateForDocument(new Document());
+        var (north, northData) = provider.GetOrCreateEmbeddedData("North");
+        await provider.SetAsync(north, northData);
+        var (south, southData) = provider.GetOrCreateEmbeddedData("South");
+        await provider.SetAsync(south, southData);
+        var resetPoint = await provider.CreateResetPointAsync();
+
+        var writes = 0;
+        store.DataObjectsModified += (_, _) => { if (++writes == 2) throw new IOException("Disk full"); };
+
+        Assert.False(await provider.RestoreDataFromResetPointAsync(resetPoint));
+        Assert.True(provider.TryGetPayload(north, out _));
+        Assert.True(provider.TryGetPayload(south, out _));
+    }
+
     /// <summary>
     /// The BIM Track project picker's hubs and projects from the BIM Track stand-in, which the outside-services setting
     /// points at: refused before the sign-in, listed after it. The sign-in goes through the user's browser: here a
