@@ -21,4 +21,16 @@ public class TextureConverterTests
         Assert.Equal([30, 20, 10, 255], pixel);
         Assert.Equal([10, 20, 30, 255], texture.Bitmap);
     }
+
+    [Fact]
+    public void AnEmptyBitmapTextureGivesASlotWithoutAFile()
+    {
+        var texture = new ImageTexture
+        {
+            Transformation = new ImplicitTransformation(),
+            ImageSource = new BitmapTextureSource { Bitmap = [], PixelWidth = 0, PixelHeight = 4, PixelFormat = PixelFormat.RGBA32 }
+        };
+
+        Assert.False(new TextureConverter(null).Convert(texture, GlmSharp.mat3.Identity).IsDefined);
+    }
 }

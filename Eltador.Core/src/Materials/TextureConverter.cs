@@ -55,12 +55,16 @@ namespace Eltador.Materials
 				}
 				else if (imageTexture.ImageSource is BitmapTextureSource bitmapTexture)
 				{
-					// ToBitmapSource returns null for zero width or height.
+					// ToBitmapSource returns null for zero width or height; such a texture leaves
+					// the slot without a file.
 					var bitmapSource = ToBitmapSource(bitmapTexture);
-					var fileFormat = BitmapTools.GetFileFormatForPixelFormat(bitmapSource.Format);
-					var content = bitmapSource.ToByteArrayAccordingToExtension(fileFormat.Extension);
-					var path = _textureCache.Write(content, bitmapTexture.FilenameHint, fileFormat.Extension);
-					textureParams.File = path;
+					if (bitmapSource != null)
+					{
+						var fileFormat = BitmapTools.GetFileFormatForPixelFormat(bitmapSource.Format);
+						var content = bitmapSource.ToByteArrayAccordingToExtension(fileFormat.Extension);
+						var path = _textureCache.Write(content, bitmapTexture.FilenameHint, fileFormat.Extension);
+						textureParams.File = path;
+					}
 				}
 			}
 
