@@ -64,4 +64,10 @@ public class CollaborationTests
         Assert.Equal((BcfImportStates.InvalidProjectname, "Other"), (result.State, result.BcfProjectName));
         Assert.Same(CollaborationIssueState.Unknown, BcfStatusToCollaborationStateConverter.ConvertBcfToCollaborationIssueState("Closed"));
     }
+
+    [Fact]
+    public void TheUnsetUserIsNamedWithTheUnsetLabel()
+    {
+        Assert.Equal(Eltador.Localization.BimTrack.UnsetValue, Collaboration.BimTrack.BimTrackUnsetElements.UnsetUser.Name);
+    }
 }

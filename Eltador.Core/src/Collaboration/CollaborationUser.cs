@@ -6,7 +6,7 @@ namespace Eltador.Collaboration
     {
         public int Id { get; }
 
-        public string Name { get; private set; }
+        public virtual string Name { get; private set; }
 
         public string Email { get; private set; }
 

@@ -11,7 +11,7 @@ namespace Eltador.Collaboration.BimTrack
 		/// </summary>
 		public int Id { get; }
 
-		public string Name { get; }
+		public virtual string Name { get; }
 
 		/// <summary>
 		/// Identifier of the custom attribute the value belongs to.

@@ -15,7 +15,7 @@ namespace Eltador.Collaboration.BimTrack
 		/// <summary>
 		/// Issue phase visible name.
 		/// </summary>
-		public string Name { get; }
+		public virtual string Name { get; }
 
 		/// <summary>
 		/// Issue phase color defined by the administrator.

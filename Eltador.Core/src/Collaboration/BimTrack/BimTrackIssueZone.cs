@@ -8,7 +8,7 @@ namespace Eltador.Collaboration.BimTrack
     public class BimTrackIssueZone
     {
         public int Id { get; }
-        public string Name { get; }
+        public virtual string Name { get; }
         public Color Color { get; }
         
         /// <summary>

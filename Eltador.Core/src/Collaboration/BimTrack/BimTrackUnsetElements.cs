@@ -28,7 +28,7 @@ namespace Eltador.Collaboration.BimTrack
 
         private class UnsetCollaborationUser : CollaborationUser
         {
-            public string Name => Localization.BimTrack.UnsetValue;
+            public override string Name => Localization.BimTrack.UnsetValue;
 
             /// <summary>
             /// Id -1 marks the placeholder; the remaining fields are left null or default.
@@ -40,7 +40,7 @@ namespace Eltador.Collaboration.BimTrack
 
         private class UnsetBimTrackCustomAttribute : BimTrackCustomAttributeValue
         {
-            public string Name => Localization.BimTrack.UnsetValue;
+            public override string Name => Localization.BimTrack.UnsetValue;
 
             public UnsetBimTrackCustomAttribute() : base(-1, null, default)
             {
@@ -50,7 +50,7 @@ namespace Eltador.Collaboration.BimTrack
 
         private class UnsetBimTrackPhase : BimTrackIssuePhase
         {
-            public string Name => Localization.BimTrack.UnsetValue;
+            public override string Name => Localization.BimTrack.UnsetValue;
 
             public UnsetBimTrackPhase() : base(-1, null, default)
             {
@@ -60,7 +60,7 @@ namespace Eltador.Collaboration.BimTrack
         
         private class UnsetBimTrackZone : BimTrackIssueZone
         {
-            public string Name => Localization.BimTrack.UnsetValue;
+            public override string Name => Localization.BimTrack.UnsetValue;
 
             public UnsetBimTrackZone() : base(-1, null, default)
             {
