@@ -3,7 +3,7 @@ using System;
 namespace Eltador.SiteModels.DataTypes
 {
     [Serializable]
-    public record SiteModelGroundMaterial : SiteModelMaterial, IEquatable<SiteModelGroundMaterial>
+    public class SiteModelGroundMaterial : SiteModelMaterial, IEquatable<SiteModelGroundMaterial>
     {
         public const string MaterialTypeString = "SiteModelGroundMaterial";
 
@@ -11,6 +11,12 @@ namespace Eltador.SiteModels.DataTypes
         {
         }
 
+        protected override Type EqualityContract => typeof(SiteModelGroundMaterial);
+
         public override string MaterialType => MaterialTypeString;
+
+        public virtual bool Equals(SiteModelGroundMaterial other) => base.Equals(other);
+
+        public override SiteModelMaterial Clone() => new SiteModelGroundMaterial();
     }
 }

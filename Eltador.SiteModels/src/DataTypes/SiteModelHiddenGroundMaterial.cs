@@ -3,7 +3,7 @@ using System;
 namespace Eltador.SiteModels.DataTypes
 {
     [Serializable]
-    public record SiteModelHiddenGroundMaterial : SiteModelMaterial, IEquatable<SiteModelHiddenGroundMaterial>
+    public class SiteModelHiddenGroundMaterial : SiteModelMaterial, IEquatable<SiteModelHiddenGroundMaterial>
     {
         public const string MaterialTypeString = "SiteModelHiddenGroundMaterial";
 
@@ -11,6 +11,12 @@ namespace Eltador.SiteModels.DataTypes
         {
         }
 
+        protected override Type EqualityContract => typeof(SiteModelHiddenGroundMaterial);
+
         public override string MaterialType => MaterialTypeString;
+
+        public virtual bool Equals(SiteModelHiddenGroundMaterial other) => base.Equals(other);
+
+        public override SiteModelMaterial Clone() => new SiteModelHiddenGroundMaterial();
     }
 }

@@ -48,6 +48,9 @@ namespace Eltador.SiteModels.DataTypes
         /// <inheritdoc/>
         public override string MaterialType => MaterialTypeString;
 
+        /// <inheritdoc/>
+        public override SiteModelMaterial Clone() => new SiteModelWallMaterial(this);
+
         /// <summary>
         /// Gets or sets this material's wall material type.
         /// </summary>
