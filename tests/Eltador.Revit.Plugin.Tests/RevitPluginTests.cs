@@ -6,6 +6,7 @@ using Autodesk.Revit.UI;
 using Eltador;
 using Eltador.Cad.Documents;
 using Eltador.Cad.EmbeddedData;
+using Eltador.Revit.Plugin.Assets;
 using Eltador.Revit.Plugin.Documents;
 using Eltador.Revit.Plugin.EmbeddedData;
 using Xunit;
@@ -59,6 +60,17 @@ public class RevitPluginTests
         second.Close(false);
         Assert.Same(closed, closing);
         Assert.Single(documents.GetAllDocuments());
+    }
+
+    [Fact]
+    public void AssetScaleWithoutAnInstanceHeightComesFromTheTypesHeight()
+    {
+        // A planting family the plug-in made (native height 3 ft), its type's height raised to 6 ft; the instance has no own height.
+        var symbol = new FamilySymbol();
+        symbol.ParameterList.Add(new Parameter(new Definition(EltadorAssetManager.NativeAssetHeightParameter), StorageType.Double, 3.0));
+        symbol.ParameterList.Add(new Parameter(new Definition(nameof(BuiltInParameter.CASEWORK_HEIGHT)), StorageType.Double, 6.0));
+
+        Assert.Equal(2.0, new EltadorAssetManager(null, new EmptyLogger()).ExtractScale(symbol, new FamilyInstance { Symbol = symbol }));
     }
 
     [Fact]

@@ -289,9 +289,9 @@ namespace Eltador.Revit.Plugin.Assets
                 newDocument.FamilyCreate.NewFamilyInstance(XYZ.Zero, innerGeometrySymbol, StructuralType.NonStructural);
                 // The outer family takes its height from the inner symbol, which
                 // CreateInnerGeometry already set to the outline height.
-                var height = innerGeometrySymbol.get_Parameter(BuiltInParameter.CASE_DEPTH_PARAM).AsDouble();
+                var height = innerGeometrySymbol.get_Parameter(BuiltInParameter.CASEWORK_HEIGHT).AsDouble();
 
-                var heightParameter = newDocument.FamilyManager.get_Parameter(BuiltInParameter.CASE_DEPTH_PARAM);
+                var heightParameter = newDocument.FamilyManager.get_Parameter(BuiltInParameter.CASEWORK_HEIGHT);
                 newDocument.FamilyManager.Set(heightParameter, height);
 
                 // These parameters are added without a lookup first, because the template-based
@@ -346,7 +346,7 @@ namespace Eltador.Revit.Plugin.Assets
                     throw;
                 }
 
-                var heightParameter = innerDocument.FamilyManager.get_Parameter(BuiltInParameter.CASE_DEPTH_PARAM);
+                var heightParameter = innerDocument.FamilyManager.get_Parameter(BuiltInParameter.CASEWORK_HEIGHT);
                 innerDocument.FamilyManager.Set(heightParameter, data.Height);
                 transaction.Commit();
             }

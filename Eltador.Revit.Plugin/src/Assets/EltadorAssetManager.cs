@@ -161,7 +161,7 @@ namespace Eltador.Revit.Plugin.Assets
                 return true;
             }
 
-            height = familySymbol.get_Parameter(BuiltInParameter.CASE_DEPTH_PARAM);
+            height = familySymbol.get_Parameter(BuiltInParameter.CASEWORK_HEIGHT);
             if (height != null)
             {
                 return true;
