@@ -64,7 +64,8 @@ namespace Eltador.Archicad.Plugin.ViewManagement
 				// Saving current view in a place so that we can restore it to a user view
 				var originalViewItem = _viewManager.CreateViewItem(
 					SnapshotViewName,
-					projectionInfoParams);
+					projectionInfoParams,
+					default);
 
 				// Only the snapshot's guid is kept; it is used to restore the view and then to
 				// delete the snapshot on dispose.
