@@ -79,7 +79,7 @@ namespace RubyInterop
 
         long rb_num2long(RubyValue obj);
 
-        RubyValue IntToBignum(long value);
+        RubyValue rb_int2big(long value);
 
         RubyValue rb_uint2big(ulong value);
 
@@ -119,7 +119,7 @@ namespace RubyInterop
 
         void rb_hash_foreach(RubyValue hash, RubyInterop2.HashForeachCallback func, RubyValue data);
 
-        RubyValue IdToSymbol(Symbol id);
+        RubyValue rb_id2sym(Symbol id);
 
         /// <summary>
         /// length is the number of leading elements copied into the new array.
