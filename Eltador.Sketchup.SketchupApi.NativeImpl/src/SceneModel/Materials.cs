@@ -37,7 +37,7 @@ namespace SceneModel
         }
         public MaterialType MaterialType
         {
-            get { return _material.MaterialType; }
+            get { return (MaterialType)_material.Type; }
         }
         public ColorizeTypeEnum ColorizeType
         {
